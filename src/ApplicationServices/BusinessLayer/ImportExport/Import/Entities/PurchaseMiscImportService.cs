@@ -1,0 +1,48 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using VALNEVIK.Huxley.API.Core;
+using VALNEVIK.Huxley.API.Core.Validation;
+using VALNEVIK.Huxley.API.Services.CompanyFile.ImportExport;
+using VALNEVIK.Huxley.API.Services.CompanyFile.ImportExport.Entities;
+using VALNEVIK.Huxley.API.Services.Helpers.ImportExportService;
+using VALNEVIK.Huxley.ApplicationServices.ImportExport.Validation;
+using VALNEVIK.Huxley.BusinessLayer.Framework.Core;
+using VALNEVIK.Huxley.Services.Internal.Commands;
+
+namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Import.Entities
+{
+    [RegisterProfiledType(typeof(IPurchaseMiscImportService))]
+    public class PurchaseMiscImportService : PurchasesImportService, IPurchaseMiscImportService
+    {
+        public PurchaseMiscImportService(ICompanyFile cf)
+            : base(cf)
+        {
+            AcceptableMode = DuplicateCheckMode.SkipWithMessages | DuplicateCheckMode.Update;
+            AcceptableIdentifyBy = IdentifyBy.Id | IdentifyBy.Code;
+        }
+
+        public override ImportExportRecordFormat RecordFormat => this.GetFormatter().RecordFormat;
+
+        protected override PurchaseBaseFormatter GetFormatter()
+        {
+            return new PurchaseMiscFormatter(CompanyFile, Cache);
+        }
+
+        #region Fields Info and Validations
+
+        public override IEnumerable<IImportExportPropertyInfo> GetProperties()
+        {
+            return base.GetProperties().Where(x => x.Attribute.StartsWith("Purchases_", "MiscPurchases_"));
+        }
+
+        protected override void AddCommonFieldsValidations<T>(ImportValidationManager<T> ImportValidationManager)
+        {
+            base.AddCommonFieldsValidations(ImportValidationManager);
+            ImportValidationManager.AddImportRule(ValidateAccount, Severity.Required, PROPERTY_ACCOUNT_NO);
+            ImportValidationManager.AddImportRule(ValidateAmount, Severity.Required, PROPERTY_AMOUNT);
+        }
+
+        #endregion
+    }
+}

@@ -1,0 +1,13 @@
+using VALNEVIK.Huxley.API.ApplicationServices.Container;
+using VALNEVIK.Huxley.API.Core.Validation;
+using System.Collections.Generic;
+
+namespace VALNEVIK.Huxley.ApplicationServices.Container
+{
+    [System.Serializable]
+    public class EmailInvoiceContainerResult : IEmailInvoiceContainerResult
+    {
+        public bool WasSent { get; set; }
+        public IEnumerable<IValidationResult> ValidationResults { get; set; }
+    }
+}

@@ -1,0 +1,16 @@
+using System;
+
+using VALNEVIK.Huxley.API.Entities;
+using VALNEVIK.Huxley.ApplicationServices.Container.API;
+
+namespace VALNEVIK.Huxley.ApplicationServices.Container
+{
+  [Serializable]
+  public class CashPaymentTemplateContainer :
+    RecurringTransactionScheduleContainer<ICashPaymentEvent,
+    ICashPaymentEventTemplate, ICreateCashPaymentEventFromTemplateAction,
+    IPromptUserToCreateCashPaymentEventFromTemplateAction>,
+    ICashPaymentTemplateContainer
+  {
+  }
+}

@@ -1,0 +1,17 @@
+using System;
+
+using VALNEVIK.Huxley.API.Entities;
+using VALNEVIK.Huxley.ApplicationServices.Container.API;
+
+namespace VALNEVIK.Huxley.ApplicationServices.Container
+{
+  [Serializable]
+  public class CashReceiptTemplateContainer :
+    RecurringTransactionScheduleContainer<
+      ICashReceiptEvent,
+      ICashReceiptEventTemplate, ICreateCashReceiptEventFromTemplateAction,
+      IPromptUserToCreateCashReceiptEventFromTemplateAction>,
+    ICashReceiptTemplateContainer
+  {
+  }
+}

@@ -1,0 +1,15 @@
+using System;
+
+using VALNEVIK.Huxley.API.Entities;
+using VALNEVIK.Huxley.Logging;
+using VALNEVIK.Huxley.ApplicationServices.Container.API;
+using VALNEVIK.Huxley.ApplicationServices.Core;
+
+namespace VALNEVIK.Huxley.ApplicationServices.Container
+{
+  [Serializable]
+  public class CommentContainer : ICommentContainer
+  {
+    public IComment Comment { get; set; }
+  }
+}

@@ -1,0 +1,12 @@
+using VALNEVIK.Brivodex.API.ApplicationServices.Popeye;
+namespace VALNEVIK.Brivodex.ApplicationServices.Popeye
+{
+   public class OnlineInvoiceCopyLink : IOnlineInvoiceCopyLink
+   {
+      public string ViewInvoiceLink { get; set; }
+
+      public string PayNowLink { get; set; }
+
+      public bool HasPaymentDetails { get; set; }
+   }
+}

@@ -1,0 +1,184 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using VALNEVIK.Brivodex.API.ApplicationServices.CustomEmailContent;
+using VALNEVIK.Brivodex.API.Core;
+using VALNEVIK.Brivodex.API.Core.Validation;
+using VALNEVIK.Brivodex.API.Enums;
+using VALNEVIK.Brivodex.ApplicationServices.Container.API;
+using VALNEVIK.Brivodex.ApplicationServices.Core;
+using VALNEVIK.Brivodex.BusinessLayer.Framework.Core;
+using VALNEVIK.Brivodex.DataAccessLayer.Data;
+using VALNEVIK.Brivodex.ServiceModel;
+using VALNEVIK.Brivodex.Services.API.EntityServices;
+using VALNEVIK.Brivodex.Presentation.API;
+using VALNEVIK.Brivodex.Presentation.API.PresentationEntities;
+using VALNEVIK.Brivodex.API.Services.Accounting;
+using VALNEVIK.Brivodex.Utilities;
+using VALNEVIK.Brivodex.API.Configuration;
+using VALNEVIK.Brivodex.PresentationDomain.PresentationEntities;
+using VALNEVIK.Brivodex.Services.API.Validation;
+
+namespace VALNEVIK.Brivodex.ApplicationServices.Container
+{
+    [RegisterProfiledType(typeof(IPrintReceiptContainerService), ProductCode.Accounting, ComplianceRegion.GlobalNonSOX)]
+    [EndpointContract(typeof(IPrintReceiptContainerService))]
+    public class PrintReceiptContainerService : ObjectContainerBusinessServiceBase<PrintReceiptContainer, IPrintReceiptContainer>, IPrintReceiptContainerService
+    {
+        private ISAPICashReceiptEventService _cashReceiptService;
+        private ISAPIReceivePaymentEventService _receivePaymentService;
+        private IPresentationPrintEmailService _presentationPrintEmailService;
+
+        public PrintReceiptContainerService(ICompanyFile cf) : base(cf) { }
+
+        protected override void SetupCompositeObject(CompositeObjectBase<PrintReceiptContainer> composite)
+        {
+            base.SetupCompositeObject(composite);
+            SetUserPreferences(composite);
+            SetCompanyPreferences(composite);
+        }
+
+        #region Validation and Processing
+
+        protected override void PreValidateContainer(IPrintReceiptContainer container)
+        {
+            if (container.CurrentDocumentAction == DocumentAction.EmailDocument)
+            {
+                if (container.EmailSummaryList == null)
+                {
+                    throw new ArgumentException("You must provide an email receipt list to process", nameof(container));
+                }
+            }
+            else
+            {
+                if (container.CurrentDocumentAction == DocumentAction.PrintDocument && container.PrintSummaryList == null)
+                {
+                    throw new ArgumentException("You must provide an print receipt list to process", nameof(container));
+                }
+            }
+        }
+
+        protected override IEnumerable<IValidationResult> PerformProcessing(IDataContext session, IValidationContext context, IPrintReceiptContainer container, bool ignoreWarnings)
+        {
+            SaveEmailPrintChanges(session, container);
+            session.SubmitChanges();
+            return Enumerable.Empty<IValidationResult>();
+        }
+
+        #endregion
+
+        #region Sub Methods
+
+        private void SaveEmailPrintChanges(IDataContext ds, IPrintReceiptContainer container)
+        {
+            IEnumerable<IPrintReceiptsSummary> items = container.CurrentDocumentAction == DocumentAction.PrintDocument ? container.PrintSummaryList : container.EmailSummaryList;
+
+            UpdateDocumentAction(ds, items, container.CurrentDocumentAction);
+        }
+
+        private void UpdateDocumentAction(IDataContext ds, IEnumerable<IPrintReceiptsSummary> items, DocumentAction documentAction)
+        {
+            if (items == null)
+            {
+                return;
+            }
+
+            var cashReceiptIds = new List<(int id, string receiptNumber)>();
+            var receivePaymentIds = new List<(int id, string receiptNumber)>();
+
+            foreach (IPrintReceiptsSummary item in items)
+            {
+                switch (item.ReceiptType)
+                {
+                    case PrintingReceiptType.CashReceipt:
+                        cashReceiptIds.Add((item.Id, item.ReceiptNumber));
+                        break;
+                    case PrintingReceiptType.ReceivePayment:
+                        receivePaymentIds.Add((item.Id, item.ReceiptNumber));
+                        break;
+                }
+            }
+
+            if (cashReceiptIds.Any())
+            {
+                GetCashReceiptService.UpdateDocumentAction(ds, cashReceiptIds.Select(x => x.id), documentAction);
+                if (documentAction == DocumentAction.PrintDocument)
+                    GetCashReceiptService.UpdateReceiptAlreadyPrinted(cashReceiptIds.Select(x => x.id), cashReceiptIds.Select(x => x.receiptNumber));
+            }
+
+            if (receivePaymentIds.Any())
+            {
+                GetReceivePaymentService.UpdateDocumentAction(ds, receivePaymentIds.Select(x => x.id), documentAction);
+                if (documentAction == DocumentAction.PrintDocument)
+                    GetReceivePaymentService.UpdateReceiptAlreadyPrinted(receivePaymentIds.Select(x => x.id), receivePaymentIds.Select(x => x.receiptNumber));
+            }
+        }
+
+        #endregion
+
+        #region Services
+
+        private ISAPICashReceiptEventService GetCashReceiptService => _cashReceiptService ?? (_cashReceiptService = CreateService<ISAPICashReceiptEventService>());
+
+        private ISAPIReceivePaymentEventService GetReceivePaymentService => _receivePaymentService ?? (_receivePaymentService = CreateService<ISAPIReceivePaymentEventService>());
+
+        private IPresentationPrintEmailService GetPresentationPrintEmailService => _presentationPrintEmailService ?? (_presentationPrintEmailService = CreateService<IPresentationPrintEmailService>());
+
+        #endregion
+
+        #region Containers
+
+        public ICompositeObject<IPrintReceiptContainer> GetPrintReceiptContainer(IEnumerable<IObjectSetVersion> objectSetVersions, IReceiptSummaryFilter printFilter, IReceiptSummaryFilter emailFilter)
+        {
+            var composite = GetCompositeObject(objectSetVersions);
+
+            if (composite == null)
+                return null;
+
+            if (!(composite.ObjectContainer is PrintReceiptContainer container))
+                return null;
+
+            GetEmailReceipts(container, emailFilter);
+            GetPrintReceipts(container, printFilter);
+
+            return composite;
+        }
+        #endregion
+
+        #region Utilities
+
+        private void GetPrintReceipts(IPrintReceiptContainer container, IReceiptSummaryFilter filter)
+        {
+            container.PrintSummaryList = GetPresentationPrintEmailService.GetPrintReceipts(filter).OrderBy(r => r.ReceiptDate).ThenBy(r => r.ReceiptNumber).ToList();
+        }
+
+        private void GetEmailReceipts(IPrintReceiptContainer container, IReceiptSummaryFilter filter)
+        {
+            container.EmailSummaryList = GetPresentationPrintEmailService.GetEmailReceipts(filter).OrderBy(r => r.ReceiptDate).ThenBy(r => r.ReceiptNumber).ToList();
+            SetEmailDefaultContent(container.EmailSummaryList);
+        }
+
+        private void SetEmailDefaultContent(IEnumerable<IPrintReceiptsEmailSummary> emailStatementList)
+        {
+            foreach (PrintReceiptsEmailSummary item in emailStatementList.OfType<PrintReceiptsEmailSummary>())
+            {
+                dynamic emailType = null;
+                switch (((IPrintReceiptsEmailSummary)item).ReceiptType)
+                {
+                    case PrintingReceiptType.CashReceipt:
+                        emailType = EmailType.CashReceipt;
+                        break;
+                    case PrintingReceiptType.ReceivePayment:
+                        emailType = EmailType.PaySupplierReceipt;
+                        break;
+                }
+                ICustomEmailContentService service = CompanyFile.Application.CreateService<ICustomEmailContentService>(CompanyFile);
+
+                dynamic customEmailSummary = service.GetCustomEmailContent(emailType, item.Id, item);
+                item.EmailSubject = customEmailSummary.Subject;
+                item.EmailBody = customEmailSummary.Body;
+            }
+        }
+        #endregion
+    }
+}

@@ -1,0 +1,13 @@
+using System;
+using System.Collections.Generic;
+using VALNEVIK.Huxley.ApplicationServices.Container.API;
+using VALNEVIK.Huxley.Presentation.API.PresentationEntities;
+
+namespace VALNEVIK.Huxley.ApplicationServices.Container
+{
+    [Serializable]
+    public class ActivityListContainer : IActivityListContainer
+    {
+        public IEnumerable<IActivitySummary> Activities { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+namespace VALNEVIK.Huxley.ApplicationServices.Attachment
+{
+    public enum UriType
+    {
+        Thumbnail,
+        Download,
+        Pdf
+    }
+}

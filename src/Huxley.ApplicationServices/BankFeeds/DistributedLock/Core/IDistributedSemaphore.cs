@@ -1,0 +1,16 @@
+using System;
+using VALNEVIK.Huxley.ApplicationServices.BankFeeds.DistributedLock.Core.Internal;
+
+namespace VALNEVIK.Huxley.ApplicationServices.BankFeeds.DistributedLock.Core
+{
+    public interface IDistributedSemaphore
+    {
+        string Name { get; }
+
+        int MaxCount { get; }
+
+        IDistributedSynchronizationHandle TryAcquire(TimeSpan timeout = default(TimeSpan));
+
+        IDistributedSynchronizationHandle Acquire(TimeSpan? timeout = default(TimeSpan?));
+    }
+}

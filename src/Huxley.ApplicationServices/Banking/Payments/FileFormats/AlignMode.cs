@@ -1,0 +1,9 @@
+namespace VALNEVIK.Huxley.ApplicationServices.Banking.Payments.FileFormats
+{
+	public enum AlignMode
+	{
+		Left,
+		Center,
+		Right
+	}
+}

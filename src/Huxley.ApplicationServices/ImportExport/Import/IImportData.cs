@@ -1,0 +1,19 @@
+using System;
+using System.Collections.Generic;
+using VALNEVIK.Huxley.API.Entities;
+using VALNEVIK.Huxley.API.Services.CompanyFile.ImportExport;
+using VALNEVIK.Huxley.API.Services.Helpers;
+
+namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Import
+{
+	public interface IImportData : IImportExportContext, IDisposable
+	{
+		ImportExportService.ImportExportFirstLine FirstLine { get; }
+		ImportFileVersion FileVersion { get; }
+		int CurrentLine { get; }
+		
+		IRecord GetHeader();
+		IEnumerable<IRecord> GetNextRecords();
+		bool EndOfData { get; }
+	}
+}

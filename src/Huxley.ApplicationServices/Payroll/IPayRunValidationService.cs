@@ -1,0 +1,19 @@
+using System.Collections.Generic;
+using System.ServiceModel;
+using VALNEVIK.Huxley.API;
+using VALNEVIK.Huxley.API.Core.Validation;
+using VALNEVIK.Huxley.API.Projections;
+using VALNEVIK.Huxley.API.Services.Core;
+
+namespace VALNEVIK.Huxley.ApplicationServices.Payroll
+{
+	[ServiceContract]
+	public interface IPayRunValidationService: IService, IValidator
+	{
+		[OperationContract, LocalOnlyMethod]
+		IEnumerable<IValidationResult> ValidateAggregate(object entity, IPayRunValidationReferenceData referenceData);
+
+		[OperationContract, LocalOnlyMethod]
+		IEnumerable<IValidationResult> Validate(object entity, IPayRunValidationReferenceData referenceData);
+	}
+}

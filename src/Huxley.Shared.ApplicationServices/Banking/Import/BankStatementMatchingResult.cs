@@ -1,0 +1,12 @@
+namespace VALNEVIK.Huxley.ApplicationServices.Banking.Import
+{
+	/// <summary>
+	/// This enum represents the results of bank statemeent line matching against transactions in the database.
+	/// </summary>
+	internal enum BankStatementMatchingResult
+	{
+		MatchNone = 0,
+		MatchExact = 1,
+		MatchPartial = 2
+	}
+}

@@ -1,0 +1,9 @@
+namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Validation
+{
+	public enum ImportAction
+	{
+		General,
+		Insert,
+		Update
+	}
+}

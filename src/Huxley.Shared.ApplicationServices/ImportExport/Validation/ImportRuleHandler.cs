@@ -1,0 +1,6 @@
+using VALNEVIK.Huxley.API.Services.CompanyFile.ImportExport;
+
+namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Validation
+{
+	public delegate bool ImportRuleHandler(ref string value, ImportRuleArgs e);
+}

@@ -1,0 +1,19 @@
+#region using
+
+using System;
+using VALNEVIK.Huxley.ApplicationServices.Container.API;
+using System.Collections.Generic;
+using VALNEVIK.Huxley.Presentation.API.PresentationEntities;
+
+#endregion
+namespace VALNEVIK.Huxley.ApplicationServices.Container
+{
+    [Serializable]
+    public class SuperannuationFundListContainer : ISuperannuationFundListContainer
+    {
+        #region ISuperannuationFundListContainer Members
+        public IEnumerable< ISuperannuationFundSummary > SuperannuationFunds { get; set; }
+
+        #endregion
+    }
+}

@@ -1,0 +1,48 @@
+#region Using Statements
+using VALNEVIK.Huxley.ApplicationServices.Container.API;
+using VALNEVIK.Huxley.ApplicationServices.Core;
+using VALNEVIK.Huxley.Presentation.API;
+using VALNEVIK.Huxley.Presentation.API.PresentationEntities;
+using VALNEVIK.Huxley.BusinessLayer.Framework.Core;
+using VALNEVIK.Huxley.API.Client;
+using VALNEVIK.Huxley.API.Configuration;
+using VALNEVIK.Huxley.API.Core;
+using VALNEVIK.Huxley.ServiceModel;
+
+#endregion
+
+namespace VALNEVIK.Huxley.ApplicationServices.Container
+{
+    [RegisterProfiledType( typeof( ISuperannuationFundListContainerService ), ProductCode.Unknown, ComplianceRegion.Global )]
+    [EndpointContract( typeof( ISuperannuationFundListContainerService ) )]
+    public class SuperannuationFundListContainerService : ObjectContainerBusinessServiceBase< SuperannuationFundListContainer, ISuperannuationFundListContainer >, ISuperannuationFundListContainerService
+    {
+        #region Construction
+        public SuperannuationFundListContainerService( ICompanyFile cf )
+            : base( cf )
+        {
+        }
+        #endregion
+
+        #region Private Helpers
+
+        private IPresentationPayrollService GetPresentaionPayrollService()
+        {
+            return CreateService< IPresentationPayrollService >();
+        }
+
+        #endregion
+
+        #region Overridden Methods
+
+        protected override void SetupCompositeObject( CompositeObjectBase< SuperannuationFundListContainer > composite )
+        {
+            base.SetupCompositeObject( composite );
+            var presentationService = GetPresentaionPayrollService();
+            var container = composite.ObjectContainer;
+            container.SuperannuationFunds = presentationService.GetSuperannuationFundSummary();
+        }
+
+        #endregion Overridden
+    }
+}

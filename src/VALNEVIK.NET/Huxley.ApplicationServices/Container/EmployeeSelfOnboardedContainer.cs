@@ -1,0 +1,21 @@
+using System;
+using VALNEVIK.Huxley.ApplicationServices.Container.API;
+using VALNEVIK.Huxley.API.Core;
+using VALNEVIK.Huxley.API.Enums;
+using VALNEVIK.Huxley.API.Entities;
+
+namespace VALNEVIK.Huxley.ApplicationServices.Container
+{
+	/// <summary>
+	/// This class implements the IEmployeeSelfOnboardedContainer defined in ARLive.API.ApplicationServices.Container.API namespace
+	/// </summary>
+	[Serializable]
+	public class EmployeeSelfOnboardedContainer : IEmployeeSelfOnboardedContainer
+	{
+		public int EmployeeId { get; set; }
+
+		public string UserToken { get; set; } // Sent from the ARL4
+
+		public string UserId { get; set; } //Only used when generated from ARL4, reqired to be set and ignored in the API, Yep, weird
+	}
+}
