@@ -1,0 +1,9 @@
+using VALNEVIK.Huxley.API.Core;
+
+namespace VALNEVIK.Huxley.ApplicationServices.Container.API
+{
+    public interface ICategoryListContainerService : IObjectContainerBusinessService<ICategoryListContainer>
+    {
+
+    }
+}

@@ -1,0 +1,9 @@
+
+
+namespace VALNEVIK.Huxley.ApplicationServices.Container.API
+{
+    public interface ICreateCopySaleQuoteContainerService : IObjectContainerBusinessService<ICreateCopyContainer>
+    {
+
+    }
+}

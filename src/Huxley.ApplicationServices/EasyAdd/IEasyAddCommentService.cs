@@ -1,0 +1,11 @@
+using System.ServiceModel;
+using VALNEVIK.Huxley.API.Entities;
+using VALNEVIK.Huxley.API.Services.Core;
+
+namespace VALNEVIK.Huxley.ApplicationServices.EasyAdd
+{
+    [ServiceContract]
+    public interface IEasyAddCommentService : IBaseEasyAddSalePurchaseInformationService<IComment>, IService
+    {
+    }
+}

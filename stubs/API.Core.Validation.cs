@@ -1,0 +1,28 @@
+// Stand-in for the product's API model (VALNEVIK.Huxley.API.Core.Validation): validation results and rule descriptors.
+using System;
+
+namespace VALNEVIK.Huxley.API.Core.Validation
+{
+    public enum Severity
+    {
+        None,
+        Information,
+        Warning,
+        Error,
+        Fatal
+    }
+
+    public interface IValidationResult
+    {
+        ValidationCodes Code { get; set; }
+        Severity Severity { get; set; }
+        object BusinessObject { get; set; }
+        string PropertyName { get; set; }
+    }
+
+    public interface IBusinessRuleDescriptor
+    {
+        Type ForType { get; }
+        string PropertyName { get; }
+    }
+}

@@ -1,0 +1,108 @@
+// Stand-in for the product's API model (VALNEVIK.Huxley.API.Core): the core contracts of the company file, its application and its entities.
+using System;
+using System.Collections.Generic;
+using VALNEVIK.Huxley.API.Configuration;
+using VALNEVIK.Huxley.API.Enums;
+
+namespace VALNEVIK.Huxley.API.Core
+{
+    public interface ICompanyFile
+    {
+        IApplication Application { get; }
+        IUser CurrentUser { get; }
+        IConnection Connection { get; }
+        ILicence Licence { get; }
+        IProductProfile ProductProfile { get; }
+        bool IsOnlineFile { get; }
+    }
+
+    public interface IApplication
+    {
+        T CreateService<T>(ICompanyFile companyFile);
+        object CreateService(Type serviceType);
+        IConfigurationSettings ConfigurationSettings { get; }
+    }
+
+    public interface IConfigurationSettings
+    {
+        bool RunNewStack { get; }
+    }
+
+    public interface IConnection
+    {
+    }
+
+    public interface ILicence
+    {
+        bool ProductHasPayrollAvailable { get; }
+        bool ProductHasMultiCurrencyAvailable { get; }
+        Guid? DataFileGuid { get; }
+    }
+
+    public interface IProductProfile
+    {
+        ProductCode ProductCode { get; }
+        ComplianceRegion ComplianceRegion { get; }
+    }
+
+    public interface IDomainObject
+    {
+    }
+
+    public interface IEntity : IDomainObject
+    {
+        int Id { get; set; }
+    }
+
+    public interface IUser : IEntity
+    {
+    }
+
+    public interface IBusinessObject : IEntity
+    {
+        bool IsNew { get; set; }
+    }
+
+    public interface IAggregateRoot : IBusinessObject
+    {
+    }
+
+    public interface IRowVersion
+    {
+        byte[] ChangeCtr { get; set; }
+    }
+
+    public interface IObjectContainer
+    {
+    }
+
+    public interface IDataSession : IDisposable
+    {
+    }
+
+    public interface IObjectSetVersion
+    {
+        SetType SetType { get; }
+        ulong SetVersion { get; }
+        int SetRowCount { get; }
+        int SetMaxRecordId { get; }
+        bool IsValid();
+    }
+
+    public interface ICreateFromTemplateAction : IAggregateRoot
+    {
+        int TemplateId { get; set; }
+    }
+
+    public interface IMutableAmount
+    {
+        decimal Value { get; set; }
+    }
+
+    public interface IRowVersionSummary
+    {
+        ulong MaxRowVersion { get; }
+        int TotalRowCount { get; }
+        int AddedRowCount { get; }
+    }
+}

@@ -1,0 +1,16 @@
+// Stand-in for the product's API model (VALNEVIK.Huxley.API.Enums.OnlinePayments).
+
+namespace VALNEVIK.Huxley.API.Enums.OnlinePayments
+{
+    public enum OnlinePaymentMethod
+    {
+        None,
+        ArLink
+    }
+
+    public enum OnlinePaymentsRegistrationStatus
+    {
+        NotRegistered,
+        Active
+    }
+}

@@ -1,0 +1,8 @@
+// Stand-in for the product's API model (VALNEVIK.Huxley.API.Projections).
+
+namespace VALNEVIK.Huxley.API.Projections
+{
+    public interface IValidationReferenceData
+    {
+    }
+}

@@ -1,0 +1,72 @@
+// Stand-in for the product's API model (VALNEVIK.Huxley.API.Services.Core): the service contracts every business service shares.
+// Their instances are the generic service stand-in (GenericService) over the company file's store.
+using System;
+using System.Collections.Generic;
+using VALNEVIK.Huxley.API.Core;
+using VALNEVIK.Huxley.API.Core.Validation;
+using VALNEVIK.Huxley.API.Entities;
+
+namespace VALNEVIK.Huxley.API.Services.Core
+{
+    public interface IService
+    {
+        IApplication Application { get; }
+        ICompanyFile CompanyFile { get; }
+    }
+
+    public interface IValidator
+    {
+        IEnumerable<IValidationResult> Validate(object entity);
+        IEnumerable<IValidationResult> Validate(object entity, string propertyName);
+        IEnumerable<IValidationResult> Validate(object entity, IEnumerable<string> propertyNames);
+        IEnumerable<IBusinessRuleDescriptor> GetValidationRules(Type rulesForType);
+    }
+
+    public interface IBusinessObjectServiceBase : IService, IValidator
+    {
+    }
+
+    public interface IBusinessObjectService<T> : IBusinessObjectServiceBase where T : class
+    {
+        T GetNewItem();
+        T GetItemById(int id);
+        IEnumerable<T> GetAllItems();
+        bool ItemExists(int id);
+        T InsertItem(T item);
+        T UpdateItem(T item);
+    }
+
+    public interface IIntBusinessObjectService<T> : IBusinessObjectService<T> where T : class
+    {
+        void InsertItems(IEnumerable<T> items);
+        void UpdateItems(IEnumerable<T> items);
+    }
+
+    public interface IActionServiceBase<T> : IBusinessObjectService<T> where T : class
+    {
+    }
+
+    public interface ICompanyPreferencesService : IService, IValidator
+    {
+        ICompanyPreferences GetPreferences();
+        void SetPreferences(ICompanyPreferences preferences);
+    }
+
+    public interface IUserPropertyService : IService
+    {
+        IUserProperty GetPropertyByCurrentUserAndName(string name);
+        IUserPropertyInt GetNewUserPropertyInt(string name, int userId, int? value);
+        void InsertProperty(IUserProperty property);
+        void UpdateProperty(IUserProperty property);
+    }
+
+    [AttributeUsage(AttributeTargets.Interface)]
+    public sealed class LocalOnlyServiceInterfaceAttribute : Attribute
+    {
+    }
+
+    [AttributeUsage(AttributeTargets.Method)]
+    public sealed class LocalOnlyMethodAttribute : Attribute
+    {
+    }
+}

@@ -1,0 +1,109 @@
+// Stand-in for the product's API model (VALNEVIK.Huxley.API.Services.Entities): the business services of the entities this layer uses.
+// Their instances are the generic service stand-in (GenericService) over the company file's store.
+using System;
+using System.Collections.Generic;
+using VALNEVIK.Huxley.API.Core;
+using VALNEVIK.Huxley.API.Core.Validation;
+using VALNEVIK.Huxley.API.Entities;
+using VALNEVIK.Huxley.API.Enums;
+using VALNEVIK.Huxley.API.Services.Core;
+
+namespace VALNEVIK.Huxley.API.Services.Entities
+{
+    public interface IAccountService : IBusinessObjectService<IAccount> { }
+
+    public interface IIntAccountService : IIntBusinessObjectService<IAccount>
+    {
+        IAccount InsertCurrencyGainLossAccount();
+        void DeleteCurrencyGainLossAccount(int accountId);
+        decimal GetCurrentBalance(int accountId);
+        IEnumerable<IAccount> GetForeignCurrencyAccounts();
+    }
+
+    public interface ITaxCodeService : IBusinessObjectService<ITaxCode>
+    {
+        ITaxCode GetDefaultTaxCode();
+    }
+
+    public interface ICardService : IBusinessObjectService<ICard>
+    {
+        ICustomer GetNewCustomer();
+        ISupplier GetNewSupplier();
+        IEmployee GetNewEmployee();
+        IPersonal GetNewPersonal();
+    }
+
+    public interface IIntCardService : IIntBusinessObjectService<ICard>
+    {
+        IEnumerable<ICard> GetAllForeignCurrencyCards();
+    }
+
+    public interface IIntCurrencyService : IService
+    {
+        void CreateCurrencyList();
+    }
+
+    public interface ICategoryService : IBusinessObjectService<ICategory> { }
+    public interface ICommentService : IBusinessObjectService<IComment> { }
+    public interface IIntCommentService : IIntBusinessObjectService<IComment> { }
+    public interface ICustomListValueService : IBusinessObjectService<ICustomListValue> { }
+    public interface IJobService : IBusinessObjectService<IJob> { }
+    public interface ILocationService : IBusinessObjectService<ILocation> { }
+    public interface IReferralSourceService : IBusinessObjectService<IReferralSource> { }
+    public interface IIntReferralSourceService : IIntBusinessObjectService<IReferralSource> { }
+    public interface IShippingMethodService : IBusinessObjectService<IShippingMethod> { }
+    public interface IIntShippingMethodService : IIntBusinessObjectService<IShippingMethod> { }
+
+    public interface ICustomListService : IBusinessObjectService<ICustomList>
+    {
+        IEnumerable<ICustomList> GetAllCustomLists();
+    }
+
+    public interface IIntCustomListService : IIntBusinessObjectService<ICustomList> { }
+
+    public interface ICustomFieldService : IBusinessObjectService<ICustomField>
+    {
+        IEnumerable<ICustomField> GetAllCustomFields();
+    }
+
+    public interface IIntCustomFieldService : IIntBusinessObjectService<ICustomField> { }
+    public interface IPriceLevelService : IBusinessObjectService<IPriceLevel> { }
+    public interface IIntPriceLevelService : IIntBusinessObjectService<IPriceLevel> { }
+
+    public interface ICompanySettingsService : IService
+    {
+        ICompanySettings GetSettings();
+    }
+
+    public interface IUserPreferencesService : IService
+    {
+        IUserPreferences GetPreferences(int userId);
+        void SetPreferences(IUserPreferences preferences);
+    }
+
+    public interface IDefaultAccountSettingsService : IService
+    {
+        IEnumerable<IDefaultAccountSetting> GetDefaultAccounts();
+        IDefaultAccountSetting GetDefaultAccount(DefaultAccountSettingType settingType);
+        void UpdateDefaultAccounts(IEnumerable<IDefaultAccountSetting> settings);
+    }
+
+    public interface ICurrencyService : IBusinessObjectService<ICurrency> { }
+
+    public interface ICompanyService : IService
+    {
+        ICompany GetCompanyById(int id);
+    }
+
+    public interface IAccountingPropertiesService : IService
+    {
+        IAccountingProperties GetAccountingProperties();
+    }
+
+    public interface IPeriodicScheduleService : IBusinessObjectService<IPeriodicSchedule> { }
+    public interface ISubPeriodicScheduleService : IBusinessObjectService<ISubPeriodicSchedule> { }
+
+    public interface IPurchaseQuoteTemplateService : IBusinessObjectService<IPurchaseQuoteTemplate> { }
+    public interface IPurchaseOrderTemplateService : IBusinessObjectService<IPurchaseOrderTemplate> { }
+    public interface ISaleOrderTemplateService : IBusinessObjectService<ISaleOrderTemplate> { }
+}

@@ -1,0 +1,35 @@
+// Stand-in for the product's API model (VALNEVIK.Huxley.API.Services.EventTemplates): the services of recurring templates and their actions.
+// Their instances are the generic service stand-in (GenericService) over the company file's store.
+using VALNEVIK.Huxley.API.Entities;
+using VALNEVIK.Huxley.API.Services.Core;
+
+namespace VALNEVIK.Huxley.API.Services.EventTemplates
+{
+    public interface ICashPaymentEventTemplateService : IBusinessObjectService<ICashPaymentEventTemplate> { }
+    public interface ICashReceiptEventTemplateService : IBusinessObjectService<ICashReceiptEventTemplate> { }
+    public interface IGeneralAccountingEventTemplateService : IBusinessObjectService<IGeneralAccountingEventTemplate> { }
+    public interface ITransferMoneyTemplateService : IBusinessObjectService<ITransferMoneyEventTemplate> { }
+    public interface ISaleEventTemplateService : IBusinessObjectService<ISaleEventTemplate> { }
+    public interface ISaleQuoteTemplateService : IBusinessObjectService<ISaleQuoteTemplate> { }
+    public interface IPurchaseEventTemplateService : IBusinessObjectService<IPurchaseEventTemplate> { }
+    public interface ICreateCashPaymentEventFromTemplateActionService : IActionServiceBase<ICreateCashPaymentEventFromTemplateAction> { }
+    public interface IPromptUserToCreateCashPaymentEventFromTemplateActionService : IActionServiceBase<IPromptUserToCreateCashPaymentEventFromTemplateAction> { }
+    public interface ICreateCashReceiptEventFromTemplateActionService : IActionServiceBase<ICreateCashReceiptEventFromTemplateAction> { }
+    public interface IPromptUserToCreateCashReceiptEventFromTemplateActionService : IActionServiceBase<IPromptUserToCreateCashReceiptEventFromTemplateAction> { }
+    public interface ICreateGeneralAccountingEventFromTemplateActionService : IActionServiceBase<ICreateGeneralAccountingEventFromTemplateAction> { }
+    public interface IPromptUserToCreateGeneralAccountingEventFromTemplateActionService : IActionServiceBase<IPromptUserToCreateGeneralAccountingEventFromTemplateAction> { }
+    public interface ICreateTransferMoneyFromTemplateActionService : IActionServiceBase<ICreateTransferMoneyFromTemplateAction> { }
+    public interface IPromptUserToCreateTransferMoneyFromTemplateActionService : IActionServiceBase<IPromptUserToCreateTransferMoneyFromTemplateAction> { }
+    public interface ICreateSaleEventFromTemplateActionService : IActionServiceBase<ICreateSaleEventFromTemplateAction> { }
+    public interface IPromptUserToCreateSaleEventFromTemplateActionService : IActionServiceBase<IPromptUserToCreateSaleEventFromTemplateAction> { }
+    public interface ICreateSaleOrderFromTemplateActionService : IActionServiceBase<ICreateSaleOrderFromTemplateAction> { }
+    public interface IPromptUserToCreateSaleOrderFromTemplateActionService : IActionServiceBase<IPromptUserToCreateSaleOrderFromTemplateAction> { }
+    public interface ICreateSaleQuoteFromTemplateActionService : IActionServiceBase<ICreateSaleQuoteFromTemplateAction> { }
+    public interface IPromptUserToCreateSaleQuoteFromTemplateActionService : IActionServiceBase<IPromptUserToCreateSaleQuoteFromTemplateAction> { }
+    public interface ICreatePurchaseEventFromTemplateActionService : IActionServiceBase<ICreatePurchaseEventFromTemplateAction> { }
+    public interface IPromptUserToCreatePurchaseEventFromTemplateActionService : IActionServiceBase<IPromptUserToCreatePurchaseEventFromTemplateAction> { }
+    public interface ICreatePurchaseOrderFromTemplateActionService : IActionServiceBase<ICreatePurchaseOrderFromTemplateAction> { }
+    public interface IPromptUserToCreatePurchaseOrderFromTemplateActionService : IActionServiceBase<IPromptUserToCreatePurchaseOrderFromTemplateAction> { }
+    public interface ICreatePurchaseQuoteFromTemplateActionService : IActionServiceBase<ICreatePurchaseQuoteFromTemplateAction> { }
+    public interface IPromptUserToCreatePurchaseQuoteFromTemplateActionService : IActionServiceBase<IPromptUserToCreatePurchaseQuoteFromTemplateAction> { }
+}

@@ -1,0 +1,402 @@
+// Stand-in for the product's service framework (VALNEVIK.Huxley.BusinessLayer.Framework.Core): the registration attribute, the service base,
+// the in-memory company file with its application (CreateService finds the class registered for a contract, else hands out the generic service),
+// and the generic entity and generic service stand-ins over the company file's entity store. No business rules are rebuilt here.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using VALNEVIK.Huxley.API.Configuration;
+using VALNEVIK.Huxley.API.Core;
+using VALNEVIK.Huxley.DataAccessLayer.Data;
+using VALNEVIK.Huxley.Services.API.Core;
+
+namespace VALNEVIK.Huxley.BusinessLayer.Framework.Core
+{
+    [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
+    public sealed class RegisterProfiledTypeAttribute : Attribute
+    {
+        public RegisterProfiledTypeAttribute(Type contract)
+            : this(contract, ProductCode.Default, ComplianceRegion.Default)
+        {
+        }
+
+        public RegisterProfiledTypeAttribute(Type contract, ProductCode productCode)
+            : this(contract, productCode, ComplianceRegion.Default)
+        {
+        }
+
+        public RegisterProfiledTypeAttribute(Type contract, ProductCode productCode, ComplianceRegion complianceRegion)
+        {
+            Contract = contract;
+            ProductCode = productCode;
+            ComplianceRegion = complianceRegion;
+        }
+
+        public Type Contract { get; private set; }
+        public ProductCode ProductCode { get; private set; }
+        public ComplianceRegion ComplianceRegion { get; private set; }
+    }
+
+    public abstract class ServiceBase
+    {
+        protected ServiceBase(IApplication application)
+        {
+            Application = application;
+        }
+
+        public IApplication Application { get; private set; }
+    }
+
+    /// <summary>An open company file, held in memory with its product profile and its store of entities.</summary>
+    public class CompanyFile : ICompanyFile, ISAPICompanyFile
+    {
+        private readonly List<IEntity> _entities = new List<IEntity>();
+        private int _lastId;
+
+        public CompanyFile(ProductCode productCode, ComplianceRegion complianceRegion)
+        {
+            ProductProfile = new ProductProfile(productCode, complianceRegion);
+            Application = new Application(this);
+            Licence = new Licence(ProductProfile);
+            Connection = new Connection();
+            CurrentUser = GenericEntity.Create<IUser>();
+            Insert(CurrentUser);
+        }
+
+        public IApplication Application { get; private set; }
+        public IUser CurrentUser { get; private set; }
+        public IConnection Connection { get; private set; }
+        public ILicence Licence { get; private set; }
+        public IProductProfile ProductProfile { get; private set; }
+        public bool IsOnlineFile { get; set; }
+        public Guid CloudDataFileGuid { get; set; }
+        public int UIAccessFlags { get; set; }
+        public IContainer Container { get { return null; } }
+
+        public IDataContext GetNewUnitOfWork(bool readOnly)
+        {
+            return new DataContext();
+        }
+
+        /// <summary>The stored entities that are of the given contract.</summary>
+        public IEnumerable<IEntity> Entities(Type contract)
+        {
+            return _entities.Where(contract.IsInstanceOfType).ToList();
+        }
+
+        public IEntity Insert(IEntity entity)
+        {
+            if (!_entities.Contains(entity))
+            {
+                entity.Id = ++_lastId;
+                _entities.Add(entity);
+            }
+            var businessObject = entity as IBusinessObject;
+            if (businessObject != null)
+            {
+                businessObject.IsNew = false;
+            }
+            return entity;
+        }
+
+        public void Delete(IEntity entity)
+        {
+            _entities.Remove(entity);
+        }
+    }
+
+    public class ProductProfile : IProductProfile
+    {
+        public ProductProfile(ProductCode productCode, ComplianceRegion complianceRegion)
+        {
+            ProductCode = productCode;
+            ComplianceRegion = complianceRegion;
+        }
+
+        public ProductCode ProductCode { get; private set; }
+        public ComplianceRegion ComplianceRegion { get; private set; }
+    }
+
+    /// <summary>The licence stays in force: this stand-in grants no product feature and holds no key.</summary>
+    public class Licence : ILicence
+    {
+        public Licence(IProductProfile productProfile)
+        {
+            ProductProfile = productProfile;
+        }
+
+        public IProductProfile ProductProfile { get; private set; }
+        public bool ProductHasPayrollAvailable { get { return false; } }
+        public bool ProductHasMultiCurrencyAvailable { get { return false; } }
+        public Guid? DataFileGuid { get { return null; } }
+    }
+
+    public class Connection : ISAPIConnection
+    {
+    }
+
+    public class DataContext : IDataContext
+    {
+        public void SubmitChanges()
+        {
+        }
+
+        public void Dispose()
+        {
+        }
+    }
+
+    public class ConfigurationSettings : IConfigurationSettings
+    {
+        public bool RunNewStack { get; set; }
+    }
+
+    /// <summary>The company file's application: creates services by their contracts.</summary>
+    public class Application : IApplication
+    {
+        private static readonly Lazy<ILookup<Type, Tuple<Type, RegisterProfiledTypeAttribute>>> Registrations =
+            new Lazy<ILookup<Type, Tuple<Type, RegisterProfiledTypeAttribute>>>(() =>
+                typeof(Application).Assembly.GetTypes()
+                    .Where(t => t.IsClass && !t.IsAbstract)
+                    .SelectMany(t => t.GetCustomAttributes<RegisterProfiledTypeAttribute>().Select(a => Tuple.Create(t, a)))
+                    .ToLookup(r => r.Item2.Contract));
+
+        private readonly CompanyFile _companyFile;
+
+        public Application(CompanyFile companyFile)
+        {
+            _companyFile = companyFile;
+            ConfigurationSettings = new ConfigurationSettings();
+        }
+
+        public IConfigurationSettings ConfigurationSettings { get; private set; }
+
+        public T CreateService<T>(ICompanyFile companyFile)
+        {
+            return (T)CreateService(typeof(T), companyFile);
+        }
+
+        public object CreateService(Type serviceType)
+        {
+            return CreateService(serviceType, _companyFile);
+        }
+
+        private static object CreateService(Type serviceType, ICompanyFile companyFile)
+        {
+            var profile = companyFile.ProductProfile;
+            var registered = Registrations.Value[serviceType]
+                .OrderByDescending(r => r.Item2.ProductCode == profile.ProductCode && r.Item2.ComplianceRegion == profile.ComplianceRegion)
+                .Select(r => r.Item1)
+                .FirstOrDefault();
+            if (registered != null)
+            {
+                return Activator.CreateInstance(registered, companyFile);
+            }
+            if (serviceType.IsInterface)
+            {
+                return GenericService.Create(serviceType, (CompanyFile)companyFile);
+            }
+            throw new InvalidOperationException("No service is registered for " + serviceType.FullName);
+        }
+    }
+
+    /// <summary>A property bag that implements any entity contract: properties keep what is set, collections start empty.</summary>
+    public class GenericEntity : DispatchProxy
+    {
+        private readonly Dictionary<string, object> _values = new Dictionary<string, object>();
+
+        public Type Contract { get; private set; }
+
+        public static T Create<T>()
+        {
+            return (T)Create(typeof(T));
+        }
+
+        public static object Create(Type contract)
+        {
+            contract = Widest(contract);
+            var proxy = DispatchProxy.Create(contract, typeof(GenericEntity));
+            ((GenericEntity)proxy).Contract = contract;
+            return proxy;
+        }
+
+        /// <summary>The one interface of the assembly that extends all others that extend the contract, so that casts to it succeed.</summary>
+        internal static Type Widest(Type contract)
+        {
+            var wider = contract.Assembly.GetTypes()
+                .Where(t => t.IsInterface && !t.ContainsGenericParameters && t != contract && contract.IsAssignableFrom(t))
+                .ToList();
+            var widest = wider.Where(t => wider.All(o => o.IsAssignableFrom(t) || !t.IsAssignableFrom(o))).ToList();
+            return widest.Count == 1 && wider.All(t => t.IsAssignableFrom(widest[0])) ? widest[0] : contract;
+        }
+
+        protected override object Invoke(MethodInfo method, object[] args)
+        {
+            if (method.Name.StartsWith("set_", StringComparison.Ordinal) && args.Length == 1)
+            {
+                _values[method.Name.Substring(4)] = args[0];
+                return null;
+            }
+            if (method.Name.StartsWith("get_", StringComparison.Ordinal) && args.Length == 0)
+            {
+                object value;
+                var name = method.Name.Substring(4);
+                if (!_values.TryGetValue(name, out value))
+                {
+                    value = name == "IsNew" ? true : InitialValue(method.ReturnType);
+                    _values[name] = value;
+                }
+                return value;
+            }
+            return DefaultOf(method.ReturnType);
+        }
+
+        private static object InitialValue(Type type)
+        {
+            var elementType = ElementType(type);
+            if (elementType != null)
+            {
+                return Activator.CreateInstance(typeof(List<>).MakeGenericType(elementType));
+            }
+            if (type.IsInterface && !typeof(IEntity).IsAssignableFrom(type))
+            {
+                return Create(type);
+            }
+            return DefaultOf(type);
+        }
+
+        internal static Type ElementType(Type type)
+        {
+            if (type == typeof(string) || !typeof(IEnumerable).IsAssignableFrom(type) || !type.IsGenericType)
+            {
+                return null;
+            }
+            return type.GetGenericArguments().Length == 1 ? type.GetGenericArguments()[0] : null;
+        }
+
+        internal static object DefaultOf(Type type)
+        {
+            if (type == typeof(void))
+            {
+                return null;
+            }
+            var elementType = ElementType(type);
+            if (elementType != null && type.IsAssignableFrom(typeof(List<>).MakeGenericType(elementType)))
+            {
+                return Activator.CreateInstance(typeof(List<>).MakeGenericType(elementType));
+            }
+            return type.IsValueType ? Activator.CreateInstance(type) : null;
+        }
+    }
+
+    /// <summary>
+    /// Implements any business service contract by the names of its members, against the company file's store:
+    /// GetNew.../Create... make a new entity (arguments set the properties of the same name), GetItemById, GetAll.../GetItems,
+    /// Get...By&lt;Property&gt;(value), Insert.../Update.../Delete.../Set... change the store, Get...() keeps one entity of a type
+    /// (settings and preferences); any other member returns the empty value of its type.
+    /// </summary>
+    public class GenericService : DispatchProxy
+    {
+        private CompanyFile _companyFile;
+
+        public static object Create(Type contract, CompanyFile companyFile)
+        {
+            var proxy = DispatchProxy.Create(GenericEntity.Widest(contract), typeof(GenericService));
+            ((GenericService)proxy)._companyFile = companyFile;
+            return proxy;
+        }
+
+        protected override object Invoke(MethodInfo method, object[] args)
+        {
+            var name = method.Name;
+            var returnType = method.ReturnType;
+            var elementType = GenericEntity.ElementType(returnType);
+            var entityArgs = args.OfType<IEntity>().ToList();
+            var entityListArgs = args.OfType<IEnumerable>().Where(a => !(a is string)).SelectMany(a => a.OfType<IEntity>()).ToList();
+
+            if (name == "get_Application") return _companyFile.Application;
+            if (name == "get_CompanyFile") return _companyFile;
+
+            if ((name.StartsWith("GetNew", StringComparison.Ordinal) || name.StartsWith("Create", StringComparison.Ordinal)) && returnType.IsInterface && elementType == null)
+            {
+                var entity = GenericEntity.Create(returnType);
+                var parameters = method.GetParameters();
+                for (var i = 0; i < parameters.Length; i++)
+                {
+                    var property = returnType.GetProperty(char.ToUpperInvariant(parameters[i].Name[0]) + parameters[i].Name.Substring(1)) ??
+                                   GenericEntity.Widest(returnType).GetInterfaces().Select(t => t.GetProperty(char.ToUpperInvariant(parameters[i].Name[0]) + parameters[i].Name.Substring(1))).FirstOrDefault(p => p != null);
+                    if (property != null && property.CanWrite)
+                    {
+                        property.SetValue(entity, args[i]);
+                    }
+                }
+                return entity;
+            }
+            if (name.StartsWith("Insert", StringComparison.Ordinal) || name.StartsWith("Update", StringComparison.Ordinal))
+            {
+                foreach (var entity in entityArgs.Concat(entityListArgs))
+                {
+                    _companyFile.Insert(entity);
+                }
+                return entityArgs.FirstOrDefault(returnType.IsInstanceOfType) ?? GenericEntity.DefaultOf(returnType);
+            }
+            if (name.StartsWith("Delete", StringComparison.Ordinal))
+            {
+                var ids = args.OfType<int>().ToList();
+                foreach (var entity in entityArgs.Concat(entityListArgs).Concat(_companyFile.Entities(typeof(IEntity)).Where(e => ids.Contains(e.Id))).ToList())
+                {
+                    _companyFile.Delete(entity);
+                }
+                return GenericEntity.DefaultOf(returnType);
+            }
+            if (name == "GetItemById" || name == "ItemExists")
+            {
+                var type = name == "ItemExists" ? typeof(IEntity) : returnType;
+                var found = _companyFile.Entities(type).FirstOrDefault(e => e.Id == (int)args[0]);
+                return name == "ItemExists" ? (object)(found != null) : found;
+            }
+            if (name.StartsWith("Get", StringComparison.Ordinal) && elementType != null && typeof(IEntity).IsAssignableFrom(elementType))
+            {
+                var byIndex = name.IndexOf("By", StringComparison.Ordinal);
+                var found = _companyFile.Entities(elementType);
+                if (byIndex > 0 && args.Length == 1)
+                {
+                    found = found.Where(e => Matches(e, name.Substring(byIndex + 2), args[0]));
+                }
+                return ToList(elementType, found);
+            }
+            if (name.StartsWith("Get", StringComparison.Ordinal) && typeof(IEntity).IsAssignableFrom(returnType))
+            {
+                var byIndex = name.IndexOf("By", StringComparison.Ordinal);
+                if (byIndex > 0 && args.Length == 1)
+                {
+                    return _companyFile.Entities(returnType).FirstOrDefault(e => Matches(e, name.Substring(byIndex + 2), args[0]));
+                }
+                return _companyFile.Entities(returnType).FirstOrDefault() ?? _companyFile.Insert((IEntity)GenericEntity.Create(returnType));
+            }
+            if (name.StartsWith("Set", StringComparison.Ordinal) && entityArgs.Count == 1)
+            {
+                _companyFile.Insert(entityArgs[0]);
+                return GenericEntity.DefaultOf(returnType);
+            }
+            return GenericEntity.DefaultOf(returnType);
+        }
+
+        private static bool Matches(IEntity entity, string propertyName, object value)
+        {
+            var property = entity.GetType().GetInterfaces().Select(t => t.GetProperty(propertyName)).FirstOrDefault(p => p != null);
+            return property != null && Equals(property.GetValue(entity), value);
+        }
+
+        private static IList ToList(Type elementType, IEnumerable<IEntity> entities)
+        {
+            var list = (IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(elementType));
+            foreach (var entity in entities)
+            {
+                list.Add(entity);
+            }
+            return list;
+        }
+    }
+}

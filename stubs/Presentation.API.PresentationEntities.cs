@@ -1,0 +1,20 @@
+// Stand-in for the presentation layer's lookup entities (VALNEVIK.Huxley.Presentation.API.PresentationEntities).
+using System;
+using VALNEVIK.Huxley.API.Core;
+
+namespace VALNEVIK.Huxley.Presentation.API.PresentationEntities
+{
+    public interface ILookupKey : IEntity
+    {
+    }
+
+    public interface ICategorySummary : IEntity
+    {
+    }
+
+    [Serializable]
+    public class ObjectSetDetails
+    {
+        public bool IsDeltaUpdate { get; set; }
+    }
+}

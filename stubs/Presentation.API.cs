@@ -1,0 +1,27 @@
+// Stand-in for the presentation layer's services (VALNEVIK.Huxley.Presentation.API).
+using System.Collections.Generic;
+using VALNEVIK.Huxley.API.Core;
+using VALNEVIK.Huxley.API.Enums;
+using VALNEVIK.Huxley.API.Services.Core;
+using VALNEVIK.Huxley.Presentation.API.PresentationEntities;
+
+namespace VALNEVIK.Huxley.Presentation.API
+{
+    public interface IPresentationService : IService
+    {
+        IEnumerable<ICategorySummary> GetCategorySummary();
+        bool AnyForeignCurrencyJournalTransactions();
+    }
+
+    public interface IPresentationLookupService : IService
+    {
+        KeyValuePair<ulong, int> GetLatestRowVersion(SetType setType);
+        IRowVersionSummary GetLatestRowVersionSummary(SetType setType, int maxRecordId);
+        IEnumerable<ILookupKey> GetAllLookups(SetType setType, LookupRangeFilter rangeFilter);
+    }
+
+    public class LookupRangeFilter
+    {
+        public ulong MinRowVersion { get; set; }
+    }
+}

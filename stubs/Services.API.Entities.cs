@@ -1,0 +1,32 @@
+// Stand-in for the service layer's entity contracts (VALNEVIK.Huxley.Services.API.Entities).
+using System.Collections.Generic;
+using VALNEVIK.Huxley.API.Entities;
+using VALNEVIK.Huxley.API.Enums;
+using VALNEVIK.Huxley.API.Services.Core;
+
+namespace VALNEVIK.Huxley.Services.API.Entities
+{
+    public interface ISAPICompanyPreferences : IIntCompanyPreferences
+    {
+        bool AutoLogForSales { get; set; }
+        bool WarnDuplicateInvoice { get; set; }
+        PreferencesWarnForDuplicateOnSaleAction DuplicateSaleWarningType { get; set; }
+        bool LinkBackorderToInvoice { get; set; }
+        bool LinkQuoteToInvoice { get; set; }
+        bool DeleteInvoiceQuote { get; set; }
+        bool UseCreditLimitWarning { get; set; }
+        PreferencesIfCreditLimitExceededOnSaleAction LimitCreditType { get; set; }
+        bool SeparateSalesIdentifiers { get; set; }
+    }
+
+    public interface ISAPICategory : ICategory
+    {
+        object Clone();
+    }
+
+    public interface ISAPITagService : IService
+    {
+        IEnumerable<ITag> GetAllItems();
+        void UpdateItems(IEnumerable<ITag> items);
+    }
+}
