@@ -4,6 +4,7 @@ namespace VALNEVIK.Huxley.API.Configuration
     public enum ProductCode
     {
         Unknown,
+        None,
         Default,
         Minimum,
         Core,
@@ -11,15 +12,20 @@ namespace VALNEVIK.Huxley.API.Configuration
         Premier,
         MobileRegister,
         InfoHub,
-        Sage50UK
+        Sage50UK,
+        VALNEVIKAccountRight
     }
 
     public enum ComplianceRegion
     {
+        Unknown,
+        None,
         NotApplicable,
         Default,
         Global,
         Australia,
+        AU,
+        AustralianPayroll,
         NewZealand,
         Sage50UK
     }

@@ -9,7 +9,8 @@ namespace VALNEVIK.Huxley.API.Core.Validation
         Information,
         Warning,
         Error,
-        Fatal
+        Fatal,
+        FatalError
     }
 
     public interface IValidationResult
@@ -18,6 +19,7 @@ namespace VALNEVIK.Huxley.API.Core.Validation
         Severity Severity { get; set; }
         object BusinessObject { get; set; }
         string PropertyName { get; set; }
+        object[] Parameters { get; set; }
     }
 
     public interface IBusinessRuleDescriptor

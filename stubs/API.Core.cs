@@ -6,6 +6,38 @@ using VALNEVIK.Huxley.API.Enums;
 
 namespace VALNEVIK.Huxley.API.Core
 {
+    public enum SetType
+    {
+        Account,
+        AccountingProperty,
+        Company,
+        CompanyPreferences,
+        CompanySettings,
+        Contact,
+        Currency,
+        DeductionPayrollCategory,
+        DefaultAccountSetting,
+        EmployeeCard,
+        EntitlementPayrollCategory,
+        ExpensePayrollCategory,
+        GstTaxCode,
+        Item,
+        Job,
+        MultiCurrency,
+        PaymentDetail,
+        PaymentMethod,
+        SuperannuationDeductionAfterTaxPayrollCategory,
+        SuperannuationDeductionBeforeTaxPayrollCategory,
+        SuperannuationExpensePayrollCategory,
+        TaxCode,
+        TaxPayrollCategory,
+        Tfn,
+        UserPreferences,
+        WagesPayrollCategory,
+        BankTransaction,
+        PrintingChequeOptions
+    }
+
     public interface ICompanyFile
     {
         IApplication Application { get; }
@@ -26,6 +58,20 @@ namespace VALNEVIK.Huxley.API.Core
     public interface IConfigurationSettings
     {
         bool RunNewStack { get; }
+        string ValnevikIdDomain { get; }
+        string HuxleyServerValnevikIdClientId { get; }
+        string HuxleyServerValnevikIdClientSecret { get; }
+        string PurplePayValnevikIdResourceId { get; }
+        string PurplePayResourceId { get; }
+        string PurplePayApi { get; }
+        IIdamConfigurationSettings IdamConfigurationSettings { get; }
+    }
+
+    public interface IIdamConfigurationSettings
+    {
+        string AuthorizationServerHost { get; }
+        string SecondaryClientId { get; }
+        string SecondaryClientSecret { get; }
     }
 
     public interface IConnection
@@ -80,6 +126,10 @@ namespace VALNEVIK.Huxley.API.Core
     {
     }
 
+    public interface IUnitOfWork : IDataSession
+    {
+    }
+
     public interface IObjectSetVersion
     {
         SetType SetType { get; }
@@ -97,6 +147,13 @@ namespace VALNEVIK.Huxley.API.Core
     public interface IMutableAmount
     {
         decimal Value { get; set; }
+    }
+
+    public interface IBankFileFormatOptions
+    {
+        BankFileFormats Type { get; }
+        string Name { get; }
+        string FileExtension { get; }
     }
 
     public interface IRowVersionSummary

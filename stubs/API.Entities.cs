@@ -3,7 +3,9 @@
 using System;
 using System.Collections.Generic;
 using VALNEVIK.Huxley.API.Core;
+using VALNEVIK.Huxley.API.Entities.Lines;
 using VALNEVIK.Huxley.API.Enums;
+using VALNEVIK.Huxley.API.ValueObjects;
 
 namespace VALNEVIK.Huxley.API.Entities
 {
@@ -47,6 +49,7 @@ namespace VALNEVIK.Huxley.API.Entities
 
     public interface IAccount : IAggregateRoot
     {
+        IAccountBankingDetails BankingDetails { get; }
         SubAccountType SubType { get; set; }
         string Identifier { get; set; }
         string AccountName { get; set; }
@@ -60,8 +63,11 @@ namespace VALNEVIK.Huxley.API.Entities
 
     public interface ICard : IAggregateRoot
     {
+        CardType Type { get; set; }
         string Identifier { get; set; }
         string Name { get; set; }
+        string Name2 { get; set; }
+        string SupplierAbn { get; set; }
         string CompanyName { get; set; }
         bool IsIndividual { get; set; }
     }
@@ -94,10 +100,124 @@ namespace VALNEVIK.Huxley.API.Entities
     public interface ISupplier : ICard
     {
         IBuyingDetails BuyingDetails { get; }
+        ISupplierPaymentDetails PaymentDetails { get; }
+    }
+
+    public interface ISupplierPaymentDetails
+    {
+        IBankingDetails BankDetails { get; set; }
     }
 
     public interface IEmployee : ICard
     {
+        PayMethod PaymentMethod { get; set; }
+        IDictionary<int, IPayAllocation> PayAllocations { get; }
+    }
+
+    /// <summary>One share of an employee's pay: to which bank account, and how much (a percentage or a fixed amount).</summary>
+    public interface IPayAllocation
+    {
+        IBankingDetails BankingDetails { get; set; }
+        AllocationType AllocationType { get; set; }
+        decimal AllocationAmount { get; set; }
+    }
+
+    public enum CardType
+    {
+        Customer,
+        Supplier,
+        Employee,
+        Personal
+    }
+
+    public enum PayMethod
+    {
+        Cash,
+        Cheque,
+        DirectDeposit
+    }
+
+    public enum AllocationType
+    {
+        Percentage,
+        FixedAmount
+    }
+
+    public enum PaymentMethodEmployee
+    {
+        Cash,
+        Cheque,
+        ElectronicPayment
+    }
+
+    /// <summary>An event that moves money out of an account to a card: spend money, pay bill, pay employee, pay liability.</summary>
+    public interface IBaseTransferEvent : IAggregateRoot
+    {
+        int? AccountId { get; set; }
+        int? CardId { get; set; }
+        DateTime DateOccurred { get; set; }
+        string Memo { get; set; }
+    }
+
+    public interface ICashPaymentEvent : IBaseTransferEvent
+    {
+        string EventId { get; set; }
+        string Text01 { get; set; }
+        string Text02 { get; set; }
+        string Text03 { get; set; }
+        IMutableAmount Amount { get; }
+        bool ChequeAlreadyPrinted { get; set; }
+        bool? IsElectronicallyProcessed { get; set; }
+        IList<ICashPaymentEventLineBase> Lines { get; }
+    }
+
+    public interface IPayBillEvent : IBaseTransferEvent
+    {
+        string Text01 { get; set; }
+        string Text02 { get; set; }
+        string Text03 { get; set; }
+        bool? IsElectronicallyProcessed { get; set; }
+    }
+
+    public interface IEmployeePaymentEvent : IBaseTransferEvent
+    {
+        PaymentMethodEmployee PaymentMethod { get; set; }
+        IDictionary<int, IPayAllocation> EmployeePaymentEventAllocations { get; }
+        bool? IsElectronicallyProcessed { get; set; }
+    }
+
+    public interface IPayLiabilityEvent : IBaseTransferEvent
+    {
+        string Text01 { get; set; }
+        bool? IsElectronicallyProcessed { get; set; }
+    }
+
+    public interface IJournalTransaction : IAggregateRoot
+    {
+        int EventId { get; set; }
+        IList<IJournalLine> JournalLines { get; }
+    }
+
+    public interface IJournalLine : IBusinessObject
+    {
+        int? AccountId { get; set; }
+        bool IsCredit { get; set; }
+        IMutableAmount Amount { get; }
+    }
+
+    public interface ICompanyProperty : IBusinessObject
+    {
+        string Name { get; set; }
+    }
+
+    public interface ICompanyPropertyString : ICompanyProperty
+    {
+        string Value { get; set; }
+    }
+
+    public interface IUserPropertyString : IUserProperty
+    {
+        string Value { get; set; }
     }
 
     public interface IPersonal : ICard
@@ -114,6 +234,7 @@ namespace VALNEVIK.Huxley.API.Entities
 
     public interface ICompany : IBusinessObject
     {
+        string CompanyName { get; set; }
     }
 
     public interface ICompanySettings : IBusinessObject

@@ -3,34 +3,23 @@ using System.ComponentModel;
 
 namespace VALNEVIK.Huxley.API.Enums
 {
-    public enum SetType
+    public enum IdentifierSequenceEventType
     {
-        Account,
-        AccountingProperty,
-        Company,
-        CompanyPreferences,
-        CompanySettings,
-        Contact,
-        Currency,
-        DeductionPayrollCategory,
-        DefaultAccountSetting,
-        EmployeeCard,
-        EntitlementPayrollCategory,
-        ExpensePayrollCategory,
-        GstTaxCode,
-        Item,
-        Job,
-        MultiCurrency,
-        PaymentDetail,
-        PaymentMethod,
-        SuperannuationDeductionAfterTaxPayrollCategory,
-        SuperannuationDeductionBeforeTaxPayrollCategory,
-        SuperannuationExpensePayrollCategory,
-        TaxCode,
-        TaxPayrollCategory,
-        Tfn,
-        UserPreferences,
-        WagesPayrollCategory
+        DirectEntrySpendMoney
+    }
+
+    public enum ElectronicPaymentTypes
+    {
+        CashPayment,
+        PayBill,
+        Employee,
+        PayLiability
+    }
+
+    public enum PayDirectRegistrationStatus
+    {
+        NotRegistered,
+        Registered
     }
 
     public enum InvoicePaymentScheduleStatus
@@ -46,5 +35,25 @@ namespace VALNEVIK.Huxley.API.Enums
 
     public enum PreferencesIfCreditLimitExceededOnSaleAction
     {
+    }
+
+    public enum BankFileFormats
+    {
+        ABA,
+        ANZ,
+        ANZRaidiusPayroll,
+        ASB,
+        BNZ,
+        CityBank,
+        HSBCBatch,
+        HSBCBulk,
+        Kiwibank,
+        Lgb,
+        NationalBank,
+        Nwb,
+        OnlinePurplePay,
+        RaboBank,
+        TSB,
+        Westpac
     }
 }

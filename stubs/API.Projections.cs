@@ -5,4 +5,12 @@ namespace VALNEVIK.Huxley.API.Projections
     public interface IValidationReferenceData
     {
     }
+
+    public interface IBatchPaymentProjection
+    {
+    }
+
+    public interface IBatchPaymentStatusProjection
+    {
+    }
 }

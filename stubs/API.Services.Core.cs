@@ -55,9 +55,23 @@ namespace VALNEVIK.Huxley.API.Services.Core
     public interface IUserPropertyService : IService
     {
         IUserProperty GetPropertyByCurrentUserAndName(string name);
+        IUserProperty GetPropertyByName(string name);
         IUserPropertyInt GetNewUserPropertyInt(string name, int userId, int? value);
+        IUserPropertyString GetNewUserPropertyString(string name, int userId, string value);
         void InsertProperty(IUserProperty property);
         void UpdateProperty(IUserProperty property);
+    }
+
+    public interface ICompanyPropertyService : IService
+    {
+        ICompanyProperty GetPropertyByName(string name);
+        ICompanyPropertyString GetNewCompanyPropertyString(string name, string value);
+        void InsertProperty(ICompanyProperty property);
+        void UpdateProperty(ICompanyProperty property);
+    }
+
+    public interface IServiceBase
+    {
     }
 
     [AttributeUsage(AttributeTargets.Interface)]

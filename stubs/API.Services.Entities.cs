@@ -12,6 +12,8 @@ namespace VALNEVIK.Huxley.API.Services.Entities
 {
     public interface IAccountService : IBusinessObjectService<IAccount> { }
 
+    public interface IJournalService : IBusinessObjectService<IJournalTransaction> { }
+
     public interface IIntAccountService : IIntBusinessObjectService<IAccount>
     {
         IAccount InsertCurrencyGainLossAccount();

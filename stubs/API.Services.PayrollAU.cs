@@ -1,4 +1,5 @@
 // Stand-in for the product's API model (VALNEVIK.Huxley.API.Services.PayrollAU).
+using VALNEVIK.Huxley.API.Entities;
 using System.Collections.Generic;
 using VALNEVIK.Huxley.API.Core;
 using VALNEVIK.Huxley.API.Entities.PayrollAU;
@@ -11,6 +12,8 @@ namespace VALNEVIK.Huxley.API.Services.PayrollAU
         IPayrollSettings GetPayrollSettings();
     }
 
+    public interface IEmployeePaymentEventService : IBusinessObjectService<IEmployeePaymentEvent> { }
+    public interface IPayLiabilityEventService : IBusinessObjectService<IPayLiabilityEvent> { }
     public interface IEmploymentClassificationService : IBusinessObjectService<IEmploymentClassification> { }
     public interface ISuperannuationFundService : IBusinessObjectService<ISuperannuationFund> { }
     public interface IWagesPayrollCategoryService : IBusinessObjectService<IWagesPayrollCategory> { }

@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
 using VALNEVIK.Huxley.API.Core.Validation;
 
 namespace VALNEVIK.Huxley.API
@@ -15,22 +16,99 @@ namespace VALNEVIK.Huxley.API
         CurrencyGainLossAccountHasBalance,
         CompanyHasForeignCurrencyAccounts,
         CompanyHasForeignCurrencyCards,
-        CompanyHasForeignCurrencyJournals
+        CompanyHasForeignCurrencyJournals,
+        ArgumentNull,
+        AmountMustPositive,
+        Field_11_Max_Length_Constraint,
+        Value_10_Max_Length_Constraint,
+        Field_20_requires_value,
+        Subscriber_Name_requires_value,
+        ValueLengthMismatchGreaterThan,
+        BetweenFormatRequiredValueMustBeBetween,
+        BetweenFormatRequiredValueMustBeBetweenException,
+        TransactionCountMustBeLessThanException,
+        StringNullOrEmptyException,
+        PayeeNameNullOrEmptyException,
+        _4464_Amount_must_be_a_whole_number_of_cents_between_0_00_and,
+        Decimal15Point2FirstInvalid,
+        Input0Greater999999999999999,
+        AccountIsMandatory,
+        AccountNumberTooLongForABA,
+        BankAccountMandatoryOnSupplierWithDirectEntry,
+        BankDetailsPanelMandatoryWithDirectEntry,
+        BankDetailsRequiredForPayments,
+        BankFileCreationNotEnabled,
+        BankingDetailsIncompleteForPayments,
+        BankingDetailsIncompleteOnEmployeePayment,
+        LinkedEventIdMandatoryWhenIsLinked,
+        MissingBankingDetailsOnPayee,
+        NoBankPaymentLinesAdded,
+        OnlyElectronicLinesSupportedOnPaymentTask,
+        OriginalEventHasAlreadyBeenProcessed,
+        PayeeCardIdMandatory,
+        PayeeCardTypeNotSupported,
+        PaymentEffectiveDateCantBeFuture,
+        PaymentEffectiveDateCantBePast,
+        PaymentOutsideTransmissionDate,
+        SupplierAbnRequiredForValnevikPayRaidius,
+        ValidLinkedCashPaymentEventIdMandatoryWhenIsLinked,
+        ZeroPaymentAmountPayments
     }
 
     public enum ExceptionCodes
     {
-        Validation_NoFeatureService
+        Validation_NoFeatureService,
+        BankExportFormatUnidentified,
+        PEPSelectedRowsTooLong
     }
 
     public class HuxleyApplicationException : Exception
     {
+        public HuxleyApplicationException(string message) : base(message)
+        {
+        }
+
         public HuxleyApplicationException(ExceptionCodes code, string message) : base(message)
         {
             Code = code;
         }
 
         public ExceptionCodes Code { get; private set; }
+    }
+
+    public class HuxleyServiceException : HuxleyApplicationException
+    {
+        public HuxleyServiceException(ExceptionCodes code, string message) : base(code, message)
+        {
+        }
+    }
+
+    public class HuxleyDataException : HuxleyApplicationException
+    {
+        public HuxleyDataException(ExceptionCodes code) : base(code, code.ToString())
+        {
+        }
+    }
+
+    /// <summary>What the online payment (PurplePay) batch request answered.</summary>
+    public class PurplePayResponse
+    {
+        public PurplePayResponse(HttpStatusCode statusCode, string updateableResourceId, string companyName, string region, string deviceToken, string batchUrl)
+        {
+            StatusCode = statusCode;
+            UpdateableResourceId = updateableResourceId;
+            CompanyName = companyName;
+            Region = region;
+            DeviceToken = deviceToken;
+            BatchUrl = batchUrl;
+        }
+
+        public HttpStatusCode StatusCode { get; private set; }
+        public string UpdateableResourceId { get; private set; }
+        public string CompanyName { get; private set; }
+        public string Region { get; private set; }
+        public string DeviceToken { get; private set; }
+        public string BatchUrl { get; private set; }
     }
 
     public class HuxleyValidationException : Exception

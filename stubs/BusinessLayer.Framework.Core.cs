@@ -8,6 +8,7 @@ using System.Linq;
 using System.Reflection;
 using VALNEVIK.Huxley.API.Configuration;
 using VALNEVIK.Huxley.API.Core;
+using VALNEVIK.Huxley.API.Entities;
 using VALNEVIK.Huxley.DataAccessLayer.Data;
 using VALNEVIK.Huxley.Services.API.Core;
 
@@ -30,12 +31,12 @@ namespace VALNEVIK.Huxley.BusinessLayer.Framework.Core
         {
             Contract = contract;
             ProductCode = productCode;
-            ComplianceRegion = complianceRegion;
+            Region = complianceRegion;
         }
 
         public Type Contract { get; private set; }
-        public ProductCode ProductCode { get; private set; }
-        public ComplianceRegion ComplianceRegion { get; private set; }
+        public ProductCode ProductCode { get; set; }
+        public ComplianceRegion Region { get; set; }
     }
 
     public abstract class ServiceBase
@@ -73,8 +74,14 @@ namespace VALNEVIK.Huxley.BusinessLayer.Framework.Core
         public Guid CloudDataFileGuid { get; set; }
         public int UIAccessFlags { get; set; }
         public IContainer Container { get { return null; } }
+        public ICompany Company { get { return Entities(typeof(ICompany)).Cast<ICompany>().FirstOrDefault() ?? (ICompany)Insert(GenericEntity.Create<ICompany>()); } }
 
         public IDataContext GetNewUnitOfWork(bool readOnly)
+        {
+            return new DataContext();
+        }
+
+        public IDataSession GetSummaryDataSession(bool readOnly)
         {
             return new DataContext();
         }
@@ -147,9 +154,17 @@ namespace VALNEVIK.Huxley.BusinessLayer.Framework.Core
         }
     }
 
+    /// <summary>The application's settings; the online services' addresses are empty until a setting points them at a server.</summary>
     public class ConfigurationSettings : IConfigurationSettings
     {
         public bool RunNewStack { get; set; }
+        public string ValnevikIdDomain { get; set; }
+        public string HuxleyServerValnevikIdClientId { get; set; }
+        public string HuxleyServerValnevikIdClientSecret { get; set; }
+        public string PurplePayValnevikIdResourceId { get; set; }
+        public string PurplePayResourceId { get; set; }
+        public string PurplePayApi { get; set; }
+        public IIdamConfigurationSettings IdamConfigurationSettings { get; set; }
     }
 
     /// <summary>The company file's application: creates services by their contracts.</summary>
@@ -186,7 +201,8 @@ namespace VALNEVIK.Huxley.BusinessLayer.Framework.Core
         {
             var profile = companyFile.ProductProfile;
             var registered = Registrations.Value[serviceType]
-                .OrderByDescending(r => r.Item2.ProductCode == profile.ProductCode && r.Item2.ComplianceRegion == profile.ComplianceRegion)
+                .OrderByDescending(r => r.Item2.Region == profile.ComplianceRegion)
+                .ThenByDescending(r => r.Item2.ProductCode == profile.ProductCode)
                 .Select(r => r.Item1)
                 .FirstOrDefault();
             if (registered != null)

@@ -10,6 +10,10 @@ namespace VALNEVIK.Huxley.BusinessLayer.Framework.Utilities
         {
         }
 
+        public HuxleyTransactionScope(ISAPIConnection connection, TimeSpan timeout)
+        {
+        }
+
         public void Complete()
         {
         }

@@ -3,7 +3,7 @@ using VALNEVIK.Huxley.API.Core;
 
 namespace VALNEVIK.Huxley.DataAccessLayer.Data
 {
-    public interface IDataContext : IDataSession
+    public interface IDataContext : IUnitOfWork
     {
         void SubmitChanges();
     }

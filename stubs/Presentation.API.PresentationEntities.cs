@@ -12,6 +12,22 @@ namespace VALNEVIK.Huxley.Presentation.API.PresentationEntities
     {
     }
 
+    public interface IPrintingChequeSummary : IEntity
+    {
+        DateTime DateOccurred { get; }
+        string ChequeNumber { get; }
+        PrintingChequeType ChequeType { get; }
+        bool IsDeletable { get; }
+    }
+
+    public enum PrintingChequeType
+    {
+        CashPayment,
+        PayBill,
+        PayRefund,
+        EmployeePayment
+    }
+
     [Serializable]
     public class ObjectSetDetails
     {

@@ -1,4 +1,5 @@
 // Stand-in for the presentation layer's services (VALNEVIK.Huxley.Presentation.API).
+using System;
 using System.Collections.Generic;
 using VALNEVIK.Huxley.API.Core;
 using VALNEVIK.Huxley.API.Enums;
@@ -18,6 +19,16 @@ namespace VALNEVIK.Huxley.Presentation.API
         KeyValuePair<ulong, int> GetLatestRowVersion(SetType setType);
         IRowVersionSummary GetLatestRowVersionSummary(SetType setType, int maxRecordId);
         IEnumerable<ILookupKey> GetAllLookups(SetType setType, LookupRangeFilter rangeFilter);
+    }
+
+    public interface IPresentationPrintEmailService : IService
+    {
+        IEnumerable<IPrintingChequeSummary> GetPrintingChequeSummaries(int? accountId, string chequeFromId, string chequeToId, ChequeTypeFilter chequeTypeFilter, DateTime? fromDate, DateTime? toDate, bool selectUnprintedOnly);
+    }
+
+    public enum ChequeTypeFilter
+    {
+        All
     }
 
     public class LookupRangeFilter

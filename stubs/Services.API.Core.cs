@@ -1,6 +1,10 @@
 // Stand-in for the service layer (VALNEVIK.Huxley.Services.API.Core).
 using System;
+using System.Collections.Generic;
 using VALNEVIK.Huxley.API.Core;
+using VALNEVIK.Huxley.API.Core.Validation;
+using VALNEVIK.Huxley.API.Services.Core;
+using VALNEVIK.Huxley.API.Entities;
 using VALNEVIK.Huxley.DataAccessLayer.Data;
 
 namespace VALNEVIK.Huxley.Services.API.Core
@@ -10,7 +14,14 @@ namespace VALNEVIK.Huxley.Services.API.Core
         Guid CloudDataFileGuid { get; }
         int UIAccessFlags { get; }
         IContainer Container { get; }
+        ICompany Company { get; }
         IDataContext GetNewUnitOfWork(bool readOnly);
+        IDataSession GetSummaryDataSession(bool readOnly);
+    }
+
+    public interface ISAPIBusinessObjectService<T> : IBusinessObjectService<T> where T : class
+    {
+        T InsertItem(T item, out IEnumerable<IValidationResult> validationResults);
     }
 
     public interface ISAPIConnection : IConnection

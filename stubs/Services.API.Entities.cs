@@ -1,4 +1,5 @@
 // Stand-in for the service layer's entity contracts (VALNEVIK.Huxley.Services.API.Entities).
+using System;
 using System.Collections.Generic;
 using VALNEVIK.Huxley.API.Entities;
 using VALNEVIK.Huxley.API.Enums;
@@ -17,6 +18,11 @@ namespace VALNEVIK.Huxley.Services.API.Entities
         bool UseCreditLimitWarning { get; set; }
         PreferencesIfCreditLimitExceededOnSaleAction LimitCreditType { get; set; }
         bool SeparateSalesIdentifiers { get; set; }
+    }
+
+    public interface ISAPIAccount : IAccount
+    {
+        Guid? UID { get; set; }
     }
 
     public interface ISAPICategory : ICategory

@@ -1,6 +1,12 @@
 // Stand-in for the service layer's entity services (VALNEVIK.Huxley.Services.API.EntityServices).
 using System.Collections.Generic;
+using VALNEVIK.Huxley.API.Core;
 using VALNEVIK.Huxley.API.Entities;
+using VALNEVIK.Huxley.API.Enums;
+using VALNEVIK.Huxley.API.Services.Accounting;
+using VALNEVIK.Huxley.API.Services.Entities;
+using VALNEVIK.Huxley.API.Services.PayrollAU;
+using VALNEVIK.Huxley.Services.API.Core;
 using VALNEVIK.Huxley.API.Services.Core;
 
 namespace VALNEVIK.Huxley.Services.API.EntityServices
@@ -17,9 +23,44 @@ namespace VALNEVIK.Huxley.Services.API.EntityServices
         IEnumerable<ICustomListValue> GetAllItems();
     }
 
-    public interface ISAPIAccountService : IService
+    public interface ISAPIAccountService : IAccountService
     {
         IEnumerable<IAccount> GetAllItems(bool includeInactive);
+        IAccount GetItemById(IDataSession session, int id);
+    }
+
+    public interface ISAPICardService : ICardService
+    {
+        ICard GetItemById(IDataSession session, int id);
+    }
+
+    public interface ISAPICashPaymentEventService : ICashPaymentService, ISAPIBusinessObjectService<ICashPaymentEvent>
+    {
+        ICashPaymentEvent GetItemById(IDataSession session, int id);
+        string GetNextElectronicPaymentEventId();
+        ICashPaymentEvent GetReversal(ICashPaymentEvent cashPaymentEvent);
+        void UpdateChequeAlreadyPrinted(List<int> ids, List<string> chequeNumbers);
+    }
+
+    public interface ISAPIPayBillEventService : IPayBillEventService
+    {
+        IPayBillEvent GetItemById(IDataSession session, int id);
+        void UpdateChequeAlreadyPrinted(List<int> ids, List<string> chequeNumbers);
+    }
+
+    public interface ISAPIPayLiabilityEventService : IPayLiabilityEventService
+    {
+        IPayLiabilityEvent GetItemById(IDataSession session, int id);
+    }
+
+    public interface ISAPIPayRefundEventService : IService
+    {
+        void UpdateChequeAlreadyPrinted(List<int> ids, List<string> chequeNumbers);
+    }
+
+    public interface ISAPIIdentifierSequenceService : IService
+    {
+        string IncrementAndReturnFormattedValue(IdentifierSequenceEventType eventType);
     }
 
     public interface ISAPITaxCodeService : IService

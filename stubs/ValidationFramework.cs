@@ -20,6 +20,7 @@ namespace VALNEVIK.Huxley.ValidationFramework
         public Severity Severity { get; set; }
         public object BusinessObject { get; set; }
         public string PropertyName { get; set; }
+        public object[] Parameters { get; set; }
 
         public override string ToString()
         {

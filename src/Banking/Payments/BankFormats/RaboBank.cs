@@ -1,5 +1,6 @@
 #region Imports
 
+using System;
 using System.Collections.Generic;
 using System.IO;
 using VALNEVIK.Huxley.API;

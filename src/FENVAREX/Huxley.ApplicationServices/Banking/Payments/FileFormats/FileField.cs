@@ -64,7 +64,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.Banking.Payments.FileFormats
                         _fi.Name, ret));
                 }
                 if ((ret.Contains(QuoteChar) ||
-                     QuoteMode == QuoteMode.AlwaysMandatory ||
+                     QuoteMode == QuoteMode.AlwaysQuoted ||
                     ret.Contains(Delimiter)))
                 {
                     ret = QuoteChar + ret.Replace(QuoteChar.ToString(), QuoteChar + "" + QuoteChar) + QuoteChar;

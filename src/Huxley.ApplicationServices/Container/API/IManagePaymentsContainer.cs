@@ -1,0 +1,11 @@
+using System.Collections.Generic;
+using VALNEVIK.Huxley.API.Core;
+using VALNEVIK.Huxley.API.Projections;
+
+namespace VALNEVIK.Huxley.ApplicationServices.Container.API
+{
+    public interface IManagePaymentsContainer : IObjectContainer
+    {
+        IList<IBatchPaymentProjection> BatchPayments { get; set; }
+    }
+}

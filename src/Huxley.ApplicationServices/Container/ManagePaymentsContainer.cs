@@ -1,0 +1,13 @@
+using System;
+using System.Collections.Generic;
+using VALNEVIK.Huxley.API.Projections;
+using VALNEVIK.Huxley.ApplicationServices.Container.API;
+
+namespace VALNEVIK.Huxley.ApplicationServices.Container
+{
+    [Serializable]
+    public class ManagePaymentsContainer : IManagePaymentsContainer
+    {
+        public IList<IBatchPaymentProjection> BatchPayments { get; set; }
+    }
+}

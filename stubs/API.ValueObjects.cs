@@ -1,0 +1,29 @@
+// Stand-in for the product's API model (VALNEVIK.Huxley.API.ValueObjects): banking details.
+namespace VALNEVIK.Huxley.API.ValueObjects
+{
+    public interface IBankingDetails
+    {
+        string AccountName { get; set; }
+        string AccountNumber { get; set; }
+        string ABAAccountNumber { get; set; }
+        string BankNumber { get; set; }
+        string Detail1 { get; set; }
+        string Detail2 { get; set; }
+        string Detail3 { get; set; }
+    }
+
+    /// <summary>The bank account behind a ledger account, and how its bank files are made.</summary>
+    public interface IAccountBankingDetails
+    {
+        IBankingDetails BankDetails { get; set; }
+        string CompanyTradingName { get; set; }
+        string BankCode { get; set; }
+        string DirectEntryUserId { get; set; }
+        bool IncludeSelfBalancingTransaction { get; set; }
+        bool CreateBankFile { get; set; }
+    }
+
+    public class BatchPaymentDetails
+    {
+    }
+}

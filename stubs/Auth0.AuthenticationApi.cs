@@ -1,0 +1,46 @@
+// Stand-in for the Auth0 sign-in client (a sign-in service, not rebuilt; no registry here serves the package): it hands back a bearer token naming the client and audience asked for (Auth0.AuthenticationApi).
+using System;
+using System.Threading.Tasks;
+using Auth0.AuthenticationApi.Models;
+
+namespace Auth0.AuthenticationApi
+{
+    public interface IAuthenticationApiClient : IDisposable
+    {
+        Task<AccessTokenResponse> GetTokenAsync(ClientCredentialsTokenRequest request);
+    }
+
+    public class AuthenticationApiClient : IAuthenticationApiClient
+    {
+        private readonly string _domain;
+
+        public AuthenticationApiClient(string domain)
+        {
+            _domain = domain;
+        }
+
+        public Task<AccessTokenResponse> GetTokenAsync(ClientCredentialsTokenRequest request)
+        {
+            return Task.FromResult(new AccessTokenResponse { AccessToken = _domain + ":" + request.ClientId + ":" + request.Audience });
+        }
+
+        public void Dispose()
+        {
+        }
+    }
+}
+
+namespace Auth0.AuthenticationApi.Models
+{
+    public class ClientCredentialsTokenRequest
+    {
+        public string ClientId { get; set; }
+        public string ClientSecret { get; set; }
+        public string Audience { get; set; }
+    }
+
+    public class AccessTokenResponse
+    {
+        public string AccessToken { get; set; }
+    }
+}

@@ -1,0 +1,46 @@
+// Stand-in for the maker's sign-in client (a sign-in service, not rebuilt): it hands back a bearer token naming the client and resource asked for (Valnevik.IdentityModel.Clients.LiveDirectory).
+
+namespace Valnevik.IdentityModel.Clients.LiveDirectory
+{
+    public interface IAuthenticationContext
+    {
+        AuthenticationResult AcquireToken(ClientCredential clientCredential, string resource, UserAssertion userAssertion);
+    }
+
+    public class AuthenticationContext : IAuthenticationContext
+    {
+        private readonly string _authority;
+
+        public AuthenticationContext(string authority)
+        {
+            _authority = authority;
+        }
+
+        public AuthenticationResult AcquireToken(ClientCredential clientCredential, string resource, UserAssertion userAssertion)
+        {
+            return new AuthenticationResult { AccessToken = _authority + ":" + clientCredential.ClientId + ":" + resource };
+        }
+    }
+
+    public class ClientCredential
+    {
+        public ClientCredential(string clientId, string clientSecret)
+        {
+            ClientId = clientId;
+        }
+
+        public string ClientId { get; private set; }
+    }
+
+    public class UserAssertion
+    {
+        public UserAssertion(string assertion, string assertionType)
+        {
+        }
+    }
+
+    public class AuthenticationResult
+    {
+        public string AccessToken { get; set; }
+    }
+}
