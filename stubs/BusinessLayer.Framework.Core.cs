@@ -327,6 +327,15 @@ namespace VALNEVIK.Huxley.BusinessLayer.Framework.Core
         {
             var name = method.Name;
             var returnType = method.ReturnType;
+            var parameterInfos = method.GetParameters();
+            for (var i = 0; i < parameterInfos.Length; i++)
+            {
+                if (parameterInfos[i].IsOut)
+                {
+                    args[i] = GenericEntity.DefaultOf(parameterInfos[i].ParameterType.GetElementType());
+                }
+            }
+            var values = args.Where(a => !(a is IDataSession)).ToArray();
             var elementType = GenericEntity.ElementType(returnType);
             var entityArgs = args.OfType<IEntity>().ToList();
             var entityListArgs = args.OfType<IEnumerable>().Where(a => !(a is string)).SelectMany(a => a.OfType<IEntity>()).ToList();
@@ -337,12 +346,11 @@ namespace VALNEVIK.Huxley.BusinessLayer.Framework.Core
             if ((name.StartsWith("GetNew", StringComparison.Ordinal) || name.StartsWith("Create", StringComparison.Ordinal)) && returnType.IsInterface && elementType == null)
             {
                 var entity = GenericEntity.Create(returnType);
-                var parameters = method.GetParameters();
-                for (var i = 0; i < parameters.Length; i++)
+                var properties = entity.GetType().GetInterfaces().SelectMany(t => t.GetProperties()).Where(p => p.CanWrite).ToList();
+                for (var i = 0; i < parameterInfos.Length; i++)
                 {
-                    var property = returnType.GetProperty(char.ToUpperInvariant(parameters[i].Name[0]) + parameters[i].Name.Substring(1)) ??
-                                   GenericEntity.Widest(returnType).GetInterfaces().Select(t => t.GetProperty(char.ToUpperInvariant(parameters[i].Name[0]) + parameters[i].Name.Substring(1))).FirstOrDefault(p => p != null);
-                    if (property != null && property.CanWrite)
+                    var property = properties.FirstOrDefault(p => string.Equals(p.Name, parameterInfos[i].Name, StringComparison.OrdinalIgnoreCase));
+                    if (property != null)
                     {
                         property.SetValue(entity, args[i]);
                     }
@@ -369,25 +377,25 @@ namespace VALNEVIK.Huxley.BusinessLayer.Framework.Core
             if (name == "GetItemById" || name == "ItemExists")
             {
                 var type = name == "ItemExists" ? typeof(IEntity) : returnType;
-                var found = _companyFile.Entities(type).FirstOrDefault(e => e.Id == (int)args[0]);
+                var found = _companyFile.Entities(type).FirstOrDefault(e => e.Id == (int)values[0]);
                 return name == "ItemExists" ? (object)(found != null) : found;
             }
             if (name.StartsWith("Get", StringComparison.Ordinal) && elementType != null && typeof(IEntity).IsAssignableFrom(elementType))
             {
                 var byIndex = name.IndexOf("By", StringComparison.Ordinal);
                 var found = _companyFile.Entities(elementType);
-                if (byIndex > 0 && args.Length == 1)
+                if (byIndex > 0 && values.Length == 1)
                 {
-                    found = found.Where(e => Matches(e, name.Substring(byIndex + 2), args[0]));
+                    found = found.Where(e => Matches(e, name.Substring(byIndex + 2), values[0]));
                 }
                 return ToList(elementType, found);
             }
             if (name.StartsWith("Get", StringComparison.Ordinal) && typeof(IEntity).IsAssignableFrom(returnType))
             {
                 var byIndex = name.IndexOf("By", StringComparison.Ordinal);
-                if (byIndex > 0 && args.Length == 1)
+                if (byIndex > 0 && values.Length == 1)
                 {
-                    return _companyFile.Entities(returnType).FirstOrDefault(e => Matches(e, name.Substring(byIndex + 2), args[0]));
+                    return _companyFile.Entities(returnType).FirstOrDefault(e => Matches(e, name.Substring(byIndex + 2), values[0]));
                 }
                 return _companyFile.Entities(returnType).FirstOrDefault() ?? _companyFile.Insert((IEntity)GenericEntity.Create(returnType));
             }
@@ -399,9 +407,11 @@ namespace VALNEVIK.Huxley.BusinessLayer.Framework.Core
             return GenericEntity.DefaultOf(returnType);
         }
 
+        /// <summary>Whether the entity's property of that name (or that name with "Id", as in GetTransactionsByEvent(eventId)) holds the value.</summary>
         private static bool Matches(IEntity entity, string propertyName, object value)
         {
-            var property = entity.GetType().GetInterfaces().Select(t => t.GetProperty(propertyName)).FirstOrDefault(p => p != null);
+            var properties = entity.GetType().GetInterfaces().SelectMany(t => t.GetProperties()).ToList();
+            var property = properties.FirstOrDefault(p => p.Name == propertyName) ?? properties.FirstOrDefault(p => p.Name == propertyName + "Id");
             return property != null && Equals(property.GetValue(entity), value);
         }
 

@@ -48,7 +48,7 @@ using VALNEVIK.Huxley.Utilities.RestClient.Authentication;
 // ReSharper disable once CheckNamespace
 namespace VALNEVIK.Huxley.ApplicationServices.Banking.Payments
 {
-	public abstract class PaymentsServiceBase : Service
+	public abstract class PaymentsServiceBase : Service, VALNEVIK.Huxley.API.Services.Banking.IPaymentsService
 	{
 		private ISAPIEmployeePaymentEventService _employeePaymentService;
 		private ISAPIPayLiabilityEventService _payLiabilityService;
