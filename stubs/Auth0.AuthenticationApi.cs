@@ -29,18 +29,3 @@ namespace Auth0.AuthenticationApi
         }
     }
 }
-
-namespace Auth0.AuthenticationApi.Models
-{
-    public class ClientCredentialsTokenRequest
-    {
-        public string ClientId { get; set; }
-        public string ClientSecret { get; set; }
-        public string Audience { get; set; }
-    }
-
-    public class AccessTokenResponse
-    {
-        public string AccessToken { get; set; }
-    }
-}
