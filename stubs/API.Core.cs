@@ -91,7 +91,18 @@ namespace VALNEVIK.Huxley.API.Core
         ComplianceRegion ComplianceRegion { get; }
     }
 
+    /// <summary>A company file as the business layer sees it: it hands out data sessions.</summary>
+    public interface IIntCompanyFile : ICompanyFile
+    {
+        IDataSession GetNewDataSession();
+    }
+
     public interface IDomainObject
+    {
+    }
+
+    /// <summary>An object a helper service fills and validates field by field (a screen's helper object).</summary>
+    public interface IHelperObjectBase
     {
     }
 

@@ -6,4 +6,8 @@ namespace VALNEVIK.Huxley.API.Entities.TimeBilling
     public interface IActivity : IAggregateRoot
     {
     }
+
+    public interface IActivitySlipTransaction : IAggregateRoot
+    {
+    }
 }

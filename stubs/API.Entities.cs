@@ -402,6 +402,14 @@ namespace VALNEVIK.Huxley.API.Entities
     public interface IPromptUserToCreatePurchaseOrderFromTemplateAction : ICreateFromTemplateAction { }
     public interface IPromptUserToCreatePurchaseQuoteFromTemplateAction : ICreateFromTemplateAction { }
 
+    public interface ISaleQuote : IAggregateRoot
+    {
+    }
+
+    public interface ISaleOrder : IAggregateRoot
+    {
+    }
+
     public interface ISaleEvent : IAggregateRoot
     {
         string EventId { get; set; }

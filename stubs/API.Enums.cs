@@ -56,4 +56,48 @@ namespace VALNEVIK.Huxley.API.Enums
         TSB,
         Westpac
     }
+
+    public enum LayoutType
+    {
+        NotSet,
+        None,
+        DefaultValue,
+        Invoice,
+        Quote,
+        Item,
+        ItemAccessOnly,
+        ItemAndService,
+        Service,
+        Professional,
+        TimeBilling,
+        Miscellaneous,
+        EmailDetails
+    }
+
+    public enum PurchaseBillLoadAction
+    {
+        Quote,
+        PurchaseOrder,
+        Template
+    }
+
+    public enum PurchaseOrderLoadAction
+    {
+        GetNew,
+        GetById,
+        GetFromMultiSelect,
+        GetFromPurchaseQuote,
+        GetFromSaleOrder,
+        GetFromSaleQuote,
+        GetFromTemplate,
+        NewFromItem
+    }
+
+    public enum SaleEventContainerLoadingAction
+    {
+        None,
+        ConvertFromQuote,
+        ConvertFromSalesOrder,
+        ConvertFromTemplate
+    }
 }

@@ -59,12 +59,31 @@ namespace VALNEVIK.Huxley.API
     {
         Validation_NoFeatureService,
         BankExportFormatUnidentified,
-        PEPSelectedRowsTooLong
+        PEPSelectedRowsTooLong,
+        MissingMandatoryParams
+    }
+
+    public delegate void WarningsConfirmationDelegate(WarningsConfirmationEventArgs e);
+
+    /// <summary>The warnings a change raised; the observer says whether to go on.</summary>
+    public class WarningsConfirmationEventArgs : EventArgs
+    {
+        public WarningsConfirmationEventArgs(IEnumerable<IValidationResult> warnings)
+        {
+            Warnings = warnings;
+        }
+
+        public IEnumerable<IValidationResult> Warnings { get; private set; }
+        public bool Proceed { get; set; }
     }
 
     public class HuxleyApplicationException : Exception
     {
         public HuxleyApplicationException(string message) : base(message)
+        {
+        }
+
+        public HuxleyApplicationException(ExceptionCodes code) : this(code, code.ToString())
         {
         }
 

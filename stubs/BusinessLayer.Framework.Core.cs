@@ -50,7 +50,7 @@ namespace VALNEVIK.Huxley.BusinessLayer.Framework.Core
     }
 
     /// <summary>An open company file, held in memory with its product profile and its store of entities.</summary>
-    public class CompanyFile : ICompanyFile, ISAPICompanyFile
+    public class CompanyFile : ICompanyFile, ISAPICompanyFile, IIntCompanyFile
     {
         private readonly List<IEntity> _entities = new List<IEntity>();
         private int _lastId;
@@ -82,6 +82,11 @@ namespace VALNEVIK.Huxley.BusinessLayer.Framework.Core
         }
 
         public IDataSession GetSummaryDataSession(bool readOnly)
+        {
+            return new DataContext();
+        }
+
+        public IDataSession GetNewDataSession()
         {
             return new DataContext();
         }

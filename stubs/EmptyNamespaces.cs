@@ -53,3 +53,4 @@ namespace VALNEVIK.Huxley.EmbeddedServices.API.Batch { }
 namespace VALNEVIK.Huxley.ServiceModel.Transport { }
 namespace VALNEVIK.Huxley.PresentationDomain { }
 namespace VALNEVIK.Huxley.Utilities.RestClient.Authentication { }
+namespace VALNEVIK.Huxley.API.Services.Collection { }

@@ -12,6 +12,10 @@ namespace VALNEVIK.Huxley.Presentation.API.PresentationEntities
     {
     }
 
+    public interface IBuildOrBuySummary : IEntity
+    {
+    }
+
     public interface IPrintingChequeSummary : IEntity
     {
         DateTime DateOccurred { get; }

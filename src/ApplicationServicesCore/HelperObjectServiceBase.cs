@@ -3,18 +3,18 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using VALNEVIK.Brivodex.API;
-using VALNEVIK.Brivodex.API.Core;
-using VALNEVIK.Brivodex.API.Core.Validation;
-using VALNEVIK.Brivodex.API.Services.Collection;
-using VALNEVIK.Brivodex.API.Services.Core;
-using VALNEVIK.Brivodex.API.Services.Validation;
-using VALNEVIK.Brivodex.ServiceModel;
-using VALNEVIK.Brivodex.ValidationFramework;
+using VALNEVIK.Huxley.API;
+using VALNEVIK.Huxley.API.Core;
+using VALNEVIK.Huxley.API.Core.Validation;
+using VALNEVIK.Huxley.API.Services.Collection;
+using VALNEVIK.Huxley.API.Services.Core;
+using VALNEVIK.Huxley.ApplicationServices.Payroll;
+using VALNEVIK.Huxley.ServiceModel;
+using VALNEVIK.Huxley.ValidationFramework;
 
 #endregion
 
-namespace VALNEVIK.Brivodex.ApplicationServices.Core
+namespace VALNEVIK.Huxley.ApplicationServices.Core
 {
    /// <summary>
    /// The base class from which all services that relate to categories of user-defined object
@@ -36,7 +36,7 @@ namespace VALNEVIK.Brivodex.ApplicationServices.Core
       /// Creates the specified service.
       /// </summary>
       /// <param name="company">The company.</param>
-      /// <exception cref="BrivodexApplicationException">BrivodexApplicationException.</exception>
+      /// <exception cref="HuxleyApplicationException">HuxleyApplicationException.</exception>
       protected HelperObjectServiceBase(ICompanyFile company)
          : base(company)
       {}
@@ -47,14 +47,14 @@ namespace VALNEVIK.Brivodex.ApplicationServices.Core
       /// note its mainly useful for service type validation
       /// </summary>
       /// <param name="entity">The entity.</param>
-      /// <exception cref="BrivodexApplicationException">BrivodexApplicationException.</exception>
+      /// <exception cref="HuxleyApplicationException">HuxleyApplicationException.</exception>
       public IEnumerable<IValidationResult> Validate(object entity)
       {
         
          // Perform a "null" validation check on the object.
          if (entity == null)
          {
-            throw new BrivodexApplicationException(ExceptionCodes.MissingMandatoryParams);
+            throw new HuxleyApplicationException(ExceptionCodes.MissingMandatoryParams);
          }
 
          // Call the validation on the helper object.
@@ -97,14 +97,14 @@ namespace VALNEVIK.Brivodex.ApplicationServices.Core
       private IEnumerable<IValidationResult> ValidateBusinessRule(object businessObject, string propertyName, IDataSession dataSession)
       {
          if (businessObject == null)
-            throw new BrivodexApplicationException(ExceptionCodes.MissingMandatoryParams);
+            throw new HuxleyApplicationException(ExceptionCodes.MissingMandatoryParams);
 
          // First fetch a collection of business rules.
          // The business rules found will be based on the helper object passed into the controller.
          IEnumerable<IBusinessRule> rules = string.IsNullOrEmpty(propertyName) ? AddBusinessRules() : GetRulesByProperty(propertyName);
 
          // Next, fetch the results of the business rule's validation. Note that evaluation is delayed.
-         IEnumerable<IValidationResult> results = rules.SelectMany(rule => rule.ValidateRule(businessObject, CompanyFile, dataSession)).Where(r => r.Code != ValidationCode.None);
+         IEnumerable<IValidationResult> results = rules.SelectMany(rule => rule.ValidateRule(businessObject, CompanyFile, dataSession)).Where(r => r.Code != ValidationCodes.None);
 
          return results;
       }
@@ -122,13 +122,13 @@ namespace VALNEVIK.Brivodex.ApplicationServices.Core
       /// </summary>
       /// <param name="entity">The entity.</param>
       /// <param name="propertyName">Name of the property.</param>
-      /// <exception cref="BrivodexApplicationException">BrivodexApplicationException.</exception>
+      /// <exception cref="HuxleyApplicationException">HuxleyApplicationException.</exception>
       public IEnumerable<IValidationResult> Validate(object entity, string propertyName)
       {
          // Perform a "null" validation check on the object.
          if (entity == null)
          {
-            throw new BrivodexApplicationException(ExceptionCodes.MissingMandatoryParams);
+            throw new HuxleyApplicationException(ExceptionCodes.MissingMandatoryParams);
          }
 
          // Call the validation on the helper object.

@@ -1,12 +1,12 @@
 using System;
 using System.Runtime.Serialization;
-using VALNEVIK.Brivodex.API;
-using VALNEVIK.Brivodex.API.Core;
-using VALNEVIK.Brivodex.API.Entities;
-using VALNEVIK.Brivodex.API.Enums;
+using VALNEVIK.Huxley.API;
+using VALNEVIK.Huxley.API.Core;
+using VALNEVIK.Huxley.API.Entities;
+using VALNEVIK.Huxley.API.Enums;
 
 
-namespace VALNEVIK.Brivodex.ApplicationServices.Core
+namespace VALNEVIK.Huxley.ApplicationServices.Core
 {
    [Serializable]
    [DataContract(Name = "OSV", Namespace = "")]

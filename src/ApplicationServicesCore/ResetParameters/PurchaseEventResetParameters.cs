@@ -1,9 +1,9 @@
-using VALNEVIK.Brivodex.ApplicationServices.ResetParameters.API;
+using VALNEVIK.Huxley.ApplicationServices.ResetParameters.API;
 using System;
-using VALNEVIK.Brivodex.ApplicationServices.Container.API;
-using VALNEVIK.Brivodex.API.Enums;
+using VALNEVIK.Huxley.ApplicationServices.Container.API;
+using VALNEVIK.Huxley.API.Enums;
 
-namespace VALNEVIK.Brivodex.ApplicationServices.ResetParameters
+namespace VALNEVIK.Huxley.ApplicationServices.ResetParameters
 {
    [Serializable]
    public class PurchaseEventResetParameters : IPurchaseEventResetParameters

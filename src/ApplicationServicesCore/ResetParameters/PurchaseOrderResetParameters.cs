@@ -1,11 +1,11 @@
-using VALNEVIK.Brivodex.ApplicationServices.ResetParameters.API;
+using VALNEVIK.Huxley.ApplicationServices.ResetParameters.API;
 using System;
-using VALNEVIK.Brivodex.API.Enums;
+using VALNEVIK.Huxley.API.Enums;
 using System.Collections.Generic;
-using VALNEVIK.Brivodex.ApplicationServices.Container.API;
-using VALNEVIK.Brivodex.Presentation.API.PresentationEntities;
+using VALNEVIK.Huxley.ApplicationServices.Container.API;
+using VALNEVIK.Huxley.Presentation.API.PresentationEntities;
 
-namespace VALNEVIK.Brivodex.ApplicationServices.ResetParameters
+namespace VALNEVIK.Huxley.ApplicationServices.ResetParameters
 {
    [Serializable]
    public class PurchaseOrderResetParameters : IPurchaseOrderResetParameters

@@ -1,8 +1,8 @@
-using VALNEVIK.Brivodex.ApplicationServices.ResetParameters.API;
+using VALNEVIK.Huxley.ApplicationServices.ResetParameters.API;
 using System;
-using VALNEVIK.Brivodex.API.Enums;
+using VALNEVIK.Huxley.API.Enums;
 
-namespace VALNEVIK.Brivodex.ApplicationServices.ResetParameters
+namespace VALNEVIK.Huxley.ApplicationServices.ResetParameters
 {
    [Serializable]
    public class PurchaseQuoteResetParameters:IPurchaseQuoteResetParameters

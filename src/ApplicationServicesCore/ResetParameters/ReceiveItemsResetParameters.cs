@@ -1,7 +1,7 @@
-using VALNEVIK.Brivodex.ApplicationServices.ResetParameters.API;
+using VALNEVIK.Huxley.ApplicationServices.ResetParameters.API;
 using System;
 
-namespace VALNEVIK.Brivodex.ApplicationServices.ResetParameters
+namespace VALNEVIK.Huxley.ApplicationServices.ResetParameters
 {
    [Serializable]
    public class ReceiveItemsResetParameters : IReceiveItemsResetParameters

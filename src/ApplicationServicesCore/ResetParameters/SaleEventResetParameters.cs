@@ -1,11 +1,11 @@
 using System;
-using VALNEVIK.Brivodex.API.Entities;
-using VALNEVIK.Brivodex.API.Entities.TimeBilling;
-using VALNEVIK.Brivodex.API.Enums;
-using VALNEVIK.Brivodex.ApplicationServices.Container.API;
-using VALNEVIK.Brivodex.ApplicationServices.ResetParameters.API;
+using VALNEVIK.Huxley.API.Entities;
+using VALNEVIK.Huxley.API.Entities.TimeBilling;
+using VALNEVIK.Huxley.API.Enums;
+using VALNEVIK.Huxley.ApplicationServices.Container.API;
+using VALNEVIK.Huxley.ApplicationServices.ResetParameters.API;
 
-namespace VALNEVIK.Brivodex.ApplicationServices.ResetParameters
+namespace VALNEVIK.Huxley.ApplicationServices.ResetParameters
 {
    [Serializable]
    public class SaleEventResetParameters: ISaleEventResetParameters

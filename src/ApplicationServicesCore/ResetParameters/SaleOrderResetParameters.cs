@@ -1,9 +1,9 @@
 using System;
-using VALNEVIK.Brivodex.ApplicationServices.ResetParameters.API;
-using VALNEVIK.Brivodex.API.Entities;
-using VALNEVIK.Brivodex.API.Enums;
+using VALNEVIK.Huxley.ApplicationServices.ResetParameters.API;
+using VALNEVIK.Huxley.API.Entities;
+using VALNEVIK.Huxley.API.Enums;
 
-namespace VALNEVIK.Brivodex.ApplicationServices.ResetParameters
+namespace VALNEVIK.Huxley.ApplicationServices.ResetParameters
 {
    [Serializable]
    public class SaleOrderResetParameters:ISaleOrderResetParameters
