@@ -314,8 +314,9 @@ namespace VALNEVIK.Huxley.BusinessLayer.Framework.Core
     /// <summary>
     /// Implements any business service contract by the names of its members, against the company file's store:
     /// GetNew.../Create... make a new entity (arguments set the properties of the same name), GetItemById, GetAll.../GetItems,
-    /// Get...By&lt;Property&gt;(value), Insert.../Update.../Delete.../Set... change the store, Get...() keeps one entity of a type
-    /// (settings and preferences); any other member returns the empty value of its type.
+    /// Get...By&lt;Property&gt;(value), Insert.../Update.../Delete.../Set... change the store (Insert...() with nothing given stores
+    /// a new entity of its return type), Get...() keeps one entity of a type (settings and preferences); any other member returns
+    /// the empty value of its type. Data sessions passed in are not needed: the store is live.
     /// </summary>
     public class GenericService : DispatchProxy
     {
@@ -362,6 +363,10 @@ namespace VALNEVIK.Huxley.BusinessLayer.Framework.Core
                 }
                 return entity;
             }
+            if (name.StartsWith("Insert", StringComparison.Ordinal) && args.Length == 0 && typeof(IEntity).IsAssignableFrom(returnType))
+            {
+                return _companyFile.Insert((IEntity)GenericEntity.Create(returnType));
+            }
             if (name.StartsWith("Insert", StringComparison.Ordinal) || name.StartsWith("Update", StringComparison.Ordinal))
             {
                 foreach (var entity in entityArgs.Concat(entityListArgs))
@@ -391,7 +396,7 @@ namespace VALNEVIK.Huxley.BusinessLayer.Framework.Core
                 var found = _companyFile.Entities(elementType);
                 if (byIndex > 0 && values.Length == 1)
                 {
-                    found = found.Where(e => Matches(e, name.Substring(byIndex + 2), values[0]));
+                    found = found.Where(e => Matches(e, name.Substring(byIndex + 2), parameterInfos.Last().Name, values[0]));
                 }
                 return ToList(elementType, found);
             }
@@ -400,7 +405,7 @@ namespace VALNEVIK.Huxley.BusinessLayer.Framework.Core
                 var byIndex = name.IndexOf("By", StringComparison.Ordinal);
                 if (byIndex > 0 && values.Length == 1)
                 {
-                    return _companyFile.Entities(returnType).FirstOrDefault(e => Matches(e, name.Substring(byIndex + 2), values[0]));
+                    return _companyFile.Entities(returnType).FirstOrDefault(e => Matches(e, name.Substring(byIndex + 2), parameterInfos.Last().Name, values[0]));
                 }
                 return _companyFile.Entities(returnType).FirstOrDefault() ?? _companyFile.Insert((IEntity)GenericEntity.Create(returnType));
             }
@@ -412,11 +417,16 @@ namespace VALNEVIK.Huxley.BusinessLayer.Framework.Core
             return GenericEntity.DefaultOf(returnType);
         }
 
-        /// <summary>Whether the entity's property of that name (or that name with "Id", as in GetTransactionsByEvent(eventId)) holds the value.</summary>
-        private static bool Matches(IEntity entity, string propertyName, object value)
+        /// <summary>
+        /// Whether the entity's property named after "By" holds the value; where it has none of that name, the one with "Id" added
+        /// (GetTransactionsByEvent(eventId)), else the one named as the parameter (GetPropertyByCurrentUserAndName(name)).
+        /// </summary>
+        private static bool Matches(IEntity entity, string propertyName, string parameterName, object value)
         {
             var properties = entity.GetType().GetInterfaces().SelectMany(t => t.GetProperties()).ToList();
-            var property = properties.FirstOrDefault(p => p.Name == propertyName) ?? properties.FirstOrDefault(p => p.Name == propertyName + "Id");
+            var property = properties.FirstOrDefault(p => p.Name == propertyName) ??
+                           properties.FirstOrDefault(p => p.Name == propertyName + "Id") ??
+                           properties.FirstOrDefault(p => string.Equals(p.Name, parameterName, StringComparison.OrdinalIgnoreCase));
             return property != null && Equals(property.GetValue(entity), value);
         }
 

@@ -1,4 +1,5 @@
 using VALNEVIK.Huxley.API.Configuration;
+using VALNEVIK.Huxley.API.Services.Core;
 using VALNEVIK.Huxley.BusinessLayer.Framework.Core;
 
 namespace ApplicationServices.Tests
@@ -14,6 +15,18 @@ namespace ApplicationServices.Tests
         public static T Service<T>(this CompanyFile companyFile)
         {
             return companyFile.Application.CreateService<T>(companyFile);
+        }
+
+        /// <summary>A new entity from the entity's business service.</summary>
+        public static T New<T>(this CompanyFile companyFile) where T : class
+        {
+            return companyFile.Service<IBusinessObjectService<T>>().GetNewItem();
+        }
+
+        /// <summary>A new entity, stored through the entity's business service.</summary>
+        public static T Stored<T>(this CompanyFile companyFile, T item = null) where T : class
+        {
+            return companyFile.Service<IBusinessObjectService<T>>().InsertItem(item ?? companyFile.New<T>());
         }
     }
 }
