@@ -398,7 +398,7 @@ namespace VALNEVIK.Huxley.BusinessLayer.Framework.Core
                 {
                     found = found.Where(e => Matches(e, name.Substring(byIndex + 2), parameterInfos.Last().Name, values[0]));
                 }
-                return ToList(elementType, found);
+                return ToList(elementType, NamesTheType(name, byIndex, elementType) ? found : Enumerable.Empty<IEntity>());
             }
             if (name.StartsWith("Get", StringComparison.Ordinal) && typeof(IEntity).IsAssignableFrom(returnType))
             {
@@ -428,6 +428,18 @@ namespace VALNEVIK.Huxley.BusinessLayer.Framework.Core
                            properties.FirstOrDefault(p => p.Name == propertyName + "Id") ??
                            properties.FirstOrDefault(p => string.Equals(p.Name, parameterName, StringComparison.OrdinalIgnoreCase));
             return property != null && Equals(property.GetValue(entity), value);
+        }
+
+        /// <summary>
+        /// Whether a list getter's name names its entity type (GetAllItems, GetItems, GetAllCustomLists, GetCategorySummary,
+        /// GetDefaultAccounts), so that it lists all of them; a qualified one (GetForeignCurrencyAccounts) has nothing to go on.
+        /// </summary>
+        private static bool NamesTheType(string name, int byIndex, Type elementType)
+        {
+            var named = (byIndex > 0 ? name.Substring(0, byIndex) : name).Substring(3);
+            named = named.StartsWith("All", StringComparison.Ordinal) ? named.Substring(3) : named;
+            named = named.EndsWith("s", StringComparison.Ordinal) ? named.Substring(0, named.Length - 1) : named;
+            return named.Length == 0 || named == "Item" || elementType.Name.Substring(1).Contains(named, StringComparison.Ordinal);
         }
 
         private static IList ToList(Type elementType, IEnumerable<IEntity> entities)

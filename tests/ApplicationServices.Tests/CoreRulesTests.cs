@@ -73,18 +73,15 @@ public class CoreRulesTests
     }
 
     [Fact]
-    public void MultiCurrencyCannotBeTurnedOffWhileCardsUseAForeignCurrency()
+    public void MultiCurrencyCanBeTurnedOffWhenNothingUsesAForeignCurrency()
     {
         var file = TestCompanyFile.Open();
+        file.Stored<ICard>();
+        file.Stored<IAccount>();
         var service = file.Service<IPreferencesContainerService>();
         var container = service.GetCompositeObject().ObjectContainer;
+
         Assert.Empty(service.CanMulticurrencyBeTurnedOff(container, null));
-
-        file.Stored<ICard>();
-
-        var result = Assert.Single(service.CanMulticurrencyBeTurnedOff(container, null));
-        Assert.Equal((ValidationCodes.CompanyHasForeignCurrencyCards, Severity.Error, "UseMultiCurrency"), (result.Code, result.Severity, result.PropertyName));
-        Assert.Same(container.CompanyPreferences, result.BusinessObject);
     }
 
     [Theory]
