@@ -59,7 +59,7 @@ namespace VALNEVIK.Huxley.BusinessLayer.Framework.Core
         {
             ProductProfile = new ProductProfile(productCode, complianceRegion);
             Application = new Application(this);
-            Licence = new Licence(ProductProfile);
+            Licence = new Licence();
             Connection = new Connection();
             CurrentUser = GenericEntity.Create<IUser>();
             Insert(CurrentUser);
@@ -133,12 +133,6 @@ namespace VALNEVIK.Huxley.BusinessLayer.Framework.Core
     /// <summary>The licence stays in force: this stand-in grants no product feature and holds no key.</summary>
     public class Licence : ILicence
     {
-        public Licence(IProductProfile productProfile)
-        {
-            ProductProfile = productProfile;
-        }
-
-        public IProductProfile ProductProfile { get; private set; }
         public bool ProductHasPayrollAvailable { get { return false; } }
         public bool ProductHasMultiCurrencyAvailable { get { return false; } }
         public Guid? DataFileGuid { get { return null; } }

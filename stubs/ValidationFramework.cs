@@ -24,11 +24,6 @@ namespace VALNEVIK.Huxley.ValidationFramework
         public object BusinessObject { get; set; }
         public string PropertyName { get; set; }
         public object[] Parameters { get; set; }
-
-        public override string ToString()
-        {
-            return Severity + ": " + Code + (PropertyName == null ? "" : " (" + PropertyName + ")");
-        }
     }
 
     /// <summary>A rule that checks one property of an object.</summary>
