@@ -221,8 +221,6 @@ namespace VALNEVIK.Huxley.BusinessLayer.Framework.Core
     {
         private readonly Dictionary<string, object> _values = new Dictionary<string, object>();
 
-        public Type Contract { get; private set; }
-
         public static T Create<T>()
         {
             return (T)Create(typeof(T));
@@ -230,10 +228,7 @@ namespace VALNEVIK.Huxley.BusinessLayer.Framework.Core
 
         public static object Create(Type contract)
         {
-            contract = Widest(contract);
-            var proxy = DispatchProxy.Create(contract, typeof(GenericEntity));
-            ((GenericEntity)proxy).Contract = contract;
-            return proxy;
+            return DispatchProxy.Create(Widest(contract), typeof(GenericEntity));
         }
 
         /// <summary>The one interface of the assembly that extends all others that extend the contract, so that casts to it succeed.</summary>
