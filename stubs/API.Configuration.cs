@@ -13,7 +13,9 @@ namespace VALNEVIK.Huxley.API.Configuration
         MobileRegister,
         InfoHub,
         Sage50UK,
-        VALNEVIKAccountRight
+        VALNEVIKAccountRight,
+        Payroll,
+        ArlKey
     }
 
     public enum ComplianceRegion
@@ -27,6 +29,7 @@ namespace VALNEVIK.Huxley.API.Configuration
         AU,
         AustralianPayroll,
         NewZealand,
-        Sage50UK
+        Sage50UK,
+        All
     }
 }

@@ -35,7 +35,11 @@ namespace VALNEVIK.Huxley.API.Core
         UserPreferences,
         WagesPayrollCategory,
         BankTransaction,
-        PrintingChequeOptions
+        PrintingChequeOptions,
+        YEDEmployeeTaxAmountType,
+        YEDEmployeeTaxQualifierType,
+        Unknown_JobStatus,
+        Countries
     }
 
     public interface ICompanyFile

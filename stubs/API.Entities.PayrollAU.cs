@@ -15,6 +15,16 @@ namespace VALNEVIK.Huxley.API.Entities.PayrollAU
         string Description { get; set; }
     }
 
+    public interface ISuperannuationProduct
+    {
+        string SuperannuationProductName { get; }
+    }
+
+    public interface IElectronicServiceAddress
+    {
+        string Alias { get; }
+    }
+
     public interface IWagesPayrollCategory : IAggregateRoot { }
     public interface IEntitlementPayrollCategory : IAggregateRoot { }
     public interface ITaxPayrollCategory : IAggregateRoot { }

@@ -312,6 +312,13 @@ namespace VALNEVIK.Huxley.API.Entities
 
     public interface ICustomList : IAggregateRoot
     {
+        CustomListType Type { get; set; }
+    }
+
+    public enum CustomListType
+    {
+        Employees,
+        SuperannuationContributionTypes
     }
 
     public interface ICustomField : IAggregateRoot

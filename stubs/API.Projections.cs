@@ -6,6 +6,10 @@ namespace VALNEVIK.Huxley.API.Projections
     {
     }
 
+    public interface IPayRunValidationReferenceData
+    {
+    }
+
     public interface IBatchPaymentProjection
     {
     }

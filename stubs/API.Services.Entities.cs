@@ -59,6 +59,7 @@ namespace VALNEVIK.Huxley.API.Services.Entities
     public interface ICustomListService : IBusinessObjectService<ICustomList>
     {
         IEnumerable<ICustomList> GetAllCustomLists();
+        IEnumerable<ICustomList> GetCustomListByType(CustomListType type);
     }
 
     public interface IIntCustomListService : IIntBusinessObjectService<ICustomList> { }

@@ -304,8 +304,8 @@ namespace VALNEVIK.Huxley.BusinessLayer.Framework.Core
     /// Implements any business service contract by the names of its members, against the company file's store:
     /// GetNew.../Create... make a new entity (arguments set the properties of the same name), GetItemById, GetAll.../GetItems,
     /// Get...By&lt;Property&gt;(value), Insert.../Update.../Delete.../Set... change the store (Insert...() with nothing given stores
-    /// a new entity of its return type), Get...() keeps one entity of a type (settings and preferences); any other member returns
-    /// the empty value of its type. Data sessions passed in are not needed: the store is live.
+    /// a new entity of its return type), Get...() keeps one entity of a type (settings and preferences), a Get... of a value that is
+    /// no entity (a row version summary) gives an empty one; any other member returns the empty value of its type. Data sessions passed in are not needed: the store is live.
     /// </summary>
     public class GenericService : DispatchProxy
     {
@@ -403,6 +403,10 @@ namespace VALNEVIK.Huxley.BusinessLayer.Framework.Core
                 _companyFile.Insert(entityArgs[0]);
                 return GenericEntity.DefaultOf(returnType);
             }
+            if (name.StartsWith("Get", StringComparison.Ordinal) && returnType.IsInterface && elementType == null && !typeof(IEnumerable).IsAssignableFrom(returnType))
+            {
+                return GenericEntity.Create(returnType);
+            }
             return GenericEntity.DefaultOf(returnType);
         }
 
@@ -421,12 +425,13 @@ namespace VALNEVIK.Huxley.BusinessLayer.Framework.Core
 
         /// <summary>
         /// Whether a list getter's name names its entity type (GetAllItems, GetItems, GetAllCustomLists, GetCategorySummary,
-        /// GetDefaultAccounts), so that it lists all of them; a qualified one (GetForeignCurrencyAccounts) has nothing to go on.
+        /// GetDefaultAccounts, GetItemList), so that it lists all of them; a qualified one (GetForeignCurrencyAccounts) has nothing to go on.
         /// </summary>
         private static bool NamesTheType(string name, int byIndex, Type elementType)
         {
             var named = (byIndex > 0 ? name.Substring(0, byIndex) : name).Substring(3);
             named = named.StartsWith("All", StringComparison.Ordinal) ? named.Substring(3) : named;
+            named = named.EndsWith("List", StringComparison.Ordinal) ? named.Substring(0, named.Length - 4) : named;
             named = named.EndsWith("s", StringComparison.Ordinal) ? named.Substring(0, named.Length - 1) : named;
             return named.Length == 0 || named == "Item" || elementType.Name.Substring(1).Contains(named, StringComparison.Ordinal);
         }

@@ -34,6 +34,7 @@ namespace VALNEVIK.Huxley.API.Services.Banking { }
 namespace VALNEVIK.Huxley.IDomain.Banking { }
 namespace VALNEVIK.Huxley.Services.API.SharedServices { }
 namespace VALNEVIK.Huxley.Utilities { }
+namespace VALNEVIK.Huxley.ApplicationServices.DataObjectContainer { }
 namespace VALNEVIK.Huxley.API.Core.Account { }
 namespace VALNEVIK.Huxley.API.Credentials { }
 namespace VALNEVIK.Huxley.API.Factory.Core { }

@@ -16,6 +16,42 @@ namespace VALNEVIK.Huxley.Presentation.API.PresentationEntities
     {
     }
 
+    public interface IEmploymentClassificationSummary : IEntity
+    {
+    }
+
+    public interface ISuperannuationFundSummary : IEntity
+    {
+    }
+
+    public interface IItemSummary : IEntity
+    {
+    }
+
+    public interface IJobSummary : IEntity
+    {
+    }
+
+    public interface ICommentSummary : IEntity
+    {
+        string Description { get; set; }
+    }
+
+    public interface IShippingMethodSummary : IEntity
+    {
+        string Description { get; set; }
+    }
+
+    public interface IReferralSourceSummary : IEntity
+    {
+        string Description { get; set; }
+    }
+
+    public interface IPaymentMethodSummary : IEntity
+    {
+        string Description { get; set; }
+    }
+
     public interface IPrintingChequeSummary : IEntity
     {
         DateTime DateOccurred { get; }

@@ -12,6 +12,26 @@ namespace VALNEVIK.Huxley.Presentation.API
     {
         IEnumerable<ICategorySummary> GetCategorySummary();
         bool AnyForeignCurrencyJournalTransactions();
+        IEnumerable<IJobSummary> GetJobSummary();
+        IEnumerable<ICommentSummary> GetCommentSummary();
+        IEnumerable<IPaymentMethodSummary> GetPaymentMethodSummary();
+        IEnumerable<IReferralSourceSummary> GetReferralSourceSummary();
+        IEnumerable<IShippingMethodSummary> GetShippingMethodSummary();
+    }
+
+    public interface IPresentationPayrollService : IService
+    {
+        IEnumerable<IEmploymentClassificationSummary> GetEmploymentClassificationSummary();
+        IEnumerable<ISuperannuationFundSummary> GetSuperannuationFundSummary();
+    }
+
+    public interface IPresentationInventoryService : IService
+    {
+        IEnumerable<IItemSummary> GetItemList(ItemType itemType, string itemDescription, string primarySupplier, string supplierItemNo);
+    }
+
+    public enum ItemType
+    {
     }
 
     public interface IPresentationLookupService : IService

@@ -16,6 +16,7 @@ namespace VALNEVIK.Huxley.Services.API.EntityServices
     public interface ISAPICustomListService : IService
     {
         IEnumerable<ICustomList> GetAllCustomLists();
+        IEnumerable<ICustomList> GetCustomListByType(CustomListType type);
     }
 
     public interface ISAPICustomListValueService : IService

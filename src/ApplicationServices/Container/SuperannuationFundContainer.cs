@@ -14,6 +14,7 @@ using VALNEVIK.Huxley.BusinessLayer.Framework.Core;
 using VALNEVIK.Huxley.DataAccessLayer.Data;
 using VALNEVIK.Huxley.ServiceModel;
 using VALNEVIK.Huxley.Services;
+using ARLiveBridge = VALNEVIK.Huxley.Services.ARLiveBridge;
 
 namespace VALNEVIK.Huxley.ApplicationServices.Container
 {

@@ -1,0 +1,9 @@
+using System;
+
+namespace VALNEVIK.Huxley.ApplicationServices.Container.API
+{
+    public interface IPayRunValidationRulesContainer
+    {
+        Type ValidationRulesForType { get; set; }
+    }
+}

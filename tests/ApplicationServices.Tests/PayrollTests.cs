@@ -1,0 +1,143 @@
+using System.Linq;
+using VALNEVIK.Huxley.API.Configuration;
+using VALNEVIK.Huxley.API.Entities;
+using VALNEVIK.Huxley.API.Entities.PayrollAU;
+using VALNEVIK.Huxley.ApplicationServices.Container.API;
+using VALNEVIK.Huxley.ApplicationServices.Payroll;
+using VALNEVIK.Huxley.Presentation.API;
+using VALNEVIK.Huxley.Presentation.API.PresentationEntities;
+using Xunit;
+
+namespace ApplicationServices.Tests;
+
+/// <summary>One test a payroll job, through Application.CreateService on an AccountRight (Australia) company file.</summary>
+public class PayrollTests
+{
+    [Fact]
+    public void EmploymentClassificationListContainerListsTheClassifications()
+    {
+        var file = TestCompanyFile.Open();
+        var summary = file.Stored<IEmploymentClassificationSummary>();
+
+        var container = file.Service<IEmploymentClassificationListContainerService>().GetCompositeObject().ObjectContainer;
+
+        Assert.Equal(new[] { summary }, container.EmploymentClassifications);
+    }
+
+    [Fact]
+    public void SuperannuationFundListContainerListsTheFunds()
+    {
+        var file = TestCompanyFile.Open();
+        var summary = file.Stored<ISuperannuationFundSummary>();
+
+        var container = file.Service<ISuperannuationFundListContainerService>().GetCompositeObject().ObjectContainer;
+
+        Assert.Equal(new[] { summary }, container.SuperannuationFunds);
+    }
+
+    [Fact]
+    public void ItemListContainerListsTheItems()
+    {
+        var file = TestCompanyFile.Open();
+        var item = file.Stored<IItemSummary>();
+
+        var composite = file.Service<IItemListContainerService>().GetItemListContainer(default(ItemType), "Widget", null, null);
+
+        Assert.Equal(new[] { item }, composite.ObjectContainer.ItemList);
+    }
+
+    [Fact]
+    public void JobListContainerListsTheJobs()
+    {
+        var file = TestCompanyFile.Open();
+        var job = file.Stored<IJobSummary>();
+
+        var container = file.Service<IJobListContainerService>().GetCompositeObject().ObjectContainer;
+
+        Assert.Equal(new[] { job }, container.Jobs);
+    }
+
+    [Fact]
+    public void SalesAndPurchasesInfoContainerListsEachListInDescriptionOrder()
+    {
+        var file = TestCompanyFile.Open();
+        var courier = Summary<IShippingMethodSummary>(file, "Courier");
+        var air = Summary<IShippingMethodSummary>(file, "Air");
+        var cash = Summary<IPaymentMethodSummary>(file, "Cash");
+        var thanks = Summary<ICommentSummary>(file, "Thanks");
+        var radio = Summary<IReferralSourceSummary>(file, "Radio");
+
+        var container = file.Service<ISalesAndPurchasesInfoContainerService>().GetCompositeObject().ObjectContainer;
+
+        Assert.Equal(new[] { air, courier }, container.ShippingMethods);
+        Assert.Equal(new[] { cash }, container.PaymentMethods);
+        Assert.Equal(new[] { thanks }, container.Comments);
+        Assert.Equal(new[] { radio }, container.ReferralSources);
+    }
+
+    [Fact]
+    public void PrintPaySlipsAdvancedFiltersOfferTheEmployeeCustomLists()
+    {
+        var file = TestCompanyFile.Open();
+        var employees = CustomList(file, CustomListType.Employees);
+        CustomList(file, CustomListType.SuperannuationContributionTypes);
+
+        var container = file.Service<IPrintPaySlipsAdvancedFiltersContainerService>().GetCompositeObject().ObjectContainer;
+
+        Assert.Equal(new[] { employees }, container.CustomLists);
+    }
+
+    [Fact]
+    public void PrintSuperannuationChoiceFormOffersTheContributionTypeLists()
+    {
+        var file = TestCompanyFile.Open();
+        CustomList(file, CustomListType.Employees);
+        var contributions = CustomList(file, CustomListType.SuperannuationContributionTypes);
+
+        var container = file.Service<IPrintSuperannuationChoiceFormContainerService>().GetCompositeObject().ObjectContainer;
+
+        Assert.Equal(new[] { contributions }, container.CustomList);
+    }
+
+    [Fact]
+    public void SuperannuationFundContainerLoadsTheFundAndHandsItToTheNewStack()
+    {
+        var file = TestCompanyFile.Open();
+        var fund = file.Stored<ISuperannuationFund>();
+        var service = file.Service<ISuperannuationFundContainerService>();
+
+        var container = service.GetCompositeObjectById(null, fund.Id, true).ObjectContainer;
+
+        Assert.Same(fund, container.SuperannuationFund);
+        Assert.Empty(container.SuperannuationProducts);
+        Assert.False(container.FailedToLoadSuperProducts);
+        Assert.True(service.ProcessContainer(container, out var results));
+        Assert.Empty(results);
+    }
+
+    [Fact]
+    public void PayRunValidationServiceHandsTheEntityToTheNewStack()
+    {
+        var file = TestCompanyFile.Open();
+        var service = file.Service<IPayRunValidationService>();
+        var fund = file.New<ISuperannuationFund>();
+
+        Assert.Empty(service.Validate(fund, "Description"));
+        Assert.Empty(service.ValidateAggregate(fund, null));
+        Assert.Empty(service.GetValidationRules(typeof(ISuperannuationFund)));
+    }
+
+    internal static T Summary<T>(VALNEVIK.Huxley.BusinessLayer.Framework.Core.CompanyFile file, string description) where T : class
+    {
+        var summary = file.Stored<T>();
+        typeof(T).GetProperty("Description").SetValue(summary, description);
+        return summary;
+    }
+
+    internal static ICustomList CustomList(VALNEVIK.Huxley.BusinessLayer.Framework.Core.CompanyFile file, CustomListType type)
+    {
+        var list = file.Stored<ICustomList>();
+        list.Type = type;
+        return list;
+    }
+}
