@@ -195,6 +195,8 @@ namespace VALNEVIK.Huxley.API.Entities
     public interface IJournalTransaction : IAggregateRoot
     {
         int EventId { get; set; }
+        string EventIdentifier { get; set; }
+        DateTime? DateOccurred { get; set; }
         IList<IJournalLine> JournalLines { get; }
     }
 
@@ -202,7 +204,15 @@ namespace VALNEVIK.Huxley.API.Entities
     {
         int? AccountId { get; set; }
         bool IsCredit { get; set; }
+        bool Cleared { get; set; }
         IMutableAmount Amount { get; }
+    }
+
+    /// <summary>One line of a journal transaction, as the reconciling screens list it.</summary>
+    public interface IJournalTransactionLine
+    {
+        IJournalTransaction Transaction { get; }
+        int LineNumber { get; }
     }
 
     public interface ICompanyProperty : IBusinessObject

@@ -60,7 +60,14 @@ namespace VALNEVIK.Huxley.API
         Validation_NoFeatureService,
         BankExportFormatUnidentified,
         PEPSelectedRowsTooLong,
-        MissingMandatoryParams
+        MissingMandatoryParams,
+        BankFile_Import_UnknownFileType,
+        BankFile_Import_Reader_Error,
+        StatementImport_FormatNotSupportedByRegion,
+        InvalidArgument,
+        NotFullyInitialised,
+        InvalidIdentifier,
+        UIDataProviderNotInitialised
     }
 
     public delegate void WarningsConfirmationDelegate(WarningsConfirmationEventArgs e);
@@ -90,6 +97,10 @@ namespace VALNEVIK.Huxley.API
         public HuxleyApplicationException(ExceptionCodes code, string message) : base(message)
         {
             Code = code;
+        }
+
+        public HuxleyApplicationException(ExceptionCodes code, string message, params object[] arguments) : this(code, message)
+        {
         }
 
         public ExceptionCodes Code { get; private set; }

@@ -12,6 +12,11 @@ namespace VALNEVIK.Huxley.Presentation.API.PresentationEntities
     {
     }
 
+    public interface IAccountSummary : IEntity
+    {
+        bool IsCredit { get; set; }
+    }
+
     public interface IBuildOrBuySummary : IEntity
     {
     }

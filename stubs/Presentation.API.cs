@@ -11,6 +11,7 @@ namespace VALNEVIK.Huxley.Presentation.API
     public interface IPresentationService : IService
     {
         IEnumerable<ICategorySummary> GetCategorySummary();
+        IEnumerable<IAccountSummary> GetAccountSummary();
         bool AnyForeignCurrencyJournalTransactions();
         IEnumerable<IJobSummary> GetJobSummary();
         IEnumerable<ICommentSummary> GetCommentSummary();

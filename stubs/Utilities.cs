@@ -30,5 +30,17 @@ namespace VALNEVIK.Huxley.Utilities
         {
             return string.IsNullOrWhiteSpace(value);
         }
+
+        /// <summary>The first characters of the text, at most the given number.</summary>
+        public static string Left(this string value, int length)
+        {
+            return value == null || value.Length <= length ? value : value.Substring(0, length);
+        }
+
+        /// <summary>The text without its carriage returns and line feeds.</summary>
+        public static string RemoveCRLF(this string value)
+        {
+            return value == null ? null : value.Replace("\r", string.Empty).Replace("\n", string.Empty);
+        }
     }
 }

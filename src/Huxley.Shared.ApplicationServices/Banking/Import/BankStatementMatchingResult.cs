@@ -5,7 +5,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.Banking.Import
 	/// </summary>
 	internal enum BankStatementMatchingResult
 	{
-		MatchNone = 0,
+		NoMatch = 0,
 		MatchExact = 1,
 		MatchPartial = 2
 	}

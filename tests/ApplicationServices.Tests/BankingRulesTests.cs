@@ -1,0 +1,138 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+using VALNEVIK.Huxley.API;
+using VALNEVIK.Huxley.API.Configuration;
+using VALNEVIK.Huxley.API.Entities;
+using VALNEVIK.Huxley.API.Services.Banking;
+using VALNEVIK.Huxley.Presentation.API.PresentationEntities;
+using Xunit;
+
+namespace ApplicationServices.Tests
+{
+    /// <summary>The checks and branches the banking jobs rest on: statement formats and readers, reconciling matches.</summary>
+    public class BankingRulesTests
+    {
+        private static IStatementImportFinalResult Import(string text, ComplianceRegion region = ComplianceRegion.Australia)
+        {
+            return TestCompanyFile.Open(ProductCode.Accounting, region).Service<IStatementImportService>().ImportStatement(Encoding.ASCII.GetBytes(text));
+        }
+
+        private static void AssertRefused(ExceptionCodes code, Action import)
+        {
+            Assert.Equal(code, Assert.Throws<HuxleyServiceException>(import).Code);
+        }
+
+        [Fact]
+        public void StatementsOfAnUnknownFormatOrRegionAreRefusedWithTheirCodes()
+        {
+            var service = TestCompanyFile.Open().Service<IStatementImportService>();
+            var csv = "15/03/2024,-45.50,POWER CO,1000.00\n";
+
+            AssertRefused(ExceptionCodes.BankFile_Import_UnknownFileType, () => Import("Dear customer, your statement is attached"));
+            AssertRefused(ExceptionCodes.BankFile_Import_UnknownFileType, () => Import("!Type:Invst\nD15/03/2024\n^\n"));
+            AssertRefused(ExceptionCodes.StatementImport_FormatNotSupportedByRegion, () => Import(csv, ComplianceRegion.Global));
+            AssertRefused(ExceptionCodes.BankFile_Import_UnknownFileType, () => service.ImportTransactionsFromFile(Encoding.ASCII.GetBytes(csv)));
+            AssertRefused(ExceptionCodes.BankFile_Import_Reader_Error, () => Import("<?xml version=\"1.0\"?><?OFX OFXHEADER=\"200\" VERSION=\"220\"?><OFX><STMTTRN></OFX>"));
+        }
+
+        [Fact]
+        public void QifLinesThatCannotBeReadAreReportedWithTheirOriginalValuesAndMonthFirstDatesAreRecognised()
+        {
+            var result = Import("!Type:CCard\nD03/15'24\nT-12.00\nPCafe\n^\nD03/32/24\nT-9.00\nN77\nPBakery\n^\nD 4/ 1/24\nU5\nPRefund\n^");
+
+            Assert.Equal(new[] { (new DateTime(2024, 3, 15), -12m), (new DateTime(2024, 4, 1), 5m) },
+                result.BankStatementLines.Select(l => (l.Date, l.IsCredit ? l.Amount : -l.Amount)));
+            var error = Assert.Single(result.StatementImportResults);
+            Assert.Equal((ImportResultType.Error, "03/32/24", "77", "Bakery", "-9.00"), (error.Type, error.OriginalDate, error.OriginalCheque, error.OriginalPayee, error.OriginalAmount));
+            Assert.IsType<FormatException>(error.ImportException);
+        }
+
+        [Fact]
+        public void OfxXmlStatementsGiveTheirBalancesAndOfcStatementsTheirLedger()
+        {
+            var ofx = Import("<?xml version=\"1.0\"?>\n<?OFX OFXHEADER=\"200\" VERSION=\"220\"?>\n<OFX><CREDITCARDMSGSRSV1><CCSTMTTRNRS><CCSTMTRS><CURDEF>NZD</CURDEF>" +
+                             "<CCACCTFROM><ACCTID>4111</ACCTID></CCACCTFROM><BANKTRANLIST><DTSTART>20240301</DTSTART><DTEND>20240331</DTEND>" +
+                             "<STMTTRN><TRNTYPE>POS</TRNTYPE><DTPOSTED>20240302</DTPOSTED><TRNAMT>-8,50</TRNAMT><FITID>9</FITID><NAME>Cafe</NAME></STMTTRN>" +
+                             "<STMTTRN><TRNTYPE>POS</TRNTYPE><DTPOSTED>2024</DTPOSTED><TRNAMT>-1.00</TRNAMT><FITID>10</FITID></STMTTRN></BANKTRANLIST>" +
+                             "<LEDGERBAL><BALAMT>-8.50</BALAMT><DTASOF>20240331</DTASOF></LEDGERBAL><AVAILBAL><BALAMT>991.50</BALAMT><DTASOF>20240401</DTASOF></AVAILBAL>" +
+                             "</CCSTMTRS></CCSTMTTRNRS></CREDITCARDMSGSRSV1></OFX>");
+            var ofc = Import("<OFC><DTD>2<CPAGE>1252<ACCTSTMT><ACCTFROM><BANKID>12<BRANCHID>3000<ACCTID>0123456<ACCTTYPE>0</ACCTFROM>" +
+                             "<STMTRS><DTSTART>20240301<DTEND>20240331<LEDGER>310.00<STMTTRN><TRNTYPE>1<DTPOSTED>20240310<TRNAMT>-90.00<FITID>7<CHKNUM>000123456<NAME>Rent</STMTTRN>" +
+                             "</STMTRS></ACCTSTMT></OFC>");
+
+            var card = ofx.BankStatementLines.Single();
+            Assert.Equal(("9", 8.50m, false, "Cafe"), (card.ID, card.Amount, card.IsCredit, card.Payee));
+            Assert.Equal(ImportResultType.Error, ofx.StatementImportResults.Single().Type);
+            var information = (dynamic)ofx.BankStatementInformation;
+            Assert.Equal(("||4111", -8.50m, 991.50m, "NZD"), ((string)information.BankAccount, (decimal?)information.BalanceAmount, (decimal?)information.AvailableBalance, (string)information.CurrencyFormat));
+            var rent = ofc.BankStatementLines.Single();
+            Assert.Equal((90m, false, "00012345", "Rent"), (rent.Amount, rent.IsCredit, rent.Reference, rent.Payee));
+            Assert.Equal(("12|3000|0123456", 310m, new DateTime(2024, 3, 31)), (ofc.BankStatementInformation.BankAccount, ofc.BankStatementInformation.BalanceAmount, ofc.BankStatementInformation.BalanceDate));
+        }
+
+        [Fact]
+        public void CsvStatementsAreReadByTheirHeaderOrByTheirContent()
+        {
+            var westpac = Import("Everyday Account,032000 123456,Closing balance 2154.50\n\nBank Account,Date,Narrative,Debit Amount,Credit Amount,Balance,Serial\n" +
+                                 "032000123456,15/03/2024,\"POWER CO, SYDNEY\",45.50,,954.50,1023\n032000123456,16/03/2024,SALARY,,\"1,200.00\",2154.50,\n032000123456,yesterday,ATM,20.00,,,\n");
+            var commBank = Import("\"15/03/2024\",\"-45.50\",\"POWER CO\",\"+954.50\"\n\"16/03/2024\",\"(10.00)\",\"FEE\",\"+944.50\"\n");
+
+            Assert.Equal(new[] { (new DateTime(2024, 3, 15), false, 45.50m, "POWER CO, SYDNEY", "1023"), (new DateTime(2024, 3, 16), true, 1200m, "SALARY", "") },
+                westpac.BankStatementLines.Select(l => (l.Date, l.IsCredit, l.Amount, l.Payee, l.Reference)));
+            Assert.Equal(("yesterday", "ATM", "20.00"), (westpac.StatementImportResults.Single().OriginalDate, westpac.StatementImportResults.Single().OriginalPayee, westpac.StatementImportResults.Single().OriginalAmount));
+            Assert.Equal(new[] { (45.50m, "POWER CO"), (10m, "FEE") }, commBank.BankStatementLines.Select(l => (l.Amount, l.Payee)));
+        }
+
+        [Fact]
+        public void NewZealandCsvStatementsKeepThePaymentReferences()
+        {
+            var result = Import("Type,Details,Particulars,Code,Reference,Amount,Date\nBill Payment,City Council,Rates,Q3,RATES2024,-310.00,05/03/2024\n", ComplianceRegion.NewZealand);
+
+            dynamic line = result.BankStatementLines.Single();
+            Assert.Equal(("City Council", "Rates", "Q3", "RATES2024", "", 310m), ((string)line.Payee, (string)line.Particulars, (string)line.Code, (string)line.SecondaryReference, (string)line.Reference, (decimal)line.Amount));
+        }
+
+        [Fact]
+        public void ClearingForReconciliationClearsExactMatchesAndOffersAmountOnlyMatches()
+        {
+            var file = TestCompanyFile.Open();
+            var bank = file.Stored<IAccountSummary>();
+            var service = file.Service<IStatementImportService>();
+            var rent = Transaction(file, bank.Id, "000123", new DateTime(2024, 3, 10), 90m, true);
+            var sale = Transaction(file, bank.Id, "SALE1", new DateTime(2024, 3, 12), 50m, false);
+            var otherSale = Transaction(file, bank.Id, "SALE2", new DateTime(2024, 3, 20), 50m, false);
+            var lines = Import("!Type:Bank\nD10/03/2024\nT-90.00\n^\nD13/03/2024\nT50.00\n^").BankStatementLines.ToList();
+
+            service.ClearForReconciliation(new[] { rent, sale, otherSale }, lines);
+
+            Assert.Equal((true, true, false, false), (lines[0].Matched, rent.Transaction.JournalLines[0].Cleared, lines[1].Matched, sale.Transaction.JournalLines[0].Cleared));
+            Assert.Equal(new[] { sale, otherSale }, lines[1].PartialMatchedTransactions);
+        }
+
+        private static IJournalTransactionLine Transaction(VALNEVIK.Huxley.BusinessLayer.Framework.Core.CompanyFile file, int accountId, string reference, DateTime date, decimal amount, bool isCredit)
+        {
+            var transaction = file.Stored<IJournalTransaction>();
+            transaction.EventIdentifier = reference;
+            transaction.DateOccurred = date;
+            var line = file.Stored<IJournalLine>();
+            line.AccountId = accountId;
+            line.IsCredit = isCredit;
+            line.Amount.Value = amount;
+            transaction.JournalLines.Add(line);
+            return new JournalTransactionLine(transaction);
+        }
+
+        private sealed class JournalTransactionLine : IJournalTransactionLine
+        {
+            public JournalTransactionLine(IJournalTransaction transaction)
+            {
+                Transaction = transaction;
+            }
+
+            public IJournalTransaction Transaction { get; private set; }
+            public int LineNumber { get { return 0; } }
+        }
+    }
+}
