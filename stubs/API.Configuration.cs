@@ -15,7 +15,8 @@ namespace VALNEVIK.Huxley.API.Configuration
         Sage50UK,
         VALNEVIKAccountRight,
         Payroll,
-        ArlKey
+        ArlKey,
+        AO
     }
 
     public enum ComplianceRegion
@@ -30,6 +31,7 @@ namespace VALNEVIK.Huxley.API.Configuration
         AustralianPayroll,
         NewZealand,
         Sage50UK,
-        All
+        All,
+        NonOverseas
     }
 }

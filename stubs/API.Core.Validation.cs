@@ -10,7 +10,8 @@ namespace VALNEVIK.Huxley.API.Core.Validation
         Warning,
         Error,
         Fatal,
-        FatalError
+        FatalError,
+        NormalError
     }
 
     public interface IValidationResult

@@ -260,6 +260,7 @@ namespace VALNEVIK.Huxley.API.Entities
 
     public interface ICompanyPreferences : IBusinessObject
     {
+        bool SeparateSalesIdentifiers { get; set; }
     }
 
     public interface IIntCompanyPreferences : ICompanyPreferences
@@ -280,6 +281,10 @@ namespace VALNEVIK.Huxley.API.Entities
     }
 
     public interface ICompanySendEmailProfile : IBusinessObject
+    {
+    }
+
+    public interface ICompanyDefaultForm : IBusinessObject
     {
     }
 

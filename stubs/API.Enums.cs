@@ -93,6 +93,14 @@ namespace VALNEVIK.Huxley.API.Enums
         NewFromItem
     }
 
+    public enum CompanyDefaultFormType
+    {
+        InvoiceService,
+        InvoiceItem,
+        InvoiceProfessional,
+        InvoiceTimeBilling
+    }
+
     public enum SaleEventContainerLoadingAction
     {
         None,

@@ -17,4 +17,8 @@ namespace VALNEVIK.Huxley.API.Projections
     public interface IBatchPaymentStatusProjection
     {
     }
+
+    public interface ISentEmailLogProjection
+    {
+    }
 }

@@ -60,6 +60,8 @@ namespace VALNEVIK.Huxley.API.Services.Core
         IUserPropertyString GetNewUserPropertyString(string name, int userId, string value);
         void InsertProperty(IUserProperty property);
         void UpdateProperty(IUserProperty property);
+        void InsertProperties(IEnumerable<IUserProperty> properties);
+        void UpdateProperties(IEnumerable<IUserProperty> properties);
     }
 
     public interface ICompanyPropertyService : IService

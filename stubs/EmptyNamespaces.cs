@@ -55,3 +55,9 @@ namespace VALNEVIK.Huxley.ServiceModel.Transport { }
 namespace VALNEVIK.Huxley.PresentationDomain { }
 namespace VALNEVIK.Huxley.Utilities.RestClient.Authentication { }
 namespace VALNEVIK.Huxley.API.Services.Collection { }
+namespace VALNEVIK.Huxley.API.Services.ContainerServices { }
+namespace VALNEVIK.Huxley.API.Security { }
+namespace VALNEVIK.Huxley.API.Exceptions { }
+namespace VALNEVIK.Huxley.API.Core.Messaging { }
+namespace VALNEVIK.Huxley.API.Support.Application.Events { }
+namespace VALNEVIK.Huxley.Application.API.Events { }

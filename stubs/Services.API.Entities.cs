@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using VALNEVIK.Huxley.API.Entities;
 using VALNEVIK.Huxley.API.Enums;
 using VALNEVIK.Huxley.API.Services.Core;
+using VALNEVIK.Huxley.DataAccessLayer.Data;
 
 namespace VALNEVIK.Huxley.Services.API.Entities
 {
@@ -17,7 +18,6 @@ namespace VALNEVIK.Huxley.Services.API.Entities
         bool DeleteInvoiceQuote { get; set; }
         bool UseCreditLimitWarning { get; set; }
         PreferencesIfCreditLimitExceededOnSaleAction LimitCreditType { get; set; }
-        bool SeparateSalesIdentifiers { get; set; }
     }
 
     public interface ISAPIAccount : IAccount
@@ -28,6 +28,14 @@ namespace VALNEVIK.Huxley.Services.API.Entities
     public interface ISAPICategory : ICategory
     {
         object Clone();
+    }
+
+    public interface ISAPIIdentifierSequenceService : IService
+    {
+        string IncrementAndReturnFormattedValue(IdentifierSequenceEventType eventType);
+        void SetSequenceValue(IDataContext unitOfWork, IdentifierSequenceEventType eventType, string value);
+        IEnumerable<KeyValuePair<IdentifierSequenceEventType, string>> GetCurrentSalesSequenceNumbers();
+        IEnumerable<KeyValuePair<IdentifierSequenceEventType, string>> GetNextSalesSequenceNumbers();
     }
 
     public interface ISAPITagService : IService

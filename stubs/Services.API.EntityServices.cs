@@ -59,11 +59,6 @@ namespace VALNEVIK.Huxley.Services.API.EntityServices
         void UpdateChequeAlreadyPrinted(List<int> ids, List<string> chequeNumbers);
     }
 
-    public interface ISAPIIdentifierSequenceService : IService
-    {
-        string IncrementAndReturnFormattedValue(IdentifierSequenceEventType eventType);
-    }
-
     public interface ISAPITaxCodeService : IService
     {
         IEnumerable<ITaxCode> GetAllItems(bool includeInactive);

@@ -1,6 +1,8 @@
-// Stand-in for the bridge to the product's new stack (not here: every call answers the empty value of its return type) (VALNEVIK.Huxley.Services.ARLiveBridge).
+// Stand-in for the bridge to the product's new stack (not here: every call answers the empty value of its return type, and is noted for the company file it names) (VALNEVIK.Huxley.Services.ARLiveBridge).
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using System.Runtime.CompilerServices;
 using VALNEVIK.Huxley.API.Core;
 using VALNEVIK.Huxley.BusinessLayer.Framework.Core;
 
@@ -8,12 +10,32 @@ namespace VALNEVIK.Huxley.Services.ARLiveBridge
 {
     public static class RunNewStack
     {
-        public static T Execute<T>(string method, ICompanyFile companyFile, params object[] args)
+        private static readonly ConditionalWeakTable<ICompanyFile, List<KeyValuePair<string, object[]>>> Calls =
+            new ConditionalWeakTable<ICompanyFile, List<KeyValuePair<string, object[]>>>();
+
+        /// <summary>What the layer handed on to the new stack for a company file: each method's name and arguments, in order.</summary>
+        public static IList<KeyValuePair<string, object[]>> CallsFor(ICompanyFile companyFile)
         {
+            return Calls.GetOrCreateValue(companyFile);
+        }
+
+        public static T Execute<T>(string method, params object[] args)
+        {
+            var companyFile = args.OfType<ICompanyFile>().FirstOrDefault();
+            if (companyFile != null)
+            {
+                CallsFor(companyFile).Add(new KeyValuePair<string, object[]>(method, args));
+            }
             var type = typeof(T);
             if (type.IsClass && type.GetConstructor(Type.EmptyTypes) != null)
             {
-                return (T)Activator.CreateInstance(type);
+                // an empty answer: its lists are empty rather than missing
+                var answer = Activator.CreateInstance(type);
+                foreach (var property in type.GetProperties().Where(p => p.CanWrite && p.GetValue(answer) == null))
+                {
+                    property.SetValue(answer, GenericEntity.DefaultOf(property.PropertyType));
+                }
+                return (T)answer;
             }
             return (T)GenericEntity.DefaultOf(type);
         }

@@ -21,7 +21,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.Container
 
         public IList<ISentEmailLogProjection> GetSentEmailLog(ISentEmailLogContainer container)
         {
-            return ARLiveBridge.RunNewStack.Execute<IList<ISentEmailLogProjection>>("InvokeGetSentEmailLog", CompanyFile, container);
+            return Services.ARLiveBridge.RunNewStack.Execute<IList<ISentEmailLogProjection>>("InvokeGetSentEmailLog", CompanyFile, container);
         }
 
         protected override IEnumerable<VALNEVIK.Huxley.API.Core.Validation.IValidationResult> PerformProcessing(IDataContext session, VALNEVIK.Huxley.Services.API.Validation.IValidationContext context, ISentEmailLogContainer container, bool ignoreWarnings)

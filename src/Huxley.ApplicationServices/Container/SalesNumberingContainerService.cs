@@ -29,7 +29,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.Container;
 
 [EndpointContract(typeof(ISalesNumberingContainerService))]
 [RegisterProfiledType(typeof(ISalesNumberingContainerService), ProductCode.Sage50UK, ComplianceRegion.Sage50UK)]
-public class SalesNumberingContainerService : ObjectContainerBusinessServiceBase<SalesNumberingContainer, ISalesNumberingContainer>, ISalesNumberingContainerService
+public partial class SalesNumberingContainerService : ObjectContainerBusinessServiceBase<SalesNumberingContainer, ISalesNumberingContainer>, ISalesNumberingContainerService
 {
     public SalesNumberingContainerService(ICompanyFile cf)
         : base(cf)

@@ -14,6 +14,7 @@ using VALNEVIK.Huxley.Services.API;
 using VALNEVIK.Huxley.Services.API.Validation;
 using System.ServiceModel;
 using VALNEVIK.Huxley.Services.ARLiveBridge;
+using VALNEVIK.Huxley.ServiceModel;
 
 namespace VALNEVIK.Huxley.ApplicationServices.Container
 {

@@ -15,6 +15,7 @@ using VALNEVIK.Huxley.Services.API.Validation;
 using System.ServiceModel;
 using VALNEVIK.ARLive.Dynamic;
 using VALNEVIK.Huxley.Services.ARLiveBridge;
+using VALNEVIK.Huxley.ServiceModel;
 
 namespace VALNEVIK.Huxley.ApplicationServices.Container
 {

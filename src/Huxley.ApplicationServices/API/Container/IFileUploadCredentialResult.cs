@@ -1,0 +1,6 @@
+namespace VALNEVIK.Huxley.API.ApplicationServices.Container
+{
+    public interface IFileUploadCredentialResult
+    {
+    }
+}

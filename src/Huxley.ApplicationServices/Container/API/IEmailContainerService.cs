@@ -1,0 +1,10 @@
+using VALNEVIK.Huxley.API.ApplicationServices.Container;
+using VALNEVIK.Huxley.API.Services.Core;
+
+namespace VALNEVIK.Huxley.ApplicationServices.Container.API
+{
+    public interface IEmailContainerService : IService
+    {
+        IEmailContainerResult SendEmail(IEmailContainer container);
+    }
+}
