@@ -16,7 +16,8 @@ namespace VALNEVIK.Huxley.API.Configuration
         VALNEVIKAccountRight,
         Payroll,
         ArlKey,
-        AO
+        AO,
+        Basic
     }
 
     public enum ComplianceRegion
@@ -32,6 +33,7 @@ namespace VALNEVIK.Huxley.API.Configuration
         NewZealand,
         Sage50UK,
         All,
-        NonOverseas
+        NonOverseas,
+        Generic
     }
 }

@@ -8,6 +8,7 @@ namespace VALNEVIK.Huxley.API.Core.Validation
         None,
         Information,
         Warning,
+        Warn = Warning,
         Error,
         Fatal,
         FatalError,

@@ -39,7 +39,11 @@ namespace VALNEVIK.Huxley.API.Core
         YEDEmployeeTaxAmountType,
         YEDEmployeeTaxQualifierType,
         Unknown_JobStatus,
-        Countries
+        Countries,
+        PaycheckHistoryPayPeriod,
+        HuxEntitlementPayrollCategory,
+        TerminatingEarningType,
+        SuperannuationPayrollCategory
     }
 
     public interface ICompanyFile

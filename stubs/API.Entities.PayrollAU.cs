@@ -1,5 +1,10 @@
 // Stand-in for the product's API model (VALNEVIK.Huxley.API.Entities.PayrollAU).
+using System;
+using System.Collections.Generic;
 using VALNEVIK.Huxley.API.Core;
+using VALNEVIK.Huxley.API.Core.Validation;
+using VALNEVIK.Huxley.API.Enums;
+using VALNEVIK.Huxley.API.ValueObjects;
 
 namespace VALNEVIK.Huxley.API.Entities.PayrollAU
 {
@@ -25,10 +30,57 @@ namespace VALNEVIK.Huxley.API.Entities.PayrollAU
         string Alias { get; }
     }
 
-    public interface IWagesPayrollCategory : IAggregateRoot { }
-    public interface IEntitlementPayrollCategory : IAggregateRoot { }
-    public interface ITaxPayrollCategory : IAggregateRoot { }
-    public interface IDeductionPayrollCategory : IAggregateRoot { }
-    public interface IExpensePayrollCategory : IAggregateRoot { }
-    public interface ISuperannuationPayrollCategory : IAggregateRoot { }
+    /// <summary>What every payroll category has; a payroll category may stand in for another's basis or limit.</summary>
+    public interface IPayrollCategoryBase : IAggregateRoot { }
+
+    public interface IWagesPayrollCategory : IPayrollCategoryBase { }
+    public interface IWagesGroupPayrollCategory : IPayrollCategoryBase { }
+    public interface IHourlyGroupPayrollCategory : IPayrollCategoryBase { }
+    public interface ITaxPayrollCategory : IPayrollCategoryBase { }
+
+    public interface IEntitlementPayrollCategory : IPayrollCategoryBase
+    {
+        IPayrollCategoryRef<EntitlementCalculationBasisPayrollCategoryType> CalculationBasisPayrollCategory { get; }
+        IList<IEntitlementExemptPayrollCategoryRef> ExemptPayrollCategories { get; }
+    }
+
+    public interface IDeductionPayrollCategory : IPayrollCategoryBase
+    {
+        IPayrollCategoryRef<DeductionCalculationBasisPayrollCategoryType> CalculationBasisPayrollCategory { get; }
+        IPayrollCategoryRef<DeductionLimitPayrollCategoryType> LimitPayrollCategory { get; }
+    }
+
+    public interface IDeductionExemptPayrollCategorySummary { }
+
+    public interface IExpensePayrollCategory : IPayrollCategoryBase
+    {
+        IPayrollCategoryRef<ExpenseCalculationBasisPayrollCategoryType> CalculationBasisPayrollCategory { get; }
+        IPayrollCategoryRef<ExpenseLimitPayrollCategoryType> LimitPayrollCategory { get; }
+        IList<IExpenseExemptPayrollCategoryRef> ExemptWagesPayrollCategories { get; }
+    }
+
+    public interface ISuperannuationPayrollCategory : IPayrollCategoryBase
+    {
+        SuperannuationCalculationBasis CalculationBasis { get; set; }
+        IPayrollCategoryRef<SuperCalculationBasisPayrollCategoryType> CalculationBasisPayrollCategory { get; }
+        IPayrollCategoryRef<SuperLimitPayrollCategoryType> LimitPayrollCategory { get; }
+    }
+
+    public interface ISuperannuationExpensePayrollCategory : ISuperannuationPayrollCategory { }
+    public interface ISuperannuationDeductionBeforeTaxPayrollCategory : ISuperannuationPayrollCategory { }
+    public interface ISuperannuationDeductionAfterTaxPayrollCategory : ISuperannuationPayrollCategory { }
+
+    /// <summary>The entitlement payroll category screen's container.</summary>
+    public interface IEntitlementPayrollCategoryContainer : IObjectContainer
+    {
+        IEntitlementPayrollCategory PayrollCategory { get; set; }
+        IEntitlementExemptPayrollCategoryRef NewExemptionPayrollCategoryRef { get; }
+        IEnumerable<int> RemoveLinkedEmployees { get; set; }
+        IEnumerable<int> AddLinkedEmployees { get; set; }
+        IEnumerable<Tuple<int, int>> ExemptList { get; set; }
+        IEnumerable<int> SelectedEmployees { get; }
+        IWagesPayrollCategory WagesPayrollCategory { get; }
+        IHourlyGroupPayrollCategory HourlyGroupPayrollCategory { get; }
+        IEnumerable<IBusinessRuleDescriptor> EntitlementPayrollCategoryRules { get; }
+    }
 }

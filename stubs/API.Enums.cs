@@ -108,4 +108,77 @@ namespace VALNEVIK.Huxley.API.Enums
         ConvertFromSalesOrder,
         ConvertFromTemplate
     }
+
+    public enum PayrollCategoryType
+    {
+        Deduction,
+        Entitlement,
+        ExpensePayrollCategory,
+        SuperannuationExpense,
+        SuperannuationDeductionAfterTax,
+        SuperannuationDeductionBeforeTax
+    }
+
+    public enum DeductionCalculationBasisPayrollCategoryType
+    {
+        Wages,
+        WagesGroup
+    }
+
+    public enum DeductionLimitPayrollCategoryType
+    {
+        Wages,
+        WagesGroup
+    }
+
+    public enum EntitlementCalculationBasisPayrollCategoryType
+    {
+        WagesPayrollCategory,
+        HourlyGroupPayrollCategory
+    }
+
+    public enum EntitlementExemptPayrollCategoryType
+    {
+    }
+
+    public enum ExpenseCalculationBasisPayrollCategoryType
+    {
+        Wages,
+        WagesGroup,
+        Deduction,
+        SuperannuationDeductionBeforeTax,
+        SuperannuationDeductionAfterTax,
+        ExpensePayrollCategory
+    }
+
+    public enum ExpenseLimitPayrollCategoryType
+    {
+        Wages,
+        WagesGroup,
+        Deduction,
+        SuperannuationDeductionBeforeTax,
+        SuperannuationDeductionAfterTax,
+        ExpensePayrollCategory
+    }
+
+    public enum ExpenseExemptPayrollCategoryType
+    {
+    }
+
+    public enum SuperCalculationBasisPayrollCategoryType
+    {
+        SuperCalcBasisWagesCategory,
+        SuperCalcBasisWagesGroupCategory
+    }
+
+    public enum SuperLimitPayrollCategoryType
+    {
+        SuperWagesCategory,
+        SuperWagesGroupCategory
+    }
+
+    public enum SuperannuationCalculationBasis
+    {
+        UserDefined
+    }
 }

@@ -3,7 +3,9 @@ using VALNEVIK.Huxley.API.Entities;
 using System.Collections.Generic;
 using VALNEVIK.Huxley.API.Core;
 using VALNEVIK.Huxley.API.Entities.PayrollAU;
+using VALNEVIK.Huxley.API.Enums;
 using VALNEVIK.Huxley.API.Services.Core;
+using VALNEVIK.Huxley.API.ValueObjects;
 
 namespace VALNEVIK.Huxley.API.Services.PayrollAU
 {
@@ -17,11 +19,46 @@ namespace VALNEVIK.Huxley.API.Services.PayrollAU
     public interface IEmploymentClassificationService : IBusinessObjectService<IEmploymentClassification> { }
     public interface ISuperannuationFundService : IBusinessObjectService<ISuperannuationFund> { }
     public interface IWagesPayrollCategoryService : IBusinessObjectService<IWagesPayrollCategory> { }
-    public interface IEntitlementPayrollCategoryService : IBusinessObjectService<IEntitlementPayrollCategory> { }
+    public interface IIntWagesPayrollCategoryService : IIntBusinessObjectService<IWagesPayrollCategory> { }
+    public interface IWagesGroupPayrollCategoryService : IBusinessObjectService<IWagesGroupPayrollCategory> { }
+    public interface IIntWagesGroupPayrollCategoryService : IIntBusinessObjectService<IWagesGroupPayrollCategory> { }
+    public interface IHourlyGroupPayrollCategoryService : IBusinessObjectService<IHourlyGroupPayrollCategory> { }
     public interface ITaxPayrollCategoryService : IBusinessObjectService<ITaxPayrollCategory> { }
+
+    public interface IEntitlementPayrollCategoryService : IBusinessObjectService<IEntitlementPayrollCategory>
+    {
+        IEntitlementExemptPayrollCategoryRef GetNewExemptionPayrollCategoryRef();
+    }
+
     public interface IDeductionPayrollCategoryService : IBusinessObjectService<IDeductionPayrollCategory> { }
-    public interface IExpensePayrollCategoryService : IBusinessObjectService<IExpensePayrollCategory> { }
-    public interface ISuperannuationDeductionBeforeTaxPayrollCategoryService : IBusinessObjectService<ISuperannuationPayrollCategory> { }
-    public interface ISuperannuationDeductionAfterTaxPayrollCategoryService : IBusinessObjectService<ISuperannuationPayrollCategory> { }
-    public interface ISuperannuationExpensePayrollCategoryService : IBusinessObjectService<ISuperannuationPayrollCategory> { }
+
+    public interface IIntDeductionPayrollCategoryService : IIntBusinessObjectService<IDeductionPayrollCategory>
+    {
+        IDeductionExemptPayrollCategoryRef GetNewDeductionExemptPayrollCategoryRef();
+        IEnumerable<IDeductionExemptPayrollCategorySummary> GetAllAllowableExemptions();
+    }
+
+    public interface IExpensePayrollCategoryService : IBusinessObjectService<IExpensePayrollCategory>
+    {
+        IExpenseExemptPayrollCategoryRef GetNewExpenseExemptPayrollCategoryRef();
+    }
+
+    public interface ISuperannuationDeductionBeforeTaxPayrollCategoryService : IBusinessObjectService<ISuperannuationDeductionBeforeTaxPayrollCategory> { }
+    public interface ISuperannuationDeductionAfterTaxPayrollCategoryService : IBusinessObjectService<ISuperannuationDeductionAfterTaxPayrollCategory> { }
+    public interface ISuperannuationExpensePayrollCategoryService : IBusinessObjectService<ISuperannuationExpensePayrollCategory> { }
+    public interface IIntSuperannuationDeductionBeforeTaxPayrollCategoryService : IIntBusinessObjectService<ISuperannuationDeductionBeforeTaxPayrollCategory> { }
+    public interface IIntSuperannuationDeductionAfterTaxPayrollCategoryService : IIntBusinessObjectService<ISuperannuationDeductionAfterTaxPayrollCategory> { }
+    public interface IIntSuperannuationExpensePayrollCategoryService : IIntBusinessObjectService<ISuperannuationExpensePayrollCategory> { }
+
+    /// <summary>Which employees' payroll details carry a payroll category.</summary>
+    public interface IIntEmployeePayrollDetailsService : IService
+    {
+        IBasicPayrollCategoryRef GetNewBasicPayrollCategoryRefVO(int payrollCategoryId, PayrollCategoryType payrollCategoryType);
+        void UpdateEmployeesWithPayrollDetailLine(IBasicPayrollCategoryRef payrollCategoryRef, IEnumerable<int> removeEmployees, IEnumerable<int> addEmployees);
+        IEnumerable<int> GetEmployeesWithEntitlementDetailLine(IBasicPayrollCategoryRef payrollCategoryRef);
+        IEnumerable<int> GetEmployeesWithExpenseDetailLine(IBasicPayrollCategoryRef payrollCategoryRef);
+        IEnumerable<int> GetEmployeesWithSuperExpenseDetailLine(IBasicPayrollCategoryRef payrollCategoryRef);
+        IEnumerable<int> GetEmployeesWithSuperDeductionAfterTaxDetailLine(IBasicPayrollCategoryRef payrollCategoryRef);
+        IEnumerable<int> GetEmployeesWithSuperDeductionBeforeTaxDetailLine(IBasicPayrollCategoryRef payrollCategoryRef);
+    }
 }

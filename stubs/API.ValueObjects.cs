@@ -27,3 +27,22 @@ namespace VALNEVIK.Huxley.API.ValueObjects
     {
     }
 }
+
+namespace VALNEVIK.Huxley.API.ValueObjects
+{
+    /// <summary>Points at a payroll category of a kind (a basis, a limit, an exemption).</summary>
+    public interface IPayrollCategoryRef<TTypeEnum>
+    {
+        int PayrollCategoryId { get; set; }
+        TTypeEnum PayrollCategoryTypeEnum { get; set; }
+    }
+
+    public interface IBasicPayrollCategoryRef
+    {
+        bool IsUserDefined { get; set; }
+    }
+
+    public interface IDeductionExemptPayrollCategoryRef { }
+    public interface IEntitlementExemptPayrollCategoryRef : IPayrollCategoryRef<VALNEVIK.Huxley.API.Enums.EntitlementExemptPayrollCategoryType> { }
+    public interface IExpenseExemptPayrollCategoryRef : IPayrollCategoryRef<VALNEVIK.Huxley.API.Enums.ExpenseExemptPayrollCategoryType> { }
+}

@@ -2,6 +2,8 @@
 using System.Collections.Generic;
 using VALNEVIK.Huxley.API.Core;
 using VALNEVIK.Huxley.API.Entities;
+using VALNEVIK.Huxley.API.Entities.PayrollAU;
+using VALNEVIK.Huxley.API.Services.Core;
 using VALNEVIK.Huxley.API.Services.PayrollAU;
 
 namespace VALNEVIK.Huxley.Services.API.PayrollAU.Services
@@ -15,4 +17,7 @@ namespace VALNEVIK.Huxley.Services.API.PayrollAU.Services
         IEmployeePaymentEvent GetItemById(IDataSession session, int id);
         void SetChequeAlreadyPrinted(List<int> ids, List<string> chequeNumbers);
     }
+
+    public interface ISAPIEntitlementPayrollCategoryService : IIntBusinessObjectService<IEntitlementPayrollCategory> { }
+    public interface ISAPIExpensePayrollCategoryService : IIntBusinessObjectService<IExpensePayrollCategory> { }
 }

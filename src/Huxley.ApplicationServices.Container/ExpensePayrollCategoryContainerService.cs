@@ -11,12 +11,13 @@ namespace VALNEVIK.Huxley.ApplicationServices.Container
 
     using DataAccessLayer.Data;
 
-    using API.Core;
-    using API.Core.Validation;
-    using API.Entities.PayrollAU;
-    using API.Enums;
-    using API.Services.Core;
-    using API.Services.PayrollAU;
+    using VALNEVIK.Huxley.API.Core;
+    using VALNEVIK.Huxley.API.Core.Validation;
+    using VALNEVIK.Huxley.API.Entities.PayrollAU;
+    using VALNEVIK.Huxley.API.Enums;
+    using VALNEVIK.Huxley.API.Services.Core;
+    using VALNEVIK.Huxley.API.Configuration;
+    using VALNEVIK.Huxley.API.Services.PayrollAU;
 
     using ServiceModel;
 

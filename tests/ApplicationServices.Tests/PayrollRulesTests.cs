@@ -1,4 +1,7 @@
 using System;
+using VALNEVIK.Huxley.API.Entities.PayrollAU;
+using VALNEVIK.Huxley.API.Enums;
+using VALNEVIK.Huxley.API.Services.PayrollAU;
 using VALNEVIK.Huxley.ApplicationServices.Container.API;
 using VALNEVIK.Huxley.ApplicationServices.Payroll;
 using Xunit;
@@ -22,6 +25,48 @@ public class PayrollRulesTests
         var service = TestCompanyFile.Open().Service<IPayRunValidationService>();
 
         Assert.Equal("entity", Assert.Throws<NullReferenceException>(() => service.Validate("text", (VALNEVIK.Huxley.API.Projections.IPayRunValidationReferenceData)null)).Message);
+    }
+
+    [Fact]
+    public void PayrollCategoryContainersWithoutTheirCategoryAreRefused()
+    {
+        var file = TestCompanyFile.Open();
+        var deduction = file.Service<IDeductionPayrollCategoryContainerService>();
+        var superannuation = file.Service<ISuperannuationPayrollCategoryContainerService>();
+
+        AssertRefused("You must provide an deduction payroll category to process", () => deduction.ProcessContainer(deduction.GetContainerObjectById(99)));
+        AssertRefused("You must provide an superannuation payroll category to process", () => superannuation.ProcessContainer(superannuation.GetNewContainer()));
+    }
+
+    [Fact]
+    public void ExpensePayrollCategoryTakesItsBasisAndLimitFromTheCategoryOfTheirKind()
+    {
+        var file = TestCompanyFile.Open();
+        var deduction = file.Stored<IDeductionPayrollCategory>();
+        var afterTax = file.Stored<ISuperannuationDeductionAfterTaxPayrollCategory>();
+        var expense = file.Stored<IExpensePayrollCategory>();
+        expense.CalculationBasisPayrollCategory.PayrollCategoryTypeEnum = ExpenseCalculationBasisPayrollCategoryType.Deduction;
+        expense.CalculationBasisPayrollCategory.PayrollCategoryId = deduction.Id;
+        expense.LimitPayrollCategory.PayrollCategoryTypeEnum = ExpenseLimitPayrollCategoryType.SuperannuationDeductionAfterTax;
+        expense.LimitPayrollCategory.PayrollCategoryId = afterTax.Id;
+
+        var loaded = file.Service<IExpensePayrollCategoryContainerService>().GetContainerObjectById(expense.Id);
+
+        Assert.Equal((deduction, afterTax), (loaded.WagesPayrollCategory, loaded.LimitPayrollCategory));
+    }
+
+    [Fact]
+    public void SuperannuationPayrollCategorySavesADeductionThroughItsOwnServiceAndRefusesOtherKinds()
+    {
+        var file = TestCompanyFile.Open();
+        var service = file.Service<ISuperannuationPayrollCategoryContainerService>();
+        var container = service.GetNewSuperannuationDeductionAfterTaxServiceContainerObject(null).ObjectContainer;
+
+        service.ProcessContainer(container);
+        Assert.Same(container.SuperannuationPayrollCategory, file.Service<ISuperannuationDeductionAfterTaxPayrollCategoryService>().GetItemById(container.SuperannuationPayrollCategory.Id));
+
+        container.SuperannuationPayrollCategory = file.New<ISuperannuationPayrollCategory>();
+        Assert.StartsWith("By design this method does not support saving", Assert.Throws<Exception>(() => service.ProcessContainer(container)).Message);
     }
 
     internal static void AssertRefused(string message, Action process)

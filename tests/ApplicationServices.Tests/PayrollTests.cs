@@ -1,4 +1,6 @@
+using System;
 using System.Linq;
+using VALNEVIK.Huxley.API.Enums;
 using VALNEVIK.Huxley.API.Configuration;
 using VALNEVIK.Huxley.API.Entities;
 using VALNEVIK.Huxley.API.Entities.PayrollAU;
@@ -113,6 +115,80 @@ public class PayrollTests
         Assert.False(container.FailedToLoadSuperProducts);
         Assert.True(service.ProcessContainer(container, out var results));
         Assert.Empty(results);
+    }
+
+    [Fact]
+    public void DeductionPayrollCategorySavesAndLoadsWithItsBasisAndLimit()
+    {
+        var file = TestCompanyFile.Open();
+        var group = file.Stored<IWagesGroupPayrollCategory>();
+        var wages = file.Stored<IWagesPayrollCategory>();
+        var service = file.Service<IDeductionPayrollCategoryContainerService>();
+        var container = service.GetNewContainer();
+        container.DeductionPayrollCategory.CalculationBasisPayrollCategory.PayrollCategoryTypeEnum = DeductionCalculationBasisPayrollCategoryType.WagesGroup;
+        container.DeductionPayrollCategory.CalculationBasisPayrollCategory.PayrollCategoryId = group.Id;
+        container.DeductionPayrollCategory.LimitPayrollCategory.PayrollCategoryId = wages.Id;
+
+        Assert.True(service.ProcessContainer(container, out _));
+
+        var loaded = service.GetContainerObjectById(container.DeductionPayrollCategory.Id);
+        Assert.False(loaded.DeductionPayrollCategory.IsNew);
+        Assert.Equal((group, null, wages, null), (loaded.WagesGroupPayrollCategory, loaded.WagesPayrollCategory, loaded.LimitPayrollCategory, loaded.LimitGroupPayrollCategory));
+    }
+
+    [Fact]
+    public void EntitlementPayrollCategorySavesItsExemptionsAndLoadsItsBasis()
+    {
+        var file = TestCompanyFile.Open();
+        var hours = file.Stored<IHourlyGroupPayrollCategory>();
+        var service = file.Service<IEntitlementPayrollCategoryContainerService>();
+        var container = service.GetNewContainer();
+        container.PayrollCategory.CalculationBasisPayrollCategory.PayrollCategoryTypeEnum = EntitlementCalculationBasisPayrollCategoryType.HourlyGroupPayrollCategory;
+        container.PayrollCategory.CalculationBasisPayrollCategory.PayrollCategoryId = hours.Id;
+        container.ExemptList = new[] { Tuple.Create(5, 1), Tuple.Create(7, 2) };
+
+        Assert.True(service.ProcessContainer(container, out _));
+
+        var loaded = service.GetContainerObjectById(container.PayrollCategory.Id);
+        Assert.Equal(new[] { (5, 1), (7, 2) }, loaded.PayrollCategory.ExemptPayrollCategories.Select(e => (e.PayrollCategoryId, (int)e.PayrollCategoryTypeEnum)));
+        Assert.Equal((hours, null), (loaded.HourlyGroupPayrollCategory, loaded.WagesPayrollCategory));
+    }
+
+    [Fact]
+    public void ExpensePayrollCategorySavesItsExemptionsAndLoadsItsBasis()
+    {
+        var file = TestCompanyFile.Open();
+        var wages = file.Stored<IWagesPayrollCategory>();
+        var service = file.Service<IExpensePayrollCategoryContainerService>();
+        var container = service.GetNewContainer();
+        container.PayrollCategory.CalculationBasisPayrollCategory.PayrollCategoryId = wages.Id;
+        container.ExemptList = new[] { Tuple.Create(3, 4) };
+
+        Assert.True(service.ProcessContainer(container, out _));
+
+        var loaded = service.GetContainerObjectById(container.PayrollCategory.Id);
+        var exemption = Assert.Single(loaded.PayrollCategory.ExemptWagesPayrollCategories);
+        Assert.Equal((3, 4), (exemption.PayrollCategoryId, (int)exemption.PayrollCategoryTypeEnum));
+        Assert.Same(wages, loaded.WagesPayrollCategory);
+    }
+
+    [Fact]
+    public void SuperannuationPayrollCategorySavesAnExpenseCategoryAndLoadsItsLimit()
+    {
+        var file = TestCompanyFile.Open();
+        var group = file.Stored<IWagesGroupPayrollCategory>();
+        var service = file.Service<ISuperannuationPayrollCategoryContainerService>();
+        var container = service.GetNewSuperannuationExpenseServiceContainerObject(null).ObjectContainer;
+        container.SuperannuationPayrollCategory.LimitPayrollCategory.PayrollCategoryTypeEnum = SuperLimitPayrollCategoryType.SuperWagesGroupCategory;
+        container.SuperannuationPayrollCategory.LimitPayrollCategory.PayrollCategoryId = group.Id;
+
+        Assert.True(service.ProcessContainer(container, out _));
+
+        var id = container.SuperannuationPayrollCategory.Id;
+        var loaded = service.GetByIdSuperannuationExpenseServiceContainerObject(null, id).ObjectContainer;
+        Assert.IsAssignableFrom<ISuperannuationExpensePayrollCategory>(loaded.SuperannuationPayrollCategory);
+        Assert.Equal((id, group), (loaded.SuperannuationPayrollCategory.Id, loaded.WagesGroupPayrollCategory));
+        Assert.True(loaded.SuperannuationDeductionAfterTaxPayrollCategory.IsNew && loaded.SuperannuationDeductionBeforeTaxPayrollCategory.IsNew);
     }
 
     [Fact]
