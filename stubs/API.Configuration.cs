@@ -4,10 +4,13 @@ namespace VALNEVIK.Huxley.API.Configuration
     public enum ProductCode
     {
         Unknown,
+        Blank = Unknown,
         None,
         Default,
         Minimum,
         Core,
+        AccountingLite,
+        Dynamic,
         Accounting,
         Premier,
         MobileRegister,
@@ -23,6 +26,7 @@ namespace VALNEVIK.Huxley.API.Configuration
     public enum ComplianceRegion
     {
         Unknown,
+        Blank = Unknown,
         None,
         NotApplicable,
         Default,
@@ -34,6 +38,7 @@ namespace VALNEVIK.Huxley.API.Configuration
         Sage50UK,
         All,
         NonOverseas,
-        Generic
+        Generic,
+        Asia
     }
 }

@@ -12,7 +12,14 @@ namespace VALNEVIK.Huxley.API.Core.Validation
         Error,
         Fatal,
         FatalError,
-        NormalError
+        NormalError,
+
+        // The import rules' severities: a rule that rejects the record is an error, one that requires a changed value a warning,
+        // one that only cleanses the value informational (not reported).
+        Informational = Information,
+        Reject = Error,
+        Require = Warning,
+        Cleanse = Information
     }
 
     public interface IValidationResult

@@ -54,12 +54,23 @@ namespace VALNEVIK.Huxley.API.Core
         ILicence Licence { get; }
         IProductProfile ProductProfile { get; }
         bool IsOnlineFile { get; }
+        Diagnostics.IBRVPolicy BRVPolicy { get; }
+        ICulture Culture { get; }
+        Entities.IAccountingProperties AccountingProperties { get; }
+        Services.Entities.IDefaultAccountSettingsService DefaultAccountSettingsService { get; }
+    }
+
+    /// <summary>The culture a company file formats dates and amounts in.</summary>
+    public interface ICulture
+    {
+        System.Globalization.CultureInfo CultureInfo { get; }
     }
 
     public interface IApplication
     {
         T CreateService<T>(ICompanyFile companyFile);
         object CreateService(Type serviceType);
+        object CreateService(Type serviceType, ICompanyFile companyFile);
         IConfigurationSettings ConfigurationSettings { get; }
     }
 

@@ -16,10 +16,21 @@ namespace VALNEVIK.Huxley.API.Entities
 
     public enum InvoiceLayoutType
     {
+        DefaultValue,
+        Service,
+        Item,
+        Professional,
+        TimeBilling,
+        ItemAndService
     }
 
     public enum PurchaseLayoutType
     {
+        DefaultValue,
+        Service,
+        Item,
+        Professional,
+        ItemAndService
     }
 
     // Numbered as the account number's first digit (EasyAddAccountService reads it from "^[1-68-9]").
@@ -57,8 +68,44 @@ namespace VALNEVIK.Huxley.API.Entities
         int? TaxCodeId { get; set; }
     }
 
+    public enum TaxCodeType
+    {
+        Consolidated,
+        Gst,
+        ExemptIn,
+        ExemptOut,
+        NotReportIn,
+        Lct,
+        Tariff,
+        OperateIn
+    }
+
     public interface ITaxCode : IAggregateRoot
     {
+        string Code { get; set; }
+        TaxCodeType CodeType { get; set; }
+        IList<int> Children { get; }
+    }
+
+    public interface IContactLog : IAggregateRoot
+    {
+        int CardId { get; set; }
+        DateTime ContactDate { get; set; }
+        string ContactName { get; set; }
+        int ElapseTime { get; set; }
+        DateTime? NextContactDate { get; set; }
+        string Notes { get; set; }
+    }
+
+    public interface IEmployeePayrollDetails : IAggregateRoot
+    {
+    }
+
+    public interface IPurchaseEvent : IAggregateRoot
+    {
+        IMutableAmount Amount { get; }
+        IMutableAmount EffectiveTaxAmount { get; }
+        IMutableAmount PaidToDate { get; }
     }
 
     public interface ICard : IAggregateRoot
@@ -134,13 +181,17 @@ namespace VALNEVIK.Huxley.API.Entities
     {
         Cash,
         Cheque,
-        DirectDeposit
+        DirectDeposit,
+        Undefined,
+        ElectronicPayment = DirectDeposit
     }
 
     public enum AllocationType
     {
         Percentage,
-        FixedAmount
+        FixedAmount,
+        Percent = Percentage,
+        Money = FixedAmount
     }
 
     public enum PaymentMethodEmployee
@@ -240,6 +291,7 @@ namespace VALNEVIK.Huxley.API.Entities
 
     public interface ICurrency : IAggregateRoot
     {
+        string Code { get; set; }
     }
 
     public interface ICompany : IBusinessObject
@@ -251,8 +303,15 @@ namespace VALNEVIK.Huxley.API.Entities
     {
     }
 
+    /// <summary>How the company file's own currency is written.</summary>
+    public interface ICurrencyFormat
+    {
+        string CurrencyCode { get; set; }
+    }
+
     public interface IIntCompanySettings : ICompanySettings
     {
+        ICurrencyFormat LocalCurrencyFormat { get; }
         int? DefaultCustomerAccountRecordId { get; set; }
         int DefaultSaleLayout { get; set; }
         int DefaultPurchaseLayout { get; set; }
@@ -261,6 +320,7 @@ namespace VALNEVIK.Huxley.API.Entities
     public interface ICompanyPreferences : IBusinessObject
     {
         bool SeparateSalesIdentifiers { get; set; }
+        bool UseAlphaAccountIdentifier { get; set; }
     }
 
     public interface IIntCompanyPreferences : ICompanyPreferences
@@ -275,6 +335,8 @@ namespace VALNEVIK.Huxley.API.Entities
         bool VendorUseCardTaxCode { get; set; }
         int? DefaultSupplierFreightTaxCodeId { get; set; }
         bool UseMultiCurrency { get; set; }
+        bool LockPeriods { get; set; }
+        DateTime? LockDate { get; set; }
         ICompanySendEmailProfile DefaultSendEmailProfile { get; set; }
         bool PrintOnlinePaymentInvoicePdfAppendix { get; set; }
         bool PrintPaymentSchedulesOnInvoicePdf { get; set; }
@@ -290,6 +352,8 @@ namespace VALNEVIK.Huxley.API.Entities
 
     public interface IAccountingProperties : IBusinessObject
     {
+        int NumberPeriods { get; set; }
+        DateTime StartOfFinancialYear { get; set; }
     }
 
     public interface IDefaultAccountSetting : IBusinessObject
@@ -430,11 +494,23 @@ namespace VALNEVIK.Huxley.API.Entities
 
     public interface ISaleOrder : IAggregateRoot
     {
+        IMutableAmount Amount { get; }
+        IMutableAmount EffectiveTaxAmount { get; }
+        IMutableAmount PaidToDate { get; }
+        decimal? AmountForeign { get; set; }
+        decimal EffectiveTaxAmountForeign { get; set; }
+        decimal PaidToDateForeign { get; set; }
     }
 
     public interface ISaleEvent : IAggregateRoot
     {
         string EventId { get; set; }
+        IMutableAmount Amount { get; }
+        IMutableAmount EffectiveTaxAmount { get; }
+        IMutableAmount PaidToDate { get; }
+        decimal? AmountForeign { get; set; }
+        decimal EffectiveTaxAmountForeign { get; set; }
+        decimal PaidToDateForeign { get; set; }
         Guid? UID { get; set; }
         DateTime DueDate { get; set; }
         int? OnlinePaymentMethod { get; set; }
@@ -450,5 +526,6 @@ namespace VALNEVIK.Huxley.API.Entities
         DateTime? DueDate { get; set; }
         InvoicePaymentScheduleStatus ScheduleStatus { get; set; }
         decimal ReceivableAmount { get; set; }
+        decimal ReceivedAmount { get; set; }
     }
 }

@@ -26,7 +26,16 @@ namespace VALNEVIK.Huxley.API.Enums
     {
         Unpaid,
         PartiallyPaid,
-        PaidInFull
+        PaidInFull,
+        Partial = PartiallyPaid
+    }
+
+    public enum DocumentAction
+    {
+        None,
+        Print,
+        Email,
+        PrintAndEmail
     }
 
     public enum PreferencesWarnForDuplicateOnSaleAction

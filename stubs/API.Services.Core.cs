@@ -33,7 +33,14 @@ namespace VALNEVIK.Huxley.API.Services.Core
         IEnumerable<T> GetAllItems();
         bool ItemExists(int id);
         T InsertItem(T item);
+        T InsertItem(T item, out IEnumerable<IValidationResult> validationResults);
         T UpdateItem(T item);
+    }
+
+    /// <summary>A business service that deletes its entities by id.</summary>
+    public interface IDeletingService : IService
+    {
+        void DeleteItem(int id);
     }
 
     public interface IIntBusinessObjectService<T> : IBusinessObjectService<T> where T : class

@@ -10,7 +10,10 @@ using VALNEVIK.Huxley.API.Services.Core;
 
 namespace VALNEVIK.Huxley.API.Services.Entities
 {
-    public interface IAccountService : IBusinessObjectService<IAccount> { }
+    public interface IAccountService : IBusinessObjectService<IAccount>
+    {
+        IAccount GetAccountByIdentifier(string identifier);
+    }
 
     public interface IJournalService : IBusinessObjectService<IJournalTransaction> { }
 
@@ -91,7 +94,10 @@ namespace VALNEVIK.Huxley.API.Services.Entities
         void UpdateDefaultAccounts(IEnumerable<IDefaultAccountSetting> settings);
     }
 
-    public interface ICurrencyService : IBusinessObjectService<ICurrency> { }
+    public interface ICurrencyService : IBusinessObjectService<ICurrency>
+    {
+        ICurrency GetCurrencyByCode(string code);
+    }
 
     public interface ICompanyService : IService
     {

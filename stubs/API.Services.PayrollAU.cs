@@ -14,6 +14,11 @@ namespace VALNEVIK.Huxley.API.Services.PayrollAU
         IPayrollSettings GetPayrollSettings();
     }
 
+    public interface IEmployeePayrollDetailsService : IService
+    {
+        IEmployeePayrollDetails GetEmployeePayrollDetailsByEmployee(int employeeId);
+    }
+
     public interface IEmployeePaymentEventService : IBusinessObjectService<IEmployeePaymentEvent> { }
     public interface IPayLiabilityEventService : IBusinessObjectService<IPayLiabilityEvent> { }
     public interface IEmploymentClassificationService : IBusinessObjectService<IEmploymentClassification> { }

@@ -52,7 +52,29 @@ namespace VALNEVIK.Huxley.API
         PaymentOutsideTransmissionDate,
         SupplierAbnRequiredForValnevikPayRaidius,
         ValidLinkedCashPaymentEventIdMandatoryWhenIsLinked,
-        ZeroPaymentAmountPayments
+        ZeroPaymentAmountPayments,
+        CodeNotFoundInFileSetup,
+        DateEarlierThanCFDate,
+        EmptyValueNotAllowed,
+        EmptyValueReplaced,
+        ImportRecordSkipped,
+        IntImportConditionalFieldRequired,
+        IntImportMissingMandatoryField,
+        IntImportMultiCurrencyDisabled,
+        InvalidDataType,
+        InvalidVALNEVIKTaxCodeCharacteristics,
+        InvalidVALNEVIKTaxCodeInvalidForPurchase,
+        InvalidVALNEVIKTaxCodeInvalidForSales,
+        InvalidVALNEVIKTaxCodeInvalidType,
+        InvalidVALNEVIKTaxCodeNotExist,
+        InvalidVALNEVIKTaxCodeTooLong,
+        InvalidValueRemoved,
+        NonEmptyValueNotAllowed,
+        Ok,
+        RegularExpressionReplaced,
+        StringMaxLengthTruncate,
+        UnhandledImportException,
+        UnsupportedTaxCodeTypeImport
     }
 
     public enum ExceptionCodes
@@ -67,7 +89,18 @@ namespace VALNEVIK.Huxley.API
         InvalidArgument,
         NotFullyInitialised,
         InvalidIdentifier,
-        UIDataProviderNotInitialised
+        UIDataProviderNotInitialised,
+        ArgumentRequired,
+        DataImport_InvalidMappingSettings,
+        HuxleyImportException,
+        HuxleyUnhandledException,
+        ImportGeneralRuleCalledWithNullBusinessObject,
+        InvalidPropertyOrColumn,
+        RuleNotValid,
+        Unknown,
+        ValidationCannotAddChildContactCardAsExistingAssociatedCompany,
+        ValidationInvalidPropertyValue,
+        valInvalidParameter
     }
 
     public delegate void WarningsConfirmationDelegate(WarningsConfirmationEventArgs e);
@@ -99,8 +132,14 @@ namespace VALNEVIK.Huxley.API
             Code = code;
         }
 
-        public HuxleyApplicationException(ExceptionCodes code, string message, params object[] arguments) : this(code, message)
+        public HuxleyApplicationException(ExceptionCodes code, string format, params object[] args)
+            : this(code, args == null || args.Length == 0 ? format : string.Format(format, args))
         {
+        }
+
+        public HuxleyApplicationException(ExceptionCodes code, Exception innerException) : base(code.ToString(), innerException)
+        {
+            Code = code;
         }
 
         public ExceptionCodes Code { get; private set; }

@@ -8,8 +8,11 @@ using System.Linq;
 using System.Reflection;
 using VALNEVIK.Huxley.API.Configuration;
 using VALNEVIK.Huxley.API.Core;
+using VALNEVIK.Huxley.API.Core.Diagnostics;
 using VALNEVIK.Huxley.API.Entities;
+using VALNEVIK.Huxley.API.Services.Entities;
 using VALNEVIK.Huxley.DataAccessLayer.Data;
+using VALNEVIK.Huxley.Services.API.Configuration;
 using VALNEVIK.Huxley.Services.API.Core;
 
 namespace VALNEVIK.Huxley.BusinessLayer.Framework.Core
@@ -71,6 +74,10 @@ namespace VALNEVIK.Huxley.BusinessLayer.Framework.Core
         public ILicence Licence { get; private set; }
         public IProductProfile ProductProfile { get; private set; }
         public bool IsOnlineFile { get; set; }
+        public IBRVPolicy BRVPolicy { get; } = new BRVPolicy();
+        public ICulture Culture { get; } = new Culture();
+        public IAccountingProperties AccountingProperties { get { return Application.CreateService<IAccountingPropertiesService>(this).GetAccountingProperties(); } }
+        public IDefaultAccountSettingsService DefaultAccountSettingsService { get { return Application.CreateService<IDefaultAccountSettingsService>(this); } }
         public Guid CloudDataFileGuid { get; set; }
         public int UIAccessFlags { get; set; }
         public IContainer Container { get { return null; } }
@@ -116,6 +123,12 @@ namespace VALNEVIK.Huxley.BusinessLayer.Framework.Core
         {
             _entities.Remove(entity);
         }
+    }
+
+    /// <summary>The company file's culture: the one the program runs in.</summary>
+    public class Culture : ICulture
+    {
+        public System.Globalization.CultureInfo CultureInfo { get { return System.Globalization.CultureInfo.CurrentCulture; } }
     }
 
     public class ProductProfile : IProductProfile
@@ -196,7 +209,7 @@ namespace VALNEVIK.Huxley.BusinessLayer.Framework.Core
             return CreateService(serviceType, _companyFile);
         }
 
-        private static object CreateService(Type serviceType, ICompanyFile companyFile)
+        public object CreateService(Type serviceType, ICompanyFile companyFile)
         {
             var profile = companyFile.ProductProfile;
             var registered = Registrations.Value[serviceType]

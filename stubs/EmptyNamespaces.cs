@@ -20,12 +20,10 @@ namespace VALNEVIK.Huxley.BusinessLayer.Entities.Rules.IA.Trial { }
 namespace VALNEVIK.Huxley.BusinessLayer.Entities.Rules.Locations { }
 namespace VALNEVIK.Huxley.BusinessLayer.Entities.Rules.Payroll { }
 namespace VALNEVIK.Huxley.QueryExpression.API { }
-namespace VALNEVIK.Huxley.Utilities.Context { }
 namespace VALNEVIK.Huxley.VersionIndependent.Utilities { }
 namespace VALNEVIK.Huxley.Validation { }
 namespace VALNEVIK.Huxley.PresentationDomain.Container { }
 namespace VALNEVIK.Huxley.ApplicationServices.Container.Validators { }
-namespace VALNEVIK.Huxley.ApplicationServices.ImportExport { }
 namespace VALNEVIK.ARLive.GenericStore.Commands.Validation { }
 namespace VALNEVIK.ARLive.GenericStore.Queries.Validation { }
 namespace VALNEVIK.Huxley.API.Core.Banking { }
@@ -61,3 +59,9 @@ namespace VALNEVIK.Huxley.API.Exceptions { }
 namespace VALNEVIK.Huxley.API.Core.Messaging { }
 namespace VALNEVIK.Huxley.API.Support.Application.Events { }
 namespace VALNEVIK.Huxley.Application.API.Events { }
+namespace VALNEVIK.Huxley.ValidationFramework.Extensions { }
+namespace VALNEVIK.Huxley.API.HuxleyFramework { }
+namespace VALNEVIK.Huxley.ApplicationServices.CompanyFile { }
+namespace VALNEVIK.Huxley.API.Console { }
+namespace VALNEVIK.Huxley.API.Messages { }
+namespace VALNEVIK.Huxley.API.Entities.EntityReference { }

@@ -8,6 +8,10 @@ namespace VALNEVIK.Huxley.Presentation.API.PresentationEntities
     {
     }
 
+    public interface ICardLookup : IEntity
+    {
+    }
+
     public interface ICategorySummary : IEntity
     {
     }

@@ -40,6 +40,7 @@ namespace VALNEVIK.Huxley.Presentation.API
         KeyValuePair<ulong, int> GetLatestRowVersion(SetType setType);
         IRowVersionSummary GetLatestRowVersionSummary(SetType setType, int maxRecordId);
         IEnumerable<ILookupKey> GetAllLookups(SetType setType, LookupRangeFilter rangeFilter);
+        IEnumerable<ICardLookup> GetAllCardLookups();
     }
 
     public interface IPresentationPrintEmailService : IService

@@ -1,6 +1,8 @@
-// Stand-in for the product's validation framework (VALNEVIK.Huxley.ValidationFramework): the validation result this layer builds.
+// Stand-in for the product's validation framework (VALNEVIK.Huxley.ValidationFramework): the validation result this layer builds,
+// and the business rule base, its handler and arguments, on which this layer's import rules are built.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using VALNEVIK.Huxley.API;
 using VALNEVIK.Huxley.API.Core;
 using VALNEVIK.Huxley.API.Core.Validation;
@@ -44,5 +46,60 @@ namespace VALNEVIK.Huxley.ValidationFramework
 
         public Type ForType { get; private set; }
         public string PropertyName { get; private set; }
+    }
+
+    /// <summary>A named value a rule reads (a maximum length, a pattern, a default), set for the rule in the business rule values.</summary>
+    [Serializable]
+    public struct RuleParameter
+    {
+        public RuleParameter(string name, string value)
+            : this()
+        {
+            Name = name;
+            Value = value;
+        }
+
+        public string Name { get; set; }
+        public string Value { get; set; }
+    }
+
+    public delegate bool BusinessRuleHandler(object businessObject, BusinessRuleArgs e);
+
+    /// <summary>A rule on one property of an entity, with its severity, its result code and its parameters.</summary>
+    public class BusinessRule
+    {
+        public virtual string Name { get { return PropertyName; } }
+        public string PropertyName { get; set; }
+        public Severity Severity { get; set; }
+        public bool IsActive { get; set; }
+        public ValidationCodes ValidationCode { get; set; }
+        public List<RuleParameter> Params { get; set; }
+
+        public IEnumerable<RuleParameter> Parameters
+        {
+            get { return Params ?? Enumerable.Empty<RuleParameter>(); }
+        }
+    }
+
+    /// <summary>What a business rule handler is given: the rule, the company file, and the results it fills (the first is Result).</summary>
+    public class BusinessRuleArgs
+    {
+        public BusinessRuleArgs(BusinessRule rule, ICompanyFile companyFile, IDataSession dataSession, object context)
+        {
+            Rule = rule;
+            CompanyFile = companyFile;
+            DataSession = dataSession;
+            Results = new List<IValidationResult> { new ValidationResult() };
+        }
+
+        public BusinessRule Rule { get; private set; }
+        public ICompanyFile CompanyFile { get; private set; }
+        public IDataSession DataSession { get; private set; }
+        public IList<IValidationResult> Results { get; private set; }
+
+        public IValidationResult Result
+        {
+            get { return Results.FirstOrDefault(); }
+        }
     }
 }

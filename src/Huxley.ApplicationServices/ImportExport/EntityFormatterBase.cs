@@ -9,6 +9,7 @@ using VALNEVIK.Huxley.API;
 using VALNEVIK.Huxley.API.Core;
 using VALNEVIK.Huxley.API.Services.CompanyFile.ImportExport;
 using VALNEVIK.Huxley.API.Services.Helpers;
+using ImportExportService = VALNEVIK.Huxley.API.Services.Helpers.ImportExportService;
 using VALNEVIK.Huxley.ServiceModel;
 
 

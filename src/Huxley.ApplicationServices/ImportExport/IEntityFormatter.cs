@@ -3,6 +3,7 @@ using VALNEVIK.Huxley.API.Core;
 using VALNEVIK.Huxley.API.Services.CompanyFile;
 using VALNEVIK.Huxley.API.Services.CompanyFile.ImportExport;
 using VALNEVIK.Huxley.API.Services.Helpers;
+using ImportExportService = VALNEVIK.Huxley.API.Services.Helpers.ImportExportService;
 
 namespace VALNEVIK.Huxley.ApplicationServices.ImportExport
 {

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using VALNEVIK.Huxley.API.Entities;
 using VALNEVIK.Huxley.API.Services.CompanyFile.ImportExport;
 using VALNEVIK.Huxley.API.Services.Helpers;
+using ImportExportService = VALNEVIK.Huxley.API.Services.Helpers.ImportExportService;
 
 namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Import
 {

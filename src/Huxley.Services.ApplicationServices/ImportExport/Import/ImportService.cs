@@ -7,6 +7,8 @@ using VALNEVIK.Huxley.API.Core.Validation;
 using VALNEVIK.Huxley.API.HuxleyFramework;
 using VALNEVIK.Huxley.API.Services;
 using VALNEVIK.Huxley.API.Services.CompanyFile.ImportExport;
+using VALNEVIK.Huxley.API.Core;
+using VALNEVIK.Huxley.API.Entities;
 using VALNEVIK.Huxley.API.Services.Core;
 using VALNEVIK.Huxley.API.Services.Helpers.ImportExportService;
 using VALNEVIK.Huxley.ApplicationServices.CompanyFile;

@@ -52,7 +52,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Validation
         /// required is only executed once and only on the first (header) record.
         /// </summary>
         public IEnumerable<IValidationResult> ValidateRawRecord(ImportAction action, IEnumerable<IRecord> records,
-                                                                     IEnumerable<PropertyMapping> mappings, T entity)
+                                                                     IEnumerable<PropertyMapping> mappings, T entity = null)
         {
             if (Cache == null)
             {

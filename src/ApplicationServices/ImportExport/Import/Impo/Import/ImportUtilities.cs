@@ -7,6 +7,7 @@ using VALNEVIK.Huxley.API.Services.CompanyFile.ImportExport.Entities;
 using VALNEVIK.Huxley.API.Services.Core;
 using VALNEVIK.Huxley.API.Services.Helpers.ImportExportService;
 using EntityReference = VALNEVIK.Huxley.API.Entities.EntityReference;
+using Configuration = VALNEVIK.Huxley.API.Configuration;
 
 namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Import
 {

@@ -1,0 +1,196 @@
+// Stand-in for the product's API model (VALNEVIK.Huxley.API.Services.CompanyFile.ImportExport): the import and export contracts
+// (records, property mappings, settings, results, the import/export attribute that labels a field) this layer's import and export framework uses.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using VALNEVIK.Huxley.API.Configuration;
+using VALNEVIK.Huxley.API.Core;
+using VALNEVIK.Huxley.API.Core.Validation;
+using VALNEVIK.Huxley.API.Entities;
+using VALNEVIK.Huxley.API.Services.Core;
+using VALNEVIK.Huxley.API.Services.Helpers.ImportExportService;
+
+namespace VALNEVIK.Huxley.API.Services.CompanyFile.ImportExport
+{
+    /// <summary>One line of a data file: its fields.</summary>
+    public interface IRecord
+    {
+        IList<string> Fields { get; }
+        int Count { get; }
+    }
+
+    /// <summary>Which column of the file holds which property (by its import/export label).</summary>
+    [Serializable]
+    public struct PropertyMapping
+    {
+        public int ColumnNumber { get; set; }
+        public string Property { get; set; }
+    }
+
+    /// <summary>
+    /// What an import does with a record that matches a stored one. Flags, so a service states the modes it accepts; the modes above
+    /// Standard look the record up first (ImportService: Update, Delete and Reject act on a match, the others add a new one).
+    /// </summary>
+    [Flags]
+    public enum DuplicateCheckMode
+    {
+        Standard = 0,
+        Add = 0x1,
+        CreateNew = 0x2,
+        StrictCreateNew = 0x4,
+        Individual = 0x8,
+        Full = 0x10,
+        Update = 0x20,
+        UpdateOnly = 0x40,
+        Overwrite = 0x80,
+        Replace = 0x100,
+        Skip = 0x200,
+        SkipDuplicate = 0x400,
+        Reject = 0x800,
+        RejectDuplicate = 0x1000,
+        RejectWithCode = 0x2000,
+        Delete = 0x4000,
+        Error = 0x8000
+    }
+
+    /// <summary>How an import identifies the stored record a file record stands for.</summary>
+    [Flags]
+    public enum IdentifyBy
+    {
+        None = 0,
+        Id = 0x1,
+        Name = 0x2,
+        NameId = 0x4,
+        Code = 0x8,
+        Identifier = 0x10,
+        IdentifyByIdentifier = 0x20,
+        DataId = 0x40,
+        AllMatch = 0x80
+    }
+
+    public enum ImportFileVersion
+    {
+        LessThan12_1,
+        AtLeast12_1,
+        Premier,
+        PremierV3
+    }
+
+    /// <summary>What the user chose for an import: the kind of data, the file's version and what to do with duplicates.</summary>
+    public class ImportSettings
+    {
+        public ImportExportTypes Type { get; set; }
+        public ImportExportSubTypes SubType { get; set; }
+        public ImportFileVersion FileVersion { get; set; }
+        public IdentifyBy IdentifyBy { get; set; }
+        public DuplicateCheckMode DuplicateCheckMode { get; set; }
+        public SkipConsolidate SkipConsolidate { get; set; }
+        public bool SuppressChanges { get; set; }
+    }
+
+    public enum SkipConsolidate
+    {
+        None,
+        Error
+    }
+
+    public enum ImportResultType
+    {
+        Success,
+        HasWarnings,
+        HasErrors,
+        HasNonImportedRecords
+    }
+
+    /// <summary>The outcome of importing one record (or block of records): its messages, and its lines where it did not go in cleanly.</summary>
+    public interface IImportResult
+    {
+        IEnumerable<IValidationResult> ValidationResults { get; }
+        ImportResultType Type { get; set; }
+        IEnumerable<IEnumerable<string>> RecordLines { get; }
+    }
+
+    /// <summary>An open data file being imported.</summary>
+    public interface IImportExportContext
+    {
+    }
+
+    /// <summary>The names of the fields of the import and export layouts; a layout's fields share its prefix (Account_, Job_ ...).</summary>
+    public enum ImportExportAttributeName
+    {
+        Unknown
+    }
+
+    /// <summary>Labels a field of an import or export layout on the entity (or export view) property it maps to.</summary>
+    [AttributeUsage(AttributeTargets.Property | AttributeTargets.Interface | AttributeTargets.Class, AllowMultiple = true)]
+    public sealed class ImportExportAttribute : Attribute
+    {
+        public ImportExportAttribute(ImportExportAttributeName attribute, string label)
+        {
+            Attribute = attribute;
+            Label = label;
+            CanImport = true;
+            CanExport = true;
+        }
+
+        public ImportExportAttributeName Attribute { get; private set; }
+        public string Label { get; private set; }
+        public bool IsMandatory { get; set; }
+        public int KeyGroup { get; set; }
+        public ComplianceRegion Region { get; set; }
+        public ProductCode Product { get; set; }
+        public string PremierLabel { get; set; }
+        public bool CanImport { get; set; }
+        public bool CanExport { get; set; }
+    }
+
+    public interface IImportExportPropertyInfo
+    {
+        string Label { get; }
+        bool IsMandatory { get; }
+        int KeyGroup { get; }
+        ImportExportAttributeName Attribute { get; }
+        ComplianceRegion Region { get; }
+        ProductCode Product { get; }
+        string PremierLabel { get; }
+        IEnumerable<ImportFileVersion> RestrictToFileVersions { get; }
+    }
+
+    /// <summary>The company file's data an import looks up again and again (accounts, tax codes, preferences), read once.</summary>
+    public interface IDataCache
+    {
+        IAccountingProperties GetAccountingProperties();
+        IIntCompanyPreferences GetCompanyPreferences();
+        IIntCompanySettings GetCompanySettings();
+        IEnumerable<T> GetItemList<T>() where T : class, IEntity;
+        IDictionary<int, T> GetItemMap<T>() where T : class, IEntity;
+        void AddOrUpdateItem<T>(T item) where T : class, IEntity;
+    }
+
+    /// <summary>Thrown by an import with the messages that stop a record from going in.</summary>
+    public class HuxleyImportException : Exception
+    {
+        public HuxleyImportException(IEnumerable<IValidationResult> validationResults) : base("The record cannot be imported.")
+        {
+            ValidationResults = validationResults;
+        }
+
+        public IEnumerable<IValidationResult> ValidationResults { get; private set; }
+    }
+
+    public delegate void ExportProgress(object sender, ExportProgressEventArgs e);
+
+    public class ExportProgressEventArgs : EventArgs
+    {
+        public int TotalProcessed { get; set; }
+    }
+
+    /// <summary>An export of one kind of data: its layout's fields, and the file written with the fields mapped.</summary>
+    public interface IExportService : IService
+    {
+        IEnumerable<IImportExportPropertyInfo> GetProperties();
+        Stream ExportData(string dataFormat, IEnumerable<PropertyMapping> mappings, object[] parameters);
+        Stream ExportData(string dataFormat, IEnumerable<PropertyMapping> mappings, object[] parameters, object[] criterias, string filename, IList<string> fields);
+        event ExportProgress ExportProgress;
+    }
+}
