@@ -20,7 +20,9 @@ namespace VALNEVIK.Huxley.API.Configuration
         Payroll,
         ArlKey,
         AO,
-        Basic
+        Basic,
+        Huxley,
+        All
     }
 
     public enum ComplianceRegion

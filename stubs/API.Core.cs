@@ -43,7 +43,16 @@ namespace VALNEVIK.Huxley.API.Core
         PaycheckHistoryPayPeriod,
         HuxEntitlementPayrollCategory,
         TerminatingEarningType,
-        SuperannuationPayrollCategory
+        SuperannuationPayrollCategory,
+        PayrollCategoryType,
+        PaymentFrequencyType,
+        PaymentMethodType,
+        LeaveAccrualMethodType,
+        AwardClassificationTypeForEmployeePayrunStatus,
+        TerminationReasonType,
+        SickLeaveAccrualMethod,
+        LongServiceLeaveAccrualMethod,
+        ReportingState
     }
 
     public interface ICompanyFile

@@ -8,7 +8,11 @@ using VALNEVIK.Huxley.API.ValueObjects;
 
 namespace VALNEVIK.Huxley.API.Entities.PayrollAU
 {
-    public interface IPayrollSettings : IBusinessObject { }
+    public interface IPayrollSettings : IBusinessObject
+    {
+        int CurrentYear { get; set; }
+        SuperRateAssistantState SuperRateAssistantExecutionState { get; set; }
+    }
 
     public interface IEmploymentClassification : IAggregateRoot
     {
@@ -82,5 +86,49 @@ namespace VALNEVIK.Huxley.API.Entities.PayrollAU
         IWagesPayrollCategory WagesPayrollCategory { get; }
         IHourlyGroupPayrollCategory HourlyGroupPayrollCategory { get; }
         IEnumerable<IBusinessRuleDescriptor> EntitlementPayrollCategoryRules { get; }
+    }
+
+    public interface IEmployeePaymentTemplate : IAggregateRoot
+    {
+    }
+
+    public interface IEmployeePaymentTemplateLineBase
+    {
+    }
+
+    public interface IEmployeePaymentTemplateFinancialLine : IEmployeePaymentTemplateLineBase
+    {
+    }
+
+    public interface IEmployeePaymentTemplateHourlyLine : IEmployeePaymentTemplateLineBase
+    {
+    }
+
+    /// <summary>An employee payment of a pay run, as single touch payroll reports it.</summary>
+    public interface IEmployeePayEvent : IEntity
+    {
+        Guid PayrunId { get; set; }
+        int EmployeePaymentEventId { get; set; }
+    }
+
+    public interface IPayrunValidationError
+    {
+        string ErrorCode { get; set; }
+        string Text { get; set; }
+        string Concept { get; set; }
+    }
+
+    public interface IPayrunValidationErrorGroup
+    {
+        string Id { get; set; }
+        string Name { get; set; }
+        IEnumerable<IPayrunValidationError> Errors { get; set; }
+    }
+
+    public interface ISingleTouchPayrollDataValidationResult
+    {
+        IPayrunValidationErrorGroup BusinessErrors { get; set; }
+        IPayrunValidationErrorGroup PayrunErrors { get; set; }
+        IEnumerable<IPayrunValidationErrorGroup> EmployeeErrors { get; set; }
     }
 }

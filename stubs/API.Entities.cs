@@ -276,6 +276,24 @@ namespace VALNEVIK.Huxley.API.Entities
         string Value { get; set; }
     }
 
+    public interface ICompanyPropertyBool : ICompanyProperty
+    {
+        bool? Value { get; set; }
+    }
+
+    /// <summary>The company properties that the product knows by name.</summary>
+    public enum KnownCompanyProperty
+    {
+        STPPhase2Setting
+    }
+
+    /// <summary>A pay run: the period it pays and the employees it pays.</summary>
+    public interface IPayRun : IAggregateRoot
+    {
+        DateTime PayPeriodStart { get; set; }
+        DateTime PayPeriodEnd { get; set; }
+    }
+
     public interface IUserPropertyString : IUserProperty
     {
         string Value { get; set; }
@@ -321,6 +339,7 @@ namespace VALNEVIK.Huxley.API.Entities
     {
         bool SeparateSalesIdentifiers { get; set; }
         bool UseAlphaAccountIdentifier { get; set; }
+        bool IsStpRegistered { get; set; }
     }
 
     public interface IIntCompanyPreferences : ICompanyPreferences

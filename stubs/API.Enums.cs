@@ -190,4 +190,14 @@ namespace VALNEVIK.Huxley.API.Enums
     {
         UserDefined
     }
+
+    public enum PayrollSetupStatus
+    {
+    }
+
+    /// <summary>Where the super rate change assistant stands; 0 is not started.</summary>
+    public enum SuperRateAssistantState
+    {
+        BeforePayrun = 1
+    }
 }

@@ -21,4 +21,22 @@ namespace VALNEVIK.Huxley.API.Projections
     public interface ISentEmailLogProjection
     {
     }
+
+    public interface IPayRunSummaryProjection
+    {
+    }
+
+    public interface IPayrollTimesheetSummaryProjection
+    {
+    }
+
+    public interface ITimesheetEntryCalculationProjection
+    {
+    }
+
+    public interface IPayrollSettingsProjection
+    {
+        int CurrentYear { get; set; }
+        VALNEVIK.Huxley.API.Enums.SuperRateAssistantState SuperRateAssistantExecutionState { get; set; }
+    }
 }

@@ -75,6 +75,8 @@ namespace VALNEVIK.Huxley.API.Services.Core
     {
         ICompanyProperty GetPropertyByName(string name);
         ICompanyPropertyString GetNewCompanyPropertyString(string name, string value);
+        ICompanyPropertyBool GetNewCompanyPropertyBool(string name, bool value);
+        ICompanyProperty GetProperty(KnownCompanyProperty property);
         void InsertProperty(ICompanyProperty property);
         void UpdateProperty(ICompanyProperty property);
     }

@@ -1,4 +1,5 @@
 // Stand-in for the product's API model (VALNEVIK.Huxley.API.Services.PayrollAU).
+using System;
 using VALNEVIK.Huxley.API.Entities;
 using System.Collections.Generic;
 using VALNEVIK.Huxley.API.Core;
@@ -12,6 +13,33 @@ namespace VALNEVIK.Huxley.API.Services.PayrollAU
     public interface IPayrollSettingsService : IService
     {
         IPayrollSettings GetPayrollSettings();
+        IPayrollSettings UpdateItem(IPayrollSettings item);
+    }
+
+    public interface IPayRunService : IBusinessObjectService<IPayRun> { }
+
+    public interface ICloseAPayrollYearService : IService
+    {
+        void CloseAPayrollYear(int newYear);
+    }
+
+    public interface IIntEmployeePaymentEventService : IService
+    {
+        bool HasEvents();
+    }
+
+    public interface IIntEmployeePayrollCategoryRegistersService : IService
+    {
+        bool HasRegisters();
+    }
+
+    /// <summary>The ATO tax tables that a pay run's withholding is worked out from.</summary>
+    public interface ITaxTableService : IService
+    {
+        void LoadTaxTableDataForDate(DateTime date);
+        DateTime? LoadTaxTableForDate(DateTime date);
+        DateTime? LoadTaxTableForDate(DateTime date, bool throwIfMissing);
+        DateTime? GetTaxTableRevisionDate();
     }
 
     public interface IEmployeePayrollDetailsService : IService

@@ -74,7 +74,11 @@ namespace VALNEVIK.Huxley.API
         RegularExpressionReplaced,
         StringMaxLengthTruncate,
         UnhandledImportException,
-        UnsupportedTaxCodeTypeImport
+        UnsupportedTaxCodeTypeImport,
+        NoMatchingTableDataForPayrunPaymentDate,
+        NoAppliedTableDataForPayrunPaymentDate,
+        PayrollTaxTableNot5Years,
+        PayrollTaxTableNot5YearsForReferenceData
     }
 
     public enum ExceptionCodes
@@ -150,6 +154,22 @@ namespace VALNEVIK.Huxley.API
         public HuxleyServiceException(ExceptionCodes code, string message) : base(code, message)
         {
         }
+
+        public HuxleyServiceException(ErrorCode exceptionCode, string message) : base(message)
+        {
+            ExceptionCode = exceptionCode;
+        }
+
+        public ErrorCode ExceptionCode { get; private set; }
+    }
+
+    /// <summary>What a service failed on (the payroll tax tables).</summary>
+    public enum ErrorCode
+    {
+        None,
+        PayrollTaxTableDeprecated,
+        PayrollTaxTableNot5Years,
+        PayrollTaxTableNot5YearsForReferenceData
     }
 
     public class HuxleyDataException : HuxleyApplicationException

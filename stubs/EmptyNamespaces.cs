@@ -38,7 +38,6 @@ namespace VALNEVIK.Huxley.API.Credentials { }
 namespace VALNEVIK.Huxley.API.Factory.Core { }
 namespace VALNEVIK.Huxley.API.Entities.Banking { }
 namespace VALNEVIK.Huxley.API.Entities.System { }
-namespace VALNEVIK.Huxley.API.Enums.Payroll { }
 namespace VALNEVIK.Huxley.API.Services.Payables { }
 namespace VALNEVIK.Huxley.API.Services.CompanyFile { }
 namespace VALNEVIK.Huxley.API.Services.Entities.Batch { }
@@ -55,7 +54,6 @@ namespace VALNEVIK.Huxley.Utilities.RestClient.Authentication { }
 namespace VALNEVIK.Huxley.API.Services.Collection { }
 namespace VALNEVIK.Huxley.API.Services.ContainerServices { }
 namespace VALNEVIK.Huxley.API.Security { }
-namespace VALNEVIK.Huxley.API.Exceptions { }
 namespace VALNEVIK.Huxley.API.Core.Messaging { }
 namespace VALNEVIK.Huxley.API.Support.Application.Events { }
 namespace VALNEVIK.Huxley.Application.API.Events { }
@@ -65,3 +63,6 @@ namespace VALNEVIK.Huxley.ApplicationServices.CompanyFile { }
 namespace VALNEVIK.Huxley.API.Console { }
 namespace VALNEVIK.Huxley.API.Messages { }
 namespace VALNEVIK.Huxley.API.Entities.EntityReference { }
+namespace VALNEVIK.Huxley.API.Core.Serialization { }
+namespace VALNEVIK.Huxley.DataAccessLayer.ChangeTracker { }
+namespace VALNEVIK.Huxley.Utilities.ArgumentValidation { }

@@ -18,6 +18,11 @@ namespace VALNEVIK.Huxley.Services.API.PayrollAU.Services
         void SetChequeAlreadyPrinted(List<int> ids, List<string> chequeNumbers);
     }
 
+    public interface ISAPIPayRunService : IPayRunService
+    {
+        IEnumerable<IEmployeePayEvent> GetUnsentPayEvents(IDataSession session);
+    }
+
     public interface ISAPIEntitlementPayrollCategoryService : IIntBusinessObjectService<IEntitlementPayrollCategory> { }
     public interface ISAPIExpensePayrollCategoryService : IIntBusinessObjectService<IExpensePayrollCategory> { }
 }

@@ -12,6 +12,11 @@ namespace VALNEVIK.Huxley.Utilities.General
             return items != null && items.Any();
         }
 
+        public static bool IsEmpty<T>(this IEnumerable<T> items)
+        {
+            return items == null || !items.Any();
+        }
+
         /// <summary>Reads a row version (big-endian bytes) as a number.</summary>
         public static ulong ToUlong(this byte[] rowVersion)
         {

@@ -14,6 +14,12 @@ namespace VALNEVIK.Huxley.Utilities
         {
             return DateTime.Now;
         }
+
+        /// <summary>The Australian payroll year a date falls in: the year ending on 30 June, named by that June's calendar year.</summary>
+        public static int GetPayrollYear(this DateTime date)
+        {
+            return date.Month >= 7 ? date.Year + 1 : date.Year;
+        }
     }
 
     public static class RoundingUtility

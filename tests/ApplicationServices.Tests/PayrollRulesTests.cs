@@ -3,6 +3,8 @@ using VALNEVIK.Huxley.API.Entities.PayrollAU;
 using VALNEVIK.Huxley.API.Enums;
 using VALNEVIK.Huxley.API.Services.PayrollAU;
 using VALNEVIK.Huxley.ApplicationServices.Container.API;
+using VALNEVIK.Huxley.BusinessLayer.Framework.Core;
+using VALNEVIK.Huxley.Services.ARLiveBridge;
 using VALNEVIK.Huxley.ApplicationServices.Payroll;
 using Xunit;
 
@@ -67,6 +69,32 @@ public class PayrollRulesTests
 
         container.SuperannuationPayrollCategory = file.New<ISuperannuationPayrollCategory>();
         Assert.StartsWith("By design this method does not support saving", Assert.Throws<Exception>(() => service.ProcessContainer(container)).Message);
+    }
+
+    [Fact]
+    public void PayRunContainerStartsNothingWithoutParameters()
+    {
+        var file = TestCompanyFile.Open();
+        var service = file.Service<IPayRunContainerService>();
+
+        Assert.Null(service.StartPayRun(null, null));
+        Assert.Null(service.EnhancePayrunCalculateStartPayrun(null, null));
+        Assert.Empty(RunNewStack.CallsFor(file));
+    }
+
+    [Fact]
+    public void ProcessEmployeePaymentsWithinTheCurrentPayrollYearClosesNoYear()
+    {
+        var file = TestCompanyFile.Open();
+        file.Service<IPayrollSettingsService>().GetPayrollSettings().CurrentYear = 2026;
+        var service = file.Service<IProcessEmployeePaymentsContainerService>();
+        var container = service.GetNewContainer();
+        container.PayRun = GenericEntity.Create<VALNEVIK.Huxley.API.DTO.IPayRun>();
+        container.PayRun.PaymentDate = new DateTime(2026, 6, 30);
+
+        service.ProcessEmployeePayments(container);
+
+        Assert.Equal("InvokeExecutePayRunProcess", Assert.Single(RunNewStack.CallsFor(file)).Key);
     }
 
     internal static void AssertRefused(string message, Action process)

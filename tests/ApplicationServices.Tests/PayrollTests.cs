@@ -1,6 +1,13 @@
 using System;
 using System.Linq;
+using VALNEVIK.Huxley.API.DTO;
 using VALNEVIK.Huxley.API.Enums;
+using VALNEVIK.Huxley.API.Enums.Payroll;
+using VALNEVIK.Huxley.API.Services.Core;
+using VALNEVIK.Huxley.API.Services.PayrollAU;
+using VALNEVIK.Huxley.ApplicationServices.Container;
+using VALNEVIK.Huxley.BusinessLayer.Framework.Core;
+using VALNEVIK.Huxley.Services.ARLiveBridge;
 using VALNEVIK.Huxley.API.Configuration;
 using VALNEVIK.Huxley.API.Entities;
 using VALNEVIK.Huxley.API.Entities.PayrollAU;
@@ -189,6 +196,83 @@ public class PayrollTests
         Assert.IsAssignableFrom<ISuperannuationExpensePayrollCategory>(loaded.SuperannuationPayrollCategory);
         Assert.Equal((id, group), (loaded.SuperannuationPayrollCategory.Id, loaded.WagesGroupPayrollCategory));
         Assert.True(loaded.SuperannuationDeductionAfterTaxPayrollCategory.IsNew && loaded.SuperannuationDeductionBeforeTaxPayrollCategory.IsNew);
+    }
+
+    [Fact]
+    public void PayRunContainerStartsThePayRunInTheNewStack()
+    {
+        var file = TestCompanyFile.Open();
+        var start = new StartPayRunContainer { PayRunParameters = GenericEntity.Create<IPayRunParameters>() };
+        start.PayRunParameters.PaymentDate = new DateTime(2025, 3, 14);
+
+        var composite = file.Service<IPayRunContainerService>().StartPayRun(null, start);
+
+        var call = Assert.Single(RunNewStack.CallsFor(file));
+        Assert.Equal(new object[] { file, start, true }, call.Value);
+        Assert.Equal("InvokeStartNewPayRunProcess", call.Key);
+        Assert.False(composite.ObjectContainer.HasActivePayrun);
+        Assert.Empty(composite.ObjectContainer.ValidationResults);
+        Assert.Equal("null", composite.SerializedData["ReferenceDataContainer"]);
+    }
+
+    [Fact]
+    public void PayRunTemplateContainerHasTheNewStackCreateTheEmployeeTemplates()
+    {
+        var file = TestCompanyFile.Open();
+        var container = new PayRunTemplateReferenceDataContainer { PayRun = GenericEntity.Create<VALNEVIK.Huxley.API.DTO.IPayRun>() };
+
+        file.Service<IPayRunTemplateContainerService>().CreateEmployeeTemplates(container);
+
+        Assert.Equal(("InvokeCreateEmployeeTemplates", container), (RunNewStack.CallsFor(file).Single().Key, RunNewStack.CallsFor(file).Single().Value[1]));
+    }
+
+    [Fact]
+    public void ProcessEmployeePaymentsClosesThePayrollYearsBeforeTheOneItPaysInto()
+    {
+        var file = TestCompanyFile.Open();
+        file.Service<IPayrollSettingsService>().GetPayrollSettings().CurrentYear = 2024;
+        var service = file.Service<IProcessEmployeePaymentsContainerService>();
+        var container = service.GetNewContainer();
+        container.PayRun = GenericEntity.Create<VALNEVIK.Huxley.API.DTO.IPayRun>();
+        container.PayRun.PaymentDate = new DateTime(2025, 7, 15);
+        container.PaymentFrequency = EmployeePaymentFrequency.Weekly;
+        container.Username = "Alex";
+        container.IgnoreWarnings = true;
+
+        var result = service.ProcessEmployeePayments(container);
+
+        var calls = RunNewStack.CallsFor(file);
+        Assert.Equal(new[] { "InvokeDeletePayRunDocument", "InvokeDeletePayRunDocument", "InvokeExecutePayRunProcess" }, calls.Select(c => c.Key));
+        var handed = Assert.IsType<ExecutePayRunContainer>(calls[2].Value[1]);
+        Assert.Equal((container.PayRun, EmployeePaymentFrequency.Weekly, "Alex", (object)true), (handed.PayRun, handed.PaymentFrequency, handed.Username, calls[2].Value[2]));
+        Assert.Empty(result.ValidationResults);
+    }
+
+    [Fact]
+    public void CloseAPayrollYearContainerShowsTheSettingsAndDropsThePendingPayRunFirst()
+    {
+        var file = TestCompanyFile.Open();
+        var settings = file.Service<IPayrollSettingsService>().GetPayrollSettings();
+        var service = file.Service<ICloseAPayrollYearContainerService>();
+
+        var container = service.GetCompositeObject().ObjectContainer;
+        service.CloseAPayrollYear(2026);
+
+        Assert.Same(settings, container.PayrollSettings);
+        Assert.False(container.HasEvents || container.HasRegisters);
+        Assert.Equal(new[] { "InvokeGetPayRunStatus", "InvokeDeletePayRunDocument" }, RunNewStack.CallsFor(file).Select(c => c.Key));
+    }
+
+    [Fact]
+    public void SingleTouchPayrollContainerRecordsTheStpRegistration()
+    {
+        var file = TestCompanyFile.Open();
+        var service = file.Service<ISingleTouchPayrollContainerService>();
+
+        service.UpdateIsStpRegisteredCompanyPropertyService(true);
+
+        Assert.True(file.Service<ICompanyPreferencesService>().GetPreferences().IsStpRegistered);
+        Assert.Empty(service.GetValidationResults(service.GetNewContainer()));
     }
 
     [Fact]

@@ -5,6 +5,7 @@ using VALNEVIK.Huxley.API.Services.Core;
 using VALNEVIK.Huxley.ApplicationServices.Container.API;
 using VALNEVIK.Huxley.API.Services.PayrollAU;
 using System.ServiceModel;
+using VALNEVIK.Huxley.ServiceModel;
 using VALNEVIK.Huxley.ApplicationServices.Core;
 using VALNEVIK.Huxley.BusinessLayer.Framework.Core;
 

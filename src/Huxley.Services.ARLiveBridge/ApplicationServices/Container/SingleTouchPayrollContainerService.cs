@@ -15,6 +15,7 @@ using VALNEVIK.Huxley.Services;
 using VALNEVIK.Huxley.Services.API;
 using VALNEVIK.Huxley.Services.API.Validation;
 using System.ServiceModel;
+using VALNEVIK.Huxley.ServiceModel;
 using VALNEVIK.Huxley.Services.ARLiveBridge;
 
 #endregion

@@ -1,3 +1,4 @@
+using VALNEVIK.Huxley.API.Configuration;
 using VALNEVIK.Huxley.API.Core;
 using VALNEVIK.Huxley.API.Core.Serialization;
 using VALNEVIK.Huxley.API.Entities.PayrollAU;
