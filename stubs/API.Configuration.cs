@@ -22,7 +22,15 @@ namespace VALNEVIK.Huxley.API.Configuration
         AO,
         Basic,
         Huxley,
-        All
+        All,
+        Everything,
+        Any,
+        General,
+        StandardAccounting,
+        Invoice,
+        Essentials,
+        Plus,
+        VALNEVIKPlatform
     }
 
     public enum ComplianceRegion
@@ -41,6 +49,8 @@ namespace VALNEVIK.Huxley.API.Configuration
         All,
         NonOverseas,
         Generic,
-        Asia
+        Asia,
+        Any,
+        _All
     }
 }

@@ -52,7 +52,38 @@ namespace VALNEVIK.Huxley.API.Core
         TerminationReasonType,
         SickLeaveAccrualMethod,
         LongServiceLeaveAccrualMethod,
-        ReportingState
+        ReportingState,
+        AccountClass,
+        AccountCreditCategory,
+        AccountEntry,
+        Accounts,
+        BillableTime,
+        BillingRateType,
+        CardStates,
+        ContactLog,
+        CostCentre,
+        CustomList,
+        EventCategory,
+        HuxInvItemTransactionType,
+        InventoryAccount,
+        InventoryClass,
+        ItemAccount,
+        ItemGroup,
+        JobBalanceOptions,
+        JobCode,
+        LabourMethod,
+        Lists,
+        Location,
+        MailMergeFileFormat,
+        PaySlipLayout,
+        PresentationOnly,
+        PriceLevel,
+        ProfitSplit,
+        PurchasesTax,
+        ReportableTransactions,
+        SalesTax,
+        TimeBillingClockStyle,
+        Unit
     }
 
     public interface ICompanyFile
@@ -193,6 +224,11 @@ namespace VALNEVIK.Huxley.API.Core
         BankFileFormats Type { get; }
         string Name { get; }
         string FileExtension { get; }
+    }
+
+    /// <summary>The company file's BAS link settings: how its activity statements are prepared.</summary>
+    public interface IBASLinkOptions : IBusinessObject
+    {
     }
 
     public interface IRowVersionSummary

@@ -36,6 +36,7 @@ namespace VALNEVIK.Huxley.API.Entities
     // Numbered as the account number's first digit (EasyAddAccountService reads it from "^[1-68-9]").
     public enum AccountType
     {
+        All = 0,
         Asset = 1,
         Liability = 2,
         Equity = 3,
@@ -416,7 +417,11 @@ namespace VALNEVIK.Huxley.API.Entities
     public enum CustomListType
     {
         Employees,
-        SuperannuationContributionTypes
+        SuperannuationContributionTypes,
+        Customer,
+        Supplier,
+        Employee,
+        Personal
     }
 
     public interface ICustomField : IAggregateRoot
@@ -546,5 +551,18 @@ namespace VALNEVIK.Huxley.API.Entities
         InvoicePaymentScheduleStatus ScheduleStatus { get; set; }
         decimal ReceivableAmount { get; set; }
         decimal ReceivedAmount { get; set; }
+    }
+
+    public interface IJobBudget : IAggregateRoot
+    {
+    }
+
+    public interface IAccountBudget : IAggregateRoot
+    {
+    }
+
+    /// <summary>Two cards to combine into one.</summary>
+    public interface ICardPair : IDomainObject
+    {
     }
 }

@@ -13,4 +13,13 @@ namespace VALNEVIK.Huxley.API.Enums.OnlinePayments
         NotRegistered,
         Active
     }
+
+    public enum CustomerPaymentSurchargingRegistrationStatus
+    {
+        NotSet
+    }
+
+    public enum T2pApplicationStatusType
+    {
+    }
 }

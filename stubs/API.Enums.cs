@@ -200,4 +200,18 @@ namespace VALNEVIK.Huxley.API.Enums
     {
         BeforePayrun = 1
     }
+
+    public enum EmailType
+    {
+        Invoice,
+        Quote,
+        SaleOrder
+    }
+
+    public enum ActionTemplateType
+    {
+        SaleInvoice,
+        SaleQuote,
+        SaleOrder
+    }
 }

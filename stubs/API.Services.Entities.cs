@@ -115,4 +115,13 @@ namespace VALNEVIK.Huxley.API.Services.Entities
     public interface IPurchaseQuoteTemplateService : IBusinessObjectService<IPurchaseQuoteTemplate> { }
     public interface IPurchaseOrderTemplateService : IBusinessObjectService<IPurchaseOrderTemplate> { }
     public interface ISaleOrderTemplateService : IBusinessObjectService<ISaleOrderTemplate> { }
+
+    public interface IIntPaymentMethodService : IIntBusinessObjectService<IPaymentMethod> { }
+
+    public interface IBASLinkOptionsService : IService, IValidator
+    {
+        IBASLinkOptions GetBASLinkOptions();
+        IBASLinkOptions GetNewBASLinkOptions();
+        IBASLinkOptions SetBASLinkOptions(IBASLinkOptions options);
+    }
 }

@@ -316,8 +316,8 @@ namespace VALNEVIK.Huxley.BusinessLayer.Framework.Core
     /// <summary>
     /// Implements any business service contract by the names of its members, against the company file's store:
     /// GetNew.../Create... make a new entity (arguments set the properties of the same name), GetItemById, GetAll.../GetItems,
-    /// Get...By&lt;Property&gt;(value), Insert.../Update.../Delete.../Set... change the store (Insert...() with nothing given stores
-    /// a new entity of its return type), Get...() keeps one entity of a type (settings and preferences), a Get... of a value that is
+    /// Get...By&lt;Property&gt;(value), Insert.../Update.../Delete.../Set... change the store and give back the entity they stored (Insert...()
+    /// with nothing given stores a new entity of its return type), Get...() keeps one entity of a type (settings and preferences), a Get... of a value that is
     /// no entity (a row version summary) gives an empty one; any other member returns the empty value of its type. Data sessions passed in are not needed: the store is live.
     /// </summary>
     public class GenericService : DispatchProxy
@@ -414,7 +414,7 @@ namespace VALNEVIK.Huxley.BusinessLayer.Framework.Core
             if (name.StartsWith("Set", StringComparison.Ordinal) && entityArgs.Count == 1)
             {
                 _companyFile.Insert(entityArgs[0]);
-                return GenericEntity.DefaultOf(returnType);
+                return returnType.IsInstanceOfType(entityArgs[0]) ? entityArgs[0] : GenericEntity.DefaultOf(returnType);
             }
             if (name.StartsWith("Get", StringComparison.Ordinal) && returnType.IsInterface && elementType == null && !typeof(IEnumerable).IsAssignableFrom(returnType))
             {

@@ -1,6 +1,5 @@
 // Stand-in: the namespaces that the code imports and from which it uses nothing (so that its using lines compile).
 namespace VALNEVIK.Huxley.Logging { }
-namespace VALNEVIK.Huxley.API.Services.RecurringTransaction { }
 namespace VALNEVIK.Huxley.API.PayrolAU { }
 namespace VALNEVIK.Huxley.API.Helpers { }
 namespace VALNEVIK.Huxley.API.Client { }
@@ -10,7 +9,6 @@ namespace VALNEVIK.Huxley.API.ApplicationServices.Rules { }
 namespace VALNEVIK.Huxley.Services.DataTransfer { }
 namespace VALNEVIK.Huxley.BusinessLayer.BusinessRule.Core { }
 namespace VALNEVIK.Huxley.BusinessLayer.Services { }
-namespace VALNEVIK.Huxley.BusinessLayer.Core { }
 namespace VALNEVIK.Huxley.BusinessLayer.Entities.Payroll { }
 namespace VALNEVIK.Huxley.BusinessLayer.Entities.Rules.Employees { }
 namespace VALNEVIK.Huxley.BusinessLayer.Entities.Rules.IA { }
@@ -66,3 +64,8 @@ namespace VALNEVIK.Huxley.API.Entities.EntityReference { }
 namespace VALNEVIK.Huxley.API.Core.Serialization { }
 namespace VALNEVIK.Huxley.DataAccessLayer.ChangeTracker { }
 namespace VALNEVIK.Huxley.Utilities.ArgumentValidation { }
+namespace VALNEVIK.Huxley.API.Entities.User { }
+namespace VALNEVIK.Huxley.API.Services.Core.ObjectViews { }
+namespace VALNEVIK.Huxley.Services.Configuration { }
+namespace VALNEVIK.Huxley.DataAccessLayer.Rules.Checks { }
+namespace VALNEVIK.Huxley.ApplicationServices.Formatters { }

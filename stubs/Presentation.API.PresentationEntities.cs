@@ -82,4 +82,67 @@ namespace VALNEVIK.Huxley.Presentation.API.PresentationEntities
     {
         public bool IsDeltaUpdate { get; set; }
     }
+
+    public interface ITaxCodeSummary : IEntity
+    {
+    }
+
+    public interface IAccountsSummary : IEntity
+    {
+    }
+
+    public interface IActivitySummary : IEntity
+    {
+    }
+
+    public interface IActivityLogSummary : IEntity
+    {
+        DateTime ActivitySlipDate { get; set; }
+    }
+
+    public interface ICountInventorySummary : IEntity
+    {
+    }
+
+    public interface IAutoBuildItemSummary : IEntity
+    {
+    }
+
+    public interface IItemRegisterSummary : IEntity
+    {
+    }
+
+    public interface IReportableTransactionsSummary : IEntity
+    {
+    }
+
+    public interface IOpenSaleList : IEntity
+    {
+        DateTime? DueDate { get; set; }
+    }
+
+    public interface IOpenPurchaseList : IEntity
+    {
+        DateTime? DueDate { get; set; }
+    }
+
+    public interface IScheduleList : IEntity
+    {
+        DateTime? NextDue { get; set; }
+    }
+
+    public interface ISaleOrderList : IEntity
+    {
+        DateTime? PromisedDate { get; set; }
+    }
+
+    public interface IPurchaseOrderList : IEntity
+    {
+        DateTime? PromisedDate { get; set; }
+    }
+
+    public interface IContactAlertList : IEntity
+    {
+        DateTime? RecontactDate { get; set; }
+    }
 }

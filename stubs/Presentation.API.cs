@@ -5,6 +5,9 @@ using VALNEVIK.Huxley.API.Core;
 using VALNEVIK.Huxley.API.Enums;
 using VALNEVIK.Huxley.API.Services.Core;
 using VALNEVIK.Huxley.Presentation.API.PresentationEntities;
+using VALNEVIK.Huxley.API.Compliance;
+using VALNEVIK.Huxley.API.Entities;
+using VALNEVIK.Huxley.API.Presentation.PresentationEntities;
 
 namespace VALNEVIK.Huxley.Presentation.API
 {
@@ -12,6 +15,17 @@ namespace VALNEVIK.Huxley.Presentation.API
     {
         IEnumerable<ICategorySummary> GetCategorySummary();
         IEnumerable<IAccountSummary> GetAccountSummary();
+        IEnumerable<ITaxCodeSummary> GetTaxCodeSummary();
+        IEnumerable<IOpenSaleList> GetOpenSaleEvents();
+        IEnumerable<IOpenPurchaseList> GetOpenPurchaseEvents();
+        IEnumerable<IScheduleList> GetRecurringTransactionsExceptSalesPurchases();
+        IEnumerable<IScheduleList> GetRecurringSales();
+        IEnumerable<IScheduleList> GetRecurringPurchases();
+        IEnumerable<IOpenPurchaseList> GetExpiringDiscounts();
+        IEnumerable<ISaleOrderList> GetSaleOrders();
+        IEnumerable<IPurchaseOrderList> GetPurchaseOrders();
+        IEnumerable<IStockAlertList> GetStockAlert();
+        IEnumerable<IContactAlertList> GetContactAlert();
         bool AnyForeignCurrencyJournalTransactions();
         IEnumerable<IJobSummary> GetJobSummary();
         IEnumerable<ICommentSummary> GetCommentSummary();
@@ -24,11 +38,6 @@ namespace VALNEVIK.Huxley.Presentation.API
     {
         IEnumerable<IEmploymentClassificationSummary> GetEmploymentClassificationSummary();
         IEnumerable<ISuperannuationFundSummary> GetSuperannuationFundSummary();
-    }
-
-    public interface IPresentationInventoryService : IService
-    {
-        IEnumerable<IItemSummary> GetItemList(ItemType itemType, string itemDescription, string primarySupplier, string supplierItemNo);
     }
 
     public enum ItemType
@@ -46,6 +55,47 @@ namespace VALNEVIK.Huxley.Presentation.API
     public interface IPresentationPrintEmailService : IService
     {
         IEnumerable<IPrintingChequeSummary> GetPrintingChequeSummaries(int? accountId, string chequeFromId, string chequeToId, ChequeTypeFilter chequeTypeFilter, DateTime? fromDate, DateTime? toDate, bool selectUnprintedOnly);
+    }
+
+    public interface IPresentationTimeBillingService : IService
+    {
+        IEnumerable<IActivitySummary> GetActivitySummary();
+        IEnumerable<IActivityLogSummary> GetActivityLogSummary(int providerCardId, DateTime fromDate, DateTime toDate);
+    }
+
+    public interface IPresentationInventoryService : IService
+    {
+        IEnumerable<IItemSummary> GetItemList(ItemType itemType, string itemDescription, string primarySupplier, string supplierItemNo);
+        IEnumerable<ICountInventorySummary> GetCountInventorySummary();
+        IEnumerable<IAutoBuildItemSummary> GetAutoBuildItemSummary();
+        IEnumerable<IAutoBuildItemSummary> GetAutoBuildItemSummary(IList<int> itemIdList);
+        IEnumerable<IItemRegisterSummary> GetItemRegisterItemList(DateTime fromDate, DateTime toDate, int? itemId);
+        decimal GetCurrentValueOfLastSelectedDate(DateTime date, int itemId);
+        double GetOnHandOfLastSelectedDate(DateTime date, int itemId);
+    }
+
+    public interface IPresentationAccountsService : IService
+    {
+        IEnumerable<IAccountsSummary> GetAccountsSummary(AccountType accountType);
+        IEnumerable<IAccountsSummary> GetBalanceSheetAccountsSummary();
+        IEnumerable<IAccountsSummary> GetProfitAndLossAccountsSummary();
+    }
+
+    public interface IPresentationCardFileService : IService
+    {
+        IAgedAnalysis GetAgedReceivableAnalysis(int cardId, DateTime asOfDate, bool isUseTransactionTerms);
+        IAgedAnalysis GetAgedPayableAnalysis(int cardId, DateTime asOfDate, bool isUseTransactionTerms);
+    }
+
+    public interface IPresentationReportablePaymentsService : IService
+    {
+        IEnumerable<IReportableTransactionsSummary> GetReportableTransactions(IReviewReportableTransactionsFilter filter);
+    }
+
+    /// <summary>An item whose stock on hand has fallen to its restocking level.</summary>
+    public interface IStockAlertList : IEntity
+    {
+        string Name { get; set; }
     }
 
     public enum ChequeTypeFilter

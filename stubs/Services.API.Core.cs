@@ -6,6 +6,7 @@ using VALNEVIK.Huxley.API.Core.Validation;
 using VALNEVIK.Huxley.API.Services.Core;
 using VALNEVIK.Huxley.API.Entities;
 using VALNEVIK.Huxley.DataAccessLayer.Data;
+using VALNEVIK.Huxley.API.Services.Entities;
 
 namespace VALNEVIK.Huxley.Services.API.Core
 {
@@ -31,5 +32,10 @@ namespace VALNEVIK.Huxley.Services.API.Core
     public interface IContainer
     {
         T Resolve<T>();
+    }
+
+    public interface ISAPIDefaultAccountSettingsService : IDefaultAccountSettingsService
+    {
+        IEnumerable<IValidationResult> Validate(IDefaultAccountSetting setting);
     }
 }

@@ -8,6 +8,8 @@ using VALNEVIK.Huxley.API.Services.Entities;
 using VALNEVIK.Huxley.API.Services.PayrollAU;
 using VALNEVIK.Huxley.Services.API.Core;
 using VALNEVIK.Huxley.API.Services.Core;
+using VALNEVIK.Huxley.API.Compliance;
+using VALNEVIK.Huxley.API.Services;
 
 namespace VALNEVIK.Huxley.Services.API.EntityServices
 {
@@ -59,7 +61,7 @@ namespace VALNEVIK.Huxley.Services.API.EntityServices
         void UpdateChequeAlreadyPrinted(List<int> ids, List<string> chequeNumbers);
     }
 
-    public interface ISAPITaxCodeService : IService
+    public interface ISAPITaxCodeService : ITaxCodeService, IIntBusinessObjectService<ITaxCode>
     {
         IEnumerable<ITaxCode> GetAllItems(bool includeInactive);
     }
@@ -73,5 +75,25 @@ namespace VALNEVIK.Huxley.Services.API.EntityServices
     {
         ulong GetCurrentUserPreferenceVersion();
         IUserPreferences GetPreferences(int userId);
+    }
+
+    public interface ISAPIContactLogService : IContactLogService, IIntBusinessObjectService<IContactLog> { }
+
+    public interface ISAPIJobBudgetService : IIntBusinessObjectService<IJobBudget> { }
+
+    public interface ISAPIAccountBudgetService : IService
+    {
+        IEnumerable<IAccountBudget> GetAllBalanceSheetItemsByDateRange(int fromYear, int fromMonth, int toYear, int toMonth);
+        IEnumerable<IAccountBudget> GetAllProfitAndLossItemsByDateRange(int fromYear, int fromMonth, int toYear, int toMonth);
+    }
+
+    public interface ISAPIBusinessEventService : IService
+    {
+        void UpdateReportableStatus(IEnumerable<IReportablePaymentDTO> changedTransactions);
+    }
+
+    public interface ISAPIPurchaseOrderService : IService
+    {
+        void UpdateReportableStatus(IEnumerable<IReportablePaymentDTO> changedTransactions);
     }
 }

@@ -15,7 +15,7 @@ using VALNEVIK.Huxley.DataAccessLayer.Data;
 using VALNEVIK.Huxley.Services.API.EntityServices;
 using VALNEVIK.Huxley.Services.API.Validation;
 using VALNEVIK.Huxley.ServiceModel;
-using IDefaultAccountSetting = VALNEVIK.Huxley.API.Core.IDefaultAccountSetting;
+using IDefaultAccountSetting = VALNEVIK.Huxley.API.Entities.IDefaultAccountSetting;
 using IAccount = VALNEVIK.Huxley.API.Entities.IAccount;
 
 namespace VALNEVIK.Huxley.ApplicationServices.Container

@@ -35,8 +35,8 @@ namespace VALNEVIK.Huxley.ApplicationServices.Container
       SetCompanyPreferences(composite);
       SetDefaultAccounts(composite);
       SetUserPreferences(composite);
-      SetReferenceValues(composite, VALNEVIK.Huxley.API.Enums.SetType.ProfitSplit);
-      SetLookupValues(composite, VALNEVIK.Huxley.API.Enums.SetType.JobCode);
+      SetReferenceValues(composite, SetType.ProfitSplit);
+      SetLookupValues(composite, SetType.JobCode);
     }
 
     public ICompositeObject<IProfitSplitContainer> GetCompositeObjectForCurrentFiscalYear(IEnumerable<IObjectSetVersion> objectSetVersions)

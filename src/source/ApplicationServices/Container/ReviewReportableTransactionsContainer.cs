@@ -11,6 +11,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.Container
     using System.Linq;
 
     using VALNEVIK.Huxley.API;
+    using VALNEVIK.Huxley.API.Configuration;
     using VALNEVIK.Huxley.API.Core;
     using VALNEVIK.Huxley.API.Core.Validation;
     using VALNEVIK.Huxley.API.Enums;

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using VALNEVIK.Huxley.API.Configuration;
 using VALNEVIK.Huxley.API.Core;
 using VALNEVIK.Huxley.API.Core.Validation;
 using VALNEVIK.Huxley.ApplicationServices.Container.API;

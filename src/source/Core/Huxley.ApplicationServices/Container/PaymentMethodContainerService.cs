@@ -20,7 +20,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.Container
     [EndpointContract(typeof(IPaymentMethodContainerService))]
     public class PaymentMethodContainerService : ObjectContainerBusinessServiceBase<PaymentMethodContainer, IPaymentMethodContainer>, IPaymentMethodContainerService
     {
-        public PaymentMethodContainerService(API.Core.ICompanyFile cf)
+        public PaymentMethodContainerService(Huxley.API.Core.ICompanyFile cf)
             : base(cf)
         {
         }

@@ -19,7 +19,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.Container
     [EndpointContract(typeof(ITaxCodeContainerService))]
     public class TaxCodeContainerService : ObjectContainerBusinessServiceBase<TaxCodeContainer, ITaxCodeContainer>, ITaxCodeContainerService
     {
-        public TaxCodeContainerService(API.Core.ICompanyFile cf)
+        public TaxCodeContainerService(Huxley.API.Core.ICompanyFile cf)
             : base(cf)
         {
         }

@@ -15,7 +15,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.Container
     [EndpointContract(typeof(ITaxCodeListContainerService))]
     public class TaxCodeListContainerService : ObjectContainerServiceBase<TaxCodeListContainer, ITaxCodeListContainer>, ITaxCodeListContainerService
     {
-        public TaxCodeListContainerService(API.Core.ICompanyFile cf)
+        public TaxCodeListContainerService(Huxley.API.Core.ICompanyFile cf)
             : base(cf)
         {
         }

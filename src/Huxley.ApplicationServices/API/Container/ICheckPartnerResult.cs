@@ -1,0 +1,7 @@
+namespace VALNEVIK.Huxley.API.ApplicationServices.Container
+{
+    public interface ICheckPartnerResult
+    {
+        bool IsPartner { get; set; }
+    }
+}

@@ -1,0 +1,349 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using VALNEVIK.Huxley.API.ApplicationServices.Container;
+using VALNEVIK.Huxley.API.ApplicationServices.OnlinePayments;
+using VALNEVIK.Huxley.API.Configuration;
+using VALNEVIK.Huxley.API.Core;
+using VALNEVIK.Huxley.API.Entities;
+using VALNEVIK.Huxley.API.Entities.PayrollAU;
+using VALNEVIK.Huxley.API.Entities.ProfitSplit;
+using VALNEVIK.Huxley.API.Enums;
+using VALNEVIK.Huxley.API.Enums.OnlinePayments;
+using VALNEVIK.Huxley.API.Presentation.PresentationEntities;
+using VALNEVIK.Huxley.API.Services.Entities;
+using VALNEVIK.Huxley.ApplicationServices.Container.API;
+using VALNEVIK.Huxley.ApplicationServices.EasyAdd;
+using VALNEVIK.Huxley.BusinessLayer.Core;
+using VALNEVIK.Huxley.Presentation.API;
+using VALNEVIK.Huxley.Presentation.API.PresentationEntities;
+using VALNEVIK.Huxley.Services.ARLiveBridge;
+using Xunit;
+
+namespace ApplicationServices.Tests;
+
+/// <summary>One test a job of the accounts, items, inventory, tax codes, lists and setup area.</summary>
+public class ListsSetupTests
+{
+    [Fact]
+    public void TaxCodeContainerSavesANewTaxCodeAndLoadsItBack()
+    {
+        var service = TestCompanyFile.Open().Service<ITaxCodeContainerService>();
+        var container = service.GetNewContainer();
+        Assert.True(container.TaxCode.IsNew);
+
+        service.ProcessContainer(container);
+
+        Assert.Same(container.TaxCode, service.GetContainerObjectById(container.TaxCode.Id).TaxCode);
+        Assert.False(container.TaxCode.IsNew);
+    }
+
+    [Fact]
+    public void TaxCodeListContainerListsTheTaxCodeSummaries()
+    {
+        var file = TestCompanyFile.Open();
+        var gst = file.Stored<ITaxCodeSummary>();
+        var fre = file.Stored<ITaxCodeSummary>();
+
+        var container = file.Service<ITaxCodeListContainerService>().GetCompositeObject().ObjectContainer;
+
+        Assert.Equal(new[] { gst, fre }, container.TaxCodeList);
+    }
+
+    [Fact]
+    public void PaymentMethodContainerSavesANewPaymentMethodAndLoadsItBack()
+    {
+        var service = TestCompanyFile.Open().Service<IPaymentMethodContainerService>();
+        var container = service.GetNewContainer();
+
+        Assert.True(service.ProcessContainer(container, out var results));
+
+        Assert.Empty(results);
+        Assert.Same(container.PaymentMethod, service.GetContainerObjectById(container.PaymentMethod.Id).PaymentMethod);
+    }
+
+    [Fact]
+    public void ContactLogContainerLogsAContactOfTheCard()
+    {
+        var file = TestCompanyFile.Open();
+        var card = file.Stored<ICard>();
+        var service = file.Service<IContactLogContainerService>();
+        var container = service.GetCompositeObjectNewContainer(null, card.Id).ObjectContainer;
+
+        service.ProcessContainer(container);
+
+        var loaded = service.GetContainerObjectById(container.ContactLog.Id).ContactLog;
+        Assert.Equal((card.Id, false), (loaded.CardId, loaded.IsNew));
+    }
+
+    [Fact]
+    public void ContactLogListContainerIsBuiltWithoutARecord()
+    {
+        var composite = TestCompanyFile.Open().Service<IContactLogListContainerService>().GetCompositeObject();
+
+        Assert.NotNull(composite.ObjectContainer);
+    }
+
+    [Fact]
+    public void ActivityListContainerListsTheActivities()
+    {
+        var file = TestCompanyFile.Open();
+        var activity = file.Stored<IActivitySummary>();
+
+        var container = file.Service<IActivityListContainerService>().GetCompositeObject().ObjectContainer;
+
+        Assert.Equal(new[] { activity }, container.Activities);
+    }
+
+    [Fact]
+    public void ActivityLogContainerListsTheSlipsByDate()
+    {
+        var file = TestCompanyFile.Open();
+        var later = file.Stored<IActivityLogSummary>();
+        later.ActivitySlipDate = new DateTime(2025, 3, 2);
+        var earlier = file.Stored<IActivityLogSummary>();
+        earlier.ActivitySlipDate = new DateTime(2025, 3, 1);
+
+        var container = file.Service<IActivityLogContainerService>().GetActivityLogContainer(1, new DateTime(2025, 3, 1), new DateTime(2025, 3, 31)).ObjectContainer;
+
+        Assert.Equal(new[] { earlier, later }, container.ActivityLogSummary);
+    }
+
+    [Fact]
+    public void CountInventoryContainerHoldsTheCountSheetAndProcessesIt()
+    {
+        var file = TestCompanyFile.Open();
+        var line = file.Stored<ICountInventorySummary>();
+        var service = file.Service<ICountInventoryContainerService>();
+
+        var container = service.GetCompositeObject().ObjectContainer;
+
+        Assert.Equal(new[] { line }, container.CountInventorySummary);
+        Assert.True(service.ProcessContainer(container, out _));
+    }
+
+    [Fact]
+    public void AutoBuildItemContainerListsTheItemsToBuild()
+    {
+        var file = TestCompanyFile.Open();
+        var item = file.Stored<IAutoBuildItemSummary>();
+        var service = file.Service<IAutoBuildItemContainerService>();
+
+        Assert.Equal(new[] { item }, service.GetAutoBuildItemCompositeObject(null).ObjectContainer.AutoBuildItemList);
+        Assert.Equal(new[] { item }, service.GetAutoBuildItemCompositeObject(null, new List<int> { 7 }).ObjectContainer.AutoBuildItemList);
+    }
+
+    [Fact]
+    public void OnlinePaymentSettingsContainerIsNotRegisteredWhenTheNewStackHasNoSettings()
+    {
+        var container = TestCompanyFile.Open().Service<IOnlinePaymentSettingsContainerService>().GetOnlinePaymentSettingsContainer();
+
+        Assert.Equal(OnlinePaymentsRegistrationStatus.NotRegistered, container.OnlinePaymentsRegistrationStatus);
+        Assert.Equal(CustomerPaymentSurchargingRegistrationStatus.NotSet, container.OipSurchargeToggle);
+    }
+
+    [Fact]
+    public void LinkedAccountsContainerResolvesTheLinkedAccountsAndSavesTheSettings()
+    {
+        var file = TestCompanyFile.Open();
+        var account = file.Stored<IAccount>();
+        var setting = (DefaultAccountSetting)file.Stored<IDefaultAccountSetting>(new DefaultAccountSetting { AccountId = account.Id });
+        var service = file.Service<ILinkedAccountsContainerService>();
+
+        var container = service.GetLinkedAccountContainerObject(null).ObjectContainer;
+        Assert.Equal(new[] { account }, container.AccountList);
+
+        var added = new DefaultAccountSetting { IsNew = true };
+        container.DefaultAccountSetting.Add(added);
+        Assert.True(service.ProcessContainer(container, out _));
+
+        Assert.Equal(new IDefaultAccountSetting[] { setting, added }, file.Service<IDefaultAccountSettingsService>().GetDefaultAccounts());
+    }
+
+    [Fact]
+    public void BASInformationContainerSavesTheBASLinkOptions()
+    {
+        var file = TestCompanyFile.Open();
+        var service = file.Service<IBASInformationContainerService>();
+        var container = service.GetNewContainer();
+
+        service.ProcessContainer(container);
+
+        Assert.Same(Assert.Single(file.Entities(typeof(IBASLinkOptions))), container.Options);
+        Assert.False(container.IsNewOption);
+    }
+
+    [Fact]
+    public void CombinedCardsContainerCombinesANewCardPair()
+    {
+        var service = TestCompanyFile.Open(ProductCode.InfoHub, ComplianceRegion.Australia).Service<ICombinedCardsContainerService>();
+        var container = service.GetNewContainer();
+
+        Assert.NotNull(container.CardPair);
+        Assert.True(service.ProcessContainer(container, out var results));
+        Assert.Empty(results);
+    }
+
+    [Fact]
+    public void BalancesJobContainerSavesTheJobBudgets()
+    {
+        var file = TestCompanyFile.Open(ProductCode.InfoHub, ComplianceRegion.Australia);
+        var service = file.Service<IBalancesJobContainerService>();
+        var container = service.GetNewContainer();
+        container.JobBudgets = new List<IJobBudget> { file.New<IJobBudget>(), file.New<IJobBudget>() };
+
+        service.ProcessContainer(container);
+
+        Assert.Equal(container.JobBudgets, file.Entities(typeof(IJobBudget)));
+    }
+
+    [Fact]
+    public void PersonalisedLettersSearchContainerOffersTheCustomListsOfEachCardType()
+    {
+        var file = TestCompanyFile.Open();
+        var lists = new[] { CustomListType.Customer, CustomListType.Employee, CustomListType.Supplier, CustomListType.Personal }.Select(type =>
+        {
+            var list = file.Stored<ICustomList>();
+            list.Type = type;
+            return list;
+        }).ToList();
+
+        var container = file.Service<ICreatePersonalisedLettersAdvancedSearchContainerService>().GetCompositeObject().ObjectContainer;
+
+        Assert.Equal(lists, new[] { container.CustomerCustomLists, container.EmployeeCustomLists, container.SupplierCustomLists, container.PersonalCustomLists }.Select(Enumerable.Single));
+    }
+
+    [Fact]
+    public void RollbackFinancialYearContainerHandsACopyOfTheRollbackToTheNewStack()
+    {
+        var file = TestCompanyFile.Open();
+        var service = file.Service<IRollbackFinancialYearContainerService>();
+        var container = service.GetNewContainer();
+
+        Assert.True(service.ProcessContainer(container, out var results));
+
+        Assert.Empty(results);
+        var call = RunNewStack.CallsFor(file).Last();
+        Assert.Equal("InvokeProcessRollbackFinancialYear", call.Key);
+        Assert.IsAssignableFrom<IRollbackFinancialYearContainer>(call.Value[1]);
+        Assert.NotSame(container, call.Value[1]);
+    }
+
+    [Fact]
+    public void ProfitSplitContainerHandsTheProfitSplitToTheNewStack()
+    {
+        var file = TestCompanyFile.Open();
+        var service = file.Service<IProfitSplitContainerService>();
+        var container = service.GetCompositeObjectForCurrentFiscalYear(null).ObjectContainer;
+        Assert.Null(container.ProfitSplit);
+        container.ProfitSplit = file.New<IProfitSplit>();
+
+        Assert.True(service.ProcessContainer(container, out var results));
+
+        Assert.Empty(results);
+        Assert.Equal(new[] { "InvokeGetProfitSplit", "InvokeProcessProfitSplit" }, RunNewStack.CallsFor(file).Select(c => c.Key));
+        Assert.Same(container, RunNewStack.CallsFor(file).Last().Value[1]);
+    }
+
+    [Fact]
+    public void AccountBudgetContainerReadsTheBalanceSheetAndProfitAndLossBudgets()
+    {
+        var service = TestCompanyFile.Open().Service<IAccountBudgetContainerService>();
+
+        var balanceSheet = service.GetBalanceSheetContainer(null, 2025, 7, 2026, 6);
+        var profitAndLoss = service.GetProfitAndLossContainer(null, 2025, 7, 2026, 6);
+
+        Assert.NotNull(balanceSheet.AccountingProperties);
+        Assert.Empty(balanceSheet.ObjectContainer.AccountBudgets);
+        Assert.Empty(profitAndLoss.ObjectContainer.Accounts);
+    }
+
+    [Fact]
+    public void AccountListContainerListsTheAccounts()
+    {
+        var file = TestCompanyFile.Open();
+        var bank = file.Stored<IAccountsSummary>();
+        var sales = file.Stored<IAccountsSummary>();
+
+        var container = file.Service<IAccountListContainerService>().GetCompositeObject().ObjectContainer;
+
+        Assert.Equal(new[] { bank, sales }, container.Accounts);
+    }
+
+    [Fact]
+    public void ItemRegisterContainerReadsTheRegisterAndLastValuesOfTheItem()
+    {
+        var service = TestCompanyFile.Open().Service<IItemRegisterContainerService>();
+
+        var container = service.GetItemRegisterList(null, DateTime.Today, new DateTime(2025, 1, 1), new DateTime(2025, 12, 31), 4).ObjectContainer;
+
+        Assert.Empty(container.ItemRegisterList);
+        Assert.Equal((0m, 0d), (container.LastCurrentValue, container.LastOnHandQuantity));
+    }
+
+    [Fact]
+    public void ReviewReportableTransactionsContainerListsTheReportableTransactions()
+    {
+        var file = TestCompanyFile.Open();
+        var transaction = file.Stored<IReportableTransactionsSummary>();
+        var service = file.Service<IReviewReportableTransactionsContainerService>();
+        var container = service.GetReportableTransactionsContainer(null, null).ObjectContainer;
+        Assert.Equal(new[] { transaction }, container.ReportableTransactionsList);
+
+        container.ChangedTransactionList = new List<VALNEVIK.Huxley.API.Compliance.IReportablePaymentDTO>();
+        Assert.True(service.ProcessContainer(container, out _));
+    }
+
+    [Fact]
+    public void ToDoListContainerGathersTheRecordsDueInDateOrder()
+    {
+        var file = TestCompanyFile.Open();
+        var laterOrder = file.Stored<ISaleOrderList>();
+        laterOrder.PromisedDate = new DateTime(2025, 6, 2);
+        var earlierOrder = file.Stored<ISaleOrderList>();
+        earlierOrder.PromisedDate = new DateTime(2025, 6, 1);
+        var alert = file.Stored<IContactAlertList>();
+
+        var container = file.Service<IToDoListContainerService>().GetCompositeObject().ObjectContainer;
+
+        Assert.Equal(new[] { earlierOrder, laterOrder }, container.SaleOrders);
+        Assert.Equal(new[] { alert }, container.ContactAlerts);
+        Assert.Empty(container.PurchaseOrders);
+    }
+
+    [Fact]
+    public void AgedTransactionsAnalysisContainerAgesACustomersBalance()
+    {
+        var service = TestCompanyFile.Open().Service<IAgedTransactionsAnalysisContainerService>();
+
+        var container = service.GetCardAgedTransactionsAnalysis(null, 3, CardType.Customer, DateTime.Today, true).ObjectContainer;
+
+        Assert.NotNull(container.AgedAnalysis);
+    }
+
+    [Fact]
+    public void CategoryContainerOfInfoHubSavesACategoryAndFindsIt()
+    {
+        var service = TestCompanyFile.Open(ProductCode.InfoHub, ComplianceRegion.Australia).Service<ICategoryContainerService>();
+        var container = service.GetNewContainer();
+        container.Category = TestCompanyFile.Open().New<ICategory>();
+        container.Category.Name = "Retail";
+
+        service.ProcessContainer(container);
+
+        Assert.Equal("Retail", service.GetContainerObjectById(container.Category.Id).Category.Name);
+        Assert.True(service.IsCategoryExists(container.Category.Id));
+    }
+
+    [Fact]
+    public void EasyAddSuperannuationFundNamesANewFundAndInsertsIt()
+    {
+        var file = TestCompanyFile.Open(ProductCode.Core);
+        var easyAdd = file.Service<IEasyAddSuperannuationFundService>();
+
+        var fund = easyAdd.Insert(easyAdd.GetNewItem("Hostplus"));
+
+        Assert.Equal(("Hostplus", false), (fund.Description, fund.IsNew));
+        Assert.Same(fund, Assert.Single(file.Entities(typeof(ISuperannuationFund))));
+    }
+}
