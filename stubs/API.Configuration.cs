@@ -30,7 +30,11 @@ namespace VALNEVIK.Huxley.API.Configuration
         Invoice,
         Essentials,
         Plus,
-        VALNEVIKPlatform
+        VALNEVIKPlatform,
+        LiveOLExtension,
+        AcceleratePremium,
+        AccelerateStandard,
+        DebtCollectionExtension
     }
 
     public enum ComplianceRegion
@@ -51,6 +55,7 @@ namespace VALNEVIK.Huxley.API.Configuration
         Generic,
         Asia,
         Any,
-        _All
+        _All,
+        AllRegions
     }
 }

@@ -7,6 +7,11 @@ namespace VALNEVIK.Huxley.API.Entities.TimeBilling
     {
     }
 
+    public interface IActivitySlip : IAggregateRoot
+    {
+        int? JobId { get; set; }
+    }
+
     public interface IActivitySlipTransaction : IAggregateRoot
     {
     }

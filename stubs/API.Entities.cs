@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using VALNEVIK.Huxley.API.Core;
 using VALNEVIK.Huxley.API.Entities.Lines;
 using VALNEVIK.Huxley.API.Enums;
+using VALNEVIK.Huxley.API.Services.CompanyFile.ImportExport;
 using VALNEVIK.Huxley.API.ValueObjects;
 
 namespace VALNEVIK.Huxley.API.Entities
@@ -252,8 +253,15 @@ namespace VALNEVIK.Huxley.API.Entities
         IList<IJournalLine> JournalLines { get; }
     }
 
+    public interface IJobBalance : IBusinessObject
+    {
+        int JobId { get; set; }
+        decimal OpeningBalance { get; set; }
+    }
+
     public interface IJournalLine : IBusinessObject
     {
+        int? JobId { get; set; }
         int? AccountId { get; set; }
         bool IsCredit { get; set; }
         bool Cleared { get; set; }
@@ -438,10 +446,36 @@ namespace VALNEVIK.Huxley.API.Entities
     {
     }
 
+    [ImportExport(ImportExportAttributeName.Job_Number, "Identifier", IsMandatory = true)]
+    [ImportExport(ImportExportAttributeName.Job_Name, "Name")]
+    [ImportExport(ImportExportAttributeName.Job_Header, "IsHeader")]
+    [ImportExport(ImportExportAttributeName.Job_SubJobOf, "ParentJobId")]
+    [ImportExport(ImportExportAttributeName.Job_Inactive, "IsInActive")]
+    [ImportExport(ImportExportAttributeName.Job_Description, "Description")]
+    [ImportExport(ImportExportAttributeName.Job_Contact, "Contact")]
+    [ImportExport(ImportExportAttributeName.Job_PercentCompleted, "PercentCompleted")]
+    [ImportExport(ImportExportAttributeName.Job_StartDate, "StartDate")]
+    [ImportExport(ImportExportAttributeName.Job_FinishDate, "EndDate")]
+    [ImportExport(ImportExportAttributeName.Job_Manager, "Manager")]
+    [ImportExport(ImportExportAttributeName.Job_LinkedCustomer, "CustomerCardId")]
+    [ImportExport(ImportExportAttributeName.Job_TrackReimbursables, "IsTrackingReimbursements")]
     public interface IJob : IAggregateRoot
     {
         string Identifier { get; set; }
         string Name { get; set; }
+        string Description { get; set; }
+        string Contact { get; set; }
+        string Manager { get; set; }
+        int? ParentJobId { get; set; }
+        int? CustomerCardId { get; set; }
+        decimal PercentCompleted { get; set; }
+        DateTime? StartDate { get; set; }
+        DateTime? EndDate { get; set; }
+        bool IsHeader { get; set; }
+        bool IsVisible { get; set; }
+        bool IsTrackingReimbursements { get; set; }
+        decimal CachedTotalBudget { get; set; }
+        IList<IJob> Children { get; }
     }
 
     public interface ILocation : IAggregateRoot

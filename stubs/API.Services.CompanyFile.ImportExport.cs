@@ -28,29 +28,31 @@ namespace VALNEVIK.Huxley.API.Services.CompanyFile.ImportExport
     }
 
     /// <summary>
-    /// What an import does with a record that matches a stored one. Flags, so a service states the modes it accepts; the modes above
-    /// Standard look the record up first (ImportService: Update, Delete and Reject act on a match, the others add a new one).
+    /// What an import does with a record that matches a stored one. Flags, so that a service states the modes it accepts. The modes up
+    /// to Standard add every record; those above look the record up first, and ImportService updates, deletes or rejects the match in
+    /// Update, Delete and Reject and leaves it alone in the others (a skip), adding the records that match nothing.
     /// </summary>
     [Flags]
     public enum DuplicateCheckMode
     {
-        Standard = 0,
+        None = 0,
         Add = 0x1,
         CreateNew = 0x2,
-        StrictCreateNew = 0x4,
-        Individual = 0x8,
-        Full = 0x10,
-        Update = 0x20,
-        UpdateOnly = 0x40,
-        Overwrite = 0x80,
-        Replace = 0x100,
-        Skip = 0x200,
-        SkipDuplicate = 0x400,
-        Reject = 0x800,
-        RejectDuplicate = 0x1000,
-        RejectWithCode = 0x2000,
-        Delete = 0x4000,
-        Error = 0x8000
+        Standard = 0x4,
+        StrictCreateNew = 0x8,
+        Individual = 0x10,
+        Full = 0x20,
+        Update = 0x40,
+        UpdateOnly = 0x80,
+        Overwrite = 0x100,
+        Replace = 0x200,
+        Skip = 0x400,
+        SkipDuplicate = 0x800,
+        Reject = 0x1000,
+        RejectDuplicate = 0x2000,
+        RejectWithCode = 0x4000,
+        Delete = 0x8000,
+        Error = 0x10000
     }
 
     /// <summary>How an import identifies the stored record a file record stands for.</summary>
@@ -118,7 +120,20 @@ namespace VALNEVIK.Huxley.API.Services.CompanyFile.ImportExport
     /// <summary>The names of the fields of the import and export layouts; a layout's fields share its prefix (Account_, Job_ ...).</summary>
     public enum ImportExportAttributeName
     {
-        Unknown
+        Unknown,
+        Job_Number,
+        Job_Name,
+        Job_Header,
+        Job_SubJobOf,
+        Job_Inactive,
+        Job_Description,
+        Job_Contact,
+        Job_PercentCompleted,
+        Job_StartDate,
+        Job_FinishDate,
+        Job_Manager,
+        Job_LinkedCustomer,
+        Job_TrackReimbursables
     }
 
     /// <summary>Labels a field of an import or export layout on the entity (or export view) property it maps to.</summary>

@@ -15,7 +15,15 @@ namespace VALNEVIK.Huxley.API.Services.Entities
         IAccount GetAccountByIdentifier(string identifier);
     }
 
-    public interface IJournalService : IBusinessObjectService<IJournalTransaction> { }
+    public interface IJournalService : IBusinessObjectService<IJournalTransaction>
+    {
+        IEnumerable<IJournalTransaction> GetAllTransactions();
+    }
+
+    public interface IJobBalanceService : IService
+    {
+        IEnumerable<IJobBalance> GetItemsByJobId(int jobId);
+    }
 
     public interface IIntAccountService : IIntBusinessObjectService<IAccount>
     {
@@ -33,6 +41,7 @@ namespace VALNEVIK.Huxley.API.Services.Entities
     public interface ICardService : IBusinessObjectService<ICard>
     {
         ICustomer GetNewCustomer();
+        IEnumerable<ICustomer> GetAllCustomers();
         ISupplier GetNewSupplier();
         IEmployee GetNewEmployee();
         IPersonal GetNewPersonal();
@@ -52,7 +61,10 @@ namespace VALNEVIK.Huxley.API.Services.Entities
     public interface ICommentService : IBusinessObjectService<IComment> { }
     public interface IIntCommentService : IIntBusinessObjectService<IComment> { }
     public interface ICustomListValueService : IBusinessObjectService<ICustomListValue> { }
-    public interface IJobService : IBusinessObjectService<IJob> { }
+    public interface IJobService : IBusinessObjectService<IJob>
+    {
+        IJob GetJobByIdentifier(string identifier);
+    }
     public interface ILocationService : IBusinessObjectService<ILocation> { }
     public interface IReferralSourceService : IBusinessObjectService<IReferralSource> { }
     public interface IIntReferralSourceService : IIntBusinessObjectService<IReferralSource> { }

@@ -10,14 +10,17 @@ using VALNEVIK.Huxley.API.Services.Core;
 
 namespace VALNEVIK.Huxley.API.Services.Helpers.ImportExportService
 {
-    /// <summary>How a file's lines make records: one line each, or blocks of lines separated by a blank line.</summary>
+    /// <summary>
+    /// How a file's lines make records: one line each, or blocks of lines separated by a blank line (the formatters name the formats
+    /// by their lines, the file reader by its records).
+    /// </summary>
     public enum ImportExportRecordFormat
     {
         Unknown,
         SingleLine,
         Multiline,
-        SingleRecord,
-        MultipleRecordBlock
+        SingleRecord = SingleLine,
+        MultipleRecordBlock = Multiline
     }
 
     public enum ImportExportFirstLine

@@ -20,6 +20,11 @@ namespace VALNEVIK.Huxley.BusinessLayer.Framework.Core
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
     public sealed class RegisterProfiledTypeAttribute : Attribute
     {
+        public RegisterProfiledTypeAttribute()
+            : this(null, ProductCode.Default, ComplianceRegion.Default)
+        {
+        }
+
         public RegisterProfiledTypeAttribute(Type contract)
             : this(contract, ProductCode.Default, ComplianceRegion.Default)
         {
@@ -40,6 +45,10 @@ namespace VALNEVIK.Huxley.BusinessLayer.Framework.Core
         public Type Contract { get; private set; }
         public ProductCode ProductCode { get; set; }
         public ComplianceRegion Region { get; set; }
+
+        /// <summary>The contract, as a registration that names its arguments gives it.</summary>
+        public Type Interface { get { return Contract; } set { Contract = value; } }
+        public ComplianceRegion ComplianceRegion { get { return Region; } set { Region = value; } }
     }
 
     public abstract class ServiceBase

@@ -69,3 +69,5 @@ namespace VALNEVIK.Huxley.API.Services.Core.ObjectViews { }
 namespace VALNEVIK.Huxley.Services.Configuration { }
 namespace VALNEVIK.Huxley.DataAccessLayer.Rules.Checks { }
 namespace VALNEVIK.Huxley.ApplicationServices.Formatters { }
+namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Properties { }
+namespace VALNEVIK.Huxley.ApplicationServices.BusinessServices { }

@@ -1,6 +1,8 @@
 // Stand-in for the presentation layer's export views (VALNEVIK.Huxley.Presentation.API.PresentationEntities.Export): the fields of
 // each kind of data as its export file lays them out, each labelled with the import/export attribute of its field.
+using System;
 using VALNEVIK.Huxley.API.Core;
+using VALNEVIK.Huxley.API.Services.CompanyFile.ImportExport;
 
 namespace VALNEVIK.Huxley.Presentation.API.PresentationEntities.Export
 {
@@ -19,5 +21,22 @@ namespace VALNEVIK.Huxley.Presentation.API.PresentationEntities.Export
 
     public interface IActivitySlipDetail : IEntity
     {
+    }
+
+    public interface IJobDetail : IEntity
+    {
+        [ImportExport(ImportExportAttributeName.Job_Number, "Identifier")] string Identifier { get; set; }
+        [ImportExport(ImportExportAttributeName.Job_Name, "Name")] string Name { get; set; }
+        [ImportExport(ImportExportAttributeName.Job_Header, "IsHeader")] string IsHeader { get; set; }
+        [ImportExport(ImportExportAttributeName.Job_SubJobOf, "ParentJobId")] string ParentJobId { get; set; }
+        [ImportExport(ImportExportAttributeName.Job_Inactive, "IsInActive")] bool IsInActive { get; set; }
+        [ImportExport(ImportExportAttributeName.Job_Description, "Description")] string Description { get; set; }
+        [ImportExport(ImportExportAttributeName.Job_Contact, "Contact")] string Contact { get; set; }
+        [ImportExport(ImportExportAttributeName.Job_PercentCompleted, "PercentCompleted")] double PercentCompleted { get; set; }
+        [ImportExport(ImportExportAttributeName.Job_StartDate, "StartDate")] DateTime? StartDate { get; set; }
+        [ImportExport(ImportExportAttributeName.Job_FinishDate, "EndDate")] DateTime? EndDate { get; set; }
+        [ImportExport(ImportExportAttributeName.Job_Manager, "Manager")] string Manager { get; set; }
+        [ImportExport(ImportExportAttributeName.Job_LinkedCustomer, "CustomerCardId")] string CustomerCardId { get; set; }
+        [ImportExport(ImportExportAttributeName.Job_TrackReimbursables, "IsTrackingReimbursements")] bool IsTrackingReimbursements { get; set; }
     }
 }

@@ -25,6 +25,20 @@ namespace VALNEVIK.Huxley.Services.API.Entities
         Guid? UID { get; set; }
     }
 
+    /// <summary>A value the business layer tracks: what it was when read, and what it is now.</summary>
+    public interface ITrackedValue<T>
+    {
+        T OldValue { get; }
+        T Value { get; set; }
+    }
+
+    public interface ISAPIJob : IJob
+    {
+        ITrackedValue<bool> TrackIsHeader { get; }
+        ITrackedValue<decimal> TrackPercentComplete { get; }
+        ITrackedValue<decimal> TrackSystemModifyPercentComplete { get; }
+    }
+
     public interface ISAPICategory : ICategory
     {
         object Clone();

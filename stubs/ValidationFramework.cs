@@ -102,4 +102,20 @@ namespace VALNEVIK.Huxley.ValidationFramework
             get { return Results.FirstOrDefault(); }
         }
     }
+
+    /// <summary>Rules the validation framework offers every entity.</summary>
+    public static class CommonBusinessRules
+    {
+        /// <summary>The rule's property must hold text; the result takes the rule's own code.</summary>
+        public static bool StringRequired(object target, BusinessRuleArgs e)
+        {
+            var value = target.GetType().GetInterfaces().Select(t => t.GetProperty(e.Rule.PropertyName)).FirstOrDefault(p => p != null);
+            if (string.IsNullOrEmpty(value == null ? null : value.GetValue(target, null) as string))
+            {
+                e.Result.Code = e.Rule.ValidationCode;
+                return false;
+            }
+            return true;
+        }
+    }
 }

@@ -155,7 +155,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Import.Entities
                 // keep the existing header setting if the value is neither H nor D
                 if (value.ToUpper() != "H" && value.ToUpper() != "D")
                 {
-                    value = e.ExistingEntity.IsHeader ? "H" : "D";
+                    value = ((IJob)e.ExistingEntity).IsHeader ? "H" : "D";
                     e.Result.Code = ValidationCodes.ImportJobHeaderReplace;
                     return false;
                 }
@@ -190,7 +190,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Import.Entities
                     else
                     {
                         // values that are not numbers will be set to the original percentage
-                        value = e.ExistingEntity.PercentCompleted.ToString("000.00");
+                        value = ((IJob)e.ExistingEntity).PercentCompleted.ToString("000.00");
                         e.Result.Code = ValidationCodes.ImportJobPercentageReplaced;
                     }
 
@@ -208,7 +208,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Import.Entities
                     else
                     {
                         // values above 100 will be set to the original percentage
-                        value = e.ExistingEntity.PercentCompleted.ToString("000.00");
+                        value = ((IJob)e.ExistingEntity).PercentCompleted.ToString("000.00");
                         e.Result.Code = ValidationCodes.ImportJobPercentageAbove100Replaced;
                     }
 

@@ -31,7 +31,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Export.Entities
         {
         }
 
-        protected override Helpers.ImportExportService.IExportFormatter<IInventoryAdjustmentDetail> GetFormatter(object[] parameters)
+        protected override IExportFormatter<IInventoryAdjustmentDetail> GetFormatter(object[] parameters)
         {
             return new InventoryAdjustmentExportFormatter(CompanyFile);
         }

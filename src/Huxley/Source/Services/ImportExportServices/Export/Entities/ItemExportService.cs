@@ -35,7 +35,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Export.Entities
         {
         }
 
-        protected override Helpers.ImportExportService.IExportFormatter<IItemDetail> GetFormatter(object[] parameters)
+        protected override IExportFormatter<IItemDetail> GetFormatter(object[] parameters)
         {
             return new ItemExportFormatter(CompanyFile);
         }

@@ -28,7 +28,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Export.Entities
             : base(cf)
         { }
 
-        protected override Helpers.ImportExportService.IExportFormatter<IJobDetail> GetFormatter(object[] parameters)
+        protected override IExportFormatter<IJobDetail> GetFormatter(object[] parameters)
         {
             return new JobExportFormatter(CompanyFile);
         }

@@ -39,7 +39,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Export.Entities
         {
         }
 
-        protected override Helpers.ImportExportService.IExportFormatter<ITaxCodeDetail> GetFormatter(object[] parameters)
+        protected override IExportFormatter<ITaxCodeDetail> GetFormatter(object[] parameters)
         {
             if (IsConsolidated)
                 return new ConTaxCodeExportFormatter(CompanyFile);

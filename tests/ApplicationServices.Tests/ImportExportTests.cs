@@ -1,0 +1,115 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+using VALNEVIK.Huxley.API.Core.Validation;
+using VALNEVIK.Huxley.API.Entities;
+using VALNEVIK.Huxley.API.Services.CompanyFile.ImportExport;
+using VALNEVIK.Huxley.API.Services.CompanyFile.ImportExport.Entities;
+using VALNEVIK.Huxley.API.Services.Entities;
+using VALNEVIK.Huxley.API.Services.Helpers.ImportExportService;
+using VALNEVIK.Huxley.ApplicationServices.ImportExport.Import;
+using VALNEVIK.Huxley.BusinessLayer.Framework.Core;
+using Xunit;
+
+namespace ApplicationServices.Tests;
+
+/// <summary>Reads and writes data files as the import and export screens do: the file's header row names the fields.</summary>
+internal static class ImportExportFile
+{
+    /// <summary>Imports tab-delimited text (header row first) through the service, each column mapped to the property its label offers.</summary>
+    public static List<IImportResult> Import(this IIntImportService service, CompanyFile file, string text, DuplicateCheckMode mode, IdentifyBy identifyBy, ImportExportFormat format = ImportExportFormat.Tab)
+    {
+        service.Cache = new OnlineDataCache(file);
+        using (var data = new ImportData(new MemoryStream(Encoding.UTF8.GetBytes(text)), format, ImportExportFirstLine.Header, service.RecordFormat))
+        {
+            var properties = service.GetProperties().ToList();
+            var mappings = data.GetHeader().Fields
+                .Select((label, column) => new PropertyMapping { ColumnNumber = column, Property = properties.Single(p => p.Label == label).Label })
+                .ToList();
+            var rows = new List<IEnumerable<string>>();
+            while (!data.EndOfData)
+            {
+                rows.AddRange(data.GetNextRecords().Select(r => r.Fields));
+            }
+            var settings = new ImportSettings { DuplicateCheckMode = mode, IdentifyBy = identifyBy, FileVersion = data.FileVersion };
+            return service.ImportData(settings, mappings, rows).ToList();
+        }
+    }
+
+    /// <summary>Exports every field the service offers, in the order it offers them, as tab-delimited text.</summary>
+    public static string Export(this IExportService service)
+    {
+        var mappings = service.GetProperties().Select((p, column) => new PropertyMapping { ColumnNumber = column, Property = p.Label }).ToList();
+        using (var stream = service.ExportData("TAB", mappings, null, null, null, mappings.Select(m => m.Property).ToList()))
+        {
+            return new StreamReader(stream).ReadToEnd();
+        }
+    }
+
+    public static string Tab(params string[] lines)
+    {
+        return string.Join("\r\n", lines) + "\r\n";
+    }
+
+    public static void AssertNoErrors(IEnumerable<IImportResult> results)
+    {
+        Assert.All(results, r => Assert.DoesNotContain(r.ValidationResults, v => v.Severity == Severity.Error));
+    }
+}
+
+public class ImportExportTests
+{
+    [Fact]
+    public void JobImportStoresEachJobWithItsParentCustomerAndProgress()
+    {
+        var file = TestCompanyFile.Open();
+        var customer = file.Service<ICardService>().GetNewCustomer();
+        customer.CompanyName = "Acme Pty Ltd";
+        file.Service<ICardService>().InsertItem(customer);
+
+        var results = file.Service<IJobImportService>().Import(file, ImportExportFile.Tab(
+            "Identifier\tName\tIsHeader\tParentJobId\tIsInActive\tPercentCompleted\tStartDate\tCustomerCardId",
+            "100\tFit-outs\tH\t\tN\t\t\t",
+            "110\tShop fit-out\tD\t100\tN\t45%\t2026-07-01\tAcme Pty Ltd"), DuplicateCheckMode.Add, IdentifyBy.None);
+
+        ImportExportFile.AssertNoErrors(results);
+        var jobs = file.Service<IJobService>();
+        var parent = jobs.GetJobByIdentifier("100");
+        var job = jobs.GetJobByIdentifier("110");
+        Assert.True(parent.IsHeader);
+        Assert.Equal(("Shop fit-out", false, true), (job.Name, job.IsHeader, job.IsVisible));
+        Assert.Equal((parent.Id, customer.Id), (job.ParentJobId, job.CustomerCardId));
+        Assert.Equal((45m, new DateTime(2026, 7, 1)), (job.PercentCompleted, job.StartDate));
+    }
+
+    [Fact]
+    public void JobExportWritesTheStoredJobsInTheLayoutTheImportReads()
+    {
+        var file = TestCompanyFile.Open();
+        var jobs = file.Service<IJobService>();
+        var parent = jobs.InsertItem(New(jobs, "200", "Civil works", j => j.IsHeader = true));
+        jobs.InsertItem(New(jobs, "210", "Drainage", j => { j.ParentJobId = parent.Id; j.PercentCompleted = 60m; j.StartDate = new DateTime(2026, 3, 2); }));
+
+        var text = file.Service<IJobExportService>().Export();
+
+        var copy = TestCompanyFile.Open();
+        ImportExportFile.AssertNoErrors(copy.Service<IJobImportService>().Import(copy, text, DuplicateCheckMode.Add, IdentifyBy.None));
+        var copied = copy.Service<IJobService>();
+        var job = copied.GetJobByIdentifier("210");
+        Assert.True(copied.GetJobByIdentifier("200").IsHeader);
+        Assert.Equal(("Drainage", copied.GetJobByIdentifier("200").Id), (job.Name, job.ParentJobId));
+        Assert.Equal((60m, new DateTime(2026, 3, 2), true), (job.PercentCompleted, job.StartDate, job.IsVisible));
+    }
+
+    private static IJob New(IJobService jobs, string number, string name, Action<IJob> set)
+    {
+        var job = jobs.GetNewItem();
+        job.Identifier = number;
+        job.Name = name;
+        job.IsVisible = true;
+        set(job);
+        return job;
+    }
+}
