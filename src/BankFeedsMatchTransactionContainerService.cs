@@ -16,7 +16,7 @@ using VALNEVIK.Huxley.API.Services.BankFeeds;
 using VALNEVIK.Huxley.API.Services.Core;
 using VALNEVIK.Huxley.API.Services.Entities;
 using VALNEVIK.Huxley.ApplicationServices.BankFeeds;
-using VALNEVIK.Huxley.ApplicationServices.BankFeeds.DistributedLock;
+using SqlServer = VALNEVIK.Huxley.ApplicationServices.BankFeeds.DistributedLock.SqlServer;
 using VALNEVIK.Huxley.ApplicationServices.Container.API;
 using VALNEVIK.Huxley.ApplicationServices.Core;
 using VALNEVIK.Huxley.BusinessLayer.Framework.Core;

@@ -34,7 +34,13 @@ namespace VALNEVIK.Huxley.API.Configuration
         LiveOLExtension,
         AcceleratePremium,
         AccelerateStandard,
-        DebtCollectionExtension
+        DebtCollectionExtension,
+        VALNEVIK,
+        VALNEVIKFramework,
+        GreenfieldSuite,
+        Common,
+        ACCOUNTRIGHT,
+        FC
     }
 
     public enum ComplianceRegion

@@ -83,7 +83,14 @@ namespace VALNEVIK.Huxley.API.Core
         ReportableTransactions,
         SalesTax,
         TimeBillingClockStyle,
-        Unit
+        Unit,
+        TradingCurrency,
+        TaxableType,
+        Purchasing,
+        BankFeeds,
+        BankFeedLocation,
+        BankFeedJob,
+        BankFeedAccount
     }
 
     public interface ICompanyFile
@@ -94,6 +101,7 @@ namespace VALNEVIK.Huxley.API.Core
         ILicence Licence { get; }
         IProductProfile ProductProfile { get; }
         bool IsOnlineFile { get; }
+        Guid Id { get; }
         Diagnostics.IBRVPolicy BRVPolicy { get; }
         ICulture Culture { get; }
         Entities.IAccountingProperties AccountingProperties { get; }
@@ -212,6 +220,8 @@ namespace VALNEVIK.Huxley.API.Core
     public interface ICreateFromTemplateAction : IAggregateRoot
     {
         int TemplateId { get; set; }
+        string CustomNumber { get; set; }
+        bool UseCustomNumber { get; set; }
     }
 
     public interface IMutableAmount

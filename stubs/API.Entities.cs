@@ -12,6 +12,8 @@ namespace VALNEVIK.Huxley.API.Entities
 {
     public enum DefaultAccountSettingType
     {
+        TradeDebtors,
+        TradeCreditors,
         ExchangeRateVarianceAccountId
     }
 
@@ -226,10 +228,45 @@ namespace VALNEVIK.Huxley.API.Entities
 
     public interface IPayBillEvent : IBaseTransferEvent
     {
+        IList<IPayBillEventLine> Lines { get; }
         string Text01 { get; set; }
         string Text02 { get; set; }
         string Text03 { get; set; }
         bool? IsElectronicallyProcessed { get; set; }
+    }
+
+    public interface IPayBillEventLine : IBusinessObject
+    {
+        int? PurchaseEventId { get; set; }
+        int? AccountId { get; set; }
+        IMutableAmount Amount { get; }
+    }
+
+    public interface IReceivePaymentEvent : IAggregateRoot
+    {
+        int? AccountId { get; set; }
+        int? CardId { get; set; }
+        string Memo { get; set; }
+        DateTime DateOccurred { get; set; }
+        IList<IReceivePaymentEventLine> Lines { get; }
+    }
+
+    public interface IReceivePaymentEventLine : IBusinessObject
+    {
+        int? SaleEventId { get; set; }
+        int? AccountId { get; set; }
+        IMutableAmount Amount { get; }
+    }
+
+    /// <summary>Money moved from one account to another.</summary>
+    public interface ITransferMoneyEvent : IAggregateRoot
+    {
+        string EventId { get; set; }
+        int? FromAccountId { get; set; }
+        int? ToAccountId { get; set; }
+        decimal Amount { get; set; }
+        DateTime DateOccurred { get; set; }
+        string Memo { get; set; }
     }
 
     public interface IEmployeePaymentEvent : IBaseTransferEvent
@@ -353,6 +390,8 @@ namespace VALNEVIK.Huxley.API.Entities
 
     public interface IIntCompanyPreferences : ICompanyPreferences
     {
+        bool AutoApproveBankFeedMatches { get; set; }
+        bool AutoAllocateBankFeedInvoiceBill { get; set; }
         int? DefaultCustomerTaxStatusTaxCodeId { get; set; }
         int? DefaultCustomerFreightTaxCodeId { get; set; }
         bool CustomerUseCardTaxCode { get; set; }
@@ -392,6 +431,7 @@ namespace VALNEVIK.Huxley.API.Entities
 
     public interface IUserPreferences : IBusinessObject
     {
+        bool SearchAccountsByName { get; set; }
     }
 
     public interface IUserProperty : IBusinessObject
@@ -517,7 +557,10 @@ namespace VALNEVIK.Huxley.API.Entities
     public interface ICashPaymentEventTemplate : IAggregateRoot { }
     public interface ICashReceiptEventTemplate : IAggregateRoot { }
     public interface IGeneralAccountingEventTemplate : IAggregateRoot { }
-    public interface ITransferMoneyEventTemplate : IAggregateRoot { }
+    public interface ITransferMoneyEventTemplate : IAggregateRoot
+    {
+        bool SaveChanges { get; set; }
+    }
     public interface ISaleEventTemplate : IAggregateRoot { }
     public interface ISaleOrderTemplate : IAggregateRoot { }
     public interface ISaleQuoteTemplate : IAggregateRoot { }

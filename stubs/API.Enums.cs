@@ -3,6 +3,15 @@ using System.ComponentModel;
 
 namespace VALNEVIK.Huxley.API.Enums
 {
+    public enum BusinessEventOfType
+    {
+        Sale,
+        Purchase,
+        ReceiveMoney,
+        SpendMoney,
+        TransferMoney
+    }
+
     public enum IdentifierSequenceEventType
     {
         DirectEntrySpendMoney

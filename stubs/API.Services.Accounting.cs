@@ -15,7 +15,17 @@ namespace VALNEVIK.Huxley.API.Services.Accounting
 
     public interface IIntCashPaymentEventService : IIntBusinessObjectService<ICashPaymentEvent> { }
 
-    public interface IPayBillEventService : IBusinessObjectService<IPayBillEvent> { }
+    public interface IPayBillEventService : IBusinessObjectService<IPayBillEvent>
+    {
+        IPayBillEventLine GetNewEventLine();
+    }
+
+    public interface IReceivePaymentEventService : IBusinessObjectService<IReceivePaymentEvent>
+    {
+        IReceivePaymentEventLine GetNewSaleEventLine();
+    }
+
+    public interface ITransferMoneyEventService : IBusinessObjectService<ITransferMoneyEvent> { }
 
     public interface ISaleEventService : IBusinessObjectService<ISaleEvent>
     {

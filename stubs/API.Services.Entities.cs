@@ -13,6 +13,7 @@ namespace VALNEVIK.Huxley.API.Services.Entities
     public interface IAccountService : IBusinessObjectService<IAccount>
     {
         IAccount GetAccountByIdentifier(string identifier);
+        decimal? GetReconcileCalculatedBalance(int accountId, DateTime date);
     }
 
     public interface IJournalService : IBusinessObjectService<IJournalTransaction>

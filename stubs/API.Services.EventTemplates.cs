@@ -8,7 +8,12 @@ namespace VALNEVIK.Huxley.API.Services.EventTemplates
     public interface ICashPaymentEventTemplateService : IBusinessObjectService<ICashPaymentEventTemplate> { }
     public interface ICashReceiptEventTemplateService : IBusinessObjectService<ICashReceiptEventTemplate> { }
     public interface IGeneralAccountingEventTemplateService : IBusinessObjectService<IGeneralAccountingEventTemplate> { }
-    public interface ITransferMoneyTemplateService : IBusinessObjectService<ITransferMoneyEventTemplate> { }
+    public interface ITransferMoneyTemplateService : IBusinessObjectService<ITransferMoneyEventTemplate>
+    {
+        ITransferMoneyEventTemplate CreateTemplateFromEvent(ITransferMoneyEvent transferMoneyEvent);
+        ITransferMoneyEvent CreateEventFromTemplate(ITransferMoneyEventTemplate template);
+        void CopyEventToTemplate(ITransferMoneyEvent transferMoneyEvent, ITransferMoneyEventTemplate template);
+    }
     public interface ISaleEventTemplateService : IBusinessObjectService<ISaleEventTemplate> { }
     public interface ISaleQuoteTemplateService : IBusinessObjectService<ISaleQuoteTemplate> { }
     public interface IPurchaseEventTemplateService : IBusinessObjectService<IPurchaseEventTemplate> { }

@@ -132,7 +132,9 @@ namespace VALNEVIK.Huxley.API
         Unknown,
         ValidationCannotAddChildContactCardAsExistingAssociatedCompany,
         ValidationInvalidPropertyValue,
-        valInvalidParameter
+        valInvalidParameter,
+        BankFeedNoTransactionsToImportFromFile,
+        BSB_NO_BANK_ACCOUNT_MATCH
     }
 
     public delegate void WarningsConfirmationDelegate(WarningsConfirmationEventArgs e);

@@ -90,6 +90,7 @@ namespace VALNEVIK.Huxley.BusinessLayer.Framework.Core
         public Guid CloudDataFileGuid { get; set; }
         public int UIAccessFlags { get; set; }
         public IContainer Container { get { return null; } }
+        public Guid Id { get; } = Guid.NewGuid();
         public ICompany Company { get { return Entities(typeof(ICompany)).Cast<ICompany>().FirstOrDefault() ?? (ICompany)Insert(GenericEntity.Create<ICompany>()); } }
 
         public IDataContext GetNewUnitOfWork(bool readOnly)
@@ -160,8 +161,11 @@ namespace VALNEVIK.Huxley.BusinessLayer.Framework.Core
         public Guid? DataFileGuid { get { return null; } }
     }
 
+    /// <summary>The company file's connection: its store is in memory, not on an SQL Azure database.</summary>
     public class Connection : ISAPIConnection
     {
+        public bool IsSqlAzureConnection { get { return false; } }
+        public string ConnectionString { get { return null; } }
     }
 
     public class DataContext : IDataContext
@@ -325,7 +329,7 @@ namespace VALNEVIK.Huxley.BusinessLayer.Framework.Core
     /// <summary>
     /// Implements any business service contract by the names of its members, against the company file's store:
     /// GetNew.../Create... make a new entity (arguments set the properties of the same name), GetItemById, GetAll.../GetItems,
-    /// Get...By&lt;Property&gt;(value), Insert.../Update.../Delete.../Set... change the store and give back the entity they stored (Insert...()
+    /// Get...By&lt;Property&gt;(value), Insert.../Update.../Save.../Delete.../Set... change the store and give back the entity they stored (Insert...()
     /// with nothing given stores a new entity of its return type), Get...() keeps one entity of a type (settings and preferences), a Get... of a value that is
     /// no entity (a row version summary) gives an empty one; any other member returns the empty value of its type. Data sessions passed in are not needed: the store is live.
     /// </summary>
@@ -378,7 +382,7 @@ namespace VALNEVIK.Huxley.BusinessLayer.Framework.Core
             {
                 return _companyFile.Insert((IEntity)GenericEntity.Create(returnType));
             }
-            if (name.StartsWith("Insert", StringComparison.Ordinal) || name.StartsWith("Update", StringComparison.Ordinal))
+            if (name.StartsWith("Insert", StringComparison.Ordinal) || name.StartsWith("Update", StringComparison.Ordinal) || name.StartsWith("Save", StringComparison.Ordinal))
             {
                 foreach (var entity in entityArgs.Concat(entityListArgs))
                 {
@@ -388,7 +392,7 @@ namespace VALNEVIK.Huxley.BusinessLayer.Framework.Core
             }
             if (name.StartsWith("Delete", StringComparison.Ordinal))
             {
-                var ids = args.OfType<int>().ToList();
+                var ids = args.OfType<int>().Concat(args.OfType<IEnumerable<int>>().SelectMany(i => i)).ToList();
                 foreach (var entity in entityArgs.Concat(entityListArgs).Concat(_companyFile.Entities(typeof(IEntity)).Where(e => ids.Contains(e.Id))).ToList())
                 {
                     _companyFile.Delete(entity);
@@ -438,6 +442,12 @@ namespace VALNEVIK.Huxley.BusinessLayer.Framework.Core
         /// </summary>
         private static bool Matches(IEntity entity, string propertyName, string parameterName, object value)
         {
+            propertyName = WithoutWith(propertyName);
+            var values = value as IEnumerable;
+            if (values != null && !(value is string))
+            {
+                return values.Cast<object>().Any(v => Matches(entity, propertyName, parameterName, v));
+            }
             var properties = entity.GetType().GetInterfaces().SelectMany(t => t.GetProperties()).ToList();
             var property = properties.FirstOrDefault(p => p.Name == propertyName) ??
                            properties.FirstOrDefault(p => p.Name == propertyName + "Id") ??
@@ -451,11 +461,18 @@ namespace VALNEVIK.Huxley.BusinessLayer.Framework.Core
         /// </summary>
         private static bool NamesTheType(string name, int byIndex, Type elementType)
         {
-            var named = (byIndex > 0 ? name.Substring(0, byIndex) : name).Substring(3);
+            var named = WithoutWith((byIndex > 0 ? name.Substring(0, byIndex) : name).Substring(3));
             named = named.StartsWith("All", StringComparison.Ordinal) ? named.Substring(3) : named;
             named = named.EndsWith("List", StringComparison.Ordinal) ? named.Substring(0, named.Length - 4) : named;
             named = named.EndsWith("s", StringComparison.Ordinal) ? named.Substring(0, named.Length - 1) : named;
             return named.Length == 0 || named == "Item" || elementType.Name.Substring(1).Contains(named, StringComparison.Ordinal);
+        }
+
+        /// <summary>A name without what it says comes with (GetAllRulesWithAccounts lists rules, GetRuleByIdWithConditions finds by Id).</summary>
+        private static string WithoutWith(string name)
+        {
+            var with = name.IndexOf("With", StringComparison.Ordinal);
+            return with > 0 ? name.Substring(0, with) : name;
         }
 
         private static IList ToList(Type elementType, IEnumerable<IEntity> entities)

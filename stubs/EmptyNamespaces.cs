@@ -71,3 +71,11 @@ namespace VALNEVIK.Huxley.DataAccessLayer.Rules.Checks { }
 namespace VALNEVIK.Huxley.ApplicationServices.Formatters { }
 namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Properties { }
 namespace VALNEVIK.Huxley.ApplicationServices.BusinessServices { }
+namespace VALNEVIK.Huxley.DataAccessLayer.ObjectContainer { }
+namespace VALNEVIK.Huxley.API.Services.Utilities { }
+namespace VALNEVIK.Huxley.Services.API.EntityServices.TaxCode { }
+namespace VALNEVIK.Huxley.Services.API.EntityServices.RecurringTransaction { }
+namespace VALNEVIK.Huxley.Services.API.Plugins { }
+namespace VALNEVIK.Huxley.IAPI { }
+namespace VALNEVIK.Huxley.Services.API.Configuration { }
+namespace VALNEVIK.Huxley.API.Security { }

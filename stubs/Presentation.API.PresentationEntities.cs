@@ -16,6 +16,22 @@ namespace VALNEVIK.Huxley.Presentation.API.PresentationEntities
     {
     }
 
+    public interface IBankFeedsFindTransactionJournalLineSummary : IEntity
+    {
+    }
+
+    [Serializable]
+    public class CurrencyPresentationEntity
+    {
+    }
+
+    public interface IAccountLookup : IEntity
+    {
+        string AccountName { get; }
+        string Identifier { get; }
+        int AccountType { get; }
+    }
+
     public interface IAccountSummary : IEntity
     {
         bool IsCredit { get; set; }

@@ -26,6 +26,7 @@ namespace VALNEVIK.Huxley.Presentation.API
         IEnumerable<IPurchaseOrderList> GetPurchaseOrders();
         IEnumerable<IStockAlertList> GetStockAlert();
         IEnumerable<IContactAlertList> GetContactAlert();
+        IEnumerable<IBankFeedsFindTransactionJournalLineSummary> GetUnreconciledJournalTransactions(VALNEVIK.Huxley.API.BankFeeds.IBankFeedsFindTransactionFilter filter);
         bool AnyForeignCurrencyJournalTransactions();
         IEnumerable<IJobSummary> GetJobSummary();
         IEnumerable<ICommentSummary> GetCommentSummary();
@@ -50,6 +51,7 @@ namespace VALNEVIK.Huxley.Presentation.API
         IRowVersionSummary GetLatestRowVersionSummary(SetType setType, int maxRecordId);
         IEnumerable<ILookupKey> GetAllLookups(SetType setType, LookupRangeFilter rangeFilter);
         IEnumerable<ICardLookup> GetAllCardLookups();
+        IEnumerable<IAccountLookup> GetDetailAccountLookupsForAssociatedBankFeeds();
     }
 
     public interface IPresentationPrintEmailService : IService

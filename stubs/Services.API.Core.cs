@@ -27,6 +27,8 @@ namespace VALNEVIK.Huxley.Services.API.Core
 
     public interface ISAPIConnection : IConnection
     {
+        bool IsSqlAzureConnection { get; }
+        string ConnectionString { get; }
     }
 
     public interface IContainer

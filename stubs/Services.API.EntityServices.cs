@@ -10,10 +10,25 @@ using VALNEVIK.Huxley.Services.API.Core;
 using VALNEVIK.Huxley.API.Services.Core;
 using VALNEVIK.Huxley.API.Compliance;
 using VALNEVIK.Huxley.API.Services;
+using VALNEVIK.Huxley.API.Services.EventTemplates;
 
 namespace VALNEVIK.Huxley.Services.API.EntityServices
 {
     public interface ISAPICategoryService : IIntBusinessObjectService<ICategory> { }
+
+    public interface ISAPITransferMoneyEventService : ITransferMoneyEventService, IIntBusinessObjectService<ITransferMoneyEvent>
+    {
+        bool IsFinanciallyEditable(ITransferMoneyEvent transferMoneyEvent);
+        string GetNextEventId();
+        ITransferMoneyEvent GetReversal(ITransferMoneyEvent transferMoneyEvent);
+    }
+
+    public interface ISAPITransferMoneyTemplateService : ITransferMoneyTemplateService { }
+
+    public interface ISAPICreateFromTemplateActionService : IService
+    {
+        ICreateFromTemplateAction GetItemById(int id);
+    }
 
     public interface ISAPICustomListService : IService
     {

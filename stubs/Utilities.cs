@@ -20,6 +20,12 @@ namespace VALNEVIK.Huxley.Utilities
         {
             return date.Month >= 7 ? date.Year + 1 : date.Year;
         }
+
+        /// <summary>The later of the two dates; a missing one does not count.</summary>
+        public static DateTime Max(DateTime date, DateTime? other)
+        {
+            return other.HasValue && other.Value > date ? other.Value : date;
+        }
     }
 
     public static class RoundingUtility

@@ -6,6 +6,11 @@ using VALNEVIK.Huxley.API;
 using VALNEVIK.Huxley.API.Configuration;
 using VALNEVIK.Huxley.API.Entities;
 using VALNEVIK.Huxley.API.Services.Banking;
+using VALNEVIK.Huxley.API.BankFeeds;
+using VALNEVIK.Huxley.API.Services.Core;
+using VALNEVIK.Huxley.ApplicationServices.BankFeeds.DistributedLock.SqlServer;
+using VALNEVIK.Huxley.ApplicationServices.Container;
+using VALNEVIK.Huxley.ApplicationServices.Container.API;
 using VALNEVIK.Huxley.Presentation.API.PresentationEntities;
 using Xunit;
 
@@ -133,6 +138,70 @@ namespace ApplicationServices.Tests
 
             public IJournalTransaction Transaction { get; private set; }
             public int LineNumber { get { return 0; } }
+        }
+
+        private sealed class Match : IMatchBankTransactionsWithJournalLines
+        {
+            public Match(int bankFeedTransactionId, int journalLineId, string settlementId = null, bool isMatchedByRefundRule = false)
+            {
+                BankFeedTransactionId = bankFeedTransactionId;
+                JournalLineId = journalLineId;
+                SettlementId = settlementId;
+                IsMatchedByRefundRule = isMatchedByRefundRule;
+            }
+
+            public int BankFeedTransactionId { get; private set; }
+            public int JournalLineId { get; private set; }
+            public int? BusinessEventId { get { return null; } }
+            public bool IsMatchedByRefundRule { get; private set; }
+            public string SettlementId { get; private set; }
+        }
+
+        [Fact]
+        public void AutoApprovalKeepsOnlyOneToOneMatchesSettlementsAndRefunds()
+        {
+            var service = (BankFeedsMatchTransactionContainerService)TestCompanyFile.Open().Service<IBankFeedsMatchTransactionContainerService>();
+            var single = new Match(1, 100);
+            var ambiguous = new[] { new Match(2, 200), new Match(2, 201) };
+            var sharedLine = new[] { new Match(3, 300), new Match(4, 300) };
+            var settlement = new[] { new Match(5, 500, "S1"), new Match(5, 501, "S1") };
+            var refund = new Match(6, 100, isMatchedByRefundRule: true);
+
+            var kept = service.GetUniqueMatches(new[] { single }.Concat(ambiguous).Concat(sharedLine).Concat(settlement).Concat(new[] { refund })).ToList();
+
+            Assert.Equal(new IMatchBankTransactionsWithJournalLines[] { single, settlement[0], settlement[1], refund }, kept);
+            Assert.Null(service.GetUniqueMatches(null));
+        }
+
+        [Fact]
+        public void AutoApprovalNeedsThePreferenceAndABankAccountForTheFeed()
+        {
+            var file = TestCompanyFile.Open();
+            var service = file.Service<IBankFeedsMatchTransactionContainerService>();
+            Assert.Null(service.MatchAndApproveTransactions(null, "T-1"));
+
+            ((IIntCompanyPreferences)file.Service<ICompanyPreferencesService>().GetPreferences()).AutoApproveBankFeedMatches = true;
+
+            var error = Assert.Throws<HuxleyApplicationException>(() => service.MatchAndApproveTransactions(null, "T-1"));
+            Assert.Equal(ExceptionCodes.BSB_NO_BANK_ACCOUNT_MATCH, error.Code);
+        }
+
+        [Fact]
+        public void ABankFeedLockIsHeldUntilItsHandleIsDisposed()
+        {
+            var bankFeedLock = new SqlDistributedLock("lock_bank_transaction_insert", "Server=cf1");
+            var other = new SqlDistributedLock("lock_bank_transaction_insert", "Server=cf1");
+
+            using (bankFeedLock.Acquire(TimeSpan.FromSeconds(1)))
+            {
+                Assert.Null(other.TryAcquire(TimeSpan.Zero));
+                Assert.Throws<TimeoutException>(() => other.Acquire(TimeSpan.FromMilliseconds(10)));
+                Assert.NotNull(new SqlDistributedLock("lock_bank_transaction_insert", "Server=cf2").TryAcquire());
+            }
+            using (var handle = other.TryAcquire())
+            {
+                Assert.NotNull(handle);
+            }
         }
     }
 }

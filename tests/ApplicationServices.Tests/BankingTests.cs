@@ -1,7 +1,16 @@
 using System;
 using System.Linq;
 using System.Text;
+using VALNEVIK.Huxley.API;
+using VALNEVIK.Huxley.API.ApplicationServices.Container;
+using VALNEVIK.Huxley.API.BankFeeds;
+using VALNEVIK.Huxley.API.Configuration;
+using VALNEVIK.Huxley.API.Entities;
+using VALNEVIK.Huxley.API.Services.Accounting;
 using VALNEVIK.Huxley.API.Services.Banking;
+using VALNEVIK.Huxley.ApplicationServices.Container.API;
+using VALNEVIK.Huxley.Domain.LLBLGen.DTOs;
+using VALNEVIK.Huxley.Services.ARLiveBridge;
 using Xunit;
 
 namespace ApplicationServices.Tests
@@ -38,6 +47,94 @@ namespace ApplicationServices.Tests
             var information = result.BankStatementInformation;
             Assert.Equal(("062000||12345678", new DateTime(2024, 3, 1), new DateTime(2024, 3, 31), 2154.50m),
                 (information.BankAccount, information.StatementStartDate, information.StatementEndDate, information.BalanceAmount));
+        }
+
+        [Fact]
+        public void TransferMoneyContainerSavesTheTransferBetweenTheTwoAccounts()
+        {
+            var file = TestCompanyFile.Open();
+            var service = file.Service<ITransferMoneyEventContainerService>();
+            var container = service.GetNewContainer();
+            container.TransferMoneyEvent.FromAccountId = 11;
+            container.TransferMoneyEvent.ToAccountId = 12;
+            container.TransferMoneyEvent.Amount = 250m;
+
+            Assert.True(service.ProcessContainerTransferMoney(container, out ITransferMoneyEventContainerResultWithValidation result));
+
+            var saved = file.Service<ITransferMoneyEventService>().GetItemById(result.SavedTransferMoneyId.Value);
+            Assert.Equal((11, 12, 250m), (saved.FromAccountId, saved.ToAccountId, saved.Amount));
+            Assert.Same(saved, service.GetContainerObjectById(saved.Id).TransferMoneyEvent);
+        }
+
+        [Fact]
+        public void BankFeedsMatchCreatesATransferForBankTransactionsMatchedAcrossTwoAccounts()
+        {
+            var file = TestCompanyFile.Open();
+            var match = new MatchMultiBankTransactionsToCreateTransfer { FromAccountId = 11, ToAccountId = 12, Amount = 80m, FromBankFeedTransactionDate = new DateTime(2024, 3, 5) };
+
+            var created = file.Service<IBankFeedsMatchTransactionContainerService>().CreateTransferMoneyBasedMatchedTransactions(new[] { match }).Single();
+
+            var transfer = file.Service<ITransferMoneyEventService>().GetItemById(created.TransferEventId);
+            Assert.Equal((11, 12, 80m, new DateTime(2024, 3, 5)), (transfer.FromAccountId, transfer.ToAccountId, transfer.Amount, transfer.DateOccurred));
+        }
+
+        [Fact]
+        public void BankFeedsRuleContainerSavesTheRuleAndTheRuleListListsIt()
+        {
+            var file = TestCompanyFile.Open(ProductCode.VALNEVIK, ComplianceRegion.AU);
+            var service = file.Service<IBankFeedsRuleContainerService>();
+            var container = service.GetNewContainer();
+            container.BankFeedRule = file.New<IBankFeedRule>();
+
+            service.ProcessContainer(container, out IBankFeedRule updated);
+
+            Assert.False(updated.IsNew);
+            Assert.Same(updated, service.GetContainerObjectById(updated.Id).BankFeedRule);
+            Assert.Equal(new[] { updated }, file.Service<IBankFeedsRuleListContainerService>().GetCompositeObject().ObjectContainer.BankFeedRules);
+        }
+
+        [Fact]
+        public void ManageBankFeedsListsTheFeedsAndDeletingOneDeletesItsAutoCreatedAccount()
+        {
+            var file = TestCompanyFile.Open();
+            var feed = file.Stored<IBankFeedAccount>();
+            feed.AccountIdDbValue = 41;
+            feed.IsLinkedAccountAutoCreated = true;
+            var service = file.Service<IManageBankFeedsContainerService>();
+            Assert.Equal(new[] { feed }, service.GetCompositeObject().ObjectContainer.BankFeedAccounts);
+
+            service.DeleteBankFeedAccount(feed);
+
+            Assert.Empty(service.GetCompositeObject().ObjectContainer.BankFeedAccounts);
+            var call = Assert.Single(RunNewStack.CallsFor(file));
+            Assert.Equal("InvokeBulkDeleteAccount", call.Key);
+            Assert.Equal(new[] { 41 }, call.Value[1]);
+        }
+
+        [Fact]
+        public void BankFeedsFindTransactionListsTheUnreconciledJournalLines()
+        {
+            var composite = TestCompanyFile.Open().Service<IBankFeedsFindTransactionContainerService>().GetUnreconciledJournalTransactions(null, null);
+
+            Assert.NotNull(composite.ObjectContainer.UnreconciledJournalLinesList);
+        }
+
+        [Fact]
+        public void BankFeedsInsertTransactionHandsTheFeedToTheImportWithoutALockOnAFileOutsideSqlAzure()
+        {
+            Assert.Equal(0, TestCompanyFile.Open().Service<IBankFeedsInsertTransactionContainerService>().InsertBankFeedTransactions(null));
+        }
+
+        [Fact]
+        public void BankFeedsImportCountsTheLinesOfAStatementFile()
+        {
+            var service = TestCompanyFile.Open(ProductCode.ACCOUNTRIGHT, ComplianceRegion.AU).Service<IBankFeedsImportTransactionService>();
+
+            var imported = service.ImportTransactions(7, "march.qif", Encoding.ASCII.GetBytes("!Type:Bank\nD15/03/2024\nT-45.50\n^\nD16/03/2024\nTten\n^\n"));
+
+            Assert.Equal(2, imported.TotalTransactions);
+            var error = Assert.Throws<HuxleyServiceException>(() => service.ImportTransactions(7, "empty.qif", Encoding.ASCII.GetBytes("!Type:Bank\n")));
+            Assert.Equal(ExceptionCodes.BankFeedNoTransactionsToImportFromFile, error.Code);
         }
     }
 }
