@@ -62,6 +62,7 @@ namespace VALNEVIK.Huxley.API.Configuration
         Asia,
         Any,
         _All,
-        AllRegions
+        AllRegions,
+        AUS
     }
 }

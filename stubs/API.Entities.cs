@@ -114,6 +114,7 @@ namespace VALNEVIK.Huxley.API.Entities
 
     public interface ICard : IAggregateRoot
     {
+        IList<int> CustomListValues { get; }
         CardType Type { get; set; }
         string Identifier { get; set; }
         string Name { get; set; }
@@ -290,6 +291,11 @@ namespace VALNEVIK.Huxley.API.Entities
         IList<IJournalLine> JournalLines { get; }
     }
 
+    public interface IItem : IAggregateRoot
+    {
+        IList<int> CustomListValues { get; }
+    }
+
     public interface IJobBalance : IBusinessObject
     {
         int JobId { get; set; }
@@ -460,6 +466,7 @@ namespace VALNEVIK.Huxley.API.Entities
     public interface ICustomList : IAggregateRoot
     {
         CustomListType Type { get; set; }
+        int Index { get; set; }
     }
 
     public enum CustomListType
@@ -469,13 +476,22 @@ namespace VALNEVIK.Huxley.API.Entities
         Customer,
         Supplier,
         Employee,
-        Personal
+        Personal,
+        Invalid,
+        Inventory,
+        Card,
+        Sale,
+        Project
     }
 
     public interface ICustomField : IAggregateRoot
     {
     }
 
+    [ImportExport(ImportExportAttributeName.CustomListValue_Value, "Value", IsMandatory = true)]
+    [ImportExport(ImportExportAttributeName.CustomListValue_Type, "Type", IsMandatory = true)]
+    [ImportExport(ImportExportAttributeName.CustomListValue_ListIndex, "ListIndex", IsMandatory = true)]
+    [ImportExport(ImportExportAttributeName.CustomListValue_UpdateName, "UpdateName", CanExport = false)]
     public interface ICustomListValue : IAggregateRoot
     {
         int CustomListId { get; set; }

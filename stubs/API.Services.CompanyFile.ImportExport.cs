@@ -133,7 +133,11 @@ namespace VALNEVIK.Huxley.API.Services.CompanyFile.ImportExport
         Job_FinishDate,
         Job_Manager,
         Job_LinkedCustomer,
-        Job_TrackReimbursables
+        Job_TrackReimbursables,
+        CustomListValue_Value,
+        CustomListValue_Type,
+        CustomListValue_ListIndex,
+        CustomListValue_UpdateName
     }
 
     /// <summary>Labels a field of an import or export layout on the entity (or export view) property it maps to.</summary>

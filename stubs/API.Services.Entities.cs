@@ -61,7 +61,12 @@ namespace VALNEVIK.Huxley.API.Services.Entities
     public interface ICategoryService : IBusinessObjectService<ICategory> { }
     public interface ICommentService : IBusinessObjectService<IComment> { }
     public interface IIntCommentService : IIntBusinessObjectService<IComment> { }
-    public interface ICustomListValueService : IBusinessObjectService<ICustomListValue> { }
+    public interface ICustomListValueService : IBusinessObjectService<ICustomListValue>
+    {
+        IEnumerable<ICustomListValue> GetValuesByList(int customListId);
+    }
+    public interface IItemService : IBusinessObjectService<IItem> { }
+
     public interface IJobService : IBusinessObjectService<IJob>
     {
         IJob GetJobByIdentifier(string identifier);
@@ -76,6 +81,7 @@ namespace VALNEVIK.Huxley.API.Services.Entities
     {
         IEnumerable<ICustomList> GetAllCustomLists();
         IEnumerable<ICustomList> GetCustomListByType(CustomListType type);
+        ICustomList GetCustomListByTypeIndex(CustomListType type, int index);
     }
 
     public interface IIntCustomListService : IIntBusinessObjectService<ICustomList> { }

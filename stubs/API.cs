@@ -106,7 +106,18 @@ namespace VALNEVIK.Huxley.API
         ImportJobPercentageNotFilled,
         ImportJobPercentageNotValue,
         ImportJobPercentageReplaced,
-        ImportJobStartDateNotDateFormat
+        ImportJobStartDateNotDateFormat,
+        ImportCustomListValueAssignedToCard,
+        ImportCustomListValueAssignedToItem,
+        ImportCustomListValueMaxLength,
+        ImportCustomListValueUpdateNameMaxLength,
+        ImportDuplicateCustomListValueUpdateNameBlank,
+        InsertUpdateCustomListValueDuplicateIdentifier,
+        InsertUpdateCustomListValueInvalidText,
+        InsertUpdateCustomListValueNumberBlank,
+        InsertUpdateCustomListValueNumberInvalid,
+        InsertUpdateCustomListValueTypeBlank,
+        InsertUpdateCustomListValueTypeNotFound
     }
 
     public enum ExceptionCodes

@@ -413,6 +413,10 @@ namespace VALNEVIK.Huxley.BusinessLayer.Framework.Core
                 {
                     found = found.Where(e => Matches(e, name.Substring(byIndex + 2), parameterInfos.Last().Name, values[0]));
                 }
+                else if (byIndex > 0 && values.Length > 1)
+                {
+                    found = found.Where(e => MatchesEach(e, parameterInfos, args));
+                }
                 return ToList(elementType, NamesTheType(name, byIndex, elementType) ? found : Enumerable.Empty<IEntity>());
             }
             if (name.StartsWith("Get", StringComparison.Ordinal) && typeof(IEntity).IsAssignableFrom(returnType))
@@ -421,6 +425,10 @@ namespace VALNEVIK.Huxley.BusinessLayer.Framework.Core
                 if (byIndex > 0 && values.Length == 1)
                 {
                     return _companyFile.Entities(returnType).FirstOrDefault(e => Matches(e, name.Substring(byIndex + 2), parameterInfos.Last().Name, values[0]));
+                }
+                if (byIndex > 0 && values.Length > 1)
+                {
+                    return _companyFile.Entities(returnType).FirstOrDefault(e => MatchesEach(e, parameterInfos, args));
                 }
                 return _companyFile.Entities(returnType).FirstOrDefault() ?? _companyFile.Insert((IEntity)GenericEntity.Create(returnType));
             }
@@ -453,6 +461,12 @@ namespace VALNEVIK.Huxley.BusinessLayer.Framework.Core
                            properties.FirstOrDefault(p => p.Name == propertyName + "Id") ??
                            properties.FirstOrDefault(p => string.Equals(p.Name, parameterName, StringComparison.OrdinalIgnoreCase));
             return property != null && Equals(property.GetValue(entity), value);
+        }
+
+        /// <summary>A lookup by several values (GetCustomListByTypeIndex(type, index)): each parameter names the property it matches.</summary>
+        private static bool MatchesEach(IEntity entity, ParameterInfo[] parameters, object[] args)
+        {
+            return parameters.Select((p, i) => args[i] is IDataSession || Matches(entity, p.Name, p.Name, args[i])).All(m => m);
         }
 
         /// <summary>

@@ -77,5 +77,5 @@ namespace VALNEVIK.Huxley.Services.API.EntityServices.TaxCode { }
 namespace VALNEVIK.Huxley.Services.API.EntityServices.RecurringTransaction { }
 namespace VALNEVIK.Huxley.Services.API.Plugins { }
 namespace VALNEVIK.Huxley.IAPI { }
-namespace VALNEVIK.Huxley.Services.API.Configuration { }
 namespace VALNEVIK.Huxley.API.Security { }
+namespace VALNEVIK.Huxley.API.Services.Container { }

@@ -19,6 +19,7 @@ namespace VALNEVIK.Huxley.Presentation.API.Export
     }
 
     public interface IJobPresentationExportService : IPresentationExportService<IJobDetail> { }
+    public interface ICustomListPresentationExportService : IPresentationExportService<ICustomListDetails> { }
 
     public abstract class PresentationExportService<TView, TEntity> : IPresentationExportService<TView>
         where TView : class
@@ -91,6 +92,21 @@ namespace VALNEVIK.Huxley.Presentation.API.Export
             view.IsInActive = !entity.IsVisible;
             view.PercentCompleted = (double)entity.PercentCompleted;
             view.CustomerCardId = customer == null ? string.Empty : customer.IsIndividual ? customer.Name + ", " + customer.Name2 : customer.CompanyName;
+        }
+    }
+
+    [RegisterProfiledType(typeof(ICustomListPresentationExportService))]
+    public class CustomListPresentationExportService : PresentationExportService<ICustomListDetails, ICustomListValue>, ICustomListPresentationExportService
+    {
+        public CustomListPresentationExportService(ICompanyFile companyFile) : base(companyFile)
+        {
+        }
+
+        protected override void Fill(ICustomListValue entity, ICustomListDetails view)
+        {
+            var list = Stored<ICustomList>(entity.CustomListId);
+            view.Type = list.Type.ToString();
+            view.ListIndex = list.Index + 1;
         }
     }
 }

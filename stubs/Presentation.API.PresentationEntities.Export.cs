@@ -39,4 +39,11 @@ namespace VALNEVIK.Huxley.Presentation.API.PresentationEntities.Export
         [ImportExport(ImportExportAttributeName.Job_LinkedCustomer, "CustomerCardId")] string CustomerCardId { get; set; }
         [ImportExport(ImportExportAttributeName.Job_TrackReimbursables, "IsTrackingReimbursements")] bool IsTrackingReimbursements { get; set; }
     }
+
+    public interface ICustomListDetails : IEntity
+    {
+        [ImportExport(ImportExportAttributeName.CustomListValue_Value, "Value")] string Value { get; set; }
+        [ImportExport(ImportExportAttributeName.CustomListValue_Type, "Type")] string Type { get; set; }
+        [ImportExport(ImportExportAttributeName.CustomListValue_ListIndex, "ListIndex")] int ListIndex { get; set; }
+    }
 }

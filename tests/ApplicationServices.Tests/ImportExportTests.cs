@@ -103,6 +103,56 @@ public class ImportExportTests
         Assert.Equal((60m, new DateTime(2026, 3, 2), true), (job.PercentCompleted, job.StartDate, job.IsVisible));
     }
 
+    [Fact]
+    public void CustomListValueImportAddsEachValueToTheListItsTypeAndNumberName()
+    {
+        var file = TestCompanyFile.Open();
+        var colours = StoredList(file, CustomListType.Inventory, 0);
+        var regions = StoredList(file, CustomListType.Card, 1);
+
+        var results = file.Service<ICustomListValueImportService>().Import(file, ImportExportFile.Tab(
+            "Value\tType\tListIndex",
+            "Red\tI\t1",
+            "North\tC\t2"), DuplicateCheckMode.CreateNew, IdentifyBy.Identifier);
+
+        ImportExportFile.AssertNoErrors(results);
+        var values = file.Service<ICustomListValueService>();
+        Assert.Equal(new[] { "Red" }, values.GetValuesByList(colours.Id).Select(v => v.Value));
+        Assert.Equal(new[] { "North" }, values.GetValuesByList(regions.Id).Select(v => v.Value));
+    }
+
+    [Fact]
+    public void CustomListExportWritesTheStoredValuesInTheLayoutTheImportReads()
+    {
+        var file = TestCompanyFile.Open();
+        var values = file.Service<ICustomListValueService>();
+        foreach (var (list, text) in new[] { (StoredList(file, CustomListType.Sale, 2), "Walk-in"), (StoredList(file, CustomListType.Inventory, 0), "Blue") })
+        {
+            var value = values.GetNewItem();
+            value.CustomListId = list.Id;
+            value.Value = text;
+            values.InsertItem(value);
+        }
+
+        var exported = file.Service<ICustomListValueExportService>().Export();
+
+        var copy = TestCompanyFile.Open();
+        var sales = StoredList(copy, CustomListType.Sale, 2);
+        var items = StoredList(copy, CustomListType.Inventory, 0);
+        ImportExportFile.AssertNoErrors(copy.Service<ICustomListValueImportService>().Import(copy, exported, DuplicateCheckMode.CreateNew, IdentifyBy.Identifier));
+        var copied = copy.Service<ICustomListValueService>();
+        Assert.Equal(("Walk-in", "Blue"), (copied.GetValuesByList(sales.Id).Single().Value, copied.GetValuesByList(items.Id).Single().Value));
+    }
+
+    internal static ICustomList StoredList(CompanyFile file, CustomListType type, int index)
+    {
+        var lists = file.Service<ICustomListService>();
+        var list = lists.GetNewItem();
+        list.Type = type;
+        list.Index = index;
+        return lists.InsertItem(list);
+    }
+
     private static IJob New(IJobService jobs, string number, string name, Action<IJob> set)
     {
         var job = jobs.GetNewItem();
