@@ -40,7 +40,12 @@ namespace VALNEVIK.Huxley.API.Configuration
         GreenfieldSuite,
         Common,
         ACCOUNTRIGHT,
-        FC
+        FC,
+        Basics,
+        Standard,
+        Full,
+        Local,
+        UnKnown = Unknown
     }
 
     public enum ComplianceRegion
@@ -63,6 +68,8 @@ namespace VALNEVIK.Huxley.API.Configuration
         Any,
         _All,
         AllRegions,
-        AUS
+        AUS,
+        Local,
+        UnKnown = Unknown
     }
 }

@@ -1,6 +1,7 @@
 // Stand-in for the product's API model (VALNEVIK.Huxley.API.Core): the core contracts of the company file, its application and its entities.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using VALNEVIK.Huxley.API.Configuration;
 using VALNEVIK.Huxley.API.Enums;
 
@@ -105,6 +106,7 @@ namespace VALNEVIK.Huxley.API.Core
         Diagnostics.IBRVPolicy BRVPolicy { get; }
         ICulture Culture { get; }
         Entities.IAccountingProperties AccountingProperties { get; }
+        Entities.ICompany Company { get; }
         Services.Entities.IDefaultAccountSettingsService DefaultAccountSettingsService { get; }
     }
 
@@ -120,6 +122,7 @@ namespace VALNEVIK.Huxley.API.Core
         object CreateService(Type serviceType);
         object CreateService(Type serviceType, ICompanyFile companyFile);
         IConfigurationSettings ConfigurationSettings { get; }
+        Version Version { get; }
     }
 
     public interface IConfigurationSettings
@@ -132,6 +135,12 @@ namespace VALNEVIK.Huxley.API.Core
         string PurplePayResourceId { get; }
         string PurplePayApi { get; }
         IIdamConfigurationSettings IdamConfigurationSettings { get; }
+        string FlareOnboardingServiceUrl { get; }
+        string FlareOnboardingServiceResourceId { get; }
+        string InvoiceFinanceApi { get; }
+        string InvoiceFinanceResourceId { get; }
+        string AuditNotificationServiceBusQueueConnectionString { get; }
+        string AuditNotificationServiceBusQueueName { get; }
     }
 
     public interface IIdamConfigurationSettings
@@ -150,6 +159,7 @@ namespace VALNEVIK.Huxley.API.Core
         bool ProductHasPayrollAvailable { get; }
         bool ProductHasMultiCurrencyAvailable { get; }
         Guid? DataFileGuid { get; }
+        IProductProfile ProductProfile { get; }
     }
 
     public interface IProductProfile
@@ -236,15 +246,53 @@ namespace VALNEVIK.Huxley.API.Core
         string FileExtension { get; }
     }
 
-    /// <summary>The company file's BAS link settings: how its activity statements are prepared.</summary>
-    public interface IBASLinkOptions : IBusinessObject
-    {
-    }
-
     public interface IRowVersionSummary
     {
         ulong MaxRowVersion { get; }
         int TotalRowCount { get; }
         int AddedRowCount { get; }
+    }
+
+    /// <summary>The company file's BAS link settings: how it reports its BAS (GST, PAYG withholding and instalments, FBT, fuel tax credits), for a reporting month.</summary>
+    public interface IBASLinkOptions : IBusinessObject
+    {
+        short ReportingMonth { get; set; }
+        int ReportingYear { get; set; }
+        bool Is13PeriodUsed { get; set; }
+        BASGSTReportinFreq GSTReportingFreq { get; set; }
+        BASGSTOption GSTOption { get; set; }
+        BASAccountingBasis GSTAccountingBasis { get; set; }
+        BASCalcMethod GSTCalcMethod { get; set; }
+        bool IsSimplifiedAccountingMethod { get; set; }
+        decimal GSTFreeSalesRate { get; set; }
+        decimal GSTFreePurchasesRate { get; set; }
+        decimal GSTInstalmentAmount { get; set; }
+        bool IsClaimFuelTaxCredits { get; set; }
+        BASPAYGWithholdingFreq PAYGWithholdingFreq { get; set; }
+        BASPAYGInstallmentRepFreq PAYGInstallmentRepFreq { get; set; }
+        BASAccountingBasis PAYGInstalmentAccountingBasis { get; set; }
+        BASPAYGInstalmentOption PAYGInstalmentOption { get; set; }
+        decimal PAYGInstalmentRate { get; set; }
+        decimal PAYGInstalmentAmount { get; set; }
+        bool HasFBTObligations { get; set; }
+        decimal FBTInstalmentAmount { get; set; }
+    }
+
+    /// <summary>The product's text resources that this code reads.</summary>
+    public static class Languages
+    {
+        public const string EmployeePaymentEventService_StatementDateText = "Pay {0}";
+    }
+
+    public static class ListItemExtensions
+    {
+        /// <summary>Removes the items that match.</summary>
+        public static void RemoveItem<T>(this IList<T> list, Func<T, bool> match)
+        {
+            foreach (var item in list.Where(match).ToList())
+            {
+                list.Remove(item);
+            }
+        }
     }
 }

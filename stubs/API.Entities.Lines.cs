@@ -31,4 +31,53 @@ namespace VALNEVIK.Huxley.API.Entities.Lines
     {
         int PayLiabilityEventId { get; set; }
     }
+
+    /// <summary>A line of a sale: header, subtotal, freight, item or service line.</summary>
+    public interface ISaleEventLineBase : IBusinessObject
+    {
+        string Description { get; set; }
+    }
+
+    public interface ITaxTransaction
+    {
+        int TaxCodeId { get; set; }
+        IMutableAmount EffectiveTaxAmount { get; }
+    }
+
+    /// <summary>A sale line with an amount and the tax on it.</summary>
+    public interface ISaleEventFinancialLine : ISaleEventLineBase
+    {
+        IMutableAmount Amount { get; }
+        ITaxTransaction TaxTransaction { get; set; }
+    }
+
+    public interface ISaleEventHeaderLine : ISaleEventLineBase { }
+    public interface ISaleEventSubTotalLine : ISaleEventLineBase { }
+    public interface ISaleEventFreightLine : ISaleEventFinancialLine { }
+
+    public interface ISaleEventItemLine : ISaleEventFinancialLine
+    {
+        decimal UnitCount { get; set; }
+        string UnitOfMeasure { get; set; }
+        IMutableAmount UnitAmount { get; }
+        decimal? UnitAmountInclusive { get; set; }
+    }
+
+    public interface ISaleEventLine : ISaleEventFinancialLine
+    {
+        decimal? UnitCount { get; set; }
+        string UnitOfMeasure { get; set; }
+        decimal? UnitAmount { get; set; }
+        decimal? UnitAmountInclusive { get; set; }
+    }
+
+    public interface IVoucherLine
+    {
+        decimal? PercentDiscount { get; set; }
+    }
+
+    public interface IVoucherItemLine
+    {
+        decimal PercentDiscount { get; set; }
+    }
 }

@@ -12,6 +12,7 @@ namespace VALNEVIK.Huxley.API.Entities.PayrollAU
     {
         int CurrentYear { get; set; }
         SuperRateAssistantState SuperRateAssistantExecutionState { get; set; }
+        int? DefaultSuperannuationFundId { get; set; }
     }
 
     public interface IEmploymentClassification : IAggregateRoot
@@ -22,6 +23,7 @@ namespace VALNEVIK.Huxley.API.Entities.PayrollAU
     public interface ISuperannuationFund : IAggregateRoot
     {
         string Description { get; set; }
+        string SuperProductId { get; set; }
     }
 
     public interface ISuperannuationProduct
@@ -35,12 +37,21 @@ namespace VALNEVIK.Huxley.API.Entities.PayrollAU
     }
 
     /// <summary>What every payroll category has; a payroll category may stand in for another's basis or limit.</summary>
-    public interface IPayrollCategoryBase : IAggregateRoot { }
+    public interface IPayrollCategoryBase : IAggregateRoot
+    {
+        string Description { get; set; }
+    }
 
-    public interface IWagesPayrollCategory : IPayrollCategoryBase { }
+    /// <summary>A payroll category that posts to an account.</summary>
+    public interface IPayrollCategory : IPayrollCategoryBase
+    {
+        int? AccountId { get; set; }
+    }
+
+    public interface IWagesPayrollCategory : IPayrollCategory { }
     public interface IWagesGroupPayrollCategory : IPayrollCategoryBase { }
     public interface IHourlyGroupPayrollCategory : IPayrollCategoryBase { }
-    public interface ITaxPayrollCategory : IPayrollCategoryBase { }
+    public interface ITaxPayrollCategory : IPayrollCategory { }
 
     public interface IEntitlementPayrollCategory : IPayrollCategoryBase
     {
@@ -48,7 +59,7 @@ namespace VALNEVIK.Huxley.API.Entities.PayrollAU
         IList<IEntitlementExemptPayrollCategoryRef> ExemptPayrollCategories { get; }
     }
 
-    public interface IDeductionPayrollCategory : IPayrollCategoryBase
+    public interface IDeductionPayrollCategory : IPayrollCategory
     {
         IPayrollCategoryRef<DeductionCalculationBasisPayrollCategoryType> CalculationBasisPayrollCategory { get; }
         IPayrollCategoryRef<DeductionLimitPayrollCategoryType> LimitPayrollCategory { get; }
@@ -63,7 +74,7 @@ namespace VALNEVIK.Huxley.API.Entities.PayrollAU
         IList<IExpenseExemptPayrollCategoryRef> ExemptWagesPayrollCategories { get; }
     }
 
-    public interface ISuperannuationPayrollCategory : IPayrollCategoryBase
+    public interface ISuperannuationPayrollCategory : IPayrollCategory
     {
         SuperannuationCalculationBasis CalculationBasis { get; set; }
         IPayrollCategoryRef<SuperCalculationBasisPayrollCategoryType> CalculationBasisPayrollCategory { get; }

@@ -45,6 +45,7 @@ namespace VALNEVIK.Huxley.API.Entities
         Equity = 3,
         Income = 4,
         CostOfSales = 5,
+        COS = CostOfSales,
         Expense = 6,
         OtherIncome = 8,
         OtherExpense = 9
@@ -70,6 +71,8 @@ namespace VALNEVIK.Huxley.API.Entities
         string AccountName { get; set; }
         bool IsVisible { get; set; }
         int? TaxCodeId { get; set; }
+        AccountType AccountType { get; set; }
+        bool IsPostable { get; set; }
     }
 
     public enum TaxCodeType
@@ -81,7 +84,18 @@ namespace VALNEVIK.Huxley.API.Entities
         NotReportIn,
         Lct,
         Tariff,
-        OperateIn
+        OperateIn,
+        Undefined,
+        InputTaxed,
+        ImportDuty,
+        SalesTax,
+        VoluntaryWithholdings,
+        NoABNTFN,
+        Exempt,
+        Free,
+        DutyAndTax,
+        GSTVAT = Gst,
+        LuxuryCarTax = Lct
     }
 
     public interface ITaxCode : IAggregateRoot
@@ -89,6 +103,11 @@ namespace VALNEVIK.Huxley.API.Entities
         string Code { get; set; }
         TaxCodeType CodeType { get; set; }
         IList<int> Children { get; }
+        string Description { get; set; }
+        double Rate { get; set; }
+        bool IsWithholding { get; set; }
+        int? CollectedAccountId { get; set; }
+        int? PaidAccountId { get; set; }
     }
 
     public interface IContactLog : IAggregateRoot
@@ -103,6 +122,9 @@ namespace VALNEVIK.Huxley.API.Entities
 
     public interface IEmployeePayrollDetails : IAggregateRoot
     {
+        StpEmploymentBasis StpEmploymentBasis { get; set; }
+        EmploymentCategory EmploymentCategory { get; set; }
+        string PaySlipEmail { get; set; }
     }
 
     public interface IPurchaseEvent : IAggregateRoot
@@ -122,6 +144,8 @@ namespace VALNEVIK.Huxley.API.Entities
         string SupplierAbn { get; set; }
         string CompanyName { get; set; }
         bool IsIndividual { get; set; }
+        Guid? UID { get; set; }
+        IDictionary<int, IAddress> Addresses { get; }
     }
 
     public interface ISellingDetails
@@ -133,6 +157,9 @@ namespace VALNEVIK.Huxley.API.Entities
         int? PriceLevelId { get; set; }
         int? IncomeAccountId { get; set; }
         InvoiceLayoutType InvoiceLayout { get; set; }
+        IABN ABN { get; }
+        string NZBNNumber { get; set; }
+        string TaxIdNumber { get; set; }
     }
 
     public interface IBuyingDetails
@@ -336,7 +363,8 @@ namespace VALNEVIK.Huxley.API.Entities
     /// <summary>The company properties that the product knows by name.</summary>
     public enum KnownCompanyProperty
     {
-        STPPhase2Setting
+        STPPhase2Setting,
+        RequiresStpAlignment
     }
 
     /// <summary>A pay run: the period it pays and the employees it pays.</summary>
@@ -367,10 +395,19 @@ namespace VALNEVIK.Huxley.API.Entities
     public interface ICompany : IBusinessObject
     {
         string CompanyName { get; set; }
+        string TradingName { get; set; }
+        string Address { get; set; }
+        string Email { get; set; }
+        string PhoneNumber { get; set; }
+        string Website { get; set; }
+        string ABN { get; set; }
+        string ABNBranch { get; set; }
+        string SalesTaxNO { get; set; }
     }
 
     public interface ICompanySettings : IBusinessObject
     {
+        string CurrencyFormatCode { get; set; }
     }
 
     /// <summary>How the company file's own currency is written.</summary>
@@ -385,6 +422,11 @@ namespace VALNEVIK.Huxley.API.Entities
         int? DefaultCustomerAccountRecordId { get; set; }
         int DefaultSaleLayout { get; set; }
         int DefaultPurchaseLayout { get; set; }
+        DateTime? PurgeDate { get; set; }
+        DateTime? PurgeSalesDate { get; set; }
+        DateTime? PurgeSaleDetailsDate { get; set; }
+        DateTime? PurgePurchasesDate { get; set; }
+        DateTime? PurgePurchaseDetailsDate { get; set; }
     }
 
     public interface ICompanyPreferences : IBusinessObject
@@ -413,6 +455,19 @@ namespace VALNEVIK.Huxley.API.Entities
         ICompanySendEmailProfile DefaultSendEmailProfile { get; set; }
         bool PrintOnlinePaymentInvoicePdfAppendix { get; set; }
         bool PrintPaymentSchedulesOnInvoicePdf { get; set; }
+        bool UseLiveCurrencyRates { get; set; }
+        bool UseSmallBusinessEntityConcessions { get; set; }
+        DateTime? SmallBusinessEntityConcessionDate { get; set; }
+        string DefaultSaleInvoiceEmailSubject { get; set; }
+        string DefaultSaleInvoiceEmailBody { get; set; }
+        string DefaultSaleOrderEmailSubject { get; set; }
+        string DefaultSaleOrderEmailBody { get; set; }
+        string DefaultSaleQuoteEmailSubject { get; set; }
+        string DefaultSaleQuoteEmailBody { get; set; }
+        string DefaultStatementEmailSubject { get; set; }
+        string DefaultStatementEmailBody { get; set; }
+        string DefaultReceiptEmailSubject { get; set; }
+        string DefaultReceiptEmailBody { get; set; }
     }
 
     public interface ICompanySendEmailProfile : IBusinessObject
@@ -427,6 +482,8 @@ namespace VALNEVIK.Huxley.API.Entities
     {
         int NumberPeriods { get; set; }
         DateTime StartOfFinancialYear { get; set; }
+        int LastFiscalMonth { get; set; }
+        DateTime ConvertDate { get; set; }
     }
 
     public interface IDefaultAccountSetting : IBusinessObject
@@ -444,6 +501,11 @@ namespace VALNEVIK.Huxley.API.Entities
     {
         string Name { get; set; }
         int UserId { get; set; }
+    }
+
+    public interface IUserPropertyBool : IUserProperty
+    {
+        bool? Value { get; set; }
     }
 
     public interface IUserPropertyInt : IUserProperty
@@ -607,6 +669,17 @@ namespace VALNEVIK.Huxley.API.Entities
 
     public interface ISaleQuote : IAggregateRoot
     {
+        string EventId { get; set; }
+        DateTime DueDate { get; set; }
+        int? CardId { get; set; }
+        DateTime DateOccurred { get; set; }
+        string ReferenceForCard { get; set; }
+        bool IsForeignSale { get; set; }
+        string ForeignCurrencyCode { get; set; }
+        IMutableAmount Amount { get; }
+        IMutableAmount EffectiveTaxAmount { get; }
+        IMutableAmount AmountForeign { get; }
+        decimal EffectiveTaxAmountForeign { get; set; }
     }
 
     public interface ISaleOrder : IAggregateRoot
@@ -617,6 +690,15 @@ namespace VALNEVIK.Huxley.API.Entities
         decimal? AmountForeign { get; set; }
         decimal EffectiveTaxAmountForeign { get; set; }
         decimal PaidToDateForeign { get; set; }
+        string EventId { get; set; }
+        DateTime? PromisedDate { get; set; }
+        int? CardId { get; set; }
+        DateTime DateOccurred { get; set; }
+        string ReferenceForCard { get; set; }
+        bool IsForeignSale { get; set; }
+        string ForeignCurrencyCode { get; set; }
+        decimal GetBalanceDue();
+        decimal GetForeignBalanceDue();
     }
 
     public interface ISaleEvent : IAggregateRoot
@@ -634,6 +716,18 @@ namespace VALNEVIK.Huxley.API.Entities
         bool? CanApplyBPay { get; set; }
         IList<IInvoicePaymentSchedule> PaymentSchedules { get; }
         decimal GetBalanceDue();
+        int? CardId { get; set; }
+        DateTime DateOccurred { get; set; }
+        string ReferenceForCard { get; set; }
+        bool IsForeignSale { get; set; }
+        string ForeignCurrencyCode { get; set; }
+        string Comment { get; set; }
+        IMutableAmount AllocatedAmount { get; }
+        ICreditTerms CreditTerms { get; }
+        IDictionary<EventPropertyKeys, object> Properties { get; }
+        IList<ISaleEventLineBase> Lines { get; }
+        IList<EInvoiceEvent> EInvoiceEvents { get; }
+        decimal GetForeignBalanceDue();
     }
 
     public interface IInvoicePaymentSchedule : IBusinessObject
@@ -657,5 +751,83 @@ namespace VALNEVIK.Huxley.API.Entities
     /// <summary>Two cards to combine into one.</summary>
     public interface ICardPair : IDomainObject
     {
+    }
+
+    /// <summary>A document kept online and attached to a record (the In Tray).</summary>
+    public interface IDocument
+    {
+        string Id { get; set; }
+        string FileName { get; set; }
+    }
+
+    /// <summary>What the online document store answered to an upload.</summary>
+    public interface IAttachmentUploadInfo
+    {
+        string DocumentId { get; set; }
+    }
+
+    /// <summary>The record a document is attached to: a key naming the kind of record and its value (the record's UID).</summary>
+    public class AttachmentRelationship
+    {
+        public string Key { get; set; }
+        public string Value { get; set; }
+    }
+
+    public enum EmploymentCategory
+    {
+        Permanent,
+        Temporary
+    }
+
+    public enum Gender
+    {
+        NotSet,
+        Male,
+        Female
+    }
+
+    public enum SuperannuationType
+    {
+        Default,
+        SelfManaged
+    }
+
+    public interface IABN
+    {
+        string Number { get; set; }
+        string Branch { get; set; }
+    }
+
+    public interface ICreditTerms
+    {
+        TermsPaymentType? PaymentType { get; set; }
+    }
+
+    public enum AddressType
+    {
+        AddressMain = 1
+    }
+
+    /// <summary>A step in a sale's e-invoicing (sent, accepted, rejected), with the access point's status code.</summary>
+    public class EInvoiceEvent
+    {
+        public DateTime DateOccurred { get; set; }
+        public string APPDevKey { get; set; }
+        public string StatusCode { get; set; }
+    }
+
+    public static class SaleEventExtensions
+    {
+        public static void AddEInvoiceEvent(this ISaleEvent saleEvent, EInvoiceEvent eInvoiceEvent)
+        {
+            saleEvent.EInvoiceEvents.Add(eInvoiceEvent);
+        }
+    }
+
+    public enum StpEmploymentBasis
+    {
+        FullTime,
+        PartTime,
+        Casual
     }
 }

@@ -2,12 +2,6 @@
 
 namespace VALNEVIK.Huxley.API.Enums.OnlinePayments
 {
-    public enum OnlinePaymentMethod
-    {
-        None,
-        ArLink
-    }
-
     public enum OnlinePaymentsRegistrationStatus
     {
         NotRegistered,

@@ -36,7 +36,10 @@ namespace VALNEVIK.Huxley.API.Enums
         Unpaid,
         PartiallyPaid,
         PaidInFull,
-        Partial = PartiallyPaid
+        Partial = PartiallyPaid,
+        NotDue = Unpaid,
+        PartPaid = PartiallyPaid,
+        Paid = PaidInFull
     }
 
     public enum DocumentAction
@@ -210,17 +213,130 @@ namespace VALNEVIK.Huxley.API.Enums
         BeforePayrun = 1
     }
 
-    public enum EmailType
-    {
-        Invoice,
-        Quote,
-        SaleOrder
-    }
-
     public enum ActionTemplateType
     {
         SaleInvoice,
         SaleQuote,
         SaleOrder
+    }
+
+    /// <summary>The kinds of email a company sends (flags: an email variable may apply to several); a sale order's is the checkout email.</summary>
+    [System.Flags]
+    public enum EmailType
+    {
+        NewInvoiceEmail = 1,
+        CheckoutEmail = 2,
+        QuoteEmail = 4,
+        Statement = 8,
+        Receipt = 16,
+        ReceiptMobileApp = 32,
+        All = NewInvoiceEmail | CheckoutEmail | QuoteEmail | Statement | Receipt | ReceiptMobileApp,
+        Invoice = NewInvoiceEmail,
+        Quote = QuoteEmail,
+        SaleOrder = CheckoutEmail
+    }
+
+    public enum FlareOnboardingJourneyType
+    {
+        Onboarding
+    }
+
+    public enum FlareOnboardingJourneyCategory
+    {
+        NewEmployee
+    }
+
+    public enum FlareOnboardingBenefitsStatus
+    {
+        NotSignedUp,
+        SignedUp
+    }
+
+    public enum FlareOnboardingInvitationFlowType
+    {
+        Legacy
+    }
+
+    public enum FlareOnboardingInviteStatus
+    {
+        User_Invited
+    }
+
+    // BAS reporting options. Two versions of the BAS link code name the same choices differently; the aliases keep their values.
+    public enum BASGSTReportinFreq
+    {
+        Monthly,
+        Regular,
+        Yearly,
+        Never,
+        Every1Month = Monthly,
+        Every3Months = Regular,
+        EveryYearQtrBas = Yearly,
+        EveryQuarterQtrBas = Never
+    }
+
+    public enum BASGSTOption
+    {
+        DefaultOption,
+        ChangingOnlyGSTAccounts,
+        RoundingAmounts,
+        PriorOption = DefaultOption,
+        StandardOption = ChangingOnlyGSTAccounts,
+        AdjustmentOption = RoundingAmounts
+    }
+
+    public enum BASAccountingBasis
+    {
+        Cash,
+        Accrual
+    }
+
+    public enum BASCalcMethod
+    {
+        DerivedFromAccounts,
+        CalculationSheet
+    }
+
+    public enum BASPAYGWithholdingFreq
+    {
+        Monthly,
+        Quarterly,
+        Never,
+        EveryMonthly = Monthly,
+        EveryQuarterly = Quarterly,
+        EveryNoWHTPayments = Never
+    }
+
+    public enum BASPAYGInstallmentRepFreq
+    {
+        Quarterly,
+        Yearly,
+        Never,
+        Annually = Yearly,
+        NoInstallment = Never
+    }
+
+    public enum BASPAYGInstalmentOption
+    {
+    }
+
+    public enum OnlinePaymentMethod
+    {
+        None,
+        ArLink,
+        EFTPOS
+    }
+
+    public enum TermsPaymentType
+    {
+        COD,
+        PrePaid,
+        InAGivenNumberOfDays
+    }
+
+    /// <summary>The keys of an event's extra properties.</summary>
+    public enum EventPropertyKeys
+    {
+        IsTaxInclusiveOnScreen
     }
 }

@@ -30,4 +30,6 @@ namespace VALNEVIK.Huxley.API.Services.Accounting
     public interface ISaleEventService : IBusinessObjectService<ISaleEvent>
     {
     }
+
+    public interface IIntSaleEventService : IBusinessObjectService<ISaleEvent> { }
 }

@@ -212,4 +212,19 @@ namespace VALNEVIK.Huxley.API.Services.CompanyFile.ImportExport
         Stream ExportData(string dataFormat, IEnumerable<PropertyMapping> mappings, object[] parameters, object[] criterias, string filename, IList<string> fields);
         event ExportProgress ExportProgress;
     }
+
+    public delegate void SendToAccountantProgress(object sender, SendToAccountantProgressEventArgs eventArgs);
+
+    /// <summary>How far an export for the accountant is (percent) and what it is doing.</summary>
+    public class SendToAccountantProgressEventArgs : EventArgs
+    {
+        public SendToAccountantProgressEventArgs(int percentComplete, string description)
+        {
+            PercentComplete = percentComplete;
+            Description = description;
+        }
+
+        public int PercentComplete { get; private set; }
+        public string Description { get; private set; }
+    }
 }

@@ -53,6 +53,11 @@ namespace VALNEVIK.Huxley.API.Services.Core
     {
     }
 
+    public interface ICompanySettingsService : IService
+    {
+        ICompanySettings GetSettings();
+    }
+
     public interface ICompanyPreferencesService : IService, IValidator
     {
         ICompanyPreferences GetPreferences();
@@ -74,9 +79,9 @@ namespace VALNEVIK.Huxley.API.Services.Core
     public interface ICompanyPropertyService : IService
     {
         ICompanyProperty GetPropertyByName(string name);
+        ICompanyProperty GetProperty(KnownCompanyProperty property);
         ICompanyPropertyString GetNewCompanyPropertyString(string name, string value);
         ICompanyPropertyBool GetNewCompanyPropertyBool(string name, bool value);
-        ICompanyProperty GetProperty(KnownCompanyProperty property);
         void InsertProperty(ICompanyProperty property);
         void UpdateProperty(ICompanyProperty property);
     }

@@ -14,6 +14,7 @@ namespace VALNEVIK.Huxley.API.Services.Entities
     {
         IAccount GetAccountByIdentifier(string identifier);
         decimal? GetReconcileCalculatedBalance(int accountId, DateTime date);
+        IList<IAccount> GetPostableAccounts();
     }
 
     public interface IJournalService : IBusinessObjectService<IJournalTransaction>
@@ -95,11 +96,6 @@ namespace VALNEVIK.Huxley.API.Services.Entities
     public interface IPriceLevelService : IBusinessObjectService<IPriceLevel> { }
     public interface IIntPriceLevelService : IIntBusinessObjectService<IPriceLevel> { }
 
-    public interface ICompanySettingsService : IService
-    {
-        ICompanySettings GetSettings();
-    }
-
     public interface IUserPreferencesService : IService
     {
         IUserPreferences GetPreferences(int userId);
@@ -118,7 +114,7 @@ namespace VALNEVIK.Huxley.API.Services.Entities
         ICurrency GetCurrencyByCode(string code);
     }
 
-    public interface ICompanyService : IService
+    public interface ICompanyService : IService, IValidator
     {
         ICompany GetCompanyById(int id);
     }
@@ -142,5 +138,13 @@ namespace VALNEVIK.Huxley.API.Services.Entities
         IBASLinkOptions GetBASLinkOptions();
         IBASLinkOptions GetNewBASLinkOptions();
         IBASLinkOptions SetBASLinkOptions(IBASLinkOptions options);
+    }
+
+    public interface IIntSaleOrderService : IBusinessObjectService<ISaleOrder> { }
+    public interface IIntSaleQuoteService : IBusinessObjectService<ISaleQuote> { }
+
+    public interface IUserService : IBusinessObjectService<IUser>
+    {
+        bool MultipleUsersExist();
     }
 }

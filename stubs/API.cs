@@ -117,7 +117,24 @@ namespace VALNEVIK.Huxley.API
         InsertUpdateCustomListValueNumberBlank,
         InsertUpdateCustomListValueNumberInvalid,
         InsertUpdateCustomListValueTypeBlank,
-        InsertUpdateCustomListValueTypeNotFound
+        InsertUpdateCustomListValueTypeNotFound,
+        Success,
+        BusinessNumberIsRequired,
+        BASLinkNoActivity,
+        BASLinkDatesOutOfRange,
+        StringExceedsMaximumCharacterCount,
+        EmployeeSelfOnboardingUserIdRequired,
+        EmployeeSelfOnboardingUserTokenRequired,
+        EmployeeSelfOnboardingFirstNameRequired,
+        EmployeeSelfOnboardingLastNameRequired,
+        EmployeeSelfOnboardingFirstNameMaxLength,
+        EmployeeSelfOnboardingLastNameMaxLength,
+        EmployeeSelfOnboardingFirstNameFormatInvalid,
+        EmployeeSelfOnboardingLastNameFormatInvalid,
+        EmployeeSelfOnboardingEmailAddressNull,
+        EmployeeSelfOnboardingEmailAddressFormatInvalid,
+        EmployeeSelfOnboardingEmailAddressMaxLength,
+        EmployeeSelfOnboardingMobilePhoneFormatInvalid
     }
 
     public enum ExceptionCodes
@@ -145,7 +162,11 @@ namespace VALNEVIK.Huxley.API
         ValidationInvalidPropertyValue,
         valInvalidParameter,
         BankFeedNoTransactionsToImportFromFile,
-        BSB_NO_BANK_ACCOUNT_MATCH
+        BSB_NO_BANK_ACCOUNT_MATCH,
+        Exception,
+        CannotExportToBASLink,
+        NullArgumentsNotAllowed,
+        InvalidUserInputValue
     }
 
     public delegate void WarningsConfirmationDelegate(WarningsConfirmationEventArgs e);
@@ -165,6 +186,10 @@ namespace VALNEVIK.Huxley.API
     public class HuxleyApplicationException : Exception
     {
         public HuxleyApplicationException(string message) : base(message)
+        {
+        }
+
+        public HuxleyApplicationException(string message, Exception innerException) : base(message, innerException)
         {
         }
 
@@ -193,6 +218,15 @@ namespace VALNEVIK.Huxley.API
     public class HuxleyServiceException : HuxleyApplicationException
     {
         public HuxleyServiceException(ExceptionCodes code, string message) : base(code, message)
+        {
+        }
+
+        /// <summary>A service failure about a value (the value is named in the message).</summary>
+        public HuxleyServiceException(ExceptionCodes code, string message, object value) : base(code, message + ": " + value)
+        {
+        }
+
+        public HuxleyServiceException(ExceptionCodes code, Exception innerException) : base(code, innerException)
         {
         }
 
@@ -255,6 +289,12 @@ namespace VALNEVIK.Huxley.API
 
         public HuxleyValidationException(IValidationResult validationResult, string message)
             : this(new[] { validationResult }, message)
+        {
+        }
+
+        /// <summary>A failed check of a value (the value is named in the message).</summary>
+        public HuxleyValidationException(IValidationResult validationResult, string message, object value)
+            : this(new[] { validationResult }, message + ": " + value)
         {
         }
 

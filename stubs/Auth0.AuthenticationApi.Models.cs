@@ -11,5 +11,6 @@ namespace Auth0.AuthenticationApi.Models
     public class AccessTokenResponse
     {
         public string AccessToken { get; set; }
+        public int ExpiresIn { get; set; }
     }
 }

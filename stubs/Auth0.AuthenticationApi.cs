@@ -1,4 +1,4 @@
-// Stand-in for the Auth0 sign-in client (a sign-in service, not rebuilt; no registry here serves the package): it hands back a bearer token naming the client and audience asked for (Auth0.AuthenticationApi).
+// Stand-in for the Auth0 sign-in client (a sign-in service, not rebuilt; no registry here serves the package): it hands back a bearer token naming the client and audience asked for, valid a day; a client without an id or secret gets no token (Auth0.AuthenticationApi).
 using System;
 using System.Threading.Tasks;
 using Auth0.AuthenticationApi.Models;
@@ -21,7 +21,11 @@ namespace Auth0.AuthenticationApi
 
         public Task<AccessTokenResponse> GetTokenAsync(ClientCredentialsTokenRequest request)
         {
-            return Task.FromResult(new AccessTokenResponse { AccessToken = _domain + ":" + request.ClientId + ":" + request.Audience });
+            if (string.IsNullOrEmpty(request.ClientId) || string.IsNullOrEmpty(request.ClientSecret))
+            {
+                return Task.FromResult(new AccessTokenResponse());
+            }
+            return Task.FromResult(new AccessTokenResponse { AccessToken = _domain + ":" + request.ClientId + ":" + request.Audience, ExpiresIn = 86400 });
         }
 
         public void Dispose()

@@ -71,7 +71,7 @@ namespace VALNEVIK.Huxley.BusinessLayer.Framework.Core
         {
             ProductProfile = new ProductProfile(productCode, complianceRegion);
             Application = new Application(this);
-            Licence = new Licence();
+            Licence = new Licence(ProductProfile);
             Connection = new Connection();
             CurrentUser = GenericEntity.Create<IUser>();
             Insert(CurrentUser);
@@ -156,6 +156,12 @@ namespace VALNEVIK.Huxley.BusinessLayer.Framework.Core
     /// <summary>The licence stays in force: this stand-in grants no product feature and holds no key.</summary>
     public class Licence : ILicence
     {
+        public Licence(IProductProfile productProfile)
+        {
+            ProductProfile = productProfile;
+        }
+
+        public IProductProfile ProductProfile { get; private set; }
         public bool ProductHasPayrollAvailable { get { return false; } }
         public bool ProductHasMultiCurrencyAvailable { get { return false; } }
         public Guid? DataFileGuid { get { return null; } }
@@ -190,6 +196,20 @@ namespace VALNEVIK.Huxley.BusinessLayer.Framework.Core
         public string PurplePayResourceId { get; set; }
         public string PurplePayApi { get; set; }
         public IIdamConfigurationSettings IdamConfigurationSettings { get; set; }
+        public string FlareOnboardingServiceUrl { get; set; }
+        public string FlareOnboardingServiceResourceId { get; set; }
+        public string InvoiceFinanceApi { get; set; }
+        public string InvoiceFinanceResourceId { get; set; }
+        public string AuditNotificationServiceBusQueueConnectionString { get; set; }
+        public string AuditNotificationServiceBusQueueName { get; set; }
+    }
+
+    /// <summary>The sign-in (IDAM) settings; empty until a setting is given.</summary>
+    public class IdamConfigurationSettings : IIdamConfigurationSettings
+    {
+        public string AuthorizationServerHost { get; set; }
+        public string SecondaryClientId { get; set; }
+        public string SecondaryClientSecret { get; set; }
     }
 
     /// <summary>The company file's application: creates services by their contracts.</summary>
@@ -207,10 +227,11 @@ namespace VALNEVIK.Huxley.BusinessLayer.Framework.Core
         public Application(CompanyFile companyFile)
         {
             _companyFile = companyFile;
-            ConfigurationSettings = new ConfigurationSettings();
+            ConfigurationSettings = new ConfigurationSettings { IdamConfigurationSettings = new IdamConfigurationSettings() };
         }
 
         public IConfigurationSettings ConfigurationSettings { get; private set; }
+        public Version Version { get { return typeof(Application).Assembly.GetName().Version; } }
 
         public T CreateService<T>(ICompanyFile companyFile)
         {
@@ -254,7 +275,17 @@ namespace VALNEVIK.Huxley.BusinessLayer.Framework.Core
 
         public static object Create(Type contract)
         {
-            return DispatchProxy.Create(Widest(contract), typeof(GenericEntity));
+            var widest = Widest(contract);
+            return DispatchProxy.Create(widest, BusinessClass(widest));
+        }
+
+        private static readonly Lazy<List<Type>> BusinessClasses = new Lazy<List<Type>>(() =>
+            typeof(GenericEntity).Assembly.GetTypes().Where(t => t.IsSubclassOf(typeof(GenericEntity))).ToList());
+
+        /// <summary>The business layer's class of an entity contract (ICompanyPreferences: CompanyPreferences), where one is declared, else the generic entity.</summary>
+        private static Type BusinessClass(Type contract)
+        {
+            return BusinessClasses.Value.FirstOrDefault(t => contract.GetInterfaces().Append(contract).Any(i => i.Name == "I" + t.Name)) ?? typeof(GenericEntity);
         }
 
         /// <summary>The one interface of the assembly that extends all others that extend the contract, so that casts to it succeed.</summary>

@@ -161,4 +161,18 @@ namespace VALNEVIK.Huxley.Presentation.API.PresentationEntities
     {
         DateTime? RecontactDate { get; set; }
     }
+
+    /// <summary>The customer a statement is emailed to.</summary>
+    public interface IPrintStatementsEmailSummary
+    {
+        string FirstName { get; }
+        string LastName { get; }
+        string CompanyName { get; }
+    }
+
+    /// <summary>The card a receipt is emailed to.</summary>
+    public interface IPrintReceiptsEmailSummary
+    {
+        int? CardId { get; }
+    }
 }

@@ -15,7 +15,6 @@ namespace VALNEVIK.Huxley.Services.API.Core
         Guid CloudDataFileGuid { get; }
         int UIAccessFlags { get; }
         IContainer Container { get; }
-        ICompany Company { get; }
         IDataContext GetNewUnitOfWork(bool readOnly);
         IDataSession GetSummaryDataSession(bool readOnly);
     }

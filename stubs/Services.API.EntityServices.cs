@@ -111,4 +111,5 @@ namespace VALNEVIK.Huxley.Services.API.EntityServices
     {
         void UpdateReportableStatus(IEnumerable<IReportablePaymentDTO> changedTransactions);
     }
+    public interface ISAPICompanySettingsService : ICompanySettingsService { }
 }

@@ -6,15 +6,25 @@ using System.Net;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Text;
+using System.Threading.Tasks;
 using Newtonsoft.Json;
 
 namespace VALNEVIK.Huxley.Utilities.RestClient
 {
+    /// <summary>Calls a JSON API at one address; each call may add headers of its own.</summary>
+    public interface IHttpRestClient : IDisposable
+    {
+        RestResponse PostJson(string path, object body);
+        T GetJson<T>(string path, Action<StringDictionary> headers);
+        Task<HttpResponseMessage> Get(string path, Action<StringDictionary> headers);
+        Task<HttpResponseMessage> PostJson(string path, object body, Action<StringDictionary> headers);
+        Task<HttpResponseMessage> PutJson(string path, object body, Action<StringDictionary> headers);
+    }
+
     public static class RestClient
     {
-        public interface IHttpRestClient : IDisposable
+        public interface IHttpRestClient : global::VALNEVIK.Huxley.Utilities.RestClient.IHttpRestClient
         {
-            RestResponse PostJson(string path, object body);
         }
     }
 
@@ -24,7 +34,7 @@ namespace VALNEVIK.Huxley.Utilities.RestClient
 
         public HttpRestClient(string domain, StringDictionary headers)
         {
-            _client = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false }) { BaseAddress = new Uri(domain) };
+            _client = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false }) { BaseAddress = new Uri(domain.TrimEnd('/') + "/") };
             foreach (DictionaryEntry header in headers)
             {
                 _client.DefaultRequestHeaders.TryAddWithoutValidation((string)header.Key, (string)header.Value);
@@ -33,14 +43,59 @@ namespace VALNEVIK.Huxley.Utilities.RestClient
 
         public RestResponse PostJson(string path, object body)
         {
-            var content = new StringContent(JsonConvert.SerializeObject(body), Encoding.UTF8, "application/json");
-            var response = _client.PostAsync(path.TrimStart('/'), content).GetAwaiter().GetResult();
+            var response = PostJson(path, body, null).GetAwaiter().GetResult();
+            return new RestResponse(Read(response));
+        }
+
+        public T GetJson<T>(string path, Action<StringDictionary> headers)
+        {
+            var response = Get(path, headers).GetAwaiter().GetResult();
+            return JsonConvert.DeserializeObject<T>(Read(response));
+        }
+
+        public Task<HttpResponseMessage> Get(string path, Action<StringDictionary> headers)
+        {
+            return Send(HttpMethod.Get, path, null, headers);
+        }
+
+        public Task<HttpResponseMessage> PostJson(string path, object body, Action<StringDictionary> headers)
+        {
+            return Send(HttpMethod.Post, path, body, headers);
+        }
+
+        public Task<HttpResponseMessage> PutJson(string path, object body, Action<StringDictionary> headers)
+        {
+            return Send(HttpMethod.Put, path, body, headers);
+        }
+
+        private Task<HttpResponseMessage> Send(HttpMethod method, string path, object body, Action<StringDictionary> headers)
+        {
+            var request = new HttpRequestMessage(method, path.TrimStart('/'));
+            if (body != null)
+            {
+                request.Content = new StringContent(JsonConvert.SerializeObject(body), Encoding.UTF8, "application/json");
+            }
+            var extraHeaders = new StringDictionary();
+            headers?.Invoke(extraHeaders);
+            foreach (DictionaryEntry header in extraHeaders)
+            {
+                if (!request.Headers.TryAddWithoutValidation((string)header.Key, (string)header.Value) && request.Content != null)
+                {
+                    request.Content.Headers.Remove((string)header.Key);
+                    request.Content.Headers.TryAddWithoutValidation((string)header.Key, (string)header.Value);
+                }
+            }
+            return _client.SendAsync(request);
+        }
+
+        private static string Read(HttpResponseMessage response)
+        {
             var text = response.Content.ReadAsStringAsync().GetAwaiter().GetResult();
             if (!response.IsSuccessStatusCode)
             {
                 throw new RestClientHttpException(response.StatusCode, response.Headers, text);
             }
-            return new RestResponse(text);
+            return text;
         }
 
         public void Dispose()

@@ -1,5 +1,7 @@
 // Stand-in for the product's utilities (VALNEVIK.Huxley.Utilities).
 using System;
+using System.Collections.Generic;
+using System.Linq;
 
 namespace VALNEVIK.Huxley.Utilities
 {
@@ -25,6 +27,16 @@ namespace VALNEVIK.Huxley.Utilities
         public static DateTime Max(DateTime date, DateTime? other)
         {
             return other.HasValue && other.Value > date ? other.Value : date;
+        }
+
+        public static DateTime GetMonthEndDay(int year, int month)
+        {
+            return new DateTime(year, month, DateTime.DaysInMonth(year, month));
+        }
+
+        public static DateTime GetFirstDayOfThisMonth(this DateTime date)
+        {
+            return new DateTime(date.Year, date.Month, 1);
         }
     }
 
@@ -53,6 +65,48 @@ namespace VALNEVIK.Huxley.Utilities
         public static string RemoveCRLF(this string value)
         {
             return value == null ? null : value.Replace("\r", string.Empty).Replace("\n", string.Empty);
+        }
+    }
+
+    public static class ListExtensions
+    {
+        public static void AddRange<T>(this IList<T> list, IEnumerable<T> items)
+        {
+            foreach (var item in items)
+            {
+                list.Add(item);
+            }
+        }
+    }
+
+    public static class ExceptionExtensions
+    {
+        public static Exception GetInnermostException(this Exception exception)
+        {
+            while (exception.InnerException != null)
+            {
+                exception = exception.InnerException;
+            }
+            return exception;
+        }
+    }
+
+    /// <summary>Checks the email addresses a user types: one or more, separated by semicolons.</summary>
+    public static class EmailUtility
+    {
+        private static readonly System.Text.RegularExpressions.Regex EmailAddress = new System.Text.RegularExpressions.Regex(@"^[^@\s;,]+@[^@\s;,]+\.[^@\s;,]+$");
+
+        /// <summary>The addresses with commas taken as the separator they stand for and the blanks around them removed.</summary>
+        public static string CleanUpEmailAddressDelimeter(string emailAddresses)
+        {
+            return emailAddresses == null ? null : string.Join(";", emailAddresses.Split(';', ',').Select(a => a.Trim()).Where(a => a.Length > 0));
+        }
+
+        /// <summary>Why the addresses are not valid, or empty when they are.</summary>
+        public static string GetEmailAddressValidationResult(string emailAddresses)
+        {
+            var invalid = (emailAddresses ?? string.Empty).Split(';').FirstOrDefault(a => !EmailAddress.IsMatch(a));
+            return invalid == null ? string.Empty : "'" + invalid + "' is not a valid email address.";
         }
     }
 }

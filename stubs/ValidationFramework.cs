@@ -32,6 +32,7 @@ namespace VALNEVIK.Huxley.ValidationFramework
     public interface IBusinessRule
     {
         string PropertyName { get; }
+        IEnumerable<IValidationResult> ValidateRule(object businessObject);
         IEnumerable<IValidationResult> ValidateRule(object businessObject, ICompanyFile companyFile, IDataSession dataSession);
     }
 
@@ -66,8 +67,41 @@ namespace VALNEVIK.Huxley.ValidationFramework
     public delegate bool BusinessRuleHandler(object businessObject, BusinessRuleArgs e);
 
     /// <summary>A rule on one property of an entity, with its severity, its result code and its parameters.</summary>
-    public class BusinessRule
+    public class BusinessRule : IBusinessRule
     {
+        private readonly BusinessRuleHandler _handler;
+
+        public BusinessRule()
+        {
+        }
+
+        /// <summary>A rule that runs a check on an object; a failed check gives the result the check filled, of the rule's severity and property.</summary>
+        public BusinessRule(BusinessRuleHandler handler, Severity severity, string propertyName, string description)
+        {
+            _handler = handler;
+            Severity = severity;
+            PropertyName = propertyName;
+            Description = description;
+            IsActive = true;
+        }
+
+        public string Description { get; set; }
+
+        public IEnumerable<IValidationResult> ValidateRule(object businessObject)
+        {
+            return ValidateRule(businessObject, null, null);
+        }
+
+        public IEnumerable<IValidationResult> ValidateRule(object businessObject, ICompanyFile companyFile, IDataSession dataSession)
+        {
+            var e = new BusinessRuleArgs(this, companyFile, dataSession, null);
+            e.Result.Severity = Severity;
+            e.Result.PropertyName = PropertyName;
+            e.Result.BusinessObject = businessObject;
+            e.Result.Parameters = new object[] { Description };
+            return _handler == null || _handler(businessObject, e) ? new IValidationResult[0] : e.Results.ToArray();
+        }
+
         public virtual string Name { get { return PropertyName; } }
         public string PropertyName { get; set; }
         public Severity Severity { get; set; }

@@ -2,7 +2,7 @@ using System.ComponentModel;
 
 namespace VALNEVIK.Huxley.ApplicationServices.BASLink
 {
-    public class BASLinkExportProgressEventArgs : CancelEventArgs
+    public partial class BASLinkExportProgressEventArgs : CancelEventArgs
     {
         public static readonly int MaxStep = 13;
         public int Step { get; private set; }

@@ -12,6 +12,7 @@ using VALNEVIK.Huxley.API.Services.CompanyFile.ImportExport;
 using VALNEVIK.Huxley.API.Services.Core;
 using VALNEVIK.Huxley.API.Services.Entities;
 using VALNEVIK.Huxley.API.Services.PayrollAU;
+using VALNEVIK.Huxley.ApplicationServices.Container;
 using VALNEVIK.Huxley.ApplicationServices.Core;
 using VALNEVIK.Huxley.BusinessLayer.Framework.Core;
 using VALNEVIK.Huxley.Presentation.API.Reporting;
@@ -30,7 +31,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.BASLink
     /// <summary>
     /// Application Service for BASLink functions within the VALNEVIK Accounting Web Services API
     /// </summary>
-    [RegisterProfiledType(typeof(IBASLinkService), Configuration.ProductCode.Full, Configuration.ComplianceRegion.Australia)]
+    [RegisterProfiledType(typeof(IBASLinkService), ProductCode.Full, ComplianceRegion.Australia)]
     public partial class BASLinkService : ApplicationServiceBase, IBASLinkService
     {
         #region Constants

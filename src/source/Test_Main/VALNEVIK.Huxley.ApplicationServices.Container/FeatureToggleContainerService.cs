@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using VALNEVIK.Huxley.API.ApplicationServices.Container;
+using VALNEVIK.Huxley.API.Configuration;
 using VALNEVIK.Huxley.API.Core;
 using VALNEVIK.Huxley.API.Entities;
 using VALNEVIK.Huxley.API.Services.Core;

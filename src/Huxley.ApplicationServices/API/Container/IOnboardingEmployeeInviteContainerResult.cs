@@ -1,0 +1,9 @@
+namespace VALNEVIK.Huxley.API.ApplicationServices.Container
+{
+    public interface IOnboardingEmployeeInviteContainerResult
+    {
+        string ProfileId { get; set; }
+
+        int? InstanceId { get; set; }
+    }
+}

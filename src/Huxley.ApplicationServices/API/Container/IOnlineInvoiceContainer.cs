@@ -1,0 +1,9 @@
+using System;
+
+namespace VALNEVIK.Huxley.API.ApplicationServices.Container
+{
+    public interface IOnlineInvoiceContainer
+    {
+        Guid InvoiceGuid { get; set; }
+    }
+}

@@ -1,0 +1,16 @@
+// Stand-in for the business layer's value objects (VALNEVIK.Huxley.BusinessLayer.ValueObjects).
+using VALNEVIK.Huxley.API.ValueObjects;
+
+namespace VALNEVIK.Huxley.BusinessLayer.ValueObjects
+{
+    public class AddressVO : IAddress
+    {
+        public string Street { get; set; }
+        public string City { get; set; }
+        public string State { get; set; }
+        public string PostalCode { get; set; }
+        public string Country { get; set; }
+        public string Email { get; set; }
+        public string Phone01 { get; set; }
+    }
+}
