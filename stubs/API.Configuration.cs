@@ -45,6 +45,9 @@ namespace VALNEVIK.Huxley.API.Configuration
         Standard,
         Full,
         Local,
+        Medium,
+        PracticeMax,
+        Accounting2012,
         UnKnown = Unknown
     }
 
@@ -70,6 +73,10 @@ namespace VALNEVIK.Huxley.API.Configuration
         AllRegions,
         AUS,
         Local,
+        NZ,
+        UK,
+        US,
+        CA,
         UnKnown = Unknown
     }
 }

@@ -1,5 +1,6 @@
-// Stand-in for the product's API model (VALNEVIK.Huxley.API.Entities.Lines): the lines of a spend-money (cash payment) event.
+// Stand-in for the product's API model (VALNEVIK.Huxley.API.Entities.Lines): the lines of spend-money (cash payment), purchase and pay-bill events.
 using VALNEVIK.Huxley.API.Core;
+using VALNEVIK.Huxley.API.Entities;
 
 namespace VALNEVIK.Huxley.API.Entities.Lines
 {
@@ -38,12 +39,6 @@ namespace VALNEVIK.Huxley.API.Entities.Lines
         string Description { get; set; }
     }
 
-    public interface ITaxTransaction
-    {
-        int TaxCodeId { get; set; }
-        IMutableAmount EffectiveTaxAmount { get; }
-    }
-
     /// <summary>A sale line with an amount and the tax on it.</summary>
     public interface ISaleEventFinancialLine : ISaleEventLineBase
     {
@@ -79,5 +74,95 @@ namespace VALNEVIK.Huxley.API.Entities.Lines
     public interface IVoucherItemLine
     {
         decimal PercentDiscount { get; set; }
+    }
+    public interface IPurchaseEventLineBase : IBusinessObject
+    {
+        int LineNumber { get; set; }
+        int? AccountId { get; set; }
+        string Description { get; set; }
+        int? JobId { get; set; }
+        IMutableAmount Amount { get; }
+        decimal? AmountForeign { get; set; }
+        ITaxTransaction TaxTransaction { get; set; }
+    }
+
+    /// <summary>A bill's expense line (a miscellaneous bill's line, a finance charge's line).</summary>
+    public interface IPurchaseEventLine : IPurchaseEventLineBase { }
+
+    public interface IPurchaseEventMiscellaneousLine : IPurchaseEventLineBase { }
+
+    public interface IPurchaseEventFreightLine : IPurchaseEventLineBase { }
+
+    public interface IPurchaseEventItemLine : IPurchaseEventLineBase
+    {
+        int? ItemId { get; set; }
+        decimal UnitCount { get; set; }
+    }
+
+    public interface IPurchaseOrderLineBase : IBusinessObject
+    {
+        int LineNumber { get; set; }
+        int? AccountId { get; set; }
+        string Description { get; set; }
+        int? JobId { get; set; }
+        IMutableAmount Amount { get; }
+        decimal? AmountForeign { get; set; }
+        ITaxTransaction TaxTransaction { get; set; }
+    }
+
+    public interface IPurchaseOrderFreightLine : IPurchaseOrderLineBase { }
+
+    public interface IPurchaseOrderItemLine : IPurchaseOrderLineBase
+    {
+        int? ItemId { get; set; }
+        int? LocationId { get; set; }
+        decimal UnitCount { get; set; }
+        IMutableAmount UnitAmount { get; }
+        decimal? UnitAmountForeign { get; set; }
+        decimal? UnitAmountInclusive { get; set; }
+        decimal PercentDiscount { get; set; }
+    }
+
+    public interface IReceiveItemEventLine : IBusinessObject
+    {
+        string Description { get; set; }
+        int? ItemId { get; set; }
+        int? LocationId { get; set; }
+        int? AccountId { get; set; }
+        int? JobId { get; set; }
+        int? PurchaseOrderItemLineId { get; set; }
+        decimal UnitCount { get; set; }
+        IMutableAmount Amount { get; }
+        decimal? AmountForeign { get; set; }
+        IMutableAmount UnitAmount { get; }
+        decimal? UnitAmountForeign { get; set; }
+    }
+
+    /// <summary>What a bill payment pays of one bill.</summary>
+    public interface IPayBillToPurchaseEventLine : IPayBillEventLine
+    {
+    }
+
+    /// <summary>What a bill payment pays towards an order (a deposit).</summary>
+    public interface IPayBillToPurchaseOrderLine : IPayBillEventLine
+    {
+        int PurchaseOrderId { get; set; }
+    }
+
+    public interface ISettlePurchaseReturnEventLineBase : IBusinessObject
+    {
+        int? AccountId { get; set; }
+        IMutableAmount Amount { get; }
+        decimal? AmountForeign { get; set; }
+    }
+
+    public interface ISettlePurchaseReturnToPurchaseEventLine : ISettlePurchaseReturnEventLineBase
+    {
+        int PurchaseEventId { get; set; }
+    }
+
+    public interface ISettlePurchaseReturnToPurchaseOrderLine : ISettlePurchaseReturnEventLineBase
+    {
+        int PurchaseOrderId { get; set; }
     }
 }

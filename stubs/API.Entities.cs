@@ -14,7 +14,17 @@ namespace VALNEVIK.Huxley.API.Entities
     {
         TradeDebtors,
         TradeCreditors,
-        ExchangeRateVarianceAccountId
+        ExchangeRateVarianceAccountId,
+        CoreBanking,
+        TradeCreditorsAccount,
+        AccountsPayableRTNC,
+        TaxFundsAccountForBill,
+        AccountPurchases,
+        AccountPurchasesGoodsReceivedButNotInvoiced,
+        ReceiveItemDefaultLiability,
+        DefaultElectronicPaymentBankAccount,
+        PayBillOrderBalanceAccount,
+        PayBillPayingAccount
     }
 
     public enum InvoiceLayoutType
@@ -53,6 +63,8 @@ namespace VALNEVIK.Huxley.API.Entities
 
     public enum SubAccountType
     {
+        Bank,
+        CreditCard,
         OtherAsset,
         OtherLiability,
         Equity,
@@ -73,6 +85,7 @@ namespace VALNEVIK.Huxley.API.Entities
         int? TaxCodeId { get; set; }
         AccountType AccountType { get; set; }
         bool IsPostable { get; set; }
+        IMutableAmount OpeningBalance { get; }
     }
 
     public enum TaxCodeType
@@ -96,6 +109,14 @@ namespace VALNEVIK.Huxley.API.Entities
         DutyAndTax,
         GSTVAT = Gst,
         LuxuryCarTax = Lct
+    }
+
+    /// <summary>The tax a line carries: its tax code and the tax amount.</summary>
+    public interface ITaxTransaction : IBusinessObject
+    {
+        int TaxCodeId { get; set; }
+        IMutableAmount EffectiveTaxAmount { get; }
+        decimal EffectiveTaxAmountForeign { get; set; }
     }
 
     public interface ITaxCode : IAggregateRoot
@@ -127,11 +148,31 @@ namespace VALNEVIK.Huxley.API.Entities
         string PaySlipEmail { get; set; }
     }
 
-    public interface IPurchaseEvent : IAggregateRoot
+    /// <summary>A supplier's bill (purchase invoice), also a debit (negative bill), a discount or a finance charge.</summary>
+    public interface IPurchaseEvent : IAggregateRoot, IForeignCurrencyDetails
     {
+        string EventId { get; set; }
+        int? CardId { get; set; }
+        int? AccountId { get; set; }
+        int? CategoryId { get; set; }
+        DateTime DateOccurred { get; set; }
+        string Memo { get; set; }
         IMutableAmount Amount { get; }
+        decimal? AmountForeign { get; set; }
         IMutableAmount EffectiveTaxAmount { get; }
+        decimal EffectiveTaxAmountForeign { get; set; }
+        IMutableAmount AllocatedAmount { get; }
+        decimal AllocatedAmountForeign { get; set; }
         IMutableAmount PaidToDate { get; }
+        decimal PaidToDateForeign { get; set; }
+        bool IsForeignPurchase { get; }
+        bool IsReversal { get; set; }
+        IList<IPurchaseEventLineBase> Lines { get; }
+        IDictionary<string, PropertyObject> Properties { get; }
+        Guid? UID { get; set; }
+        Guid? LifecycleUID { get; set; }
+        int? SourceTemplateId { get; set; }
+        ITerm CreditTerms { get; set; }
     }
 
     public interface ICard : IAggregateRoot
@@ -164,6 +205,7 @@ namespace VALNEVIK.Huxley.API.Entities
 
     public interface IBuyingDetails
     {
+        string Memo { get; set; }
         int? TaxCodeId { get; set; }
         int? FreightTaxCodeId { get; set; }
         bool UseSupplierTaxCode { get; set; }
@@ -185,6 +227,7 @@ namespace VALNEVIK.Huxley.API.Entities
     public interface ISupplierPaymentDetails
     {
         IBankingDetails BankDetails { get; set; }
+        DocumentAction RemittanceMethod { get; set; }
     }
 
     public interface IEmployee : ICard
@@ -254,8 +297,12 @@ namespace VALNEVIK.Huxley.API.Entities
         IList<ICashPaymentEventLineBase> Lines { get; }
     }
 
-    public interface IPayBillEvent : IBaseTransferEvent
+    public interface IPayBillEvent : IBaseTransferEvent, IForeignCurrencyDetails
     {
+        string EventId { get; set; }
+        int? CategoryId { get; set; }
+        string Address { get; set; }
+        DocumentAction DocumentActionIntended { get; set; }
         IList<IPayBillEventLine> Lines { get; }
         string Text01 { get; set; }
         string Text02 { get; set; }
@@ -267,7 +314,9 @@ namespace VALNEVIK.Huxley.API.Entities
     {
         int? PurchaseEventId { get; set; }
         int? AccountId { get; set; }
+        string Description { get; set; }
         IMutableAmount Amount { get; }
+        decimal? AmountForeign { get; set; }
     }
 
     public interface IReceivePaymentEvent : IAggregateRoot
@@ -321,6 +370,10 @@ namespace VALNEVIK.Huxley.API.Entities
     public interface IItem : IAggregateRoot
     {
         IList<int> CustomListValues { get; }
+        bool IsInventoried { get; set; }
+        IInventoriedItem InventoriedItem { get; }
+        int? InventoriedAcctId { get; set; }
+        int? BuyAcctId { get; set; }
     }
 
     public interface IJobBalance : IBusinessObject
@@ -445,7 +498,7 @@ namespace VALNEVIK.Huxley.API.Entities
         bool CustomerUseCardTaxCode { get; set; }
         decimal DefaultCreditLimitCustomer { get; set; }
         int? DefaultCustomerPriceLevelId { get; set; }
-        int? DefaultSupplierTaxStatusTaxCodeId { get; set; }
+        int DefaultSupplierTaxStatusTaxCodeId { get; set; }
         decimal DefaultCreditLimitSupplier { get; set; }
         bool VendorUseCardTaxCode { get; set; }
         int? DefaultSupplierFreightTaxCodeId { get; set; }
@@ -724,7 +777,7 @@ namespace VALNEVIK.Huxley.API.Entities
         string Comment { get; set; }
         IMutableAmount AllocatedAmount { get; }
         ICreditTerms CreditTerms { get; }
-        IDictionary<EventPropertyKeys, object> Properties { get; }
+        IDictionary<string, PropertyObject> Properties { get; }
         IList<ISaleEventLineBase> Lines { get; }
         IList<EInvoiceEvent> EInvoiceEvents { get; }
         decimal GetForeignBalanceDue();
@@ -753,17 +806,42 @@ namespace VALNEVIK.Huxley.API.Entities
     {
     }
 
-    /// <summary>A document kept online and attached to a record (the In Tray).</summary>
+    /// <summary>A document kept online and attached to a record (the In Tray), or received into the in tray.</summary>
     public interface IDocument
     {
         string Id { get; set; }
         string FileName { get; set; }
+        string DocumentId { get; set; }
+        DateTime? ReceivedOn { get; set; }
+        IList<AttachmentRelationship> Relationships { get; set; }
     }
 
     /// <summary>What the online document store answered to an upload.</summary>
     public interface IAttachmentUploadInfo
     {
         string DocumentId { get; set; }
+    }
+
+    /// <summary>A document's link to the business event it was received for.</summary>
+    public interface ILinkedDocument
+    {
+        Guid DocumentId { get; set; }
+        IDocument Document { get; set; }
+        int BusinessEventId { get; set; }
+        string BusinessEventUid { get; set; }
+        Guid BusinessEventLifecycleUid { get; set; }
+        InTrayDocumentType DocType { get; set; }
+    }
+
+    public enum InTrayDocumentType
+    {
+        Incoming,
+        Outgoing
+    }
+
+    /// <summary>Where a document is uploaded to before the in tray takes it.</summary>
+    public interface IInTrayDocumentUploadToS3Info
+    {
     }
 
     /// <summary>The record a document is attached to: a key naming the kind of record and its value (the record's UID).</summary>
@@ -829,5 +907,33 @@ namespace VALNEVIK.Huxley.API.Entities
         FullTime,
         PartTime,
         Casual
+    }
+
+    /// <summary>A value kept in a business event's properties (EventPropertyKeys name the ones this layer sets).</summary>
+    [Serializable]
+    public class PropertyObject
+    {
+        public PropertyObject(object value)
+        {
+            Value = value;
+        }
+
+        public object Value { get; set; }
+
+        public static explicit operator bool(PropertyObject property)
+        {
+            return (bool)property.Value;
+        }
+    }
+
+    public static class EventPropertyKeys
+    {
+        public const string IsTaxInclusiveOnScreen = "IsTaxInclusiveOnScreen";
+        public const string CreatedByScreen = "CreatedByScreen";
+    }
+
+    public interface IInventoriedItem
+    {
+        int? DefaultReceiveLocationId { get; set; }
     }
 }

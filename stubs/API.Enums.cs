@@ -9,7 +9,16 @@ namespace VALNEVIK.Huxley.API.Enums
         Purchase,
         ReceiveMoney,
         SpendMoney,
-        TransferMoney
+        TransferMoney,
+        Adjustment,
+        CompanyFile,
+        EmployeePaymentEvent,
+        General,
+        PayBill,
+        ReceivePayment,
+        Settle,
+        SettlePurchaseReturn,
+        SettleSaleReturnEvent
     }
 
     public enum IdentifierSequenceEventType
@@ -47,7 +56,11 @@ namespace VALNEVIK.Huxley.API.Enums
         None,
         Print,
         Email,
-        PrintAndEmail
+        PrintAndEmail,
+        Both,
+        PrintForm,
+        PrintAdvice,
+        PrintCheque
     }
 
     public enum PreferencesWarnForDuplicateOnSaleAction
@@ -332,11 +345,5 @@ namespace VALNEVIK.Huxley.API.Enums
         COD,
         PrePaid,
         InAGivenNumberOfDays
-    }
-
-    /// <summary>The keys of an event's extra properties.</summary>
-    public enum EventPropertyKeys
-    {
-        IsTaxInclusiveOnScreen
     }
 }

@@ -39,4 +39,9 @@ namespace VALNEVIK.Huxley.API.Projections
         int CurrentYear { get; set; }
         VALNEVIK.Huxley.API.Enums.SuperRateAssistantState SuperRateAssistantExecutionState { get; set; }
     }
+
+    /// <summary>A bill as the new stack lists it.</summary>
+    public interface IPurchaseEventProjection
+    {
+    }
 }

@@ -1,6 +1,8 @@
 // Stand-in for the product's API model (VALNEVIK.Huxley.API.Services.Accounting).
+using System;
 using VALNEVIK.Huxley.API.Entities;
 using VALNEVIK.Huxley.API.Entities.Lines;
+using VALNEVIK.Huxley.API.Core;
 using VALNEVIK.Huxley.API.Services.Core;
 
 namespace VALNEVIK.Huxley.API.Services.Accounting
@@ -17,7 +19,9 @@ namespace VALNEVIK.Huxley.API.Services.Accounting
 
     public interface IPayBillEventService : IBusinessObjectService<IPayBillEvent>
     {
-        IPayBillEventLine GetNewEventLine();
+        IPayBillToPurchaseEventLine GetNewEventLine();
+        IPayBillToPurchaseOrderLine GetNewOrderLine();
+        string GetNextEventId(int accountId);
     }
 
     public interface IReceivePaymentEventService : IBusinessObjectService<IReceivePaymentEvent>
@@ -32,4 +36,20 @@ namespace VALNEVIK.Huxley.API.Services.Accounting
     }
 
     public interface IIntSaleEventService : IBusinessObjectService<ISaleEvent> { }
+
+    public interface IPurchaseEventService : IBusinessObjectService<IPurchaseEvent> { }
+
+    public interface IIntPurchaseEventService : IIntBusinessObjectService<IPurchaseEvent>
+    {
+        string GetNextEventId();
+        IPurchaseEventLine GetNewHistoricalLine();
+        IPurchaseEvent GetReversal(IPurchaseEvent purchaseEvent);
+    }
+
+    public interface ICashReceiptService : IBusinessObjectServiceBase { }
+
+    public interface ITaxService : IService
+    {
+        ITaxTransaction CreateTaxTransaction(ITaxCode taxCode, DateTime dateOccurred, decimal amount, bool isTaxExclusive, bool isPurchase, int? foreignCurrencyId);
+    }
 }

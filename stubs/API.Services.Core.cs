@@ -68,6 +68,7 @@ namespace VALNEVIK.Huxley.API.Services.Core
     {
         IUserProperty GetPropertyByCurrentUserAndName(string name);
         IUserProperty GetPropertyByName(string name);
+        IEnumerable<IUserProperty> GetAllProperties(int userId);
         IUserPropertyInt GetNewUserPropertyInt(string name, int userId, int? value);
         IUserPropertyString GetNewUserPropertyString(string name, int userId, string value);
         void InsertProperty(IUserProperty property);

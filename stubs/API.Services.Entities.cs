@@ -66,7 +66,10 @@ namespace VALNEVIK.Huxley.API.Services.Entities
     {
         IEnumerable<ICustomListValue> GetValuesByList(int customListId);
     }
-    public interface IItemService : IBusinessObjectService<IItem> { }
+    public interface IItemService : IBusinessObjectService<IItem>
+    {
+        bool AreAnyInventoriedItem(int[] itemIds);
+    }
 
     public interface IJobService : IBusinessObjectService<IJob>
     {

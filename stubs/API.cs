@@ -134,7 +134,14 @@ namespace VALNEVIK.Huxley.API
         EmployeeSelfOnboardingEmailAddressNull,
         EmployeeSelfOnboardingEmailAddressFormatInvalid,
         EmployeeSelfOnboardingEmailAddressMaxLength,
-        EmployeeSelfOnboardingMobilePhoneFormatInvalid
+        EmployeeSelfOnboardingMobilePhoneFormatInvalid,
+        UpdatedToLatestExchangeRate,
+        CannotUnlinkDeletedDoc,
+        GlobalTransactionAmendmentWarning,
+        ItemStockStatusNoLongerAvailable,
+        ItemStockStatusNowDiscontinued,
+        PurchaseInvoiceForeignCurrencyWarning,
+        AccountForeignCurrencyMismatchWarning
     }
 
     public enum ExceptionCodes
@@ -166,7 +173,12 @@ namespace VALNEVIK.Huxley.API
         Exception,
         CannotExportToBASLink,
         NullArgumentsNotAllowed,
-        InvalidUserInputValue
+        InvalidUserInputValue,
+        None,
+        InvalidConfiguration,
+        ArgumentUIIncorrectValue,
+        PurchaseService_ContainerNotProvided,
+        EntityDataInvalid
     }
 
     public delegate void WarningsConfirmationDelegate(WarningsConfirmationEventArgs e);

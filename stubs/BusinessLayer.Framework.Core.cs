@@ -353,6 +353,11 @@ namespace VALNEVIK.Huxley.BusinessLayer.Framework.Core
             {
                 return Activator.CreateInstance(typeof(List<>).MakeGenericType(elementType));
             }
+            var keyAndValue = type.IsGenericType ? type.GetGenericArguments() : Type.EmptyTypes;
+            if (keyAndValue.Length == 2 && type.IsAssignableFrom(typeof(Dictionary<,>).MakeGenericType(keyAndValue)))
+            {
+                return Activator.CreateInstance(typeof(Dictionary<,>).MakeGenericType(keyAndValue));
+            }
             return type.IsValueType ? Activator.CreateInstance(type) : null;
         }
     }
@@ -362,7 +367,8 @@ namespace VALNEVIK.Huxley.BusinessLayer.Framework.Core
     /// GetNew.../Create... make a new entity (arguments set the properties of the same name), GetItemById, GetAll.../GetItems,
     /// Get...By&lt;Property&gt;(value), Insert.../Update.../Save.../Delete.../Set... change the store and give back the entity they stored (Insert...()
     /// with nothing given stores a new entity of its return type), Get...() keeps one entity of a type (settings and preferences), a Get... of a value that is
-    /// no entity (a row version summary) gives an empty one; any other member returns the empty value of its type. Data sessions passed in are not needed: the store is live.
+    /// no entity (a row version summary) gives an empty one; any other member given an entity of the type it returns hands that entity
+    /// back (SetTax(order, line, taxCode) returns the order), else it returns the empty value of its type (an empty list or dictionary). Data sessions passed in are not needed: the store is live.
     /// </summary>
     public class GenericService : DispatchProxy
     {
@@ -471,6 +477,11 @@ namespace VALNEVIK.Huxley.BusinessLayer.Framework.Core
             if (name.StartsWith("Get", StringComparison.Ordinal) && returnType.IsInterface && elementType == null && !typeof(IEnumerable).IsAssignableFrom(returnType))
             {
                 return GenericEntity.Create(returnType);
+            }
+            var given = entityArgs.FirstOrDefault(returnType.IsInstanceOfType);
+            if (given != null)
+            {
+                return given;
             }
             return GenericEntity.DefaultOf(returnType);
         }

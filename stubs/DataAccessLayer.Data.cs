@@ -1,10 +1,25 @@
 // Stand-in for the data access layer (VALNEVIK.Huxley.DataAccessLayer.Data).
 using VALNEVIK.Huxley.API.Core;
+using VALNEVIK.Huxley.BusinessLayer.Framework.Core;
 
 namespace VALNEVIK.Huxley.DataAccessLayer.Data
 {
-    public interface IDataContext : IUnitOfWork
+    public interface ISubmittableContext
     {
         void SubmitChanges();
+    }
+
+    public interface IDataContext : IUnitOfWork, ISubmittableContext
+    {
+        void SubmitChanges();
+    }
+
+    /// <summary>Hands out data contexts over the company file's connection; the store is live, so they have nothing left to write.</summary>
+    public static class DataContextFactory
+    {
+        public static IDataContext GetDataContext(IConnection connection, bool readOnly, bool writeable)
+        {
+            return new DataContext();
+        }
     }
 }

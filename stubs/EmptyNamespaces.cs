@@ -94,3 +94,26 @@ namespace VALNEVIK.Huxley.DataAccessLayer.Net { }
 namespace VALNEVIK.Huxley.BusinessLayer.Entities.Notification { }
 namespace VALNEVIK.Huxley.ApplicationServices.Container.API.ValueObjects { }
 namespace VALNEVIK.Huxley.ApplicationServices.Container.API.Core { }
+
+namespace VALNEVIK.Huxley.Services.Contractors { }
+namespace VALNEVIK.Huxley.Services.Contractors.Configuration { }
+namespace VALNEVIK.Huxley.Services.AU.Payroll.STP.Contractors { }
+namespace VALNEVIK.Huxley.Services.API.EntityServices.Filter { }
+namespace VALNEVIK.Huxley.Services.API.EntityServices.Sorting { }
+namespace VALNEVIK.Huxley.Services.ARLive.Global.DataTypes { }
+namespace VALNEVIK.Huxley.Services.ARLive.Global.Services { }
+namespace VALNEVIK.Huxley.Services.Attachment.Models.Requests { }
+namespace VALNEVIK.Huxley.Services.Attachment.Models.Responses { }
+namespace VALNEVIK.Huxley.API.DataAccessLayer.Index { }
+namespace VALNEVIK.Huxley.API.SecurityDefinition { }
+namespace VALNEVIK.Huxley.Cloud.Configuration { }
+namespace VALNEVIK.Huxley.API.Services.Validation { }
+namespace VALNEVIK.Huxley.Services.APIImp.Validation { }
+namespace VALNEVIK.Huxley.Services.API.RegisterService { }
+namespace VALNEVIK.Huxley.ApplicationServices.Container.API.Events.PurchaseEvents { }
+namespace VALNEVIK.Huxley.API.Exceptions { }
+namespace VALNEVIK.Huxley.API.ReportDefinitions { }
+namespace VALNEVIK.Huxley.BusinessLayer.EntityServices { }
+namespace VALNEVIK.Huxley.BusinessLayer.Services.EntityServices { }
+namespace VALNEVIK.Huxley.API.DTO { }
+namespace VALNEVIK.Huxley.API.Accounts { }

@@ -1,5 +1,6 @@
 // Stand-in for the presentation layer's lookup entities (VALNEVIK.Huxley.Presentation.API.PresentationEntities).
 using System;
+using System.Collections.Generic;
 using VALNEVIK.Huxley.API.Core;
 
 namespace VALNEVIK.Huxley.Presentation.API.PresentationEntities
@@ -8,7 +9,7 @@ namespace VALNEVIK.Huxley.Presentation.API.PresentationEntities
     {
     }
 
-    public interface ICardLookup : IEntity
+    public interface ICardLookup : ILookupKey
     {
     }
 
@@ -25,7 +26,7 @@ namespace VALNEVIK.Huxley.Presentation.API.PresentationEntities
     {
     }
 
-    public interface IAccountLookup : IEntity
+    public interface IAccountLookup : ILookupKey
     {
         string AccountName { get; }
         string Identifier { get; }
@@ -174,5 +175,85 @@ namespace VALNEVIK.Huxley.Presentation.API.PresentationEntities
     public interface IPrintReceiptsEmailSummary
     {
         int? CardId { get; }
+    }
+
+    public interface ICurrencyLookup : ILookupKey
+    {
+    }
+
+    public enum PurchaseRegisterType
+    {
+        PurchaseEvent,
+        PurchaseOrder,
+        PurchaseQuote
+    }
+
+    /// <summary>A bill, order, quote or supplier debit as the purchase registers list it.</summary>
+    public interface IPurchaseRegisterSummary : IEntity
+    {
+        PurchaseRegisterType PurchaseType { get; set; }
+        int? CardId { get; set; }
+        DateTime DateOccurred { get; set; }
+        decimal BalanceDue { get; set; }
+    }
+
+    /// <summary>What is left to pay of a bill or order, and the discount that may still be taken on it.</summary>
+    public interface IPurchaseDiscountSummary : IEntity
+    {
+        PurchaseRegisterType PurchaseType { get; set; }
+        DateTime DateOccurred { get; set; }
+        decimal BalanceDue { get; set; }
+        decimal BalanceDueForeign { get; set; }
+    }
+
+    public interface IBusinessEventStateSummary : IEntity
+    {
+    }
+
+    public interface IBaseBusinessEventSummary : IEntity
+    {
+    }
+
+    public enum PrintSource
+    {
+        SaleInvoice,
+        SaleOrder,
+        SaleQuote,
+        PurchaseInvoice,
+        PurchaseOrder,
+        PurchaseQuote
+    }
+
+    /// <summary>Which purchases the print and email lists show.</summary>
+    public enum PurchaseType
+    {
+        All,
+        Print,
+        Email
+    }
+
+    public interface IPrintPurchasesSummary : IEntity
+    {
+        PrintSource Type { get; }
+        DateTime DateOccurred { get; }
+        string PurchaseNumber { get; }
+    }
+
+    public interface IPrintPurchasesEmailSummary : IPrintPurchasesSummary
+    {
+    }
+
+    public interface IPurchaseSummaryFilter
+    {
+        PurchaseType PurchaseType { get; set; }
+        bool IsBlankType { get; }
+    }
+
+    /// <summary>The filter of the print and email purchase lists, as the client sends it.</summary>
+    [Serializable]
+    public class PurchaseSummaryFilterDTO : IPurchaseSummaryFilter
+    {
+        public PurchaseType PurchaseType { get; set; }
+        public bool IsBlankType { get; set; }
     }
 }

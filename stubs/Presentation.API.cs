@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using VALNEVIK.Huxley.API.Core;
+using VALNEVIK.Huxley.API.Entities;
 using VALNEVIK.Huxley.API.Enums;
 using VALNEVIK.Huxley.API.Services.Core;
 using VALNEVIK.Huxley.Presentation.API.PresentationEntities;
@@ -27,6 +28,11 @@ namespace VALNEVIK.Huxley.Presentation.API
         IEnumerable<IStockAlertList> GetStockAlert();
         IEnumerable<IContactAlertList> GetContactAlert();
         IEnumerable<IBankFeedsFindTransactionJournalLineSummary> GetUnreconciledJournalTransactions(VALNEVIK.Huxley.API.BankFeeds.IBankFeedsFindTransactionFilter filter);
+
+
+        bool JournalTransactionHasReconciledLineItemByBusinessEventId(int businessEventId);
+        BusinessEventApprovedReconciledStatus GetBusinessEventApprovedReconciledStatus(int businessEventId);
+        IEnumerable<IBusinessEventStateSummary> GetBusinessEventsStateSummaryByIds(List<int?> businessEventIds);
         bool AnyForeignCurrencyJournalTransactions();
         IEnumerable<IJobSummary> GetJobSummary();
         IEnumerable<ICommentSummary> GetCommentSummary();
@@ -52,10 +58,18 @@ namespace VALNEVIK.Huxley.Presentation.API
         IEnumerable<ILookupKey> GetAllLookups(SetType setType, LookupRangeFilter rangeFilter);
         IEnumerable<ICardLookup> GetAllCardLookups();
         IEnumerable<IAccountLookup> GetDetailAccountLookupsForAssociatedBankFeeds();
+
+
+        ICardLookup GetCardLookupById(int id);
+        ICurrencyLookup GetCurrencyLookupById(int id);
+        IList<IAccountLookup> GetDetailAccountLookupsBySubAccountTypes(IEnumerable<SubAccountType> subAccountTypes);
+        IEnumerable<ICardLookup> GetAllSupplierLookups();
     }
 
     public interface IPresentationPrintEmailService : IService
     {
+        IEnumerable<IPrintPurchasesSummary> GetPrintSummaryForPurchaseOrders(IPurchaseSummaryFilter filter);
+        IEnumerable<IPrintPurchasesEmailSummary> GetEmailSummaryForPurchaseOrders(IPurchaseSummaryFilter filter);
         IEnumerable<IPrintingChequeSummary> GetPrintingChequeSummaries(int? accountId, string chequeFromId, string chequeToId, ChequeTypeFilter chequeTypeFilter, DateTime? fromDate, DateTime? toDate, bool selectUnprintedOnly);
     }
 
@@ -108,5 +122,54 @@ namespace VALNEVIK.Huxley.Presentation.API
     public class LookupRangeFilter
     {
         public ulong MinRowVersion { get; set; }
+    }
+
+    /// <summary>The purchase registers: bills, orders, quotes and supplier debits as the screens list them.</summary>
+    public interface IPresentationPurchasesService : IService
+    {
+        IEnumerable<IPurchaseRegisterSummary> GetPurchaseOrderAndQuoteSummary(int cardId, DateTime? from = null, DateTime? to = null);
+        IEnumerable<IPurchaseRegisterSummary> GetPurchaseOrderSummary(int? cardId, DateTime? from, DateTime? to);
+        IEnumerable<IPurchaseRegisterSummary> GetPurchaseQuoteSummary(int? cardId, DateTime? from, DateTime? to);
+        IEnumerable<IPurchaseRegisterSummary> GetPurchaseInvoiceSummary(int? cardId, DateTime? from, DateTime? to, InvoiceStatus status = InvoiceStatus.All);
+        IEnumerable<IPurchaseRegisterSummary> GetPurchaseReturnsSummary(int? cardId = null);
+        IOrderPaymentTotal GetTotalPaymentTowardsOrderInLocalWithOptionalMigratedGainLoss(int orderId);
+        decimal GetDiscountOrderTotal(int orderId);
+        IEnumerable<IBaseBusinessEventSummary> GetEventSummariesForPurchases(int cardId, bool includeClosedLines);
+        decimal GetOutStandingAmount(int cardId);
+        decimal GetAmountDue(int cardId);
+        IEnumerable<IPurchaseDiscountSummary> GetPurchaseOpenDiscount(int cardId);
+        IEnumerable<IPurchaseDiscountSummary> GetPurchaseClosedDiscount(int cardId);
+        IEnumerable<IPurchaseDiscountSummary> GetPurchaseOpenDiscountEvents(int cardId);
+        IPurchaseDiscountSummary GetPurchaseEventDiscountById(int id);
+        IEnumerable<IPurchaseDiscountSummary> GetPurchaseEventDiscountByIds(List<int?> ids);
+        IEnumerable<IPurchaseDiscountSummary> GetPurchaseOrderDiscountByIds(List<int?> ids);
+    }
+
+    public interface IPresentationLocationService : IService
+    {
+        bool IsMultiLocation();
+    }
+
+    /// <summary>What has been paid towards an order, in the company's currency, with any gain or loss migrated from an older file.</summary>
+    public interface IOrderPaymentTotal
+    {
+        decimal Amount { get; }
+        decimal MigratedGainLoss { get; }
+    }
+
+    public enum InvoiceStatus
+    {
+        All,
+        Open,
+        OpenOrInStock,
+        UnpaidAndPartiallyPaid
+    }
+
+    [Flags]
+    public enum BusinessEventApprovedReconciledStatus
+    {
+        None = 0,
+        Reconciled = 1,
+        ApprovedMatch = 2
     }
 }

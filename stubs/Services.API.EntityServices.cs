@@ -2,6 +2,9 @@
 using System.Collections.Generic;
 using VALNEVIK.Huxley.API.Core;
 using VALNEVIK.Huxley.API.Entities;
+using VALNEVIK.Huxley.Services.API.Events;
+using VALNEVIK.Huxley.API.Core.Validation;
+using VALNEVIK.Huxley.API.Entities.Lines;
 using VALNEVIK.Huxley.API.Enums;
 using VALNEVIK.Huxley.API.Services.Accounting;
 using VALNEVIK.Huxley.API.Services.Entities;
@@ -41,7 +44,7 @@ namespace VALNEVIK.Huxley.Services.API.EntityServices
         IEnumerable<ICustomListValue> GetAllItems();
     }
 
-    public interface ISAPIAccountService : IAccountService
+    public interface ISAPIAccountService : IAccountService, IIntAccountService
     {
         IEnumerable<IAccount> GetAllItems(bool includeInactive);
         IAccount GetItemById(IDataSession session, int id);
@@ -60,9 +63,14 @@ namespace VALNEVIK.Huxley.Services.API.EntityServices
         void UpdateChequeAlreadyPrinted(List<int> ids, List<string> chequeNumbers);
     }
 
-    public interface ISAPIPayBillEventService : IPayBillEventService
+    public interface ISAPIPayBillEventService : IPayBillEventService, IIntBusinessObjectService<IPayBillEvent>
     {
         IPayBillEvent GetItemById(IDataSession session, int id);
+        IPayBillEvent InsertItem(IDataSession session, IPayBillEvent item, bool validate);
+        string GetNextReversalEventId();
+        IPayBillEvent GetReversal(IPayBillEvent payBillEvent);
+        bool IsFinanciallyEditable(IPayBillEvent payBillEvent);
+        bool IsLinkedToConvertedDeposit(IPayBillEvent payBillEvent);
         void UpdateChequeAlreadyPrinted(List<int> ids, List<string> chequeNumbers);
     }
 
@@ -106,10 +114,84 @@ namespace VALNEVIK.Huxley.Services.API.EntityServices
     {
         void UpdateReportableStatus(IEnumerable<IReportablePaymentDTO> changedTransactions);
     }
-
-    public interface ISAPIPurchaseOrderService : IService
+    public interface ISAPIPurchaseEventService : IPurchaseEventService, IIntBusinessObjectService<IPurchaseEvent>
     {
+        IPurchaseEvent GetItemById(int id, bool includeDeleted);
+        IPurchaseEvent GetReversal(IPurchaseEvent purchaseEvent);
+        string GetNextEventId();
+        string GetNextMiscEventId();
+        IPurchaseEvent GetPurchaseEvent(IPurchaseOrder purchaseOrder);
+        IPurchaseEvent GetPurchaseEvent(IPurchaseQuote purchaseQuote);
+        IPurchaseEvent GetNewFinanceCharge();
+        IPurchaseEventLine GetNewLine();
+        IPurchaseEvent GetNewDiscount(IPurchaseEvent purchaseEvent, decimal amount);
+        IPurchaseEvent GetNewDiscount(IPurchaseOrder purchaseOrder, decimal amount);
+        IPurchaseEvent SetTax(IPurchaseEvent purchaseEvent, int lineIndex, ITaxCode taxCode, decimal amountInclusive);
+        bool IsFinanciallyEditable(IPurchaseEvent purchaseEvent);
+        Dictionary<int, int> GetPurchaseEventIdListBySourcePurchaseOrderIdList(List<int> purchaseOrderIds);
+        void UpdatingOriginatingQuote(IDataSession session, ISAPIPurchaseEvent purchaseEvent);
+        void UpdateSourceOrder(ISAPIPurchaseEvent purchaseEvent);
+        void MovePaymentsAgainstPurchase(IDataSession session, ISAPIPurchaseEvent purchaseEvent);
+        void UpdatePurchaseTemplate(IDataSession session, IPurchaseEvent purchaseEvent, bool updateTemplate);
+        void UpdateDocumentAction(IDataSession session, List<int> ids, DocumentAction documentAction);
+    }
+
+    public interface ISAPIPurchaseOrderService : IIntBusinessObjectService<IPurchaseOrder>
+    {
+        IPurchaseOrder GetItemById(IDataSession session, int id);
+        IPurchaseOrder GetPurchaseOrdersByBackOrderPurchaseEventId(int backOrderedEventId);
+        IPurchaseOrderItemLine GetNewItemLine();
+        IPurchaseOrderFreightLine GetNewFreightLine();
+        string GetNextEventId();
+        IPurchaseOrder SetTax(IPurchaseOrder purchaseOrder, int lineIndex, ITaxCode taxCode);
+        IPurchaseOrder SetTax(IPurchaseOrder purchaseOrder, int lineIndex, ITaxCode taxCode, decimal amountInclusive);
+        IPurchaseOrder InsertItem(IDataSession session, IPurchaseOrder item, bool validate);
+        IPurchaseOrder InsertItem(IDataSession session, IPurchaseOrder item, bool validate, ref IEnumerable<IValidationResult> validationResults);
+        IPurchaseOrder UpdateItem(IDataSession session, IPurchaseOrder item, bool validate);
+        void ReverseAndCreateNewReceiveItemEvent(IPurchaseOrder purchaseOrder);
+        void UpdateDocumentAction(IDataSession session, List<int> ids, DocumentAction documentAction);
         void UpdateReportableStatus(IEnumerable<IReportablePaymentDTO> changedTransactions);
     }
     public interface ISAPICompanySettingsService : ICompanySettingsService { }
+
+
+    public interface ISAPIPurchaseQuoteService : IIntBusinessObjectService<IPurchaseQuote>
+    {
+        void UpdateDocumentAction(IDataSession session, List<int> ids, DocumentAction documentAction);
+    }
+
+    public interface ISAPIPurchaseOrderTemplateService : IService { }
+
+    public interface ISAPIReceiveItemEventService : IIntBusinessObjectService<IReceiveItemEvent>
+    {
+        IReceiveItemEvent GetItemByOrderId(int sourcePurchaseOrderId);
+        IReceiveItemEvent GetItemByOrderId(IDataSession session, int sourcePurchaseOrderId);
+        int GetReceiveItemIdByOrderId(int sourcePurchaseOrderId);
+        IReceiveItemEventLine GetNewLine();
+        IReceiveItemEvent InsertItem(IDataSession session, IReceiveItemEvent item, bool validate);
+        IReceiveItemEvent UpdateItem(IDataSession session, IReceiveItemEvent item, bool validate);
+        void UnlinkReceiveItemEventLineToPurchaseOrderItemLine(int receiveItemId);
+    }
+
+    public interface ISAPISettlePurchaseReturnEventService : IIntBusinessObjectService<ISettlePurchaseReturnEvent>
+    {
+        ISettlePurchaseReturnEvent GetNewItem(IPurchaseEvent purchaseEvent);
+        ISettlePurchaseReturnToPurchaseEventLine GetNewPurchaseEventLine();
+        ISettlePurchaseReturnToPurchaseOrderLine GetNewPurchaseOrderLine();
+        string GetNextEventId();
+        ISettlePurchaseReturnEvent GetReversal(ISettlePurchaseReturnEvent settleEvent);
+        bool IsFinanciallyEditable(ISettlePurchaseReturnEvent settleEvent);
+    }
+
+    public interface ISAPITaxService : ITaxService { }
+
+    public interface ISAPILocationService : IService
+    {
+        int? GetDefaultLocationId();
+    }
+
+    public interface ISAPIItemService : IItemService
+    {
+        bool IsItemExistIsInventoriedItem(int itemId);
+    }
 }

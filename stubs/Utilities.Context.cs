@@ -1,4 +1,7 @@
 // Stand-in for the product's context utilities (VALNEVIK.Huxley.Utilities.Context): whether an entity id is one the store has not given yet.
+using System;
+using System.Collections.Generic;
+
 namespace VALNEVIK.Huxley.Utilities.Context
 {
     public static class IdExtensions
@@ -6,6 +9,19 @@ namespace VALNEVIK.Huxley.Utilities.Context
         public static bool IsNew(this int id)
         {
             return id <= 0;
+        }
+
+        public static bool IsNew(this int? id)
+        {
+            return !id.HasValue || id.Value.IsNew();
+        }
+
+        public static void ForEach<T>(this IEnumerable<T> items, Action<T> action)
+        {
+            foreach (var item in items)
+            {
+                action(item);
+            }
         }
     }
 }

@@ -109,4 +109,13 @@ namespace VALNEVIK.Huxley.Utilities
             return invalid == null ? string.Empty : "'" + invalid + "' is not a valid email address.";
         }
     }
+
+    public static class EnumerableExtensions
+    {
+        /// <summary>The items as a list; an empty list when there are none.</summary>
+        public static List<T> ToListWithCheck<T>(this IEnumerable<T> items)
+        {
+            return items == null ? new List<T>() : items.ToList();
+        }
+    }
 }

@@ -256,7 +256,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.Core
         }
 
         protected IEnumerable<IValidationResult> ValidateObject<TObject>(TObject objectToValidate, IDataSession session,
-            IValidationContext context)
+            IValidationContext context = null)
             where TObject : class, IDomainObject
         {
             if (objectToValidate == null)

@@ -26,6 +26,10 @@ using VALNEVIK.Huxley.Services.API.EntityServices;
 using VALNEVIK.Huxley.Services.API.Validation;
 using VALNEVIK.Huxley.Utilities;
 using VALNEVIK.Huxley.Utilities.Context;
+using VALNEVIK.Huxley.ServiceModel;
+using VALNEVIK.Huxley.ApplicationServices.Core;
+using VALNEVIK.Huxley.API.Services.Entities;
+using VALNEVIK.Huxley.API;
 using Enumerable = System.Linq.Enumerable;
 
 namespace VALNEVIK.Huxley.ApplicationServices.Container

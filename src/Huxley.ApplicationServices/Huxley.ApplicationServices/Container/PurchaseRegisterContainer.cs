@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using VALNEVIK.Huxley.ApplicationServices.API;
 using VALNEVIK.Huxley.ApplicationServices.Container.API;
 using VALNEVIK.Huxley.BusinessLayer.Framework.Core;
 using VALNEVIK.Huxley.DataAccessLayer.Data;

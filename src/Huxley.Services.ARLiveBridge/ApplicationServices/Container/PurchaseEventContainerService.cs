@@ -9,6 +9,7 @@ using VALNEVIK.Huxley.API.ApplicationServices.Container;
 using VALNEVIK.Huxley.API.Core.Validation;
 using VALNEVIK.Huxley.BusinessLayer.Framework.Core;
 using System;
+using VALNEVIK.Huxley.ServiceModel;
 
 namespace VALNEVIK.Huxley.ApplicationServices.Container
 {
