@@ -48,7 +48,8 @@ namespace VALNEVIK.Huxley.API.Configuration
         Medium,
         PracticeMax,
         Accounting2012,
-        UnKnown = Unknown
+        UnKnown = Unknown,
+        Container
     }
 
     public enum ComplianceRegion
@@ -77,6 +78,7 @@ namespace VALNEVIK.Huxley.API.Configuration
         UK,
         US,
         CA,
-        UnKnown = Unknown
+        UnKnown = Unknown,
+        Container
     }
 }

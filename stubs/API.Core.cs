@@ -54,6 +54,17 @@ namespace VALNEVIK.Huxley.API.Core
         SickLeaveAccrualMethod,
         LongServiceLeaveAccrualMethod,
         ReportingState,
+        EMP_PAY_FREQUENCY,
+        PAYROLL_E_DET_STATUS,
+        PAYROLL_E_EMPLOYMENT_BASIS,
+        EMP_TYPE,
+        EMP_CLASSIFICATION_ID,
+        PayrollCategory,
+        TaxTable,
+        Card,
+        AccountGroup,
+        PayrollCalendar,
+        TaxStatusCode,
         AccountClass,
         AccountCreditCategory,
         AccountEntry,
@@ -141,6 +152,7 @@ namespace VALNEVIK.Huxley.API.Core
         IProductProfile ProductProfile { get; }
         bool IsOnlineFile { get; }
         Guid Id { get; }
+        IDataSession GetSummaryDataSession(bool readOnly);
         Diagnostics.IBRVPolicy BRVPolicy { get; }
         ICulture Culture { get; }
         Entities.IAccountingProperties AccountingProperties { get; }

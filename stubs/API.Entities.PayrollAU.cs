@@ -10,6 +10,7 @@ namespace VALNEVIK.Huxley.API.Entities.PayrollAU
 {
     public interface IPayrollSettings : IBusinessObject
     {
+        int? ActivePayRunId { get; set; }
         int CurrentYear { get; set; }
         SuperRateAssistantState SuperRateAssistantExecutionState { get; set; }
         int? DefaultSuperannuationFundId { get; set; }
@@ -101,6 +102,28 @@ namespace VALNEVIK.Huxley.API.Entities.PayrollAU
 
     public interface IEmployeePaymentTemplate : IAggregateRoot
     {
+        int EmployeeId { get; set; }
+        IList<IEmployeePaymentTemplateLineBase> Lines { get; }
+    }
+
+    public interface IEmployeePaymentTemplateHourlyWagesLine : IEmployeePaymentTemplateLineBase
+    {
+        int HourlyWagesPayrollCategoryId { get; set; }
+        int? EntitlementPayrollCategoryId { get; set; }
+        decimal Hours { get; set; }
+    }
+
+    /// <summary>Hours of a timesheet or an activity slip that a pay run pays.</summary>
+    public interface IPayRunTimeAllocationData
+    {
+        int? TimeSheetId { get; set; }
+        int? ActivitySlipId { get; set; }
+        decimal Hours { get; set; }
+    }
+
+    public interface IStpBusinessDetails
+    {
+        bool IsStpPreviousBmsIdReady { get; }
     }
 
     public interface IEmployeePaymentTemplateLineBase

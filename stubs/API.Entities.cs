@@ -146,6 +146,7 @@ namespace VALNEVIK.Huxley.API.Entities
         StpEmploymentBasis StpEmploymentBasis { get; set; }
         EmploymentCategory EmploymentCategory { get; set; }
         string PaySlipEmail { get; set; }
+        int EmployeeId { get; set; }
     }
 
     /// <summary>A supplier's bill (purchase invoice), also a debit (negative bill), a discount or a finance charge.</summary>
@@ -357,7 +358,27 @@ namespace VALNEVIK.Huxley.API.Entities
     {
         string Text01 { get; set; }
         bool? IsElectronicallyProcessed { get; set; }
+        IList<IPayLiabilityEventLine> Lines { get; }
     }
+
+    /// <summary>A line of a pay liability: what one payroll category withheld over the employee payments it pays.</summary>
+    public interface IPayLiabilityEventLine
+    {
+        int PayrollCategoryId { get; set; }
+    }
+
+    public interface IPayLiabilityEventDeductionLine : IPayLiabilityEventLine { }
+    public interface IPayLiabilityEventExpenseLine : IPayLiabilityEventLine { }
+    public interface IPayLiabilityEventTaxLine : IPayLiabilityEventLine { }
+
+    public interface IPayLiabilityEventSuperannuationLine : IPayLiabilityEventLine
+    {
+        int CardId { get; set; }
+    }
+
+    public interface IPayLiabilityEventSuperannuationDeductionAfterTaxLine : IPayLiabilityEventSuperannuationLine { }
+    public interface IPayLiabilityEventSuperannuationDeductionBeforeTaxLine : IPayLiabilityEventSuperannuationLine { }
+    public interface IPayLiabilityEventSuperannuationExpenseLine : IPayLiabilityEventSuperannuationLine { }
 
     public interface IJournalTransaction : IAggregateRoot
     {
@@ -408,6 +429,11 @@ namespace VALNEVIK.Huxley.API.Entities
         string Value { get; set; }
     }
 
+    public interface ICompanyPropertyInt : ICompanyProperty
+    {
+        int? Value { get; set; }
+    }
+
     public interface ICompanyPropertyBool : ICompanyProperty
     {
         bool? Value { get; set; }
@@ -420,11 +446,46 @@ namespace VALNEVIK.Huxley.API.Entities
         RequiresStpAlignment
     }
 
-    /// <summary>A pay run: the period it pays and the employees it pays.</summary>
+    /// <summary>A pay run: the period it pays and the employees it pays (one, or those its filter selects).</summary>
     public interface IPayRun : IAggregateRoot
     {
         DateTime PayPeriodStart { get; set; }
         DateTime PayPeriodEnd { get; set; }
+        int? EmployeeId { get; set; }
+        IProcessPayrollEmployeeFilter Filter { get; set; }
+        IList<ITimesheetSelectionLine> Lines { get; }
+    }
+
+    public interface IProcessPayrollEmployeeFilter
+    {
+        int Basis { get; set; }
+        int Status { get; set; }
+        string Identifiers { get; set; }
+        IList<IPayRunEmployeeClassification> EmploymentClassifications { get; }
+        IList<IPayRunCustomListValue> CustomListValues { get; }
+    }
+
+    public interface IPayRunEmployeeClassification
+    {
+        int EmploymentClassificationId { get; set; }
+    }
+
+    public interface IPayRunCustomListValue
+    {
+        int CustomListValueId { get; set; }
+    }
+
+    /// <summary>Whether an employee's timesheet of a day is paid in the pay run.</summary>
+    public interface ITimesheetSelectionLine
+    {
+        int EmployeeId { get; set; }
+        DateTime Date { get; set; }
+        bool IsChecked { get; set; }
+    }
+
+    public interface IAccountBalance : IEntity
+    {
+        int AccountId { get; set; }
     }
 
     public interface IUserPropertyString : IUserProperty
@@ -493,6 +554,8 @@ namespace VALNEVIK.Huxley.API.Entities
     {
         bool AutoApproveBankFeedMatches { get; set; }
         bool AutoAllocateBankFeedInvoiceBill { get; set; }
+        bool UseTimesheets { get; set; }
+        DayOfWeek UseTimesheetsWeekStarts { get; set; }
         int? DefaultCustomerTaxStatusTaxCodeId { get; set; }
         int? DefaultCustomerFreightTaxCodeId { get; set; }
         bool CustomerUseCardTaxCode { get; set; }
@@ -582,6 +645,7 @@ namespace VALNEVIK.Huxley.API.Entities
     {
         CustomListType Type { get; set; }
         int Index { get; set; }
+        int ListIndex { get; set; }
     }
 
     public enum CustomListType
@@ -596,7 +660,8 @@ namespace VALNEVIK.Huxley.API.Entities
         Inventory,
         Card,
         Sale,
-        Project
+        Project,
+        CARD
     }
 
     public interface ICustomField : IAggregateRoot
@@ -867,7 +932,10 @@ namespace VALNEVIK.Huxley.API.Entities
     public enum SuperannuationType
     {
         Default,
-        SelfManaged
+        SelfManaged,
+        AfterTax,
+        BeforeTax,
+        Expense
     }
 
     public interface IABN

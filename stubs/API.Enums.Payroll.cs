@@ -7,4 +7,18 @@ namespace VALNEVIK.Huxley.API.Enums.Payroll
         Group,
         Weekly
     }
+
+    public enum ProcessPayrollEmployeeOptions
+    {
+        MultipleEmployees,
+        IndividualEmployee
+    }
+
+    public enum PayLiabilityType
+    {
+        Deduction,
+        Expense,
+        Superannuation,
+        Tax
+    }
 }

@@ -35,6 +35,7 @@ namespace VALNEVIK.Huxley.API.Services.Core
         T InsertItem(T item);
         T InsertItem(T item, out IEnumerable<IValidationResult> validationResults);
         T UpdateItem(T item);
+        void DeleteItems(IEnumerable<int> ids);
     }
 
     /// <summary>A business service that deletes its entities by id.</summary>
@@ -83,6 +84,7 @@ namespace VALNEVIK.Huxley.API.Services.Core
         ICompanyProperty GetProperty(KnownCompanyProperty property);
         ICompanyPropertyString GetNewCompanyPropertyString(string name, string value);
         ICompanyPropertyBool GetNewCompanyPropertyBool(string name, bool value);
+        ICompanyPropertyInt GetNewCompanyPropertyInt(string name, int value);
         void InsertProperty(ICompanyProperty property);
         void UpdateProperty(ICompanyProperty property);
     }

@@ -3,6 +3,7 @@ using System;
 using VALNEVIK.Huxley.API.Entities;
 using System.Collections.Generic;
 using VALNEVIK.Huxley.API.Core;
+using VALNEVIK.Huxley.API.Core.Validation;
 using VALNEVIK.Huxley.API.Entities.PayrollAU;
 using VALNEVIK.Huxley.API.Enums;
 using VALNEVIK.Huxley.API.Services.Core;
@@ -17,6 +18,34 @@ namespace VALNEVIK.Huxley.API.Services.PayrollAU
     }
 
     public interface IPayRunService : IBusinessObjectService<IPayRun> { }
+
+    /// <summary>The pay runs as the business layer keeps them: it makes the employees' payment templates and pays them.</summary>
+    public interface IIntPayRunService : IPayRunService, IIntBusinessObjectService<IPayRun>
+    {
+        IProcessPayrollEmployeeFilter GetNewProcessPayrollEmployeeFilter();
+        IPayRunEmployeeClassification GetNewPayRunEmployeeClassification();
+        IPayRunCustomListValue GetNewPayRunCustomListValue();
+        ITimesheetSelectionLine GetNewTimesheetSelectionLine(int employeeId, DateTime date, bool isChecked);
+        IEnumerable<IEmployeePaymentTemplate> AddEmployeeTemplates(int payRunId, List<EmployeePayRunData> employeePayRunData, bool saveSingle);
+        void DeleteItem(int id);
+        IEnumerable<IEmployeePaymentEvent> ExecutePayRunFromTemplates(int payRunId, IEnumerable<int> templateIdsToDelete);
+        IEnumerable<IEmployeePaymentEvent> ExecutePayRunFromTemplates(int payRunId, IEnumerable<int> templateIdsToDelete, out IEnumerable<IValidationResult> validationResults);
+        void MarkSelectedTemplatesActive(int payRunId, IEnumerable<int> selectedTemplateIds);
+    }
+
+    /// <summary>What a pay run pays one employee for: the hours of the timesheets and activity slips it takes in.</summary>
+    public class EmployeePayRunData
+    {
+        public EmployeePayRunData()
+        {
+            HourlyPayData = new List<IPayRunTimeAllocationData>();
+        }
+
+        public int EmployeeId { get; set; }
+        public List<IPayRunTimeAllocationData> HourlyPayData { get; private set; }
+    }
+
+    public interface IEmployeePaymentTemplateService : IBusinessObjectService<IEmployeePaymentTemplate> { }
 
     public interface ICloseAPayrollYearService : IService
     {
@@ -42,7 +71,7 @@ namespace VALNEVIK.Huxley.API.Services.PayrollAU
         DateTime? GetTaxTableRevisionDate();
     }
 
-    public interface IEmployeePayrollDetailsService : IService
+    public interface IEmployeePayrollDetailsService : IBusinessObjectService<IEmployeePayrollDetails>
     {
         IEmployeePayrollDetails GetEmployeePayrollDetailsByEmployee(int employeeId);
     }

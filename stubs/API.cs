@@ -141,7 +141,11 @@ namespace VALNEVIK.Huxley.API
         ItemStockStatusNoLongerAvailable,
         ItemStockStatusNowDiscontinued,
         PurchaseInvoiceForeignCurrencyWarning,
-        AccountForeignCurrencyMismatchWarning
+        AccountForeignCurrencyMismatchWarning,
+        PAYROLL_PROCESS_NO_CURRENT_EMPLOYEES,
+        PAY_RUN_DOES_NOT_EXIST,
+        PAYROLL_CHANGE_FILTERS_TO_BE_ABLE_TO_SEE_EMPLOYEE_PAYMENT_SUMMARY,
+        RuleDocumentHasMandatoryLineLevelTagWithoutTags
     }
 
     public enum ExceptionCodes

@@ -368,7 +368,8 @@ namespace VALNEVIK.Huxley.BusinessLayer.Framework.Core
     /// Get...By&lt;Property&gt;(value), Insert.../Update.../Save.../Delete.../Set... change the store and give back the entity they stored (Insert...()
     /// with nothing given stores a new entity of its return type), Get...() keeps one entity of a type (settings and preferences), a Get... of a value that is
     /// no entity (a row version summary) gives an empty one; any other member given an entity of the type it returns hands that entity
-    /// back (SetTax(order, line, taxCode) returns the order), else it returns the empty value of its type (an empty list or dictionary). Data sessions passed in are not needed: the store is live.
+    /// back (SetTax(order, line, taxCode) returns the order), else it returns the empty value of its type (an empty list or dictionary) and is
+    /// noted (CallsFor). Data sessions passed in are not needed: the store is live.
     /// </summary>
     public class GenericService : DispatchProxy
     {
@@ -483,7 +484,17 @@ namespace VALNEVIK.Huxley.BusinessLayer.Framework.Core
             {
                 return given;
             }
+            CallsFor(_companyFile).Add(new KeyValuePair<string, object[]>(name, args));
             return GenericEntity.DefaultOf(returnType);
+        }
+
+        private static readonly System.Runtime.CompilerServices.ConditionalWeakTable<ICompanyFile, List<KeyValuePair<string, object[]>>> Calls =
+            new System.Runtime.CompilerServices.ConditionalWeakTable<ICompanyFile, List<KeyValuePair<string, object[]>>>();
+
+        /// <summary>What the layer handed to members that answer the empty value (the business layer's own work): each name and arguments, in order.</summary>
+        public static IList<KeyValuePair<string, object[]>> CallsFor(ICompanyFile companyFile)
+        {
+            return Calls.GetOrCreateValue(companyFile);
         }
 
         /// <summary>

@@ -117,3 +117,5 @@ namespace VALNEVIK.Huxley.BusinessLayer.EntityServices { }
 namespace VALNEVIK.Huxley.BusinessLayer.Services.EntityServices { }
 namespace VALNEVIK.Huxley.API.DTO { }
 namespace VALNEVIK.Huxley.API.Accounts { }
+namespace VALNEVIK.Huxley.API.Enums.Contact { }
+namespace VALNEVIK.Huxley.DataAccessLayer.Data.Extensions { }

@@ -256,4 +256,34 @@ namespace VALNEVIK.Huxley.Presentation.API.PresentationEntities
         public PurchaseType PurchaseType { get; set; }
         public bool IsBlankType { get; set; }
     }
+    public interface IEmployeePaymentTemplateSummary : IEntity
+    {
+        int EmployeePaymentTemplateId { get; set; }
+        int PayRunId { get; set; }
+    }
+
+    public interface IEmploymentClassificationLookup : IEntity
+    {
+    }
+
+    /// <summary>An employee's timesheet of a day (or a week) that a pay run may pay.</summary>
+    public interface IPayrollTimesheetSummary : IEntity
+    {
+        int EmployeeId { get; set; }
+        DateTime Date { get; set; }
+        DateTime StartDate { get; set; }
+        DateTime EndDate { get; set; }
+    }
+
+    /// <summary>A timesheet (or, with an activity, an activity slip) and how many of its hours are paid already.</summary>
+    public interface ITimesheetSummary : IEntity
+    {
+        int? Activity { get; set; }
+        decimal? Hour { get; set; }
+        decimal? HoursPaid { get; set; }
+    }
+
+    public interface IPayLiabilitySummary : IEntity
+    {
+    }
 }

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using VALNEVIK.Huxley.API.Core;
 using VALNEVIK.Huxley.API.Entities;
 using VALNEVIK.Huxley.API.Enums;
+using VALNEVIK.Huxley.API.Enums.Payroll;
 using VALNEVIK.Huxley.API.Services.Core;
 using VALNEVIK.Huxley.Presentation.API.PresentationEntities;
 using VALNEVIK.Huxley.API.Compliance;
@@ -45,6 +46,16 @@ namespace VALNEVIK.Huxley.Presentation.API
     {
         IEnumerable<IEmploymentClassificationSummary> GetEmploymentClassificationSummary();
         IEnumerable<ISuperannuationFundSummary> GetSuperannuationFundSummary();
+        IEnumerable<IEmployeePaymentTemplateSummary> GetEmployeePaymentTemplatesByPayRun(int payRunId);
+        IEnumerable<int> GetEmployeeIdsByPaymentFrequency(EmployeePaymentFrequency paymentFrequency, int basis, int status, IList<int> employmentClassifications, IList<int> customList1, IList<int> customList2, IList<int> customList3, string identifiers, bool applyFilters = true);
+        IEnumerable<IPayrollTimesheetSummary> GetTimesheetForPayroll(IList<int> employeeIds, DateTime payPeriodStart, DateTime payPeriodEnd, DayOfWeek weekStarts);
+        IEnumerable<IPayLiabilitySummary> GetPayLiabilitySummary();
+        IEnumerable<IPayLiabilitySummary> GetPayLiabilitySummary(int payLiabilityEventId);
+    }
+
+    public interface IPresentationTimesheetService : IService
+    {
+        IEnumerable<ITimesheetSummary> GetTimesheetSummary(int employeeId, int? customerId, DateTime startDate, DateTime endDate);
     }
 
     public enum ItemType
@@ -64,6 +75,7 @@ namespace VALNEVIK.Huxley.Presentation.API
         ICurrencyLookup GetCurrencyLookupById(int id);
         IList<IAccountLookup> GetDetailAccountLookupsBySubAccountTypes(IEnumerable<SubAccountType> subAccountTypes);
         IEnumerable<ICardLookup> GetAllSupplierLookups();
+        IEnumerable<IEmploymentClassificationLookup> GetAllEmploymentClassificationLookups();
     }
 
     public interface IPresentationPrintEmailService : IService

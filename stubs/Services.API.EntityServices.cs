@@ -74,9 +74,24 @@ namespace VALNEVIK.Huxley.Services.API.EntityServices
         void UpdateChequeAlreadyPrinted(List<int> ids, List<string> chequeNumbers);
     }
 
-    public interface ISAPIPayLiabilityEventService : IPayLiabilityEventService
+    public interface ISAPIPayLiabilityEventService : IPayLiabilityEventService, IIntBusinessObjectService<IPayLiabilityEvent>
     {
         IPayLiabilityEvent GetItemById(IDataSession session, int id);
+        string GetNextEventId(int accountId);
+        IPayLiabilityEvent GetReversal(IPayLiabilityEvent payLiabilityEvent);
+        string GetNextReversalEventId();
+        bool IsFinanciallyEditable(IPayLiabilityEvent payLiabilityEvent);
+        IPayLiabilityEventDeductionLine GetNewDeductionLine(IEnumerable<IEmployeePaymentEvent> employeePayments, int payrollCategoryId);
+        IPayLiabilityEventExpenseLine GetNewExpenseLine(IEnumerable<IEmployeePaymentEvent> employeePayments, int payrollCategoryId);
+        IPayLiabilityEventTaxLine GetNewTaxLine(IEnumerable<IEmployeePaymentEvent> employeePayments, int payrollCategoryId);
+        IPayLiabilityEventSuperannuationDeductionAfterTaxLine GetNewSuperannuationDeductionAfterTaxLine(IEnumerable<IEmployeePaymentEvent> employeePayments, int payrollCategoryId, int cardId);
+        IPayLiabilityEventSuperannuationDeductionBeforeTaxLine GetNewSuperannuationDeductionBeforeTaxLine(IEnumerable<IEmployeePaymentEvent> employeePayments, int payrollCategoryId, int cardId);
+        IPayLiabilityEventSuperannuationExpenseLine GetNewSuperannuationExpenseLine(IEnumerable<IEmployeePaymentEvent> employeePayments, int payrollCategoryId, int cardId);
+    }
+
+    public interface ISAPIAccountBalanceService : IService
+    {
+        IAccountBalance GetItemByAccountId(int accountId);
     }
 
     public interface ISAPIPayRefundEventService : IService

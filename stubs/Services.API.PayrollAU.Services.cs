@@ -4,6 +4,7 @@ using VALNEVIK.Huxley.API.Core;
 using VALNEVIK.Huxley.API.Entities;
 using VALNEVIK.Huxley.API.Entities.PayrollAU;
 using VALNEVIK.Huxley.API.Services.Core;
+using VALNEVIK.Huxley.Services.API.Validation;
 using VALNEVIK.Huxley.API.Services.PayrollAU;
 
 namespace VALNEVIK.Huxley.Services.API.PayrollAU.Services
@@ -16,6 +17,18 @@ namespace VALNEVIK.Huxley.Services.API.PayrollAU.Services
     {
         IEmployeePaymentEvent GetItemById(IDataSession session, int id);
         void SetChequeAlreadyPrinted(List<int> ids, List<string> chequeNumbers);
+    }
+
+    public interface ISAPIEmployeePaymentTemplateService : IEmployeePaymentTemplateService, IIntBusinessObjectService<IEmployeePaymentTemplate>, ISAPIAggregateValidatingService
+    {
+        IEmployeePaymentTemplate GetItemById(IDataSession session, int id);
+        IPayRunTimeAllocationData GetNewPayRunTimeAllocationData(int? timeSheetId, int? activitySlipId, decimal hours);
+        IEnumerable<int> GetEmployeeEntitlementIdsWithLinkedWagesPayrollCategory(IDataSession session, int employeeId, int wagesPayrollCategoryId);
+    }
+
+    public interface ISAPIWagesPayrollCategoryService : IWagesPayrollCategoryService
+    {
+        IWagesPayrollCategory GetItemById(IDataSession session, int id);
     }
 
     public interface ISAPIPayRunService : IPayRunService

@@ -10,6 +10,11 @@ namespace VALNEVIK.Huxley.Services.API.Validation
     {
     }
 
+    public interface ISAPIAggregateValidatingService : IService
+    {
+        IEnumerable<IValidationResult> ValidateAggregate(IDataSession session, object entity);
+    }
+
     public interface ISAPIValidationService : IService
     {
         IValidationContext CreateContext(bool ignoreWarnings);

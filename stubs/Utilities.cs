@@ -17,6 +17,11 @@ namespace VALNEVIK.Huxley.Utilities
             return DateTime.Now;
         }
 
+        public static DateTime NowForClient()
+        {
+            return DateTime.Now;
+        }
+
         /// <summary>The Australian payroll year a date falls in: the year ending on 30 June, named by that June's calendar year.</summary>
         public static int GetPayrollYear(this DateTime date)
         {
@@ -116,6 +121,32 @@ namespace VALNEVIK.Huxley.Utilities
         public static List<T> ToListWithCheck<T>(this IEnumerable<T> items)
         {
             return items == null ? new List<T>() : items.ToList();
+        }
+    }
+
+    /// <summary>A calendar day: two dates are the same Date when they fall on the same day, whatever their time.</summary>
+    public struct Date : IEquatable<Date>
+    {
+        public Date(DateTime value)
+        {
+            Value = value.Date;
+        }
+
+        public DateTime Value { get; }
+
+        public bool Equals(Date other)
+        {
+            return Value == other.Value;
+        }
+
+        public override bool Equals(object obj)
+        {
+            return obj is Date other && Equals(other);
+        }
+
+        public override int GetHashCode()
+        {
+            return Value.GetHashCode();
         }
     }
 }

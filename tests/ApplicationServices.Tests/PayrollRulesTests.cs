@@ -1,4 +1,12 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
+using VALNEVIK.Huxley.API;
+using VALNEVIK.Huxley.API.Entities;
+using VALNEVIK.Huxley.API.Enums.Payroll;
+using VALNEVIK.Huxley.API.Services.Core;
+using VALNEVIK.Huxley.ApplicationServices.Container;
+using VALNEVIK.Huxley.Presentation.API.PresentationEntities;
 using VALNEVIK.Huxley.API.Entities.PayrollAU;
 using VALNEVIK.Huxley.API.Enums;
 using VALNEVIK.Huxley.API.Services.PayrollAU;
@@ -95,6 +103,97 @@ public class PayrollRulesTests
         service.ProcessEmployeePayments(container);
 
         Assert.Equal("InvokeExecutePayRunProcess", Assert.Single(RunNewStack.CallsFor(file)).Key);
+    }
+
+    [Fact]
+    public void ProcessPayrollWithoutCurrentEmployeesSavesThePayRunButDoesNotMakeItActive()
+    {
+        var file = TestCompanyFile.Open();
+        var service = file.Service<IProcessPayrollContainerService>();
+        var container = service.GetContainerObjectByFilter(null, GenericEntity.Create<IProcessPayrollFilter>()).ObjectContainer;
+        container.ProcessPayrollFilter = GenericEntity.Create<IProcessPayrollFilter>();
+        container.IsSavePayRunTemplates = true;
+
+        Assert.True(service.ProcessContainer(container, out _, out var payRun, out var result));
+
+        Assert.Equal(ValidationCodes.PAYROLL_PROCESS_NO_CURRENT_EMPLOYEES, result.ValidationCodes);
+        Assert.False(payRun.IsNew);
+        Assert.Null(file.Service<IPayrollSettingsService>().GetPayrollSettings().ActivePayRunId);
+        AssertRefused("You must provide a PayrollRun to process", () => service.ProcessContainer(service.GetNewContainer()));
+    }
+
+    [Fact]
+    public void ProcessPayrollReopensTheActivePayRunWithItsFilter()
+    {
+        var file = TestCompanyFile.Open();
+        var cardList = CustomListValue(file, CustomListType.CARD, 2);
+        var payRun = file.Stored<IPayRun>();
+        (payRun.PayPeriodStart, payRun.PayPeriodEnd, payRun.EmployeeId) = (new DateTime(2025, 3, 3), new DateTime(2025, 3, 9), 42);
+        payRun.Filter = file.Service<IIntPayRunService>().GetNewProcessPayrollEmployeeFilter();
+        payRun.Filter.CustomListValues.Add(GenericEntity.Create<IPayRunCustomListValue>());
+        payRun.Filter.CustomListValues[0].CustomListValueId = cardList.Id;
+        payRun.Filter.EmploymentClassifications.Add(GenericEntity.Create<IPayRunEmployeeClassification>());
+        payRun.Filter.EmploymentClassifications[0].EmploymentClassificationId = 5;
+        file.Service<IPayrollSettingsService>().GetPayrollSettings().ActivePayRunId = payRun.Id;
+        var template = file.Stored<IEmployeePaymentTemplate>();
+        var summary = file.Stored<IEmployeePaymentTemplateSummary>();
+        (summary.EmployeePaymentTemplateId, summary.PayRunId) = (template.Id, payRun.Id);
+        var filter = GenericEntity.Create<IProcessPayrollFilter>();
+        filter.IsFirstLoad = true;
+
+        var container = file.Service<IProcessPayrollContainerService>().GetContainerObjectByFilter(null, filter).ObjectContainer;
+
+        Assert.True(container.IsActivePayRun);
+        Assert.Same(payRun, container.PayrollRun);
+        Assert.Equal((new DateTime(2025, 3, 3), new DateTime(2025, 3, 9), 42), (filter.PayPeriodStart, filter.PayPeriodEnd, filter.PayEmployeeId));
+        Assert.Equal(new[] { 5 }, filter.EmploymentClassificationFilter);
+        Assert.Equal(new[] { cardList.Id }, filter.CustomList3Filter);
+        Assert.Empty(filter.CustomList1Filter);
+        Assert.Equal(new[] { summary }, container.EmployeePaymentTemplateSummary);
+        Assert.Same(template, container.AllValidatedTemplates[template.Id]);
+    }
+
+    [Fact]
+    public void ProcessPayrollPaysOneEmployeeWeeklyWhenAGroupIsNotChosen()
+    {
+        var file = TestCompanyFile.Open();
+        var properties = file.Service<ICompanyPropertyService>();
+        properties.InsertProperty(properties.GetNewCompanyPropertyInt("MultipleEmployees", 1));
+        properties.InsertProperty(properties.GetNewCompanyPropertyInt("PayFreq", (int)EmployeePaymentFrequency.Group));
+
+        var container = file.Service<IProcessPayrollContainerService>().GetCompositeObject().ObjectContainer;
+
+        Assert.Equal((1, EmployeePaymentFrequency.Weekly), (container.IsIndividualEmployeeSelection, container.FrequencyOptions));
+    }
+
+    [Fact]
+    public void PayLiabilitiesSkipPaymentsThatAreGoneAndSuperannuationOfNoKind()
+    {
+        var file = TestCompanyFile.Open();
+        var payment = file.Stored<IEmployeePaymentEvent>();
+        var service = file.Service<IPayLiabilitiesContainerService>();
+        var container = service.GetNewContainer();
+        container.RowList = new[]
+        {
+            new PayLiabilitiesContainerRow { LiabilityType = PayLiabilityType.Expense, PayrollCategoryId = 11, ListOfEmployeePaymentsId = new List<int> { payment.Id, 99 } },
+            new PayLiabilitiesContainerRow { LiabilityType = PayLiabilityType.Superannuation, PayrollCategoryId = 12, ListOfEmployeePaymentsId = new List<int> { payment.Id } }
+        };
+
+        service.ProcessContainer(container);
+
+        Assert.Equal(new[] { payment }, container.RowList.First().ListOfEmployeePayments);
+        Assert.IsAssignableFrom<IPayLiabilityEventExpenseLine>(Assert.Single(container.PayLiabilityEvent.Lines));
+        Assert.Equal(1, service.IsLinesToEventDeleted(new[] { payment.Id, 99 }));
+        AssertRefused("You must provide an Pay Liabilities Event to process", () => service.ProcessContainer(service.GetContainerObjectById(99)));
+    }
+
+    private static ICustomListValue CustomListValue(VALNEVIK.Huxley.BusinessLayer.Framework.Core.CompanyFile file, CustomListType type, int listIndex)
+    {
+        var list = file.Stored<ICustomList>();
+        (list.Type, list.ListIndex) = (type, listIndex);
+        var value = file.Stored<ICustomListValue>();
+        value.CustomListId = list.Id;
+        return value;
     }
 
     internal static void AssertRefused(string message, Action process)

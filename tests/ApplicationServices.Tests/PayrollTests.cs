@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using VALNEVIK.Huxley.API;
 using System.Linq;
 using VALNEVIK.Huxley.API.DTO;
 using VALNEVIK.Huxley.API.Enums;
@@ -276,6 +278,64 @@ public class PayrollTests
     }
 
     [Fact]
+    public void ProcessPayrollPaysAnEmployeeTheTimesheetHoursNotYetPaid()
+    {
+        var file = TestCompanyFile.Open();
+        ((IIntCompanyPreferences)file.Service<ICompanyPreferencesService>().GetPreferences()).UseTimesheets = true;
+        var timesheet = Timesheet(file, null, 8m, 3m);
+        var slip = Timesheet(file, 4, 2m, null);
+        Timesheet(file, null, 4m, 4m);
+        var service = file.Service<IProcessPayrollContainerService>();
+        var filter = GenericEntity.Create<IProcessPayrollFilter>();
+        filter.Options = ProcessPayrollEmployeeOptions.IndividualEmployee;
+        filter.PaymentFrequency = EmployeePaymentFrequency.Weekly;
+        var container = service.GetContainerObjectByFilter(null, filter).ObjectContainer;
+        container.PayrollRun.EmployeeId = 42;
+        container.PayrollRun.PayPeriodStart = new DateTime(2025, 3, 3);
+        container.PayrollRun.PayPeriodEnd = new DateTime(2025, 3, 9);
+        var week = file.New<IPayrollTimesheetSummary>();
+        (week.EmployeeId, week.Date, week.StartDate, week.EndDate) = (42, new DateTime(2025, 3, 3), new DateTime(2025, 3, 3), new DateTime(2025, 3, 9));
+        container.PayrollTimesheetSummaryList = new[] { week };
+        container.PayrollTimesheetCheckList = new Dictionary<IPayrollTimesheetSummary, bool> { { week, true } };
+        container.IsSavePayRunTemplates = true;
+
+        Assert.True(service.ProcessContainer(container, out _, out var payRun, out var result));
+
+        var call = GenericService.CallsFor(file).Single(c => c.Key == "AddEmployeeTemplates");
+        var paid = Assert.Single((List<EmployeePayRunData>)call.Value[1]);
+        Assert.Equal(new object[] { payRun.Id, true }, new[] { call.Value[0], call.Value[2] });
+        Assert.Equal(42, paid.EmployeeId);
+        Assert.Equal(new[] { ((int?)timesheet.Id, (int?)null, 5m), (null, slip.Id, 2m) }, paid.HourlyPayData.Select(h => (h.TimeSheetId, h.ActivitySlipId, h.Hours)));
+        Assert.Equal((payRun.Id, ValidationCodes.None), (file.Service<IPayrollSettingsService>().GetPayrollSettings().ActivePayRunId, result.ValidationCodes));
+        var line = Assert.Single(payRun.Lines);
+        Assert.Equal((42, new DateTime(2025, 3, 3), true), (line.EmployeeId, line.Date, line.IsChecked));
+    }
+
+    [Fact]
+    public void PayLiabilitiesPayTheTickedRowsAsLinesOfTheirKind()
+    {
+        var file = TestCompanyFile.Open();
+        var first = file.Stored<IEmployeePaymentEvent>();
+        var second = file.Stored<IEmployeePaymentEvent>();
+        var service = file.Service<IPayLiabilitiesContainerService>();
+        var container = service.GetNewContainer();
+        container.RowList = new[]
+        {
+            new PayLiabilitiesContainerRow { LiabilityType = PayLiabilityType.Deduction, PayrollCategoryId = 11, ListOfEmployeePaymentsId = new List<int> { first.Id, second.Id } },
+            new PayLiabilitiesContainerRow { LiabilityType = PayLiabilityType.Superannuation, SuperannuationType = SuperannuationType.BeforeTax, PayrollCategoryId = 12, CardId = 7, ListOfEmployeePaymentsId = new List<int> { first.Id } },
+            new PayLiabilitiesContainerRow { LiabilityType = PayLiabilityType.Tax, PayrollCategoryId = 13 }
+        };
+
+        Assert.True(service.ProcessContainer(container, out _, out var updatedId));
+
+        Assert.Equal(container.PayLiabilityEvent.Id, updatedId);
+        Assert.Equal(new[] { first, second }, container.RowList.First().ListOfEmployeePayments);
+        Assert.Collection(container.PayLiabilityEvent.Lines,
+            line => Assert.Equal(11, Assert.IsAssignableFrom<IPayLiabilityEventDeductionLine>(line).PayrollCategoryId),
+            line => Assert.Equal((12, 7), (line.PayrollCategoryId, Assert.IsAssignableFrom<IPayLiabilityEventSuperannuationDeductionBeforeTaxLine>(line).CardId)));
+    }
+
+    [Fact]
     public void PayRunValidationServiceHandsTheEntityToTheNewStack()
     {
         var file = TestCompanyFile.Open();
@@ -292,6 +352,13 @@ public class PayrollTests
         var summary = file.Stored<T>();
         typeof(T).GetProperty("Description").SetValue(summary, description);
         return summary;
+    }
+
+    private static ITimesheetSummary Timesheet(VALNEVIK.Huxley.BusinessLayer.Framework.Core.CompanyFile file, int? activity, decimal hour, decimal? hoursPaid)
+    {
+        var timesheet = file.Stored<ITimesheetSummary>();
+        (timesheet.Activity, timesheet.Hour, timesheet.HoursPaid) = (activity, hour, hoursPaid);
+        return timesheet;
     }
 
     internal static ICustomList CustomList(VALNEVIK.Huxley.BusinessLayer.Framework.Core.CompanyFile file, CustomListType type)

@@ -512,7 +512,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.Container
             ProcessPayRunFilterBeforeSave(processPayrollContainer);
 
             IPayRun savedPayRun;
-            results = this.UpdateServiceObject(
+            results = this.UpdateServiceObject<IIntPayRunService, IPayRun>(
                                         container.PayrollRun,
                                         out savedPayRun).ToListWithCheck();
             container.PayrollRun = savedPayRun;
