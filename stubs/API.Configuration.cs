@@ -48,8 +48,9 @@ namespace VALNEVIK.Huxley.API.Configuration
         Medium,
         PracticeMax,
         Accounting2012,
-        UnKnown = Unknown,
-        Container
+        Container,
+        Valnevik,
+        UnKnown = Unknown
     }
 
     public enum ComplianceRegion
@@ -78,7 +79,9 @@ namespace VALNEVIK.Huxley.API.Configuration
         UK,
         US,
         CA,
-        UnKnown = Unknown,
-        Container
+        Container,
+        Nz,
+        AllCountries,
+        UnKnown = Unknown
     }
 }

@@ -6,9 +6,22 @@ namespace VALNEVIK.Huxley.API.Entities.Lines
 {
     public interface ICashPaymentEventLineBase : IBusinessObject
     {
-        int AccountId { get; set; }
+        int? AccountId { get; set; }
         IMutableAmount Amount { get; }
+        int? JobId { get; set; }
+        string Description { get; set; }
+        ITaxTransaction TaxTransaction { get; }
     }
+
+    public interface ICashReceiptEventLineBase : IBusinessObject
+    {
+        int? AccountId { get; set; }
+        IMutableAmount Amount { get; }
+        int? JobId { get; set; }
+        string Description { get; set; }
+        ITaxTransaction TaxTransaction { get; }
+    }
+
 
     /// <summary>A line of an electronic payment: it pays what another event (spend money, bill, pay, liability) owes.</summary>
     public interface ICashPaymentEventElectronicPaymentLine : ICashPaymentEventLineBase { }

@@ -179,6 +179,8 @@ namespace VALNEVIK.Huxley.API.Entities
     public interface ICard : IAggregateRoot
     {
         IList<int> CustomListValues { get; }
+
+        string ShippingAddress { get; set; }
         CardType Type { get; set; }
         string Identifier { get; set; }
         string Name { get; set; }
@@ -216,6 +218,7 @@ namespace VALNEVIK.Huxley.API.Entities
 
     public interface ICustomer : ICard
     {
+        ICardPaymentDetails PaymentDetails { get; }
         ISellingDetails SellingDetails { get; }
     }
 
@@ -223,6 +226,36 @@ namespace VALNEVIK.Huxley.API.Entities
     {
         IBuyingDetails BuyingDetails { get; }
         ISupplierPaymentDetails PaymentDetails { get; }
+    }
+
+    /// <summary>How a customer pays: the payment method and its details.</summary>
+    public interface ICardPaymentDetails
+    {
+        int PaymentMethodId { get; set; }
+    }
+
+    /// <summary>The tax a line carries.</summary>
+    public interface ICashPaymentEventLine : VALNEVIK.Huxley.API.Entities.Lines.ICashPaymentEventLineBase
+    {
+    }
+
+    public interface ICashReceiptEventLine : VALNEVIK.Huxley.API.Entities.Lines.ICashReceiptEventLineBase
+    {
+    }
+
+    /// <summary>Money received into an account (receive money).</summary>
+    public interface ICashReceiptEvent : IAggregateRoot
+    {
+        int? AccountId { get; set; }
+        string EventId { get; set; }
+        DateTime DateOccurred { get; set; }
+        int? CardId { get; set; }
+        int? CategoryId { get; set; }
+        string Memo { get; set; }
+        IMutableAmount Amount { get; }
+        ICardPaymentDetails PaymentBankingDetails { get; set; }
+        IDictionary<string, PropertyObject> Properties { get; }
+        IList<VALNEVIK.Huxley.API.Entities.Lines.ICashReceiptEventLineBase> Lines { get; }
     }
 
     public interface ISupplierPaymentDetails
@@ -288,6 +321,9 @@ namespace VALNEVIK.Huxley.API.Entities
 
     public interface ICashPaymentEvent : IBaseTransferEvent
     {
+        int? CategoryId { get; set; }
+        string Address { get; set; }
+        IDictionary<string, PropertyObject> Properties { get; }
         string EventId { get; set; }
         string Text01 { get; set; }
         string Text02 { get; set; }
@@ -610,6 +646,7 @@ namespace VALNEVIK.Huxley.API.Entities
 
     public interface IUserPreferences : IBusinessObject
     {
+        bool DefaultChequeAlreadyPrinted { get; set; }
         bool SearchAccountsByName { get; set; }
     }
 
@@ -991,6 +1028,11 @@ namespace VALNEVIK.Huxley.API.Entities
         public static explicit operator bool(PropertyObject property)
         {
             return (bool)property.Value;
+        }
+
+        public bool ToBool()
+        {
+            return Value is bool && (bool)Value;
         }
     }
 

@@ -1,5 +1,6 @@
 // Stand-in for the product's API model (VALNEVIK.Huxley.API.Services.Accounting).
 using System;
+using System.Collections.Generic;
 using VALNEVIK.Huxley.API.Entities;
 using VALNEVIK.Huxley.API.Entities.Lines;
 using VALNEVIK.Huxley.API.Core;
@@ -9,6 +10,9 @@ namespace VALNEVIK.Huxley.API.Services.Accounting
 {
     public interface ICashPaymentService : IBusinessObjectService<ICashPaymentEvent>
     {
+        ICashPaymentEventLine GetNewLine();
+        ICashPaymentEvent SetTax(ICashPaymentEvent cashPaymentEvent, int lineNumber, ITaxCode taxCode, decimal amount);
+        IEnumerable<IJournalTransaction> PreviewEvent(ICashPaymentEvent cashPaymentEvent);
         ICashPaymentEventElectronicPaymentFromCashPaymentLine GetNewElectronicPaymentFromCashPaymentLine();
         ICashPaymentEventElectronicPaymentFromPayBillLine GetNewElectronicPaymentFromPayBillLine();
         ICashPaymentEventElectronicPaymentFromEmployeePaymentLine GetNewElectronicPaymentFromEmployeePaymentLine();
@@ -16,6 +20,13 @@ namespace VALNEVIK.Huxley.API.Services.Accounting
     }
 
     public interface IIntCashPaymentEventService : IIntBusinessObjectService<ICashPaymentEvent> { }
+
+    public interface ICashReceiptService : IBusinessObjectService<ICashReceiptEvent>
+    {
+        ICashReceiptEventLine GetNewLine();
+        ICashReceiptEvent SetTax(ICashReceiptEvent cashReceiptEvent, int lineNumber, ITaxCode taxCode, decimal amount);
+        IEnumerable<IJournalTransaction> PreviewEvent(ICashReceiptEvent cashReceiptEvent);
+    }
 
     public interface IPayBillEventService : IBusinessObjectService<IPayBillEvent>
     {
@@ -45,8 +56,6 @@ namespace VALNEVIK.Huxley.API.Services.Accounting
         IPurchaseEventLine GetNewHistoricalLine();
         IPurchaseEvent GetReversal(IPurchaseEvent purchaseEvent);
     }
-
-    public interface ICashReceiptService : IBusinessObjectServiceBase { }
 
     public interface ITaxService : IService
     {

@@ -119,3 +119,9 @@ namespace VALNEVIK.Huxley.API.DTO { }
 namespace VALNEVIK.Huxley.API.Accounts { }
 namespace VALNEVIK.Huxley.API.Enums.Contact { }
 namespace VALNEVIK.Huxley.DataAccessLayer.Data.Extensions { }
+namespace VALNEVIK.Huxley.BusinessServices.Services.Common.Core { }
+namespace VALNEVIK.Huxley.BusinessServices.Common { }
+namespace VALNEVIK.Huxley.BusinessServices.CachedConfiguration.Entities { }
+namespace VALNEVIK.Huxley.ServiceModel.Common.ServiceValidation { }
+namespace VALNEVIK.Huxley.API.Components.Core { }
+namespace VALNEVIK.Huxley.BusinessLayer.Baseline.Registry { }

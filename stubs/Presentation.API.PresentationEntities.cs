@@ -21,6 +21,14 @@ namespace VALNEVIK.Huxley.Presentation.API.PresentationEntities
     {
     }
 
+    public interface IPrintAdvicesSummary : IEntity
+    {
+    }
+
+    public interface IPrintAdvicesEmailSummary : IEntity
+    {
+    }
+
     [Serializable]
     public class CurrencyPresentationEntity
     {

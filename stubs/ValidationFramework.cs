@@ -45,6 +45,13 @@ namespace VALNEVIK.Huxley.ValidationFramework
             PropertyName = rule.PropertyName;
         }
 
+        /// <summary>Describes a rule of another type's property as the rule of the given type's property (a helper object's).</summary>
+        public BusinessRuleDescriptor(IBusinessRuleDescriptor descriptor, Type forType, string propertyName)
+        {
+            ForType = forType;
+            PropertyName = propertyName;
+        }
+
         public Type ForType { get; private set; }
         public string PropertyName { get; private set; }
     }

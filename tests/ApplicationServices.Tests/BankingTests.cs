@@ -8,6 +8,7 @@ using VALNEVIK.Huxley.API.Configuration;
 using VALNEVIK.Huxley.API.Entities;
 using VALNEVIK.Huxley.API.Services.Accounting;
 using VALNEVIK.Huxley.API.Services.Banking;
+using VALNEVIK.Huxley.ApplicationServices.Banking.Helpers;
 using VALNEVIK.Huxley.ApplicationServices.Container.API;
 using VALNEVIK.Huxley.Domain.LLBLGen.DTOs;
 using VALNEVIK.Huxley.Services.ARLiveBridge;
@@ -135,6 +136,46 @@ namespace ApplicationServices.Tests
             Assert.Equal(2, imported.TotalTransactions);
             var error = Assert.Throws<HuxleyServiceException>(() => service.ImportTransactions(7, "empty.qif", Encoding.ASCII.GetBytes("!Type:Bank\n")));
             Assert.Equal(ExceptionCodes.BankFeedNoTransactionsToImportFromFile, error.Code);
+        }
+
+        [Fact]
+        public void SpendMoneyHelperSavesAPaymentWithItsLine()
+        {
+            var file = TestCompanyFile.Open();
+            var service = file.Service<ISpendMoneyHelperService>();
+            var spend = service.GetNewItem();
+            spend.EventAccountId = 1;
+            spend.LineAccountId = 6;
+            spend.EventAmount = 120.50m;
+            spend.DateOccurred = new DateTime(2024, 3, 15);
+            spend.Memo = "Stationery";
+            spend.LineDescription = "Paper";
+
+            Assert.True(service.Process(spend, out var results));
+
+            Assert.Empty(results);
+            var payment = Assert.Single(file.Service<ICashPaymentService>().GetAllItems());
+            var line = Assert.Single(payment.Lines);
+            Assert.Equal((1, new DateTime(2024, 3, 15), "Stationery"), (payment.AccountId, payment.DateOccurred, payment.Memo));
+            Assert.Equal((6, 120.50m, "Paper"), (line.AccountId, line.Amount.Value, line.Description));
+        }
+
+        [Fact]
+        public void ReceiveMoneyHelperSavesAReceiptWithItsLine()
+        {
+            var file = TestCompanyFile.Open();
+            var service = file.Service<IReceiveMoneyHelperService>();
+            var receive = service.GetNewItem();
+            receive.EventAccountId = 1;
+            receive.LineAccountId = 4;
+            receive.EventAmount = 300m;
+            receive.LineDescription = "Consulting";
+
+            Assert.True(service.Process(receive));
+
+            var receipt = Assert.Single(file.Service<ICashReceiptService>().GetAllItems());
+            var line = Assert.Single(receipt.Lines);
+            Assert.Equal((1, 4, 300m, "Consulting"), (receipt.AccountId, line.AccountId, line.Amount.Value, line.Description));
         }
     }
 }

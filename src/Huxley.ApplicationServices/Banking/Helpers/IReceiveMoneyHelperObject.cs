@@ -1,0 +1,7 @@
+namespace VALNEVIK.Huxley.ApplicationServices.Banking.Helpers
+{
+    public interface IReceiveMoneyHelperObject : ISimpleTransferSingleLineHelperObject
+    {
+        string LineDescription { get; set; }
+    }
+}

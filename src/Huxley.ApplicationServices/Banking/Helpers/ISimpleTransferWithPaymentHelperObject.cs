@@ -1,0 +1,7 @@
+namespace VALNEVIK.Huxley.ApplicationServices.Banking.Helpers
+{
+    public interface ISimpleTransferWithPaymentHelperObject : ISimpleTransferSingleLineHelperObject
+    {
+        string PaymentEventId { get; set; }
+    }
+}
