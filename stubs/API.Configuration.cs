@@ -82,6 +82,8 @@ namespace VALNEVIK.Huxley.API.Configuration
         Container,
         Nz,
         AllCountries,
-        UnKnown = Unknown
+        UnKnown = Unknown,
+        au = Australia,
+        nz = NewZealand
     }
 }

@@ -77,7 +77,8 @@ namespace VALNEVIK.Huxley.API.Entities
 
     public interface IAccount : IAggregateRoot
     {
-        IAccountBankingDetails BankingDetails { get; }
+        IAccountBankingDetails BankingDetails { get; set; }
+        bool IsHeader { get; set; }
         SubAccountType SubType { get; set; }
         string Identifier { get; set; }
         string AccountName { get; set; }
@@ -88,25 +89,38 @@ namespace VALNEVIK.Huxley.API.Entities
         IMutableAmount OpeningBalance { get; }
     }
 
+    /// <summary>
+    /// A tax code's kind, numbered as the import file writes it (0 is a consolidated code). The versions of this layer name some kinds
+    /// twice: a tax (GST) code, a sales tax with a threshold (luxury car tax), an import duty (tariff), and the consolidated code that
+    /// includes others.
+    /// </summary>
     public enum TaxCodeType
     {
-        Consolidated,
-        Gst,
-        ExemptIn,
-        ExemptOut,
-        NotReportIn,
-        Lct,
-        Tariff,
-        OperateIn,
-        Undefined,
-        InputTaxed,
-        ImportDuty,
-        SalesTax,
-        VoluntaryWithholdings,
-        NoABNTFN,
-        Exempt,
-        Free,
-        DutyAndTax,
+        None = -1,
+        Consolidated = 0,
+        Gst = 1,
+        Sales = 2,
+        Input = 3,
+        Purchase = 4,
+        Duty = 5,
+        Customerpay = 6,
+        ExemptIn = 7,
+        ExemptOut = 8,
+        NotReportIn = 9,
+        OperateIn = 10,
+        Undefined = 11,
+        InputTaxed = 12,
+        ImportDuty = 13,
+        SalesTax = 14,
+        VoluntaryWithholdings = 15,
+        NoABNTFN = 16,
+        Exempt = 17,
+        Free = 18,
+        DutyAndTax = 19,
+        Tax = Gst,
+        Lct = Sales,
+        Tariff = Duty,
+        InclusiveTaxCode = Consolidated,
         GSTVAT = Gst,
         LuxuryCarTax = Lct
     }
@@ -119,16 +133,33 @@ namespace VALNEVIK.Huxley.API.Entities
         decimal EffectiveTaxAmountForeign { get; set; }
     }
 
+    [ImportExport(ImportExportAttributeName.NonConTaxCode_Code, "Code", IsMandatory = true)]
+    [ImportExport(ImportExportAttributeName.NonConTaxCode_Description, "Description")]
+    [ImportExport(ImportExportAttributeName.NonConTaxCode_Type, "CodeType", IsMandatory = true)]
+    [ImportExport(ImportExportAttributeName.NonConTaxCode_Rate, "Rate", IsMandatory = true)]
+    [ImportExport(ImportExportAttributeName.NonConTaxCode_TaxCollectedAccount, "CollectedAccountId")]
+    [ImportExport(ImportExportAttributeName.NonConTaxCode_TaxPaidAccount, "PaidAccountId")]
+    [ImportExport(ImportExportAttributeName.NonConTaxCode_LinkedCard, "LinkedCardId")]
+    [ImportExport(ImportExportAttributeName.NonConTaxCode_Threshold, "Threshold", Region = Configuration.ComplianceRegion.Australia)]
+    [ImportExport(ImportExportAttributeName.NonConTaxCode_IncludeInGstReturn, "IncludeInGstReturn", Region = Configuration.ComplianceRegion.NewZealand)]
+    [ImportExport(ImportExportAttributeName.ConTaxCode_Code, "Code", IsMandatory = true)]
+    [ImportExport(ImportExportAttributeName.ConTaxCode_Description, "Description")]
+    [ImportExport(ImportExportAttributeName.ConTaxCode_Children, "Children", IsMandatory = true)]
     public interface ITaxCode : IAggregateRoot
     {
         string Code { get; set; }
-        TaxCodeType CodeType { get; set; }
-        IList<int> Children { get; }
         string Description { get; set; }
+        TaxCodeType CodeType { get; set; }
         double Rate { get; set; }
-        bool IsWithholding { get; set; }
         int? CollectedAccountId { get; set; }
         int? PaidAccountId { get; set; }
+        int? LinkedCardId { get; set; }
+        decimal Threshold { get; set; }
+        bool IncludeInGstReturn { get; set; }
+        bool IsSystem { get; set; }
+        bool IsDutyTax { get; set; }
+        IList<int> Children { get; }
+        bool IsWithholding { get; set; }
     }
 
     public interface IContactLog : IAggregateRoot
@@ -426,6 +457,7 @@ namespace VALNEVIK.Huxley.API.Entities
 
     public interface IItem : IAggregateRoot
     {
+        bool IsSold { get; set; }
         IList<int> CustomListValues { get; }
         bool IsInventoried { get; set; }
         IInventoriedItem InventoriedItem { get; }

@@ -137,7 +137,19 @@ namespace VALNEVIK.Huxley.API.Services.CompanyFile.ImportExport
         CustomListValue_Value,
         CustomListValue_Type,
         CustomListValue_ListIndex,
-        CustomListValue_UpdateName
+        CustomListValue_UpdateName,
+        NonConTaxCode_Code,
+        NonConTaxCode_Description,
+        NonConTaxCode_Type,
+        NonConTaxCode_Rate,
+        NonConTaxCode_TaxCollectedAccount,
+        NonConTaxCode_TaxPaidAccount,
+        NonConTaxCode_LinkedCard,
+        NonConTaxCode_Threshold,
+        NonConTaxCode_IncludeInGstReturn,
+        ConTaxCode_Code,
+        ConTaxCode_Description,
+        ConTaxCode_Children
     }
 
     /// <summary>Labels a field of an import or export layout on the entity (or export view) property it maps to.</summary>

@@ -40,10 +40,16 @@ namespace VALNEVIK.Huxley.API.Services.Entities
         ITaxCode GetDefaultTaxCode();
     }
 
+    public interface IIntTaxCodeService : IIntBusinessObjectService<ITaxCode>
+    {
+        bool IsTaxCodeUsedOnTransaction(int taxCodeId);
+    }
+
     public interface ICardService : IBusinessObjectService<ICard>
     {
         ICustomer GetNewCustomer();
         IEnumerable<ICustomer> GetAllCustomers();
+        IEnumerable<ISupplier> GetAllSuppliers();
         ISupplier GetNewSupplier();
         IEmployee GetNewEmployee();
         IPersonal GetNewPersonal();
@@ -51,6 +57,7 @@ namespace VALNEVIK.Huxley.API.Services.Entities
 
     public interface IIntCardService : IIntBusinessObjectService<ICard>
     {
+        IEnumerable<ICard> GetCardByTaxCodeId(int taxCodeId);
         IEnumerable<ICard> GetAllForeignCurrencyCards();
     }
 
@@ -69,6 +76,11 @@ namespace VALNEVIK.Huxley.API.Services.Entities
     public interface IItemService : IBusinessObjectService<IItem>
     {
         bool AreAnyInventoriedItem(int[] itemIds);
+    }
+
+    public interface IIntItemService : IIntBusinessObjectService<IItem>
+    {
+        IEnumerable<IItem> GetItemByTaxCodeId(int taxCodeId);
     }
 
     public interface IJobService : IBusinessObjectService<IJob>

@@ -1,4 +1,9 @@
 // Stand-in: the namespaces that the code imports and from which it uses nothing (so that its using lines compile).
+namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Export.Writer { }
+namespace VALNEVIK.Huxley.API.Services.ImportExport { }
+namespace VALNEVIK.Huxley.API.Services.ImportExport.Entities { }
+namespace VALNEVIK.Huxley.API.Services.ImportExport.Helpers { }
+namespace VALNEVIK.Huxley.Extensions.Entities { }
 namespace VALNEVIK.Huxley.Logging { }
 namespace VALNEVIK.Huxley.API.PayrolAU { }
 namespace VALNEVIK.Huxley.API.Helpers { }

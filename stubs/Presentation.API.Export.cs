@@ -20,6 +20,7 @@ namespace VALNEVIK.Huxley.Presentation.API.Export
 
     public interface IJobPresentationExportService : IPresentationExportService<IJobDetail> { }
     public interface ICustomListPresentationExportService : IPresentationExportService<ICustomListDetails> { }
+    public interface ITaxCodePresentationExportService : IPresentationExportService<ITaxCodeDetail> { }
 
     public abstract class PresentationExportService<TView, TEntity> : IPresentationExportService<TView>
         where TView : class
@@ -39,7 +40,7 @@ namespace VALNEVIK.Huxley.Presentation.API.Export
 
         public IEnumerable<TView> GetAllItems()
         {
-            return Stored<TEntity>().Select(ToView).ToList();
+            return Stored<TEntity>().SelectMany(Views).ToList();
         }
 
         public IEnumerable<TView> GetItems(object[] criterias)
@@ -59,7 +60,13 @@ namespace VALNEVIK.Huxley.Presentation.API.Export
 
         protected abstract void Fill(TEntity entity, TView view);
 
-        private TView ToView(TEntity entity)
+        /// <summary>The entity's rows in the export view: one, unless the kind of data lays an entity out on several lines.</summary>
+        protected virtual IEnumerable<TView> Views(TEntity entity)
+        {
+            yield return ToView(entity);
+        }
+
+        protected TView ToView(TEntity entity)
         {
             var view = GenericEntity.Create<TView>();
             var sources = entity.GetType().GetInterfaces().SelectMany(t => t.GetProperties()).ToList();
@@ -107,6 +114,40 @@ namespace VALNEVIK.Huxley.Presentation.API.Export
             var list = Stored<ICustomList>(entity.CustomListId);
             view.Type = list.Type.ToString();
             view.ListIndex = list.Index + 1;
+        }
+    }
+
+    /// <summary>Tax codes with their accounts by number and linked supplier by name; a consolidated code takes a row for each code it includes.</summary>
+    [RegisterProfiledType(typeof(ITaxCodePresentationExportService))]
+    public class TaxCodePresentationExportService : PresentationExportService<ITaxCodeDetail, ITaxCode>, ITaxCodePresentationExportService
+    {
+        public TaxCodePresentationExportService(ICompanyFile companyFile) : base(companyFile)
+        {
+        }
+
+        protected override IEnumerable<ITaxCodeDetail> Views(ITaxCode entity)
+        {
+            if (entity.CodeType != TaxCodeType.Consolidated)
+            {
+                return base.Views(entity);
+            }
+            return entity.Children.Select(child =>
+            {
+                var view = ToView(entity);
+                view.Children = Stored<ITaxCode>(child).Code;
+                return view;
+            }).ToList();
+        }
+
+        protected override void Fill(ITaxCode entity, ITaxCodeDetail view)
+        {
+            var collected = Stored<IAccount>(entity.CollectedAccountId);
+            var paid = Stored<IAccount>(entity.PaidAccountId);
+            var card = Stored<ICard>(entity.LinkedCardId);
+            view.CodeType = (int)entity.CodeType;
+            view.CollectedAccountId = collected == null ? string.Empty : collected.Identifier;
+            view.PaidAccountId = paid == null ? string.Empty : paid.Identifier;
+            view.LinkedCardId = card == null ? string.Empty : card.IsIndividual ? card.Name + ", " + card.Name2 : card.CompanyName;
         }
     }
 }

@@ -46,4 +46,22 @@ namespace VALNEVIK.Huxley.Presentation.API.PresentationEntities.Export
         [ImportExport(ImportExportAttributeName.CustomListValue_Type, "Type")] string Type { get; set; }
         [ImportExport(ImportExportAttributeName.CustomListValue_ListIndex, "ListIndex")] int ListIndex { get; set; }
     }
+
+    public interface ITaxCodeDetail : IEntity
+    {
+        [ImportExport(ImportExportAttributeName.NonConTaxCode_Code, "Code")]
+        [ImportExport(ImportExportAttributeName.ConTaxCode_Code, "Code")]
+        string Code { get; set; }
+        [ImportExport(ImportExportAttributeName.NonConTaxCode_Description, "Description")]
+        [ImportExport(ImportExportAttributeName.ConTaxCode_Description, "Description")]
+        string Description { get; set; }
+        [ImportExport(ImportExportAttributeName.NonConTaxCode_Type, "CodeType")] int CodeType { get; set; }
+        [ImportExport(ImportExportAttributeName.NonConTaxCode_Rate, "Rate")] double Rate { get; set; }
+        [ImportExport(ImportExportAttributeName.NonConTaxCode_TaxCollectedAccount, "CollectedAccountId")] string CollectedAccountId { get; set; }
+        [ImportExport(ImportExportAttributeName.NonConTaxCode_TaxPaidAccount, "PaidAccountId")] string PaidAccountId { get; set; }
+        [ImportExport(ImportExportAttributeName.NonConTaxCode_LinkedCard, "LinkedCardId")] string LinkedCardId { get; set; }
+        [ImportExport(ImportExportAttributeName.NonConTaxCode_Threshold, "Threshold")] decimal Threshold { get; set; }
+        [ImportExport(ImportExportAttributeName.NonConTaxCode_IncludeInGstReturn, "IncludeInGstReturn")] bool IncludeInGstReturn { get; set; }
+        [ImportExport(ImportExportAttributeName.ConTaxCode_Children, "Children")] string Children { get; set; }
+    }
 }

@@ -18,7 +18,10 @@ namespace ApplicationServices.Tests;
 /// <summary>Reads and writes data files as the import and export screens do: the file's header row names the fields.</summary>
 internal static class ImportExportFile
 {
-    /// <summary>Imports tab-delimited text (header row first) through the service, each column mapped to the property its label offers.</summary>
+    /// <summary>
+    /// Imports tab-delimited text (header row first) through the service as the import helper does, record group by record group, each
+    /// column mapped to the property its label offers (columns no property offers are left out).
+    /// </summary>
     public static List<IImportResult> Import(this IIntImportService service, CompanyFile file, string text, DuplicateCheckMode mode, IdentifyBy identifyBy, ImportExportFormat format = ImportExportFormat.Tab)
     {
         service.Cache = new OnlineDataCache(file);
@@ -26,22 +29,24 @@ internal static class ImportExportFile
         {
             var properties = service.GetProperties().ToList();
             var mappings = data.GetHeader().Fields
-                .Select((label, column) => new PropertyMapping { ColumnNumber = column, Property = properties.Single(p => p.Label == label).Label })
+                .Select((label, column) => new PropertyMapping { ColumnNumber = column, Property = properties.FirstOrDefault(p => p.Label == label)?.Label })
+                .Where(m => m.Property != null)
                 .ToList();
-            var rows = new List<IEnumerable<string>>();
+            var settings = new ImportSettings { DuplicateCheckMode = mode, IdentifyBy = identifyBy, FileVersion = data.FileVersion };
+            var results = new List<IImportResult>();
             while (!data.EndOfData)
             {
-                rows.AddRange(data.GetNextRecords().Select(r => r.Fields));
+                results.AddRange(service.ImportData(settings, mappings, data.GetNextRecords().Select(r => r.Fields).ToList()));
             }
-            var settings = new ImportSettings { DuplicateCheckMode = mode, IdentifyBy = identifyBy, FileVersion = data.FileVersion };
-            return service.ImportData(settings, mappings, rows).ToList();
+            return results;
         }
     }
 
-    /// <summary>Exports every field the service offers, in the order it offers them, as tab-delimited text.</summary>
-    public static string Export(this IExportService service)
+    /// <summary>Exports every field the service offers (of the layout named, if given), in the order it offers them, as tab-delimited text.</summary>
+    public static string Export(this IExportService service, string layout = "")
     {
-        var mappings = service.GetProperties().Select((p, column) => new PropertyMapping { ColumnNumber = column, Property = p.Label }).ToList();
+        var mappings = service.GetProperties().Where(p => p.Attribute.ToString().StartsWith(layout, StringComparison.Ordinal))
+            .Select((p, column) => new PropertyMapping { ColumnNumber = column, Property = p.Label }).ToList();
         using (var stream = service.ExportData("TAB", mappings, null, null, null, mappings.Select(m => m.Property).ToList()))
         {
             return new StreamReader(stream).ReadToEnd();
@@ -142,6 +147,70 @@ public class ImportExportTests
         ImportExportFile.AssertNoErrors(copy.Service<ICustomListValueImportService>().Import(copy, exported, DuplicateCheckMode.CreateNew, IdentifyBy.Identifier));
         var copied = copy.Service<ICustomListValueService>();
         Assert.Equal(("Walk-in", "Blue"), (copied.GetValuesByList(sales.Id).Single().Value, copied.GetValuesByList(items.Id).Single().Value));
+    }
+
+    [Fact]
+    public void TaxCodeImportStoresEachCodeWithItsAccountsByNumber()
+    {
+        var file = TestCompanyFile.Open();
+        var collected = StoredAccount(file, "2-1310", "GST Collected");
+        var paid = StoredAccount(file, "2-1330", "GST Paid");
+
+        var results = file.Service<ITaxCodeImportService>().Import(file, ImportExportFile.Tab(
+            "Code\tDescription\tCodeType\tRate\tCollectedAccountId\tPaidAccountId",
+            "GST\tGoods and services tax\t1\t10\t21310\t2-1330"), DuplicateCheckMode.Full, IdentifyBy.Code);
+
+        ImportExportFile.AssertNoErrors(results);
+        var code = file.Service<ITaxCodeService>().GetAllItems().Single();
+        Assert.Equal(("GST", "Goods and services tax", TaxCodeType.Gst, 10d), (code.Code, code.Description, code.CodeType, code.Rate));
+        Assert.Equal((collected.Id, paid.Id), (code.CollectedAccountId, code.PaidAccountId));
+    }
+
+    [Fact]
+    public void ConsolidatedTaxCodeExportWritesABlockPerCodeThatTheImportReadsBack()
+    {
+        var file = TestCompanyFile.Open();
+        var codes = file.Service<ITaxCodeService>();
+        var gst = codes.InsertItem(NewTaxCode(codes, "GST", TaxCodeType.Gst));
+        var lct = codes.InsertItem(NewTaxCode(codes, "LCT", TaxCodeType.Sales));
+        var both = NewTaxCode(codes, "GL", TaxCodeType.Consolidated);
+        both.Children.Add(gst.Id);
+        both.Children.Add(lct.Id);
+        codes.InsertItem(both);
+        var export = file.Service<ITaxCodeExportService>();
+        export.IsConsolidated = true;
+
+        var text = export.Export("ConTaxCode_");
+
+        var copy = TestCompanyFile.Open();
+        var copied = copy.Service<ITaxCodeService>();
+        var copiedGst = copied.InsertItem(NewTaxCode(copied, "GST", TaxCodeType.Gst));
+        var copiedLct = copied.InsertItem(NewTaxCode(copied, "LCT", TaxCodeType.Sales));
+        var import = copy.Service<ITaxCodeImportService>();
+        import.IsConsolidated = true;
+        ImportExportFile.AssertNoErrors(import.Import(copy, text, DuplicateCheckMode.Full, IdentifyBy.Code));
+        var consolidated = copied.GetAllItems().Single(c => c.Code == "GL");
+        Assert.Equal(TaxCodeType.Consolidated, consolidated.CodeType);
+        Assert.Equal(new[] { copiedGst.Id, copiedLct.Id }, consolidated.Children);
+    }
+
+    internal static IAccount StoredAccount(CompanyFile file, string number, string name, bool isHeader = false)
+    {
+        var accounts = file.Service<IAccountService>();
+        var account = accounts.GetNewItem();
+        account.Identifier = number;
+        account.AccountName = name;
+        account.IsHeader = isHeader;
+        return accounts.InsertItem(account);
+    }
+
+    private static ITaxCode NewTaxCode(ITaxCodeService codes, string code, TaxCodeType type)
+    {
+        var taxCode = codes.GetNewItem();
+        taxCode.Code = code;
+        taxCode.Description = code + " code";
+        taxCode.CodeType = type;
+        return taxCode;
     }
 
     internal static ICustomList StoredList(CompanyFile file, CustomListType type, int index)
