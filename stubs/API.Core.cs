@@ -140,7 +140,11 @@ namespace VALNEVIK.Huxley.API.Core
         ForeignCurrencyPayee,
         DocumentTax,
         EventTypeOfPurchaseOrderMessageSms,
-        CalendarEvent
+        CalendarEvent,
+        Customer,
+        Supplier,
+        ShippingMethod,
+        SalesInvoiceLayoutSalesInvoiceType
     }
 
     public interface ICompanyFile

@@ -178,4 +178,15 @@ namespace VALNEVIK.Huxley.API.Entities.Lines
     {
         int PurchaseOrderId { get; set; }
     }
+
+
+    public interface ISettleSaleReturnEventLineBase : IBusinessObject
+    {
+    }
+
+    /// <summary>What a settled return pays of one invoice.</summary>
+    public interface ISettleSaleReturnToSaleEventLine : ISettleSaleReturnEventLineBase
+    {
+        int SaleEventId { get; set; }
+    }
 }

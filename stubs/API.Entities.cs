@@ -12,9 +12,11 @@ namespace VALNEVIK.Huxley.API.Entities
 {
     public enum DefaultAccountSettingType
     {
+        ExchangeRateVarianceAccountId,
+        CostOfSale,
+        CustomerCardAccount,
         TradeDebtors,
         TradeCreditors,
-        ExchangeRateVarianceAccountId,
         CoreBanking,
         TradeCreditorsAccount,
         AccountsPayableRTNC,
@@ -287,6 +289,8 @@ namespace VALNEVIK.Huxley.API.Entities
         ICardPaymentDetails PaymentBankingDetails { get; set; }
         IDictionary<string, PropertyObject> Properties { get; }
         IList<VALNEVIK.Huxley.API.Entities.Lines.ICashReceiptEventLineBase> Lines { get; }
+        int? CustomerPaymentId { get; set; }
+        int? LinkedRefundId { get; set; }
     }
 
     public interface ISupplierPaymentDetails
@@ -363,6 +367,8 @@ namespace VALNEVIK.Huxley.API.Entities
         bool ChequeAlreadyPrinted { get; set; }
         bool? IsElectronicallyProcessed { get; set; }
         IList<ICashPaymentEventLineBase> Lines { get; }
+        int? CustomerPaymentId { get; set; }
+        int? LinkedRefundId { get; set; }
     }
 
     public interface IPayBillEvent : IBaseTransferEvent, IForeignCurrencyDetails
@@ -463,6 +469,7 @@ namespace VALNEVIK.Huxley.API.Entities
         IInventoriedItem InventoriedItem { get; }
         int? InventoriedAcctId { get; set; }
         int? BuyAcctId { get; set; }
+        ISoldItem SoldItem { get; }
     }
 
     public interface IJobBalance : IBusinessObject
@@ -915,6 +922,7 @@ namespace VALNEVIK.Huxley.API.Entities
         IList<ISaleEventLineBase> Lines { get; }
         IList<EInvoiceEvent> EInvoiceEvents { get; }
         decimal GetForeignBalanceDue();
+        int? AccountId { get; set; }
     }
 
     public interface IInvoicePaymentSchedule : IBusinessObject
@@ -1077,5 +1085,10 @@ namespace VALNEVIK.Huxley.API.Entities
     public interface IInventoriedItem
     {
         int? DefaultReceiveLocationId { get; set; }
+    }
+
+    public interface ISoldItem
+    {
+        decimal BaseSellingPrice { get; set; }
     }
 }

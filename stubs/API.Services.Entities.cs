@@ -76,6 +76,7 @@ namespace VALNEVIK.Huxley.API.Services.Entities
     public interface IItemService : IBusinessObjectService<IItem>
     {
         bool AreAnyInventoriedItem(int[] itemIds);
+        IEnumerable<IItem> GetItemByIds(IDataSession session, int[] ids);
     }
 
     public interface IIntItemService : IIntBusinessObjectService<IItem>

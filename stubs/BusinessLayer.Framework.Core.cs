@@ -176,12 +176,33 @@ namespace VALNEVIK.Huxley.BusinessLayer.Framework.Core
 
     public class DataContext : IDataContext
     {
+        private readonly Memoizer _memoizer = new Memoizer();
+
+        public IMemoizer Memoizer { get { return _memoizer; } }
+
         public void SubmitChanges()
         {
         }
 
         public void Dispose()
         {
+        }
+    }
+
+    /// <summary>Keeps one property bag of each contract asked for (the validation context) for the unit of work.</summary>
+    public class Memoizer : IMemoizer
+    {
+        private readonly Dictionary<Type, object> _properties = new Dictionary<Type, object>();
+
+        public T GetProperty<T>()
+        {
+            object property;
+            if (!_properties.TryGetValue(typeof(T), out property))
+            {
+                property = GenericEntity.Create(typeof(T));
+                _properties[typeof(T)] = property;
+            }
+            return (T)property;
         }
     }
 
@@ -499,7 +520,7 @@ namespace VALNEVIK.Huxley.BusinessLayer.Framework.Core
 
         /// <summary>
         /// Whether the entity's property named after "By" holds the value; where it has none of that name, the one with "Id" added
-        /// (GetTransactionsByEvent(eventId)), else the one named as the parameter (GetPropertyByCurrentUserAndName(name)).
+        /// (GetTransactionsByEvent(eventId)) or the one it is the plural of (GetItemByIds(ids)), else the one named as the parameter (GetPropertyByCurrentUserAndName(name)).
         /// </summary>
         private static bool Matches(IEntity entity, string propertyName, string parameterName, object value)
         {
@@ -512,6 +533,7 @@ namespace VALNEVIK.Huxley.BusinessLayer.Framework.Core
             var properties = entity.GetType().GetInterfaces().SelectMany(t => t.GetProperties()).ToList();
             var property = properties.FirstOrDefault(p => p.Name == propertyName) ??
                            properties.FirstOrDefault(p => p.Name == propertyName + "Id") ??
+                           properties.FirstOrDefault(p => p.Name + "s" == propertyName) ??
                            properties.FirstOrDefault(p => string.Equals(p.Name, parameterName, StringComparison.OrdinalIgnoreCase));
             return property != null && Equals(property.GetValue(entity), value);
         }
@@ -551,5 +573,10 @@ namespace VALNEVIK.Huxley.BusinessLayer.Framework.Core
             }
             return list;
         }
+    }
+
+    /// <summary>The base of the helper objects the helper services fill in and validate.</summary>
+    public abstract class HelperObjectBase : IHelperObjectBase
+    {
     }
 }

@@ -7,6 +7,13 @@ namespace VALNEVIK.Huxley.DataAccessLayer.Data
     public interface ISubmittableContext
     {
         void SubmitChanges();
+        IMemoizer Memoizer { get; }
+    }
+
+    /// <summary>What a unit of work keeps for its length, one of each type (the validation context).</summary>
+    public interface IMemoizer
+    {
+        T GetProperty<T>();
     }
 
     public interface IDataContext : IUnitOfWork, ISubmittableContext

@@ -130,3 +130,10 @@ namespace VALNEVIK.Huxley.BusinessServices.CachedConfiguration.Entities { }
 namespace VALNEVIK.Huxley.ServiceModel.Common.ServiceValidation { }
 namespace VALNEVIK.Huxley.API.Components.Core { }
 namespace VALNEVIK.Huxley.BusinessLayer.Baseline.Registry { }
+namespace VALNEVIK.Huxley.API.Core.BusinessRules { }
+namespace VALNEVIK.Huxley.API.Core.BusinessRules.Accounting { }
+namespace VALNEVIK.Huxley.Services.API.TimeBilling.Exceptions { }
+namespace VALNEVIK.Huxley.API.Entities.TimeBilling.Lines { }
+namespace VALNEVIK.Huxley.API.Entities.Lines.QueryResults { }
+namespace VALNEVIK.Huxley.Services.API.AsyncServices { }
+namespace VALNEVIK.Huxley.Services.API.SystemRuleEngine.Services { }

@@ -294,4 +294,20 @@ namespace VALNEVIK.Huxley.Presentation.API.PresentationEntities
     public interface IPayLiabilitySummary : IEntity
     {
     }
+    public interface IActivitySlipSummary : IEntity
+    {
+        int? JobId { get; set; }
+        int CustomerId { get; set; }
+        DateTime Date { get; set; }
+    }
+
+    public interface ISaleRegisterSummary : IEntity
+    {
+    }
+
+    public interface ISetItemPriceSummary : IEntity
+    {
+        decimal SellPrice { get; set; }
+    }
+
 }

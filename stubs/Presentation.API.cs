@@ -76,6 +76,7 @@ namespace VALNEVIK.Huxley.Presentation.API
         IList<IAccountLookup> GetDetailAccountLookupsBySubAccountTypes(IEnumerable<SubAccountType> subAccountTypes);
         IEnumerable<ICardLookup> GetAllSupplierLookups();
         IEnumerable<IEmploymentClassificationLookup> GetAllEmploymentClassificationLookups();
+        decimal GetCustomerCardTotalBalance();
     }
 
     public interface IPresentationPrintEmailService : IService
@@ -91,6 +92,8 @@ namespace VALNEVIK.Huxley.Presentation.API
     {
         IEnumerable<IActivitySummary> GetActivitySummary();
         IEnumerable<IActivityLogSummary> GetActivityLogSummary(int providerCardId, DateTime fromDate, DateTime toDate);
+        IEnumerable<IActivitySlipSummary> GetWorkProgActivitySlipSummary(int customerId, int? providerCardId, int? jobId, bool allJobs, bool allEmployees);
+        IEnumerable<IActivitySlipSummary> GetCompletedActivitySlipSummary(int customerId, int? providerCardId, int? jobId, bool allJobs, bool allEmployees);
     }
 
     public interface IPresentationInventoryService : IService
@@ -102,6 +105,7 @@ namespace VALNEVIK.Huxley.Presentation.API
         IEnumerable<IItemRegisterSummary> GetItemRegisterItemList(DateTime fromDate, DateTime toDate, int? itemId);
         decimal GetCurrentValueOfLastSelectedDate(DateTime date, int itemId);
         double GetOnHandOfLastSelectedDate(DateTime date, int itemId);
+        IEnumerable<ISetItemPriceSummary> GetSetItemPricesList();
     }
 
     public interface IPresentationAccountsService : IService
@@ -169,6 +173,13 @@ namespace VALNEVIK.Huxley.Presentation.API
     {
         decimal Amount { get; }
         decimal MigratedGainLoss { get; }
+    }
+
+    public interface IPresentationSalesService : IService
+    {
+        IEnumerable<ISaleRegisterSummary> GetSaleOrderSummary(int? customerId, DateTime fromDate, DateTime toDate);
+        IEnumerable<ISaleRegisterSummary> GetSaleInvoiceSummary(int? customerId, DateTime fromDate, DateTime toDate, InvoiceStatus invoiceStatus);
+        IEnumerable<ISaleRegisterSummary> GetSaleReturnsSummary(int? customerId);
     }
 
     public enum InvoiceStatus

@@ -5,6 +5,9 @@ using VALNEVIK.Huxley.API.Entities;
 using VALNEVIK.Huxley.Services.API.Events;
 using VALNEVIK.Huxley.API.Core.Validation;
 using VALNEVIK.Huxley.API.Entities.Lines;
+using VALNEVIK.Huxley.API.Entities.Events;
+using VALNEVIK.Huxley.API.Entities.TimeBilling;
+using VALNEVIK.Huxley.Services.API.TimeBilling.Services;
 using VALNEVIK.Huxley.API.Enums;
 using VALNEVIK.Huxley.API.Services.Accounting;
 using VALNEVIK.Huxley.API.Services.Entities;
@@ -48,6 +51,7 @@ namespace VALNEVIK.Huxley.Services.API.EntityServices
     {
         IEnumerable<IAccount> GetAllItems(bool includeInactive);
         IAccount GetItemById(IDataSession session, int id);
+        decimal GetCurrentBalance(int accountId);
     }
 
     public interface ISAPICardService : ICardService
@@ -61,6 +65,7 @@ namespace VALNEVIK.Huxley.Services.API.EntityServices
         string GetNextElectronicPaymentEventId();
         ICashPaymentEvent GetReversal(ICashPaymentEvent cashPaymentEvent);
         void UpdateChequeAlreadyPrinted(List<int> ids, List<string> chequeNumbers);
+        ICashPaymentEvent InsertItem(IDataSession session, ICashPaymentEvent item, bool assignEventId);
     }
 
     public interface ISAPIPayBillEventService : IPayBillEventService, IIntBusinessObjectService<IPayBillEvent>
@@ -97,6 +102,7 @@ namespace VALNEVIK.Huxley.Services.API.EntityServices
     public interface ISAPIPayRefundEventService : IService
     {
         void UpdateChequeAlreadyPrinted(List<int> ids, List<string> chequeNumbers);
+        IPayRefundEvent InsertItem(IDataSession session, IPayRefundEvent item, bool assignEventId);
     }
 
     public interface ISAPITaxCodeService : ITaxCodeService, IIntBusinessObjectService<ITaxCode>
@@ -208,5 +214,31 @@ namespace VALNEVIK.Huxley.Services.API.EntityServices
     public interface ISAPIItemService : IItemService
     {
         bool IsItemExistIsInventoriedItem(int itemId);
+        IItem UpdateItem(IDataSession session, IItem item, bool ignoreWarnings);
+    }
+
+    public interface ISAPISaleEventService : IIntBusinessObjectService<ISaleEvent>
+    {
+        ISaleEventLine GetNewHistoricalLine();
+        string GetNextEventId();
+        ISaleEvent GetReversal(ISaleEvent saleEvent);
+    }
+
+    public interface ISAPISettleSaleReturnEventService : IIntBusinessObjectService<ISettleSaleReturnEvent>
+    {
+    }
+
+    public interface ISAPICashReceiptEventService : IService
+    {
+        ICashReceiptEvent InsertItem(IDataSession session, ICashReceiptEvent item, bool assignEventId);
+    }
+
+    public interface ISAPIActivitySlipService : IIntBusinessObjectService<IActivitySlip>
+    {
+    }
+
+    public interface ISAPIActivitySlipTransactionService : IActivitySlipTransactionService
+    {
+        IActivitySlipTransaction GetNewItem();
     }
 }

@@ -1,4 +1,5 @@
 // Stand-in for the service layer's event contracts (VALNEVIK.Huxley.Services.API.Events).
+// Stand-in for the service layer's event contracts (VALNEVIK.Huxley.Services.API.Events): what the business layer adds to the API's events.
 using VALNEVIK.Huxley.API.Entities;
 
 namespace VALNEVIK.Huxley.Services.API.Events
@@ -7,5 +8,15 @@ namespace VALNEVIK.Huxley.Services.API.Events
     {
         bool IsFinanciallyEditable { get; }
         object Clone();
+    }
+
+    public interface ISAPISaleEvent : ISaleEvent
+    {
+        bool IsFinanciallyEditable { get; }
+    }
+
+    public interface ISAPISettleSaleReturnEvent : ISettleSaleReturnEvent
+    {
+        int SaleEventId { get; set; }
     }
 }

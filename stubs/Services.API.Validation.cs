@@ -8,6 +8,8 @@ namespace VALNEVIK.Huxley.Services.API.Validation
 {
     public interface IValidationContext
     {
+        void InjectObjectIntoContext(object entity);
+        void InjectObjectExistsIntoContext(int id, bool exists);
     }
 
     public interface ISAPIAggregateValidatingService : IService

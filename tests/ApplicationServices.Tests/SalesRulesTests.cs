@@ -1,11 +1,16 @@
 using System;
+using System.Linq;
 using VALNEVIK.Huxley.API;
 using VALNEVIK.Huxley.API.Configuration;
 using VALNEVIK.Huxley.API.Core.Validation;
+using VALNEVIK.Huxley.API.Entities.TimeBilling;
 using VALNEVIK.Huxley.API.ApplicationServices.Container;
 using VALNEVIK.Huxley.API.Services.Core;
 using VALNEVIK.Huxley.ApplicationServices.Container;
 using VALNEVIK.Huxley.ApplicationServices.Container.API;
+using VALNEVIK.Huxley.ApplicationServices.Core;
+using VALNEVIK.Huxley.BusinessLayer.Framework.Core;
+using VALNEVIK.Huxley.Presentation.API.PresentationEntities;
 using Xunit;
 
 namespace ApplicationServices.Tests;
@@ -20,8 +25,15 @@ public class SalesRulesTests
         var defaultForm = file.Service<ICompanyDefaultFormContainerService>();
         var sendEmailProfile = file.Service<ICompanySendEmailProfileContainerService>();
 
+        var refund = file.Service<ICustomerRefundContainerService>();
+        var historicalSale = TestCompanyFile.Open(ProductCode.MobileRegister, ComplianceRegion.Global).Service<IHistoricalSaleContainerService>();
+        var balances = file.Service<IBalancesCustomerContainerService>();
+
         AssertRefused("You must provide an CompanyDefaultFormContainer to process", () => defaultForm.ProcessContainer(defaultForm.GetNewContainer()));
         AssertRefused("You must provide a company preferences to process", () => sendEmailProfile.ProcessContainer(sendEmailProfile.GetNewContainer()));
+        AssertRefused("You must provide a PayRefund to process", () => refund.ProcessContainer(refund.GetNewContainer()));
+        AssertRefused("You must provide an Historical Sale to process", () => historicalSale.ProcessContainer(historicalSale.GetContainerObjectById(99)));
+        AssertRefused("You must provide either SalesOrders, Open Invoices or SaleReturnsSummary list to process", () => balances.ProcessContainer(new BalancesCustomerContainer()));
     }
 
     [Theory]
@@ -49,6 +61,50 @@ public class SalesRulesTests
         var result = Assert.Single(results);
         Assert.Equal((ValidationCodes.InvalidValue, Severity.Error, "DisplayID", (object)sequence), (result.Code, result.Severity, result.PropertyName, result.BusinessObject));
         Assert.False(file.Service<ICompanyPreferencesService>().GetPreferences().SeparateSalesIdentifiers);
+    }
+
+    [Fact]
+    public void FindSalesRefusesASaleWhoseCardIsGone()
+    {
+        var file = TestCompanyFile.Open();
+        SalesTests.Sale(file, "00000014", 5m, 404);
+
+        var error = Assert.Throws<HuxleyServiceException>(() => file.Service<IFindSalesHelperService>().GetAllSalesList());
+
+        Assert.Equal((ExceptionCodes.EntityDataInvalid, "Card not found with given CardId: 404"), (error.Code, error.Message));
+    }
+
+    [Fact]
+    public void TimeBillingInvoiceBillsInTheGivenOrderWithoutJobsAndLeavesUnadjustedSlipsAlone()
+    {
+        var file = TestCompanyFile.Open();
+        var slip = file.Stored<IActivitySlip>();
+        slip.AdjustmentCount = 1.234m;
+        slip.AlreadyBilledAmount = 80m;
+        var service = file.Service<ITimeBillingInvoiceContainerService>();
+        var container = service.GetCompositeObject().ObjectContainer;
+        container.ActivitySlipsToSave = new[] { new TimeBillingInvoiceActivitySlipsContainer { ActivitySlip = Summary(file, slip.Id, null, 7) } };
+        container.ActivitySlipsToInvoice = new[] { Bill(file, 21, 2, 7), Bill(file, 22, 1, 8) };
+
+        service.ProcessContainer(container, out IActivitySlipTransaction transaction);
+
+        Assert.Equal((1.234m, 80m), (slip.AdjustmentCount, slip.AlreadyBilledAmount));
+        Assert.Equal(new[] { 21, 22 }, transaction.Lines.Select(l => l.ActivitySlipId));
+        Assert.Equal(7, transaction.CustomerId);
+    }
+
+    private static ITimeBillingInvoiceActivitySlipsContainer Bill(CompanyFile file, int slipId, int? jobId, int customerId)
+    {
+        return new TimeBillingInvoiceActivitySlipsContainer { ActivitySlip = Summary(file, slipId, jobId, customerId), BillInDollar = 10m, TemporaryUnit = 1m };
+    }
+
+    private static IActivitySlipSummary Summary(CompanyFile file, int slipId, int? jobId, int customerId)
+    {
+        var summary = file.New<IActivitySlipSummary>();
+        summary.Id = slipId;
+        summary.JobId = jobId;
+        summary.CustomerId = customerId;
+        return summary;
     }
 
     private static void AssertRefused(string message, Action process)

@@ -2,13 +2,20 @@ using System.Collections.Generic;
 using System.Linq;
 using VALNEVIK.Huxley.API.ApplicationServices.Container;
 using VALNEVIK.Huxley.API.Configuration;
+using VALNEVIK.Huxley.API.Core;
 using VALNEVIK.Huxley.API.Entities;
+using VALNEVIK.Huxley.API.Entities.Events;
+using VALNEVIK.Huxley.API.Entities.Lines;
+using VALNEVIK.Huxley.API.Entities.TimeBilling;
 using VALNEVIK.Huxley.API.Entities.SendEmail;
 using VALNEVIK.Huxley.API.Enums;
 using VALNEVIK.Huxley.API.Services.Core;
 using VALNEVIK.Huxley.ApplicationServices.Container;
 using VALNEVIK.Huxley.ApplicationServices.Container.API;
+using VALNEVIK.Huxley.ApplicationServices.Core;
 using VALNEVIK.Huxley.BusinessLayer.Framework.Core;
+using VALNEVIK.Huxley.Presentation.API.PresentationEntities;
+using VALNEVIK.Huxley.Services.API.Events;
 using VALNEVIK.Huxley.Services.ARLiveBridge;
 using Xunit;
 
@@ -116,5 +123,163 @@ public class SalesTests
         Assert.Empty(results);
         Assert.True(file.Service<ICompanyPreferencesService>().GetPreferences().SeparateSalesIdentifiers);
         Assert.True(service.GetCompositeObject().ObjectContainer.UseSeparateNumbering);
+    }
+
+    [Fact]
+    public void FindSalesHelperListsEachSaleWithItsCustomersName()
+    {
+        var file = TestCompanyFile.Open();
+        var customer = file.Stored<ICard>();
+        customer.Name = "Clearwater Cafe";
+        var invoice = Sale(file, "00000012", 110m, customer.Id);
+        var cashSale = Sale(file, "00000013", 25m, null);
+
+        var sales = file.Service<IFindSalesHelperService>().GetAllSalesList();
+
+        Assert.Equal(new[] { (invoice.Id, "00000012", (decimal?)110m, "Clearwater Cafe"), (cashSale.Id, "00000013", (decimal?)25m, "") },
+            sales.Select(s => (s.SaleId, s.SaleEventId, s.Amount, s.CardName)));
+    }
+
+    [Fact]
+    public void CustomerRefundNumbersItsReceiptsAndMerchantFeesAfterTheRefund()
+    {
+        var file = TestCompanyFile.Open();
+        var service = file.Service<ICustomerRefundContainerService>();
+        var container = service.GetNewContainer();
+        container.PayRefund = file.New<IPayRefundEvent>();
+        container.PayRefund.EventId = "CR000031";
+        var receipt = file.New<ICashReceiptEvent>();
+        receipt.CustomerPaymentId = 4;
+        var fee = file.New<ICashPaymentEvent>();
+        fee.Memo = "Online Payment Merchant Fees";
+        var charge = file.New<ICashPaymentEvent>();
+        charge.Memo = "Card surcharge";
+        container.CashReceipts = new[] { receipt };
+        container.CashPayments = new[] { fee, charge };
+
+        Assert.True(service.ProcessContainer(container, out _));
+
+        var refundId = container.PayRefund.Id;
+        Assert.True(refundId > 0);
+        Assert.Equal(("CR000031S", (int?)null, (int?)refundId), (receipt.EventId, receipt.CustomerPaymentId, receipt.LinkedRefundId));
+        Assert.Equal(("CR000031F", "Online Payment Merchant Fees on CR000031", (int?)refundId), (fee.EventId, fee.Memo, fee.LinkedRefundId));
+        Assert.Equal(("CR000031S", "Card surcharge"), (charge.EventId, charge.Memo));
+        Assert.Equal(new IEntity[] { receipt, fee, charge }, file.Entities(typeof(ICashReceiptEvent)).Concat(file.Entities(typeof(ICashPaymentEvent))));
+    }
+
+    [Fact]
+    public void HistoricalSaleStartsWithALineOnTheCostOfSaleAccountAndIsSaved()
+    {
+        var file = TestCompanyFile.Open(ProductCode.MobileRegister, ComplianceRegion.Global);
+        var costOfSale = file.Stored<IDefaultAccountSetting>();
+        costOfSale.SettingType = DefaultAccountSettingType.CostOfSale;
+        costOfSale.AccountId = 41;
+        var service = file.Service<IHistoricalSaleContainerService>();
+
+        var container = service.GetNewContainer();
+        container.HistoricalSale.EventId = "H0001";
+        Assert.True(service.ProcessContainer(container, out _));
+
+        var loaded = service.GetContainerObjectById(container.HistoricalSale.Id).HistoricalSale;
+        Assert.Equal(("H0001", (int?)41, 1), (loaded.EventId, loaded.AccountId, loaded.Lines.Count));
+        Assert.False(loaded.IsNew);
+    }
+
+    [Fact]
+    public void TimeBillingInvoiceAdjustsTheSlipsAndBillsThemInJobOrder()
+    {
+        var file = TestCompanyFile.Open();
+        var slip = file.Stored<IActivitySlip>();
+        slip.AdjustmentCount = 1.234m;
+        slip.AdjustmentAmount = 10.5m;
+        slip.AlreadyBilledAmount = 80m;
+        var service = file.Service<ITimeBillingInvoiceContainerService>();
+        var container = service.GetCompositeObject().ObjectContainer;
+        container.ActivitySlipsToSave = new[] { SlipToBill(file, slip.Id, null, 7, adjustment: 2m) };
+        var secondJob = SlipToBill(file, 21, 2, 7);
+        var firstJob = SlipToBill(file, 22, 1, 8);
+        container.ActivitySlipsToInvoice = new[] { secondJob, firstJob };
+        container.CheckJob = true;
+
+        Assert.True(service.ProcessContainer(container, out _, out IActivitySlipTransaction transaction));
+
+        Assert.Equal((3.23m, 60.5m, 0m), (slip.AdjustmentCount, slip.AdjustmentAmount, slip.AlreadyBilledAmount));
+        Assert.Equal(new[] { (22, 55m, 1.5m), (21, 55m, 1.5m) }, transaction.Lines.Select(l => (l.ActivitySlipId, l.Amount, l.Units)));
+        Assert.Equal(8, transaction.CustomerId);
+    }
+
+    [Fact]
+    public void SetItemPricesListSavesTheNewSellingPriceOnEachItem()
+    {
+        var file = TestCompanyFile.Open();
+        var item = file.Stored<IItem>();
+        var other = file.Stored<IItem>();
+        other.SoldItem.BaseSellingPrice = 4m;
+        var service = file.Service<ISetItemPricesListContainerService>();
+        var container = service.GetCompositeObject().ObjectContainer;
+        var price = file.New<ISetItemPriceSummary>();
+        price.Id = item.Id;
+        price.SellPrice = 12.5m;
+        container.ItemPriceList.Add(price);
+
+        Assert.True(service.ProcessContainer(container, out _));
+
+        Assert.Equal((12.5m, 4m), (item.SoldItem.BaseSellingPrice, other.SoldItem.BaseSellingPrice));
+    }
+
+    [Fact]
+    public void BalancesCustomerContainerGathersTheCustomersOrdersInvoicesAndReturns()
+    {
+        var file = TestCompanyFile.Open(ProductCode.InfoHub, ComplianceRegion.Australia);
+        var service = file.Service<IBalancesCustomerContainerService>();
+
+        var container = service.GetBalancesCustomerContainer(null).ObjectContainer;
+
+        Assert.Empty(container.Orders.Concat(container.OpenInvoices).Concat(container.Returns));
+        Assert.Equal((0m, 0m), (container.CustomerTotalBalance, container.LinkedAccountBalance));
+        Assert.True(service.ProcessContainer(container, out _));
+    }
+
+    [Fact]
+    public void ApplyToSaleAppliesACreditToAFinanceChargeAndSettlesDiscounts()
+    {
+        var file = TestCompanyFile.Open();
+        var service = file.Service<IApplyToSaleContainerService>();
+        var container = service.GetNewContainer();
+        var settle = file.New<ISettleSaleReturnEvent>();
+        var invoiceLine = file.New<ISettleSaleReturnToSaleEventLine>();
+        invoiceLine.SaleEventId = 17;
+        var financeChargeLine = file.New<ISettleSaleReturnToSaleEventLine>();
+        settle.Lines.Add(invoiceLine);
+        settle.Lines.Add(financeChargeLine);
+        container.SettleSaleReturnEvent = settle;
+        container.FinanceCharge = file.New<ISaleEvent>();
+        var discount = file.New<ISaleEvent>();
+        var discountSettle = file.New<ISettleSaleReturnEvent>();
+        container.Discounts = new Dictionary<ISaleEvent, ISettleSaleReturnEvent> { { discount, discountSettle } };
+
+        Assert.True(service.ProcessContainer(container, out _));
+
+        Assert.False(container.FinanceCharge.IsNew || discount.IsNew || discountSettle.IsNew || container.SettleSaleReturnEvent.IsNew);
+        Assert.Equal((17, container.FinanceCharge.Id), (invoiceLine.SaleEventId, financeChargeLine.SaleEventId));
+        Assert.Equal(discount.Id, ((ISAPISettleSaleReturnEvent)discountSettle).SaleEventId);
+    }
+
+    internal static ISaleEvent Sale(CompanyFile file, string number, decimal amount, int? cardId)
+    {
+        var sale = file.New<ISaleEvent>();
+        sale.EventId = number;
+        sale.Amount.Value = amount;
+        sale.CardId = cardId;
+        return file.Stored(sale);
+    }
+
+    private static ITimeBillingInvoiceActivitySlipsContainer SlipToBill(CompanyFile file, int slipId, int? jobId, int customerId, decimal adjustment = 0m)
+    {
+        var summary = file.New<IActivitySlipSummary>();
+        summary.Id = slipId;
+        summary.JobId = jobId;
+        summary.CustomerId = customerId;
+        return new TimeBillingInvoiceActivitySlipsContainer { ActivitySlip = summary, BillInDollar = 55m, TemporaryUnit = 1.5m, CalculatedAdjustmentCount = adjustment, CalculatedAdjustmentAmount = adjustment == 0m ? 0m : 50m };
     }
 }

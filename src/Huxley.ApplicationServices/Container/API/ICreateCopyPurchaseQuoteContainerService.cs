@@ -1,5 +1,4 @@
 
-
 namespace VALNEVIK.Huxley.ApplicationServices.Container.API
 {
     public interface ICreateCopyPurchaseQuoteContainerService : IObjectContainerBusinessService<ICreateCopyContainer>

@@ -152,28 +152,28 @@ namespace VALNEVIK.Huxley.ApplicationServices.Container
             SetDefaultAccounts(composite);
             SetCompanyPreferences(composite);
             SetCompanySettings(composite);
-            SetLookupValues(composite, Enums.SetType.SalesNonFilterableDetailLookups); // Non-Filterable Lookup Sets 
-            SetLookupValues(composite, Enums.SetType.SalesRegularDetailLookups); // Detail and Normal Lookup Sets
-            SetLookupValues(composite, Enums.SetType.SalesPrematchedDetailLookups); // Pre-matched Detail Lookup Sets
-            SetLookupValues(composite, Enums.SetType.SalesDateDetailLookups); // Date Lookup Sets
-            SetLookupValues(composite, Enums.SetType.SalesDetailAccountLookups); // Detail Account List Lookups
-            SetLookupValues(composite, Enums.SetType.SalesHeaderAccountLookups); // Header Account List Lookups
-            SetLookupValues(composite, Enums.SetType.SalesExtendedDetailLookups);
-            SetLookupValues(composite, Enums.SetType.SalesCustomerHeaderLookups);
-            SetLookupValues(composite, Enums.SetType.SalesNonFilterableHeaderLookups); // Non-Filterable Header Lookup Sets
-            SetLookupValues(composite, Enums.SetType.SalesDateHeaderLookups);
-            SetLookupValues(composite, Enums.SetType.SalesPartialProgressiveHeaderLookups); // Partial & Progressive Header Lookup Sets
-            SetLookupValues(composite, Enums.SetType.SalesPrepopulatedHeaderLookups); // Prepopulated Header Lookup Sets
-            SetLookupValues(composite, Enums.SetType.SalesRegularHeaderLookups); // Header and Normal Lookup Sets
-            SetLookupValues(composite, Enums.SetType.SalesPrematchedHeaderLookups); // Pre-matched Header Lookup Sets
-            SetLookupValues(composite, Enums.SetType.TimeBillingDurationLookups);
-            SetLookupValues(composite, Enums.SetType.TimeBillingRateDetailLookups);
-            SetLookupValues(composite, Enums.SetType.TimeBillingRegularDetailLookups);
-            SetLookupValues(composite, Enums.SetType.TimeBillingRegularHeaderLookups);
+            SetLookupValues(composite, SetType.SalesNonFilterableDetailLookups); // Non-Filterable Lookup Sets 
+            SetLookupValues(composite, SetType.SalesRegularDetailLookups); // Detail and Normal Lookup Sets
+            SetLookupValues(composite, SetType.SalesPrematchedDetailLookups); // Pre-matched Detail Lookup Sets
+            SetLookupValues(composite, SetType.SalesDateDetailLookups); // Date Lookup Sets
+            SetLookupValues(composite, SetType.SalesDetailAccountLookups); // Detail Account List Lookups
+            SetLookupValues(composite, SetType.SalesHeaderAccountLookups); // Header Account List Lookups
+            SetLookupValues(composite, SetType.SalesExtendedDetailLookups);
+            SetLookupValues(composite, SetType.SalesCustomerHeaderLookups);
+            SetLookupValues(composite, SetType.SalesNonFilterableHeaderLookups); // Non-Filterable Header Lookup Sets
+            SetLookupValues(composite, SetType.SalesDateHeaderLookups);
+            SetLookupValues(composite, SetType.SalesPartialProgressiveHeaderLookups); // Partial & Progressive Header Lookup Sets
+            SetLookupValues(composite, SetType.SalesPrepopulatedHeaderLookups); // Prepopulated Header Lookup Sets
+            SetLookupValues(composite, SetType.SalesRegularHeaderLookups); // Header and Normal Lookup Sets
+            SetLookupValues(composite, SetType.SalesPrematchedHeaderLookups); // Pre-matched Header Lookup Sets
+            SetLookupValues(composite, SetType.TimeBillingDurationLookups);
+            SetLookupValues(composite, SetType.TimeBillingRateDetailLookups);
+            SetLookupValues(composite, SetType.TimeBillingRegularDetailLookups);
+            SetLookupValues(composite, SetType.TimeBillingRegularHeaderLookups);
 
-            SetReferenceValues(composite, Enums.SetType.SalesLocationReferences);
-            SetReferenceValues(composite, Enums.SetType.SalesShippingMethodReferences);
-            SetReferenceValues(composite, Enums.SetType.SalesDeliveryStatusReferences);
+            SetReferenceValues(composite, SetType.SalesLocationReferences);
+            SetReferenceValues(composite, SetType.SalesShippingMethodReferences);
+            SetReferenceValues(composite, SetType.SalesDeliveryStatusReferences);
             
 
             composite.ObjectContainer.IsMultiLocationExists = (CompanyFile.ProductProfile.ProductCode == Configuration.ProductCode.Accounting) && (CreateService<IPresentationLocationService>().IsMultiLocation());

@@ -1,6 +1,8 @@
 using VALNEVIK.Huxley.API.Configuration;
 using VALNEVIK.Huxley.API.Core;
+using VALNEVIK.Huxley.API.Entities;
 using VALNEVIK.Huxley.API.Services.Core;
+using VALNEVIK.Huxley.API.Services.Entities;
 using VALNEVIK.Huxley.ApplicationServices.Container.API;
 using VALNEVIK.Huxley.ApplicationServices.Core;
 using VALNEVIK.Huxley.Presentation.API;

@@ -56,24 +56,24 @@ namespace VALNEVIK.Huxley.ApplicationServices.Container
 
             SetCompanySettings(composite);
 
-            SetLookupValues(composite, API.Enums.SetType.DeliveryStatus);
-            SetLookupValues(composite, API.Enums.SetType.ActualTerms);
-            SetLookupValues(composite, API.Enums.SetType.ClosingTerms);
-            SetLookupValues(composite, API.Enums.SetType.ClosingTermsTypes);
-            SetLookupValues(composite, API.Enums.SetType.Shipping);
-            SetLookupValues(composite, API.Enums.SetType.TaxInclusiveCode);
-            SetLookupValues(composite, API.Enums.SetType.PaymentMethod);
-            SetLookupValues(composite, API.Enums.SetType.FreightCalculationMethod);
-            SetLookupValues(composite, API.Enums.SetType.RateAppliedTo);
-            SetLookupValues(composite, API.Enums.SetType.TaxCode);
-            SetLookupValues(composite, API.Enums.SetType.FormOfBusiness);
-            SetLookupValues(composite, API.Enums.SetType.AccountCategory);
-            SetLookupValues(composite, API.Enums.SetType.Category);
-            SetLookupValues(composite, API.Enums.SetType.Salesperson);
-            SetLookupValues(composite, API.Enums.SetType.Comment);
-            SetLookupValues(composite, API.Enums.SetType.ReferralSource);
-            SetReferenceValues(composite, API.Enums.SetType.Account);
-            SetReferenceValues(composite, API.Enums.SetType.CompanyAccount);
+            SetLookupValues(composite, SetType.DeliveryStatus);
+            SetLookupValues(composite, SetType.ActualTerms);
+            SetLookupValues(composite, SetType.ClosingTerms);
+            SetLookupValues(composite, SetType.ClosingTermsTypes);
+            SetLookupValues(composite, SetType.Shipping);
+            SetLookupValues(composite, SetType.TaxInclusiveCode);
+            SetLookupValues(composite, SetType.PaymentMethod);
+            SetLookupValues(composite, SetType.FreightCalculationMethod);
+            SetLookupValues(composite, SetType.RateAppliedTo);
+            SetLookupValues(composite, SetType.TaxCode);
+            SetLookupValues(composite, SetType.FormOfBusiness);
+            SetLookupValues(composite, SetType.AccountCategory);
+            SetLookupValues(composite, SetType.Category);
+            SetLookupValues(composite, SetType.Salesperson);
+            SetLookupValues(composite, SetType.Comment);
+            SetLookupValues(composite, SetType.ReferralSource);
+            SetReferenceValues(composite, SetType.Account);
+            SetReferenceValues(composite, SetType.CompanyAccount);
             ((SaleContainer)composite.ObjectContainer).UserPropertyString = new Dictionary<string, string>();
             SetFormSubCategories((composite.ObjectContainer as SaleContainer).UserPropertyString);
         }

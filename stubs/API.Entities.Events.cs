@@ -1,0 +1,10 @@
+// Stand-in for the product's API model (VALNEVIK.Huxley.API.Entities.Events): the events refunds are paid with.
+using VALNEVIK.Huxley.API.Core;
+
+namespace VALNEVIK.Huxley.API.Entities.Events
+{
+    public interface IPayRefundEvent : IAggregateRoot
+    {
+        string EventId { get; set; }
+    }
+}
