@@ -144,7 +144,13 @@ namespace VALNEVIK.Huxley.API.Core
         Customer,
         Supplier,
         ShippingMethod,
-        SalesInvoiceLayoutSalesInvoiceType
+        SalesInvoiceLayoutSalesInvoiceType,
+        PURCHASE_TRX,
+        S_TERM,
+        PURCH_CAT_VAT,
+        APPLICATION_SCENARIO,
+        SALES_COMPONENT,
+        PURCHASE_COMPONENT
     }
 
     public interface ICompanyFile

@@ -602,6 +602,7 @@ namespace VALNEVIK.Huxley.API.Entities
     /// <summary>How the company file's own currency is written.</summary>
     public interface ICurrencyFormat
     {
+        string CurrencyName { get; set; }
         string CurrencyCode { get; set; }
     }
 
@@ -819,7 +820,7 @@ namespace VALNEVIK.Huxley.API.Entities
 
     public interface IPeriodicSchedule : IAggregateRoot
     {
-        IList<int> Actions { get; }
+        List<int> Actions { get; }
     }
 
     public interface ISubPeriodicSchedule : IPeriodicSchedule

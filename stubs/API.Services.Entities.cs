@@ -140,8 +140,8 @@ namespace VALNEVIK.Huxley.API.Services.Entities
         IAccountingProperties GetAccountingProperties();
     }
 
-    public interface IPeriodicScheduleService : IBusinessObjectService<IPeriodicSchedule> { }
-    public interface ISubPeriodicScheduleService : IBusinessObjectService<ISubPeriodicSchedule> { }
+    public interface IPeriodicScheduleService : IBusinessObjectService<IPeriodicSchedule>, IDeletingService { }
+    public interface ISubPeriodicScheduleService : IBusinessObjectService<ISubPeriodicSchedule>, IDeletingService { }
 
     public interface IPurchaseQuoteTemplateService : IBusinessObjectService<IPurchaseQuoteTemplate> { }
     public interface IPurchaseOrderTemplateService : IBusinessObjectService<IPurchaseOrderTemplate> { }

@@ -137,3 +137,4 @@ namespace VALNEVIK.Huxley.API.Entities.TimeBilling.Lines { }
 namespace VALNEVIK.Huxley.API.Entities.Lines.QueryResults { }
 namespace VALNEVIK.Huxley.Services.API.AsyncServices { }
 namespace VALNEVIK.Huxley.Services.API.SystemRuleEngine.Services { }
+namespace VALNEVIK.Huxley.API.EnvironmentEvents { }

@@ -21,6 +21,32 @@ namespace VALNEVIK.Huxley.Presentation.API.PresentationEntities
     {
     }
 
+    /// <summary>A recurring schedule, with the template it creates its transactions from.</summary>
+    public interface IScheduleSummary : IEntity
+    {
+        int TemplateId { get; set; }
+    }
+
+    public enum ScheduleType
+    {
+        PeriodicSchedule,
+        SubPeriodicSchedule
+    }
+
+    public enum TemplateType
+    {
+        CashPaymentEventTemplate,
+        CashReceiptEventTemplate,
+        GeneralAccountingEventTemplate,
+        PurchaseEventTemplate,
+        PurchaseOrderTemplate,
+        PurchaseQuoteTemplate,
+        SaleEventTemplate,
+        SaleOrderTemplate,
+        SaleQuoteTemplate,
+        TransferMoneyEventTemplate
+    }
+
     public interface IPrintAdvicesSummary : IEntity
     {
     }

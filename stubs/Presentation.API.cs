@@ -17,6 +17,12 @@ namespace VALNEVIK.Huxley.Presentation.API
     {
         IEnumerable<ICategorySummary> GetCategorySummary();
         IEnumerable<IAccountSummary> GetAccountSummary();
+        IEnumerable<IScheduleSummary> GetSchedulesByEventTemplateId(int templateId);
+        IEnumerable<IScheduleSummary> GetSchedulesByPurchaseOrderTemplateId(int templateId);
+        IEnumerable<IScheduleSummary> GetSchedulesByPurchaseQuoteTemplateId(int templateId);
+        IEnumerable<IScheduleSummary> GetSchedulesBySaleOrderTemplateId(int templateId);
+        IEnumerable<IScheduleSummary> GetSchedulesBySaleQuoteTemplateId(int templateId);
+        IEnumerable<IScheduleSummary> GetSchedulesByTransferMoneyTemplateId(int templateId);
         IEnumerable<ITaxCodeSummary> GetTaxCodeSummary();
         IEnumerable<IOpenSaleList> GetOpenSaleEvents();
         IEnumerable<IOpenPurchaseList> GetOpenPurchaseEvents();

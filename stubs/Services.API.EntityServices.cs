@@ -31,6 +31,8 @@ namespace VALNEVIK.Huxley.Services.API.EntityServices
 
     public interface ISAPITransferMoneyTemplateService : ITransferMoneyTemplateService { }
 
+    public interface ISAPICurrencyService : IIntBusinessObjectService<ICurrency> { }
+
     public interface ISAPICreateFromTemplateActionService : IService
     {
         ICreateFromTemplateAction GetItemById(int id);

@@ -11,6 +11,8 @@ using VALNEVIK.Huxley.API.Services.Core;
 using VALNEVIK.Huxley.ApplicationServices.BankFeeds.DistributedLock.SqlServer;
 using VALNEVIK.Huxley.ApplicationServices.Container;
 using VALNEVIK.Huxley.ApplicationServices.Container.API;
+using VALNEVIK.Huxley.API.Services.EventTemplates;
+using VALNEVIK.Huxley.ApplicationServices.Lists;
 using VALNEVIK.Huxley.Presentation.API.PresentationEntities;
 using Xunit;
 
@@ -202,6 +204,25 @@ namespace ApplicationServices.Tests
             {
                 Assert.NotNull(handle);
             }
+        }
+
+        [Fact]
+        public void DeletingAScheduleKeepsATemplateAnotherScheduleStillUses()
+        {
+            var file = TestCompanyFile.Open();
+            var template = file.Stored<ITransferMoneyEventTemplate>();
+            var action = file.Stored<ICreateTransferMoneyFromTemplateAction>();
+            action.TemplateId = template.Id;
+            var schedule = file.Stored<ISubPeriodicSchedule>();
+            schedule.Actions.Add(action.Id);
+            file.Stored<IScheduleSummary>().TemplateId = template.Id;
+            var service = file.Service<IRecurringTransactionsListService>();
+
+            service.DeleteByScheduleId(schedule.Id, ScheduleType.SubPeriodicSchedule, TemplateType.TransferMoneyEventTemplate);
+
+            Assert.Equal(new[] { template }, file.Service<ITransferMoneyTemplateService>().GetAllItems());
+            Assert.Empty(file.Service<ICreateTransferMoneyFromTemplateActionService>().GetAllItems());
+            Assert.Throws<NotSupportedException>(() => service.DeleteByScheduleId(schedule.Id, (ScheduleType)9, TemplateType.TransferMoneyEventTemplate));
         }
     }
 }

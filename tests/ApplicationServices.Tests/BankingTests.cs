@@ -8,8 +8,12 @@ using VALNEVIK.Huxley.API.Configuration;
 using VALNEVIK.Huxley.API.Entities;
 using VALNEVIK.Huxley.API.Services.Accounting;
 using VALNEVIK.Huxley.API.Services.Banking;
+using VALNEVIK.Huxley.API.Services.Entities;
 using VALNEVIK.Huxley.ApplicationServices.Banking.Helpers;
 using VALNEVIK.Huxley.ApplicationServices.Container.API;
+using VALNEVIK.Huxley.ApplicationServices.Lists;
+using VALNEVIK.Huxley.API.Services.EventTemplates;
+using VALNEVIK.Huxley.Presentation.API.PresentationEntities;
 using VALNEVIK.Huxley.Domain.LLBLGen.DTOs;
 using VALNEVIK.Huxley.Services.ARLiveBridge;
 using Xunit;
@@ -176,6 +180,46 @@ namespace ApplicationServices.Tests
             var receipt = Assert.Single(file.Service<ICashReceiptService>().GetAllItems());
             var line = Assert.Single(receipt.Lines);
             Assert.Equal((1, 4, 300m, "Consulting"), (receipt.AccountId, line.AccountId, line.Amount.Value, line.Description));
+        }
+
+        [Fact]
+        public void RecurringTransactionsListDeletesTheScheduleItsActionAndATemplateNoOtherScheduleUses()
+        {
+            var file = TestCompanyFile.Open();
+            var template = file.Stored<ITransferMoneyEventTemplate>();
+            var action = file.Stored<ICreateTransferMoneyFromTemplateAction>();
+            action.TemplateId = template.Id;
+            var schedule = file.Stored<IPeriodicSchedule>();
+            schedule.Actions.Add(action.Id);
+
+            file.Service<IRecurringTransactionsListService>().DeleteByScheduleId(schedule.Id, ScheduleType.PeriodicSchedule, TemplateType.TransferMoneyEventTemplate);
+
+            Assert.Empty(file.Service<IPeriodicScheduleService>().GetAllItems());
+            Assert.Empty(file.Service<ICreateTransferMoneyFromTemplateActionService>().GetAllItems());
+            Assert.Empty(file.Service<ITransferMoneyTemplateService>().GetAllItems());
+        }
+
+        [Fact]
+        public void CurrencyListContainerListsTheCurrenciesAndSavesANewOne()
+        {
+            var file = TestCompanyFile.Open();
+            var euro = file.Stored<ICurrency>();
+            var service = file.Service<ICurrencyListContainerService>();
+            var container = service.GetCompositeObject().ObjectContainer;
+            Assert.Equal(new[] { euro }, container.CurrencyList);
+
+            container.CurrencyList.Add(file.New<ICurrency>());
+            Assert.True(service.ProcessContainer(container, out _));
+
+            Assert.Equal(2, service.GetCompositeObject().ObjectContainer.CurrencyList.Count);
+        }
+
+        [Fact]
+        public void FindTransactionsContainerGivesTheFindScreenItsLookups()
+        {
+            var composite = TestCompanyFile.Open().Service<IFindTransactionsContainerService>().GetCompositeObject();
+
+            Assert.IsType<VALNEVIK.Huxley.ApplicationServices.Container.FindTransactionsContainer>(composite.ObjectContainer);
         }
     }
 }
