@@ -4,4 +4,10 @@ namespace VALNEVIK.Huxley.API.AuditHistory
     public interface IAuditHistoryDetails
     {
     }
+
+    /// <summary>Keeps the audit history of the changes made through it and sends it to the audit queue when told.</summary>
+    public interface ICachedAuditHistoryNotifier
+    {
+        void SendCachedAuditHistoryNotification();
+    }
 }

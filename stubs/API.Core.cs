@@ -150,7 +150,13 @@ namespace VALNEVIK.Huxley.API.Core
         PURCH_CAT_VAT,
         APPLICATION_SCENARIO,
         SALES_COMPONENT,
-        PURCHASE_COMPONENT
+        PURCHASE_COMPONENT,
+        EmploymentType,
+        EmployeePaymentTemplateStates,
+        EmployeeStates,
+        Address,
+        Salutation,
+        CardRelationship
     }
 
     public interface ICompanyFile
@@ -183,6 +189,7 @@ namespace VALNEVIK.Huxley.API.Core
         object CreateService(Type serviceType, ICompanyFile companyFile);
         IConfigurationSettings ConfigurationSettings { get; }
         Version Version { get; }
+        DateTime? ClientTime { get; }
     }
 
     public interface IConfigurationSettings

@@ -102,6 +102,7 @@ namespace VALNEVIK.Huxley.API.Entities.PayrollAU
 
     public interface IEmployeePaymentTemplate : IAggregateRoot
     {
+        int PayRunId { get; set; }
         int EmployeeId { get; set; }
         IList<IEmployeePaymentTemplateLineBase> Lines { get; }
     }
@@ -164,5 +165,19 @@ namespace VALNEVIK.Huxley.API.Entities.PayrollAU
         IPayrunValidationErrorGroup BusinessErrors { get; set; }
         IPayrunValidationErrorGroup PayrunErrors { get; set; }
         IEnumerable<IPayrunValidationErrorGroup> EmployeeErrors { get; set; }
+    }
+
+    /// <summary>A share of a template's pay: how much, and to which bank account.</summary>
+    public interface IEmployeePaymentTemplateAllocation
+    {
+        IBankingDetails BankingDetails { get; set; }
+        AllocationType AllocationType { get; set; }
+        decimal AllocationAmount { get; set; }
+    }
+
+    /// <summary>How far single touch payroll has taken an employee payment.</summary>
+    public interface IEmployeePaymentStatus
+    {
+        VALNEVIK.Huxley.API.Enums.Payroll.StpPayRunStatus StpPayRunStatus { get; }
     }
 }

@@ -176,6 +176,7 @@ namespace VALNEVIK.Huxley.API.Entities
 
     public interface IEmployeePayrollDetails : IAggregateRoot
     {
+        int? WagesExpenseAccountId { get; set; }
         StpEmploymentBasis StpEmploymentBasis { get; set; }
         EmploymentCategory EmploymentCategory { get; set; }
         string PaySlipEmail { get; set; }
@@ -302,7 +303,12 @@ namespace VALNEVIK.Huxley.API.Entities
     public interface IEmployee : ICard
     {
         PayMethod PaymentMethod { get; set; }
-        IDictionary<int, IPayAllocation> PayAllocations { get; }
+        IDictionary<int, IEmployeePayAllocation> PayAllocations { get; }
+    }
+
+    /// <summary>One share of the pay an employee's card keeps (cash, bank or cheque).</summary>
+    public interface IEmployeePayAllocation : IPayAllocation
+    {
     }
 
     /// <summary>One share of an employee's pay: to which bank account, and how much (a percentage or a fixed amount).</summary>
@@ -422,6 +428,9 @@ namespace VALNEVIK.Huxley.API.Entities
 
     public interface IEmployeePaymentEvent : IBaseTransferEvent
     {
+        string EventId { get; set; }
+        Guid? PayRunId { get; set; }
+        EtpCodeType? EtpReason { get; set; }
         PaymentMethodEmployee PaymentMethod { get; set; }
         IDictionary<int, IPayAllocation> EmployeePaymentEventAllocations { get; }
         bool? IsElectronicallyProcessed { get; set; }
@@ -524,6 +533,9 @@ namespace VALNEVIK.Huxley.API.Entities
     /// <summary>A pay run: the period it pays and the employees it pays (one, or those its filter selects).</summary>
     public interface IPayRun : IAggregateRoot
     {
+        DateTime PaymentDate { get; set; }
+        decimal StandardPayPeriod { get; set; }
+        decimal LeaveInAdvancePeriod { get; set; }
         DateTime PayPeriodStart { get; set; }
         DateTime PayPeriodEnd { get; set; }
         int? EmployeeId { get; set; }

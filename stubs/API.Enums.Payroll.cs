@@ -21,4 +21,9 @@ namespace VALNEVIK.Huxley.API.Enums.Payroll
         Superannuation,
         Tax
     }
+
+    public enum StpPayRunStatus
+    {
+        NoneYet
+    }
 }

@@ -346,4 +346,9 @@ namespace VALNEVIK.Huxley.API.Enums
         PrePaid,
         InAGivenNumberOfDays
     }
+
+    /// <summary>Why an employee was paid an employment termination payment.</summary>
+    public enum EtpCodeType
+    {
+    }
 }

@@ -10,4 +10,11 @@ namespace VALNEVIK.Huxley.API.Exceptions
         {
         }
     }
+
+    public class HuxleyDataNotFoundException : Exception
+    {
+        public HuxleyDataNotFoundException() : base("The record was not found.")
+        {
+        }
+    }
 }

@@ -53,6 +53,7 @@ namespace VALNEVIK.Huxley.API.Services.Entities
         ISupplier GetNewSupplier();
         IEmployee GetNewEmployee();
         IPersonal GetNewPersonal();
+        IEmployeePayAllocation GetNewEmployeePayAllocation();
     }
 
     public interface IIntCardService : IIntBusinessObjectService<ICard>

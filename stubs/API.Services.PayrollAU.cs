@@ -76,7 +76,10 @@ namespace VALNEVIK.Huxley.API.Services.PayrollAU
         IEmployeePayrollDetails GetEmployeePayrollDetailsByEmployee(int employeeId);
     }
 
-    public interface IEmployeePaymentEventService : IBusinessObjectService<IEmployeePaymentEvent> { }
+    public interface IEmployeePaymentEventService : IBusinessObjectService<IEmployeePaymentEvent>
+    {
+        IEmployeePaymentEvent GetNewItem(IEmployeePaymentTemplate template);
+    }
     public interface IPayLiabilityEventService : IBusinessObjectService<IPayLiabilityEvent> { }
     public interface IEmploymentClassificationService : IBusinessObjectService<IEmploymentClassification> { }
     public interface ISuperannuationFundService : IBusinessObjectService<ISuperannuationFund> { }

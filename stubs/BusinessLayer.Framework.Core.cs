@@ -249,10 +249,14 @@ namespace VALNEVIK.Huxley.BusinessLayer.Framework.Core
         {
             _companyFile = companyFile;
             ConfigurationSettings = new ConfigurationSettings { IdamConfigurationSettings = new IdamConfigurationSettings() };
+            ClientTime = DateTime.Now;
         }
 
         public IConfigurationSettings ConfigurationSettings { get; private set; }
         public Version Version { get { return typeof(Application).Assembly.GetName().Version; } }
+
+        /// <summary>The time on the client's clock, as the host tells it (the machine's, when the file opens).</summary>
+        public DateTime? ClientTime { get; set; }
 
         public T CreateService<T>(ICompanyFile companyFile)
         {
@@ -347,7 +351,7 @@ namespace VALNEVIK.Huxley.BusinessLayer.Framework.Core
             {
                 return Activator.CreateInstance(typeof(List<>).MakeGenericType(elementType));
             }
-            if (type.IsInterface && !typeof(IEntity).IsAssignableFrom(type))
+            if (type.IsInterface && !typeof(IEntity).IsAssignableFrom(type) && !typeof(IEnumerable).IsAssignableFrom(type))
             {
                 return Create(type);
             }

@@ -1,4 +1,8 @@
-// Stand-in for the business layer's audit history (VALNEVIK.Huxley.BusinessLayer.Utilities.AuditHistory): the factory of the audit notification queue.
+// Stand-in for the business layer's audit history (VALNEVIK.Huxley.BusinessLayer.Utilities.AuditHistory): the factory of the audit notification queue and the notifier that sends the cached history to it.
+using System.Collections.Generic;
+using VALNEVIK.Huxley.API.ApplicationServices.CloudQueue;
+using VALNEVIK.Huxley.API.AuditHistory;
+using VALNEVIK.Huxley.API.Core;
 using VALNEVIK.Huxley.Utilities.AzureQueue;
 
 namespace VALNEVIK.Huxley.BusinessLayer.Utilities.AuditHistory
@@ -13,6 +17,44 @@ namespace VALNEVIK.Huxley.BusinessLayer.Utilities.AuditHistory
         public ICloudQueueProvider CreateServiceBusQueueProvider(string queueName, string connectionString)
         {
             return new ServiceBusQueueProvider(queueName, connectionString);
+        }
+    }
+
+    /// <summary>
+    /// Caches the audit history messages of the changes made through the services it is handed to, and sends them to the audit
+    /// notification queue when told; the business services that would write to it are not here, so it sends what it was given.
+    /// </summary>
+    public class CachedAuditHistoryNotifier : ICachedAuditHistoryNotifier
+    {
+        private readonly List<string> _messages = new List<string>();
+        private readonly IAuditNotificationQueueService _queue;
+
+        public CachedAuditHistoryNotifier(ICompanyFile companyFile, IAuditNotificationQueueService queue)
+        {
+            _queue = queue;
+        }
+
+        public void Cache(string message)
+        {
+            _messages.Add(message);
+        }
+
+        public void SendCachedAuditHistoryNotification()
+        {
+            foreach (var message in _messages)
+            {
+                _queue?.EnqueueMessage(message);
+            }
+            _messages.Clear();
+        }
+    }
+
+    public static class AuditHistoryApplicationExtensions
+    {
+        /// <summary>A service whose changes the notifier keeps (the stand-in's services write none).</summary>
+        public static T CreateService<T>(this IApplication application, ICompanyFile companyFile, ICachedAuditHistoryNotifier auditHistoryNotifier)
+        {
+            return application.CreateService<T>(companyFile);
         }
     }
 }

@@ -138,3 +138,9 @@ namespace VALNEVIK.Huxley.API.Entities.Lines.QueryResults { }
 namespace VALNEVIK.Huxley.Services.API.AsyncServices { }
 namespace VALNEVIK.Huxley.Services.API.SystemRuleEngine.Services { }
 namespace VALNEVIK.Huxley.API.EnvironmentEvents { }
+namespace VALNEVIK.Huxley.API.Services.ApplicationServices { }
+namespace VALNEVIK.Huxley.BusinessLayer.Entities.Card { }
+namespace VALNEVIK.Huxley.Services.API.AuditHistory { }
+namespace VALNEVIK.Huxley.Services.API.ARLiveBridge { }
+namespace VALNEVIK.Huxley.Data { }
+namespace VALNEVIK.Huxley.Events { }

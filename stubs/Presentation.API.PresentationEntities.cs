@@ -336,4 +336,8 @@ namespace VALNEVIK.Huxley.Presentation.API.PresentationEntities
         decimal SellPrice { get; set; }
     }
 
+
+    public interface ICardSummary : IEntity
+    {
+    }
 }

@@ -125,6 +125,7 @@ namespace VALNEVIK.Huxley.Presentation.API
     {
         IAgedAnalysis GetAgedReceivableAnalysis(int cardId, DateTime asOfDate, bool isUseTransactionTerms);
         IAgedAnalysis GetAgedPayableAnalysis(int cardId, DateTime asOfDate, bool isUseTransactionTerms);
+        IEnumerable<ICardSummary> GetCardSummary(DateTime clientTime);
     }
 
     public interface IPresentationReportablePaymentsService : IService

@@ -13,8 +13,11 @@ namespace VALNEVIK.Huxley.Services.API.PayrollAU.Services
     {
     }
 
-    public interface ISAPIEmployeePaymentEventService : IEmployeePaymentEventService
+    public interface ISAPIEmployeePaymentEventService : IEmployeePaymentEventService, IIntBusinessObjectService<IEmployeePaymentEvent>
     {
+        bool IsFinanciallyEditable(IEmployeePaymentEvent employeePaymentEvent);
+        IEmployeePaymentEvent GetReversal(IEmployeePaymentEvent employeePaymentEvent);
+        string GetNextReversalEventId();
         IEmployeePaymentEvent GetItemById(IDataSession session, int id);
         void SetChequeAlreadyPrinted(List<int> ids, List<string> chequeNumbers);
     }
@@ -34,6 +37,7 @@ namespace VALNEVIK.Huxley.Services.API.PayrollAU.Services
     public interface ISAPIPayRunService : IPayRunService
     {
         IEnumerable<IEmployeePayEvent> GetUnsentPayEvents(IDataSession session);
+        IEnumerable<IEmployeePayEvent> GetEmployeePayEventsByPaymentEventId(IDataSession session, int employeePaymentEventId);
     }
 
     public interface ISAPIEntitlementPayrollCategoryService : IIntBusinessObjectService<IEntitlementPayrollCategory> { }

@@ -3,11 +3,11 @@ namespace VALNEVIK.Huxley.ApplicationServices.Container
     using System;
 
     using API;
-    using API.Core;
-    using API.Entities;
-    using API.Entities.PayrollAU;
-    using API.Enums;
-    using API.ValueObjects;
+    using VALNEVIK.Huxley.API.Core;
+    using VALNEVIK.Huxley.API.Entities;
+    using VALNEVIK.Huxley.API.Entities.PayrollAU;
+    using VALNEVIK.Huxley.API.Enums;
+    using VALNEVIK.Huxley.API.ValueObjects;
 
     using Events;
 

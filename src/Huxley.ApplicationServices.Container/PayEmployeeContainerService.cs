@@ -9,16 +9,19 @@ namespace VALNEVIK.Huxley.ApplicationServices.Container
 
     using DataAccessLayer.Data;
 
-    using API.Core;
-    using API.Core.Validation;
-    using API.Entities.PayrollAU;
-    using API.Enums.Payroll;
-    using API.Services.Core;
-    using API.Services.PayrollAU;
+    using VALNEVIK.Huxley.API.Core;
+    using VALNEVIK.Huxley.API.Core.Validation;
+    using VALNEVIK.Huxley.API.Entities;
+    using VALNEVIK.Huxley.API.Entities.PayrollAU;
+    using VALNEVIK.Huxley.API.Enums.Payroll;
+    using VALNEVIK.Huxley.API.Services.Core;
+    using VALNEVIK.Huxley.API.Configuration;
+    using VALNEVIK.Huxley.API.Services.PayrollAU;
 
     using Presentation.API;
 
     using Services.API.ARLiveBridge;
+    using VALNEVIK.Huxley.Services.API.Core;
     using Services.API.EntityServices;
     using Services.API.Validation;
 

@@ -4,7 +4,9 @@ using System.Linq;
 using VALNEVIK.Huxley.API;
 using VALNEVIK.Huxley.API.Entities;
 using VALNEVIK.Huxley.API.Enums.Payroll;
+using VALNEVIK.Huxley.API.Exceptions;
 using VALNEVIK.Huxley.API.Services.Core;
+using VALNEVIK.Huxley.API.Services.Entities;
 using VALNEVIK.Huxley.ApplicationServices.Container;
 using VALNEVIK.Huxley.Presentation.API.PresentationEntities;
 using VALNEVIK.Huxley.API.Entities.PayrollAU;
@@ -185,6 +187,38 @@ public class PayrollRulesTests
         Assert.IsAssignableFrom<IPayLiabilityEventExpenseLine>(Assert.Single(container.PayLiabilityEvent.Lines));
         Assert.Equal(1, service.IsLinesToEventDeleted(new[] { payment.Id, 99 }));
         AssertRefused("You must provide an Pay Liabilities Event to process", () => service.ProcessContainer(service.GetContainerObjectById(99)));
+    }
+
+    [Fact]
+    public void PayEmployeeTemplateSetsThePaymentMethodAndTheThreeAllocations()
+    {
+        var file = TestCompanyFile.Open();
+        var cards = file.Service<ICardService>();
+        var employee = (IEmployee)file.Stored<ICard>(cards.GetNewEmployee());
+        var cash = cards.GetNewEmployeePayAllocation();
+        employee.PayAllocations[1] = cash;
+        employee.PayAllocations[3] = cards.GetNewEmployeePayAllocation();
+        var service = file.Service<IPayEmployeeTemplateContainerService>();
+
+        service.UpdateEmployeePaymentDetails(employee.Id, PayMethod.DirectDeposit, new Dictionary<int, IEmployeePaymentTemplateAllocation>
+        {
+            { 1, Allocation(AllocationType.Percentage, 60m, "111") },
+            { 2, Allocation(AllocationType.FixedAmount, 40m, "222") }
+        });
+
+        Assert.Equal(PayMethod.DirectDeposit, employee.PaymentMethod);
+        Assert.Equal(new[] { 1, 2 }, employee.PayAllocations.Keys.OrderBy(k => k));
+        Assert.Same(cash, employee.PayAllocations[1]);
+        Assert.Equal((AllocationType.Percentage, 60m, "111"), (cash.AllocationType, cash.AllocationAmount, cash.BankingDetails.AccountNumber));
+        Assert.Equal((AllocationType.FixedAmount, 40m, "222"), (employee.PayAllocations[2].AllocationType, employee.PayAllocations[2].AllocationAmount, employee.PayAllocations[2].BankingDetails.AccountNumber));
+        Assert.Throws<HuxleyDataNotFoundException>(() => service.UpdateEmployeePaymentDetails(99, PayMethod.Cash, new Dictionary<int, IEmployeePaymentTemplateAllocation>()));
+    }
+
+    private static IEmployeePaymentTemplateAllocation Allocation(AllocationType type, decimal amount, string accountNumber)
+    {
+        var allocation = GenericEntity.Create<IEmployeePaymentTemplateAllocation>();
+        (allocation.AllocationType, allocation.AllocationAmount, allocation.BankingDetails.AccountNumber) = (type, amount, accountNumber);
+        return allocation;
     }
 
     private static ICustomListValue CustomListValue(VALNEVIK.Huxley.BusinessLayer.Framework.Core.CompanyFile file, CustomListType type, int listIndex)

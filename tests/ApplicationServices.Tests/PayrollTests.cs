@@ -6,6 +6,7 @@ using VALNEVIK.Huxley.API.DTO;
 using VALNEVIK.Huxley.API.Enums;
 using VALNEVIK.Huxley.API.Enums.Payroll;
 using VALNEVIK.Huxley.API.Services.Core;
+using VALNEVIK.Huxley.API.Services.Entities;
 using VALNEVIK.Huxley.API.Services.PayrollAU;
 using VALNEVIK.Huxley.ApplicationServices.Container;
 using VALNEVIK.Huxley.BusinessLayer.Framework.Core;
@@ -333,6 +334,62 @@ public class PayrollTests
         Assert.Collection(container.PayLiabilityEvent.Lines,
             line => Assert.Equal(11, Assert.IsAssignableFrom<IPayLiabilityEventDeductionLine>(line).PayrollCategoryId),
             line => Assert.Equal((12, 7), (line.PayrollCategoryId, Assert.IsAssignableFrom<IPayLiabilityEventSuperannuationDeductionBeforeTaxLine>(line).CardId)));
+    }
+
+    [Fact]
+    public void PayEmployeeContainerLoadsThePaymentWithItsEmployeeAndPayRun()
+    {
+        var file = TestCompanyFile.Open();
+        var employee = file.Stored<ICard>(file.Service<ICardService>().GetNewEmployee());
+        var details = file.Stored<IEmployeePayrollDetails>();
+        details.EmployeeId = employee.Id;
+        var balance = file.Stored<IAccountBalance>();
+        balance.AccountId = 7;
+        var payment = file.Stored<IEmployeePaymentEvent>();
+        (payment.CardId, payment.AccountId, payment.EventId) = (employee.Id, 7, "PAY0001");
+        var payEvent = file.Stored<IEmployeePayEvent>();
+        (payEvent.EmployeePaymentEventId, payEvent.PayrunId) = (payment.Id, Guid.NewGuid());
+        var service = file.Service<IPayEmployeeContainerService>();
+
+        var container = service.GetCompositeObjectById(null, payment.Id).ObjectContainer;
+
+        Assert.Equal((payment, employee, details, balance), (container.EmployeePaymentEvent, container.Employee, container.EmployeePayrollDetails, container.AccountBalance));
+        Assert.Equal(payEvent.PayrunId, payment.PayRunId);
+        Assert.Equal(("PAY0001", "EmployeePaymentEvent"), (container.EventIdentifier, container.CompanyFileEventType));
+        Assert.True(service.ProcessContainer(container, out _));
+    }
+
+    [Fact]
+    public void PayEmployeeTemplateContainerLoadsTheTemplateWithItsEmployeeAndPayRun()
+    {
+        var file = TestCompanyFile.Open();
+        var employee = file.Stored<ICard>(file.Service<ICardService>().GetNewEmployee());
+        var details = file.Stored<IEmployeePayrollDetails>();
+        (details.EmployeeId, details.WagesExpenseAccountId) = (employee.Id, 61);
+        var payRun = file.Stored<VALNEVIK.Huxley.API.Entities.IPayRun>();
+        (payRun.PaymentDate, payRun.StandardPayPeriod, payRun.LeaveInAdvancePeriod) = (new DateTime(2025, 3, 14), 1m, 2m);
+        var template = file.Stored<IEmployeePaymentTemplate>();
+        (template.EmployeeId, template.PayRunId) = (employee.Id, payRun.Id);
+
+        var container = file.Service<IPayEmployeeTemplateContainerService>().GetContainerObjectById(template.Id);
+
+        Assert.Same(template, container.EmployeePaymentTemplate);
+        Assert.Equal((61, new DateTime(2025, 3, 14), 3m), (container.WagesExpenseAccountId, container.PaymentDate, container.NumberOfPayPeriods));
+        Assert.Same(employee.Addresses, container.Addresses);
+        Assert.True(container.EmployeePaymentEventForTemplate.IsNew);
+    }
+
+    [Fact]
+    public void CardListContainerListsTheCards()
+    {
+        var file = TestCompanyFile.Open();
+        var card = file.Stored<ICardSummary>();
+        var service = file.Service<ICardListContainerService>();
+
+        var container = service.GetCompositeObject().ObjectContainer;
+
+        Assert.Equal(new[] { card }, container.Cards);
+        Assert.Equal(new Dictionary<string, int> { { "a", 0 }, { "b", 0 } }, service.GetCount(new List<string> { "a", "b" }));
     }
 
     [Fact]

@@ -11,7 +11,7 @@ using VALNEVIK.Huxley.API.Enums;
 using VALNEVIK.Huxley.Presentation.API;
 using VALNEVIK.Huxley.BusinessLayer.Framework.Core;
 using VALNEVIK.Huxley.ServiceModel;
-using ICustomField = VALNEVIK.Huxley.Presentation.API.PresentationEntities.ICustomField;
+using ICustomField = VALNEVIK.Huxley.API.Entities.ICustomField;
 #endregion
 
 namespace VALNEVIK.Huxley.ApplicationServices.Container
