@@ -640,6 +640,7 @@ namespace VALNEVIK.Huxley.API.Entities
 
     public interface IIntCompanyPreferences : ICompanyPreferences
     {
+        string EInvoiceAPPInfo { get; set; }
         bool AutoApproveBankFeedMatches { get; set; }
         bool AutoAllocateBankFeedInvoiceBill { get; set; }
         bool UseTimesheets { get; set; }

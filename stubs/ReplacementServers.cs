@@ -1,0 +1,503 @@
+// Stand-in for the online services' servers this layer's clients call (they cannot be had here): small working replacements that listen on
+// 127.0.0.1 on a free port, over HTTP or, for the e-invoicing access point, HTTPS with a certificate of their own. Each keeps what it is sent
+// in memory and answers from it. The settings the clients read for their addresses are pointed at Url (VALNEVIK.Huxley.ReplacementServers).
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Security;
+using System.Net.Sockets;
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
+using System.Text;
+using System.Threading.Tasks;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+
+namespace VALNEVIK.Huxley.ReplacementServers
+{
+    /// <summary>A request as the server read it.</summary>
+    public class ServerRequest
+    {
+        public string Method { get; set; }
+        public string Path { get; set; }
+        public IDictionary<string, string> Query { get; set; }
+        public IDictionary<string, string> Headers { get; set; }
+        public string Body { get; set; }
+
+        /// <summary>The path's segments; an empty segment (an id the client had not got) is kept.</summary>
+        public string[] Segments
+        {
+            get { return Path.Trim('/').Split('/'); }
+        }
+
+        public JObject Json()
+        {
+            return string.IsNullOrEmpty(Body) ? new JObject() : JObject.Parse(Body);
+        }
+
+        public string Header(string name)
+        {
+            string value;
+            return Headers.TryGetValue(name, out value) ? value : null;
+        }
+    }
+
+    /// <summary>A server's answer: a status and a JSON body.</summary>
+    public class ServerReply
+    {
+        public ServerReply(HttpStatusCode status, object body)
+        {
+            Status = status;
+            Body = body == null ? string.Empty : JsonConvert.SerializeObject(body);
+        }
+
+        public HttpStatusCode Status { get; private set; }
+        public string Body { get; private set; }
+
+        public static ServerReply NotFound(ServerRequest request)
+        {
+            return new ServerReply(HttpStatusCode.NotFound, new { message = "No such resource: " + request.Method + " " + request.Path });
+        }
+    }
+
+    /// <summary>A small HTTP/1.1 server on 127.0.0.1: one request a connection, answered by the server's own rules.</summary>
+    public abstract class ReplacementServer : IDisposable
+    {
+        private readonly TcpListener _listener;
+        private readonly X509Certificate2 _certificate;
+
+        protected ReplacementServer(bool https = false)
+        {
+            _certificate = https ? CreateCertificate("CN=127.0.0.1") : null;
+            _listener = new TcpListener(IPAddress.Loopback, 0);
+            _listener.Start();
+            Task.Run(AcceptAsync);
+        }
+
+        public string Url
+        {
+            get { return (_certificate == null ? "http" : "https") + "://127.0.0.1:" + ((IPEndPoint)_listener.LocalEndpoint).Port; }
+        }
+
+        /// <summary>The thumbprint of the certificate the server shows (HTTPS only).</summary>
+        public string CertificateThumbprint
+        {
+            get { return _certificate == null ? null : _certificate.Thumbprint; }
+        }
+
+        /// <summary>A self-signed certificate with its private key, valid for a day.</summary>
+        public static X509Certificate2 CreateCertificate(string subject)
+        {
+            using (var key = RSA.Create(2048))
+            {
+                var request = new CertificateRequest(subject, key, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
+                var names = new SubjectAlternativeNameBuilder();
+                names.AddIpAddress(IPAddress.Loopback);
+                request.CertificateExtensions.Add(names.Build());
+                using (var certificate = request.CreateSelfSigned(DateTimeOffset.UtcNow.AddDays(-1), DateTimeOffset.UtcNow.AddDays(1)))
+                {
+                    return X509CertificateLoader.LoadPkcs12(certificate.Export(X509ContentType.Pfx), null);
+                }
+            }
+        }
+
+        protected abstract ServerReply Answer(ServerRequest request);
+
+        /// <summary>The bearer token the request carries, or null.</summary>
+        protected static string BearerToken(ServerRequest request)
+        {
+            var authorization = request.Header("Authorization");
+            return authorization != null && authorization.StartsWith("Bearer ", StringComparison.OrdinalIgnoreCase) && authorization.Length > 7 ? authorization.Substring(7) : null;
+        }
+
+        protected static ServerReply Unauthorized()
+        {
+            return new ServerReply(HttpStatusCode.Unauthorized, new { message = "A bearer token is required." });
+        }
+
+        private async Task AcceptAsync()
+        {
+            while (true)
+            {
+                TcpClient client;
+                try
+                {
+                    client = await _listener.AcceptTcpClientAsync();
+                }
+                catch (Exception)
+                {
+                    return;
+                }
+                _ = Task.Run(() => Serve(client));
+            }
+        }
+
+        private void Serve(TcpClient client)
+        {
+            using (client)
+            {
+                try
+                {
+                    Stream stream = client.GetStream();
+                    if (_certificate != null)
+                    {
+                        var ssl = new SslStream(stream);
+                        ssl.AuthenticateAsServer(_certificate, false, false);
+                        stream = ssl;
+                    }
+                    using (stream)
+                    {
+                        var request = Read(stream);
+                        ServerReply reply;
+                        try
+                        {
+                            reply = Answer(request);
+                        }
+                        catch (JsonException e)
+                        {
+                            reply = new ServerReply(HttpStatusCode.BadRequest, new { message = e.Message });
+                        }
+                        Write(stream, reply);
+                    }
+                }
+                catch (IOException)
+                {
+                    // The client went away (or did not trust the certificate): nothing to answer.
+                }
+                catch (System.Security.Authentication.AuthenticationException)
+                {
+                }
+            }
+        }
+
+        private static ServerRequest Read(Stream stream)
+        {
+            var head = new List<byte>();
+            while (head.Count < 4 || head[head.Count - 4] != '\r' || head[head.Count - 3] != '\n' || head[head.Count - 2] != '\r' || head[head.Count - 1] != '\n')
+            {
+                var b = stream.ReadByte();
+                if (b < 0)
+                {
+                    throw new IOException("The request ended early.");
+                }
+                head.Add((byte)b);
+            }
+            var lines = Encoding.ASCII.GetString(head.ToArray()).Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries);
+            var requestLine = lines[0].Split(' ');
+            var headers = lines.Skip(1).Select(l => l.Split(new[] { ':' }, 2))
+                .GroupBy(h => h[0].Trim(), StringComparer.OrdinalIgnoreCase)
+                .ToDictionary(g => g.Key, g => g.Last()[1].Trim(), StringComparer.OrdinalIgnoreCase);
+            string length;
+            var body = new byte[headers.TryGetValue("Content-Length", out length) ? int.Parse(length) : 0];
+            for (var read = 0; read < body.Length;)
+            {
+                var n = stream.Read(body, read, body.Length - read);
+                if (n == 0)
+                {
+                    throw new IOException("The request body ended early.");
+                }
+                read += n;
+            }
+            var target = requestLine[1].Split(new[] { '?' }, 2);
+            return new ServerRequest
+            {
+                Method = requestLine[0],
+                Path = Uri.UnescapeDataString(target[0]),
+                Query = target.Length == 1 ? new Dictionary<string, string>() : target[1].Split('&').Select(p => p.Split(new[] { '=' }, 2))
+                    .ToDictionary(p => Uri.UnescapeDataString(p[0]), p => p.Length > 1 ? Uri.UnescapeDataString(p[1]) : string.Empty),
+                Headers = headers,
+                Body = Encoding.UTF8.GetString(body)
+            };
+        }
+
+        private static void Write(Stream stream, ServerReply reply)
+        {
+            var body = Encoding.UTF8.GetBytes(reply.Body);
+            var head = "HTTP/1.1 " + (int)reply.Status + " " + reply.Status + "\r\nContent-Type: application/json; charset=utf-8\r\nContent-Length: " + body.Length + "\r\nConnection: close\r\n\r\n";
+            var bytes = Encoding.ASCII.GetBytes(head);
+            stream.Write(bytes, 0, bytes.Length);
+            stream.Write(body, 0, body.Length);
+            stream.Flush();
+        }
+
+        public void Dispose()
+        {
+            _listener.Stop();
+        }
+    }
+
+    /// <summary>
+    /// The e-invoicing access point (APP), over HTTPS: businesses register (POST /registrations), invoices are delivered (POST /invoices) to a
+    /// buyer only if the buyer's business number is registered, and responses to invoices (POST /invoice-responses) are taken from registered
+    /// businesses only.
+    /// </summary>
+    public class EInvoiceAccessPoint : ReplacementServer
+    {
+        public const string RegistrationPath = "/registrations";
+        public const string SendPath = "/invoices";
+        public const string RespondPath = "/invoice-responses";
+
+        public EInvoiceAccessPoint()
+            : base(true)
+        {
+            Registrations = new ConcurrentQueue<JObject>();
+            Invoices = new ConcurrentQueue<JObject>();
+            Responses = new ConcurrentQueue<JObject>();
+        }
+
+        public ConcurrentQueue<JObject> Registrations { get; private set; }
+        public ConcurrentQueue<JObject> Invoices { get; private set; }
+        public ConcurrentQueue<JObject> Responses { get; private set; }
+
+        protected override ServerReply Answer(ServerRequest request)
+        {
+            if (request.Method != "POST")
+            {
+                return ServerReply.NotFound(request);
+            }
+            var message = request.Json();
+            switch (request.Path)
+            {
+                case RegistrationPath:
+                    if (string.IsNullOrEmpty((string)message["Abn"]) && string.IsNullOrEmpty((string)message["Nzbn"]))
+                    {
+                        return new ServerReply(HttpStatusCode.BadRequest, new { message = "A business number is required." });
+                    }
+                    Registrations.Enqueue(message);
+                    return new ServerReply(HttpStatusCode.Created, new { businessFileGuid = message["BusinessFileGuid"] });
+                case SendPath:
+                    var buyer = (string)message.SelectToken("BuyerDetails.ABN") ?? (string)message.SelectToken("BuyerDetails.NZBN");
+                    if (!IsRegistered(buyer))
+                    {
+                        return new ServerReply(HttpStatusCode.UnprocessableEntity, new { message = "The buyer '" + buyer + "' is not registered for e-invoicing." });
+                    }
+                    Invoices.Enqueue(message);
+                    return new ServerReply(HttpStatusCode.Accepted, new { invoiceNumber = message["InvoiceNumber"] });
+                case RespondPath:
+                    var responder = (string)message["ABN"] ?? (string)message["NZBN"];
+                    if (!IsRegistered(responder))
+                    {
+                        return new ServerReply(HttpStatusCode.Forbidden, new { message = "The business '" + responder + "' is not registered for e-invoicing." });
+                    }
+                    Responses.Enqueue(message);
+                    return new ServerReply(HttpStatusCode.Accepted, new { invoiceNumber = message["InvoiceNumber"] });
+            }
+            return ServerReply.NotFound(request);
+        }
+
+        private bool IsRegistered(string businessNumber)
+        {
+            return !string.IsNullOrEmpty(businessNumber) && Registrations.Any(r => (string)r["Abn"] == businessNumber || (string)r["Nzbn"] == businessNumber);
+        }
+    }
+
+    /// <summary>
+    /// The employee onboarding and benefits service (Flare). Every call needs a bearer token. A business's employees are invited (v1 and v2
+    /// invitation routes); the server keeps each invite, answers its status and invite code, cancels it, and answers the benefits questions
+    /// from the invited employees (whether any has benefits, whose email addresses are shared or invalid). An employee already invited is refused.
+    /// </summary>
+    public class FlareOnboardingServer : ReplacementServer
+    {
+        private readonly ConcurrentDictionary<string, Invite> _invites = new ConcurrentDictionary<string, Invite>();
+
+        public class Invite
+        {
+            public string Business { get; set; }
+            public int EmployeeId { get; set; }
+            public string FirstName { get; set; }
+            public string LastName { get; set; }
+            public string EmailAddress { get; set; }
+            public bool IsBenefitEnabled { get; set; }
+            public string ProfileId { get; set; }
+            public int InstanceId { get; set; }
+        }
+
+        public IEnumerable<Invite> Invites
+        {
+            get { return _invites.Values; }
+        }
+
+        protected override ServerReply Answer(ServerRequest request)
+        {
+            if (BearerToken(request) == null)
+            {
+                return Unauthorized();
+            }
+            var segments = request.Segments;
+            if (segments.Length < 3 || segments[0] != "businesses")
+            {
+                return ServerReply.NotFound(request);
+            }
+            var business = segments[1];
+            var route = request.Method + " " + string.Join("/", segments.Skip(2).Select((s, i) => i == 1 && segments[2] == "employees" ? "{id}" : s));
+            switch (route)
+            {
+                case "POST review-invite-request":
+                case "POST employee-review-invite":
+                    return Add(business, request.Json(), "employeeId", null);
+                case "POST employee-invites":
+                    return Add(business, (JObject)request.Json()["userDetail"], "id", "guid");
+                case "GET employees/{id}/invite-status":
+                    var invited = Find(business, segments[3]);
+                    return new ServerReply(HttpStatusCode.OK, new { InviteStatusType = "Legacy", InviteStatus = "User_Invited", Success = invited != null });
+                case "GET employees/{id}/invite":
+                    var invite = Find(business, segments[3]);
+                    return invite == null ? ServerReply.NotFound(request) : new ServerReply(HttpStatusCode.OK, new { invite.ProfileId, invite.InstanceId });
+                case "GET employees/{id}/onboarded":
+                    return new ServerReply(HttpStatusCode.OK, new { FlareOnboarded = false, SnapshotCreated = false });
+                case "POST cancel-invite":
+                    var profileId = (string)request.Json()["profileId"];
+                    var cancelled = _invites.Where(i => i.Value.Business == business && i.Value.ProfileId == profileId).Select(i => i.Key).ToList();
+                    Invite removed;
+                    cancelled.ForEach(k => _invites.TryRemove(k, out removed));
+                    return new ServerReply(HttpStatusCode.OK, new { Success = cancelled.Any() });
+                case "GET benefit-consent":
+                    return new ServerReply(HttpStatusCode.OK, new { BenefitsEnabled = Of(business).Any(i => i.IsBenefitEnabled), Success = true });
+                case "GET benefit-employee-check":
+                    var employees = Of(business).ToList();
+                    return new ServerReply(HttpStatusCode.OK, new
+                    {
+                        DuplicateEmails = employees.GroupBy(i => (i.EmailAddress ?? string.Empty).ToLowerInvariant()).Where(g => g.Count() > 1)
+                            .SelectMany(g => g).Select(i => new Dictionary<string, string> { { i.EmployeeId.ToString(), i.EmailAddress } }).ToList(),
+                        InvalidEmails = employees.Where(i => i.EmailAddress == null || !i.EmailAddress.Contains("@"))
+                            .Select(i => new Dictionary<string, string> { { i.EmployeeId.ToString(), i.EmailAddress } }).ToList(),
+                        Success = true
+                    });
+            }
+            return ServerReply.NotFound(request);
+        }
+
+        private ServerReply Add(string business, JObject employee, string idName, string guidName)
+        {
+            var invite = new Invite
+            {
+                Business = business,
+                EmployeeId = (int)employee[idName],
+                FirstName = (string)employee["firstName"],
+                LastName = (string)employee["lastName"],
+                EmailAddress = (string)employee["emailAddress"],
+                IsBenefitEnabled = (bool?)employee["isBenefitEnabled"] ?? false,
+                ProfileId = (guidName == null ? null : (string)employee[guidName]) ?? Guid.NewGuid().ToString(),
+                InstanceId = _invites.Count + 1
+            };
+            if (Find(business, invite.EmployeeId.ToString()) != null)
+            {
+                var error = "Employee " + invite.EmployeeId + " is already invited.";
+                return new ServerReply(HttpStatusCode.Conflict, new { Success = false, Errors = new[] { error }, ErrorDisplayMessages = new[] { error } });
+            }
+            _invites[business + "/" + invite.EmployeeId] = invite;
+            return new ServerReply(HttpStatusCode.OK, new { Success = true, EmployeeId = invite.EmployeeId, Errors = new string[0], ErrorDisplayMessages = new string[0] });
+        }
+
+        private Invite Find(string business, string employeeId)
+        {
+            Invite invite;
+            return _invites.TryGetValue(business + "/" + employeeId, out invite) ? invite : null;
+        }
+
+        private IEnumerable<Invite> Of(string business)
+        {
+            return _invites.Values.Where(i => i.Business == business);
+        }
+    }
+
+    /// <summary>The invoice finance service: GET /eligibility/{business} answers whether the business is offered finance, and where to apply.</summary>
+    public class InvoiceFinanceServer : ReplacementServer
+    {
+        private readonly ConcurrentDictionary<string, string> _offers = new ConcurrentDictionary<string, string>();
+
+        /// <summary>Offers the business finance: its eligibility answer will say so and link to where it applies.</summary>
+        public void Offer(string business)
+        {
+            _offers[business ?? string.Empty] = Url + "/apply/" + business;
+        }
+
+        protected override ServerReply Answer(ServerRequest request)
+        {
+            if (BearerToken(request) == null)
+            {
+                return Unauthorized();
+            }
+            var segments = request.Segments;
+            if (request.Method != "GET" || segments[0] != "eligibility")
+            {
+                return ServerReply.NotFound(request);
+            }
+            var business = segments.Length > 1 ? segments[1] : string.Empty;
+            string entryUrl;
+            return _offers.TryGetValue(business, out entryUrl)
+                ? new ServerReply(HttpStatusCode.OK, new { eligible = true, message = "Invoice finance is available.", entryUrl })
+                : new ServerReply(HttpStatusCode.OK, new { eligible = false, message = "The business is not eligible for invoice finance.", entryUrl = (string)null });
+        }
+    }
+
+    /// <summary>
+    /// The online payment service (PurplePay): POST /company/{id}/batch takes a batch of payments whose lines add up to its amount, keeps it
+    /// and answers with the link to it; a batch whose lines do not add up is refused.
+    /// </summary>
+    public class PurplePayServer : ReplacementServer
+    {
+        public PurplePayServer()
+        {
+            Batches = new ConcurrentQueue<JObject>();
+        }
+
+        public ConcurrentQueue<JObject> Batches { get; private set; }
+
+        protected override ServerReply Answer(ServerRequest request)
+        {
+            if (BearerToken(request) == null)
+            {
+                return Unauthorized();
+            }
+            var segments = request.Segments;
+            if (request.Method != "POST" || segments.Length != 3 || segments[0] != "company" || segments[2] != "batch")
+            {
+                return ServerReply.NotFound(request);
+            }
+            var batch = request.Json();
+            var lines = batch["Lines"] as JArray ?? new JArray();
+            if (!lines.Any() || lines.Sum(l => (decimal)l["Amount"]) != (decimal)batch["Amount"])
+            {
+                return new ServerReply(HttpStatusCode.BadRequest, new { message = "The batch's lines do not add up to its amount." });
+            }
+            Batches.Enqueue(batch);
+            return new ServerReply(HttpStatusCode.Created, new { selfLink = new { Url = Url + "/company/" + segments[1] + "/batch/" + Batches.Count } });
+        }
+    }
+
+    /// <summary>The live currency rates service: GET ...?access_key=..&amp;base=.. answers its rates against its base currency, for its key.</summary>
+    public class LiveCurrencyRatesServer : ReplacementServer
+    {
+        private readonly string _accessKey;
+        private readonly string _baseCurrency;
+        private readonly IDictionary<string, string> _rates;
+
+        /// <param name="accessKey">The key the service hands out.</param>
+        /// <param name="baseCurrency">The currency the rates are against.</param>
+        /// <param name="rates">How much of each currency one of the base currency buys, as the service publishes it.</param>
+        public LiveCurrencyRatesServer(string accessKey, string baseCurrency, IDictionary<string, string> rates)
+        {
+            _accessKey = accessKey;
+            _baseCurrency = baseCurrency;
+            _rates = rates;
+        }
+
+        protected override ServerReply Answer(ServerRequest request)
+        {
+            string key, currency;
+            if (!request.Query.TryGetValue("access_key", out key) || key != _accessKey)
+            {
+                return new ServerReply(HttpStatusCode.Unauthorized, new { message = "Invalid access key." });
+            }
+            if (!request.Query.TryGetValue("base", out currency) || currency != _baseCurrency)
+            {
+                return new ServerReply(HttpStatusCode.BadRequest, new { message = "Rates are published against " + _baseCurrency + " only." });
+            }
+            return new ServerReply(HttpStatusCode.OK, new { timestamp = DateTimeOffset.UtcNow.ToUnixTimeSeconds(), @base = currency, rates = _rates });
+        }
+    }
+}

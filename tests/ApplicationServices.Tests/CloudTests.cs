@@ -1,0 +1,406 @@
+using System;
+using System.Collections.Generic;
+using System.IdentityModel.Tokens.Jwt;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Text;
+using VALNEVIK.Huxley.API;
+using VALNEVIK.Huxley.API.ApplicationServices.CloudQueue;
+using VALNEVIK.Huxley.API.ApplicationServices.Container;
+using VALNEVIK.Huxley.API.ApplicationServices.CustomEmailContent;
+using VALNEVIK.Huxley.API.ApplicationServices.Notification;
+using VALNEVIK.Huxley.API.Configuration;
+using VALNEVIK.Huxley.API.Core;
+using VALNEVIK.Huxley.API.Entities;
+using VALNEVIK.Huxley.API.Entities.Lines;
+using VALNEVIK.Huxley.API.Entities.Notification;
+using VALNEVIK.Huxley.API.Enums;
+using VALNEVIK.Huxley.API.Services.Accounting;
+using VALNEVIK.Huxley.API.Services.Core;
+using VALNEVIK.Huxley.API.Services.Entities;
+using VALNEVIK.Huxley.API.Services.Flare;
+using VALNEVIK.Huxley.API.Services.InvoiceFinance;
+using VALNEVIK.Huxley.ApplicationServices.BASLink;
+using VALNEVIK.Huxley.ApplicationServices.Container;
+using VALNEVIK.Huxley.ApplicationServices.Container.API;
+using VALNEVIK.Huxley.BusinessLayer.Framework.Core;
+using VALNEVIK.Huxley.ReplacementServers;
+using VALNEVIK.Huxley.Services.API.Entities;
+using VALNEVIK.Huxley.Utilities.AzureQueue;
+using Xunit;
+
+namespace ApplicationServices.Tests;
+
+/// <summary>The online services, each job run against the replacement of the server it talks to.</summary>
+public class CloudTests
+{
+    /// <summary>A company file whose application signs in to the online services (the sign-in stand-in gives a token for a known client).</summary>
+    internal static CompanyFile SignedIn(ProductCode productCode = ProductCode.Accounting, ComplianceRegion region = ComplianceRegion.Australia)
+    {
+        var file = TestCompanyFile.Open(productCode, region);
+        var settings = Settings(file);
+        settings.ValnevikIdDomain = "id.valnevik.test";
+        settings.HuxleyServerValnevikIdClientId = "huxley-server";
+        settings.HuxleyServerValnevikIdClientSecret = "secret";
+        settings.FlareOnboardingServiceResourceId = "flare-onboarding";
+        ((IdamConfigurationSettings)settings.IdamConfigurationSettings).AuthorizationServerHost = "https://idam.test";
+        return file;
+    }
+
+    internal static ConfigurationSettings Settings(CompanyFile file)
+    {
+        return (ConfigurationSettings)file.Application.ConfigurationSettings;
+    }
+
+    internal static T New<T>(Action<T> fill)
+    {
+        var item = GenericEntity.Create<T>();
+        fill(item);
+        return item;
+    }
+
+    internal static IEmployeeDetailReviewAndSendInvitationContainer Invitation(int employeeId, string email, string firstName = "Ada")
+    {
+        return New<IEmployeeDetailReviewAndSendInvitationContainer>(c =>
+        {
+            c.EmployeeId = employeeId;
+            c.FirstName = firstName;
+            c.FamilyName = "Lovelace";
+            c.EmailAddress = email;
+            c.MobilePhone = "0412 345 678";
+            c.UserToken = "user-token";
+            c.UserId = "user-1";
+            c.IsBenefitEnabled = true;
+        });
+    }
+
+    internal static EInvoiceRegistrationContainer Registration(EInvoiceAccessPoint accessPoint, string abn)
+    {
+        return new EInvoiceRegistrationContainer
+        {
+            APPEinvoiceApiUrlBase = accessPoint.Url,
+            APPEinvoiceRegistrationApiUrlPath = EInvoiceAccessPoint.RegistrationPath,
+            BusinessFileGuid = Guid.NewGuid(),
+            BusinessName = "Acme Pty Ltd",
+            Abn = abn,
+            CountryCode = "AU",
+            Location = new Location { State = "VIC", Postcode = "3000" },
+            ClientCertificate = ReplacementServer.CreateCertificate("CN=Acme"),
+            TrustedAPPThumbprints = new[] { accessPoint.CertificateThumbprint }
+        };
+    }
+
+    [Fact]
+    public void EInvoiceRegistrationIsPostedToTheAccessPointAndKeptInThePreferences()
+    {
+        using var accessPoint = new EInvoiceAccessPoint();
+        var file = TestCompanyFile.Open();
+
+        var result = file.Service<IEInvoiceContainerService>().SendEInvoiceRegistration(Registration(accessPoint, "53004085616"), "api-key-1");
+
+        Assert.True(result.IsSuccessful, result.Context);
+        Assert.Equal("53004085616", (string)Assert.Single(accessPoint.Registrations)["Abn"]);
+        Assert.Equal("api-key-1", ((IIntCompanyPreferences)file.Service<ICompanyPreferencesService>().GetPreferences()).EInvoiceAPPInfo);
+    }
+
+    [Fact]
+    public void EInvoiceOfAStoredSaleCannotBeBuiltWithoutTheLicencesDataFileId()
+    {
+        using var accessPoint = new EInvoiceAccessPoint();
+        var file = TestCompanyFile.Open();
+        var customer = file.Stored<ICard>(file.Service<ICardService>().GetNewCustomer());
+        var sale = file.Stored(New<ISaleEvent>(s => { s.EventId = "00000042"; s.CardId = customer.Id; }));
+        file.Stored(New<ITaxCode>(t => t.Code = "GST"));
+
+        var result = file.Service<IEInvoiceContainerService>().SendEInvoice(new EInvoiceContainer
+        {
+            SaleEventId = sale.Id,
+            APPEinvoiceApiUrlBase = accessPoint.Url,
+            APPEinvoiceSendApiUrlPath = EInvoiceAccessPoint.SendPath,
+            APPDevKey = "dev-key",
+            ClientCertificate = ReplacementServer.CreateCertificate("CN=Acme"),
+            TrustedAPPThumbprints = new[] { accessPoint.CertificateThumbprint }
+        });
+
+        Assert.Equal(SendEInvoiceResultCodes.InvoicePayloadNotCreated, result.ResultCode);
+        Assert.StartsWith("Exception occurred building the EInvoicePayload - System.InvalidOperationException", result.Context);
+        Assert.Empty(accessPoint.Invoices);
+    }
+
+    [Fact]
+    public void EInvoiceRejectionFromARegisteredBusinessReachesTheAccessPoint()
+    {
+        using var accessPoint = new EInvoiceAccessPoint();
+        var service = TestCompanyFile.Open().Service<IEInvoiceContainerService>();
+        service.SendEInvoiceRegistration(Registration(accessPoint, "53004085616"), "api-key-1");
+
+        var result = service.RejectEInvoice(new EInvoiceRespondContainer
+        {
+            BusinessNumber = "53004085616",
+            InvoiceNumber = "INV-7",
+            StatusCode = "RE",
+            ResponseCode = "PRI",
+            ResponseReason = "Prices incorrect",
+            APPEinvoiceApiUrlBase = accessPoint.Url,
+            APPEinvoiceRespondApiUrlPath = EInvoiceAccessPoint.RespondPath,
+            ClientCertificate = ReplacementServer.CreateCertificate("CN=Acme"),
+            TrustedAPPThumbprints = new[] { accessPoint.CertificateThumbprint }
+        });
+
+        Assert.Equal((SendEInvoiceResultCodes.Success, null), (result.ResultCode, result.Context));
+        var response = Assert.Single(accessPoint.Responses);
+        Assert.Equal(("53004085616", "INV-7", "RE", "PRI"), ((string)response["ABN"], (string)response["InvoiceNumber"], (string)response["StatusCode"], (string)response["ResponseCode"]));
+    }
+
+    [Fact]
+    public void EmployeeSelfOnboardingSendsTheInviteAndReportsItsStatus()
+    {
+        using var flare = new FlareOnboardingServer();
+        var file = SignedIn();
+        Settings(file).FlareOnboardingServiceUrl = flare.Url;
+        var service = file.Service<IEmployeeSelfOnboardingContainerService>();
+
+        var sent = service.ReviewAndSendInvitation(Invitation(7, "ada@example.com"));
+        var status = service.RetrieveOnboardingInviteStatus(new EmployeeSelfOnboardedContainer { EmployeeId = 7, UserToken = "user-token", UserId = "user-1" });
+
+        Assert.Equal((true, 7), (sent.Success, sent.EmployeeId));
+        Assert.Equal(("Ada", "ada@example.com"), (Assert.Single(flare.Invites).FirstName, flare.Invites.Single().EmailAddress));
+        Assert.Equal((true, FlareOnboardingInviteStatus.User_Invited), (status.Success, status.InviteStatus));
+    }
+
+    [Fact]
+    public void EmployeeBenefitsReportTheConsentAndTheEmployeesToCheck()
+    {
+        using var flare = new FlareOnboardingServer();
+        var file = SignedIn();
+        Settings(file).FlareOnboardingServiceUrl = flare.Url;
+        var onboarding = file.Service<IEmployeeSelfOnboardingContainerService>();
+        onboarding.ReviewAndSendInvitation(Invitation(7, "ada@example.com"));
+        onboarding.ReviewAndSendInvitation(Invitation(8, "ADA@example.com", "Augusta"));
+        var benefits = file.Service<IEmployeeBenefitsService>();
+
+        var consent = benefits.GetEmployeeBenefitsConsentState("user-token", "user-1");
+        var check = benefits.GetEmployeeBenefitsEmployeeCheck("user-token", "user-1");
+
+        Assert.Equal((true, true), (consent.BenefitsEnabled, consent.Success));
+        Assert.Equal(new[] { "7", "8" }, check.DuplicateEmails.SelectMany(d => d.Keys));
+        Assert.Empty(check.InvalidEmails);
+    }
+
+    [Fact]
+    public void InvoiceFinanceAnswersTheBusinessesEligibility()
+    {
+        using var finance = new InvoiceFinanceServer();
+        var file = SignedIn();
+        Settings(file).InvoiceFinanceApi = finance.Url;
+        var service = file.Service<IInvoiceFinanceService>();
+
+        var before = service.GetInvoiceFinancialState("user-token", "user-1");
+        finance.Offer(string.Empty);
+        var after = service.GetInvoiceFinancialState("user-token", "user-1");
+
+        Assert.Equal((false, "The business is not eligible for invoice finance."), (before.Eligible, before.Message));
+        Assert.Equal((true, finance.Url + "/apply/"), (after.Eligible, after.RedirectLink));
+    }
+
+    [Fact]
+    public void OnlinePaymentPostsTheBatchOfTheBillsPaidAndReturnsItsLink()
+    {
+        using var purplePay = new PurplePayServer();
+        var payment = new OnlinePayment(purplePay);
+
+        var response = payment.Process();
+
+        var batch = Assert.Single(purplePay.Batches);
+        var line = Assert.Single(batch["Lines"]);
+        Assert.Equal((HttpStatusCode.Created, purplePay.Url + "/company/" + Guid.Empty + "/batch/1"), (response.StatusCode, response.BatchUrl));
+        Assert.Equal(("Paper Supplies", 15025m, "063-001"), ((string)line["PayeeName"], (decimal)line["Amount"], (string)line["Bsb"]));
+        Assert.Equal(15025m, (decimal)batch["Amount"]);
+    }
+
+    /// <summary>A bill of 150.25 owed to a supplier with bank details, paid online from a bank account with a session token of the IDAM sign-in.</summary>
+    internal sealed class OnlinePayment
+    {
+        private readonly CompanyFile _file = SignedIn();
+        private readonly ICashPaymentEvent _payment;
+
+        public OnlinePayment(PurplePayServer server, decimal owed = 150.25m)
+        {
+            Settings(_file).PurplePayApi = server.Url;
+            var account = _file.Stored<IAccount>(GenericEntity.Create<ISAPIAccount>());
+            account.BankingDetails.CompanyTradingName = "Acme Pty Ltd";
+            var supplier = _file.Service<ICardService>().GetNewSupplier();
+            supplier.Type = CardType.Supplier;
+            supplier.CompanyName = "Paper Supplies";
+            supplier.PaymentDetails.BankDetails.AccountName = "Paper Supplies";
+            supplier.PaymentDetails.BankDetails.AccountNumber = "98765432";
+            supplier.PaymentDetails.BankDetails.BankNumber = "063-001";
+            _file.Stored<ICard>(supplier);
+            var bill = _file.Stored(New<IPayBillEvent>(b => { b.AccountId = account.Id; b.CardId = supplier.Id; }));
+            var journal = _file.New<IJournalTransaction>();
+            journal.EventId = bill.Id;
+            journal.JournalLines.Add(New<IJournalLine>(l => { l.AccountId = account.Id; l.IsCredit = true; l.Amount.Value = owed; }));
+            _file.Stored(journal);
+            var payments = _file.Service<ICashPaymentService>();
+            _payment = payments.GetNewItem();
+            _payment.AccountId = account.Id;
+            _payment.Text01 = "REF-1";
+            _payment.Amount.Value = owed;
+            var paymentLine = payments.GetNewElectronicPaymentFromPayBillLine();
+            paymentLine.PayBillEventId = bill.Id;
+            paymentLine.Amount.Value = owed;
+            _payment.Lines.Add(paymentLine);
+        }
+
+        public PurplePayResponse Process()
+        {
+            var sessionToken = new JwtSecurityTokenHandler().WriteToken(new JwtSecurityToken("https://idam.test/", "huxley"));
+            return _file.Service<IPrepareElectronicPaymentsContainerService>().OnlineProcess(sessionToken, _payment, DateTime.Today, DateTime.Now);
+        }
+    }
+
+    [Fact]
+    public void BASLinkContainerWorksOutTheReportingPeriodsAndRunsTheirReports()
+    {
+        var file = TestCompanyFile.Open();
+        file.AccountingProperties.LastFiscalMonth = 6;
+        var options = New<IBASLinkOptions>(o =>
+        {
+            o.ReportingMonth = 3;
+            o.ReportingYear = 2026;
+            o.GSTReportingFreq = BASGSTReportinFreq.Every1Month;
+            o.PAYGWithholdingFreq = BASPAYGWithholdingFreq.EveryQuarterly;
+            o.PAYGInstallmentRepFreq = BASPAYGInstallmentRepFreq.Quarterly;
+        });
+
+        var container = file.Service<IBASLinkContainerService>().GetRequiredData(options, -1);
+
+        Assert.Equal(new DateTime(2026, 3, 31), container.ReportDate);
+        Assert.Equal((new DateTime(2026, 3, 1), new DateTime(2026, 1, 1)), (container.GSTFromDate.Value, container.WetLctFromDate.Value));
+        Assert.Equal((new DateTime(2026, 1, 1), new DateTime(2026, 1, 1)), (container.WithholdingFromDate.Value, container.AccountActivityFromDate.Value));
+        Assert.NotNull(container.D0GSTReport);
+        Assert.NotNull(container.D2PayrollCategoriesReport);
+        Assert.Null(container.D4GSTReport);
+    }
+
+    [Fact]
+    public void BASLinkServiceWritesTheBASLinkFileOfTheCompanyAndItsTaxCodes()
+    {
+        var file = TestCompanyFile.Open(ProductCode.Premier);
+        file.AccountingProperties.LastFiscalMonth = 6;
+        file.Company.CompanyName = "Acme Pty Ltd";
+        file.Company.ABN = "53 004 085 616";
+        file.Company.ABNBranch = "001";
+        file.Company.Address = "1 Main St\r\nMelbourne VIC 3000";
+        file.Stored(New<ITaxCode>(t => { t.Code = "GST"; t.Description = "Goods and services tax"; t.CodeType = TaxCodeType.GSTVAT; t.Rate = 10; }));
+        file.Stored(New<ITaxCode>(t => { t.Code = "EXP"; t.CodeType = TaxCodeType.Exempt; }));
+        var options = New<IBASLinkOptions>(o =>
+        {
+            o.ReportingMonth = 3;
+            o.ReportingYear = 2026;
+            o.GSTReportingFreq = BASGSTReportinFreq.Monthly;
+            o.GSTAccountingBasis = BASAccountingBasis.Cash;
+            o.PAYGWithholdingFreq = BASPAYGWithholdingFreq.Never;
+            o.PAYGInstallmentRepFreq = BASPAYGInstallmentRepFreq.Never;
+        });
+        var service = file.Service<IBASLinkService>();
+        var steps = new List<int>();
+        service.BASLinkExportProgress += (sender, e) => steps.Add(e.Step);
+
+        var stream = new MemoryStream();
+        service.CreateBASLinkFile(options, -1, null, stream);
+
+        var lines = Encoding.UTF8.GetString(stream.ToArray()).Split("\r\n", StringSplitOptions.RemoveEmptyEntries);
+        Assert.Equal(Enumerable.Range(1, 13), steps);
+        Assert.StartsWith("H0\tVALNEVIK BASLink V5.0.0\tPREMIER\t", lines[0]);
+        Assert.Equal("H1\tAcme Pty Ltd\t53 004 085 616\t001\t31/03/2026\tJune\tBAS\tPOST\t\t1 Main St\tMelbourne VIC 3000", lines[1]);
+        Assert.Equal("H2\tMONTHLY\tCASH\tDERIVED FROM ACCOUNTS\tFALSE\t0.000\t0.000\t1\t0\tFALSE", lines[2]);
+        Assert.Equal(new[] { "H3\tNEVER\tCASH", "H4\tNEVER\tCASH\t1\t0.00\t0", "H7\tNEVER\t0" }, lines.Skip(3).Take(3));
+        Assert.Equal("D5\tGST\tGoods and services tax\tGoods & Services Tax\t\t\t10.0000\t0.00\t0.00\t0.00\t0.00", Assert.Single(lines.Where(l => l.StartsWith("D5"))));
+    }
+
+    [Fact]
+    public void CustomEmailContentFillsTheInvoiceEmailFromTheSaleAndItsCustomer()
+    {
+        var file = TestCompanyFile.Open();
+        file.Company.CompanyName = "Acme Pty Ltd";
+        var preferences = (IIntCompanyPreferences)file.Service<ICompanyPreferencesService>().GetPreferences();
+        preferences.DefaultSaleInvoiceEmailSubject = "Invoice {{invoice_number}} from {{your_business_name}}";
+        preferences.DefaultSaleInvoiceEmailBody = "Hi {{customer_first_name}}, your order {{purchase_order}} is due {{invoice_due_date}}.{{quote_number}}";
+        var customer = file.Service<ICardService>().GetNewCustomer();
+        customer.Type = CardType.Customer;
+        customer.Name2 = "Grace";
+        customer.Name = "Hopper";
+        file.Stored<ICard>(customer);
+        var sale = file.Stored(New<ISaleEvent>(s => { s.EventId = "00000042"; s.CardId = customer.Id; s.ReferenceForCard = "PO-9"; s.DueDate = new DateTime(2026, 4, 30); }));
+
+        var content = file.Service<ICustomEmailContentService>().GetCustomEmailContent(EmailType.NewInvoiceEmail, sale.Id);
+
+        Assert.Equal("Invoice 00000042 from Acme Pty Ltd", content.Subject);
+        Assert.Equal("Hi Grace, your order PO-9 is due 30/04/2026.", content.Body);
+    }
+
+    [Fact]
+    public void NotificationIsNotSentWhenTheEmailLimitDoesNotAllowIt()
+    {
+        var service = TestCompanyFile.Open().Service<INotificationContainerService>();
+        var container = new VALNEVIK.Huxley.ApplicationServices.Notification.NotificationContainer
+        {
+            NotificationDetails = new List<INotificationDetails>
+            {
+                New<INotificationDetails>(d => d.EmailMessage = New<IEmailMessage>(m => m.To = new List<IEmailRecipient> { New<IEmailRecipient>(r => r.ToEmail = "ada@example.com") })),
+                New<INotificationDetails>(d => d.ResourceType = NotificationResourceType.Quote)
+            }
+        };
+
+        var result = service.SendNotification(container);
+
+        Assert.False(result.WasSent);
+        Assert.Empty(result.ValidationResults);
+    }
+
+    [Fact]
+    public void AuditNotificationGoesOnTheQueueTheSettingsName()
+    {
+        var file = TestCompanyFile.Open();
+        Settings(file).AuditNotificationServiceBusQueueConnectionString = "Endpoint=sb://audit.test/";
+        Settings(file).AuditNotificationServiceBusQueueName = "audit-" + Guid.NewGuid();
+
+        file.Service<IAuditNotificationQueueService>().EnqueueMessage("{\"card\":7}");
+
+        var queue = new ServiceBusQueueProvider(Settings(file).AuditNotificationServiceBusQueueName, "Endpoint=sb://audit.test/");
+        Assert.Equal("{\"card\":7}", queue.ReceiveMessage());
+        Assert.Null(queue.ReceiveMessage());
+    }
+
+    [Fact]
+    public void AttachmentContainerListsTheDocumentsOfARecord()
+    {
+        var service = TestCompanyFile.Open().Service<IAttachmentContainerService>();
+
+        var container = service.Documents(null, new AttachmentRelationship { Key = "SaleUID", Value = Guid.NewGuid().ToString() }).ObjectContainer;
+
+        Assert.Empty(container.Documents);
+        Assert.False(container.ErrorGettingDocumentMetadata);
+    }
+
+    [Fact]
+    public void FeatureToggleHasNoSettingsWithoutTheOnlineStack()
+    {
+        var service = TestCompanyFile.Open().Service<IFeatureToggleContainerService>();
+
+        Assert.Null(service.GetFeatureSettings(new FeatureToggleContainer { Feature = "arl-payroll-final-pay-lsl-enabled" }));
+    }
+
+    [Fact]
+    public void PostLoginDoesNotPromptForUserRolesWithOnlyOneUser()
+    {
+        var file = TestCompanyFile.Open();
+        file.Stored<IUserProperty>(New<IUserPropertyBool>(p => { p.Name = "PromptAssignUserRoles"; p.Value = true; }));
+
+        var container = file.Service<IPostLoginContainerService>().GetCompositeObject().ObjectContainer;
+
+        Assert.False(container.PromptAssignUserRoles);
+    }
+}
