@@ -27,6 +27,7 @@ using VALNEVIK.Huxley.ApplicationServices.Container.API;
 using VALNEVIK.Huxley.BusinessLayer.Framework.Core;
 using VALNEVIK.Huxley.ReplacementServers;
 using VALNEVIK.Huxley.Services.API.Entities;
+using VALNEVIK.Huxley.Services.ARLiveBridge;
 using VALNEVIK.Huxley.Utilities.AzureQueue;
 using Xunit;
 
@@ -344,7 +345,8 @@ public class CloudTests
     [Fact]
     public void NotificationIsNotSentWhenTheEmailLimitDoesNotAllowIt()
     {
-        var service = TestCompanyFile.Open().Service<INotificationContainerService>();
+        var file = TestCompanyFile.Open();
+        var service = file.Service<INotificationContainerService>();
         var container = new VALNEVIK.Huxley.ApplicationServices.Notification.NotificationContainer
         {
             NotificationDetails = new List<INotificationDetails>
@@ -358,6 +360,7 @@ public class CloudTests
 
         Assert.False(result.WasSent);
         Assert.Empty(result.ValidationResults);
+        Assert.Empty(RunNewStack.CallsFor(file));
     }
 
     [Fact]
@@ -375,22 +378,29 @@ public class CloudTests
     }
 
     [Fact]
-    public void AttachmentContainerListsTheDocumentsOfARecord()
+    public void AttachmentContainerListsTheDocumentsOfARecordFromTheOnlineStore()
     {
-        var service = TestCompanyFile.Open().Service<IAttachmentContainerService>();
+        var file = TestCompanyFile.Open();
+        var relationship = new AttachmentRelationship { Key = "SaleUID", Value = Guid.NewGuid().ToString() };
 
-        var container = service.Documents(null, new AttachmentRelationship { Key = "SaleUID", Value = Guid.NewGuid().ToString() }).ObjectContainer;
+        var container = file.Service<IAttachmentContainerService>().Documents(null, relationship).ObjectContainer;
 
         Assert.Empty(container.Documents);
         Assert.False(container.ErrorGettingDocumentMetadata);
+        Assert.Contains(RunNewStack.CallsFor(file), c => c.Key == "InvokeDocuments" && c.Value[1] == relationship);
     }
 
     [Fact]
-    public void FeatureToggleHasNoSettingsWithoutTheOnlineStack()
+    public void FeatureToggleAsksTheOnlineStackForTheFeaturesSettings()
     {
-        var service = TestCompanyFile.Open().Service<IFeatureToggleContainerService>();
+        var file = TestCompanyFile.Open();
+        var feature = new FeatureToggleContainer { Feature = "arl-payroll-final-pay-lsl-enabled" };
 
-        Assert.Null(service.GetFeatureSettings(new FeatureToggleContainer { Feature = "arl-payroll-final-pay-lsl-enabled" }));
+        var settings = file.Service<IFeatureToggleContainerService>().GetFeatureSettings(feature);
+
+        Assert.Empty(settings);
+        var call = Assert.Single(RunNewStack.CallsFor(file));
+        Assert.Equal(("InvokeGetFeatureSettings", (object)feature), (call.Key, call.Value[1]));
     }
 
     [Fact]
