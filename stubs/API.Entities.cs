@@ -15,6 +15,9 @@ namespace VALNEVIK.Huxley.API.Entities
         ExchangeRateVarianceAccountId,
         CostOfSale,
         CustomerCardAccount,
+        ProfitAndLoss_CurrentEarnings,
+        CurrentEarningsAccount,
+        CashFlowOperatingActivities,
         TradeDebtors,
         TradeCreditors,
         CoreBanking,
@@ -60,25 +63,99 @@ namespace VALNEVIK.Huxley.API.Entities
         COS = CostOfSales,
         Expense = 6,
         OtherIncome = 8,
-        OtherExpense = 9
+        OtherExpense = 9,
+        Assets = Asset,
+        Liabilities = Liability,
+        Expenses = Expense,
+        OtherExpenses = OtherExpense
     }
 
+    /// <summary>
+    /// An account's detailed type, numbered as the account export codes it (0 to 16 as the export names them; the import's names
+    /// of other versions follow, and those that name the same type are the same value).
+    /// </summary>
     public enum SubAccountType
     {
-        Bank,
-        CreditCard,
-        OtherAsset,
-        OtherLiability,
-        Equity,
-        Income,
-        CostOfSales,
-        Expense,
-        OtherIncome,
-        OtherExpense
+        Unknown = 0,
+        Bank = 1,
+        AccountsReceivable = 2,
+        OtherCurrentAsset = 3,
+        FixedAsset = 4,
+        OtherAsset = 5,
+        CreditCard = 6,
+        AccountsPayable = 7,
+        OtherCurrentLiability = 8,
+        LongTermLiability = 9,
+        OtherLiability = 10,
+        Equity = 11,
+        Income = 12,
+        CostOfSales = 13,
+        Expense = 14,
+        OtherIncome = 15,
+        OtherExpense = 16,
+        Cash = 17,
+        IncomeTaxPayable = 18,
+        PayrollTaxPayable = 19,
+        RetainedEarnings = 20,
+        CurrentEarnings = 21,
+        TaxExpense = 22,
+        AmortisationExpense = 23,
+        DeprRecoupExpense = 24,
+        DepreciationExpense = 25,
+        GST = 26,
+        PAYG = 27,
+        PAYGWHT = 28,
+        TaxPayable = 29,
+        Asset = OtherAsset,
+        Revenue = Income,
+        COS = CostOfSales,
+        Expenses = Expense,
+        OtherExpenses = OtherExpense
     }
 
+    /// <summary>How an account shows on the statement of cash flows; the import and export write it O, I or F (the versions name them twice).</summary>
+    public enum CashFlowClassification
+    {
+        OperatingActivities = 0,
+        InvestingActivities = 1,
+        FinancingActivities = 2,
+        Outflow = OperatingActivities,
+        Inflow = InvestingActivities,
+        Excluded = FinancingActivities
+    }
+
+    [ImportExport(ImportExportAttributeName.Account_Number, "AccountNumber", IsMandatory = true)]
+    [ImportExport(ImportExportAttributeName.Account_Name, "AccountName")]
+    [ImportExport(ImportExportAttributeName.Account_Header, "IsHeader")]
+    [ImportExport(ImportExportAttributeName.Account_Balance, "OpeningBalance")]
+    [ImportExport(ImportExportAttributeName.Account_Type, "AccountType")]
+    [ImportExport(ImportExportAttributeName.Account_TaxCode, "TaxCodeId")]
+    [ImportExport(ImportExportAttributeName.Account_Currency, "CurrencyId")]
+    [ImportExport(ImportExportAttributeName.Account_Inactive, "IsInActive")]
+    [ImportExport(ImportExportAttributeName.Account_LinkCode, "AccountantLinkCode")]
+    [ImportExport(ImportExportAttributeName.Account_BankNumber, "BankingDetails.BankDetails.BankNumber")]
+    [ImportExport(ImportExportAttributeName.Account_BankAccountNumber, "BankingDetails.BankDetails.BankAccountNumber")]
+    [ImportExport(ImportExportAttributeName.Account_BankAccountName, "BankingDetails.BankDetails.BankAccountName")]
+    [ImportExport(ImportExportAttributeName.Account_CreateBankFile, "BankingDetails.CreateBankFile")]
+    [ImportExport(ImportExportAttributeName.Account_CompanyTradingName, "BankingDetails.CompanyTradingName")]
+    [ImportExport(ImportExportAttributeName.Account_BankCode, "BankingDetails.BankCode")]
+    [ImportExport(ImportExportAttributeName.Account_DirectEntryUserId, "BankingDetails.DirectEntryUserId")]
+    [ImportExport(ImportExportAttributeName.Account_SelfBalancing, "BankingDetails.IncludeSelfBalancingTransaction")]
+    [ImportExport(ImportExportAttributeName.Account_Description, "AccountDescription")]
+    [ImportExport(ImportExportAttributeName.Account_CashFlowClassification, "ClassificationForStatementOfCashFlow")]
+    [ImportExport(ImportExportAttributeName.Account_ReportSubtotal, "ReportSubtotal")]
+    [ImportExport(ImportExportAttributeName.Account_LastChequeNumber, "LastChequeNumber")]
+    [ImportExport(ImportExportAttributeName.Account_ParentAccount, "ParentAccountIdentifier")]
     public interface IAccount : IAggregateRoot
     {
+        int Level { get; set; }
+        int? ParentAccountId { get; set; }
+        bool IsSystem { get; set; }
+        bool IsImmutable { get; set; }
+        bool ReportSubtotal { get; set; }
+        string AccountantLinkCode { get; set; }
+        string AccountDescription { get; set; }
+        CashFlowClassification ClassificationForStatementOfCashFlow { get; set; }
         IAccountBankingDetails BankingDetails { get; set; }
         bool IsHeader { get; set; }
         SubAccountType SubType { get; set; }
@@ -570,9 +647,15 @@ namespace VALNEVIK.Huxley.API.Entities
         bool IsChecked { get; set; }
     }
 
+    /// <summary>The business layer's account: it is an account of every kind (bank, expense ...) the contracts name.</summary>
+    public interface IIntAccount : Account.Bank.IBank, Account.Expense.IExpense
+    {
+    }
+
     public interface IAccountBalance : IEntity
     {
         int AccountId { get; set; }
+        IMutableAmount CurrentBalance { get; }
     }
 
     public interface IUserPropertyString : IUserProperty

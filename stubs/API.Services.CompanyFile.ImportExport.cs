@@ -149,7 +149,29 @@ namespace VALNEVIK.Huxley.API.Services.CompanyFile.ImportExport
         NonConTaxCode_IncludeInGstReturn,
         ConTaxCode_Code,
         ConTaxCode_Description,
-        ConTaxCode_Children
+        ConTaxCode_Children,
+        Account_Number,
+        Account_Name,
+        Account_Header,
+        Account_Balance,
+        Account_Type,
+        Account_TaxCode,
+        Account_Currency,
+        Account_Inactive,
+        Account_LinkCode,
+        Account_BankNumber,
+        Account_BankAccountNumber,
+        Account_BankAccountName,
+        Account_CreateBankFile,
+        Account_CompanyTradingName,
+        Account_BankCode,
+        Account_DirectEntryUserId,
+        Account_SelfBalancing,
+        Account_Description,
+        Account_CashFlowClassification,
+        Account_ReportSubtotal,
+        Account_LastChequeNumber,
+        Account_ParentAccount
     }
 
     /// <summary>Labels a field of an import or export layout on the entity (or export view) property it maps to.</summary>

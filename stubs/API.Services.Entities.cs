@@ -7,12 +7,15 @@ using VALNEVIK.Huxley.API.Core.Validation;
 using VALNEVIK.Huxley.API.Entities;
 using VALNEVIK.Huxley.API.Enums;
 using VALNEVIK.Huxley.API.Services.Core;
+using VALNEVIK.Huxley.API.ValueObjects;
 
 namespace VALNEVIK.Huxley.API.Services.Entities
 {
     public interface IAccountService : IBusinessObjectService<IAccount>
     {
         IAccount GetAccountByIdentifier(string identifier);
+        IAccountBankingDetails GetNewAccountBankDetail();
+        void InsertChequeSequenceNumber(long chequeNumber, int accountId);
         decimal? GetReconcileCalculatedBalance(int accountId, DateTime date);
         IList<IAccount> GetPostableAccounts();
     }
@@ -27,8 +30,26 @@ namespace VALNEVIK.Huxley.API.Services.Entities
         IEnumerable<IJobBalance> GetItemsByJobId(int jobId);
     }
 
+    public interface IAccountBalanceService : IService
+    {
+        IAccountBalance GetItemByAccountId(int accountId);
+    }
+
+    public interface IIntAccountBudgetService : IService
+    {
+        bool HasNonZeroBudget(int accountId);
+    }
+
     public interface IIntAccountService : IIntBusinessObjectService<IAccount>
     {
+        bool IsDefaultAccount(int accountId);
+        bool HasLinkedTransaction(int accountId);
+        bool HasLinkedCashTemplate(int accountId);
+        bool HasLinkedInventory(int accountId);
+        bool HasLinkedTaxCode(int accountId);
+        bool HasLinkedCard(int accountId);
+        bool HasLinkedSaleOrPurchase(int accountId);
+        bool HasLinkedTemplate(int accountId);
         IAccount InsertCurrencyGainLossAccount();
         void DeleteCurrencyGainLossAccount(int accountId);
         decimal GetCurrentBalance(int accountId);

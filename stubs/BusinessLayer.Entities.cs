@@ -11,4 +11,20 @@ namespace VALNEVIK.Huxley.BusinessLayer.Entities
 
         internal bool UseLiveCurrencyRates { get { return ((IIntCompanyPreferences)this).UseLiveCurrencyRates; } }
     }
+
+    /// <summary>The business layer's account: its parent and chart level under the names the business layer gives them.</summary>
+    public class Account : GenericEntity
+    {
+        public int? ParentPtr
+        {
+            get { return ((IAccount)this).ParentAccountId; }
+            set { ((IAccount)this).ParentAccountId = value; }
+        }
+
+        public short ChartLevel
+        {
+            get { return (short)((IAccount)this).Level; }
+            set { ((IAccount)this).Level = value; }
+        }
+    }
 }

@@ -126,6 +126,11 @@ namespace VALNEVIK.Huxley.BusinessLayer.Framework.Core
             {
                 businessObject.IsNew = false;
             }
+            var stored = entity as GenericEntity;
+            if (stored != null)
+            {
+                stored.Track();
+            }
             return entity;
         }
 
@@ -288,7 +293,10 @@ namespace VALNEVIK.Huxley.BusinessLayer.Framework.Core
         }
     }
 
-    /// <summary>A property bag that implements any entity contract: properties keep what is set, collections start empty.</summary>
+    /// <summary>
+    /// A property bag that implements any entity contract: properties keep what is set, collections start empty; a property named
+    /// Tracked&lt;Name&gt; reads the value Name had when the entity was last stored (before that, the empty value of its type).
+    /// </summary>
     public class GenericEntity : DispatchProxy
     {
         private readonly Dictionary<string, object> _values = new Dictionary<string, object>();
@@ -334,6 +342,10 @@ namespace VALNEVIK.Huxley.BusinessLayer.Framework.Core
             {
                 object value;
                 var name = method.Name.Substring(4);
+                if (!_values.ContainsKey(name) && name.StartsWith("Tracked", StringComparison.Ordinal) && name.Length > 7)
+                {
+                    return TrackedValue(name.Substring(7), method.ReturnType);
+                }
                 if (!_values.TryGetValue(name, out value))
                 {
                     value = name == "IsNew" ? true : InitialValue(method.ReturnType);
@@ -342,6 +354,25 @@ namespace VALNEVIK.Huxley.BusinessLayer.Framework.Core
                 return value;
             }
             return DefaultOf(method.ReturnType);
+        }
+
+        /// <summary>The values of the entity's properties as it was last stored; a property named Tracked&lt;Name&gt; reads Name from them.</summary>
+        private Dictionary<string, object> _tracked = new Dictionary<string, object>();
+
+        internal void Track()
+        {
+            _tracked = _values.ToDictionary(v => v.Key, v => v.Value is IMutableAmount ? ((IMutableAmount)v.Value).Value : v.Value);
+        }
+
+        private object TrackedValue(string name, Type type)
+        {
+            object value;
+            if (_tracked.TryGetValue(name, out value) && value != null)
+            {
+                return value;
+            }
+            var underlying = Nullable.GetUnderlyingType(type);
+            return underlying != null ? Activator.CreateInstance(underlying) : DefaultOf(type);
         }
 
         private static object InitialValue(Type type)

@@ -1,4 +1,5 @@
 // Stand-in: the namespaces that the code imports and from which it uses nothing (so that its using lines compile).
+namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.ImportExportServices { }
 namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Export.Writer { }
 namespace VALNEVIK.Huxley.API.Services.ImportExport { }
 namespace VALNEVIK.Huxley.API.Services.ImportExport.Entities { }

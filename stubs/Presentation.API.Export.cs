@@ -8,6 +8,7 @@ using VALNEVIK.Huxley.API.Core;
 using VALNEVIK.Huxley.API.Entities;
 using VALNEVIK.Huxley.API.Services.Core;
 using VALNEVIK.Huxley.BusinessLayer.Framework.Core;
+using VALNEVIK.Huxley.Utilities.ARLive.Account;
 using VALNEVIK.Huxley.Presentation.API.PresentationEntities.Export;
 
 namespace VALNEVIK.Huxley.Presentation.API.Export
@@ -19,6 +20,7 @@ namespace VALNEVIK.Huxley.Presentation.API.Export
     }
 
     public interface IJobPresentationExportService : IPresentationExportService<IJobDetail> { }
+    public interface IAccountPresentationExportService : IPresentationExportService<IAccountDetails> { }
     public interface ICustomListPresentationExportService : IPresentationExportService<ICustomListDetails> { }
     public interface ITaxCodePresentationExportService : IPresentationExportService<ITaxCodeDetail> { }
 
@@ -148,6 +150,43 @@ namespace VALNEVIK.Huxley.Presentation.API.Export
             view.CollectedAccountId = collected == null ? string.Empty : collected.Identifier;
             view.PaidAccountId = paid == null ? string.Empty : paid.Identifier;
             view.LinkedCardId = card == null ? string.Empty : card.IsIndividual ? card.Name + ", " + card.Name2 : card.CompanyName;
+        }
+    }
+
+    /// <summary>
+    /// Accounts by number (as the import reads it, without its dash), with their type coded as the account export reads it ("1" and the account type for a header, "0" and the
+    /// detailed type for a detail account), tax code by code, parent by number and cash flow classification by its number.
+    /// </summary>
+    [RegisterProfiledType(typeof(IAccountPresentationExportService))]
+    public class AccountPresentationExportService : PresentationExportService<IAccountDetails, IAccount>, IAccountPresentationExportService
+    {
+        public AccountPresentationExportService(ICompanyFile companyFile) : base(companyFile)
+        {
+        }
+
+        protected override void Fill(IAccount entity, IAccountDetails view)
+        {
+            var taxCode = Stored<ITaxCode>(entity.TaxCodeId);
+            var parent = Stored<IAccount>(entity.ParentAccountId);
+            view.AccountNumber = AccountUtility.IsValidAccountNumber(entity.Identifier) ? entity.Identifier.Replace("-", string.Empty) : entity.Identifier;
+            view.IsHeader = entity.IsHeader ? "H" : string.Empty;
+            view.OpeningBalance = entity.OpeningBalance.Value;
+            view.AccountType = entity.IsHeader ? "1" + (int)entity.AccountType : "0" + (int)entity.SubType;
+            view.TaxCodeId = taxCode == null ? string.Empty : taxCode.Code;
+            view.IsInActive = !entity.IsVisible;
+            view.ParentAccountIdentifier = parent == null ? string.Empty : parent.Identifier;
+            view.ClassificationForStatementOfCashFlow = entity.IsHeader ? string.Empty : ((int)entity.ClassificationForStatementOfCashFlow).ToString();
+            if (entity.BankingDetails != null)
+            {
+                view.CreateBankFile = entity.BankingDetails.CreateBankFile;
+                view.CompanyTradingName = entity.BankingDetails.CompanyTradingName;
+                view.BankCode = entity.BankingDetails.BankCode;
+                view.DirectEntryUserId = entity.BankingDetails.DirectEntryUserId;
+                view.IncludeSelfBalancingTransaction = entity.BankingDetails.IncludeSelfBalancingTransaction;
+                view.BankNumber = entity.BankingDetails.BankDetails.BankNumber;
+                view.BankAccountNumber = entity.BankingDetails.BankDetails.AccountNumber;
+                view.BankAccountName = entity.BankingDetails.BankDetails.AccountName;
+            }
         }
     }
 }

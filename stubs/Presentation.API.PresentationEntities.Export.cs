@@ -6,10 +6,6 @@ using VALNEVIK.Huxley.API.Services.CompanyFile.ImportExport;
 
 namespace VALNEVIK.Huxley.Presentation.API.PresentationEntities.Export
 {
-    public interface IAccountDetails : IEntity
-    {
-    }
-
     public interface IAccountBudgetDetails : IEntity
     {
         bool IsHeader { get; set; }
@@ -63,5 +59,29 @@ namespace VALNEVIK.Huxley.Presentation.API.PresentationEntities.Export
         [ImportExport(ImportExportAttributeName.NonConTaxCode_Threshold, "Threshold")] decimal Threshold { get; set; }
         [ImportExport(ImportExportAttributeName.NonConTaxCode_IncludeInGstReturn, "IncludeInGstReturn")] bool IncludeInGstReturn { get; set; }
         [ImportExport(ImportExportAttributeName.ConTaxCode_Children, "Children")] string Children { get; set; }
+    }
+
+    public interface IAccountDetails : IEntity
+    {
+        [ImportExport(ImportExportAttributeName.Account_Number, "AccountNumber")] string AccountNumber { get; set; }
+        [ImportExport(ImportExportAttributeName.Account_Name, "AccountName")] string AccountName { get; set; }
+        [ImportExport(ImportExportAttributeName.Account_Header, "IsHeader")] string IsHeader { get; set; }
+        [ImportExport(ImportExportAttributeName.Account_Balance, "OpeningBalance")] decimal OpeningBalance { get; set; }
+        [ImportExport(ImportExportAttributeName.Account_Type, "AccountType")] string AccountType { get; set; }
+        [ImportExport(ImportExportAttributeName.Account_TaxCode, "TaxCodeId")] string TaxCodeId { get; set; }
+        [ImportExport(ImportExportAttributeName.Account_Inactive, "IsInActive")] bool IsInActive { get; set; }
+        [ImportExport(ImportExportAttributeName.Account_LinkCode, "AccountantLinkCode")] string AccountantLinkCode { get; set; }
+        [ImportExport(ImportExportAttributeName.Account_BankNumber, "BankingDetails.BankDetails.BankNumber")] string BankNumber { get; set; }
+        [ImportExport(ImportExportAttributeName.Account_BankAccountNumber, "BankingDetails.BankDetails.BankAccountNumber")] string BankAccountNumber { get; set; }
+        [ImportExport(ImportExportAttributeName.Account_BankAccountName, "BankingDetails.BankDetails.BankAccountName")] string BankAccountName { get; set; }
+        [ImportExport(ImportExportAttributeName.Account_CreateBankFile, "BankingDetails.CreateBankFile")] bool CreateBankFile { get; set; }
+        [ImportExport(ImportExportAttributeName.Account_CompanyTradingName, "BankingDetails.CompanyTradingName")] string CompanyTradingName { get; set; }
+        [ImportExport(ImportExportAttributeName.Account_BankCode, "BankingDetails.BankCode")] string BankCode { get; set; }
+        [ImportExport(ImportExportAttributeName.Account_DirectEntryUserId, "BankingDetails.DirectEntryUserId")] string DirectEntryUserId { get; set; }
+        [ImportExport(ImportExportAttributeName.Account_SelfBalancing, "BankingDetails.IncludeSelfBalancingTransaction")] bool IncludeSelfBalancingTransaction { get; set; }
+        [ImportExport(ImportExportAttributeName.Account_Description, "AccountDescription")] string AccountDescription { get; set; }
+        [ImportExport(ImportExportAttributeName.Account_CashFlowClassification, "ClassificationForStatementOfCashFlow")] string ClassificationForStatementOfCashFlow { get; set; }
+        [ImportExport(ImportExportAttributeName.Account_ReportSubtotal, "ReportSubtotal")] bool ReportSubtotal { get; set; }
+        [ImportExport(ImportExportAttributeName.Account_ParentAccount, "ParentAccountIdentifier")] string ParentAccountIdentifier { get; set; }
     }
 }

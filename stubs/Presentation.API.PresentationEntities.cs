@@ -67,6 +67,11 @@ namespace VALNEVIK.Huxley.Presentation.API.PresentationEntities
         int AccountType { get; }
     }
 
+    public interface IBankRegisterSummary : IEntity
+    {
+        int AccountId { get; set; }
+    }
+
     public interface IAccountSummary : IEntity
     {
         bool IsCredit { get; set; }

@@ -23,6 +23,7 @@ namespace VALNEVIK.Huxley.Presentation.API
         IEnumerable<IScheduleSummary> GetSchedulesBySaleOrderTemplateId(int templateId);
         IEnumerable<IScheduleSummary> GetSchedulesBySaleQuoteTemplateId(int templateId);
         IEnumerable<IScheduleSummary> GetSchedulesByTransferMoneyTemplateId(int templateId);
+        IEnumerable<IBankRegisterSummary> GetBankRegisterSummary(int accountId, DateTime fromDate, DateTime toDate);
         IEnumerable<ITaxCodeSummary> GetTaxCodeSummary();
         IEnumerable<IOpenSaleList> GetOpenSaleEvents();
         IEnumerable<IOpenPurchaseList> GetOpenPurchaseEvents();

@@ -26,6 +26,7 @@ namespace VALNEVIK.Huxley.Services.API.Configuration
         // entity type, rule name, parameters as name=value
         private static readonly Tuple<string, string, string[]>[] Values =
         {
+            Tuple.Create("IAccount", "AccountNumber_ValidAccountNumberActualPart", new[] { "Format=^\\d-?\\d{4}$" }),
         };
 
         public RuleInfo GetRuleInfo(string ruleName, string typeName)

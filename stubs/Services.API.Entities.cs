@@ -20,8 +20,12 @@ namespace VALNEVIK.Huxley.Services.API.Entities
         PreferencesIfCreditLimitExceededOnSaleAction LimitCreditType { get; set; }
     }
 
-    public interface ISAPIAccount : IAccount
+    /// <summary>The service layer's account, with the values it had when read (Tracked...).</summary>
+    public interface ISAPIAccount : IIntAccount
     {
+        bool? TrackedIsHeader { get; }
+        decimal? TrackedOpeningBalance { get; }
+        SubAccountType? TrackedSubType { get; }
         Guid? UID { get; set; }
     }
 

@@ -194,6 +194,50 @@ public class ImportExportTests
         Assert.Equal(new[] { copiedGst.Id, copiedLct.Id }, consolidated.Children);
     }
 
+    [Fact]
+    public void AccountImportStoresEachAccountWithItsTypeBalanceAndTaxCode()
+    {
+        var file = TestCompanyFile.Open();
+        var gst = file.Service<ITaxCodeService>().InsertItem(NewTaxCode(file.Service<ITaxCodeService>(), "GST", TaxCodeType.Gst));
+
+        var results = file.Service<IAccountImportService>().Import(file, ImportExportFile.Tab(
+            "AccountNumber\tAccountName\tIsHeader\tAccountType\tOpeningBalance\tTaxCodeId\tClassificationForStatementOfCashFlow",
+            "11000\tCurrent Assets\tH\t\t\t\t",
+            "11110\tCheque Account\t\tBank\t1500.00\tGST\t",
+            "41000\tSales\t\tIncome\t\tGST\tO"), DuplicateCheckMode.Update, IdentifyBy.Identifier);
+
+        ImportExportFile.AssertNoErrors(results);
+        var accounts = file.Service<IAccountService>();
+        var header = accounts.GetAccountByIdentifier("1-1000");
+        var bank = accounts.GetAccountByIdentifier("1-1110");
+        var sales = accounts.GetAccountByIdentifier("4-1000");
+        Assert.Equal(("Current Assets", true), (header.AccountName, header.IsHeader));
+        Assert.Equal((SubAccountType.Bank, 1500m, (int?)gst.Id), (bank.SubType, bank.OpeningBalance.Value, bank.TaxCodeId));
+        Assert.Equal((SubAccountType.Income, CashFlowClassification.OperatingActivities), (sales.SubType, sales.ClassificationForStatementOfCashFlow));
+    }
+
+    [Fact]
+    public void AccountExportWritesTheStoredAccountsInTheLayoutTheImportReads()
+    {
+        var file = TestCompanyFile.Open();
+        StoredAccount(file, "6-0000", "Expenses", true);
+        var rent = StoredAccount(file, "6-1100", "Rent");
+        rent.SubType = SubAccountType.Expense;
+        rent.OpeningBalance.Value = 250m;
+        rent.ClassificationForStatementOfCashFlow = CashFlowClassification.OperatingActivities;
+        rent.IsVisible = true;
+
+        var text = file.Service<IAccountExportService>().Export();
+
+        var copy = TestCompanyFile.Open();
+        ImportExportFile.AssertNoErrors(copy.Service<IAccountImportService>().Import(copy, text, DuplicateCheckMode.Update, IdentifyBy.Identifier));
+        var copied = copy.Service<IAccountService>();
+        var copiedRent = copied.GetAccountByIdentifier("6-1100");
+        Assert.True(copied.GetAccountByIdentifier("6-0000").IsHeader);
+        Assert.Equal(("Rent", SubAccountType.Expense, 250m, true), (copiedRent.AccountName, copiedRent.SubType, copiedRent.OpeningBalance.Value, copiedRent.IsVisible));
+        Assert.Equal(CashFlowClassification.OperatingActivities, copiedRent.ClassificationForStatementOfCashFlow);
+    }
+
     internal static IAccount StoredAccount(CompanyFile file, string number, string name, bool isHeader = false)
     {
         var accounts = file.Service<IAccountService>();

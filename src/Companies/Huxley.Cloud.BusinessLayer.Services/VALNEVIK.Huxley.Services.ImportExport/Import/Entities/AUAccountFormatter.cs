@@ -16,6 +16,7 @@ namespace VALNEVIK.Huxley.Services.ImportExport.Import.Entities
     using ServiceModelAccountType = VALNEVIK.Huxley.API.Entities.AccountType;
 
     using Account = VALNEVIK.Huxley.BusinessLayer.Entities.Account;
+    using API = VALNEVIK.Huxley.API;
 
     /// <summary>
     /// AU Account formatter
@@ -324,7 +325,7 @@ namespace VALNEVIK.Huxley.Services.ImportExport.Import.Entities
             var account = (Account)entity;
             account.ParentPtr = parentAccount.Id;
             account.ChartLevel = (short)(parentAccount.Level + 1);
-            return account;
+            return entity;
         }
 
         /// <summary>
