@@ -50,6 +50,7 @@ namespace VALNEVIK.Huxley.API.Configuration
         Accounting2012,
         Container,
         Valnevik,
+        AccountRight,
         UnKnown = Unknown
     }
 

@@ -189,4 +189,19 @@ namespace VALNEVIK.Huxley.API.Entities.Lines
     {
         int SaleEventId { get; set; }
     }
+
+    public interface IBuildItemEventLine
+    {
+        int? LocationId { get; set; }
+        int? ItemId { get; set; }
+        decimal? UnitCount { get; set; }
+        decimal? Amount { get; set; }
+        decimal? UnitAmount { get; set; }
+        int? AccountId { get; set; }
+    }
+
+    public interface IInventoryAdjustmentEventLine
+    {
+        int? ItemId { get; set; }
+    }
 }

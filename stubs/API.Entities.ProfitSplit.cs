@@ -24,4 +24,9 @@ namespace VALNEVIK.Huxley.API.Entities.ProfitSplit
         int CurrentEarningsAccountRecordId { get; set; }
         int RetainedEarningsAccountRecordId { get; set; }
     }
+
+    public enum ProfitSplitOptions
+    {
+        None
+    }
 }

@@ -2,11 +2,18 @@
 using System;
 using System.Collections.Generic;
 using VALNEVIK.Huxley.API.Core;
+using System;
+using System.Collections.Generic;
 
 namespace VALNEVIK.Huxley.API.Entities.TimeBilling
 {
     public interface IActivity : IAggregateRoot
     {
+        bool Chargeable { get; set; }
+        int? IncomeAccountId { get; set; }
+        int? SoldTaxCodeId { get; set; }
+        ActivityUnit ActivityUnitType { get; set; }
+        string UnitDescription { get; set; }
     }
 
     public interface IActivitySlip : IAggregateRoot
@@ -16,6 +23,10 @@ namespace VALNEVIK.Huxley.API.Entities.TimeBilling
         decimal AdjustmentAmount { get; set; }
         decimal AlreadyBilledCount { get; set; }
         decimal AlreadyBilledAmount { get; set; }
+        int ActivityId { get; set; }
+        int CardId { get; set; }
+        DateTime Date { get; set; }
+        int? HourlySalaryPayrollCategoryId { get; set; }
     }
 
     /// <summary>The activity slips a time billing invoice bills, one line each.</summary>
@@ -31,5 +42,38 @@ namespace VALNEVIK.Huxley.API.Entities.TimeBilling
         int ActivitySlipId { get; set; }
         decimal Amount { get; set; }
         decimal Units { get; set; }
+    }
+
+    public enum ActivityUnit
+    {
+        Other
+    }
+
+    /// <summary>An activity's monthly units, sales and cost of sales for one year.</summary>
+    public interface ITimeBillingTaskRegisters : IAggregateRoot
+    {
+        int Year { get; set; }
+        int TimeBillingTaskId { get; set; }
+        IList<ITimeBillingTaskRegister> Registers { get; }
+    }
+
+    public interface ITimeBillingTaskRegister
+    {
+        decimal Units { get; set; }
+        decimal Sales { get; set; }
+        decimal CostOfSales { get; set; }
+    }
+
+    /// <summary>Names the registers of an activity for a year.</summary>
+    public class TimeBillingTaskRegistersKey
+    {
+        public TimeBillingTaskRegistersKey(int year, int timeBillingTaskId)
+        {
+            Year = year;
+            TimeBillingTaskId = timeBillingTaskId;
+        }
+
+        public int Year { get; private set; }
+        public int TimeBillingTaskId { get; private set; }
     }
 }

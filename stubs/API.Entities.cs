@@ -158,6 +158,8 @@ namespace VALNEVIK.Huxley.API.Entities
         CashFlowClassification ClassificationForStatementOfCashFlow { get; set; }
         IAccountBankingDetails BankingDetails { get; set; }
         bool IsHeader { get; set; }
+        bool IsDetail { get; set; }
+        bool IsBalanceSheet { get; set; }
         SubAccountType SubType { get; set; }
         string Identifier { get; set; }
         string AccountName { get; set; }
@@ -549,13 +551,14 @@ namespace VALNEVIK.Huxley.API.Entities
 
     public interface IItem : IAggregateRoot
     {
+        ISoldItem SoldItem { get; set; }
+        bool IsPurchased { get; set; }
         bool IsSold { get; set; }
         IList<int> CustomListValues { get; }
         bool IsInventoried { get; set; }
         IInventoriedItem InventoriedItem { get; }
         int? InventoriedAcctId { get; set; }
         int? BuyAcctId { get; set; }
-        ISoldItem SoldItem { get; }
     }
 
     public interface IJobBalance : IBusinessObject
@@ -652,7 +655,7 @@ namespace VALNEVIK.Huxley.API.Entities
     {
     }
 
-    public interface IAccountBalance : IEntity
+    public interface IAccountBalance : IBusinessObject, IRowVersion
     {
         int AccountId { get; set; }
         IMutableAmount CurrentBalance { get; }
@@ -768,10 +771,11 @@ namespace VALNEVIK.Huxley.API.Entities
 
     public interface IAccountingProperties : IBusinessObject
     {
+        DateTime ConvertDate { get; set; }
+        int CurrentFiscalYear { get; set; }
+        int LastFiscalMonth { get; set; }
         int NumberPeriods { get; set; }
         DateTime StartOfFinancialYear { get; set; }
-        int LastFiscalMonth { get; set; }
-        DateTime ConvertDate { get; set; }
     }
 
     public interface IDefaultAccountSetting : IBusinessObject
@@ -1038,6 +1042,8 @@ namespace VALNEVIK.Huxley.API.Entities
 
     public interface IAccountBudget : IAggregateRoot
     {
+        bool IsBalanceSheet { get; set; }
+        bool IsProfitAndLoss { get; set; }
     }
 
     /// <summary>Two cards to combine into one.</summary>
@@ -1181,7 +1187,80 @@ namespace VALNEVIK.Huxley.API.Entities
 
     public interface IInventoriedItem
     {
+        int Id { get; set; }
+        int? DefaultSellLocationId { get; set; }
         int? DefaultReceiveLocationId { get; set; }
+    }
+
+    /// <summary>An account's activity and budget of one month.</summary>
+    public interface IAccountRegister : IAggregateRoot
+    {
+        int AccountId { get; set; }
+        int Year { get; set; }
+        int Month { get; set; }
+    }
+
+    /// <summary>Names the register of an account for a month.</summary>
+    public class AccountRegisterKey
+    {
+        public AccountRegisterKey(int accountId, int year, int month)
+        {
+            AccountId = accountId;
+            Year = year;
+            Month = month;
+        }
+
+        public int AccountId { get; private set; }
+        public int Year { get; private set; }
+        public int Month { get; private set; }
+    }
+
+    public interface IItemImage : IDomainObject
+    {
+    }
+
+    /// <summary>An item's purchases and sales of one month.</summary>
+    public interface IItemRegister : IAggregateRoot
+    {
+        int ItemId { get; set; }
+        int Year { get; set; }
+        int Month { get; set; }
+        decimal? PurchaseUnits { get; set; }
+        decimal? PurchaseAmount { get; set; }
+        decimal? SoldUnits { get; set; }
+        decimal? SoldAmount { get; set; }
+        decimal? CostOfSales { get; set; }
+    }
+
+    /// <summary>Names the register of an item for a month.</summary>
+    public class ItemRegisterKey
+    {
+        public ItemRegisterKey(int itemId, int year, int month)
+        {
+            ItemId = itemId;
+            Year = year;
+            Month = month;
+        }
+
+        public int ItemId { get; private set; }
+        public int Year { get; private set; }
+        public int Month { get; private set; }
+    }
+
+    /// <summary>Builds items from their components: one line a component, taken out of stock at its location.</summary>
+    public interface IBuildItemEvent : IAggregateRoot
+    {
+        string EventId { get; set; }
+        DateTime DateOccurred { get; set; }
+        IList<IBuildItemEventLine> Lines { get; }
+    }
+
+    public interface IInventoryAdjustmentEvent : IAggregateRoot
+    {
+        string EventId { get; set; }
+        DateTime DateOccurred { get; set; }
+        int? CategoryId { get; set; }
+        IList<IInventoryAdjustmentEventLine> Lines { get; }
     }
 
     public interface ISoldItem

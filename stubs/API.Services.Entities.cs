@@ -8,6 +8,7 @@ using VALNEVIK.Huxley.API.Entities;
 using VALNEVIK.Huxley.API.Enums;
 using VALNEVIK.Huxley.API.Services.Core;
 using VALNEVIK.Huxley.API.ValueObjects;
+using VALNEVIK.Huxley.API.Entities.Lines;
 
 namespace VALNEVIK.Huxley.API.Services.Entities
 {
@@ -184,5 +185,18 @@ namespace VALNEVIK.Huxley.API.Services.Entities
     public interface IUserService : IBusinessObjectService<IUser>
     {
         bool MultipleUsersExist();
+    }
+
+    public interface IItemRegisterService : IBusinessObjectService<IItemRegister>
+    {
+        IEnumerable<IItemRegister> GetItems(IEnumerable<ItemRegisterKey> keys);
+    }
+
+    public interface IIntBuildItemEventService : IIntBusinessObjectService<IBuildItemEvent>
+    {
+        bool IsFinanciallyEditable(IBuildItemEvent buildItemEvent);
+        string GetNextEventId();
+        IBuildItemEventLine GetNewLine();
+        IBuildItemEvent GetReversal(IBuildItemEvent buildItemEvent);
     }
 }

@@ -1,7 +1,10 @@
 // Stand-in for the business layer's entity classes (VALNEVIK.Huxley.BusinessLayer.Entities): where this code names one, it is the generic
 // entity under that name (the company file's entities of that contract are instances of it), its members read through the contract.
+using VALNEVIK.Huxley.API.Core;
 using VALNEVIK.Huxley.API.Entities;
+using VALNEVIK.Huxley.API.Entities.Lines;
 using VALNEVIK.Huxley.BusinessLayer.Framework.Core;
+using VALNEVIK.Huxley.BusinessLayer.Utilities;
 
 namespace VALNEVIK.Huxley.BusinessLayer.Entities
 {
@@ -26,5 +29,33 @@ namespace VALNEVIK.Huxley.BusinessLayer.Entities
             get { return (short)((IAccount)this).Level; }
             set { ((IAccount)this).Level = value; }
         }
+    }
+
+    /// <summary>An account's balance as this layer builds one (its members are its own, not read through the contract).</summary>
+    public class AccountBalance : IAccountBalance
+    {
+        public int Id { get; set; }
+        public bool IsNew { get; set; }
+        public byte[] ChangeCtr { get; set; }
+        public int AccountId { get; set; }
+        public decimal? CurrentBalance { get; set; }
+
+        IMutableAmount IAccountBalance.CurrentBalance
+        {
+            get { return new MutableAmount(() => CurrentBalance.GetValueOrDefault(), value => CurrentBalance = value); }
+        }
+    }
+
+    /// <summary>A build line as the generic entity: the code casts the new line to this class and sets it through its members.</summary>
+    public class BuildItemEventLine : GenericEntity, IBuildItemEventLine
+    {
+        public virtual int? LocationId { get { return Line.LocationId; } set { Line.LocationId = value; } }
+        public virtual int? ItemId { get { return Line.ItemId; } set { Line.ItemId = value; } }
+        public virtual decimal? UnitCount { get { return Line.UnitCount; } set { Line.UnitCount = value; } }
+        public virtual decimal? Amount { get { return Line.Amount; } set { Line.Amount = value; } }
+        public virtual decimal? UnitAmount { get { return Line.UnitAmount; } set { Line.UnitAmount = value; } }
+        public virtual int? AccountId { get { return Line.AccountId; } set { Line.AccountId = value; } }
+
+        private IBuildItemEventLine Line { get { return this; } }
     }
 }

@@ -10,6 +10,7 @@ using VALNEVIK.Huxley.API.Configuration;
 using VALNEVIK.Huxley.API.Core;
 using VALNEVIK.Huxley.API.Core.Diagnostics;
 using VALNEVIK.Huxley.API.Entities;
+using VALNEVIK.Huxley.BusinessLayer.API.Repositories;
 using VALNEVIK.Huxley.API.Services.Entities;
 using VALNEVIK.Huxley.DataAccessLayer.Data;
 using VALNEVIK.Huxley.Services.API.Configuration;
@@ -91,6 +92,7 @@ namespace VALNEVIK.Huxley.BusinessLayer.Framework.Core
         public int UIAccessFlags { get; set; }
         public IContainer Container { get { return null; } }
         public Guid Id { get; } = Guid.NewGuid();
+        public IRepositoryFactory RepositoryFactory { get; } = new RepositoryFactory();
         public ICompany Company { get { return Entities(typeof(ICompany)).Cast<ICompany>().FirstOrDefault() ?? (ICompany)Insert(GenericEntity.Create<ICompany>()); } }
 
         public IDataContext GetNewUnitOfWork(bool readOnly)
@@ -421,7 +423,9 @@ namespace VALNEVIK.Huxley.BusinessLayer.Framework.Core
     /// <summary>
     /// Implements any business service contract by the names of its members, against the company file's store:
     /// GetNew.../Create... make a new entity (arguments set the properties of the same name), GetItemById, GetAll.../GetItems,
-    /// Get...By&lt;Property&gt;(value), Insert.../Update.../Save.../Delete.../Set... change the store and give back the entity they stored (Insert...()
+    /// Get&lt;Qualifier&gt;...s (the entities whose Is&lt;Qualifier&gt; flag is set), Get...(keys) (the entity of each key's values),
+    /// Get...By&lt;Property&gt;(value), Delete...By&lt;Property&gt;(value), Set...(value, entity) (sets the entity's property named as the value),
+    /// Insert.../Update.../Save.../Delete.../Set... change the store and give back the entity they stored (Insert...()
     /// with nothing given stores a new entity of its return type), Get...() keeps one entity of a type (settings and preferences), a Get... of a value that is
     /// no entity (a row version summary) gives an empty one; any other member given an entity of the type it returns hands that entity
     /// back (SetTax(order, line, taxCode) returns the order), else it returns the empty value of its type (an empty list or dictionary) and is
@@ -487,7 +491,11 @@ namespace VALNEVIK.Huxley.BusinessLayer.Framework.Core
             if (name.StartsWith("Delete", StringComparison.Ordinal))
             {
                 var ids = args.OfType<int>().Concat(args.OfType<IEnumerable<int>>().SelectMany(i => i)).ToList();
-                foreach (var entity in entityArgs.Concat(entityListArgs).Concat(_companyFile.Entities(typeof(IEntity)).Where(e => ids.Contains(e.Id))).ToList())
+                var byIndex = name.IndexOf("By", StringComparison.Ordinal);
+                var stored = _companyFile.Entities(typeof(IEntity)).Where(e => byIndex > 0 && values.Length == 1
+                    ? Matches(e, name.Substring(byIndex + 2), parameterInfos.Last().Name, values[0])
+                    : ids.Contains(e.Id));
+                foreach (var entity in entityArgs.Concat(entityListArgs).Concat(stored).ToList())
                 {
                     _companyFile.Delete(entity);
                 }
@@ -498,6 +506,12 @@ namespace VALNEVIK.Huxley.BusinessLayer.Framework.Core
                 var type = name == "ItemExists" ? typeof(IEntity) : returnType;
                 var found = _companyFile.Entities(type).FirstOrDefault(e => e.Id == (int)values[0]);
                 return name == "ItemExists" ? (object)(found != null) : found;
+            }
+            var keys = values.OfType<IEnumerable>().Where(a => !(a is string)).SelectMany(a => a.Cast<object>()).Concat(values).Where(IsKey).ToList();
+            if (name.StartsWith("Get", StringComparison.Ordinal) && keys.Count > 0 && typeof(IEntity).IsAssignableFrom(elementType ?? returnType))
+            {
+                var byKey = keys.Select(key => StoredOrNew(elementType ?? returnType, key)).ToList();
+                return elementType != null ? ToList(elementType, byKey) : byKey[0];
             }
             if (name.StartsWith("Get", StringComparison.Ordinal) && elementType != null && typeof(IEntity).IsAssignableFrom(elementType))
             {
@@ -511,7 +525,12 @@ namespace VALNEVIK.Huxley.BusinessLayer.Framework.Core
                 {
                     found = found.Where(e => MatchesEach(e, parameterInfos, args));
                 }
-                return ToList(elementType, NamesTheType(name, byIndex, elementType) ? found : Enumerable.Empty<IEntity>());
+                if (!NamesTheType(name, byIndex, elementType))
+                {
+                    var flag = QualifierFlag(name, byIndex, elementType);
+                    found = flag != null ? found.Where(e => Equals(flag.GetValue(e), true)) : byIndex > 0 && values.Length > 0 ? found : Enumerable.Empty<IEntity>();
+                }
+                return ToList(elementType, found);
             }
             if (name.StartsWith("Get", StringComparison.Ordinal) && typeof(IEntity).IsAssignableFrom(returnType))
             {
@@ -525,6 +544,10 @@ namespace VALNEVIK.Huxley.BusinessLayer.Framework.Core
                     return _companyFile.Entities(returnType).FirstOrDefault(e => MatchesEach(e, parameterInfos, args));
                 }
                 return _companyFile.Entities(returnType).FirstOrDefault() ?? _companyFile.Insert((IEntity)GenericEntity.Create(returnType));
+            }
+            if (name.StartsWith("Set", StringComparison.Ordinal))
+            {
+                SetNamedProperties(entityArgs.Concat(entityListArgs), parameterInfos, args);
             }
             if (name.StartsWith("Set", StringComparison.Ordinal) && entityArgs.Count == 1)
             {
@@ -573,23 +596,94 @@ namespace VALNEVIK.Huxley.BusinessLayer.Framework.Core
             return property != null && Equals(property.GetValue(entity), value);
         }
 
-        /// <summary>A lookup by several values (GetCustomListByTypeIndex(type, index)): each parameter names the property it matches.</summary>
+        /// <summary>
+        /// A lookup by several values (GetCustomListByTypeIndex(type, index)): each parameter that names a property of the entity
+        /// matches it (GetItemsByDateRange(session, cardId, dateFrom, dateTo) goes by the card).
+        /// </summary>
         private static bool MatchesEach(IEntity entity, ParameterInfo[] parameters, object[] args)
         {
-            return parameters.Select((p, i) => args[i] is IDataSession || Matches(entity, p.Name, p.Name, args[i])).All(m => m);
+            var names = entity.GetType().GetInterfaces().SelectMany(t => t.GetProperties()).Select(p => p.Name).ToList();
+            return parameters.Select((p, i) => args[i] is IDataSession ||
+                                               !names.Any(n => string.Equals(n, p.Name, StringComparison.OrdinalIgnoreCase) || string.Equals(n, p.Name + "Id", StringComparison.OrdinalIgnoreCase)) ||
+                                               Matches(entity, p.Name, p.Name, args[i])).All(m => m);
         }
 
         /// <summary>
         /// Whether a list getter's name names its entity type (GetAllItems, GetItems, GetAllCustomLists, GetCategorySummary,
-        /// GetDefaultAccounts, GetItemList), so that it lists all of them; a qualified one (GetForeignCurrencyAccounts) has nothing to go on.
+        /// GetDefaultAccounts, GetItemList), so that it lists all of them; a qualified one (GetForeignCurrencyAccounts) has nothing to go on
+        /// but a flag it names or the property it is got by.
         /// </summary>
         private static bool NamesTheType(string name, int byIndex, Type elementType)
+        {
+            var named = Named(name, byIndex);
+            return named.Length == 0 || named == "Item" || elementType.Name.Substring(1).Contains(named, StringComparison.Ordinal);
+        }
+
+        private static string Named(string name, int byIndex)
         {
             var named = WithoutWith((byIndex > 0 ? name.Substring(0, byIndex) : name).Substring(3));
             named = named.StartsWith("All", StringComparison.Ordinal) ? named.Substring(3) : named;
             named = named.EndsWith("List", StringComparison.Ordinal) ? named.Substring(0, named.Length - 4) : named;
-            named = named.EndsWith("s", StringComparison.Ordinal) ? named.Substring(0, named.Length - 1) : named;
-            return named.Length == 0 || named == "Item" || elementType.Name.Substring(1).Contains(named, StringComparison.Ordinal);
+            return named.EndsWith("s", StringComparison.Ordinal) ? named.Substring(0, named.Length - 1) : named;
+        }
+
+        /// <summary>
+        /// The flag that a qualified list getter names (GetDetailAccounts: IsDetail, GetBalanceSheetAccountsSummary: IsBalanceSheet,
+        /// GetAllBalanceSheetItemsByDateRange: IsBalanceSheet), where its entities have one; it lists the entities that have it set.
+        /// </summary>
+        private static PropertyInfo QualifierFlag(string name, int byIndex, Type elementType)
+        {
+            var named = Named(name, byIndex);
+            var typeName = elementType.Name.Substring(1);
+            var suffix = named.EndsWith(typeName, StringComparison.Ordinal) ? typeName : named.EndsWith("Item", StringComparison.Ordinal) ? "Item" : null;
+            if (suffix == null || named.Length == suffix.Length)
+            {
+                return null;
+            }
+            var flagName = "Is" + named.Substring(0, named.Length - suffix.Length);
+            return new[] { elementType }.Concat(elementType.GetInterfaces()).Select(t => t.GetProperty(flagName)).FirstOrDefault(p => p != null && p.PropertyType == typeof(bool));
+        }
+
+        /// <summary>A key of registers (AccountRegisterKey, ItemRegisterKey): a class named ...Key whose properties name the entity's.</summary>
+        private static bool IsKey(object value)
+        {
+            return value != null && value.GetType().IsClass && value.GetType().Name.EndsWith("Key", StringComparison.Ordinal);
+        }
+
+        /// <summary>The stored entity whose properties equal the key's of the same names; a new one with the key's values where none is stored.</summary>
+        private IEntity StoredOrNew(Type type, object key)
+        {
+            var keyProperties = key.GetType().GetProperties();
+            var entityProperties = new[] { type }.Concat(type.GetInterfaces()).SelectMany(t => t.GetProperties()).ToList();
+            var matched = keyProperties.Select(k => Tuple.Create(k, entityProperties.FirstOrDefault(p => p.Name == k.Name))).Where(m => m.Item2 != null).ToList();
+            var stored = _companyFile.Entities(type).FirstOrDefault(e => matched.All(m => Equals(m.Item1.GetValue(key), m.Item2.GetValue(e))));
+            if (stored != null)
+            {
+                return stored;
+            }
+            var entity = (IEntity)GenericEntity.Create(type);
+            foreach (var m in matched.Where(m => m.Item2.CanWrite))
+            {
+                m.Item2.SetValue(entity, m.Item1.GetValue(key));
+            }
+            return entity;
+        }
+
+        /// <summary>Sets the entities' properties named as the other arguments (SetItemOnNewItemRegister(itemId, register) sets its ItemId).</summary>
+        private static void SetNamedProperties(IEnumerable<IEntity> entities, ParameterInfo[] parameterInfos, object[] args)
+        {
+            foreach (var entity in entities)
+            {
+                var properties = entity.GetType().GetInterfaces().SelectMany(t => t.GetProperties()).Where(p => p.CanWrite).ToList();
+                for (var i = 0; i < parameterInfos.Length; i++)
+                {
+                    var property = properties.FirstOrDefault(p => string.Equals(p.Name, parameterInfos[i].Name, StringComparison.OrdinalIgnoreCase));
+                    if (property != null && !(args[i] is IEntity) && property.PropertyType.IsInstanceOfType(args[i]))
+                    {
+                        property.SetValue(entity, args[i]);
+                    }
+                }
+            }
         }
 
         /// <summary>A name without what it says comes with (GetAllRulesWithAccounts lists rules, GetRuleByIdWithConditions finds by Id).</summary>

@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using VALNEVIK.Huxley.API.Core;
+using VALNEVIK.Huxley.BusinessLayer.Infrastructure;
 
 namespace VALNEVIK.Huxley.Presentation.API.PresentationEntities
 {
@@ -143,8 +144,11 @@ namespace VALNEVIK.Huxley.Presentation.API.PresentationEntities
     {
     }
 
-    public interface IAccountsSummary : IEntity
+    /// <summary>An account of the accounts list; a balance sheet account or a profit and loss one.</summary>
+    public interface IAccountsSummary : IEntity, IHaveProfitSplit
     {
+        bool IsBalanceSheet { get; set; }
+        bool IsProfitAndLoss { get; set; }
     }
 
     public interface IActivitySummary : IEntity
@@ -344,5 +348,27 @@ namespace VALNEVIK.Huxley.Presentation.API.PresentationEntities
 
     public interface ICardSummary : IEntity
     {
+    }
+
+    public interface IItemLocationSummary : IEntity
+    {
+        int LocationId { get; set; }
+    }
+
+    public interface IItemLookup : IEntity
+    {
+    }
+
+    public interface ILocationLookup : IEntity
+    {
+    }
+
+    /// <summary>A component of an item to build: how many of it go into the build, at what unit cost, from which location.</summary>
+    public interface IAutoBuildItemComponent : IEntity
+    {
+        int ItemId { get; set; }
+        int? LocationId { get; set; }
+        decimal? ComponentQty { get; set; }
+        decimal UnitCost { get; set; }
     }
 }

@@ -25,6 +25,7 @@ namespace VALNEVIK.Huxley.Presentation.API
         IEnumerable<IScheduleSummary> GetSchedulesByTransferMoneyTemplateId(int templateId);
         IEnumerable<IBankRegisterSummary> GetBankRegisterSummary(int accountId, DateTime fromDate, DateTime toDate);
         IEnumerable<ITaxCodeSummary> GetTaxCodeSummary();
+        bool JournalTransactionHasReconciledLineItemByBusinessEventId(int businessEventId);
         IEnumerable<IOpenSaleList> GetOpenSaleEvents();
         IEnumerable<IOpenPurchaseList> GetOpenPurchaseEvents();
         IEnumerable<IScheduleList> GetRecurringTransactionsExceptSalesPurchases();
@@ -38,7 +39,6 @@ namespace VALNEVIK.Huxley.Presentation.API
         IEnumerable<IBankFeedsFindTransactionJournalLineSummary> GetUnreconciledJournalTransactions(VALNEVIK.Huxley.API.BankFeeds.IBankFeedsFindTransactionFilter filter);
 
 
-        bool JournalTransactionHasReconciledLineItemByBusinessEventId(int businessEventId);
         BusinessEventApprovedReconciledStatus GetBusinessEventApprovedReconciledStatus(int businessEventId);
         IEnumerable<IBusinessEventStateSummary> GetBusinessEventsStateSummaryByIds(List<int?> businessEventIds);
         bool AnyForeignCurrencyJournalTransactions();
@@ -74,6 +74,9 @@ namespace VALNEVIK.Huxley.Presentation.API
         KeyValuePair<ulong, int> GetLatestRowVersion(SetType setType);
         IRowVersionSummary GetLatestRowVersionSummary(SetType setType, int maxRecordId);
         IEnumerable<ILookupKey> GetAllLookups(SetType setType, LookupRangeFilter rangeFilter);
+        IList<ILocationLookup> GetAllLocationLookups();
+        IItemLookup GetItemLookupById(int itemId);
+        ILocationLookup GetLocationLookupById(int locationId);
         IEnumerable<ICardLookup> GetAllCardLookups();
         IEnumerable<IAccountLookup> GetDetailAccountLookupsForAssociatedBankFeeds();
 
@@ -107,6 +110,14 @@ namespace VALNEVIK.Huxley.Presentation.API
     {
         IEnumerable<IItemSummary> GetItemList(ItemType itemType, string itemDescription, string primarySupplier, string supplierItemNo);
         IEnumerable<ICountInventorySummary> GetCountInventorySummary();
+        double GetOnHandQuantity(int itemId);
+        decimal GetOnOrderQuantity(int itemId);
+        decimal GetCommittedQuantity(int itemId);
+        decimal GetCurrentValue(int itemId);
+        IEnumerable<IItemLocationSummary> GetItemLocationSummary(int itemId);
+        bool HasSaleTransactionsByItem(int itemId);
+        bool HasPurchaseTransactionsByItem(int itemId);
+        IEnumerable<IAutoBuildItemComponent> GetAutoBuildItemComponent(IList<IAutoBuildItemSummary> autoBuildItems);
         IEnumerable<IAutoBuildItemSummary> GetAutoBuildItemSummary();
         IEnumerable<IAutoBuildItemSummary> GetAutoBuildItemSummary(IList<int> itemIdList);
         IEnumerable<IItemRegisterSummary> GetItemRegisterItemList(DateTime fromDate, DateTime toDate, int? itemId);
@@ -120,6 +131,12 @@ namespace VALNEVIK.Huxley.Presentation.API
         IEnumerable<IAccountsSummary> GetAccountsSummary(AccountType accountType);
         IEnumerable<IAccountsSummary> GetBalanceSheetAccountsSummary();
         IEnumerable<IAccountsSummary> GetProfitAndLossAccountsSummary();
+    }
+
+    public interface IPresentationAccountRegisterService : IService
+    {
+        decimal? GetTotalValueBetweenDateRange(int accountId, int fromYear, int fromMonth, int toYear, int toMonth);
+        decimal? GetTotalValueBetweenConversionDateAndDate(int accountId, int year, int month);
     }
 
     public interface IPresentationCardFileService : IService

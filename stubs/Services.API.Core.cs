@@ -7,6 +7,7 @@ using VALNEVIK.Huxley.API.Services.Core;
 using VALNEVIK.Huxley.API.Entities;
 using VALNEVIK.Huxley.DataAccessLayer.Data;
 using VALNEVIK.Huxley.API.Services.Entities;
+using VALNEVIK.Huxley.BusinessLayer.API.Repositories;
 
 namespace VALNEVIK.Huxley.Services.API.Core
 {
@@ -16,6 +17,7 @@ namespace VALNEVIK.Huxley.Services.API.Core
         int UIAccessFlags { get; }
         IContainer Container { get; }
         IDataContext GetNewUnitOfWork(bool readOnly);
+        IRepositoryFactory RepositoryFactory { get; }
         IDataSession GetSummaryDataSession(bool readOnly);
     }
 
@@ -38,5 +40,9 @@ namespace VALNEVIK.Huxley.Services.API.Core
     public interface ISAPIDefaultAccountSettingsService : IDefaultAccountSettingsService
     {
         IEnumerable<IValidationResult> Validate(IDefaultAccountSetting setting);
+    }
+
+    public interface ISAPIAccountingPropertiesService : IAccountingPropertiesService
+    {
     }
 }

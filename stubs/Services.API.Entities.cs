@@ -61,4 +61,6 @@ namespace VALNEVIK.Huxley.Services.API.Entities
         IEnumerable<ITag> GetAllItems();
         void UpdateItems(IEnumerable<ITag> items);
     }
+
+    public interface ISAPIItem : IItem { }
 }

@@ -17,6 +17,10 @@ using VALNEVIK.Huxley.API.Services.Core;
 using VALNEVIK.Huxley.API.Compliance;
 using VALNEVIK.Huxley.API.Services;
 using VALNEVIK.Huxley.API.Services.EventTemplates;
+using System;
+using VALNEVIK.Huxley.API.Core.Validation;
+using VALNEVIK.Huxley.API.Entities.TimeBilling;
+using VALNEVIK.Huxley.API.Services.TimeBilling;
 
 namespace VALNEVIK.Huxley.Services.API.EntityServices
 {
@@ -51,6 +55,12 @@ namespace VALNEVIK.Huxley.Services.API.EntityServices
 
     public interface ISAPIAccountService : IAccountService, IIntAccountService
     {
+        void DeleteItem(int id);
+        void DeleteItem(int id, out IEnumerable<IValidationResult> validationResults);
+        IEnumerable<IAccount> GetBalanceSheetAccounts(IDataSession session);
+        IEnumerable<IAccount> GetDetailAccounts(IDataSession session);
+        void RecalculateHistoricalOpeningBalance(IDataSession session, IEnumerable<IAccount> accounts);
+        void SetChildrenOnAccount(IDataSession session, int accountId);
         IEnumerable<IAccount> GetAllItems(bool includeInactive);
         IAccount GetItemById(IDataSession session, int id);
         decimal GetCurrentBalance(int accountId);
@@ -94,11 +104,6 @@ namespace VALNEVIK.Huxley.Services.API.EntityServices
         IPayLiabilityEventSuperannuationDeductionAfterTaxLine GetNewSuperannuationDeductionAfterTaxLine(IEnumerable<IEmployeePaymentEvent> employeePayments, int payrollCategoryId, int cardId);
         IPayLiabilityEventSuperannuationDeductionBeforeTaxLine GetNewSuperannuationDeductionBeforeTaxLine(IEnumerable<IEmployeePaymentEvent> employeePayments, int payrollCategoryId, int cardId);
         IPayLiabilityEventSuperannuationExpenseLine GetNewSuperannuationExpenseLine(IEnumerable<IEmployeePaymentEvent> employeePayments, int payrollCategoryId, int cardId);
-    }
-
-    public interface ISAPIAccountBalanceService : IService
-    {
-        IAccountBalance GetItemByAccountId(int accountId);
     }
 
     public interface ISAPIPayRefundEventService : IService
@@ -175,6 +180,37 @@ namespace VALNEVIK.Huxley.Services.API.EntityServices
         void UpdateDocumentAction(IDataSession session, List<int> ids, DocumentAction documentAction);
         void UpdateReportableStatus(IEnumerable<IReportablePaymentDTO> changedTransactions);
     }
+
+    public interface ISAPIAccountBalanceService : IIntBusinessObjectService<IAccountBalance>
+    {
+        IAccountBalance GetItemByAccountId(int accountId);
+        IEnumerable<IAccountBalance> GetAllItems(IDataSession session);
+    }
+
+    public interface ISAPIAccountRegisterService : IIntBusinessObjectService<IAccountRegister>
+    {
+        IEnumerable<IAccountRegister> GetItems(IEnumerable<AccountRegisterKey> keys);
+        void SetAccountOnNewItems(int accountId, IEnumerable<IAccountRegister> registers);
+    }
+
+    public interface ISAPIItemRegisterService : IIntBusinessObjectService<IItemRegister>
+    {
+        void SetItemOnNewItemRegister(int itemId, IItemRegister register);
+        IEnumerable<IItemRegister> GetItemRegisterByItemId(int itemId);
+    }
+
+
+    public interface ISAPITimeBillingTaskRegistersService : IService
+    {
+        IEnumerable<ITimeBillingTaskRegisters> GetRegistersByTimeBillingTaskandYear(int timeBillingTaskId, int yearFrom, int yearTo);
+        ITimeBillingTaskRegisters GetItemByKey(TimeBillingTaskRegistersKey key);
+        void DeleteRegistersByTimeBillingTask(int timeBillingTaskId);
+    }
+
+    public interface ISAPIActivityService : IActivityService, IIntBusinessObjectService<IActivity>
+    {
+    }
+
     public interface ISAPICompanySettingsService : ICompanySettingsService { }
 
 
@@ -213,8 +249,13 @@ namespace VALNEVIK.Huxley.Services.API.EntityServices
         int? GetDefaultLocationId();
     }
 
-    public interface ISAPIItemService : IItemService
+    public interface ISAPIItemService : IItemService, IIntBusinessObjectService<IItem>
     {
+        IItemImage GetItemImage(int itemId);
+        IItemImage GetNewItemImage(int itemId);
+        ISoldItem GetSoldItem();
+        void SetItemImage(IItemImage itemImage);
+        void RemoveItemImage(IItemImage itemImage);
         bool IsItemExistIsInventoriedItem(int itemId);
         IItem UpdateItem(IDataSession session, IItem item, bool ignoreWarnings);
     }
@@ -233,10 +274,6 @@ namespace VALNEVIK.Huxley.Services.API.EntityServices
     public interface ISAPICashReceiptEventService : IService
     {
         ICashReceiptEvent InsertItem(IDataSession session, ICashReceiptEvent item, bool assignEventId);
-    }
-
-    public interface ISAPIActivitySlipService : IIntBusinessObjectService<IActivitySlip>
-    {
     }
 
     public interface ISAPIActivitySlipTransactionService : IActivitySlipTransactionService

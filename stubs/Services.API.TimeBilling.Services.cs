@@ -1,4 +1,7 @@
 // Stand-in for the service layer's time billing services (VALNEVIK.Huxley.Services.API.TimeBilling.Services).
+using System;
+using System.Collections.Generic;
+using VALNEVIK.Huxley.API.Core;
 using VALNEVIK.Huxley.API.Entities.TimeBilling;
 using VALNEVIK.Huxley.API.Services.Core;
 
@@ -7,5 +10,11 @@ namespace VALNEVIK.Huxley.Services.API.TimeBilling.Services
     public interface IActivitySlipTransactionService : IService
     {
         IActivitySlipTransactionLine GetNewLine(int activitySlipId, decimal amount, decimal units);
+    }
+
+    public interface ISAPIActivitySlipService : IIntBusinessObjectService<IActivitySlip>
+    {
+        IEnumerable<IActivitySlip> GetActivitySlipByCardId(int cardId);
+        IEnumerable<IActivitySlip> GetItemsByDateRange(IDataSession session, int cardId, DateTime dateFrom, DateTime dateTo);
     }
 }

@@ -1,6 +1,4 @@
 // Stand-in for the product's context utilities (VALNEVIK.Huxley.Utilities.Context): whether an entity id is one the store has not given yet.
-using System;
-using System.Collections.Generic;
 
 namespace VALNEVIK.Huxley.Utilities.Context
 {
@@ -14,14 +12,6 @@ namespace VALNEVIK.Huxley.Utilities.Context
         public static bool IsNew(this int? id)
         {
             return !id.HasValue || id.Value.IsNew();
-        }
-
-        public static void ForEach<T>(this IEnumerable<T> items, Action<T> action)
-        {
-            foreach (var item in items)
-            {
-                action(item);
-            }
         }
     }
 }

@@ -12,6 +12,11 @@ namespace VALNEVIK.Huxley.Utilities
             return DateTime.Today;
         }
 
+        public static DateTime Min(DateTime first, DateTime second)
+        {
+            return first <= second ? first : second;
+        }
+
         public static DateTime NowForServices()
         {
             return DateTime.Now;
@@ -117,6 +122,14 @@ namespace VALNEVIK.Huxley.Utilities
 
     public static class EnumerableExtensions
     {
+        public static void ForEach<T>(this IEnumerable<T> source, Action<T> action)
+        {
+            foreach (var item in source)
+            {
+                action(item);
+            }
+        }
+
         /// <summary>The items as a list; an empty list when there are none.</summary>
         public static List<T> ToListWithCheck<T>(this IEnumerable<T> items)
         {

@@ -1,12 +1,17 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using VALNEVIK.Huxley.API.ApplicationServices.Container;
 using VALNEVIK.Huxley.API.ApplicationServices.OnlinePayments;
 using VALNEVIK.Huxley.API.Configuration;
 using VALNEVIK.Huxley.API.Entities;
+using VALNEVIK.Huxley.API.Entities.Lines;
 using VALNEVIK.Huxley.API.Enums.OnlinePayments;
+using VALNEVIK.Huxley.API.Services.Entities;
 using VALNEVIK.Huxley.ApplicationServices.Container;
 using VALNEVIK.Huxley.ApplicationServices.Container.API;
 using VALNEVIK.Huxley.BusinessLayer.Framework.Core;
+using VALNEVIK.Huxley.Presentation.API.PresentationEntities;
 using VALNEVIK.Huxley.Services.ARLiveBridge;
 using Xunit;
 
@@ -39,6 +44,120 @@ public class ListsSetupRulesTests
         AssertRefused("You must provide an card pair to process", () => combine.ProcessContainer(cardPair));
         AssertRefused("You must provide Job budget list to process", () => jobBudgets.ProcessContainer(jobBudgets.GetNewContainer()));
         AssertRefused("You must provide an CategoryContainer to process", () => category.ProcessContainer(category.GetNewContainer()));
+    }
+
+    [Fact]
+    public void AccountItemInventoryAndActivityContainersWithoutTheirRecordsAreRefusedWithTheirOwnMessage()
+    {
+        var file = TestCompanyFile.Open();
+        var account = file.Service<IAccountContainerService>();
+        var item = file.Service<IItemContainerService>();
+        var build = file.Service<IBuildItemsContainerService>();
+        var adjust = file.Service<IAdjustInventoryContainerService>();
+        var activity = file.Service<IActivityDetailContainerService>();
+        var slips = file.Service<IMultipleActivitySlipContainerService>();
+        var balances = file.Service<IBalancesAccountContainerService>();
+        var noAccounts = balances.GetNewContainer();
+        noAccounts.Accounts = null;
+
+        AssertRefused("You must provide an account to process", () => account.ProcessContainer(account.GetAccountContainerWithAccountInfo(99)));
+        AssertRefused("You must provide an item to process", () => item.ProcessContainer(item.GetContainerObjectById(99)));
+        AssertRefused("You must provide an BuildItem to process", () => build.ProcessContainer(build.GetContainerObjectById(99)));
+        AssertRefused("You must provide a InventoryAdjustmentEvent to process", () => adjust.ProcessContainer(adjust.GetNewContainer()));
+        AssertRefused("You must provide an Activity to process", () => activity.ProcessContainer(activity.GetNewContainer()));
+        AssertRefused("You must provide an activity slip summary to process", () => slips.ProcessContainer(slips.GetNewContainer()));
+        AssertRefused("You must provide Accounts list to process", () => balances.ProcessContainer(noAccounts));
+    }
+
+    [Fact]
+    public void AccountDeletionsAreHandedToTheNewStackAskingForWarningsOnlyForASingleCheckedDelete()
+    {
+        var file = TestCompanyFile.Open();
+        var service = file.Service<IAccountContainerService>();
+
+        Assert.True(service.DeleteItem(7, out _));
+        service.DeleteItems(new[] { 8, 9 }, out _, true);
+
+        var calls = RunNewStack.CallsFor(file);
+        Assert.All(calls, call => Assert.Equal("InvokeBulkDeleteAccount", call.Key));
+        Assert.Equal(new object[] { file, new[] { 7 }, false, false }, calls[0].Value);
+        Assert.Equal(new object[] { file, new[] { 8, 9 }, true, true }, calls[1].Value);
+    }
+
+    [Theory]
+    [InlineData(true, false)]
+    [InlineData(false, true)]
+    public void AnItemThatStopsBeingBoughtOrSoldLosesThoseFiguresFromItsRegisters(bool stopsBeingBought, bool stopsBeingSold)
+    {
+        var file = TestCompanyFile.Open();
+        file.Service<IAccountingPropertiesService>().GetAccountingProperties().StartOfFinancialYear = new DateTime(2025, 7, 1);
+        var service = file.Service<IItemContainerService>();
+        var container = service.GetNewContainer();
+        (container.Item.IsPurchased, container.Item.IsSold) = (true, true);
+        var register = container.ItemRegisters[0];
+        (register.PurchaseUnits, register.SoldUnits, register.CostOfSales) = (2m, 1m, 5m);
+        service.ProcessContainer(container);
+
+        var edit = service.GetContainerObjectById(container.Item.Id);
+        (edit.Item.IsPurchased, edit.IsPurchasedStateChanged) = (!stopsBeingBought, stopsBeingBought);
+        (edit.Item.IsSold, edit.IsSoldStateChanged) = (!stopsBeingSold, stopsBeingSold);
+        service.ProcessContainer(edit);
+
+        Assert.Equal((stopsBeingBought ? null : 2m, stopsBeingSold ? null : 1m, stopsBeingSold ? null : 5m), (register.PurchaseUnits, register.SoldUnits, register.CostOfSales));
+    }
+
+    [Theory]
+    [InlineData(1, null, 1)]
+    [InlineData(2, null, 0)]
+    [InlineData(2, 3, 3)]
+    public void BuildLinesTakeTheComponentsLocationElseTheOnlyLocationElseNone(int locations, int? componentLocation, int lineLocation)
+    {
+        var file = TestCompanyFile.Open(ProductCode.Accounting, ComplianceRegion.Global);
+        for (var i = 0; i < locations; i++)
+        {
+            file.Stored<ILocationLookup>();
+        }
+        var component = file.Stored<IAutoBuildItemComponent>();
+        (component.ItemId, component.LocationId, component.ComponentQty) = (file.Stored<IItem>().Id, componentLocation, 1m);
+
+        var container = file.Service<IBuildItemsContainerService>().GetAutoBuildItemCompositeObject(null, new List<IAutoBuildItemSummary>()).ObjectContainer;
+
+        Assert.Equal(lineLocation, Assert.Single(container.BuildItem.Lines).LocationId);
+    }
+
+    [Fact]
+    public void AnAdjustmentLoadsWithItsCategoryAndTheValuesOfItsLinesItems()
+    {
+        var file = TestCompanyFile.Open();
+        var category = file.Stored<ICategory>();
+        var adjustment = file.Stored<IInventoryAdjustmentEvent>();
+        adjustment.CategoryId = category.Id;
+        var line = file.New<IInventoryAdjustmentEventLine>();
+        line.ItemId = 6;
+        adjustment.Lines.Add(line);
+
+        var container = file.Service<IAdjustInventoryContainerService>().GetCompositeObjectById(null, adjustment.Id).ObjectContainer;
+
+        Assert.Same(category, container.Category);
+        Assert.Equal(new[] { 6 }, container.OnHandQuantityDictionary.Keys);
+    }
+
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)]
+    public void OpeningBalancesAreEnteredForBalanceSheetAccountsWhenTheConversionMonthStartsTheYear(bool conversionMonthStartsTheYear)
+    {
+        var file = TestCompanyFile.Open(ProductCode.AccountRight, ComplianceRegion.Australia);
+        var detail = file.Stored<IAccount>();
+        detail.IsDetail = true;
+        var balanceSheet = file.Stored<IAccount>();
+        balanceSheet.IsBalanceSheet = true;
+        var service = file.Service<IBalancesAccountContainerService>();
+
+        var container = service.GetBalancesAccountContainer(null, conversionMonthStartsTheYear).ObjectContainer;
+
+        Assert.Same(conversionMonthStartsTheYear ? balanceSheet : detail, Assert.Single(container.Accounts));
+        Assert.Empty(service.GetContainerObjectById(balanceSheet.Id).Accounts);
     }
 
     [Fact]

@@ -8,6 +8,7 @@ using VALNEVIK.Huxley.API.Core;
 using VALNEVIK.Huxley.API.Entities;
 using VALNEVIK.Huxley.API.Entities.PayrollAU;
 using VALNEVIK.Huxley.API.Entities.ProfitSplit;
+using VALNEVIK.Huxley.API.Entities.TimeBilling;
 using VALNEVIK.Huxley.API.Enums;
 using VALNEVIK.Huxley.API.Enums.OnlinePayments;
 using VALNEVIK.Huxley.API.Presentation.PresentationEntities;
@@ -15,6 +16,7 @@ using VALNEVIK.Huxley.API.Services.Entities;
 using VALNEVIK.Huxley.ApplicationServices.Container.API;
 using VALNEVIK.Huxley.ApplicationServices.EasyAdd;
 using VALNEVIK.Huxley.BusinessLayer.Core;
+using VALNEVIK.Huxley.BusinessLayer.Framework.Core;
 using VALNEVIK.Huxley.Presentation.API;
 using VALNEVIK.Huxley.Presentation.API.PresentationEntities;
 using VALNEVIK.Huxley.Services.ARLiveBridge;
@@ -248,14 +250,22 @@ public class ListsSetupTests
     [Fact]
     public void AccountBudgetContainerReadsTheBalanceSheetAndProfitAndLossBudgets()
     {
-        var service = TestCompanyFile.Open().Service<IAccountBudgetContainerService>();
+        var file = TestCompanyFile.Open();
+        var bank = file.Stored<IAccountsSummary>();
+        bank.IsBalanceSheet = true;
+        var sales = file.Stored<IAccountsSummary>();
+        sales.IsProfitAndLoss = true;
+        var budget = file.Stored<IAccountBudget>();
+        budget.IsProfitAndLoss = true;
+        var service = file.Service<IAccountBudgetContainerService>();
 
-        var balanceSheet = service.GetBalanceSheetContainer(null, 2025, 7, 2026, 6);
-        var profitAndLoss = service.GetProfitAndLossContainer(null, 2025, 7, 2026, 6);
+        var balanceSheet = service.GetBalanceSheetContainer(null, 2025, 7, 2026, 6).ObjectContainer;
+        var profitAndLoss = service.GetProfitAndLossContainer(null, 2025, 7, 2026, 6).ObjectContainer;
 
-        Assert.NotNull(balanceSheet.AccountingProperties);
-        Assert.Empty(balanceSheet.ObjectContainer.AccountBudgets);
-        Assert.Empty(profitAndLoss.ObjectContainer.Accounts);
+        Assert.Equal(new[] { bank }, balanceSheet.Accounts);
+        Assert.Empty(balanceSheet.AccountBudgets);
+        Assert.Equal(new[] { sales }, profitAndLoss.Accounts);
+        Assert.Equal(new[] { budget }, profitAndLoss.AccountBudgets);
     }
 
     [Fact]
@@ -345,5 +355,166 @@ public class ListsSetupTests
 
         Assert.Equal(("Hostplus", false), (fund.Description, fund.IsNew));
         Assert.Same(fund, Assert.Single(file.Entities(typeof(ISuperannuationFund))));
+    }
+
+    [Fact]
+    public void AccountContainerLoadsAnAccountWithItsBalanceAndTwoYearsOfRegistersAndHandsItsSaveToTheNewStack()
+    {
+        var file = TestCompanyFile.Open();
+        var properties = file.Service<IAccountingPropertiesService>().GetAccountingProperties();
+        (properties.StartOfFinancialYear, properties.ConvertDate) = (new DateTime(2025, 7, 1), new DateTime(2024, 7, 1));
+        var account = file.Stored<IAccount>();
+        account.Identifier = "1-1100";
+        account.AccountName = "Cheque Account";
+        var balance = file.Stored<IAccountBalance>();
+        balance.AccountId = account.Id;
+        var august = file.Stored<IAccountRegister>();
+        (august.AccountId, august.Year, august.Month) = (account.Id, 2024, 8);
+        var service = file.Service<IAccountContainerService>();
+
+        var container = service.GetContainerObjectById(account.Id);
+
+        Assert.Equal(("1-1100", "Cheque Account"), (container.Account.Identifier, container.Account.AccountName));
+        Assert.Same(balance, container.AccountBalance);
+        Assert.Equal(24, container.AccountRegisters.Count);
+        Assert.Equal((2024, 7), (container.AccountRegisters[0].Year, container.AccountRegisters[0].Month));
+        Assert.Same(august, container.AccountRegisters[1]);
+        Assert.Equal(ProfitSplitStatus.IsNotAllocated, container.ProfitSplitStatus);
+
+        Assert.True(service.ProcessContainer(container, out var results));
+        Assert.Empty(results);
+        var call = RunNewStack.CallsFor(file).Last();
+        Assert.Equal(("InvokeAccountProcess", (object)container), (call.Key, call.Value[1]));
+    }
+
+    [Fact]
+    public void ItemContainerSavesANewItemWithSevenYearsOfMonthlyRegistersAndLoadsThemBack()
+    {
+        var file = TestCompanyFile.Open();
+        file.Service<IAccountingPropertiesService>().GetAccountingProperties().StartOfFinancialYear = new DateTime(2025, 7, 1);
+        var service = file.Service<IItemContainerService>();
+        var container = service.GetNewContainer();
+        Assert.Equal(84, container.ItemRegisters.Count);
+        Assert.Equal((2020, 7, 2027, 6), (container.ItemRegisters[0].Year, container.ItemRegisters[0].Month, container.ItemRegisters[83].Year, container.ItemRegisters[83].Month));
+
+        service.ProcessContainer(container);
+
+        var loaded = service.GetContainerObjectById(container.Item.Id);
+        Assert.Same(container.Item, loaded.Item);
+        Assert.Equal(container.ItemRegisters, loaded.ItemRegisters);
+        Assert.All(loaded.ItemRegisters, register => Assert.Equal(container.Item.Id, register.ItemId));
+        Assert.False(loaded.ItemIsInUse);
+    }
+
+    [Fact]
+    public void BuildItemsContainerTurnsTheComponentsIntoLinesOfTheBuild()
+    {
+        var file = TestCompanyFile.Open(ProductCode.Accounting, ComplianceRegion.Global);
+        var flour = file.Stored<IItem>();
+        flour.InventoriedAcctId = 12;
+        var component = file.Stored<IAutoBuildItemComponent>();
+        (component.ItemId, component.ComponentQty, component.UnitCost) = (flour.Id, 3m, 2.505m);
+        var service = file.Service<IBuildItemsContainerService>();
+
+        var container = service.GetAutoBuildItemCompositeObject(null, new List<IAutoBuildItemSummary> { file.New<IAutoBuildItemSummary>() }).ObjectContainer;
+
+        var line = Assert.Single(container.BuildItem.Lines);
+        Assert.Equal((1, flour.Id, 3m, 7.52m, 2.506667m, 12), (line.LocationId, line.ItemId, line.UnitCount, line.Amount, line.UnitAmount, line.AccountId));
+        Assert.Equal(12, Assert.Single(container.BuildItemLineContainers).InventoryAccountId);
+
+        service.ProcessContainer(container);
+        Assert.Same(container.BuildItem, service.GetBuildItemCompositeObjectById(null, container.BuildItem.Id).ObjectContainer.BuildItem);
+    }
+
+    [Fact]
+    public void AdjustInventoryContainerStartsAnAdjustmentOfTheCountedItemsAndSavesIt()
+    {
+        var file = TestCompanyFile.Open();
+        var service = file.Service<IAdjustInventoryContainerService>();
+
+        var container = service.GetCompositeObjectNewContainer(null, new[] { 4, 9 }).ObjectContainer;
+
+        Assert.Equal(2, container.InventoryAdjustmentEventLineList.Count);
+        Assert.Equal(new[] { 4, 9 }, container.CurrentValueDictionary.Keys);
+        Assert.Equal(new[] { 4, 9 }, container.OnHandQuantityDictionary.Keys);
+        Assert.True(service.ProcessContainer(container, out _));
+        Assert.Same(container.InventoryAdjustmentEvent, Assert.Single(file.Entities(typeof(IInventoryAdjustmentEvent))));
+    }
+
+    [Fact]
+    public void ActivityDetailContainerSavesANonChargeableActivityWithItsRegisters()
+    {
+        var file = TestCompanyFile.Open();
+        file.Service<IAccountingPropertiesService>().GetAccountingProperties().CurrentFiscalYear = 2026;
+        var service = file.Service<IActivityDetailContainerService>();
+        var container = service.GetNewContainerObject(null, 0, -1).ObjectContainer;
+        Assert.Equal((2026, 2025), (container.CurrentYearTimeBillingTaskRegisters.Year, container.PreviousYearTimeBillingTaskRegisters.Year));
+        container.Activity.IncomeAccountId = 5;
+        container.UnitDescription = "Visit";
+        container.TimeBillingTaskRegistersList = new[] { container.CurrentYearTimeBillingTaskRegisters };
+
+        Assert.True(service.ProcessContainer(container, out _, out var activityId));
+
+        Assert.Equal((container.Activity.Id, null, "Visit"), (activityId, container.Activity.IncomeAccountId, container.Activity.UnitDescription));
+        Assert.Equal(activityId, Assert.Single(file.Entities(typeof(ITimeBillingTaskRegisters)).Cast<ITimeBillingTaskRegisters>()).TimeBillingTaskId);
+    }
+
+    [Fact]
+    public void ActivitySlipContainerSavesASlipAndLoadsItWithItsActivity()
+    {
+        var file = TestCompanyFile.Open();
+        var activity = file.Stored<IActivity>();
+        var service = file.Service<IActivitySlipContainerService>();
+        var container = service.GetNewContainer();
+        container.ActivitySlip.ActivityId = activity.Id;
+
+        service.ProcessContainer(container);
+
+        var loaded = service.GetContainerObjectById(container.ActivitySlip.Id);
+        Assert.Equal((container.ActivitySlip, activity), (loaded.ActivitySlip, loaded.Activity));
+    }
+
+    [Fact]
+    public void MultipleActivitySlipContainerListsACardsSlipsByDateWithTheirActivities()
+    {
+        var file = TestCompanyFile.Open();
+        var activity = file.Stored<IActivity>();
+        var later = Slip(file, 8, activity.Id, new DateTime(2025, 4, 2));
+        var earlier = Slip(file, 8, activity.Id, new DateTime(2025, 4, 1));
+        Slip(file, 9, activity.Id, new DateTime(2025, 4, 1));
+        var service = file.Service<IMultipleActivitySlipContainerService>();
+
+        var container = service.GetContainerObjectById(8);
+        Assert.Equal(new[] { earlier, later }, container.ActivitySlipSummary);
+        Assert.Equal(new[] { activity }, container.ActivityInfoList);
+
+        Assert.Equal(new[] { activity }, service.GetCompositeOject(null, 8, new DateTime(2025, 4, 1), new DateTime(2025, 4, 30)).ObjectContainer.ActivityInfoList);
+        Assert.True(service.ProcessContainer(container, out _));
+    }
+
+    [Fact]
+    public void BalancesAccountContainerJoinsTheDetailAccountsWithTheirOpeningBalances()
+    {
+        var file = TestCompanyFile.Open(ProductCode.AccountRight, ComplianceRegion.Australia);
+        var bank = file.Stored<IAccount>();
+        bank.IsDetail = true;
+        file.Stored<IAccount>();
+        var bankBalance = file.Stored<IAccountBalance>();
+        bankBalance.AccountId = bank.Id;
+        file.Stored<IAccountBalance>().AccountId = 99;
+        var service = file.Service<IBalancesAccountContainerService>();
+
+        var container = service.GetBalancesAccountContainer(null, false).ObjectContainer;
+
+        Assert.Equal(new[] { bank }, container.Accounts);
+        Assert.Equal(new[] { bank.Id }, container.AccountIdList);
+        Assert.True(service.ProcessContainer(container, out _));
+    }
+
+    private static IActivitySlip Slip(CompanyFile file, int cardId, int activityId, DateTime date)
+    {
+        var slip = file.Stored<IActivitySlip>();
+        (slip.CardId, slip.ActivityId, slip.Date) = (cardId, activityId, date);
+        return slip;
     }
 }

@@ -189,7 +189,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.Container
                 return Enumerable.Empty<IValidationResult>();
             }
 
-            var validationErrors = ValidateObject(inventoryAdjustmentEvent, session);
+            var validationErrors = ValidateObject(inventoryAdjustmentEvent, session, context);
             if (validationErrors.Any(r => r.Severity == Severity.Critical || !ignoreWarnings && r.Severity == Severity.Error))
             {
                 return validationErrors;

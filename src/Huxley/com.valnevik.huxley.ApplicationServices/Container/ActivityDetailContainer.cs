@@ -54,8 +54,8 @@ namespace VALNEVIK.Huxley.ApplicationServices.Container
 
         protected override void SetupCompositeObject(CompositeObjectBase<ActivityDetailContainer> composite)
         {
-            SetLookupValues(composite, Enums.SetType.Unit);
-            SetLookupValues(composite, Enums.SetType.BillingRateType);
+            SetLookupValues(composite, SetType.Unit);
+            SetLookupValues(composite, SetType.BillingRateType);
             SetAccountingProperties(composite);
         }
 

@@ -50,8 +50,8 @@ namespace VALNEVIK.Huxley.ApplicationServices.Container
         {
             base.SetupCompositeObject(composite);
 
-            SetLookupValues(composite, Enums.SetType.BillableTime);
-            SetLookupValues(composite, Enums.SetType.LabourMethod);
+            SetLookupValues(composite, SetType.BillableTime);
+            SetLookupValues(composite, SetType.LabourMethod);
         }
 
         protected override void SetupContainerObjectById(ActivitySlipContainer container, int id)

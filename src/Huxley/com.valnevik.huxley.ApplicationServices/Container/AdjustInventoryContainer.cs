@@ -28,7 +28,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.Container
         public ICategory Category { get; internal set; }
 
         public string EventIdentifier { get { return InventoryAdjustmentEvent.EventId; } }
-        public string CompanyFileEventType { get { return Enums.BusinessEventOfType.Adjustment.ToString(); } }
+        public string CompanyFileEventType { get { return Huxley.API.Enums.BusinessEventOfType.Adjustment.ToString(); } }
         public DateTime? DateOccurred { get { return InventoryAdjustmentEvent.DateOccurred; } }
         public bool? IsNew { get { return InventoryAdjustmentEvent.IsNew; } }
     }
