@@ -4,6 +4,7 @@ namespace VALNEVIK.Huxley.API.Configuration
     public enum ProductCode
     {
         Unknown,
+        Null,
         Blank = Unknown,
         None,
         Default,
@@ -57,6 +58,7 @@ namespace VALNEVIK.Huxley.API.Configuration
     public enum ComplianceRegion
     {
         Unknown,
+        Null,
         Blank = Unknown,
         None,
         NotApplicable,

@@ -10,6 +10,8 @@ namespace VALNEVIK.Huxley.API
     public enum ValidationCodes
     {
         None,
+        IMP_SupportFileTypes,
+        InvalidFileSelected,
         ImportRecordAccountAccountantLinkCodeCantBeSpecifiedDuringImporting,
         ImportRecordAccountBankAccountNameInvalid,
         ImportRecordAccountBankAccountNameTooLong,

@@ -34,6 +34,8 @@ namespace VALNEVIK.Huxley.BusinessLayer.Utilities.AuditHistory
             _queue = queue;
         }
 
+        public List<IAuditHistoryDetails> AuditHistoryChangesCache { get; } = new List<IAuditHistoryDetails>();
+
         public void Cache(string message)
         {
             _messages.Add(message);

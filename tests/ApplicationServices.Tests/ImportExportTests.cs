@@ -238,6 +238,39 @@ public class ImportExportTests
         Assert.Equal(CashFlowClassification.OperatingActivities, copiedRent.ClassificationForStatementOfCashFlow);
     }
 
+    [Fact]
+    public void ImportHelperReadsAFileAndImportsEachRecordThroughTheMasterImport()
+    {
+        var file = TestCompanyFile.Open();
+        var helper = file.Service<IImportHelperService>();
+        var text = ImportExportFile.Tab("{}", "Identifier,Name,IsHeader", "300,Landscaping,H", "310,Paving,D");
+        var settings = new ImportSettings { Type = ImportExportTypes.Job, SubType = ImportExportSubTypes.Job_General, DuplicateCheckMode = DuplicateCheckMode.Add, IdentifyBy = IdentifyBy.None };
+
+        var headers = helper.GetFileHeaders(new MemoryStream(Encoding.UTF8.GetBytes(text)), ImportExportFormat.CSV, ImportExportFirstLine.Header);
+        var results = helper.Import(new MemoryStream(Encoding.UTF8.GetBytes(text)), ImportExportFormat.CSV, ImportExportFirstLine.Header, settings).ToList();
+
+        Assert.Equal((ImportFileVersion.AtLeast12_1, 4), (headers.Version, headers.LinesCount));
+        Assert.Equal(new[] { "Identifier", "Name", "IsHeader" }, headers.Headers);
+        Assert.Equal(new[] { 2, 3 }, results.Select(r => r.StartLine));
+        ImportExportFile.AssertNoErrors(results.SelectMany(r => r.Result));
+        var jobs = file.Service<IJobService>();
+        Assert.Equal(("Landscaping", true, "Paving", false), (jobs.GetJobByIdentifier("300").Name, jobs.GetJobByIdentifier("300").IsHeader, jobs.GetJobByIdentifier("310").Name, jobs.GetJobByIdentifier("310").IsHeader));
+    }
+
+    [Fact]
+    public void ImportMetadataListsEachImportWithItsRecordFormatFieldsAndModes()
+    {
+        var metadata = TestCompanyFile.Open().Service<IImportMetadataService>().GetMetadata();
+
+        var accounts = metadata.TypeMetadata.Single(t => t.SubType == ImportExportSubTypes.Account_General);
+        var consolidated = metadata.TypeMetadata.Single(t => t.SubType == ImportExportSubTypes.TaxCode_GeneralShortFormat);
+        Assert.Equal(ImportExportRecordFormat.SingleLine, accounts.RecordFormat);
+        Assert.Equal("AccountNumber", accounts.Properties.First().Label);
+        Assert.Equal(new[] { DuplicateCheckMode.Update, DuplicateCheckMode.Replace, DuplicateCheckMode.Skip }, accounts.Identifiers.Single().DuplicateCheckModes);
+        Assert.Equal(ImportExportRecordFormat.Multiline, consolidated.RecordFormat);
+        Assert.Equal(new[] { "Code", "Description", "Children" }, consolidated.Properties.Select(p => p.Label));
+    }
+
     internal static IAccount StoredAccount(CompanyFile file, string number, string name, bool isHeader = false)
     {
         var accounts = file.Service<IAccountService>();

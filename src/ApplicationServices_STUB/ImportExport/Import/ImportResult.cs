@@ -29,7 +29,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Import
         {
         }
 
-        public ImportResult(IEnumerable<IValidationResult> validationResults, IEnumerable<IRecord> records)
+        public ImportResult(IEnumerable<IValidationResult> validationResults, IEnumerable<IRecord> records = null)
         {
             ValidationResults = validationResults;
 

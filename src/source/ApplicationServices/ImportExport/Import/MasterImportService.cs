@@ -111,7 +111,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Import
 
                 if (service == null)
                 {
-                    return new[] { new ImportResult(new[] { new ValidationResult(ValidationCodes.InvalidFileSelected, Severity.Error) }, null) };
+                    return new[] { new ImportResult(new[] { new ValidationResult(ValidationCodes.InvalidFileSelected, Severity.Error) }, (IRecord)null) };
                 }
 
                 var mapped = MapHeaders(ImportUtilities.GetTypeMetadata(service).Properties, headers);
