@@ -14,6 +14,7 @@ namespace VALNEVIK.Huxley.API.Core.Validation
         FatalError,
         NormalError,
         Critical,
+        Message = Error,
 
         // The import rules' severities: a rule that rejects the record is an error, one that requires a changed value a warning,
         // one that only cleanses the value informational (not reported).

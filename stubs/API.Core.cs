@@ -156,7 +156,10 @@ namespace VALNEVIK.Huxley.API.Core
         EmployeeStates,
         Address,
         Salutation,
-        CardRelationship
+        CardRelationship,
+        Jurisdictions,
+        ReportableFringeBenefitReasons,
+        ProviderRepresentativeTitles
     }
 
     public interface ICompanyFile

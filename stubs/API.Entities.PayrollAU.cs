@@ -8,8 +8,9 @@ using VALNEVIK.Huxley.API.ValueObjects;
 
 namespace VALNEVIK.Huxley.API.Entities.PayrollAU
 {
-    public interface IPayrollSettings : IBusinessObject
+    public interface IPayrollSettings : IAggregateRoot
     {
+        int? ActiveStatePayrollTaxRecordId { get; set; }
         int? ActivePayRunId { get; set; }
         int CurrentYear { get; set; }
         SuperRateAssistantState SuperRateAssistantExecutionState { get; set; }
@@ -179,5 +180,68 @@ namespace VALNEVIK.Huxley.API.Entities.PayrollAU
     public interface IEmployeePaymentStatus
     {
         VALNEVIK.Huxley.API.Enums.Payroll.StpPayRunStatus StpPayRunStatus { get; }
+    }
+
+    /// <summary>The ATO's payment summary specification of a payroll year and the template of its data.</summary>
+    public interface IElectronicReportingSpecification : IAggregateRoot
+    {
+        int ElectronicReportingSpecificationDataTemplateId { get; set; }
+    }
+
+    public interface IElectronicReportingSpecificationDataTemplate : IAggregateRoot
+    {
+        IPaymentSummaryCompanyDetails CompanyDetails { get; }
+        IPaymentSummaryCompanyContactDetails ContactDetails { get; }
+        IPaymentSummaryProviderDetails ProviderDetails { get; set; }
+        IPaymentSummaryProviderContactDetails ProviderContactDetails { get; set; }
+    }
+
+    public interface IPaymentSummaryCompanyDetails
+    {
+        string StreetAddress1 { get; set; }
+        string StreetAddress2 { get; set; }
+        string Postcode { get; set; }
+    }
+
+    public interface IPaymentSummaryCompanyContactDetails
+    {
+        string AbnOrWpn { get; set; }
+    }
+
+    public interface IPaymentSummaryProviderDetails { }
+    public interface IPaymentSummaryProviderContactDetails { }
+
+    /// <summary>A run of the payment summary assistant for a payroll year.</summary>
+    public interface IPaymentSummarySession : IAggregateRoot
+    {
+        int PayrollYear { get; set; }
+        int ElectronicReportingSpecificationId { get; set; }
+    }
+
+    public interface IEmployeePaymentSummary : IAggregateRoot
+    {
+        int PaymentSummarySessionId { get; set; }
+    }
+
+    public interface IReportableEmployerPaymentSummary { }
+    public interface IReportableEmployeePaymentSummaryField { }
+
+    /// <summary>A state's payroll tax: which payroll categories it taxes.</summary>
+    public interface IStatePayrollTax : IAggregateRoot
+    {
+        AustralianState State { get; set; }
+        IList<IStatePayrollTaxPayrollCategoryRef> TaxablePayrollCategories { get; }
+    }
+
+    /// <summary>A payroll category that a state's payroll tax may tax.</summary>
+    public interface ITaxablePayrollCategory
+    {
+        int PayrollCategoryId { get; set; }
+        PayrollCategoryType PayrollCategoryType { get; set; }
+    }
+
+    public interface INZEmployeePaymentEvent : IAggregateRoot
+    {
+        int ExternalId { get; set; }
     }
 }

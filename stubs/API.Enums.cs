@@ -351,4 +351,8 @@ namespace VALNEVIK.Huxley.API.Enums
     public enum EtpCodeType
     {
     }
+
+    public enum AustralianState
+    {
+    }
 }

@@ -7,4 +7,8 @@ namespace VALNEVIK.Huxley.API.Presentation.PresentationEntities
     public interface IAgedAnalysis : IEntity
     {
     }
+
+    public interface ISuperannuationPayrollCategorySummary : VALNEVIK.Huxley.API.Core.IEntity
+    {
+    }
 }

@@ -35,6 +35,7 @@ namespace VALNEVIK.Huxley.API.Services.Core
         T InsertItem(T item);
         T InsertItem(T item, out IEnumerable<IValidationResult> validationResults);
         T UpdateItem(T item);
+        T UpdateItem(T item, ref IEnumerable<IValidationResult> validationResults);
         void DeleteItems(IEnumerable<int> ids);
     }
 

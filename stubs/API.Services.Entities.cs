@@ -141,7 +141,7 @@ namespace VALNEVIK.Huxley.API.Services.Entities
         void SetPreferences(IUserPreferences preferences);
     }
 
-    public interface IDefaultAccountSettingsService : IService
+    public interface IDefaultAccountSettingsService : IService, IValidator
     {
         IEnumerable<IDefaultAccountSetting> GetDefaultAccounts();
         IDefaultAccountSetting GetDefaultAccount(DefaultAccountSettingType settingType);

@@ -11,10 +11,28 @@ using VALNEVIK.Huxley.API.ValueObjects;
 
 namespace VALNEVIK.Huxley.API.Services.PayrollAU
 {
-    public interface IPayrollSettingsService : IService
+    public interface IPayrollSettingsService : IBusinessObjectService<IPayrollSettings>
     {
         IPayrollSettings GetPayrollSettings();
-        IPayrollSettings UpdateItem(IPayrollSettings item);
+    }
+
+    public interface IIntPayrollSettingsService : IPayrollSettingsService, IIntBusinessObjectService<IPayrollSettings> { }
+
+    public interface IElectronicReportingSpecificationService : IBusinessObjectService<IElectronicReportingSpecification>
+    {
+        IElectronicReportingSpecification GetElectronicReportingSpecification(DateTime date);
+    }
+
+    public interface IElectronicReportingSpecificationDataTemplateService : IBusinessObjectService<IElectronicReportingSpecificationDataTemplate> { }
+
+    public interface IStatePayrollTaxService : IBusinessObjectService<IStatePayrollTax>
+    {
+        IStatePayrollTaxPayrollCategoryRef GetNewStatePayrollTaxPayrollCategoryRef();
+    }
+
+    public interface IIntStatePayrollTaxService : IStatePayrollTaxService, IIntBusinessObjectService<IStatePayrollTax>
+    {
+        IEnumerable<ITaxablePayrollCategory> GetAllAllowableTaxablePayrollCategories();
     }
 
     public interface IPayRunService : IBusinessObjectService<IPayRun> { }
@@ -69,6 +87,8 @@ namespace VALNEVIK.Huxley.API.Services.PayrollAU
         DateTime? LoadTaxTableForDate(DateTime date);
         DateTime? LoadTaxTableForDate(DateTime date, bool throwIfMissing);
         DateTime? GetTaxTableRevisionDate();
+        DateTime? GetTaxTableRevisionDate(bool throwIfMissing);
+        bool IsTaxTableDataLoaded();
     }
 
     public interface IEmployeePayrollDetailsService : IBusinessObjectService<IEmployeePayrollDetails>

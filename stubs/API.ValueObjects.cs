@@ -56,4 +56,8 @@ namespace VALNEVIK.Huxley.API.ValueObjects
     public interface IDeductionExemptPayrollCategoryRef { }
     public interface IEntitlementExemptPayrollCategoryRef : IPayrollCategoryRef<VALNEVIK.Huxley.API.Enums.EntitlementExemptPayrollCategoryType> { }
     public interface IExpenseExemptPayrollCategoryRef : IPayrollCategoryRef<VALNEVIK.Huxley.API.Enums.ExpenseExemptPayrollCategoryType> { }
+
+    public interface IStatePayrollTaxPayrollCategoryRef : IPayrollCategoryRef<VALNEVIK.Huxley.API.Enums.PayrollCategoryType> { }
+    public interface IStandardPaymentSummaryFieldPayrollCategoryRef { }
+    public interface ISuperannuationPaymentSummaryFieldPayrollCategoryRef { }
 }

@@ -161,3 +161,7 @@ namespace VALNEVIK.Huxley.API.Entities.Card { }
 namespace VALNEVIK.Huxley.API.Entities.CompanyFile { }
 namespace VALNEVIK.Huxley.API.Entities.PaymentMethod { }
 namespace VALNEVIK.Huxley.Services.API { }
+namespace VALNEVIK.Huxley.API.Services.Security { }
+namespace VALNEVIK.Huxley.Application.Framework.Exceptions { }
+namespace VALNEVIK.Huxley.Services.Payroll.AU { }
+namespace VALNEVIK.Huxley.PresentationDomain.PayrollAU.Services { }

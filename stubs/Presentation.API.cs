@@ -58,6 +58,7 @@ namespace VALNEVIK.Huxley.Presentation.API
         IEnumerable<IPayrollTimesheetSummary> GetTimesheetForPayroll(IList<int> employeeIds, DateTime payPeriodStart, DateTime payPeriodEnd, DayOfWeek weekStarts);
         IEnumerable<IPayLiabilitySummary> GetPayLiabilitySummary();
         IEnumerable<IPayLiabilitySummary> GetPayLiabilitySummary(int payLiabilityEventId);
+        IEnumerable<ISuperannuationPayrollCategorySummary> GetSuperannuationPayrollCategorySummary();
     }
 
     public interface IPresentationTimesheetService : IService
@@ -86,6 +87,7 @@ namespace VALNEVIK.Huxley.Presentation.API
         IList<IAccountLookup> GetDetailAccountLookupsBySubAccountTypes(IEnumerable<SubAccountType> subAccountTypes);
         IEnumerable<ICardLookup> GetAllSupplierLookups();
         IEnumerable<IEmploymentClassificationLookup> GetAllEmploymentClassificationLookups();
+        IEnumerable<ICardLookup> GetAllEmployeeLookups();
         decimal GetCustomerCardTotalBalance();
     }
 

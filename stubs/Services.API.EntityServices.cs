@@ -66,7 +66,7 @@ namespace VALNEVIK.Huxley.Services.API.EntityServices
         decimal GetCurrentBalance(int accountId);
     }
 
-    public interface ISAPICardService : ICardService
+    public interface ISAPICardService : ICardService, IDeletingService
     {
         ICard GetItemById(IDataSession session, int id);
     }

@@ -4,11 +4,39 @@ using VALNEVIK.Huxley.API.Core;
 using VALNEVIK.Huxley.API.Entities;
 using VALNEVIK.Huxley.API.Entities.PayrollAU;
 using VALNEVIK.Huxley.API.Services.Core;
+using VALNEVIK.Huxley.API.ValueObjects;
 using VALNEVIK.Huxley.Services.API.Validation;
 using VALNEVIK.Huxley.API.Services.PayrollAU;
 
 namespace VALNEVIK.Huxley.Services.API.PayrollAU.Services
 {
+    public interface ISAPIElectronicReportingSpecificationService : IElectronicReportingSpecificationService { }
+
+    public interface ISAPIElectronicReportingSpecificationDataTemplateService : IElectronicReportingSpecificationDataTemplateService
+    {
+        IPaymentSummaryProviderDetails GetNewProviderDetails();
+        IPaymentSummaryProviderContactDetails GetNewProviderContactDetails();
+        IStandardPaymentSummaryFieldPayrollCategoryRef GetNewStandardPaymentSummaryFieldPayrollCategoryRef();
+        ISuperannuationPaymentSummaryFieldPayrollCategoryRef GetNewSuperannuationPaymentSummaryFieldPayrollCategoryRef();
+    }
+
+    public interface ISAPIPaymentSummarySessionService : IIntBusinessObjectService<IPaymentSummarySession>
+    {
+        IPaymentSummarySession GetPaymentSummarySession(int payrollYear, int electronicReportingSpecificationId);
+    }
+
+    public interface ISAPIEmployeePaymentSummaryService : IIntBusinessObjectService<IEmployeePaymentSummary>
+    {
+        bool AreEmployeePaymentSummariesForSession(int paymentSummarySessionId);
+        IEnumerable<IEmployeePaymentSummary> GetEmployeePaymentSummaries(int paymentSummarySessionId);
+        IEnumerable<IReportableEmployerPaymentSummary> CalculateGeneratedAmounts(int paymentSummarySessionId);
+        IEnumerable<IReportableEmployerPaymentSummary> CalculateReportableEmployerSuper(int paymentSummarySessionId);
+    }
+
+    public interface ISAPIEmployeePayrollDetailsService : IEmployeePayrollDetailsService { }
+
+    public interface ISAPIStatePayrollTaxService : IIntStatePayrollTaxService, IValidator { }
+
     public interface ISAPIPayrollSettingsService : IPayrollSettingsService
     {
     }

@@ -27,6 +27,12 @@ namespace VALNEVIK.Huxley.Utilities
             return DateTime.Now;
         }
 
+        /// <summary>The last day of an Australian payroll year: 30 June of the year it is named by.</summary>
+        public static DateTime PayrollYearEndDate(int payrollYear)
+        {
+            return new DateTime(payrollYear, 6, 30);
+        }
+
         /// <summary>The Australian payroll year a date falls in: the year ending on 30 June, named by that June's calendar year.</summary>
         public static int GetPayrollYear(this DateTime date)
         {

@@ -221,6 +221,26 @@ public class PayrollRulesTests
         return allocation;
     }
 
+    [Fact]
+    public void PaymentSummaryAssistantHandsOnlyNewEmployeeSummariesToTheNewStack()
+    {
+        var file = TestCompanyFile.Open();
+        var service = file.Service<IPaymentSummaryAssistantContainerService>();
+        var fresh = file.New<IEmployeePaymentSummary>();
+
+        service.SavePaymentSummaryEmployeeData(new[] { fresh });
+        var call = Assert.Single(RunNewStack.CallsFor(file));
+        Assert.Equal("InvokeSavePaymentSummaryProcess", call.Key);
+        Assert.Equal(new[] { fresh }, (IEnumerable<IEmployeePaymentSummary>)call.Value[1]);
+        Assert.True(fresh.IsNew);
+
+        var stored = file.Stored<IEmployeePaymentSummary>();
+        var container = service.SavePaymentSummaryEmployeeData(new[] { stored, fresh });
+        Assert.Single(RunNewStack.CallsFor(file));
+        Assert.False(fresh.IsNew);
+        Assert.Equal(new[] { stored, fresh }, container.EmployeePaymentSummaries);
+    }
+
     private static ICustomListValue CustomListValue(VALNEVIK.Huxley.BusinessLayer.Framework.Core.CompanyFile file, CustomListType type, int listIndex)
     {
         var list = file.Stored<ICustomList>();

@@ -393,6 +393,114 @@ public class PayrollTests
     }
 
     [Fact]
+    public void EsaPayrollContainerShowsAndSavesThePayrollSettings()
+    {
+        var file = TestCompanyFile.Open();
+        var settings = file.Service<IPayrollSettingsService>().GetPayrollSettings();
+        var account = file.Stored<IDefaultAccountSetting>();
+        var card = file.Stored<ICard>();
+        var service = file.Service<IESAPayrollContainerService>();
+
+        var container = service.GetCompositeObject().ObjectContainer;
+        container.PayrollSettings.CurrentYear = 2026;
+
+        Assert.True(container.HavePayrollSetting);
+        Assert.Equal((settings, account), (container.PayrollSettings, container.DefaultAccountSetting.Single()));
+        Assert.True(service.ProcessContainer(container, out _));
+        Assert.Equal(2026, file.Service<IPayrollSettingsService>().GetPayrollSettings().CurrentYear);
+        Assert.True(service.DeleteEmployeeCard(card.Id));
+        Assert.False(file.Service<ICardService>().ItemExists(card.Id));
+    }
+
+    [Fact]
+    public void LoadPayrollContainerTakesTheCompanyDetailsFromThePaymentSummaryTemplate()
+    {
+        var file = TestCompanyFile.Open();
+        var template = PaymentSummaryTemplate(file);
+        (template.CompanyDetails.StreetAddress1, template.CompanyDetails.StreetAddress2, template.CompanyDetails.Postcode) = ("1 Main St", "Level 2", "3000");
+        template.ContactDetails.AbnOrWpn = "12 345 678 901";
+
+        var container = file.Service<ILoadPayrollContainerService>().GetCompositeObject().ObjectContainer;
+
+        Assert.Equal(("1 Main St", "Level 2", "3000", "12345678901"), (container.Address1, container.Address2, container.PostCode, container.Abn));
+        Assert.Equal("InvokeCheckPayrollLoadedProcess", Assert.Single(RunNewStack.CallsFor(file)).Key);
+    }
+
+    [Fact]
+    public void PaymentSummaryAssistantOpensThePayrollYearsSessionAndSavesItsSetup()
+    {
+        var file = TestCompanyFile.Open();
+        file.Service<IPayrollSettingsService>().GetPayrollSettings().CurrentYear = 2025;
+        var template = PaymentSummaryTemplate(file);
+        var service = file.Service<IPaymentSummaryAssistantContainerService>();
+
+        var container = service.GetNewContainer();
+        var session = container.PaymentSummarySession;
+        var saved = service.SavePaymentSetupCompanyDetailsData(session, template, true);
+
+        Assert.Equal((2025, true, template), (container.PayrollYear, container.IsFirstRun, container.ElectronicReportingSpecificationDataTemplate));
+        Assert.False(session.IsNew);
+        Assert.Same(session, saved.PaymentSummarySession);
+        Assert.NotNull(saved.NewProviderDetails);
+    }
+
+    [Fact]
+    public void LinkSuperannuationCategoriesSavesTheTemplateAndReopensTheAssistant()
+    {
+        var file = TestCompanyFile.Open();
+        file.Service<IPayrollSettingsService>().GetPayrollSettings().CurrentYear = 2025;
+        var template = PaymentSummaryTemplate(file);
+        var category = file.Stored<VALNEVIK.Huxley.API.Presentation.PresentationEntities.ISuperannuationPayrollCategorySummary>();
+        var service = file.Service<ILinkSuperannuationCategoriesContainerService>();
+
+        var container = service.GetCompositeObject().ObjectContainer;
+        var assistant = service.SaveElectronicReportingSpecDataTemplate(template);
+
+        Assert.Equal(new[] { category }, container.SuperannuationPayrollCategories);
+        Assert.Equal((2025, template), (assistant.PayrollYear, assistant.ElectronicReportingSpecificationDataTemplate));
+        Assert.Equal(2, service.GetNewSuperannuationPaymentSummaryFieldPayrollCategoryRef(2).Count);
+    }
+
+    [Fact]
+    public void StatePayrollTaxSavesEachStatesTaxableCategoriesAndTheActiveState()
+    {
+        var file = TestCompanyFile.Open();
+        var victoria = file.Stored<IStatePayrollTax>();
+        victoria.State = (AustralianState)1;
+        var service = file.Service<IStatePayrollTaxContainerService>();
+        var container = service.GetStatePayrollTaxContainer().ObjectContainer;
+        var queensland = container.NewStatePayrollTax;
+        queensland.State = (AustralianState)2;
+        var wages = GenericEntity.Create<ITaxablePayrollCategory>();
+        (wages.PayrollCategoryId, wages.PayrollCategoryType) = (9, PayrollCategoryType.SuperannuationExpense);
+        container.StatePayrollTaxes = new[] { victoria, queensland };
+        container.ActiveStatePayrollTax = queensland;
+        container.StateSelectedPayrollCategories = new Dictionary<int, IEnumerable<ITaxablePayrollCategory>> { { 2, new[] { wages } } };
+
+        Assert.True(service.ProcessContainer(container, out _));
+
+        Assert.Empty(victoria.TaxablePayrollCategories);
+        var taxed = Assert.Single(queensland.TaxablePayrollCategories);
+        Assert.Equal((9, PayrollCategoryType.SuperannuationExpense), (taxed.PayrollCategoryId, taxed.PayrollCategoryTypeEnum));
+        Assert.Equal(queensland.Id, file.Service<IPayrollSettingsService>().GetPayrollSettings().ActiveStatePayrollTaxRecordId);
+        Assert.Same(queensland, service.GetStatePayrollTaxContainer().ObjectContainer.ActiveStatePayrollTax);
+    }
+
+    [Fact]
+    public void NzEmployeePaymentEventsAreRecorded()
+    {
+        var file = TestCompanyFile.Open(ProductCode.Sage50UK, ComplianceRegion.Sage50UK);
+        var service = file.Service<INZEmployeePaymentEventContainerService>();
+        var container = service.GetNewContainer();
+        var payment = GenericEntity.Create<INZEmployeePaymentEvent>();
+        container.NZEmployeePaymentsEvents = new[] { payment };
+
+        service.InsertNZEmployeePaymentEvents(container).ToList();
+
+        Assert.Equal(new[] { payment }, file.Entities(typeof(INZEmployeePaymentEvent)));
+    }
+
+    [Fact]
     public void PayRunValidationServiceHandsTheEntityToTheNewStack()
     {
         var file = TestCompanyFile.Open();
@@ -416,6 +524,13 @@ public class PayrollTests
         var timesheet = file.Stored<ITimesheetSummary>();
         (timesheet.Activity, timesheet.Hour, timesheet.HoursPaid) = (activity, hour, hoursPaid);
         return timesheet;
+    }
+
+    private static IElectronicReportingSpecificationDataTemplate PaymentSummaryTemplate(VALNEVIK.Huxley.BusinessLayer.Framework.Core.CompanyFile file)
+    {
+        var template = file.Stored<IElectronicReportingSpecificationDataTemplate>();
+        file.Stored<IElectronicReportingSpecification>().ElectronicReportingSpecificationDataTemplateId = template.Id;
+        return template;
     }
 
     internal static ICustomList CustomList(VALNEVIK.Huxley.BusinessLayer.Framework.Core.CompanyFile file, CustomListType type)

@@ -4,7 +4,6 @@ using VALNEVIK.Huxley.API.Entities;
 using VALNEVIK.Huxley.API.Entities.PayrollAU;
 using VALNEVIK.Huxley.API.Services.Entities;
 using VALNEVIK.Huxley.API.Services.PayrollAU;
-using VALNEVIK.Huxley.ApplicationServices.API;
 using VALNEVIK.Huxley.ApplicationServices.Container.API;
 using VALNEVIK.Huxley.ApplicationServices.Core;
 using VALNEVIK.Huxley.API.Presentation.PresentationEntities;

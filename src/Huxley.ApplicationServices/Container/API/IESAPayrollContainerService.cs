@@ -1,0 +1,7 @@
+namespace VALNEVIK.Huxley.ApplicationServices.Container.API
+{
+    public interface IESAPayrollContainerService : IObjectContainerBusinessService<IESAPayrollContainer>
+    {
+        bool DeleteEmployeeCard(int cardId);
+    }
+}
