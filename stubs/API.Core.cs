@@ -286,6 +286,7 @@ namespace VALNEVIK.Huxley.API.Core
 
     public interface IUnitOfWork : IDataSession
     {
+        VALNEVIK.Huxley.DataAccessLayer.Data.IMemoizer Memoizer { get; }
     }
 
     public interface IObjectSetVersion

@@ -110,6 +110,7 @@ namespace VALNEVIK.Huxley.API.Entities.Lines
     {
         int? ItemId { get; set; }
         decimal UnitCount { get; set; }
+        IMutableAmount UnitAmount { get; }
     }
 
     public interface IPurchaseOrderLineBase : IBusinessObject

@@ -46,6 +46,8 @@ namespace VALNEVIK.Huxley.API.Entities
 
     public interface IPurchaseQuote : IAggregateRoot
     {
+        int? CardId { get; set; }
+        DateTime DateOccurred { get; set; }
     }
 
     /// <summary>Items received against a purchase order before they are billed.</summary>

@@ -294,6 +294,7 @@ namespace VALNEVIK.Huxley.API.Entities
         IList<int> CustomListValues { get; }
 
         string ShippingAddress { get; set; }
+        int? AssignedCurrencyId { get; set; }
         CardType Type { get; set; }
         string Identifier { get; set; }
         string Name { get; set; }
@@ -937,7 +938,11 @@ namespace VALNEVIK.Huxley.API.Entities
     public interface ISaleEventTemplate : IAggregateRoot { }
     public interface ISaleOrderTemplate : IAggregateRoot { }
     public interface ISaleQuoteTemplate : IAggregateRoot { }
-    public interface IPurchaseEventTemplate : IAggregateRoot { }
+    public interface IPurchaseEventTemplate : IAggregateRoot
+    {
+        int? CardId { get; set; }
+        bool? SaveChanges { get; set; }
+    }
     public interface IPurchaseOrderTemplate : IAggregateRoot { }
     public interface IPurchaseQuoteTemplate : IAggregateRoot { }
 

@@ -199,4 +199,5 @@ namespace VALNEVIK.Huxley.API.Services.Entities
         IBuildItemEventLine GetNewLine();
         IBuildItemEvent GetReversal(IBuildItemEvent buildItemEvent);
     }
+    public interface ICreateFromTemplateActionService : IBusinessObjectService<ICreateFromTemplateAction> { }
 }

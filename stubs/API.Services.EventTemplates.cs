@@ -16,7 +16,12 @@ namespace VALNEVIK.Huxley.API.Services.EventTemplates
     }
     public interface ISaleEventTemplateService : IBusinessObjectService<ISaleEventTemplate> { }
     public interface ISaleQuoteTemplateService : IBusinessObjectService<ISaleQuoteTemplate> { }
-    public interface IPurchaseEventTemplateService : IBusinessObjectService<IPurchaseEventTemplate> { }
+    public interface IPurchaseEventTemplateService : IBusinessObjectService<IPurchaseEventTemplate>
+    {
+        IPurchaseEvent CreateEventFromTemplate(IPurchaseEventTemplate template);
+        IPurchaseEventTemplate CreateTemplateFromEvent(IPurchaseEvent purchaseEvent);
+        void CopyEventToTemplate(IPurchaseEvent purchaseEvent, IPurchaseEventTemplate template);
+    }
     public interface ICreateCashPaymentEventFromTemplateActionService : IActionServiceBase<ICreateCashPaymentEventFromTemplateAction> { }
     public interface IPromptUserToCreateCashPaymentEventFromTemplateActionService : IActionServiceBase<IPromptUserToCreateCashPaymentEventFromTemplateAction> { }
     public interface ICreateCashReceiptEventFromTemplateActionService : IActionServiceBase<ICreateCashReceiptEventFromTemplateAction> { }

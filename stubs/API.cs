@@ -363,6 +363,14 @@ namespace VALNEVIK.Huxley.API
         PayrollTaxTableNot5YearsForReferenceData
     }
 
+    /// <summary>The record was changed or deleted in the company file since it was read.</summary>
+    public class HuxleyDataChangedConflictException : Exception
+    {
+        public HuxleyDataChangedConflictException() : base("The record has been changed since it was read.")
+        {
+        }
+    }
+
     public class HuxleyDataException : HuxleyApplicationException
     {
         public HuxleyDataException(ExceptionCodes code) : base(code, code.ToString())

@@ -1,6 +1,7 @@
 // Stand-in for the business layer's entity classes (VALNEVIK.Huxley.BusinessLayer.Entities): where this code names one, it is the generic
 // entity under that name (the company file's entities of that contract are instances of it), its members read through the contract.
 using VALNEVIK.Huxley.API.Core;
+using System.Collections.Generic;
 using VALNEVIK.Huxley.API.Entities;
 using VALNEVIK.Huxley.API.Entities.Lines;
 using VALNEVIK.Huxley.BusinessLayer.Framework.Core;
@@ -57,5 +58,18 @@ namespace VALNEVIK.Huxley.BusinessLayer.Entities
         public virtual int? AccountId { get { return Line.AccountId; } set { Line.AccountId = value; } }
 
         private IBuildItemEventLine Line { get { return this; } }
+    }
+
+    /// <summary>A bill as the data layer keeps it: its record id and its stored event properties.</summary>
+    public class PurchaseEvent : GenericEntity
+    {
+        public int RecordID { get; set; }
+
+        public IList<PurchaseEventProperty> EventProperty { get; } = new List<PurchaseEventProperty>();
+    }
+
+    public class PurchaseEventProperty
+    {
+        public int RecordID { get; set; }
     }
 }

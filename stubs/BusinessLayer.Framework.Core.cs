@@ -297,11 +297,11 @@ namespace VALNEVIK.Huxley.BusinessLayer.Framework.Core
 
     /// <summary>
     /// A property bag that implements any entity contract: properties keep what is set, collections start empty; a property named
-    /// Tracked&lt;Name&gt; reads the value Name had when the entity was last stored (before that, the empty value of its type).
+    /// Tracked&lt;Name&gt; reads the value Name had when the entity was last stored (before that, the empty value of its type); Clone() copies it.
     /// </summary>
     public class GenericEntity : DispatchProxy
     {
-        private readonly Dictionary<string, object> _values = new Dictionary<string, object>();
+        private Dictionary<string, object> _values = new Dictionary<string, object>();
 
         public static T Create<T>()
         {
@@ -354,6 +354,13 @@ namespace VALNEVIK.Huxley.BusinessLayer.Framework.Core
                     _values[name] = value;
                 }
                 return value;
+            }
+            if (method.Name == "Clone" && args.Length == 0)
+            {
+                // a copy of the entity: its own property bag with the same values
+                var copy = (GenericEntity)MemberwiseClone();
+                copy._values = new Dictionary<string, object>(_values);
+                return copy;
             }
             return DefaultOf(method.ReturnType);
         }
@@ -427,8 +434,8 @@ namespace VALNEVIK.Huxley.BusinessLayer.Framework.Core
     /// Get...By&lt;Property&gt;(value), Delete...By&lt;Property&gt;(value), Set...(value, entity) (sets the entity's property named as the value),
     /// Insert.../Update.../Save.../Delete.../Set... change the store and give back the entity they stored (Insert...()
     /// with nothing given stores a new entity of its return type), Get...() keeps one entity of a type (settings and preferences), a Get... of a value that is
-    /// no entity (a row version summary) gives an empty one; any other member given an entity of the type it returns hands that entity
-    /// back (SetTax(order, line, taxCode) returns the order), else it returns the empty value of its type (an empty list or dictionary) and is
+    /// no entity (a row version summary) gives an empty one; a yes/no question by id answers with the entity's flag it names (IsItemExistIsInventoriedItem(id)); any other member given an
+    /// entity of the type it returns hands that entity back (SetTax(order, line, taxCode) returns the order), else it returns the empty value of its type (an empty list or dictionary) and is
     /// noted (CallsFor). Data sessions passed in are not needed: the store is live.
     /// </summary>
     public class GenericService : DispatchProxy
@@ -500,6 +507,12 @@ namespace VALNEVIK.Huxley.BusinessLayer.Framework.Core
                     _companyFile.Delete(entity);
                 }
                 return GenericEntity.DefaultOf(returnType);
+            }
+            var asked = returnType == typeof(bool) && (name.StartsWith("Is", StringComparison.Ordinal) || name.StartsWith("AreAny", StringComparison.Ordinal)) ? Flag(method, name) : null;
+            if (asked != null)
+            {
+                var ids = args.OfType<int>().Concat(args.OfType<IEnumerable<int>>().SelectMany(i => i)).ToList();
+                return _companyFile.Entities(asked.DeclaringType).Any(e => ids.Contains(e.Id) && (bool)asked.GetValue(e));
             }
             if (name == "GetItemById" || name == "ItemExists")
             {
@@ -574,6 +587,23 @@ namespace VALNEVIK.Huxley.BusinessLayer.Framework.Core
         public static IList<KeyValuePair<string, object[]>> CallsFor(ICompanyFile companyFile)
         {
             return Calls.GetOrCreateValue(companyFile);
+        }
+
+        /// <summary>
+        /// The yes/no flag of the service's entity that a question by id names (IsItemExistIsInventoriedItem(id), AreAnyInventoriedItem(ids):
+        /// the item's IsInventoried), where the service is one of an entity and the question is asked of ids.
+        /// </summary>
+        private static PropertyInfo Flag(MethodInfo method, string name)
+        {
+            if (!method.GetParameters().Any(p => p.ParameterType == typeof(int) || typeof(IEnumerable<int>).IsAssignableFrom(p.ParameterType)))
+            {
+                return null;
+            }
+            var entityType = method.DeclaringType.GetInterfaces().Append(method.DeclaringType)
+                .Where(t => t.IsGenericType && t.GetGenericTypeDefinition() == typeof(VALNEVIK.Huxley.API.Services.Core.IBusinessObjectService<>))
+                .Select(t => t.GetGenericArguments()[0]).FirstOrDefault();
+            return entityType == null ? null : entityType.GetProperties()
+                .FirstOrDefault(p => p.PropertyType == typeof(bool) && p.Name.StartsWith("Is", StringComparison.Ordinal) && name.Substring(2).Contains(p.Name.Substring(2), StringComparison.Ordinal));
         }
 
         /// <summary>

@@ -7,7 +7,6 @@ namespace VALNEVIK.Huxley.DataAccessLayer.Data
     public interface ISubmittableContext
     {
         void SubmitChanges();
-        IMemoizer Memoizer { get; }
     }
 
     /// <summary>What a unit of work keeps for its length, one of each type (the validation context).</summary>

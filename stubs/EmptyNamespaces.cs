@@ -15,6 +15,10 @@ namespace VALNEVIK.Huxley.API.ApplicationServices.Rules { }
 namespace VALNEVIK.Huxley.Services.DataTransfer { }
 namespace VALNEVIK.Huxley.BusinessLayer.BusinessRule.Core { }
 namespace VALNEVIK.Huxley.BusinessLayer.Services { }
+namespace VALNEVIK.Huxley.Core.Base { }
+namespace VALNEVIK.Huxley.API.Services.OrderQuote { }
+namespace VALNEVIK.Huxley.BusinessLayer.Entities.Lines { }
+namespace VALNEVIK.Huxley.DataAccessLayer.Entities { }
 namespace VALNEVIK.Huxley.BusinessLayer.Entities.Payroll { }
 namespace VALNEVIK.Huxley.BusinessLayer.Entities.Rules.Employees { }
 namespace VALNEVIK.Huxley.BusinessLayer.Entities.Rules.IA { }

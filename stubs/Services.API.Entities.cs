@@ -14,6 +14,7 @@ namespace VALNEVIK.Huxley.Services.API.Entities
         bool WarnDuplicateInvoice { get; set; }
         PreferencesWarnForDuplicateOnSaleAction DuplicateSaleWarningType { get; set; }
         bool LinkBackorderToInvoice { get; set; }
+        bool LinkBackorderToPO { get; set; }
         bool LinkQuoteToInvoice { get; set; }
         bool DeleteInvoiceQuote { get; set; }
         bool UseCreditLimitWarning { get; set; }

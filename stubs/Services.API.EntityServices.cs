@@ -40,6 +40,7 @@ namespace VALNEVIK.Huxley.Services.API.EntityServices
     public interface ISAPICreateFromTemplateActionService : IService
     {
         ICreateFromTemplateAction GetItemById(int id);
+        int GetTemplateIdById(int id);
     }
 
     public interface ISAPICustomListService : IService

@@ -8,6 +8,7 @@ namespace VALNEVIK.Huxley.Services.API.Validation
 {
     public interface IValidationContext
     {
+        bool IgnoreWarnings { get; set; }
         void InjectObjectIntoContext(object entity);
         void InjectObjectExistsIntoContext(int id, bool exists);
     }

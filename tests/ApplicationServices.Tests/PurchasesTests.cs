@@ -6,9 +6,11 @@ using VALNEVIK.Huxley.API.Entities;
 using VALNEVIK.Huxley.API.Entities.Lines;
 using VALNEVIK.Huxley.API.Services.Accounting;
 using VALNEVIK.Huxley.API.Services.Core;
+using VALNEVIK.Huxley.ApplicationServices.Container;
 using VALNEVIK.Huxley.ApplicationServices.Container.API;
 using VALNEVIK.Huxley.BusinessLayer.Framework.Core;
 using VALNEVIK.Huxley.Presentation.API.PresentationEntities;
+using VALNEVIK.Huxley.Services.API.EntityServices;
 using Xunit;
 
 namespace ApplicationServices.Tests;
@@ -35,8 +37,31 @@ public class PurchasesTests
             Bill = File.New<IPurchaseEvent>();
             Bill.EventId = "B0001";
             Bill.CardId = Supplier.Id;
-            Bill.Amount.Value = 110m;
+            Bill.Amount.Value = 100m;
+            Bill.EffectiveTaxAmount.Value = 10m;
+            Bill.DateOccurred = new DateTime(2026, 3, 2);
             File.Stored(Bill);
+        }
+
+        /// <summary>A new bill of the supplier for two boxes of paper at 10 each, with 10% tax on the line.</summary>
+        public IPurchaseEvent NewBill(out IPurchaseEventItemLine line)
+        {
+            var bill = Service<ISAPIPurchaseEventService>().GetNewItem();
+            bill.CardId = Supplier.Id;
+            bill.EventId = "B0002";
+            bill.DateOccurred = new DateTime(2026, 3, 9);
+            line = File.New<IPurchaseEventItemLine>();
+            line.ItemId = File.Stored<IItem>().Id;
+            line.UnitCount = 2m;
+            line.UnitAmount.Value = 10m;
+            line.Amount.Value = 20m;
+            line.TaxTransaction = File.New<ITaxTransaction>();
+            line.TaxTransaction.TaxCodeId = File.Stored<ITaxCode>().Id;
+            line.TaxTransaction.EffectiveTaxAmount.Value = 2m;
+            bill.Lines.Add(line);
+            bill.Amount.Value = 20m;
+            bill.EffectiveTaxAmount.Value = 2m;
+            return bill;
         }
 
         public IDefaultAccountSetting Default(DefaultAccountSettingType type, IAccount account)
@@ -127,7 +152,7 @@ public class PurchasesTests
         var container = service.GetNewCompositeObjectById(null, debit.Id).ObjectContainer;
         container.SettleEvent.PurchaseEventId = debit.Id;
         container.SettleEvent.CardId = purchases.Supplier.Id;
-        var applied = purchases.Service<VALNEVIK.Huxley.Services.API.EntityServices.ISAPISettlePurchaseReturnEventService>().GetNewPurchaseEventLine();
+        var applied = purchases.Service<ISAPISettlePurchaseReturnEventService>().GetNewPurchaseEventLine();
         applied.PurchaseEventId = purchases.Bill.Id;
         applied.Amount.Value = 30m;
         container.SettleEvent.Lines.Add(applied);
@@ -190,5 +215,104 @@ public class PurchasesTests
 
         Assert.Null(service.GetPayBillOnlineData("doc-1"));
         Assert.Null(service.GetNewContainer().PurchaseEvent);
+    }
+
+    [Fact]
+    public void PurchaseBillContainerSavesABillAndPutsWhatIsNotYetDeliveredOnBackOrder()
+    {
+        var purchases = new Purchases();
+        var bill = purchases.NewBill(out var line);
+        var gst = purchases.File.Stored<ITaxCode>();
+        var service = purchases.Service<IPurchaseBillContainerService>();
+        var container = service.GetNewContainer();
+        container.PurchaseEvent = bill;
+        container.PurchaseEventItemLines = new List<PurchaseEventItemLineContainer>
+        {
+            new PurchaseEventItemLineContainer { ItemLine = line, UnitCount = 2m, UnitBackOrder = 3m, UnitAmount = 11m, TaxCode = gst, IsTaxExclusive = false }
+        };
+
+        service.ProcessContainer(container);
+
+        var saved = Assert.Single(purchases.File.Entities(typeof(IPurchaseEvent)).Cast<IPurchaseEvent>(), e => e.EventId == "B0002");
+        Assert.Equal((22m, 2m), (saved.Amount.Value + saved.EffectiveTaxAmount.Value, saved.EffectiveTaxAmount.Value));
+        Assert.Equal(2m, Assert.IsAssignableFrom<IPurchaseEventItemLine>(Assert.Single(saved.Lines)).UnitCount);
+        var order = (IPurchaseOrder)Assert.Single(purchases.File.Entities(typeof(IPurchaseOrder)));
+        Assert.Equal(((int?)saved.Id, (int?)purchases.Supplier.Id), (order.BackOrderedEventId, order.CardId));
+        var backOrdered = Assert.IsAssignableFrom<IPurchaseOrderItemLine>(Assert.Single(order.Lines));
+        Assert.Equal((line.ItemId, 3m, 33m), (backOrdered.ItemId, backOrdered.UnitCount, backOrdered.Amount.Value));
+    }
+
+    [Fact]
+    public void ReceiveItemsContainerRecordsTheInventoriedItemsReceivedOnTheOrder()
+    {
+        var purchases = new Purchases();
+        var liability = purchases.Default(DefaultAccountSettingType.ReceiveItemDefaultLiability, purchases.Expense);
+        var paper = purchases.File.Stored<IItem>();
+        paper.IsInventoried = true;
+        var service = purchases.Service<IReceiveItemsContainerService>();
+        var orders = purchases.Service<ISAPIPurchaseOrderService>();
+        var order = orders.GetNewItem();
+        order.CardId = purchases.Supplier.Id;
+        order.EventId = "PO0001";
+        order.DateOccurred = new DateTime(2026, 3, 5);
+        var ordered = orders.GetNewItemLine();
+        ordered.ItemId = paper.Id;
+        ordered.UnitCount = 5m;
+        ordered.UnitAmount.Value = 10m;
+        ordered.Amount.Value = 50m;
+        order.Lines.Add(ordered);
+        var container = service.GetNewContainer();
+        container.PurchaseOrder = order;
+        container.SelectedSupplier = purchases.Supplier;
+        container.PurchaseOrderReceiveItems = new List<PurchaseOrderReceiveItemLineContainer>
+        {
+            new PurchaseOrderReceiveItemLineContainer { PurchaseOrderLine = ordered, IsInventory = true, Quantity = 5m, PurchaseOrderUnitCount = 5m, UnitAmount = 10m, IsTaxExclusive = true }
+        };
+
+        service.ProcessContainer(container);
+
+        var received = (IReceiveItemEvent)Assert.Single(purchases.File.Entities(typeof(IReceiveItemEvent)));
+        Assert.Equal((order.Id, liability.AccountId, purchases.Supplier.Id, "PO0001"), (received.SourcePurchaseOrderId.Value, received.AccountId, received.CardId.Value, received.EventId));
+        var receivedLine = Assert.Single(received.Lines);
+        Assert.Equal((paper.Id, 5m, 50m, 10m), (receivedLine.ItemId.Value, receivedLine.UnitCount, receivedLine.Amount.Value, receivedLine.UnitAmount.Value));
+        Assert.False(order.IsNew);
+    }
+
+    [Fact]
+    public void PurchaseRegisterContainerListsTheSuppliersOrdersAndBillsAndItsDebitsApart()
+    {
+        var purchases = new Purchases();
+        var order = purchases.File.Stored<IPurchaseOrder>();
+        order.CardId = purchases.Supplier.Id;
+        order.DateOccurred = new DateTime(2026, 3, 1);
+        var debit = purchases.File.Stored<IPurchaseEvent>();
+        debit.CardId = purchases.Supplier.Id;
+        debit.Amount.Value = -40m;
+        var otherSuppliers = purchases.File.Stored<IPurchaseEvent>();
+        otherSuppliers.CardId = purchases.Supplier.Id + 100;
+        var service = purchases.Service<IPurchaseRegisterContainerService>();
+
+        var container = service.GetAllPurchaseRegisterSummary(null, purchases.Supplier.Id, new DateTime(2026, 3, 1), new DateTime(2026, 3, 31)).ObjectContainer;
+
+        Assert.Equal(new[] { (order.Id, PurchaseRegisterType.PurchaseOrder), (purchases.Bill.Id, PurchaseRegisterType.PurchaseEvent) },
+            container.PurchaseRegisters.Select(r => (r.Id, r.PurchaseType)));
+        Assert.Equal((debit.Id, -40m), (Assert.Single(container.PurchaseReturnsSummary).Id, container.PurchaseReturnsSummary.Single().BalanceDue));
+    }
+
+    [Fact]
+    public void BalancesSupplierContainerListsWhatIsOwedInDateOrderWithThePayablesBalance()
+    {
+        var purchases = new Purchases();
+        var order = purchases.File.Stored<IPurchaseOrder>();
+        order.DateOccurred = new DateTime(2026, 2, 20);
+        var paid = purchases.File.Stored<IPurchaseEvent>();
+        paid.Amount.Value = 30m;
+        paid.PaidToDate.Value = 30m;
+        var service = purchases.Service<IBalancesSupplierContainerService>();
+
+        var container = service.GetBalancesSupplierContainer(null).ObjectContainer;
+
+        Assert.Equal(new[] { order.Id, purchases.Bill.Id }, container.PurchaseRegisterSummary.Select(r => r.Id));
+        Assert.Equal(110m, container.PurchaseRegisterSummary.Last().BalanceDue);
     }
 }
