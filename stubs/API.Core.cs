@@ -103,6 +103,7 @@ namespace VALNEVIK.Huxley.API.Core
         BankFeedLocation,
         BankFeedJob,
         BankFeedAccount,
+        RecurringTransactionSchedule,
         TermsOfPaymentFrequency,
         PeriodicPaymentCode,
         PublicInvoiceReferenceTypeWithPONumber,
@@ -298,7 +299,7 @@ namespace VALNEVIK.Huxley.API.Core
         bool IsValid();
     }
 
-    public interface ICreateFromTemplateAction : IAggregateRoot
+    public interface ICreateFromTemplateAction : VALNEVIK.Huxley.API.Entities.IAction
     {
         int TemplateId { get; set; }
         string CustomNumber { get; set; }

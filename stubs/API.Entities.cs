@@ -919,32 +919,70 @@ namespace VALNEVIK.Huxley.API.Entities
     {
     }
 
-    public interface IPeriodicSchedule : IAggregateRoot
+    public interface IGeneralAccountingEvent : IAggregateRoot
+    {
+    }
+
+    /// <summary>What a schedule does when it falls due (create a transaction from a template, or prompt the user to).</summary>
+    public interface IAction : IAggregateRoot
+    {
+    }
+
+    public interface ISchedule : IAggregateRoot
     {
         List<int> Actions { get; }
+    }
+
+    public interface IPeriodicSchedule : ISchedule
+    {
     }
 
     public interface ISubPeriodicSchedule : IPeriodicSchedule
     {
     }
 
-    public interface ICashPaymentEventTemplate : IAggregateRoot { }
-    public interface ICashReceiptEventTemplate : IAggregateRoot { }
-    public interface IGeneralAccountingEventTemplate : IAggregateRoot { }
+    public interface ICashPaymentEventTemplate : IAggregateRoot
+    {
+        bool? SaveChanges { get; set; }
+    }
+    public interface ICashReceiptEventTemplate : IAggregateRoot
+    {
+        bool? SaveChanges { get; set; }
+    }
+    public interface IGeneralAccountingEventTemplate : IAggregateRoot
+    {
+        bool? SaveChanges { get; set; }
+        bool IsCollected { get; set; }
+    }
     public interface ITransferMoneyEventTemplate : IAggregateRoot
     {
         bool SaveChanges { get; set; }
     }
-    public interface ISaleEventTemplate : IAggregateRoot { }
-    public interface ISaleOrderTemplate : IAggregateRoot { }
-    public interface ISaleQuoteTemplate : IAggregateRoot { }
+    public interface ISaleEventTemplate : IAggregateRoot
+    {
+        bool? SaveChanges { get; set; }
+    }
+    public interface ISaleOrderTemplate : IAggregateRoot
+    {
+        bool? SaveChanges { get; set; }
+    }
+    public interface ISaleQuoteTemplate : IAggregateRoot
+    {
+        bool? SaveChanges { get; set; }
+    }
     public interface IPurchaseEventTemplate : IAggregateRoot
     {
         int? CardId { get; set; }
         bool? SaveChanges { get; set; }
     }
-    public interface IPurchaseOrderTemplate : IAggregateRoot { }
-    public interface IPurchaseQuoteTemplate : IAggregateRoot { }
+    public interface IPurchaseOrderTemplate : IAggregateRoot
+    {
+        bool? SaveChanges { get; set; }
+    }
+    public interface IPurchaseQuoteTemplate : IAggregateRoot
+    {
+        bool? SaveChanges { get; set; }
+    }
 
     public interface ICreateCashPaymentEventFromTemplateAction : ICreateFromTemplateAction { }
     public interface ICreateCashReceiptEventFromTemplateAction : ICreateFromTemplateAction { }

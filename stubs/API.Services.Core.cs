@@ -51,7 +51,7 @@ namespace VALNEVIK.Huxley.API.Services.Core
         void UpdateItems(IEnumerable<T> items);
     }
 
-    public interface IActionServiceBase<T> : IBusinessObjectService<T> where T : class
+    public interface IActionServiceBase<T> : IBusinessObjectService<T>, IDeletingService where T : class
     {
     }
 

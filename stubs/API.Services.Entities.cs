@@ -163,12 +163,19 @@ namespace VALNEVIK.Huxley.API.Services.Entities
         IAccountingProperties GetAccountingProperties();
     }
 
-    public interface IPeriodicScheduleService : IBusinessObjectService<IPeriodicSchedule>, IDeletingService { }
-    public interface ISubPeriodicScheduleService : IBusinessObjectService<ISubPeriodicSchedule>, IDeletingService { }
 
-    public interface IPurchaseQuoteTemplateService : IBusinessObjectService<IPurchaseQuoteTemplate> { }
-    public interface IPurchaseOrderTemplateService : IBusinessObjectService<IPurchaseOrderTemplate> { }
-    public interface ISaleOrderTemplateService : IBusinessObjectService<ISaleOrderTemplate> { }
+    public interface IPurchaseQuoteTemplateService : IBusinessObjectService<IPurchaseQuoteTemplate>
+    {
+        IPurchaseQuoteTemplate CreateTemplateFromEvent(IPurchaseQuote ev);
+    }
+    public interface IPurchaseOrderTemplateService : IBusinessObjectService<IPurchaseOrderTemplate>
+    {
+        IPurchaseOrderTemplate CreateTemplateFromEvent(IPurchaseOrder ev);
+    }
+    public interface ISaleOrderTemplateService : IBusinessObjectService<ISaleOrderTemplate>
+    {
+        ISaleOrderTemplate CreateTemplateFromEvent(ISaleOrder ev);
+    }
 
     public interface IIntPaymentMethodService : IIntBusinessObjectService<IPaymentMethod> { }
 

@@ -5,17 +5,32 @@ using VALNEVIK.Huxley.API.Services.Core;
 
 namespace VALNEVIK.Huxley.API.Services.EventTemplates
 {
-    public interface ICashPaymentEventTemplateService : IBusinessObjectService<ICashPaymentEventTemplate> { }
-    public interface ICashReceiptEventTemplateService : IBusinessObjectService<ICashReceiptEventTemplate> { }
-    public interface IGeneralAccountingEventTemplateService : IBusinessObjectService<IGeneralAccountingEventTemplate> { }
+    public interface ICashPaymentEventTemplateService : IBusinessObjectService<ICashPaymentEventTemplate>
+    {
+        ICashPaymentEventTemplate CreateTemplateFromEvent(ICashPaymentEvent ev);
+    }
+    public interface ICashReceiptEventTemplateService : IBusinessObjectService<ICashReceiptEventTemplate>
+    {
+        ICashReceiptEventTemplate CreateTemplateFromEvent(ICashReceiptEvent ev);
+    }
+    public interface IGeneralAccountingEventTemplateService : IBusinessObjectService<IGeneralAccountingEventTemplate>
+    {
+        IGeneralAccountingEventTemplate CreateTemplateFromEvent(IGeneralAccountingEvent ev);
+    }
     public interface ITransferMoneyTemplateService : IBusinessObjectService<ITransferMoneyEventTemplate>
     {
         ITransferMoneyEventTemplate CreateTemplateFromEvent(ITransferMoneyEvent transferMoneyEvent);
         ITransferMoneyEvent CreateEventFromTemplate(ITransferMoneyEventTemplate template);
         void CopyEventToTemplate(ITransferMoneyEvent transferMoneyEvent, ITransferMoneyEventTemplate template);
     }
-    public interface ISaleEventTemplateService : IBusinessObjectService<ISaleEventTemplate> { }
-    public interface ISaleQuoteTemplateService : IBusinessObjectService<ISaleQuoteTemplate> { }
+    public interface ISaleEventTemplateService : IBusinessObjectService<ISaleEventTemplate>
+    {
+        ISaleEventTemplate CreateTemplateFromEvent(ISaleEvent ev);
+    }
+    public interface ISaleQuoteTemplateService : IBusinessObjectService<ISaleQuoteTemplate>
+    {
+        ISaleQuoteTemplate CreateTemplateFromEvent(ISaleQuote ev);
+    }
     public interface IPurchaseEventTemplateService : IBusinessObjectService<IPurchaseEventTemplate>
     {
         IPurchaseEvent CreateEventFromTemplate(IPurchaseEventTemplate template);
@@ -32,14 +47,8 @@ namespace VALNEVIK.Huxley.API.Services.EventTemplates
     public interface IPromptUserToCreateTransferMoneyFromTemplateActionService : IActionServiceBase<IPromptUserToCreateTransferMoneyFromTemplateAction> { }
     public interface ICreateSaleEventFromTemplateActionService : IActionServiceBase<ICreateSaleEventFromTemplateAction> { }
     public interface IPromptUserToCreateSaleEventFromTemplateActionService : IActionServiceBase<IPromptUserToCreateSaleEventFromTemplateAction> { }
-    public interface ICreateSaleOrderFromTemplateActionService : IActionServiceBase<ICreateSaleOrderFromTemplateAction> { }
-    public interface IPromptUserToCreateSaleOrderFromTemplateActionService : IActionServiceBase<IPromptUserToCreateSaleOrderFromTemplateAction> { }
     public interface ICreateSaleQuoteFromTemplateActionService : IActionServiceBase<ICreateSaleQuoteFromTemplateAction> { }
     public interface IPromptUserToCreateSaleQuoteFromTemplateActionService : IActionServiceBase<IPromptUserToCreateSaleQuoteFromTemplateAction> { }
     public interface ICreatePurchaseEventFromTemplateActionService : IActionServiceBase<ICreatePurchaseEventFromTemplateAction> { }
     public interface IPromptUserToCreatePurchaseEventFromTemplateActionService : IActionServiceBase<IPromptUserToCreatePurchaseEventFromTemplateAction> { }
-    public interface ICreatePurchaseOrderFromTemplateActionService : IActionServiceBase<ICreatePurchaseOrderFromTemplateAction> { }
-    public interface IPromptUserToCreatePurchaseOrderFromTemplateActionService : IActionServiceBase<IPromptUserToCreatePurchaseOrderFromTemplateAction> { }
-    public interface ICreatePurchaseQuoteFromTemplateActionService : IActionServiceBase<ICreatePurchaseQuoteFromTemplateAction> { }
-    public interface IPromptUserToCreatePurchaseQuoteFromTemplateActionService : IActionServiceBase<IPromptUserToCreatePurchaseQuoteFromTemplateAction> { }
 }

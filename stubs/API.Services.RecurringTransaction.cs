@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using VALNEVIK.Huxley.API.Core.Validation;
+using VALNEVIK.Huxley.API.Entities;
 using VALNEVIK.Huxley.API.Enums;
 using VALNEVIK.Huxley.API.Services.Core;
 
@@ -20,4 +21,13 @@ namespace VALNEVIK.Huxley.API.Services.RecurringTransaction
         int EventId { get; }
         int NotifyUserId { get; }
     }
+
+    public interface ICreateSaleOrderFromTemplateActionService : IActionServiceBase<ICreateSaleOrderFromTemplateAction> { }
+    public interface IPromptUserToCreateSaleOrderFromTemplateActionService : IActionServiceBase<IPromptUserToCreateSaleOrderFromTemplateAction> { }
+    public interface ICreatePurchaseOrderFromTemplateActionService : IActionServiceBase<ICreatePurchaseOrderFromTemplateAction> { }
+    public interface IPromptUserToCreatePurchaseOrderFromTemplateActionService : IActionServiceBase<IPromptUserToCreatePurchaseOrderFromTemplateAction> { }
+    public interface ICreatePurchaseQuoteFromTemplateActionService : IActionServiceBase<ICreatePurchaseQuoteFromTemplateAction> { }
+    public interface IPromptUserToCreatePurchaseQuoteFromTemplateActionService : IActionServiceBase<IPromptUserToCreatePurchaseQuoteFromTemplateAction> { }
+    public interface IPeriodicScheduleService : IBusinessObjectService<IPeriodicSchedule>, IDeletingService { }
+    public interface ISubPeriodicScheduleService : IBusinessObjectService<ISubPeriodicSchedule>, IDeletingService { }
 }

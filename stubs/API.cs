@@ -245,7 +245,11 @@ namespace VALNEVIK.Huxley.API
         PAYROLL_PROCESS_NO_CURRENT_EMPLOYEES,
         PAY_RUN_DOES_NOT_EXIST,
         PAYROLL_CHANGE_FILTERS_TO_BE_ABLE_TO_SEE_EMPLOYEE_PAYMENT_SUMMARY,
-        RuleDocumentHasMandatoryLineLevelTagWithoutTags
+        RuleDocumentHasMandatoryLineLevelTagWithoutTags,
+        ItemBlank,
+        ScheduleNameAlreadyExists,
+        ScheduleNameMustBeUnique,
+        TransactionDateAfterFinishDate
     }
 
     public enum ExceptionCodes
@@ -282,7 +286,8 @@ namespace VALNEVIK.Huxley.API
         InvalidConfiguration,
         ArgumentUIIncorrectValue,
         PurchaseService_ContainerNotProvided,
-        EntityDataInvalid
+        EntityDataInvalid,
+        EntityNotFound
     }
 
     public delegate void WarningsConfirmationDelegate(WarningsConfirmationEventArgs e);
@@ -309,40 +314,49 @@ namespace VALNEVIK.Huxley.API
         {
         }
 
-        public HuxleyApplicationException(ExceptionCodes code) : this(code, code.ToString())
+        public HuxleyApplicationException(global::VALNEVIK.Huxley.API.ExceptionCodes code) : this(code, code.ToString())
         {
         }
 
-        public HuxleyApplicationException(ExceptionCodes code, string message) : base(message)
+        public HuxleyApplicationException(global::VALNEVIK.Huxley.API.ExceptionCodes code, string message) : base(message)
         {
             Code = code;
         }
 
-        public HuxleyApplicationException(ExceptionCodes code, string format, params object[] args)
+        public HuxleyApplicationException(global::VALNEVIK.Huxley.API.ExceptionCodes code, string format, params object[] args)
             : this(code, args == null || args.Length == 0 ? format : string.Format(format, args))
         {
         }
 
-        public HuxleyApplicationException(ExceptionCodes code, Exception innerException) : base(code.ToString(), innerException)
+        public HuxleyApplicationException(global::VALNEVIK.Huxley.API.ExceptionCodes code, Exception innerException) : base(code.ToString(), innerException)
         {
             Code = code;
         }
 
-        public ExceptionCodes Code { get; private set; }
+        public global::VALNEVIK.Huxley.API.ExceptionCodes Code { get; private set; }
+
+        /// <summary>The code, as the code that catches the exception names it.</summary>
+        public global::VALNEVIK.Huxley.API.ExceptionCodes ExceptionCode { get { return Code; } }
+
+        /// <summary>The codes, named through the exception (HuxleyApplicationException.ExceptionCodes.EntityNotFound).</summary>
+        public static class ExceptionCodes
+        {
+            public const global::VALNEVIK.Huxley.API.ExceptionCodes EntityNotFound = global::VALNEVIK.Huxley.API.ExceptionCodes.EntityNotFound;
+        }
     }
 
     public class HuxleyServiceException : HuxleyApplicationException
     {
-        public HuxleyServiceException(ExceptionCodes code, string message) : base(code, message)
+        public HuxleyServiceException(global::VALNEVIK.Huxley.API.ExceptionCodes code, string message) : base(code, message)
         {
         }
 
         /// <summary>A service failure about a value (the value is named in the message).</summary>
-        public HuxleyServiceException(ExceptionCodes code, string message, object value) : base(code, message + ": " + value)
+        public HuxleyServiceException(global::VALNEVIK.Huxley.API.ExceptionCodes code, string message, object value) : base(code, message + ": " + value)
         {
         }
 
-        public HuxleyServiceException(ExceptionCodes code, Exception innerException) : base(code, innerException)
+        public HuxleyServiceException(global::VALNEVIK.Huxley.API.ExceptionCodes code, Exception innerException) : base(code, innerException)
         {
         }
 
@@ -351,7 +365,7 @@ namespace VALNEVIK.Huxley.API
             ExceptionCode = exceptionCode;
         }
 
-        public ErrorCode ExceptionCode { get; private set; }
+        public new ErrorCode ExceptionCode { get; private set; }
     }
 
     /// <summary>What a service failed on (the payroll tax tables).</summary>
@@ -373,7 +387,7 @@ namespace VALNEVIK.Huxley.API
 
     public class HuxleyDataException : HuxleyApplicationException
     {
-        public HuxleyDataException(ExceptionCodes code) : base(code, code.ToString())
+        public HuxleyDataException(global::VALNEVIK.Huxley.API.ExceptionCodes code) : base(code, code.ToString())
         {
         }
     }

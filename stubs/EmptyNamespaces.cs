@@ -169,3 +169,7 @@ namespace VALNEVIK.Huxley.API.Services.Security { }
 namespace VALNEVIK.Huxley.Application.Framework.Exceptions { }
 namespace VALNEVIK.Huxley.Services.Payroll.AU { }
 namespace VALNEVIK.Huxley.PresentationDomain.PayrollAU.Services { }
+namespace VALNEVIK.Huxley.API.Profiles { }
+namespace VALNEVIK.Huxley.Presentation.API.Container { }
+namespace VALNEVIK.Huxley.DataAccessLayer.Extensions { }
+namespace VALNEVIK.Huxley.DataAccessLayer.Data.Query { }

@@ -189,6 +189,8 @@ namespace VALNEVIK.Huxley.Presentation.API.PresentationEntities
     public interface IScheduleList : IEntity
     {
         DateTime? NextDue { get; set; }
+        string Name { get; set; }
+        int ActionId { get; set; }
     }
 
     public interface ISaleOrderList : IEntity

@@ -28,6 +28,7 @@ namespace VALNEVIK.Huxley.Presentation.API
         bool JournalTransactionHasReconciledLineItemByBusinessEventId(int businessEventId);
         IEnumerable<IOpenSaleList> GetOpenSaleEvents();
         IEnumerable<IOpenPurchaseList> GetOpenPurchaseEvents();
+        IEnumerable<IScheduleList> GetRecurringTransactions();
         IEnumerable<IScheduleList> GetRecurringTransactionsExceptSalesPurchases();
         IEnumerable<IScheduleList> GetRecurringSales();
         IEnumerable<IScheduleList> GetRecurringPurchases();

@@ -12,6 +12,7 @@ using VALNEVIK.Huxley.ApplicationServices.BankFeeds.DistributedLock.SqlServer;
 using VALNEVIK.Huxley.ApplicationServices.Container;
 using VALNEVIK.Huxley.ApplicationServices.Container.API;
 using VALNEVIK.Huxley.API.Services.EventTemplates;
+using VALNEVIK.Huxley.API.Services.RecurringTransaction;
 using VALNEVIK.Huxley.ApplicationServices.Lists;
 using VALNEVIK.Huxley.Presentation.API.PresentationEntities;
 using Xunit;
@@ -223,6 +224,30 @@ namespace ApplicationServices.Tests
             Assert.Equal(new[] { template }, file.Service<ITransferMoneyTemplateService>().GetAllItems());
             Assert.Empty(file.Service<ICreateTransferMoneyFromTemplateActionService>().GetAllItems());
             Assert.Throws<NotSupportedException>(() => service.DeleteByScheduleId(schedule.Id, (ScheduleType)9, TemplateType.TransferMoneyEventTemplate));
+        }
+
+        [Fact]
+        public void EditingAScheduleToPromptInsteadOfRecordingReplacesItsActionAndDeletesTheOldOne()
+        {
+            var file = TestCompanyFile.Open();
+            var service = file.Service<ITransferMoneyTemplateContainerService>();
+            var template = file.Stored<ITransferMoneyEventTemplate>();
+            var action = file.Stored<ICreateTransferMoneyFromTemplateAction>();
+            action.TemplateId = template.Id;
+            var schedule = file.Stored<ISubPeriodicSchedule>();
+            schedule.Actions.Add(action.Id);
+            var container = service.GetContainerObjectById(schedule.Id);
+            Assert.Equal(action, container.CreateAction);
+            container.ScheduleId = schedule.Id;
+            container.TemplateId = template.Id;
+            container.PromptUserToCreateAction = file.New<IPromptUserToCreateTransferMoneyFromTemplateAction>();
+
+            Assert.True(service.ProcessContainer(container, out _));
+
+            var prompt = Assert.Single(file.Service<IPromptUserToCreateTransferMoneyFromTemplateActionService>().GetAllItems());
+            Assert.Equal(new[] { prompt.Id }, schedule.Actions);
+            Assert.Empty(file.Service<ICreateTransferMoneyFromTemplateActionService>().GetAllItems());
+            Assert.Throws<ArgumentException>(() => service.ProcessContainer(service.GetNewContainer(), out _));
         }
     }
 }

@@ -9,6 +9,7 @@ using VALNEVIK.Huxley.API.Entities;
 using VALNEVIK.Huxley.API.Services.Accounting;
 using VALNEVIK.Huxley.API.Services.Banking;
 using VALNEVIK.Huxley.API.Services.Entities;
+using VALNEVIK.Huxley.API.Services.RecurringTransaction;
 using VALNEVIK.Huxley.ApplicationServices.Banking.Helpers;
 using VALNEVIK.Huxley.ApplicationServices.Container.API;
 using VALNEVIK.Huxley.ApplicationServices.Lists;
@@ -220,6 +221,116 @@ namespace ApplicationServices.Tests
             var composite = TestCompanyFile.Open().Service<IFindTransactionsContainerService>().GetCompositeObject();
 
             Assert.IsType<VALNEVIK.Huxley.ApplicationServices.Container.FindTransactionsContainer>(composite.ObjectContainer);
+        }
+
+        private static TContainer SavedSchedule<TContainer>(VALNEVIK.Huxley.BusinessLayer.Framework.Core.CompanyFile file, IObjectContainerBusinessService<TContainer> service, Action<TContainer> setEntity)
+            where TContainer : class, IRecurringTransactionScheduleContainerBase
+        {
+            var container = service.GetNewContainer();
+            container.IsNew = true;
+            container.SubPeriodicSchedule = file.New<ISubPeriodicSchedule>();
+            container.IsAutomaticallyRecorded = true;
+            container.SaveMyChanges = true;
+            setEntity(container);
+            Assert.True(service.ProcessContainer(container, out var results));
+            Assert.Empty(results);
+            return service.GetContainerObjectById(container.SubPeriodicSchedule.Id);
+        }
+
+        [Fact]
+        public void TransferMoneyTemplateContainerSavesTheTemplateTheActionThatRecordsItAndTheSchedule()
+        {
+            var file = TestCompanyFile.Open();
+            var action = file.New<ICreateTransferMoneyFromTemplateAction>();
+
+            var saved = SavedSchedule<ITransferMoneyTemplateContainer>(file, file.Service<ITransferMoneyTemplateContainerService>(), c =>
+            {
+                c.Entity = file.New<ITransferMoneyEvent>();
+                c.CreateAction = action;
+            });
+
+            var template = Assert.Single(file.Service<ITransferMoneyTemplateService>().GetAllItems());
+            Assert.Equal((template.Id, true), (action.TemplateId, template.SaveChanges));
+            Assert.Equal(new[] { action.Id }, saved.SubPeriodicSchedule.Actions);
+            Assert.Equal((action, true), (saved.CreateAction, saved.SaveMyChanges));
+        }
+
+        [Fact]
+        public void CashPaymentTemplateContainerSavesARecurringSpendMoney()
+        {
+            var file = TestCompanyFile.Open();
+            var saved = SavedSchedule<ICashPaymentTemplateContainer>(file, file.Service<ICashPaymentTemplateContainerService>(), c =>
+            {
+                c.Entity = file.New<ICashPaymentEvent>();
+                c.CreateAction = file.New<ICreateCashPaymentEventFromTemplateAction>();
+            });
+
+            Assert.Equal(Assert.Single(file.Service<ICashPaymentEventTemplateService>().GetAllItems()).Id, saved.CreateAction.TemplateId);
+        }
+
+        [Fact]
+        public void CashReceiptTemplateContainerSavesARecurringReceiveMoney()
+        {
+            var file = TestCompanyFile.Open();
+            var saved = SavedSchedule<ICashReceiptTemplateContainer>(file, file.Service<ICashReceiptTemplateContainerService>(), c =>
+            {
+                c.Entity = file.New<ICashReceiptEvent>();
+                c.CreateAction = file.New<ICreateCashReceiptEventFromTemplateAction>();
+            });
+
+            Assert.Equal(Assert.Single(file.Service<ICashReceiptEventTemplateService>().GetAllItems()).Id, saved.CreateAction.TemplateId);
+        }
+
+        [Fact]
+        public void SaleEventTemplateContainerSavesARecurringSale()
+        {
+            var file = TestCompanyFile.Open();
+            var saved = SavedSchedule<ISaleEventTemplateContainer>(file, file.Service<ISaleEventTemplateContainerService>(), c =>
+            {
+                c.Entity = file.New<ISaleEvent>();
+                c.CreateAction = file.New<ICreateSaleEventFromTemplateAction>();
+            });
+
+            Assert.Equal(Assert.Single(file.Service<ISaleEventTemplateService>().GetAllItems()).Id, saved.CreateAction.TemplateId);
+        }
+
+        [Fact]
+        public void GeneralAccountingEventTemplateContainerSavesARecurringJournalWithWhetherItsTaxIsCollected()
+        {
+            var file = TestCompanyFile.Open();
+            SavedSchedule<IGeneralAccountingEventTemplateContainer>(file, file.Service<IGeneralAccountingEventTemplateContainerService>(), c =>
+            {
+                c.Entity = file.New<IGeneralAccountingEvent>();
+                c.CreateAction = file.New<ICreateGeneralAccountingEventFromTemplateAction>();
+                c.IsCollected = true;
+            });
+
+            var template = Assert.Single(file.Service<IGeneralAccountingEventTemplateService>().GetAllItems());
+            Assert.Equal((true, true), (template.IsCollected, template.SaveChanges));
+        }
+
+        [Fact]
+        public void RecurringTransactionScheduleContainerHandsEachScheduleToTheContainerOfItsTransactionType()
+        {
+            var file = TestCompanyFile.Open();
+            var service = file.Service<IRecurringTransactionScheduleContainerService>();
+            var container = (ICashPaymentTemplateContainer)service.GetCompositeObjectNewContainer(null, RecurringTransactionContainerType.CashPayment).ObjectContainer;
+            container.IsNew = container.IsPeriodicSchedule = true;
+            container.Entity = file.New<ICashPaymentEvent>();
+
+            Assert.True(service.ProcessContainer(container, out _));
+
+            var template = Assert.Single(file.Service<ICashPaymentEventTemplateService>().GetAllItems());
+            Assert.Equal(template.Id, container.PromptUserToCreateAction.TemplateId);
+            Assert.IsAssignableFrom<ISaleOrderTemplateContainer>(service.GetCompositeObjectNewContainer(null, RecurringTransactionContainerType.SaleOrder).ObjectContainer);
+        }
+
+        [Fact]
+        public void RecurringTransactionsContainerListsTheSchedules()
+        {
+            var composite = TestCompanyFile.Open().Service<IRecurringTransactionsContainerService>().GetCompositeObject();
+
+            Assert.NotNull(composite.ObjectContainer.ScheduleList);
         }
     }
 }

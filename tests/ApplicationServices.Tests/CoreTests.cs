@@ -8,6 +8,7 @@ using VALNEVIK.Huxley.API.Entities;
 using VALNEVIK.Huxley.API.Entities.PayrollAU;
 using VALNEVIK.Huxley.API.Services.Core;
 using VALNEVIK.Huxley.API.Services.Entities;
+using VALNEVIK.Huxley.API.Services.RecurringTransaction;
 using VALNEVIK.Huxley.ApplicationServices.Container.API;
 using VALNEVIK.Huxley.ApplicationServices.EasyAdd;
 using VALNEVIK.Huxley.ApplicationServices.Payroll;
