@@ -88,12 +88,12 @@ namespace VALNEVIK.Huxley.ReplacementServers
             get { return _certificate == null ? null : _certificate.Thumbprint; }
         }
 
-        /// <summary>A self-signed certificate with its private key, valid for a day.</summary>
+        /// <summary>A self-signed certificate with its private key, valid for a day; each server has its own, so that no client resumes another's session.</summary>
         public static X509Certificate2 CreateCertificate(string subject)
         {
-            using (var key = RSA.Create(2048))
+            using (var key = ECDsa.Create(ECCurve.NamedCurves.nistP256))
             {
-                var request = new CertificateRequest(subject, key, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
+                var request = new CertificateRequest(subject, key, HashAlgorithmName.SHA256);
                 var names = new SubjectAlternativeNameBuilder();
                 names.AddIpAddress(IPAddress.Loopback);
                 request.CertificateExtensions.Add(names.Build());

@@ -121,7 +121,7 @@ namespace VALNEVIK.Huxley.Utilities
         /// <summary>Why the addresses are not valid, or empty when they are.</summary>
         public static string GetEmailAddressValidationResult(string emailAddresses)
         {
-            var invalid = (emailAddresses ?? string.Empty).Split(';').FirstOrDefault(a => !EmailAddress.IsMatch(a));
+            var invalid = string.IsNullOrEmpty(emailAddresses) ? null : emailAddresses.Split(';').FirstOrDefault(a => !EmailAddress.IsMatch(a));
             return invalid == null ? string.Empty : "'" + invalid + "' is not a valid email address.";
         }
     }

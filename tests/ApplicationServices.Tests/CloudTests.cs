@@ -4,6 +4,7 @@ using System.IdentityModel.Tokens.Jwt;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using VALNEVIK.Huxley.API;
 using VALNEVIK.Huxley.API.ApplicationServices.CloudQueue;
@@ -34,6 +35,7 @@ using Xunit;
 namespace ApplicationServices.Tests;
 
 /// <summary>The online services, each job run against the replacement of the server it talks to.</summary>
+[Collection("Online services")]
 public class CloudTests
 {
     /// <summary>A company file whose application signs in to the online services (the sign-in stand-in gives a token for a known client).</summary>
@@ -48,6 +50,9 @@ public class CloudTests
         ((IdamConfigurationSettings)settings.IdamConfigurationSettings).AuthorizationServerHost = "https://idam.test";
         return file;
     }
+
+    /// <summary>The certificate the company's e-invoicing client shows the access point.</summary>
+    internal static readonly X509Certificate2 ClientCertificate = ReplacementServer.CreateCertificate("CN=Acme");
 
     internal static ConfigurationSettings Settings(CompanyFile file)
     {
@@ -87,7 +92,7 @@ public class CloudTests
             Abn = abn,
             CountryCode = "AU",
             Location = new Location { State = "VIC", Postcode = "3000" },
-            ClientCertificate = ReplacementServer.CreateCertificate("CN=Acme"),
+            ClientCertificate = ClientCertificate,
             TrustedAPPThumbprints = new[] { accessPoint.CertificateThumbprint }
         };
     }
@@ -120,7 +125,7 @@ public class CloudTests
             APPEinvoiceApiUrlBase = accessPoint.Url,
             APPEinvoiceSendApiUrlPath = EInvoiceAccessPoint.SendPath,
             APPDevKey = "dev-key",
-            ClientCertificate = ReplacementServer.CreateCertificate("CN=Acme"),
+            ClientCertificate = ClientCertificate,
             TrustedAPPThumbprints = new[] { accessPoint.CertificateThumbprint }
         });
 
@@ -145,7 +150,7 @@ public class CloudTests
             ResponseReason = "Prices incorrect",
             APPEinvoiceApiUrlBase = accessPoint.Url,
             APPEinvoiceRespondApiUrlPath = EInvoiceAccessPoint.RespondPath,
-            ClientCertificate = ReplacementServer.CreateCertificate("CN=Acme"),
+            ClientCertificate = ClientCertificate,
             TrustedAPPThumbprints = new[] { accessPoint.CertificateThumbprint }
         });
 

@@ -39,6 +39,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.Container
 		public bool RegisterForInvoiceReceive { get; set; }
 
 		/// <inheritdoc />
+		[Newtonsoft.Json.JsonIgnore]
 		public X509Certificate2 ClientCertificate { get; set; }
 
 		/// <inheritdoc />
