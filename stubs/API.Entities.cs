@@ -146,6 +146,32 @@ namespace VALNEVIK.Huxley.API.Entities
     [ImportExport(ImportExportAttributeName.Account_ReportSubtotal, "ReportSubtotal")]
     [ImportExport(ImportExportAttributeName.Account_LastChequeNumber, "LastChequeNumber")]
     [ImportExport(ImportExportAttributeName.Account_ParentAccount, "ParentAccountIdentifier")]
+    [ImportExport(ImportExportAttributeName.Budgets_AccountNumber, "AccountNumber", IsMandatory = true)]
+    [ImportExport(ImportExportAttributeName.Budgets_AccountName, "AccountName")]
+    [ImportExport(ImportExportAttributeName.Budgets_ThisYearPeriod1, "Budgets.ThisYearPeriod1")]
+    [ImportExport(ImportExportAttributeName.Budgets_ThisYearPeriod2, "Budgets.ThisYearPeriod2")]
+    [ImportExport(ImportExportAttributeName.Budgets_ThisYearPeriod3, "Budgets.ThisYearPeriod3")]
+    [ImportExport(ImportExportAttributeName.Budgets_ThisYearPeriod4, "Budgets.ThisYearPeriod4")]
+    [ImportExport(ImportExportAttributeName.Budgets_ThisYearPeriod5, "Budgets.ThisYearPeriod5")]
+    [ImportExport(ImportExportAttributeName.Budgets_ThisYearPeriod6, "Budgets.ThisYearPeriod6")]
+    [ImportExport(ImportExportAttributeName.Budgets_ThisYearPeriod7, "Budgets.ThisYearPeriod7")]
+    [ImportExport(ImportExportAttributeName.Budgets_ThisYearPeriod8, "Budgets.ThisYearPeriod8")]
+    [ImportExport(ImportExportAttributeName.Budgets_ThisYearPeriod9, "Budgets.ThisYearPeriod9")]
+    [ImportExport(ImportExportAttributeName.Budgets_ThisYearPeriod10, "Budgets.ThisYearPeriod10")]
+    [ImportExport(ImportExportAttributeName.Budgets_ThisYearPeriod11, "Budgets.ThisYearPeriod11")]
+    [ImportExport(ImportExportAttributeName.Budgets_ThisYearPeriod12, "Budgets.ThisYearPeriod12")]
+    [ImportExport(ImportExportAttributeName.Budgets_NextYearPeriod1, "Budgets.NextYearPeriod1")]
+    [ImportExport(ImportExportAttributeName.Budgets_NextYearPeriod2, "Budgets.NextYearPeriod2")]
+    [ImportExport(ImportExportAttributeName.Budgets_NextYearPeriod3, "Budgets.NextYearPeriod3")]
+    [ImportExport(ImportExportAttributeName.Budgets_NextYearPeriod4, "Budgets.NextYearPeriod4")]
+    [ImportExport(ImportExportAttributeName.Budgets_NextYearPeriod5, "Budgets.NextYearPeriod5")]
+    [ImportExport(ImportExportAttributeName.Budgets_NextYearPeriod6, "Budgets.NextYearPeriod6")]
+    [ImportExport(ImportExportAttributeName.Budgets_NextYearPeriod7, "Budgets.NextYearPeriod7")]
+    [ImportExport(ImportExportAttributeName.Budgets_NextYearPeriod8, "Budgets.NextYearPeriod8")]
+    [ImportExport(ImportExportAttributeName.Budgets_NextYearPeriod9, "Budgets.NextYearPeriod9")]
+    [ImportExport(ImportExportAttributeName.Budgets_NextYearPeriod10, "Budgets.NextYearPeriod10")]
+    [ImportExport(ImportExportAttributeName.Budgets_NextYearPeriod11, "Budgets.NextYearPeriod11")]
+    [ImportExport(ImportExportAttributeName.Budgets_NextYearPeriod12, "Budgets.NextYearPeriod12")]
     public interface IAccount : IAggregateRoot
     {
         int Level { get; set; }
@@ -1083,8 +1109,40 @@ namespace VALNEVIK.Huxley.API.Entities
     {
     }
 
+    /// <summary>The budget of an account for one month.</summary>
+    public sealed class AccountBudgetKey : IEquatable<AccountBudgetKey>
+    {
+        public AccountBudgetKey(int accountId, int year, int month)
+        {
+            AccountId = accountId;
+            Year = year;
+            Month = month;
+        }
+
+        public int AccountId { get; private set; }
+        public int Year { get; private set; }
+        public int Month { get; private set; }
+
+        public bool Equals(AccountBudgetKey other)
+        {
+            return other != null && other.AccountId == AccountId && other.Year == Year && other.Month == Month;
+        }
+
+        public override bool Equals(object obj)
+        {
+            return Equals(obj as AccountBudgetKey);
+        }
+
+        public override int GetHashCode()
+        {
+            return (AccountId * 397 ^ Year) * 397 ^ Month;
+        }
+    }
+
     public interface IAccountBudget : IAggregateRoot
     {
+        AccountBudgetKey Key { get; set; }
+        decimal Amount { get; set; }
         bool IsBalanceSheet { get; set; }
         bool IsProfitAndLoss { get; set; }
     }

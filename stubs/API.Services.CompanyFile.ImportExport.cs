@@ -171,7 +171,33 @@ namespace VALNEVIK.Huxley.API.Services.CompanyFile.ImportExport
         Account_CashFlowClassification,
         Account_ReportSubtotal,
         Account_LastChequeNumber,
-        Account_ParentAccount
+        Account_ParentAccount,
+        Budgets_AccountNumber,
+        Budgets_AccountName,
+        Budgets_ThisYearPeriod1,
+        Budgets_ThisYearPeriod2,
+        Budgets_ThisYearPeriod3,
+        Budgets_ThisYearPeriod4,
+        Budgets_ThisYearPeriod5,
+        Budgets_ThisYearPeriod6,
+        Budgets_ThisYearPeriod7,
+        Budgets_ThisYearPeriod8,
+        Budgets_ThisYearPeriod9,
+        Budgets_ThisYearPeriod10,
+        Budgets_ThisYearPeriod11,
+        Budgets_ThisYearPeriod12,
+        Budgets_NextYearPeriod1,
+        Budgets_NextYearPeriod2,
+        Budgets_NextYearPeriod3,
+        Budgets_NextYearPeriod4,
+        Budgets_NextYearPeriod5,
+        Budgets_NextYearPeriod6,
+        Budgets_NextYearPeriod7,
+        Budgets_NextYearPeriod8,
+        Budgets_NextYearPeriod9,
+        Budgets_NextYearPeriod10,
+        Budgets_NextYearPeriod11,
+        Budgets_NextYearPeriod12
     }
 
     /// <summary>Labels a field of an import or export layout on the entity (or export view) property it maps to.</summary>
@@ -226,6 +252,10 @@ namespace VALNEVIK.Huxley.API.Services.CompanyFile.ImportExport
         public HuxleyImportException(IEnumerable<IValidationResult> validationResults) : base("The record cannot be imported.")
         {
             ValidationResults = validationResults;
+        }
+
+        public HuxleyImportException(IValidationResult validationResult) : this(new[] { validationResult })
+        {
         }
 
         public IEnumerable<IValidationResult> ValidationResults { get; private set; }

@@ -2,12 +2,14 @@
 // Their instances are the generic service stand-in (GenericService) over the company file's store.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using VALNEVIK.Huxley.API.Core;
 using VALNEVIK.Huxley.API.Core.Validation;
 using VALNEVIK.Huxley.API.Entities;
 using VALNEVIK.Huxley.API.Enums;
 using VALNEVIK.Huxley.API.Services.Core;
 using VALNEVIK.Huxley.API.ValueObjects;
+using VALNEVIK.Huxley.BusinessLayer.Framework.Core;
 using VALNEVIK.Huxley.API.Entities.Lines;
 
 namespace VALNEVIK.Huxley.API.Services.Entities
@@ -207,4 +209,47 @@ namespace VALNEVIK.Huxley.API.Services.Entities
         IBuildItemEvent GetReversal(IBuildItemEvent buildItemEvent);
     }
     public interface ICreateFromTemplateActionService : IBusinessObjectService<ICreateFromTemplateAction> { }
+
+    public interface IAccountBudgetService : IService
+    {
+        IAccountBudget GetItemByKey(AccountBudgetKey key);
+        void Update(IAccountBudget accountBudget);
+    }
+
+    /// <summary>
+    /// The account budgets, one per account and month, as the business layer keeps them: a month with no budget yet gives a new one for
+    /// its key, which Update stores. (A class of its own, as the generic service cannot make a new budget for a key it does not find.)
+    /// </summary>
+    [RegisterProfiledType(typeof(IAccountBudgetService))]
+    public class AccountBudgetService : IAccountBudgetService
+    {
+        public AccountBudgetService(ICompanyFile companyFile)
+        {
+            CompanyFile = companyFile;
+        }
+
+        public ICompanyFile CompanyFile { get; private set; }
+
+        public IApplication Application
+        {
+            get { return CompanyFile.Application; }
+        }
+
+        public IAccountBudget GetItemByKey(AccountBudgetKey key)
+        {
+            var stored = ((VALNEVIK.Huxley.BusinessLayer.Framework.Core.CompanyFile)CompanyFile).Entities(typeof(IAccountBudget)).Cast<IAccountBudget>().FirstOrDefault(b => key.Equals(b.Key));
+            if (stored != null)
+            {
+                return stored;
+            }
+            var budget = GenericEntity.Create<IAccountBudget>();
+            budget.Key = key;
+            return budget;
+        }
+
+        public void Update(IAccountBudget accountBudget)
+        {
+            ((VALNEVIK.Huxley.BusinessLayer.Framework.Core.CompanyFile)CompanyFile).Insert(accountBudget);
+        }
+    }
 }

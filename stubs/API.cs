@@ -10,6 +10,18 @@ namespace VALNEVIK.Huxley.API
     public enum ValidationCodes
     {
         None,
+        AccountNotNew,
+        AccountNumberIsNotNumeric,
+        AccountNumberIsTooLong,
+        DefaultForRestricedImportField,
+        ImportHeaderAccount,
+        ImportedCodeDoesNotExist,
+        ImportedRecordAlreadyExists,
+        InvalidAccountNumber,
+        ItemNotFound,
+        MissingMandatoryField,
+        NoAccountNumberEntered,
+        OperationFailed,
         IMP_SupportFileTypes,
         InvalidFileSelected,
         ImportRecordAccountAccountantLinkCodeCantBeSpecifiedDuringImporting,
@@ -255,6 +267,7 @@ namespace VALNEVIK.Huxley.API
     public enum ExceptionCodes
     {
         Validation_NoFeatureService,
+        OperationFailure,
         BankExportFormatUnidentified,
         PEPSelectedRowsTooLong,
         MissingMandatoryParams,

@@ -1,4 +1,9 @@
 // Stand-in: the namespaces that the code imports and from which it uses nothing (so that its using lines compile).
+namespace VALNEVIK.Huxley.API.ImportExport { }
+namespace VALNEVIK.Huxley.API.Communication { }
+namespace VALNEVIK.Huxley.API.Core.Collections { }
+namespace VALNEVIK.Huxley.API.DataAccessLayer.DataObjects { }
+namespace VALNEVIK.Huxley.API.Enumerations { }
 namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.ImportExportServices { }
 namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Export.Writer { }
 namespace VALNEVIK.Huxley.API.Services.ImportExport { }

@@ -21,6 +21,7 @@ namespace VALNEVIK.Huxley.Presentation.API.Export
 
     public interface IJobPresentationExportService : IPresentationExportService<IJobDetail> { }
     public interface IAccountPresentationExportService : IPresentationExportService<IAccountDetails> { }
+    public interface IAccountBudgetPresentationExportService : IPresentationExportService<IAccountBudgetDetails> { }
     public interface ICustomListPresentationExportService : IPresentationExportService<ICustomListDetails> { }
     public interface ITaxCodePresentationExportService : IPresentationExportService<ITaxCodeDetail> { }
 
@@ -186,6 +187,29 @@ namespace VALNEVIK.Huxley.Presentation.API.Export
                 view.BankNumber = entity.BankingDetails.BankDetails.BankNumber;
                 view.BankAccountNumber = entity.BankingDetails.BankDetails.AccountNumber;
                 view.BankAccountName = entity.BankingDetails.BankDetails.AccountName;
+            }
+        }
+    }
+
+    /// <summary>Each account by number (as the import reads it), with its budget for each month of this financial year and the next.</summary>
+    [RegisterProfiledType(typeof(IAccountBudgetPresentationExportService))]
+    public class AccountBudgetPresentationExportService : PresentationExportService<IAccountBudgetDetails, IAccount>, IAccountBudgetPresentationExportService
+    {
+        public AccountBudgetPresentationExportService(ICompanyFile companyFile) : base(companyFile)
+        {
+        }
+
+        protected override void Fill(IAccount entity, IAccountBudgetDetails view)
+        {
+            view.AccountNumber = AccountUtility.IsValidAccountNumber(entity.Identifier) ? entity.Identifier.Replace("-", string.Empty) : entity.Identifier;
+            var start = CompanyFile.AccountingProperties.StartOfFinancialYear;
+            var budgets = Stored<IAccountBudget>().Where(b => b.Key.AccountId == entity.Id).ToList();
+            for (var period = 1; period <= 24; period++)
+            {
+                var month = start.AddMonths(period - 1);
+                var budget = budgets.FirstOrDefault(b => b.Key.Year == month.Year && b.Key.Month == month.Month);
+                var name = (period <= 12 ? "ThisYearPeriod" : "NextYearPeriod") + ((period - 1) % 12 + 1);
+                typeof(IAccountBudgetDetails).GetProperty(name).SetValue(view, budget == null ? 0m : budget.Amount);
             }
         }
     }

@@ -8,7 +8,33 @@ namespace VALNEVIK.Huxley.Presentation.API.PresentationEntities.Export
 {
     public interface IAccountBudgetDetails : IEntity
     {
+        [ImportExport(ImportExportAttributeName.Budgets_AccountNumber, "AccountNumber")] string AccountNumber { get; set; }
+        [ImportExport(ImportExportAttributeName.Budgets_AccountName, "AccountName")] string AccountName { get; set; }
         bool IsHeader { get; set; }
+        [ImportExport(ImportExportAttributeName.Budgets_ThisYearPeriod1, "Budgets.ThisYearPeriod1")] decimal ThisYearPeriod1 { get; set; }
+        [ImportExport(ImportExportAttributeName.Budgets_ThisYearPeriod2, "Budgets.ThisYearPeriod2")] decimal ThisYearPeriod2 { get; set; }
+        [ImportExport(ImportExportAttributeName.Budgets_ThisYearPeriod3, "Budgets.ThisYearPeriod3")] decimal ThisYearPeriod3 { get; set; }
+        [ImportExport(ImportExportAttributeName.Budgets_ThisYearPeriod4, "Budgets.ThisYearPeriod4")] decimal ThisYearPeriod4 { get; set; }
+        [ImportExport(ImportExportAttributeName.Budgets_ThisYearPeriod5, "Budgets.ThisYearPeriod5")] decimal ThisYearPeriod5 { get; set; }
+        [ImportExport(ImportExportAttributeName.Budgets_ThisYearPeriod6, "Budgets.ThisYearPeriod6")] decimal ThisYearPeriod6 { get; set; }
+        [ImportExport(ImportExportAttributeName.Budgets_ThisYearPeriod7, "Budgets.ThisYearPeriod7")] decimal ThisYearPeriod7 { get; set; }
+        [ImportExport(ImportExportAttributeName.Budgets_ThisYearPeriod8, "Budgets.ThisYearPeriod8")] decimal ThisYearPeriod8 { get; set; }
+        [ImportExport(ImportExportAttributeName.Budgets_ThisYearPeriod9, "Budgets.ThisYearPeriod9")] decimal ThisYearPeriod9 { get; set; }
+        [ImportExport(ImportExportAttributeName.Budgets_ThisYearPeriod10, "Budgets.ThisYearPeriod10")] decimal ThisYearPeriod10 { get; set; }
+        [ImportExport(ImportExportAttributeName.Budgets_ThisYearPeriod11, "Budgets.ThisYearPeriod11")] decimal ThisYearPeriod11 { get; set; }
+        [ImportExport(ImportExportAttributeName.Budgets_ThisYearPeriod12, "Budgets.ThisYearPeriod12")] decimal ThisYearPeriod12 { get; set; }
+        [ImportExport(ImportExportAttributeName.Budgets_NextYearPeriod1, "Budgets.NextYearPeriod1")] decimal NextYearPeriod1 { get; set; }
+        [ImportExport(ImportExportAttributeName.Budgets_NextYearPeriod2, "Budgets.NextYearPeriod2")] decimal NextYearPeriod2 { get; set; }
+        [ImportExport(ImportExportAttributeName.Budgets_NextYearPeriod3, "Budgets.NextYearPeriod3")] decimal NextYearPeriod3 { get; set; }
+        [ImportExport(ImportExportAttributeName.Budgets_NextYearPeriod4, "Budgets.NextYearPeriod4")] decimal NextYearPeriod4 { get; set; }
+        [ImportExport(ImportExportAttributeName.Budgets_NextYearPeriod5, "Budgets.NextYearPeriod5")] decimal NextYearPeriod5 { get; set; }
+        [ImportExport(ImportExportAttributeName.Budgets_NextYearPeriod6, "Budgets.NextYearPeriod6")] decimal NextYearPeriod6 { get; set; }
+        [ImportExport(ImportExportAttributeName.Budgets_NextYearPeriod7, "Budgets.NextYearPeriod7")] decimal NextYearPeriod7 { get; set; }
+        [ImportExport(ImportExportAttributeName.Budgets_NextYearPeriod8, "Budgets.NextYearPeriod8")] decimal NextYearPeriod8 { get; set; }
+        [ImportExport(ImportExportAttributeName.Budgets_NextYearPeriod9, "Budgets.NextYearPeriod9")] decimal NextYearPeriod9 { get; set; }
+        [ImportExport(ImportExportAttributeName.Budgets_NextYearPeriod10, "Budgets.NextYearPeriod10")] decimal NextYearPeriod10 { get; set; }
+        [ImportExport(ImportExportAttributeName.Budgets_NextYearPeriod11, "Budgets.NextYearPeriod11")] decimal NextYearPeriod11 { get; set; }
+        [ImportExport(ImportExportAttributeName.Budgets_NextYearPeriod12, "Budgets.NextYearPeriod12")] decimal NextYearPeriod12 { get; set; }
     }
 
     public interface IActivityDetail : IEntity

@@ -271,6 +271,45 @@ public class ImportExportTests
         Assert.Equal(new[] { "Code", "Description", "Children" }, consolidated.Properties.Select(p => p.Label));
     }
 
+    [Fact]
+    public void AccountBudgetImportStoresEachPeriodsBudgetInTheMonthOfItsFinancialYear()
+    {
+        var file = TestCompanyFile.Open();
+        file.AccountingProperties.StartOfFinancialYear = new DateTime(2026, 7, 1);
+        var rent = StoredAccount(file, "6-1100", "Rent");
+
+        var results = file.Service<IAccountBudgetImportService>().Import(file, ImportExportFile.Tab(
+            "AccountNumber\tBudgets.ThisYearPeriod1\tBudgets.ThisYearPeriod7\tBudgets.NextYearPeriod1",
+            "61100\t100.00\t110.00\t120.00"), DuplicateCheckMode.Update, IdentifyBy.Identifier);
+
+        ImportExportFile.AssertNoErrors(results);
+        var budgets = file.Service<IAccountBudgetService>();
+        Assert.Equal((100m, 110m, 120m), (budgets.GetItemByKey(new AccountBudgetKey(rent.Id, 2026, 7)).Amount,
+            budgets.GetItemByKey(new AccountBudgetKey(rent.Id, 2027, 1)).Amount, budgets.GetItemByKey(new AccountBudgetKey(rent.Id, 2027, 7)).Amount));
+    }
+
+    [Fact]
+    public void AccountBudgetExportWritesEachAccountsBudgetsInTheLayoutTheImportReads()
+    {
+        var file = TestCompanyFile.Open();
+        file.AccountingProperties.StartOfFinancialYear = new DateTime(2026, 7, 1);
+        StoredAccount(file, "6-0000", "Expenses", true);
+        var rent = StoredAccount(file, "6-1100", "Rent");
+        var budgets = file.Service<IAccountBudgetService>();
+        var march = budgets.GetItemByKey(new AccountBudgetKey(rent.Id, 2027, 3));
+        march.Amount = 75m;
+        budgets.Update(march);
+
+        var text = file.Service<IAccountBudgetExportService>().Export();
+
+        var copy = TestCompanyFile.Open();
+        copy.AccountingProperties.StartOfFinancialYear = new DateTime(2026, 7, 1);
+        StoredAccount(copy, "6-0000", "Expenses", true);
+        var copiedRent = StoredAccount(copy, "6-1100", "Rent");
+        ImportExportFile.AssertNoErrors(copy.Service<IAccountBudgetImportService>().Import(copy, text, DuplicateCheckMode.Update, IdentifyBy.Identifier));
+        Assert.Equal(75m, copy.Service<IAccountBudgetService>().GetItemByKey(new AccountBudgetKey(copiedRent.Id, 2027, 3)).Amount);
+    }
+
     internal static IAccount StoredAccount(CompanyFile file, string number, string name, bool isHeader = false)
     {
         var accounts = file.Service<IAccountService>();
