@@ -4,6 +4,7 @@ using System.Linq;
 using VALNEVIK.Huxley.API.ApplicationServices.CustomEmailContent;
 using VALNEVIK.Huxley.API.Configuration;
 using VALNEVIK.Huxley.API.Core;
+using VALNEVIK.Huxley.API.Core.Validation;
 using VALNEVIK.Huxley.API.Entities;
 using VALNEVIK.Huxley.API.Enums;
 using VALNEVIK.Huxley.PresentationDomain.PresentationEntities;

@@ -53,7 +53,8 @@ namespace VALNEVIK.Huxley.API.Configuration
         Container,
         Valnevik,
         AccountRight,
-        UnKnown = Unknown
+        UnKnown = Unknown,
+        IGO
     }
 
     public enum ComplianceRegion
@@ -89,6 +90,7 @@ namespace VALNEVIK.Huxley.API.Configuration
         AllCountries,
         UnKnown = Unknown,
         au = Australia,
-        nz = NewZealand
+        nz = NewZealand,
+        Esa
     }
 }

@@ -160,7 +160,15 @@ namespace VALNEVIK.Huxley.API.Core
         CardRelationship,
         Jurisdictions,
         ReportableFringeBenefitReasons,
-        ProviderRepresentativeTitles
+        ProviderRepresentativeTitles,
+        ReferralSource,
+        RoundingMode,
+        RemittanceMethod,
+        InvoiceCategory,
+        IndividualCategory,
+        IncomeAccounts,
+        CurrencySymbolPlacement,
+        City
     }
 
     public interface ICompanyFile

@@ -183,6 +183,15 @@ namespace VALNEVIK.Huxley.API.Entities.Lines
 
     public interface ISettleSaleReturnEventLineBase : IBusinessObject
     {
+        int? AccountId { get; set; }
+        IMutableAmount Amount { get; }
+        decimal? AmountForeign { get; set; }
+    }
+
+    /// <summary>What a settled return pays towards an order.</summary>
+    public interface ISettleSaleReturnToSaleOrderLine : ISettleSaleReturnEventLineBase
+    {
+        int SaleOrderId { get; set; }
     }
 
     /// <summary>What a settled return pays of one invoice.</summary>
@@ -204,5 +213,9 @@ namespace VALNEVIK.Huxley.API.Entities.Lines
     public interface IInventoryAdjustmentEventLine
     {
         int? ItemId { get; set; }
+    }
+
+    public interface IReceiveRefundForPurchaseEventLine : IBusinessObject
+    {
     }
 }

@@ -77,4 +77,13 @@ namespace VALNEVIK.Huxley.API.Entities
         IDictionary<string, PropertyObject> Properties { get; }
         IList<ISettlePurchaseReturnEventLineBase> Lines { get; }
     }
+
+    /// <summary>A refund a supplier pays back for a returned purchase (a debit).</summary>
+    public interface IReceiveRefundEvent : IAggregateRoot
+    {
+        string EventId { get; set; }
+        int? CardId { get; set; }
+        DateTime DateOccurred { get; set; }
+        IPaymentDetails PaymentBankingDetails { get; set; }
+    }
 }

@@ -29,7 +29,9 @@ namespace VALNEVIK.Huxley.API.Entities
         ReceiveItemDefaultLiability,
         DefaultElectronicPaymentBankAccount,
         PayBillOrderBalanceAccount,
-        PayBillPayingAccount
+        PayBillPayingAccount,
+        TradeDebtorsControlAccount,
+        TradeCreditorsControlAccount
     }
 
     public enum InvoiceLayoutType
@@ -512,6 +514,8 @@ namespace VALNEVIK.Huxley.API.Entities
         string Memo { get; set; }
         DateTime DateOccurred { get; set; }
         IList<IReceivePaymentEventLine> Lines { get; }
+        string EventId { get; set; }
+        int? CategoryId { get; set; }
     }
 
     public interface IReceivePaymentEventLine : IBusinessObject
@@ -865,7 +869,8 @@ namespace VALNEVIK.Huxley.API.Entities
         Card,
         Sale,
         Project,
-        CARD
+        CARD,
+        DeliveryMethod
     }
 
     public interface ICustomField : IAggregateRoot
@@ -1093,6 +1098,10 @@ namespace VALNEVIK.Huxley.API.Entities
         IList<EInvoiceEvent> EInvoiceEvents { get; }
         decimal GetForeignBalanceDue();
         int? AccountId { get; set; }
+        int? CategoryId { get; set; }
+        int? ForeignCurrencyId { get; set; }
+        decimal? CurrencyExchangeRate { get; set; }
+        decimal AllocatedAmountForeign { get; set; }
     }
 
     public interface IInvoicePaymentSchedule : IBusinessObject

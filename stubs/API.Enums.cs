@@ -246,7 +246,8 @@ namespace VALNEVIK.Huxley.API.Enums
         All = NewInvoiceEmail | CheckoutEmail | QuoteEmail | Statement | Receipt | ReceiptMobileApp,
         Invoice = NewInvoiceEmail,
         Quote = QuoteEmail,
-        SaleOrder = CheckoutEmail
+        SaleOrder = CheckoutEmail,
+        PrintInvoice = 64
     }
 
     public enum FlareOnboardingJourneyType
@@ -353,6 +354,14 @@ namespace VALNEVIK.Huxley.API.Enums
     }
 
     public enum AustralianState
+    {
+    }
+
+    public enum PrintingReceiptType
+    {
+    }
+
+    public enum NoticeType
     {
     }
 }

@@ -103,4 +103,10 @@ namespace VALNEVIK.Huxley.API.Services.Core
     public sealed class LocalOnlyMethodAttribute : Attribute
     {
     }
+
+    public interface IUserPreferencesService : IService, IValidator
+    {
+        IUserPreferences GetPreferences(int userId);
+        void SetPreferences(IUserPreferences preferences);
+    }
 }

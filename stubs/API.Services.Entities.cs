@@ -137,12 +137,6 @@ namespace VALNEVIK.Huxley.API.Services.Entities
     public interface IPriceLevelService : IBusinessObjectService<IPriceLevel> { }
     public interface IIntPriceLevelService : IIntBusinessObjectService<IPriceLevel> { }
 
-    public interface IUserPreferencesService : IService
-    {
-        IUserPreferences GetPreferences(int userId);
-        void SetPreferences(IUserPreferences preferences);
-    }
-
     public interface IDefaultAccountSettingsService : IService, IValidator
     {
         IEnumerable<IDefaultAccountSetting> GetDefaultAccounts();

@@ -261,7 +261,8 @@ namespace VALNEVIK.Huxley.API
         ItemBlank,
         ScheduleNameAlreadyExists,
         ScheduleNameMustBeUnique,
-        TransactionDateAfterFinishDate
+        TransactionDateAfterFinishDate,
+        RestrictedItemUseWarning
     }
 
     public enum ExceptionCodes

@@ -72,4 +72,14 @@ namespace VALNEVIK.Huxley.BusinessLayer.Entities
     {
         public int RecordID { get; set; }
     }
+
+    public class ReceivePaymentToSaleEventLine : GenericEntity
+    {
+        internal int? SaleEventId { get { return ((IReceivePaymentToSaleEventLine)this).SaleEventId; } }
+    }
+
+    public class ReceivePaymentToSaleOrderLine : GenericEntity
+    {
+        internal int? SaleOrderId { get { return ((IReceivePaymentToSaleOrderLine)this).SaleOrderId; } }
+    }
 }

@@ -240,7 +240,7 @@ namespace VALNEVIK.Huxley.BusinessLayer.Framework.Core
         public string SecondaryClientSecret { get; set; }
     }
 
-    /// <summary>The company file's application: creates services by their contracts.</summary>
+    /// <summary>The company file's application: creates services by their contracts (and a service class asked for by name, with the company file).</summary>
     public class Application : IApplication
     {
         private static readonly Lazy<ILookup<Type, Tuple<Type, RegisterProfiledTypeAttribute>>> Registrations =
@@ -290,6 +290,10 @@ namespace VALNEVIK.Huxley.BusinessLayer.Framework.Core
             if (serviceType.IsInterface)
             {
                 return GenericService.Create(serviceType, (CompanyFile)companyFile);
+            }
+            if (!serviceType.IsAbstract && serviceType.GetConstructor(new[] { typeof(ICompanyFile) }) != null)
+            {
+                return Activator.CreateInstance(serviceType, companyFile);
             }
             throw new InvalidOperationException("No service is registered for " + serviceType.FullName);
         }
@@ -393,7 +397,7 @@ namespace VALNEVIK.Huxley.BusinessLayer.Framework.Core
             }
             if (type.IsInterface && !typeof(IEntity).IsAssignableFrom(type) && !typeof(IEnumerable).IsAssignableFrom(type))
             {
-                return Create(type);
+                return DefaultOf(type) ?? Create(type);
             }
             return DefaultOf(type);
         }

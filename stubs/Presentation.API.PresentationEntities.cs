@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using VALNEVIK.Huxley.API.Core;
 using VALNEVIK.Huxley.BusinessLayer.Infrastructure;
+using VALNEVIK.Huxley.API.Entities;
 
 namespace VALNEVIK.Huxley.Presentation.API.PresentationEntities
 {
@@ -240,6 +241,8 @@ namespace VALNEVIK.Huxley.Presentation.API.PresentationEntities
         int? CardId { get; set; }
         DateTime DateOccurred { get; set; }
         decimal BalanceDue { get; set; }
+        string SupplierName { get; set; }
+        string EventId { get; set; }
     }
 
     /// <summary>What is left to pay of a bill or order, and the discount that may still be taken on it.</summary>
@@ -340,6 +343,9 @@ namespace VALNEVIK.Huxley.Presentation.API.PresentationEntities
 
     public interface ISaleRegisterSummary : IEntity
     {
+        string CustomerName { get; set; }
+        DateTime DateOccurred { get; set; }
+        string EventId { get; set; }
     }
 
     public interface ISetItemPriceSummary : IEntity
@@ -347,9 +353,68 @@ namespace VALNEVIK.Huxley.Presentation.API.PresentationEntities
         decimal SellPrice { get; set; }
     }
 
-
     public interface ICardSummary : IEntity
     {
+        CardType Type { get; set; }
+    }
+
+    public interface ICardSaleSummary : IEntity
+    {
+    }
+
+    public interface ISaleDiscountSummary : IEntity
+    {
+    }
+
+    public interface IPrintStatementsSummary : IEntity
+    {
+    }
+
+    public interface IPrintReceiptsSummary : IEntity
+    {
+    }
+
+    public interface IPrintReceiptContainer
+    {
+    }
+
+    /// <summary>Which payments' advices to list for emailing.</summary>
+    public interface IPrintAdvicesEmailFilter
+    {
+        int? PaymentType { get; set; }
+        int? CardId { get; set; }
+        string ChequeFromId { get; set; }
+        string ChequeToId { get; set; }
+        int? CustomListValue1 { get; set; }
+        int? CustomListValue2 { get; set; }
+        int? CustomListValue3 { get; set; }
+        DateTime? FromDate { get; set; }
+        DateTime? ToDate { get; set; }
+        string Identifiers { get; set; }
+        bool SelectUnprintedOnly { get; set; }
+    }
+
+    /// <summary>Which payments' advices to list for printing.</summary>
+    public interface IPrintAdvicesFilter
+    {
+        int PaymentType { get; set; }
+        int? CardId { get; set; }
+        string ChequeFromId { get; set; }
+        string ChequeToId { get; set; }
+        int? CustomListValue1 { get; set; }
+        int? CustomListValue2 { get; set; }
+        int? CustomListValue3 { get; set; }
+        DateTime? FromDate { get; set; }
+        DateTime? ToDate { get; set; }
+        string Identifiers { get; set; }
+        bool SelectUnprintedOnly { get; set; }
+    }
+
+    /// <summary>Which statements to list: of invoices or of activity (the statement type), or the type last chosen.</summary>
+    public interface IStatementSummaryFilter
+    {
+        int? CurrentFilterType { get; set; }
+        bool IsBlankType { get; set; }
     }
 
     public interface IItemLocationSummary : IEntity

@@ -48,6 +48,7 @@ namespace VALNEVIK.Huxley.Presentation.API
         IEnumerable<IPaymentMethodSummary> GetPaymentMethodSummary();
         IEnumerable<IReferralSourceSummary> GetReferralSourceSummary();
         IEnumerable<IShippingMethodSummary> GetShippingMethodSummary();
+        int[] GetUnPurgeTransactionIdForCard(int cardId);
     }
 
     public interface IPresentationPayrollService : IService
@@ -99,6 +100,14 @@ namespace VALNEVIK.Huxley.Presentation.API
         IEnumerable<IPrintAdvicesEmailSummary> GetPrintAdviceEmailSummaryForCashPayments(int? cardId, string chequeFromId, string chequeToId, int? customListValue1, int? customListValue2, int? customListValue3, DateTime? fromDate, DateTime? toDate, string identifiers, bool selectUnprintedOnly, string propertyKey, string propertyValue);
         IEnumerable<IPrintAdvicesSummary> GetPrintAdviceSummaryForCashPayments(int? cardId, string chequeFromId, string chequeToId, int? customListValue1, int? customListValue2, int? customListValue3, DateTime? fromDate, DateTime? toDate, string identifiers, bool selectUnprintedOnly, string propertyKey, string propertyValue);
         IEnumerable<IPrintingChequeSummary> GetPrintingChequeSummaries(int? accountId, string chequeFromId, string chequeToId, ChequeTypeFilter chequeTypeFilter, DateTime? fromDate, DateTime? toDate, bool selectUnprintedOnly);
+        IEnumerable<IPrintAdvicesSummary> GetPrintAdviceSummaryForPayBills(int? cardId, string chequeFromId, string chequeToId, int? customListValue1, int? customListValue2, int? customListValue3, DateTime? fromDate, DateTime? toDate, string identifiers, bool selectUnprintedOnly);
+        IEnumerable<IPrintAdvicesSummary> GetPrintAdviceSummaryForRefunds(int? cardId, string chequeFromId, string chequeToId, int? customListValue1, int? customListValue2, int? customListValue3, DateTime? fromDate, DateTime? toDate, string identifiers, bool selectUnprintedOnly);
+        IEnumerable<IPrintAdvicesEmailSummary> GetPrintAdviceEmailSummaryForPayBills(int? cardId, string chequeFromId, string chequeToId, int? customListValue1, int? customListValue2, int? customListValue3, DateTime? fromDate, DateTime? toDate, string identifiers, bool selectUnprintedOnly);
+        IEnumerable<IPrintAdvicesEmailSummary> GetPrintAdviceEmailSummaryForRefunds(int? cardId, string chequeFromId, string chequeToId, int? customListValue1, int? customListValue2, int? customListValue3, DateTime? fromDate, DateTime? toDate, string identifiers, bool selectUnprintedOnly);
+        IEnumerable<IPrintStatementsSummary> GetPrintStatementSummaryForInvoices(IStatementSummaryFilter filter);
+        IEnumerable<IPrintStatementsSummary> GetPrintStatementSummaryForActivities(IStatementSummaryFilter filter);
+        IEnumerable<IPrintStatementsEmailSummary> GetPrintStatementEmailSummaryForInvoices(IStatementSummaryFilter filter);
+        IEnumerable<IPrintStatementsEmailSummary> GetPrintStatementEmailSummaryForActivities(IStatementSummaryFilter filter);
     }
 
     public interface IPresentationTimeBillingService : IService
@@ -147,6 +156,7 @@ namespace VALNEVIK.Huxley.Presentation.API
         IAgedAnalysis GetAgedReceivableAnalysis(int cardId, DateTime asOfDate, bool isUseTransactionTerms);
         IAgedAnalysis GetAgedPayableAnalysis(int cardId, DateTime asOfDate, bool isUseTransactionTerms);
         IEnumerable<ICardSummary> GetCardSummary(DateTime clientTime);
+        IEnumerable<ICardSummary> GetCardSummary();
     }
 
     public interface IPresentationReportablePaymentsService : IService
@@ -206,8 +216,11 @@ namespace VALNEVIK.Huxley.Presentation.API
     public interface IPresentationSalesService : IService
     {
         IEnumerable<ISaleRegisterSummary> GetSaleOrderSummary(int? customerId, DateTime fromDate, DateTime toDate);
-        IEnumerable<ISaleRegisterSummary> GetSaleInvoiceSummary(int? customerId, DateTime fromDate, DateTime toDate, InvoiceStatus invoiceStatus);
+        IEnumerable<ISaleRegisterSummary> GetSaleInvoiceSummary(int? customerId, DateTime fromDate, DateTime toDate, InvoiceStatus invoiceStatus = InvoiceStatus.All);
         IEnumerable<ISaleRegisterSummary> GetSaleReturnsSummary(int? customerId);
+        ISaleDiscountSummary GetSaleEventDiscountById(int saleEventId);
+        ISaleDiscountSummary GetSaleOrderDiscountById(int saleOrderId);
+        ICardSaleSummary GetCardSaleSummary(int cardId, DateTime? from, DateTime? to, InvoiceStatus invoiceStatus);
     }
 
     public enum InvoiceStatus

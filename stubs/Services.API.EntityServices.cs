@@ -1,6 +1,7 @@
 // Stand-in for the service layer's entity services (VALNEVIK.Huxley.Services.API.EntityServices).
 using System.Collections.Generic;
 using VALNEVIK.Huxley.API.Core;
+using VALNEVIK.Huxley.DataAccessLayer.Data;
 using VALNEVIK.Huxley.API.Entities;
 using VALNEVIK.Huxley.Services.API.Events;
 using VALNEVIK.Huxley.API.Core.Validation;
@@ -9,6 +10,7 @@ using VALNEVIK.Huxley.API.Entities.Events;
 using VALNEVIK.Huxley.API.Entities.TimeBilling;
 using VALNEVIK.Huxley.Services.API.TimeBilling.Services;
 using VALNEVIK.Huxley.API.Enums;
+using VALNEVIK.Huxley.API.ValueObjects;
 using VALNEVIK.Huxley.API.Services.Accounting;
 using VALNEVIK.Huxley.API.Services.Entities;
 using VALNEVIK.Huxley.API.Services.PayrollAU;
@@ -70,6 +72,7 @@ namespace VALNEVIK.Huxley.Services.API.EntityServices
     public interface ISAPICardService : ICardService, IDeletingService
     {
         ICard GetItemById(IDataSession session, int id);
+        IAddress GetNewAddress();
     }
 
     public interface ISAPICashPaymentEventService : ICashPaymentService, ISAPIBusinessObjectService<ICashPaymentEvent>
@@ -79,6 +82,7 @@ namespace VALNEVIK.Huxley.Services.API.EntityServices
         ICashPaymentEvent GetReversal(ICashPaymentEvent cashPaymentEvent);
         void UpdateChequeAlreadyPrinted(List<int> ids, List<string> chequeNumbers);
         ICashPaymentEvent InsertItem(IDataSession session, ICashPaymentEvent item, bool assignEventId);
+        void UpdateDocumentAction(IDataContext session, int[] eventIds, DocumentAction documentAction);
     }
 
     public interface ISAPIPayBillEventService : IPayBillEventService, IIntBusinessObjectService<IPayBillEvent>
@@ -90,6 +94,7 @@ namespace VALNEVIK.Huxley.Services.API.EntityServices
         bool IsFinanciallyEditable(IPayBillEvent payBillEvent);
         bool IsLinkedToConvertedDeposit(IPayBillEvent payBillEvent);
         void UpdateChequeAlreadyPrinted(List<int> ids, List<string> chequeNumbers);
+        void UpdateDocumentAction(IDataContext session, int[] eventIds, DocumentAction documentAction);
     }
 
     public interface ISAPIPayLiabilityEventService : IPayLiabilityEventService, IIntBusinessObjectService<IPayLiabilityEvent>
@@ -111,6 +116,7 @@ namespace VALNEVIK.Huxley.Services.API.EntityServices
     {
         void UpdateChequeAlreadyPrinted(List<int> ids, List<string> chequeNumbers);
         IPayRefundEvent InsertItem(IDataSession session, IPayRefundEvent item, bool assignEventId);
+        void UpdateDocumentAction(IDataContext session, int[] eventIds, DocumentAction documentAction);
     }
 
     public interface ISAPITaxCodeService : ITaxCodeService, IIntBusinessObjectService<ITaxCode>
@@ -121,6 +127,7 @@ namespace VALNEVIK.Huxley.Services.API.EntityServices
     public interface ISAPIPaymentMethodService : IService
     {
         IEnumerable<IPaymentMethod> GetAllItems();
+        IPaymentMethod GetItemById(int id);
     }
 
     public interface ISAPIUserPreferencesService : IService
@@ -212,7 +219,10 @@ namespace VALNEVIK.Huxley.Services.API.EntityServices
     {
     }
 
-    public interface ISAPICompanySettingsService : ICompanySettingsService { }
+    public interface ISAPICompanySettingsService : ICompanySettingsService, IValidator
+    {
+        void SetSettings(ICompanySettings settings);
+    }
 
 
     public interface ISAPIPurchaseQuoteService : IIntBusinessObjectService<IPurchaseQuote>
@@ -266,19 +276,45 @@ namespace VALNEVIK.Huxley.Services.API.EntityServices
         ISaleEventLine GetNewHistoricalLine();
         string GetNextEventId();
         ISaleEvent GetReversal(ISaleEvent saleEvent);
+        ISaleEventLine GetNewLine();
+        ISaleEvent GetNewFinanceCharge();
+        Dictionary<int, int> GetSaleEventIdListBySourceSaleOrderIdList(List<int> saleOrderIds);
     }
 
     public interface ISAPISettleSaleReturnEventService : IIntBusinessObjectService<ISettleSaleReturnEvent>
     {
+        ISettleSaleReturnEvent GetNewItem(ISaleEvent source);
+        ISettleSaleReturnToSaleEventLine GetNewSaleEventLine();
+        ISettleSaleReturnToSaleOrderLine GetNewSaleOrderLine();
     }
 
     public interface ISAPICashReceiptEventService : IService
     {
         ICashReceiptEvent InsertItem(IDataSession session, ICashReceiptEvent item, bool assignEventId);
+        ICashReceiptEvent InsertItem(ICashReceiptEvent item);
     }
 
     public interface ISAPIActivitySlipTransactionService : IActivitySlipTransactionService
     {
         IActivitySlipTransaction GetNewItem();
+    }
+
+    public interface ISAPIReceiveRefundEventService : IIntBusinessObjectService<IReceiveRefundEvent>
+    {
+        IReceiveRefundEvent GetReversal(IReceiveRefundEvent receiveRefund);
+        IReceiveRefundForPurchaseEventLine GetNewEventLine();
+        string GetNextEventId();
+        bool IsFinanciallyEditable(IReceiveRefundEvent receiveRefund);
+    }
+
+    public interface ISAPIReceivePaymentEventService : IIntBusinessObjectService<IReceivePaymentEvent>
+    {
+        IReceivePaymentToSaleEventLine GetNewSaleEventLine();
+        bool IsFinanciallyEditable(IReceivePaymentEvent receivePayment);
+        bool IsFinanciallyDeletable(IReceivePaymentEvent receivePayment);
+        bool? IsLinkedToConvertedDeposit(IReceivePaymentEvent receivePayment);
+        string GetNextEventId();
+        IPaymentDetails GetNewPaymentDetails();
+        IReceivePaymentEvent GetReversal(IReceivePaymentEvent receivePayment);
     }
 }

@@ -1,8 +1,12 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using VALNEVIK.Huxley.API;
 using VALNEVIK.Huxley.API.Configuration;
+using VALNEVIK.Huxley.API.Core;
 using VALNEVIK.Huxley.API.Core.Validation;
+using VALNEVIK.Huxley.API.Entities;
+using VALNEVIK.Huxley.API.Enums;
 using VALNEVIK.Huxley.API.Entities.TimeBilling;
 using VALNEVIK.Huxley.API.ApplicationServices.Container;
 using VALNEVIK.Huxley.API.Services.Core;
@@ -28,12 +32,23 @@ public class SalesRulesTests
         var refund = file.Service<ICustomerRefundContainerService>();
         var historicalSale = TestCompanyFile.Open(ProductCode.MobileRegister, ComplianceRegion.Global).Service<IHistoricalSaleContainerService>();
         var balances = file.Service<IBalancesCustomerContainerService>();
+        var payment = file.Service<IReceivePaymentContainerService>();
+        var settle = TestCompanyFile.Open(ProductCode.Accounting, ComplianceRegion.Australia).Service<ISettleReturnsAndDebitsContainerService>();
+        var advices = file.Service<IPrintAdvicesEmailContainerService>();
+        var printAdvices = advices.GetNewContainer();
+        printAdvices.PrintingDocumentAction = DocumentAction.PrintAdvice;
+        var printCheques = advices.GetNewContainer();
+        printCheques.PrintingDocumentAction = DocumentAction.PrintCheque;
 
         AssertRefused("You must provide an CompanyDefaultFormContainer to process", () => defaultForm.ProcessContainer(defaultForm.GetNewContainer()));
         AssertRefused("You must provide a company preferences to process", () => sendEmailProfile.ProcessContainer(sendEmailProfile.GetNewContainer()));
         AssertRefused("You must provide a PayRefund to process", () => refund.ProcessContainer(refund.GetNewContainer()));
         AssertRefused("You must provide an Historical Sale to process", () => historicalSale.ProcessContainer(historicalSale.GetContainerObjectById(99)));
         AssertRefused("You must provide either SalesOrders, Open Invoices or SaleReturnsSummary list to process", () => balances.ProcessContainer(new BalancesCustomerContainer()));
+        AssertRefused("You must provide an Receive Payment to process", () => payment.ProcessContainer(new ReceivePaymentContainer()));
+        AssertRefused("You must provide an Receive Refund Event to process", () => settle.ProcessContainer(new SettleReturnsAndDebitsContainer()));
+        AssertRefused("You must provide an PrintAdvicesEmailList to process", () => advices.ProcessContainer(printAdvices));
+        AssertRefused("You must provide an PrintAdvicesSummaryList to process", () => advices.ProcessContainer(printCheques));
     }
 
     [Theory]
@@ -91,6 +106,45 @@ public class SalesRulesTests
         Assert.Equal((1.234m, 80m), (slip.AdjustmentCount, slip.AlreadyBilledAmount));
         Assert.Equal(new[] { 21, 22 }, transaction.Lines.Select(l => l.ActivitySlipId));
         Assert.Equal(7, transaction.CustomerId);
+    }
+
+    [Fact]
+    public void ReceivePaymentLoadsTheDiscountsOfTheInvoicesAndOrdersItPays()
+    {
+        var file = TestCompanyFile.Open();
+        var payment = file.New<IReceivePaymentEvent>();
+        var invoiceLine = file.New<IReceivePaymentToSaleEventLine>();
+        invoiceLine.SaleEventId = 31;
+        var orderLine = file.New<IReceivePaymentToSaleOrderLine>();
+        orderLine.SaleOrderId = 32;
+        payment.Lines.Add(invoiceLine);
+        payment.Lines.Add(orderLine);
+        payment.Lines.Add(file.New<IReceivePaymentToSaleEventLine>());
+        file.Stored(payment);
+        var invoiceDiscount = file.Stored<ISaleDiscountSummary>();
+        invoiceDiscount.Id = 31;
+        var orderDiscount = file.Stored<ISaleDiscountSummary>();
+        orderDiscount.Id = 32;
+
+        var container = file.Service<IReceivePaymentContainerService>().GetContainerObjectById(payment.Id);
+
+        Assert.Equal(new Dictionary<int, ISaleDiscountSummary> { { 31, invoiceDiscount } }, container.SaleEventDiscountSummaries);
+        Assert.Equal(new Dictionary<int, ISaleDiscountSummary> { { 32, orderDiscount } }, container.SaleOrderDiscountSummaries);
+    }
+
+    [Fact]
+    public void ReceivePaymentAppliesEachSettledReturnThroughApplyToSale()
+    {
+        var file = TestCompanyFile.Open();
+        var service = file.Service<IReceivePaymentContainerService>();
+        var container = service.GetNewContainer();
+        var first = file.New<ISettleSaleReturnEvent>();
+        var second = file.New<ISettleSaleReturnEvent>();
+        container.SettleSaleReturnEventList = new[] { first, second };
+
+        Assert.True(service.ProcessContainerApplyToSale(container, out _));
+
+        Assert.Equal(new IEntity[] { first, second }, file.Entities(typeof(ISettleSaleReturnEvent)));
     }
 
     private static ITimeBillingInvoiceActivitySlipsContainer Bill(CompanyFile file, int slipId, int? jobId, int customerId)

@@ -265,6 +265,174 @@ public class SalesTests
         Assert.Equal(discount.Id, ((ISAPISettleSaleReturnEvent)discountSettle).SaleEventId);
     }
 
+    [Fact]
+    public void PdfViewerAsksTheDocumentStoresForTheDocumentsAddress()
+    {
+        var file = TestCompanyFile.Open();
+        var service = file.Service<IPdfViewerContainerService>();
+
+        Assert.NotNull(service.GetCompositeObjectByDocumentIdViaBillFlow("bill-7"));
+        service.GetCompositeObjectByDocumentIdViaAlexandria("doc-8");
+        service.GetCompositeObjectByDocumentIdViaAlexandriaOriginal("doc-9");
+
+        var calls = RunNewStack.CallsFor(file);
+        Assert.Equal(new[] { ("InvokeGetIntrayDocumentUrl", "bill-7"), ("InvokeGetUri", "doc-8"), ("InvokeGetOriginalFileUri", "doc-9") }, calls.Select(c => (c.Key, (string)c.Value[1])));
+        Assert.Equal("Download", calls[1].Value[2]);
+    }
+
+    [Fact]
+    public void PrintStatementRemembersTheStatementTypeLastChosenForPrinting()
+    {
+        var file = TestCompanyFile.Open(ProductCode.AccountRight, ComplianceRegion.Australia);
+        var service = file.Service<IPrintStatementContainerService>();
+        var activity = StatementFilter(file, 1, false);
+        var blank = StatementFilter(file, null, true);
+
+        var first = service.GetPrintEmailStatement(null, activity, StatementFilter(file, null, true)).ObjectContainer;
+        var second = service.GetPrintEmailStatement(null, blank, StatementFilter(file, null, true)).ObjectContainer;
+
+        Assert.Equal(((int?)1, (int?)0), (first.CurrentPrintStatementType, first.CurrentEmailStatementType));
+        Assert.Equal(((int?)1, (int?)1), (second.CurrentPrintStatementType, blank.CurrentFilterType));
+        var stored = (IUserPropertyInt)Assert.Single(file.Entities(typeof(IUserProperty)));
+        Assert.Equal(("LastStatementType.Print", (int?)1), (stored.Name, stored.Value));
+    }
+
+    [Fact]
+    public void PrintStatementSavesTheEmailAddressOnTheCustomersCard()
+    {
+        var file = TestCompanyFile.Open(ProductCode.AccountRight, ComplianceRegion.Australia);
+        var card = file.Stored<ICard>();
+        var service = file.Service<IPrintStatementContainerService>();
+
+        Assert.True(service.UpdateEmailAddressOnCard("accounts@clearwater.example", 0, card.Id));
+        Assert.True(service.UpdateEmailAddressOnCard("billing@clearwater.example", 0, card.Id));
+
+        Assert.Equal("billing@clearwater.example", Assert.Single(card.Addresses).Value.Email);
+        Assert.Equal(1, card.Addresses.Keys.Single());
+        Assert.False(service.UpdateEmailAddressOnCard("nobody@example.com", 0, 404));
+    }
+
+    [Fact]
+    public void ReceivePaymentSavesTheFinanceChargeDiscountsSurchargeAndMerchantFeeWithThePayment()
+    {
+        var file = TestCompanyFile.Open();
+        var invoice = Sale(file, "00000020", 100m, null);
+        var service = file.Service<IReceivePaymentContainerService>();
+        var container = service.GetNewContainer();
+        var payment = container.ReceivePayment;
+        payment.EventId = "CR000012";
+        var invoiceLine = file.New<IReceivePaymentToSaleEventLine>();
+        invoiceLine.SaleEventId = invoice.Id;
+        var financeChargeLine = file.New<IReceivePaymentToSaleEventLine>();
+        payment.Lines.Add(invoiceLine);
+        payment.Lines.Add(financeChargeLine);
+        container.financeCharge = file.New<ISaleEvent>();
+        container.financeCharge.CategoryId = 3;
+        var discount = file.New<ISaleEvent>();
+        discount.EventId = "00000021";
+        discount.AllocatedAmount.Value = 12m;
+        discount.Amount.Value = 10m;
+        container.SaleDiscount = new Dictionary<ISaleEvent, KeyValuePair<int, bool>> { { discount, new KeyValuePair<int, bool>(invoice.Id, false) } };
+        container.SettleMemoText = "Discount for {0} on {1}";
+        container.CardName = "Clearwater Cafe";
+        container.BUSINESSEVENTPROPERTY_CREATEDBYSCREEN = "CreatedByScreen";
+        container.SettleReturnsandCreditsWindowID = 9;
+        container.Surcharge = file.New<ICashReceiptEvent>();
+        container.Surcharge.Memo = "Card surcharge";
+        container.MerchantExpense = file.New<ICashPaymentEvent>();
+        container.MerchantExpense.EventId = "F";
+        container.MerchantExpense.Memo = "Merchant fee";
+
+        Assert.True(service.ProcessContainerRecPayment(container, out IReceivePaymentContainerResultWithValidation result));
+
+        var financeCharge = container.financeCharge;
+        Assert.Equal(((int?)invoice.Id, (int?)financeCharge.Id, (int?)3), (invoiceLine.SaleEventId, financeChargeLine.SaleEventId, payment.CategoryId));
+        var settled = (ISettleSaleReturnEvent)Assert.Single(file.Entities(typeof(ISettleSaleReturnEvent)));
+        var settledLine = (ISettleSaleReturnToSaleEventLine)Assert.Single(settled.Lines);
+        Assert.Equal(("Discount for Clearwater Cafe on 00000021", invoice.Id, 2m, (object)9), (settled.Memo, settledLine.SaleEventId, settledLine.Amount.Value, settled.Properties["CreatedByScreen"].Value));
+        Assert.Equal(("CR000012S", "Card surcharge on CR000012", (int?)payment.Id), (container.Surcharge.EventId, container.Surcharge.Memo, container.Surcharge.CustomerPaymentId));
+        Assert.Equal(("000012F", "Merchant fee CR000012", (int?)payment.Id), (container.MerchantExpense.EventId, container.MerchantExpense.Memo, container.MerchantExpense.CustomerPaymentId));
+        Assert.Equal(new[] { financeCharge.Id, discount.Id }, result.ListOfSaleEventToPrint);
+        Assert.Equal(((int?)payment.Id, "CR000012", (int?)container.Surcharge.Id, (int?)container.MerchantExpense.Id),
+            (result.SavedReceivePaymentId, result.SavedReceivePaymentEventId, result.SurchargeCashReceiptEventId, result.MerchantExpenseEventId));
+    }
+
+    [Fact]
+    public void SettleReturnsAndDebitsStartsFromThePurchaseAndLoadsTheRefundsPaymentMethod()
+    {
+        var file = TestCompanyFile.Open(ProductCode.Accounting, ComplianceRegion.Australia);
+        var supplier = file.Stored<ICard>();
+        var purchase = file.New<IPurchaseEvent>();
+        purchase.CardId = supplier.Id;
+        file.Stored(purchase);
+        var method = file.Stored<IPaymentMethod>();
+        var service = file.Service<ISettleReturnsAndDebitsContainerService>();
+
+        var container = service.GetNewCompositeObjectById(null, purchase.Id).ObjectContainer;
+        Assert.Equal((purchase, supplier), (container.LinkedPurchase, container.PurchaseCard));
+        container.ReceiveRefundEvent.EventId = "DR000004";
+        container.ReceiveRefundEvent.CardId = supplier.Id;
+        container.ReceiveRefundEvent.PaymentBankingDetails.PaymentMethodId = method.Id;
+        Assert.True(service.ProcessContainer(container, out _));
+
+        var loaded = service.GetContainerObjectById(container.ReceiveRefundEvent.Id);
+        Assert.Equal(("DR000004", method, supplier), (loaded.NextEventId, loaded.PaymentMethod, loaded.PurchaseCard));
+    }
+
+    [Fact]
+    public void ESASalesListsTheCustomersAndSavesThePreferencesAndDefaultAccounts()
+    {
+        var file = TestCompanyFile.Open(ProductCode.Huxley, ComplianceRegion.Esa);
+        var customer = file.Stored<ICardSummary>();
+        customer.Type = CardType.Customer;
+        var supplier = file.Stored<ICardSummary>();
+        supplier.Type = CardType.Supplier;
+        var service = file.Service<IESASalesContainerService>();
+
+        var sales = service.GetEsaSalesContainerObject(null).ObjectContainer;
+        var purchases = service.GetEsaPurchaseContainerObject(null).ObjectContainer;
+        Assert.Equal((customer, supplier), (Assert.Single(sales.Customers), Assert.Single(purchases.Suppliers)));
+
+        var setting = file.New<IDefaultAccountSetting>();
+        setting.SettingType = DefaultAccountSettingType.TradeDebtorsControlAccount;
+        sales.DefaultAccountSettingList.Add(setting);
+        sales.CompanyPreferences = file.Service<ICompanyPreferencesService>().GetPreferences();
+        sales.CompanyPreferences.SeparateSalesIdentifiers = true;
+        Assert.True(service.ProcessContainer(sales, out _));
+
+        Assert.False(setting.IsNew);
+        Assert.Equal(new[] { setting }, service.GetEsaSalesContainerObject(null).ObjectContainer.DefaultAccountSettingList);
+        Assert.True(file.Service<ICompanyPreferencesService>().GetPreferences().SeparateSalesIdentifiers);
+    }
+
+    [Fact]
+    public void PrintAdvicesEmailKeepsTheUsersChoiceAndListsBothTabs()
+    {
+        var file = TestCompanyFile.Open();
+        var service = file.Service<IPrintAdvicesEmailContainerService>();
+        var container = service.GetPrintAdvicesBothContainer(null, file.New<IPrintAdvicesEmailFilter>(), file.New<IPrintAdvicesFilter>()).ObjectContainer;
+        Assert.NotNull(container.PrintAdvicesEmail);
+        Assert.NotNull(container.PrintAdvicesSummary);
+
+        container.IsUpdateUserProperty = true;
+        container.CurrentUserPropertyName = "PrintAdvices.Form";
+        container.CurrentUserPropertyValue = "Plain Remittance";
+        Assert.True(service.ProcessContainer(container, out _));
+        container.CurrentUserPropertyValue = "Remittance with Logo";
+        Assert.True(service.ProcessContainer(container, out _));
+
+        Assert.Equal("Remittance with Logo", service.GetStringUserProperty("PrintAdvices.Form"));
+        Assert.Single(file.Entities(typeof(IUserPropertyString)));
+    }
+
+    internal static IStatementSummaryFilter StatementFilter(CompanyFile file, int? type, bool blank)
+    {
+        var filter = file.New<IStatementSummaryFilter>();
+        filter.CurrentFilterType = type;
+        filter.IsBlankType = blank;
+        return filter;
+    }
+
     internal static ISaleEvent Sale(CompanyFile file, string number, decimal amount, int? cardId)
     {
         var sale = file.New<ISaleEvent>();

@@ -37,7 +37,7 @@ using VALNEVIK.Huxley.Local.DataLayer.Entities;
 using Huxley.Cloud.Configuration;
 using VALNEVIK.Huxley.API.Services.Support;
 using VALNEVIK.Huxley.ApplicationServices.Container.Rules;
-using AccountType = VALNEVIK.Huxley.API.Enums.AccountType;
+using AccountType = VALNEVIK.Huxley.API.Entities.AccountType;
 using Huxley.Cloud.Configuration.Container;
 using VALNEVIK.Huxley.API.Services.Entities;
 

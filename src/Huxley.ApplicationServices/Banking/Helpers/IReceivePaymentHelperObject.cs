@@ -1,0 +1,6 @@
+namespace VALNEVIK.Huxley.ApplicationServices.Banking.Helpers
+{
+    public interface IReceivePaymentHelperObject : ISimpleTransferSingleLineHelperObject
+    {
+    }
+}
