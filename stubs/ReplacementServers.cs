@@ -346,8 +346,6 @@ namespace VALNEVIK.Huxley.ReplacementServers
                 case "GET employees/{id}/invite":
                     var invite = Find(business, segments[3]);
                     return invite == null ? ServerReply.NotFound(request) : new ServerReply(HttpStatusCode.OK, new { invite.ProfileId, invite.InstanceId });
-                case "GET employees/{id}/onboarded":
-                    return new ServerReply(HttpStatusCode.OK, new { FlareOnboarded = false, SnapshotCreated = false });
                 case "POST cancel-invite":
                     var profileId = (string)request.Json()["profileId"];
                     var cancelled = _invites.Where(i => i.Value.Business == business && i.Value.ProfileId == profileId).Select(i => i.Key).ToList();
