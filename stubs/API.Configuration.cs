@@ -4,6 +4,7 @@ namespace VALNEVIK.Huxley.API.Configuration
     public enum ProductCode
     {
         Unknown,
+        AROnline,
         Null,
         Blank = Unknown,
         NotSpecified = Unknown,

@@ -2,13 +2,33 @@
 using System;
 using System.Collections.Generic;
 using VALNEVIK.Huxley.API.Core;
+using VALNEVIK.Huxley.API.Services.CompanyFile.ImportExport;
 using System;
 using System.Collections.Generic;
 
 namespace VALNEVIK.Huxley.API.Entities.TimeBilling
 {
+    [ImportExport(ImportExportAttributeName.Activity_Identifier, "Identifier", IsMandatory = true)]
+    [ImportExport(ImportExportAttributeName.Activity_Name, "Name")]
+    [ImportExport(ImportExportAttributeName.Activity_Description, "Description")]
+    [ImportExport(ImportExportAttributeName.Activity_UseDescriptionOnSales, "UseDescriptionOnSales")]
+    [ImportExport(ImportExportAttributeName.Activity_NonHourly, "UnitType")]
+    [ImportExport(ImportExportAttributeName.Activity_NonChargeable, "Chargeable")]
+    [ImportExport(ImportExportAttributeName.Activity_UseRate, "RateToUse")]
+    [ImportExport(ImportExportAttributeName.Activity_Rate, "Rate")]
+    [ImportExport(ImportExportAttributeName.Activity_IncomeAccount, "IncomeAccountId")]
+    [ImportExport(ImportExportAttributeName.Activity_TaxCode, "SoldTaxCodeId")]
+    [ImportExport(ImportExportAttributeName.Activity_UnitOfMeasure, "UnitDescription")]
+    [ImportExport(ImportExportAttributeName.Activity_Inactive, "IsVisible")]
     public interface IActivity : IAggregateRoot
     {
+        string Identifier { get; set; }
+        string Name { get; set; }
+        string Description { get; set; }
+        bool UseDescriptionOnSales { get; set; }
+        ActivityRateSource ActivityRateType { get; set; }
+        decimal Rate { get; set; }
+        bool IsVisible { get; set; }
         bool Chargeable { get; set; }
         int? IncomeAccountId { get; set; }
         int? SoldTaxCodeId { get; set; }
@@ -46,7 +66,17 @@ namespace VALNEVIK.Huxley.API.Entities.TimeBilling
 
     public enum ActivityUnit
     {
-        Other
+        Other,
+        Hourly,
+        NonHourly
+    }
+
+    /// <summary>Which rate an activity bills at: the employee's, the customer card's or its own.</summary>
+    public enum ActivityRateSource
+    {
+        Employee,
+        Card,
+        Activity
     }
 
     /// <summary>An activity's monthly units, sales and cost of sales for one year.</summary>

@@ -197,7 +197,19 @@ namespace VALNEVIK.Huxley.API.Services.CompanyFile.ImportExport
         Budgets_NextYearPeriod9,
         Budgets_NextYearPeriod10,
         Budgets_NextYearPeriod11,
-        Budgets_NextYearPeriod12
+        Budgets_NextYearPeriod12,
+        Activity_Identifier,
+        Activity_Name,
+        Activity_Description,
+        Activity_UseDescriptionOnSales,
+        Activity_NonHourly,
+        Activity_NonChargeable,
+        Activity_UseRate,
+        Activity_Rate,
+        Activity_IncomeAccount,
+        Activity_TaxCode,
+        Activity_UnitOfMeasure,
+        Activity_Inactive
     }
 
     /// <summary>Labels a field of an import or export layout on the entity (or export view) property it maps to.</summary>

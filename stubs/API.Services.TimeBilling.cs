@@ -7,7 +7,10 @@ namespace VALNEVIK.Huxley.API.Services.TimeBilling
 {
     public interface IActivitySlipService : IBusinessObjectService<IActivitySlip> { }
 
-    public interface IActivityService : IBusinessObjectService<IActivity> { }
+    public interface IActivityService : IBusinessObjectService<IActivity>
+    {
+        IActivity GetActivityByIdentifier(string identifier);
+    }
 
     public interface IIntActivityService : IIntBusinessObjectService<IActivity>
     {

@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using System.Linq;
 using VALNEVIK.Huxley.API.Core;
 using VALNEVIK.Huxley.API.Entities;
+using VALNEVIK.Huxley.API.Entities.TimeBilling;
 using VALNEVIK.Huxley.API.Services.Core;
 using VALNEVIK.Huxley.BusinessLayer.Framework.Core;
 using VALNEVIK.Huxley.Utilities.ARLive.Account;
@@ -21,6 +22,7 @@ namespace VALNEVIK.Huxley.Presentation.API.Export
 
     public interface IJobPresentationExportService : IPresentationExportService<IJobDetail> { }
     public interface IAccountPresentationExportService : IPresentationExportService<IAccountDetails> { }
+    public interface IActivityPresentationExportService : IPresentationExportService<IActivityDetail> { }
     public interface IAccountBudgetPresentationExportService : IPresentationExportService<IAccountBudgetDetails> { }
     public interface ICustomListPresentationExportService : IPresentationExportService<ICustomListDetails> { }
     public interface ITaxCodePresentationExportService : IPresentationExportService<ITaxCodeDetail> { }
@@ -211,6 +213,21 @@ namespace VALNEVIK.Huxley.Presentation.API.Export
                 var name = (period <= 12 ? "ThisYearPeriod" : "NextYearPeriod") + ((period - 1) % 12 + 1);
                 typeof(IAccountBudgetDetails).GetProperty(name).SetValue(view, budget == null ? 0m : budget.Amount);
             }
+        }
+    }
+
+    /// <summary>Activities with their unit (0 for one billed otherwise than by the hour) and the rate they use (0 employee, 1 card, 2 activity).</summary>
+    [RegisterProfiledType(typeof(IActivityPresentationExportService))]
+    public class ActivityPresentationExportService : PresentationExportService<IActivityDetail, IActivity>, IActivityPresentationExportService
+    {
+        public ActivityPresentationExportService(ICompanyFile companyFile) : base(companyFile)
+        {
+        }
+
+        protected override void Fill(IActivity entity, IActivityDetail view)
+        {
+            view.UnitType = entity.ActivityUnitType == ActivityUnit.NonHourly ? 0 : 1;
+            view.RateToUse = (int)entity.ActivityRateType;
         }
     }
 }

@@ -39,6 +39,18 @@ namespace VALNEVIK.Huxley.Presentation.API.PresentationEntities.Export
 
     public interface IActivityDetail : IEntity
     {
+        [ImportExport(ImportExportAttributeName.Activity_Identifier, "Identifier")] string Identifier { get; set; }
+        [ImportExport(ImportExportAttributeName.Activity_Name, "Name")] string Name { get; set; }
+        [ImportExport(ImportExportAttributeName.Activity_Description, "Description")] string Description { get; set; }
+        [ImportExport(ImportExportAttributeName.Activity_UseDescriptionOnSales, "UseDescriptionOnSales")] bool UseDescriptionOnSales { get; set; }
+        [ImportExport(ImportExportAttributeName.Activity_NonHourly, "UnitType")] int UnitType { get; set; }
+        [ImportExport(ImportExportAttributeName.Activity_NonChargeable, "Chargeable")] bool Chargeable { get; set; }
+        [ImportExport(ImportExportAttributeName.Activity_UseRate, "RateToUse")] int RateToUse { get; set; }
+        [ImportExport(ImportExportAttributeName.Activity_Rate, "Rate")] decimal Rate { get; set; }
+        [ImportExport(ImportExportAttributeName.Activity_IncomeAccount, "IncomeAccountId")] int? IncomeAccountId { get; set; }
+        [ImportExport(ImportExportAttributeName.Activity_TaxCode, "SoldTaxCodeId")] int? SoldTaxCodeId { get; set; }
+        [ImportExport(ImportExportAttributeName.Activity_UnitOfMeasure, "UnitDescription")] string UnitDescription { get; set; }
+        [ImportExport(ImportExportAttributeName.Activity_Inactive, "IsVisible")] bool IsVisible { get; set; }
     }
 
     public interface IActivitySlipDetail : IEntity

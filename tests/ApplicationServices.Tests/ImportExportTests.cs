@@ -5,10 +5,12 @@ using System.Linq;
 using System.Text;
 using VALNEVIK.Huxley.API.Core.Validation;
 using VALNEVIK.Huxley.API.Entities;
+using VALNEVIK.Huxley.API.Entities.TimeBilling;
 using VALNEVIK.Huxley.API.Services.CompanyFile.ImportExport;
 using VALNEVIK.Huxley.API.Services.CompanyFile.ImportExport.Entities;
 using VALNEVIK.Huxley.API.Services.Entities;
 using VALNEVIK.Huxley.API.Services.Helpers.ImportExportService;
+using VALNEVIK.Huxley.API.Services.TimeBilling;
 using VALNEVIK.Huxley.ApplicationServices.ImportExport.Import;
 using VALNEVIK.Huxley.BusinessLayer.Framework.Core;
 using Xunit;
@@ -308,6 +310,45 @@ public class ImportExportTests
         var copiedRent = StoredAccount(copy, "6-1100", "Rent");
         ImportExportFile.AssertNoErrors(copy.Service<IAccountBudgetImportService>().Import(copy, text, DuplicateCheckMode.Update, IdentifyBy.Identifier));
         Assert.Equal(75m, copy.Service<IAccountBudgetService>().GetItemByKey(new AccountBudgetKey(copiedRent.Id, 2027, 3)).Amount);
+    }
+
+    [Fact]
+    public void ActivityImportStoresEachActivityWithItsRateIncomeAccountAndTaxCode()
+    {
+        var file = TestCompanyFile.Open();
+        var income = StoredAccount(file, "4-1000", "Fees");
+        var gst = file.Service<ITaxCodeService>().InsertItem(NewTaxCode(file.Service<ITaxCodeService>(), "GST", TaxCodeType.Gst));
+
+        var results = file.Service<IActivityImportService>().Import(file, ImportExportFile.Tab(
+            "Identifier\tName\tUnitType\tChargeable\tRateToUse\tRate\tIncomeAccountId\tSoldTaxCodeId\tUnitDescription\tIsVisible",
+            "CONSULT\tConsulting\t\t\tA\t120.00\t4-1000\tGST\t\tN"), DuplicateCheckMode.Update, IdentifyBy.DataId);
+
+        ImportExportFile.AssertNoErrors(results);
+        var activity = file.Service<IActivityService>().GetActivityByIdentifier("CONSULT");
+        Assert.Equal(("Consulting", ActivityUnit.Hourly, true, ActivityRateSource.Activity, 120m), (activity.Name, activity.ActivityUnitType, activity.Chargeable, activity.ActivityRateType, activity.Rate));
+        Assert.Equal((income.Id, gst.Id, "Hour", true), (activity.IncomeAccountId, activity.SoldTaxCodeId, activity.UnitDescription, activity.IsVisible));
+    }
+
+    [Fact]
+    public void ActivityExportWritesTheStoredActivitiesInTheLayoutTheImportReads()
+    {
+        var file = TestCompanyFile.Open();
+        var income = StoredAccount(file, "4-2000", "Labour");
+        var gst = file.Service<ITaxCodeService>().InsertItem(NewTaxCode(file.Service<ITaxCodeService>(), "GST", TaxCodeType.Gst));
+        var activities = file.Service<IActivityService>();
+        var labour = activities.GetNewItem();
+        (labour.Identifier, labour.Name, labour.ActivityUnitType, labour.Chargeable, labour.ActivityRateType, labour.Rate) = ("LAB", "Labour", ActivityUnit.Hourly, true, ActivityRateSource.Activity, 85m);
+        (labour.IncomeAccountId, labour.SoldTaxCodeId, labour.UnitDescription, labour.IsVisible) = (income.Id, gst.Id, "Hour", true);
+        activities.InsertItem(labour);
+
+        var text = file.Service<IActivityExportService>().Export();
+
+        var copy = TestCompanyFile.Open();
+        var copiedIncome = StoredAccount(copy, "4-2000", "Labour");
+        copy.Service<ITaxCodeService>().InsertItem(NewTaxCode(copy.Service<ITaxCodeService>(), "GST", TaxCodeType.Gst));
+        ImportExportFile.AssertNoErrors(copy.Service<IActivityImportService>().Import(copy, text, DuplicateCheckMode.Update, IdentifyBy.DataId));
+        var copied = copy.Service<IActivityService>().GetActivityByIdentifier("LAB");
+        Assert.Equal(("Labour", ActivityRateSource.Activity, 85m, copiedIncome.Id, true), (copied.Name, copied.ActivityRateType, copied.Rate, copied.IncomeAccountId, copied.IsVisible));
     }
 
     internal static IAccount StoredAccount(CompanyFile file, string number, string name, bool isHeader = false)
