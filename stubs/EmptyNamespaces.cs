@@ -193,3 +193,4 @@ namespace VALNEVIK.Huxley.Local.DataLayer.Entities { }
 namespace VALNEVIK.Huxley.ServiceModel.Contract.DataContracts { }
 namespace VALNEVIK.Huxley.Services.Validation { }
 namespace VALNEVIK.Huxley.Utilities.EncryptionProviders { }
+namespace VALNEVIK.Huxley.API.Core.Exceptions { }

@@ -298,10 +298,12 @@ namespace VALNEVIK.Huxley.ReplacementServers
     /// The employee onboarding and benefits service (Flare). Every call needs a bearer token. A business's employees are invited (v1 and v2
     /// invitation routes); the server keeps each invite, answers its status and invite code, cancels it, and answers the benefits questions
     /// from the invited employees (whether any has benefits, whose email addresses are shared or invalid). An employee already invited is refused.
+    /// It keeps each business's default superannuation fund as the company file tells it (POST /benefit/businesses/{business}/default-super-fund).
     /// </summary>
     public class FlareOnboardingServer : ReplacementServer
     {
         private readonly ConcurrentDictionary<string, Invite> _invites = new ConcurrentDictionary<string, Invite>();
+        private readonly ConcurrentDictionary<string, string> _defaultSuperFunds = new ConcurrentDictionary<string, string>();
 
         public class Invite
         {
@@ -320,6 +322,12 @@ namespace VALNEVIK.Huxley.ReplacementServers
             get { return _invites.Values; }
         }
 
+        /// <summary>Each business's default superannuation fund (its USI), as the company file last told it.</summary>
+        public IDictionary<string, string> DefaultSuperFunds
+        {
+            get { return _defaultSuperFunds; }
+        }
+
         protected override ServerReply Answer(ServerRequest request)
         {
             if (BearerToken(request) == null)
@@ -327,6 +335,11 @@ namespace VALNEVIK.Huxley.ReplacementServers
                 return Unauthorized();
             }
             var segments = request.Segments;
+            if (request.Method == "POST" && segments.Length == 4 && segments[0] == "benefit" && segments[1] == "businesses" && segments[3] == "default-super-fund")
+            {
+                _defaultSuperFunds[segments[2]] = (string)request.Json()["SuperFundUsi"];
+                return new ServerReply(HttpStatusCode.OK, new { Success = true });
+            }
             if (segments.Length < 3 || segments[0] != "businesses")
             {
                 return ServerReply.NotFound(request);

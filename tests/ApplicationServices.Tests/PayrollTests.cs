@@ -10,6 +10,7 @@ using VALNEVIK.Huxley.API.Services.Entities;
 using VALNEVIK.Huxley.API.Services.PayrollAU;
 using VALNEVIK.Huxley.ApplicationServices.Container;
 using VALNEVIK.Huxley.BusinessLayer.Framework.Core;
+using VALNEVIK.Huxley.ReplacementServers;
 using VALNEVIK.Huxley.Services.ARLiveBridge;
 using VALNEVIK.Huxley.API.Configuration;
 using VALNEVIK.Huxley.API.Entities;
@@ -498,6 +499,25 @@ public class PayrollTests
         service.InsertNZEmployeePaymentEvents(container).ToList();
 
         Assert.Equal(new[] { payment }, file.Entities(typeof(INZEmployeePaymentEvent)));
+    }
+
+    [Fact]
+    public void PayrollSettingsTellTheBenefitsServiceTheNewDefaultSuperannuationFund()
+    {
+        using var flare = new FlareOnboardingServer();
+        var file = TestCompanyFile.Open();
+        var settings = (ConfigurationSettings)file.Application.ConfigurationSettings;
+        (settings.ValnevikIdDomain, settings.HuxleyServerValnevikIdClientId, settings.HuxleyServerValnevikIdClientSecret) = ("id.valnevik.test", "huxley-server", "secret");
+        (settings.FlareOnboardingServiceResourceId, settings.FlareOnboardingServiceUrl) = ("flare-onboarding", flare.Url);
+        var fund = file.Stored<ISuperannuationFund>();
+        fund.SuperProductId = "USI 123";
+        var service = file.Service<IPayrollSettingsContainerService>();
+
+        service.NotifySuperFundUpdate(new PayrollSettingsContainer { ExistingSuperFund = fund.Id, UpdatedSuperFund = fund.Id, UserToken = "user-token", UserId = "user-1" });
+        Assert.Empty(flare.DefaultSuperFunds);
+        service.NotifySuperFundUpdate(new PayrollSettingsContainer { ExistingSuperFund = null, UpdatedSuperFund = fund.Id, UserToken = "user-token", UserId = "user-1" });
+
+        Assert.Equal("USI 123", Assert.Single(flare.DefaultSuperFunds).Value);
     }
 
     [Fact]
