@@ -368,12 +368,16 @@ namespace VALNEVIK.Huxley.API.Entities
     {
         IBuyingDetails BuyingDetails { get; }
         ISupplierPaymentDetails PaymentDetails { get; }
+        ICardPaymentDetails RefundDetails { get; }
     }
 
     /// <summary>How a customer pays: the payment method and its details.</summary>
     public interface ICardPaymentDetails
     {
         int PaymentMethodId { get; set; }
+        string CardName { get; set; }
+        string CardNumber { get; set; }
+        string Notes { get; set; }
     }
 
     /// <summary>The tax a line carries.</summary>
@@ -470,6 +474,7 @@ namespace VALNEVIK.Huxley.API.Entities
 
     public interface ICashPaymentEvent : IBaseTransferEvent
     {
+        Guid UID { get; set; }
         int? CategoryId { get; set; }
         string Address { get; set; }
         IDictionary<string, PropertyObject> Properties { get; }

@@ -40,6 +40,11 @@ namespace VALNEVIK.Huxley.API.Projections
         VALNEVIK.Huxley.API.Enums.SuperRateAssistantState SuperRateAssistantExecutionState { get; set; }
     }
 
+    /// <summary>A payment as the new stack lists it.</summary>
+    public interface IPaymentEventProjection
+    {
+    }
+
     /// <summary>A bill as the new stack lists it.</summary>
     public interface IPurchaseEventProjection
     {

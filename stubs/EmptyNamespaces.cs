@@ -194,3 +194,14 @@ namespace VALNEVIK.Huxley.ServiceModel.Contract.DataContracts { }
 namespace VALNEVIK.Huxley.Services.Validation { }
 namespace VALNEVIK.Huxley.Utilities.EncryptionProviders { }
 namespace VALNEVIK.Huxley.API.Core.Exceptions { }
+namespace VALNEVIK.Huxley.API.Banking.Entities { }
+namespace VALNEVIK.Huxley.API.Banking.Services { }
+namespace VALNEVIK.Huxley.API.Attachment.Entities { }
+namespace VALNEVIK.Huxley.ApplicationServices.Document { }
+namespace VALNEVIK.Huxley.Services.API.Accounting { }
+namespace VALNEVIK.Huxley.Utilities.Extensions { }
+namespace VALNEVIK.Huxley.Core.Framework { }
+namespace VALNEVIK.Huxley.DataAccessLayer.ResultSets { }
+namespace VALNEVIK.Huxley.Services.API.Returns { }
+namespace VALNEVIK.Huxley.API.ApplicationServices.Container.Validation { }
+namespace VALNEVIK.Huxley.ApplicationServices.ValidationValidators { }

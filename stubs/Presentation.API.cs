@@ -236,6 +236,10 @@ namespace VALNEVIK.Huxley.Presentation.API
     {
         None = 0,
         Reconciled = 1,
-        ApprovedMatch = 2
+        ApprovedMatch = 2,
+        JournalTransactionWithReconciledLine = Reconciled,
+        ApprovedJournalTransaction = ApprovedMatch,
+        ApprovedReconciledItems = Reconciled,
+        ApprovedMatchedItems = ApprovedMatch
     }
 }

@@ -37,6 +37,21 @@ namespace VALNEVIK.Huxley.Services.API.EntityServices
 
     public interface ISAPITransferMoneyTemplateService : ITransferMoneyTemplateService { }
 
+    public interface ISAPICashPaymentEventTemplateService : ICashPaymentEventTemplateService
+    {
+        ICashPaymentEventTemplate GetItemById(IDataSession session, int id);
+        ICashPaymentEventTemplate UpdateItem(IDataSession session, ICashPaymentEventTemplate template);
+        ICashPaymentEvent CreateEventFromTemplate(ICashPaymentEventTemplate template);
+        void CopyEventToTemplate(ICashPaymentEvent cashPaymentEvent, ICashPaymentEventTemplate template);
+    }
+
+    public interface ISAPICashReceiptEventTemplateService : ICashReceiptEventTemplateService
+    {
+        ICashReceiptEventTemplate UpdateItem(IDataSession session, ICashReceiptEventTemplate template);
+        ICashReceiptEvent CreateEventFromTemplate(ICashReceiptEventTemplate template);
+        void CopyEventToTemplate(ICashReceiptEvent cashReceiptEvent, ICashReceiptEventTemplate template);
+    }
+
     public interface ISAPICurrencyService : IIntBusinessObjectService<ICurrency> { }
 
     public interface ISAPICreateFromTemplateActionService : IService
@@ -67,6 +82,7 @@ namespace VALNEVIK.Huxley.Services.API.EntityServices
         IEnumerable<IAccount> GetAllItems(bool includeInactive);
         IAccount GetItemById(IDataSession session, int id);
         decimal GetCurrentBalance(int accountId);
+        IAccount GetVisibleItemWithBankOrCredit();
     }
 
     public interface ISAPICardService : ICardService, IDeletingService
@@ -75,9 +91,13 @@ namespace VALNEVIK.Huxley.Services.API.EntityServices
         IAddress GetNewAddress();
     }
 
-    public interface ISAPICashPaymentEventService : ICashPaymentService, ISAPIBusinessObjectService<ICashPaymentEvent>
+    public interface ISAPICashPaymentEventService : ICashPaymentService, ISAPIBusinessObjectService<ICashPaymentEvent>, IIntBusinessObjectService<ICashPaymentEvent>
     {
         ICashPaymentEvent GetItemById(IDataSession session, int id);
+        ICashPaymentEvent GetItemById(int id, bool includeDeleted);
+        bool IsFinanciallyEditable(ICashPaymentEvent cashPaymentEvent);
+        string GetNextEventId(int accountId);
+        string GetNextReversalEventId();
         string GetNextElectronicPaymentEventId();
         ICashPaymentEvent GetReversal(ICashPaymentEvent cashPaymentEvent);
         void UpdateChequeAlreadyPrinted(List<int> ids, List<string> chequeNumbers);
@@ -126,6 +146,7 @@ namespace VALNEVIK.Huxley.Services.API.EntityServices
 
     public interface ISAPIPaymentMethodService : IService
     {
+        IEnumerable<IPaymentMethod> GetAllPaymentMethods();
         IEnumerable<IPaymentMethod> GetAllItems();
         IPaymentMethod GetItemById(int id);
     }
@@ -288,8 +309,12 @@ namespace VALNEVIK.Huxley.Services.API.EntityServices
         ISettleSaleReturnToSaleOrderLine GetNewSaleOrderLine();
     }
 
-    public interface ISAPICashReceiptEventService : IService
+    public interface ISAPICashReceiptEventService : IIntBusinessObjectService<ICashReceiptEvent>
     {
+        ICardPaymentDetails GetNewPaymentDetails();
+        string GetNextEventId();
+        ICashReceiptEvent GetReversal(ICashReceiptEvent cashReceiptEvent);
+        bool IsFinanciallyEditable(ICashReceiptEvent cashReceiptEvent);
         ICashReceiptEvent InsertItem(IDataSession session, ICashReceiptEvent item, bool assignEventId);
         ICashReceiptEvent InsertItem(ICashReceiptEvent item);
     }

@@ -10,6 +10,19 @@ namespace VALNEVIK.Huxley.Services.API.Events
         object Clone();
     }
 
+    public interface ISAPICashPaymentEvent : ICashPaymentEvent
+    {
+        bool UseSuppliedUid { get; set; }
+        int? SourceTemplateId { get; set; }
+        object Clone();
+    }
+
+    public interface ISAPICashReceiptEvent : ICashReceiptEvent
+    {
+        int? SourceTemplateId { get; set; }
+        object Clone();
+    }
+
     public interface ISAPISaleEvent : ISaleEvent
     {
         bool IsFinanciallyEditable { get; }

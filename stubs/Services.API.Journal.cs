@@ -9,5 +9,7 @@ namespace VALNEVIK.Huxley.Services.API.Journal
     public interface ISAPIJournalService : IJournalService
     {
         IEnumerable<IJournalTransaction> GetTransactionsByEvent(IDataSession session, int eventId);
+        IEnumerable<IJournalTransaction> GetTransactionsByEvent(int eventId);
+        void UpdateJournalLinesClearStatus(IEnumerable<IJournalTransaction> transactions);
     }
 }

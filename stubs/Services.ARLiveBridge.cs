@@ -19,6 +19,17 @@ namespace VALNEVIK.Huxley.Services.ARLiveBridge
             return Calls.GetOrCreateValue(companyFile);
         }
 
+        /// <summary>The new stack's operations that the layer names (nameof) rather than spells; each is handed on through Execute.</summary>
+        public static object InvokeUpdateLinkedDocument(params object[] args)
+        {
+            return Execute<object>(nameof(InvokeUpdateLinkedDocument), args);
+        }
+
+        public static object InvokeGetPaymentEvents(params object[] args)
+        {
+            return Execute<object>(nameof(InvokeGetPaymentEvents), args);
+        }
+
         public static T Execute<T>(string method, params object[] args)
         {
             var companyFile = args.OfType<ICompanyFile>().FirstOrDefault();

@@ -15,6 +15,10 @@ using VALNEVIK.Huxley.API.Services.EventTemplates;
 using VALNEVIK.Huxley.API.Services.RecurringTransaction;
 using VALNEVIK.Huxley.ApplicationServices.Lists;
 using VALNEVIK.Huxley.Presentation.API.PresentationEntities;
+using VALNEVIK.Huxley.Services.ARLiveBridge;
+using VALNEVIK.Huxley.Services.API.Events;
+using VALNEVIK.Huxley.BusinessLayer.Framework.Core;
+using VALNEVIK.Huxley.API.Services.Accounting;
 using Xunit;
 
 namespace ApplicationServices.Tests
@@ -248,6 +252,46 @@ namespace ApplicationServices.Tests
             Assert.Equal(new[] { prompt.Id }, schedule.Actions);
             Assert.Empty(file.Service<ICreateTransferMoneyFromTemplateActionService>().GetAllItems());
             Assert.Throws<ArgumentException>(() => service.ProcessContainer(service.GetNewContainer(), out _));
+        }
+
+        [Fact]
+        public void ANewSpendMoneyIsRecordedByTheNewStackAndSavesItsChangesBackToItsTemplateWhenAsked()
+        {
+            var file = TestCompanyFile.Open();
+            var template = file.Stored<ICashPaymentEventTemplate>();
+            var service = file.Service<ISpendMoneyContainerService>();
+            var container = service.GetCompositeObjectNewContainer(null, null).ObjectContainer;
+            ((ISAPICashPaymentEvent)container.CashPaymentEvent).SourceTemplateId = template.Id;
+            container.UpdateTemplateOnSave = true;
+
+            Assert.True(service.ProcessContainer(container, out _, out _, out _, out _, out _));
+
+            Assert.Equal("InvokeSpendMoneyProcess", RunNewStack.CallsFor(file).Single().Key);
+            Assert.Contains(GenericService.CallsFor(file), c => c.Key == "CopyEventToTemplate" && c.Value[1] == template);
+            Assert.Empty(file.Service<ICashPaymentService>().GetAllItems());
+            Assert.Throws<ArgumentException>(() => service.ProcessContainer(service.GetNewContainer(), out _));
+        }
+
+        [Fact]
+        public void AReceiveMoneyLeavesItsTemplateAsItWasUnlessAskedAndUpdatesASuppliersRefundDetails()
+        {
+            var file = TestCompanyFile.Open();
+            var template = file.Stored<ICashReceiptEventTemplate>();
+            var supplier = file.Stored<ISupplier>();
+            var service = file.Service<IReceiveMoneyContainerService>();
+            var container = service.GetCompositeObjectNewContainer(null, (int?)null).ObjectContainer;
+            ((ISAPICashReceiptEvent)container.CashReceiptEvent).SourceTemplateId = template.Id;
+            container.CashReceiptEvent.CardId = supplier.Id;
+            container.CashReceiptEvent.PaymentBankingDetails = file.New<ICardPaymentDetails>();
+            container.CashReceiptEvent.PaymentBankingDetails.Notes = "refund to card";
+            container.UpdatePaymentDetails = true;
+            container.CashReceiptCardType = CardType.Supplier;
+
+            Assert.True(service.ProcessContainer(container, out _, out _, out _));
+
+            Assert.Equal("InvokeReceiveMoneyProcess", RunNewStack.CallsFor(file).Single().Key);
+            Assert.DoesNotContain(GenericService.CallsFor(file), c => c.Key == "CopyEventToTemplate");
+            Assert.Equal("refund to card", supplier.RefundDetails.Notes);
         }
     }
 }

@@ -332,5 +332,68 @@ namespace ApplicationServices.Tests
 
             Assert.NotNull(composite.ObjectContainer.ScheduleList);
         }
+
+        private static IJournalLine Posted(VALNEVIK.Huxley.BusinessLayer.Framework.Core.CompanyFile file, int eventId)
+        {
+            var transaction = file.Stored<IJournalTransaction>();
+            transaction.EventId = eventId;
+            var line = file.New<IJournalLine>();
+            transaction.JournalLines.Add(line);
+            return line;
+        }
+
+        [Fact]
+        public void SpendMoneyContainerSavesAPaymentWhoseLinesAndTotalComeBackAndClearsItsJournalForReconciling()
+        {
+            var file = TestCompanyFile.Open();
+            var payment = file.Stored<ICashPaymentEvent>();
+            var posted = Posted(file, payment.Id);
+            var service = file.Service<ISpendMoneyContainerService>();
+            var container = service.GetCompositeObjectById(null, payment.Id).ObjectContainer;
+            var line = file.New<ICashPaymentEventLine>();
+            line.AccountId = 6;
+            line.Amount.Value = 99.50m;
+            container.CashPaymentEvent.Lines.Add(line);
+            container.CashPaymentEvent.Amount.Value = 99.50m;
+            container.IsReadyForReconciliation = true;
+
+            Assert.True(service.ProcessContainer(container, out var results, out var id, out _, out _, out _));
+
+            var saved = service.GetSpendMoneyContainerById(null, id.Value).ObjectContainer.CashPaymentEvent;
+            Assert.Equal((99.50m, 6, 99.50m), (saved.Amount.Value, saved.Lines.Single().AccountId.Value, saved.Lines.Single().Amount.Value));
+            Assert.True(posted.Cleared);
+        }
+
+        [Fact]
+        public void ReceiveMoneyContainerSavesAReceiptAndTheCustomersPaymentDetails()
+        {
+            var file = TestCompanyFile.Open();
+            var customer = file.Stored<ICustomer>();
+            var receipt = file.Stored<ICashReceiptEvent>();
+            var service = file.Service<IReceiveMoneyContainerService>();
+            var container = service.GetCompositeObjectById(null, receipt.Id).ObjectContainer;
+            container.CashReceiptEvent.CardId = customer.Id;
+            container.CashReceiptEvent.Amount.Value = 300m;
+            container.CashReceiptEvent.PaymentBankingDetails = file.New<ICardPaymentDetails>();
+            container.CashReceiptEvent.PaymentBankingDetails.CardName = "J Citizen";
+            container.UpdatePaymentDetails = true;
+            container.CashReceiptCardType = CardType.Customer;
+
+            Assert.True(service.ProcessContainer(container, out var results, out var id, out _));
+
+            Assert.Equal((receipt.Id, 300m), (id.Value, file.Service<ICashReceiptService>().GetItemById(id.Value).Amount.Value));
+            Assert.Equal("J Citizen", customer.PaymentDetails.CardName);
+        }
+
+        [Fact]
+        public void LinkExistingPaymentContainerListsThePaymentsTheNewStackFindsAndLinksADocument()
+        {
+            var file = TestCompanyFile.Open();
+            var service = file.Service<ILinkExistingPaymentContainerService>();
+
+            Assert.NotNull(service.GetPaymentEvents(null, null).ObjectContainer);
+            Assert.True(service.LinkDocument(file.New<ILinkedDocument>()));
+            Assert.Equal(new[] { "InvokeGetPaymentEvents", "InvokeUpdateLinkedDocument" }, RunNewStack.CallsFor(file).Select(c => c.Key));
+        }
     }
 }

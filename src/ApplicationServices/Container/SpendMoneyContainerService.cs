@@ -42,7 +42,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.Container
 {
     [RegisterProfiledType(typeof(ISpendMoneyContainerService), ProductCode.Accounting, ComplianceRegion.Generic)]
     [EndpointContract(typeof(ISpendMoneyContainerService))]
-    public class SpendMoneyContainerService : ObjectContainerBusinessServiceBase<SpendMoneyContainer, ISpendMoneyContainer>,
+    public partial class SpendMoneyContainerService : ObjectContainerBusinessServiceBase<SpendMoneyContainer, ISpendMoneyContainer>,
         ISpendMoneyContainerService
     {
 

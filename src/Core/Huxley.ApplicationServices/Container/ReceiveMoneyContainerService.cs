@@ -33,7 +33,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.Container
 {
     [RegisterProfiledType(typeof(IReceiveMoneyContainerService), ProductCode.None, ComplianceRegion.None)]
     [EndpointContract(typeof(IReceiveMoneyContainerService))]
-    public class ReceiveMoneyContainerService : ObjectContainerBusinessServiceBase<ReceiveMoneyContainer, IReceiveMoneyContainer>, IReceiveMoneyContainerService
+    public partial class ReceiveMoneyContainerService : ObjectContainerBusinessServiceBase<ReceiveMoneyContainer, IReceiveMoneyContainer>, IReceiveMoneyContainerService
     {
         private int? _updatedCashReceiptId;
         private string _lastCreatedEventId;
