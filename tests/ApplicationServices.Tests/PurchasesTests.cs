@@ -8,6 +8,7 @@ using VALNEVIK.Huxley.API.Services.Accounting;
 using VALNEVIK.Huxley.API.Services.Core;
 using VALNEVIK.Huxley.ApplicationServices.Container;
 using VALNEVIK.Huxley.ApplicationServices.Container.API;
+using VALNEVIK.Huxley.ApplicationServices.Core;
 using VALNEVIK.Huxley.BusinessLayer.Framework.Core;
 using VALNEVIK.Huxley.Presentation.API.PresentationEntities;
 using VALNEVIK.Huxley.Services.API.EntityServices;
@@ -314,5 +315,20 @@ public class PurchasesTests
 
         Assert.Equal(new[] { order.Id, purchases.Bill.Id }, container.PurchaseRegisterSummary.Select(r => r.Id));
         Assert.Equal(110m, container.PurchaseRegisterSummary.Last().BalanceDue);
+    }
+
+    [Fact]
+    public void FindPurchasesListsEachBillWithItsSuppliersName()
+    {
+        var purchases = new Purchases();
+        var cashBill = purchases.File.Stored<IPurchaseEvent>();
+        cashBill.EventId = "B0003";
+        cashBill.Amount.Value = 15m;
+        purchases.Supplier.Name = "Paper Supplies";
+
+        var found = purchases.Service<IFindPurchasesHelperService>().GetAllPurchasesList();
+
+        Assert.Equal(new[] { (purchases.Bill.Id, "B0001", (decimal?)100m, "Paper Supplies"), (cashBill.Id, "B0003", 15m, "") },
+            found.Select(f => (f.PurchaseId, f.PurchaseEventId, f.Amount, f.CardName)));
     }
 }
