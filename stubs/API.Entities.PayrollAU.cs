@@ -244,4 +244,113 @@ namespace VALNEVIK.Huxley.API.Entities.PayrollAU
     {
         int ExternalId { get; set; }
     }
+
+    /// <summary>An employee's pay history of a payroll category for a payroll year: one register a month.</summary>
+    public interface IEmployeePayrollCategoryRegisters : IAggregateRoot
+    {
+        int EmployeePayrollDetailsId { get; set; }
+        int PayrollCategoryId { get; set; }
+        int? WageType { get; set; }
+    }
+
+    /// <summary>Names the pay history registers of an employee's payroll category for a payroll year.</summary>
+    public class EmployeePayrollCategoryRegistersKey
+    {
+        public EmployeePayrollCategoryRegistersKey(int payrollYear, int employeePayrollDetailsId, int payrollCategoryId, PayrollCategoryType payrollCategoryType)
+        {
+            PayrollYear = payrollYear;
+            EmployeePayrollDetailsId = employeePayrollDetailsId;
+            PayrollCategoryId = payrollCategoryId;
+            PayrollCategoryType = payrollCategoryType;
+        }
+
+        public int PayrollYear { get; private set; }
+        public int EmployeePayrollDetailsId { get; private set; }
+        public int PayrollCategoryId { get; private set; }
+        public PayrollCategoryType PayrollCategoryType { get; private set; }
+    }
+
+    /// <summary>An entitlement's balance carried over into a payroll year.</summary>
+    public interface IEmployeePayrollDetailsEntitlementAccrual
+    {
+        int EntitlementPayrollCategoryId { get; set; }
+        int PayrollYear { get; set; }
+        decimal CarryOver { get; set; }
+    }
+
+    /// <summary>A line of an employee's standard pay.</summary>
+    public interface IEmployeePayrollDetailsLineBase
+    {
+        bool IsNew { get; set; }
+    }
+
+    public interface IEmployeePayrollDetailsLine : IEmployeePayrollDetailsLineBase
+    {
+        int SalaryWagesPayrollCategoryId { get; set; }
+    }
+
+    public interface IEmployeePayrollDetailsHourlyWagesLine : IEmployeePayrollDetailsLineBase
+    {
+        int HourlyWagesPayrollCategoryId { get; set; }
+    }
+
+    public interface IEmployeePayrollDetailsTaxLine : IEmployeePayrollDetailsLineBase
+    {
+        int TaxPayrollCategoryId { get; set; }
+    }
+
+    public interface IEmployeePayrollDetailsDeductionLine : IEmployeePayrollDetailsLineBase
+    {
+        int DeductionPayrollCategoryId { get; set; }
+    }
+
+    public interface IEmployeePayrollDetailsUserDefinedDeductionLine : IEmployeePayrollDetailsLineBase
+    {
+        int DeductionPayrollCategoryId { get; set; }
+    }
+
+    public interface IEmployeePayrollDetailsEntitlementLine : IEmployeePayrollDetailsLineBase
+    {
+        int EntitlementPayrollCategoryId { get; set; }
+    }
+
+    public interface IEmployeePayrollDetailsUserDefinedEntitlementLine : IEmployeePayrollDetailsLineBase
+    {
+        int EntitlementPayrollCategoryId { get; set; }
+    }
+
+    public interface IEmployeePayrollDetailsExpenseLine : IEmployeePayrollDetailsLineBase
+    {
+        int ExpensePayrollCategoryId { get; set; }
+    }
+
+    public interface IEmployeePayrollDetailsSuperannuationExpenseLine : IEmployeePayrollDetailsLineBase
+    {
+        int SuperannuationExpensePayrollCategoryId { get; set; }
+    }
+
+    public interface IEmployeePayrollDetailsUserDefinedSuperannuationExpenseLine : IEmployeePayrollDetailsLineBase
+    {
+        int SuperannuationExpensePayrollCategoryId { get; set; }
+    }
+
+    public interface IEmployeePayrollDetailsSuperannuationDeductionBeforeTaxLine : IEmployeePayrollDetailsLineBase
+    {
+        int SuperannuationDeductionBeforeTaxPayrollCategoryId { get; set; }
+    }
+
+    public interface IEmployeePayrollDetailsUserDefinedSuperannuationDeductionBeforeTaxLine : IEmployeePayrollDetailsLineBase
+    {
+        int SuperannuationDeductionBeforeTaxPayrollCategoryId { get; set; }
+    }
+
+    public interface IEmployeePayrollDetailsSuperannuationDeductionAfterTaxLine : IEmployeePayrollDetailsLineBase
+    {
+        int SuperannuationDeductionAfterTaxPayrollCategoryId { get; set; }
+    }
+
+    public interface IEmployeePayrollDetailsUserDefinedSuperannuationDeductionAfterTaxLine : IEmployeePayrollDetailsLineBase
+    {
+        int SuperannuationDeductionAfterTaxPayrollCategoryId { get; set; }
+    }
 }

@@ -249,8 +249,8 @@ namespace VALNEVIK.Huxley.API.Entities
     [ImportExport(ImportExportAttributeName.NonConTaxCode_TaxCollectedAccount, "CollectedAccountId")]
     [ImportExport(ImportExportAttributeName.NonConTaxCode_TaxPaidAccount, "PaidAccountId")]
     [ImportExport(ImportExportAttributeName.NonConTaxCode_LinkedCard, "LinkedCardId")]
-    [ImportExport(ImportExportAttributeName.NonConTaxCode_Threshold, "Threshold", Region = Configuration.ComplianceRegion.Australia)]
-    [ImportExport(ImportExportAttributeName.NonConTaxCode_IncludeInGstReturn, "IncludeInGstReturn", Region = Configuration.ComplianceRegion.NewZealand)]
+    [ImportExport(ImportExportAttributeName.NonConTaxCode_Threshold, "Threshold", Region = VALNEVIK.Huxley.API.Configuration.ComplianceRegion.Australia)]
+    [ImportExport(ImportExportAttributeName.NonConTaxCode_IncludeInGstReturn, "IncludeInGstReturn", Region = VALNEVIK.Huxley.API.Configuration.ComplianceRegion.NewZealand)]
     [ImportExport(ImportExportAttributeName.ConTaxCode_Code, "Code", IsMandatory = true)]
     [ImportExport(ImportExportAttributeName.ConTaxCode_Description, "Description")]
     [ImportExport(ImportExportAttributeName.ConTaxCode_Children, "Children", IsMandatory = true)]
@@ -283,6 +283,8 @@ namespace VALNEVIK.Huxley.API.Entities
 
     public interface IEmployeePayrollDetails : IAggregateRoot
     {
+        IList<PayrollAU.IEmployeePayrollDetailsLineBase> StandardPay { get; }
+        IList<PayrollAU.IEmployeePayrollDetailsEntitlementAccrual> EntitlementAccruals { get; }
         int? WagesExpenseAccountId { get; set; }
         StpEmploymentBasis StpEmploymentBasis { get; set; }
         EmploymentCategory EmploymentCategory { get; set; }
@@ -453,7 +455,8 @@ namespace VALNEVIK.Huxley.API.Entities
         Percentage,
         FixedAmount,
         Percent = Percentage,
-        Money = FixedAmount
+        Money = FixedAmount,
+        Amount = FixedAmount
     }
 
     public enum PaymentMethodEmployee
@@ -1381,5 +1384,48 @@ namespace VALNEVIK.Huxley.API.Entities
     public interface ISoldItem
     {
         decimal BaseSellingPrice { get; set; }
+    }
+
+    public interface ICardImage : IDomainObject
+    {
+    }
+
+    /// <summary>A card's purchases or sales of one month.</summary>
+    public interface ICardRegister : IAggregateRoot
+    {
+        int CardId { get; set; }
+        int Year { get; set; }
+        MonthsOfYear Month { get; set; }
+    }
+
+    /// <summary>Names the register of a card for a month.</summary>
+    public class CardRegisterKey
+    {
+        public CardRegisterKey(int cardId, int year, MonthsOfYear month)
+        {
+            CardId = cardId;
+            Year = year;
+            Month = month;
+        }
+
+        public int CardId { get; private set; }
+        public int Year { get; private set; }
+        public MonthsOfYear Month { get; private set; }
+    }
+
+    public enum MonthsOfYear
+    {
+        January = 1,
+        February,
+        March,
+        April,
+        May,
+        June,
+        July,
+        August,
+        September,
+        October,
+        November,
+        December
     }
 }

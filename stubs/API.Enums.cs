@@ -150,7 +150,24 @@ namespace VALNEVIK.Huxley.API.Enums
         ExpensePayrollCategory,
         SuperannuationExpense,
         SuperannuationDeductionAfterTax,
-        SuperannuationDeductionBeforeTax
+        SuperannuationDeductionBeforeTax,
+        Wage,
+        Tax,
+        Expense = ExpensePayrollCategory
+    }
+
+    public enum WageType
+    {
+        Wages,
+        HourlyWages
+    }
+
+    /// <summary>The three shares an employee's pay may be split into, as the keys of its pay allocations.</summary>
+    public enum EmployeePayAllocationType
+    {
+        Type1 = 1,
+        Type2,
+        Type3
     }
 
     public enum DeductionCalculationBasisPayrollCategoryType

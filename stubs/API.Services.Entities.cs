@@ -78,6 +78,10 @@ namespace VALNEVIK.Huxley.API.Services.Entities
         IEmployee GetNewEmployee();
         IPersonal GetNewPersonal();
         IEmployeePayAllocation GetNewEmployeePayAllocation();
+        ICardImage GetCardImage(int cardId);
+        ICardImage GetNewCardImage(int cardId);
+        void SetCardImage(ICardImage cardImage);
+        void RemoveCardImage(ICardImage cardImage);
     }
 
     public interface IIntCardService : IIntBusinessObjectService<ICard>
@@ -245,5 +249,10 @@ namespace VALNEVIK.Huxley.API.Services.Entities
         {
             ((VALNEVIK.Huxley.BusinessLayer.Framework.Core.CompanyFile)CompanyFile).Insert(accountBudget);
         }
+    }
+
+    public interface ICardRegisterService : IBusinessObjectService<ICardRegister>
+    {
+        IEnumerable<ICardRegister> GetItems(IEnumerable<CardRegisterKey> keys);
     }
 }

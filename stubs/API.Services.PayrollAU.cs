@@ -75,9 +75,12 @@ namespace VALNEVIK.Huxley.API.Services.PayrollAU
         bool HasEvents();
     }
 
-    public interface IIntEmployeePayrollCategoryRegistersService : IService
+    public interface IIntEmployeePayrollCategoryRegistersService : IIntBusinessObjectService<IEmployeePayrollCategoryRegisters>
     {
         bool HasRegisters();
+        IEnumerable<IEmployeePayrollCategoryRegisters> GetRegistersByEmployeePayrollDetailsAndYear(int employeePayrollDetailsId, int payrollYear);
+        IEmployeePayrollCategoryRegisters GetItemByKey(EmployeePayrollCategoryRegistersKey key);
+        IEmployeePayrollCategoryRegisters GetNewItem(IEmployeePayrollCategoryRegisters registers, int employeePayrollDetailsId);
     }
 
     /// <summary>The ATO tax tables that a pay run's withholding is worked out from.</summary>
@@ -94,6 +97,7 @@ namespace VALNEVIK.Huxley.API.Services.PayrollAU
     public interface IEmployeePayrollDetailsService : IBusinessObjectService<IEmployeePayrollDetails>
     {
         IEmployeePayrollDetails GetEmployeePayrollDetailsByEmployee(int employeeId);
+        IEnumerable<IEmployeePayrollCategoryRegisters> GetCalculatedPayHistory(int employeeId, int payrollYear);
     }
 
     public interface IEmployeePaymentEventService : IBusinessObjectService<IEmployeePaymentEvent>

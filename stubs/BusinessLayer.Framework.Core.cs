@@ -427,13 +427,17 @@ namespace VALNEVIK.Huxley.BusinessLayer.Framework.Core
             {
                 return Activator.CreateInstance(typeof(Dictionary<,>).MakeGenericType(keyAndValue));
             }
+            if (type.IsGenericType && type.FullName.StartsWith("System.Tuple`", StringComparison.Ordinal))
+            {
+                return Activator.CreateInstance(type, type.GetGenericArguments().Select(DefaultOf).ToArray());
+            }
             return type.IsValueType ? Activator.CreateInstance(type) : null;
         }
     }
 
     /// <summary>
     /// Implements any business service contract by the names of its members, against the company file's store:
-    /// GetNew.../Create... make a new entity (arguments set the properties of the same name), GetItemById, GetAll.../GetItems,
+    /// GetNew.../Create... make a new entity (arguments set the properties of the same name; GetNewEmployee sets its Type to Employee), GetItemById, GetAll.../GetItems,
     /// Get&lt;Qualifier&gt;...s (the entities whose Is&lt;Qualifier&gt; flag is set), Get...(keys) (the entity of each key's values),
     /// Get...By&lt;Property&gt;(value), Delete...By&lt;Property&gt;(value), Set...(value, entity) (sets the entity's property named as the value),
     /// Insert.../Update.../Save.../Delete.../Set... change the store and give back the entity they stored (Insert...()
@@ -484,6 +488,11 @@ namespace VALNEVIK.Huxley.BusinessLayer.Framework.Core
                     {
                         property.SetValue(entity, args[i]);
                     }
+                }
+                var kind = properties.FirstOrDefault(p => p.Name == "Type" && p.PropertyType.IsEnum && Enum.IsDefined(p.PropertyType, name.Substring(6)));
+                if (kind != null)
+                {
+                    kind.SetValue(entity, Enum.Parse(kind.PropertyType, name.Substring(6)));
                 }
                 return entity;
             }

@@ -205,3 +205,8 @@ namespace VALNEVIK.Huxley.DataAccessLayer.ResultSets { }
 namespace VALNEVIK.Huxley.Services.API.Returns { }
 namespace VALNEVIK.Huxley.API.ApplicationServices.Container.Validation { }
 namespace VALNEVIK.Huxley.ApplicationServices.ValidationValidators { }
+namespace VALNEVIK.Huxley.API.Models { }
+namespace VALNEVIK.Huxley.API.Models.PricingSetup { }
+namespace VALNEVIK.Huxley.API.Entities.Configuration { }
+namespace VALNEVIK.Huxley.BusinessLayer.Entities.Configuration { }
+namespace VALNEVIK.Huxley.BusinessLayer.Extensions { }

@@ -438,4 +438,13 @@ namespace VALNEVIK.Huxley.Presentation.API.PresentationEntities
         decimal? ComponentQty { get; set; }
         decimal UnitCost { get; set; }
     }
+
+    /// <summary>A payment a card made or received, as its payment history lists it.</summary>
+    public interface ICardPaymentHistory : IEntity
+    {
+    }
+
+    public interface ICardJobSummary : IEntity
+    {
+    }
 }

@@ -10,6 +10,7 @@ using VALNEVIK.Huxley.Presentation.API.PresentationEntities;
 using VALNEVIK.Huxley.API.Compliance;
 using VALNEVIK.Huxley.API.Entities;
 using VALNEVIK.Huxley.API.Presentation.PresentationEntities;
+using VALNEVIK.Huxley.Presentation.API.PresentationEntities.Payroll;
 
 namespace VALNEVIK.Huxley.Presentation.API
 {
@@ -25,6 +26,7 @@ namespace VALNEVIK.Huxley.Presentation.API
         IEnumerable<IScheduleSummary> GetSchedulesByTransferMoneyTemplateId(int templateId);
         IEnumerable<IBankRegisterSummary> GetBankRegisterSummary(int accountId, DateTime fromDate, DateTime toDate);
         IEnumerable<ITaxCodeSummary> GetTaxCodeSummary();
+        IEnumerable<ICardJobSummary> GetCardJobs(int cardId);
         bool JournalTransactionHasReconciledLineItemByBusinessEventId(int businessEventId);
         IEnumerable<IOpenSaleList> GetOpenSaleEvents();
         IEnumerable<IOpenPurchaseList> GetOpenPurchaseEvents();
@@ -53,6 +55,7 @@ namespace VALNEVIK.Huxley.Presentation.API
 
     public interface IPresentationPayrollService : IService
     {
+        IEnumerable<IEntitlementsPayrollCategorySummary> GetCurrentPayrollYearEntitlementsWithAccrualsSummary(int employeePayrollDetailsId);
         IEnumerable<IEmploymentClassificationSummary> GetEmploymentClassificationSummary();
         IEnumerable<ISuperannuationFundSummary> GetSuperannuationFundSummary();
         IEnumerable<IEmployeePaymentTemplateSummary> GetEmployeePaymentTemplatesByPayRun(int payRunId);
@@ -154,6 +157,9 @@ namespace VALNEVIK.Huxley.Presentation.API
     public interface IPresentationCardFileService : IService
     {
         IAgedAnalysis GetAgedReceivableAnalysis(int cardId, DateTime asOfDate, bool isUseTransactionTerms);
+        Tuple<decimal, decimal> GetCardBalanceDue(int cardId, DateTime asOfDate);
+        IEnumerable<ICardPaymentHistory> GetCardPaymentHistory(int cardId);
+        decimal GetSupplierCurrentlyPastDue(int cardId);
         IAgedAnalysis GetAgedPayableAnalysis(int cardId, DateTime asOfDate, bool isUseTransactionTerms);
         IEnumerable<ICardSummary> GetCardSummary(DateTime clientTime);
         IEnumerable<ICardSummary> GetCardSummary();

@@ -64,4 +64,15 @@ namespace VALNEVIK.Huxley.Services.API.Entities
     }
 
     public interface ISAPIItem : IItem { }
+
+    public interface ISAPICard : ICard
+    {
+        bool UseSuppliedUid { get; set; }
+    }
+
+    // The service layer's cards of each type are its cards (the card container sets UseSuppliedUid on a new one of any type).
+    public interface ISAPICustomer : ICustomer, ISAPICard { }
+    public interface ISAPISupplier : ISupplier, ISAPICard { }
+    public interface ISAPIEmployee : IEmployee, ISAPICard { }
+    public interface ISAPIPersonal : IPersonal, ISAPICard { }
 }

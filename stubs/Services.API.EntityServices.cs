@@ -23,6 +23,7 @@ using System;
 using VALNEVIK.Huxley.API.Core.Validation;
 using VALNEVIK.Huxley.API.Entities.TimeBilling;
 using VALNEVIK.Huxley.API.Services.TimeBilling;
+using VALNEVIK.Huxley.DataAccessLayer.Data;
 
 namespace VALNEVIK.Huxley.Services.API.EntityServices
 {
@@ -85,8 +86,9 @@ namespace VALNEVIK.Huxley.Services.API.EntityServices
         IAccount GetVisibleItemWithBankOrCredit();
     }
 
-    public interface ISAPICardService : ICardService, IDeletingService
+    public interface ISAPICardService : ICardService, IDeletingService, IIntBusinessObjectService<ICard>
     {
+        void SetAllTransactionAsTaxablePaymentsReporting(IDataContext session, int[] supplierIds);
         ICard GetItemById(IDataSession session, int id);
         IAddress GetNewAddress();
     }
@@ -341,5 +343,10 @@ namespace VALNEVIK.Huxley.Services.API.EntityServices
         string GetNextEventId();
         IPaymentDetails GetNewPaymentDetails();
         IReceivePaymentEvent GetReversal(IReceivePaymentEvent receivePayment);
+    }
+
+    public interface ISAPICardRegisterService : IIntBusinessObjectService<ICardRegister>
+    {
+        void SetCardOnNewItems(int cardId, IEnumerable<ICardRegister> registers);
     }
 }

@@ -33,11 +33,11 @@ namespace VALNEVIK.Huxley.Services.API.PayrollAU.Services
         IEnumerable<IReportableEmployerPaymentSummary> CalculateReportableEmployerSuper(int paymentSummarySessionId);
     }
 
-    public interface ISAPIEmployeePayrollDetailsService : IEmployeePayrollDetailsService { }
+    public interface ISAPIEmployeePayrollDetailsService : IEmployeePayrollDetailsService, IIntBusinessObjectService<IEmployeePayrollDetails> { }
 
     public interface ISAPIStatePayrollTaxService : IIntStatePayrollTaxService, IValidator { }
 
-    public interface ISAPIPayrollSettingsService : IPayrollSettingsService
+    public interface ISAPIPayrollSettingsService : IIntPayrollSettingsService
     {
     }
 

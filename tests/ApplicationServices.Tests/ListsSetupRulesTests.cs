@@ -13,6 +13,10 @@ using VALNEVIK.Huxley.ApplicationServices.Container.API;
 using VALNEVIK.Huxley.BusinessLayer.Framework.Core;
 using VALNEVIK.Huxley.Presentation.API.PresentationEntities;
 using VALNEVIK.Huxley.Services.ARLiveBridge;
+using VALNEVIK.Huxley.API.Core;
+using VALNEVIK.Huxley.API.Services.PayrollAU;
+using VALNEVIK.Huxley.BusinessLayer.Entities.PayrollAU;
+using VALNEVIK.Huxley.Presentation.API.PresentationEntities.Payroll;
 using Xunit;
 
 namespace ApplicationServices.Tests;
@@ -253,6 +257,62 @@ public class ListsSetupRulesTests
 
         Assert.Equal("InvokeCategoryProcess", Assert.Single(RunNewStack.CallsFor(file)).Key);
         Assert.Empty(file.Entities(typeof(ICategory)));
+    }
+
+    [Fact]
+    public void ANewEmployeeCardIsPaidWholeIntoItsFirstOfThreeAllocations()
+    {
+        var container = CardFile().Service<ICardContainerService>().GetCompositeObjectNewContainerByType(null, CardType.Employee).ObjectContainer;
+
+        var allocations = ((IEmployee)container.Card).PayAllocations;
+
+        Assert.Equal(new[] { 1, 2, 3 }, allocations.Keys.OrderBy(k => k));
+        Assert.Equal((AllocationType.Amount, 100m), (allocations[1].AllocationType, allocations[1].AllocationAmount));
+        Assert.Equal(0m, allocations[2].AllocationAmount);
+    }
+
+    [Theory]
+    [InlineData(null, null, 10, 10)]
+    [InlineData(4, null, 10, 10)]
+    [InlineData(null, false, 0, 0)]
+    public void AnEmployeesEntitlementBalanceIsCarriedFromTheEarliestYearIntoTheCurrentOne(int? earlierCarryOver, bool? carriesOver, int earlierYear, int currentYear)
+    {
+        var file = CardFile();
+        file.Service<IPayrollSettingsService>().GetPayrollSettings().CurrentYear = 2026;
+        var service = file.Service<ICardContainerService>();
+        var container = service.GetCompositeObjectNewContainerByType(null, CardType.Employee).ObjectContainer;
+        var entitlement = file.Stored<IEntitlementsPayrollCategorySummary>();
+        (entitlement.BalanceAdjustment, entitlement.EndYearCarryOverEntitlement) = (10m, carriesOver);
+        container.CurrentPayrollYearEntitlementsWithAccrualsSummary = new[] { entitlement };
+        if (earlierCarryOver.HasValue)
+        {
+            container.EmployeePayrollDetails.EntitlementAccruals.Add(new EmployeePayrollDetailsEntitlementAccrual { EntitlementPayrollCategoryId = entitlement.Id, PayrollYear = 2025, CarryOver = earlierCarryOver.Value });
+        }
+
+        service.ProcessContainer(container, out int _);
+
+        var accruals = container.EmployeePayrollDetails.EntitlementAccruals.Where(a => a.EntitlementPayrollCategoryId == entitlement.Id).ToDictionary(a => a.PayrollYear, a => a.CarryOver);
+        Assert.Equal(carriesOver == false ? new Dictionary<int, decimal>() : new Dictionary<int, decimal> { { 2025, earlierYear }, { 2026, currentYear } }, accruals);
+        Assert.Equal(container.Card.Id, container.EmployeePayrollDetails.EmployeeId);
+    }
+
+    [Theory]
+    [InlineData(CardType.Customer, new[] { SetType.CustomList, SetType.Account, SetType.TaxCode, SetType.PriceLevel })]
+    [InlineData(CardType.Supplier, new[] { SetType.CustomList, SetType.Account, SetType.TaxCode })]
+    [InlineData(CardType.Employee, new[] { SetType.CustomList, SetType.WagesPayrollCategory })]
+    [InlineData(CardType.Personal, new[] { SetType.CustomList })]
+    public void EachTypeOfCardOffersItsOwnLookups(CardType cardType, SetType[] lookups)
+    {
+        var composite = CardFile().Service<ICardContainerService>().GetCompositeObjectNewContainerByType(null, cardType);
+
+        Assert.Equal(lookups.OrderBy(l => l), composite.LookupData.Keys.OrderBy(l => l));
+    }
+
+    private static CompanyFile CardFile()
+    {
+        var file = TestCompanyFile.Open();
+        file.Service<IAccountingPropertiesService>().GetAccountingProperties().StartOfFinancialYear = new DateTime(2025, 7, 1);
+        return file;
     }
 
     internal static void AssertRefused(string message, Action process)

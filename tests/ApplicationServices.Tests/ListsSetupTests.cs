@@ -20,6 +20,7 @@ using VALNEVIK.Huxley.BusinessLayer.Framework.Core;
 using VALNEVIK.Huxley.Presentation.API;
 using VALNEVIK.Huxley.Presentation.API.PresentationEntities;
 using VALNEVIK.Huxley.Services.ARLiveBridge;
+using VALNEVIK.Huxley.Services.API.Entities;
 using Xunit;
 
 namespace ApplicationServices.Tests;
@@ -509,6 +510,26 @@ public class ListsSetupTests
         Assert.Equal(new[] { bank }, container.Accounts);
         Assert.Equal(new[] { bank.Id }, container.AccountIdList);
         Assert.True(service.ProcessContainer(container, out _));
+    }
+
+    [Fact]
+    public void CardContainerSavesANewCustomerWithSevenYearsOfRegistersAndLoadsItBack()
+    {
+        var file = TestCompanyFile.Open();
+        file.Service<IAccountingPropertiesService>().GetAccountingProperties().StartOfFinancialYear = new DateTime(2025, 7, 1);
+        var service = file.Service<ICardContainerService>();
+        var container = service.GetCompositeObjectNewContainerByType(null, CardType.Customer).ObjectContainer;
+        Assert.IsAssignableFrom<ICustomer>(container.Card);
+        Assert.True(((ISAPICard)container.Card).UseSuppliedUid);
+        Assert.Equal(84, container.CardRegisters.Count);
+        container.Card.Name = "Ada Lovelace";
+
+        service.ProcessContainer(container, out int cardId);
+
+        var loaded = service.GetContainerObjectByType(null, CardType.Customer, cardId).ObjectContainer;
+        Assert.Equal(("Ada Lovelace", cardId), (loaded.Card.Name, container.Card.Id));
+        Assert.Equal(container.CardRegisters, loaded.CardRegisters);
+        Assert.Equal((2020, MonthsOfYear.July, cardId), (loaded.CardRegisters[0].Year, loaded.CardRegisters[0].Month, loaded.CardRegisters[0].CardId));
     }
 
     private static IActivitySlip Slip(CompanyFile file, int cardId, int activityId, DateTime date)
