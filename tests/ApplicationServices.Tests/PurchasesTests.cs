@@ -6,6 +6,7 @@ using VALNEVIK.Huxley.API.Entities;
 using VALNEVIK.Huxley.API.Entities.Lines;
 using VALNEVIK.Huxley.API.Services.Accounting;
 using VALNEVIK.Huxley.API.Services.Core;
+using VALNEVIK.Huxley.API.Services.EventTemplates;
 using VALNEVIK.Huxley.ApplicationServices.Container;
 using VALNEVIK.Huxley.ApplicationServices.Container.API;
 using VALNEVIK.Huxley.ApplicationServices.Core;
@@ -330,5 +331,24 @@ public class PurchasesTests
 
         Assert.Equal(new[] { (purchases.Bill.Id, "B0001", (decimal?)100m, "Paper Supplies"), (cashBill.Id, "B0003", 15m, "") },
             found.Select(f => (f.PurchaseId, f.PurchaseEventId, f.Amount, f.CardName)));
+    }
+
+    [Fact]
+    public void PurchaseBillTemplateContainerSavesARecurringBillThatKeepsItsChanges()
+    {
+        var purchases = new Purchases();
+        var service = purchases.Service<IPurchaseBillTemplateContainerService>();
+        var container = service.GetNewContainer();
+        container.IsNew = true;
+        container.SubPeriodicSchedule = purchases.File.New<ISubPeriodicSchedule>();
+        container.SaveMyChanges = container.IsAutomaticallyRecorded = true;
+        container.Entity = purchases.NewBill(out _);
+        container.CreateAction = purchases.File.New<ICreatePurchaseEventFromTemplateAction>();
+
+        Assert.True(service.ProcessContainer(container, out var results));
+
+        Assert.Empty(results);
+        var template = Assert.Single(purchases.Service<IPurchaseEventTemplateService>().GetAllItems());
+        Assert.Equal((template.Id, (bool?)true), (container.CreateAction.TemplateId, template.SaveChanges));
     }
 }
