@@ -54,6 +54,11 @@ namespace VALNEVIK.Huxley.API.Configuration
         Container,
         Valnevik,
         AccountRight,
+        Misc,
+        Essentials2015,
+        CoreServices,
+        Declared,
+        Business,
         UnKnown = Unknown,
         IGO
     }
@@ -89,6 +94,8 @@ namespace VALNEVIK.Huxley.API.Configuration
         Container,
         Nz,
         AllCountries,
+        Irrelevant,
+        Declared,
         UnKnown = Unknown,
         au = Australia,
         nz = NewZealand,

@@ -21,7 +21,8 @@ namespace VALNEVIK.Huxley.API.Core.Validation
         Informational = Information,
         Reject = Error,
         Require = Warning,
-        Cleanse = Information
+        Cleanse = Information,
+        Completion = Information
     }
 
     public interface IValidationResult

@@ -69,7 +69,10 @@ namespace VALNEVIK.Huxley.API.Entities
         Assets = Asset,
         Liabilities = Liability,
         Expenses = Expense,
-        OtherExpenses = OtherExpense
+        OtherExpenses = OtherExpense,
+        OtherRevenue = OtherIncome,
+        SalesCostOfSales = CostOfSales,
+        OwnerEquity = Equity
     }
 
     /// <summary>
@@ -231,7 +234,11 @@ namespace VALNEVIK.Huxley.API.Entities
         Tariff = Duty,
         InclusiveTaxCode = Consolidated,
         GSTVAT = Gst,
-        LuxuryCarTax = Lct
+        LuxuryCarTax = Lct,
+        NonGst = NotReportIn,
+        ExportCode = ExemptOut,
+        TaxFreeCode = ExemptIn,
+        Purchases = Purchase
     }
 
     /// <summary>The tax a line carries: its tax code and the tax amount.</summary>
@@ -780,6 +787,9 @@ namespace VALNEVIK.Huxley.API.Entities
         bool VendorUseCardTaxCode { get; set; }
         int? DefaultSupplierFreightTaxCodeId { get; set; }
         bool UseMultiCurrency { get; set; }
+        bool TrackCategories { get; set; }
+        PreferencesUseCategoryTrackingAction RequireCategory { get; set; }
+        bool WarnTransactionNoJobAssigned { get; set; }
         bool LockPeriods { get; set; }
         DateTime? LockDate { get; set; }
         ICompanySendEmailProfile DefaultSendEmailProfile { get; set; }
@@ -798,6 +808,15 @@ namespace VALNEVIK.Huxley.API.Entities
         string DefaultStatementEmailBody { get; set; }
         string DefaultReceiptEmailSubject { get; set; }
         string DefaultReceiptEmailBody { get; set; }
+    }
+
+    /// <summary>What a transaction without a category gets when categories are tracked.</summary>
+    public enum PreferencesUseCategoryTrackingAction
+    {
+        Optional,
+        Warning,
+        Error,
+        Mandatory = Error
     }
 
     public interface ICompanySendEmailProfile : IBusinessObject
@@ -955,10 +974,6 @@ namespace VALNEVIK.Huxley.API.Entities
     }
 
     public interface IIdentifierSequence : IAggregateRoot
-    {
-    }
-
-    public interface IGeneralAccountingEvent : IAggregateRoot
     {
     }
 

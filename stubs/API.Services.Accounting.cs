@@ -57,6 +57,21 @@ namespace VALNEVIK.Huxley.API.Services.Accounting
         IPurchaseEvent GetReversal(IPurchaseEvent purchaseEvent);
     }
 
+    /// <summary>The general journal's business service: its lines, and the tax of its lines (SetTax: for each line its tax code id, whether it is reported as a sale, and its amount).</summary>
+    public interface IGeneralAccountingService : IBusinessObjectService<IGeneralAccountingEvent>
+    {
+        IGeneralAccountingEventLine GetLine();
+        IGeneralAccountingEvent SetTax(IGeneralAccountingEvent generalAccountingEvent, int[] taxCodeIds, bool[] isSales, decimal[] amounts, bool isTaxInclusive);
+    }
+
+    /// <summary>Spreads the rounding left over converting a foreign currency journal's lines to the local currency.</summary>
+    public interface IGeneralAccountingServiceDistributeRemainder : IService
+    {
+        void DistributeRemainders(IGeneralAccountingEvent generalAccountingEvent);
+    }
+
+    public interface IIntGeneralAccountingEventService : IBusinessObjectService<IGeneralAccountingEvent>, IDeletingService { }
+
     public interface ITaxService : IService
     {
         ITaxTransaction CreateTaxTransaction(ITaxCode taxCode, DateTime dateOccurred, decimal amount, bool isTaxExclusive, bool isPurchase, int? foreignCurrencyId);

@@ -46,6 +46,8 @@ namespace VALNEVIK.Huxley.API.Services.CompanyFile.ImportExport.Entities
     public interface IInventoryAdjustmentExportService : IExportService { }
     public interface IItemExportService : IExportService { }
     public interface IJobExportService : IExportService { }
+    public interface IGeneralJournalExportService : IExportService { }
+    public interface ITransactionJournalExportService : IExportService { }
     public interface ITaxCodeExportService : IExportService
     {
         bool IsConsolidated { get; set; }

@@ -52,7 +52,10 @@ namespace VALNEVIK.Huxley.API.Services.CompanyFile.ImportExport
         RejectDuplicate = 0x2000,
         RejectWithCode = 0x4000,
         Delete = 0x8000,
-        Error = 0x10000
+        Error = 0x10000,
+        AllowDuplicate = 0x20000,
+        OverwriteFile = 0x40000,
+        ImportFileOnly = 0x80000
     }
 
     /// <summary>How an import identifies the stored record a file record stands for.</summary>
@@ -67,7 +70,9 @@ namespace VALNEVIK.Huxley.API.Services.CompanyFile.ImportExport
         Identifier = 0x10,
         IdentifyByIdentifier = 0x20,
         DataId = 0x40,
-        AllMatch = 0x80
+        AllMatch = 0x80,
+        AccountName = 0x100,
+        Huxley = 0x200
     }
 
     public enum ImportFileVersion
@@ -75,7 +80,10 @@ namespace VALNEVIK.Huxley.API.Services.CompanyFile.ImportExport
         LessThan12_1,
         AtLeast12_1,
         Premier,
-        PremierV3
+        PremierV3,
+        Huxley = AtLeast12_1,
+        OneSix,
+        OneSeventeen
     }
 
     /// <summary>What the user chose for an import: the kind of data, the file's version and what to do with duplicates.</summary>
@@ -93,7 +101,8 @@ namespace VALNEVIK.Huxley.API.Services.CompanyFile.ImportExport
     public enum SkipConsolidate
     {
         None,
-        Error
+        Error,
+        Yes
     }
 
     public enum ImportResultType
@@ -209,7 +218,45 @@ namespace VALNEVIK.Huxley.API.Services.CompanyFile.ImportExport
         Activity_IncomeAccount,
         Activity_TaxCode,
         Activity_UnitOfMeasure,
-        Activity_Inactive
+        Activity_Inactive,
+        GeneralJournal_EventId,
+        GeneralJournal_DateOccurred,
+        GeneralJournal_Memo,
+        GeneralJournal_BasReportType,
+        GeneralJournal_Inclusive,
+        GeneralJournal_AccountId,
+        GeneralJournal_Amount,
+        GeneralJournal_AmountForeign,
+        GeneralJournal_IsCredit,
+        GeneralJournal_ExDebitAmount,
+        GeneralJournal_InDebitAmount,
+        GeneralJournal_ExCreditAmount,
+        GeneralJournal_InCreditAmount,
+        GeneralJournal_JobId,
+        GeneralJournal_Description,
+        GeneralJournal_TaxCodeId,
+        GeneralJournal_NonGSTAmount,
+        GeneralJournal_EffectiveTaxAmount,
+        GeneralJournal_EffectiveTaxAmountForeign,
+        GeneralJournal_ImportDutyAmount,
+        GeneralJournal_LCTAmount,
+        GeneralJournal_CurrencyCode,
+        GeneralJournal_ExchangeRate,
+        GeneralJournal_CategoryId,
+        TransactionJournal_EventId,
+        TransactionJournal_DateOccurred,
+        TransactionJournal_IsYearEndAdjustment,
+        TransactionJournal_Memo,
+        TransactionJournal_AccountId,
+        TransactionJournal_Amount,
+        TransactionJournal_IsCredit,
+        TransactionJournal_InDebitAmount,
+        TransactionJournal_InCreditAmount,
+        TransactionJournal_JobId,
+        TransactionJournal_Description,
+        TransactionJournal_CurrencyId,
+        TransactionJournal_Rate,
+        TransactionJournal_CategoryId
     }
 
     /// <summary>Labels a field of an import or export layout on the entity (or export view) property it maps to.</summary>

@@ -95,7 +95,10 @@ namespace VALNEVIK.Huxley.API.Services.Entities
         void CreateCurrencyList();
     }
 
-    public interface ICategoryService : IBusinessObjectService<ICategory> { }
+    public interface ICategoryService : IBusinessObjectService<ICategory>
+    {
+        ICategory GetCategoryByIdentifier(string identifier);
+    }
     public interface ICommentService : IBusinessObjectService<IComment> { }
     public interface IIntCommentService : IIntBusinessObjectService<IComment> { }
     public interface ICustomListValueService : IBusinessObjectService<ICustomListValue>

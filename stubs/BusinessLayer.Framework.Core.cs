@@ -438,6 +438,7 @@ namespace VALNEVIK.Huxley.BusinessLayer.Framework.Core
     /// <summary>
     /// Implements any business service contract by the names of its members, against the company file's store:
     /// GetNew.../Create... make a new entity (arguments set the properties of the same name; GetNewEmployee sets its Type to Employee), GetItemById, GetAll.../GetItems,
+    /// GetNew.../Create.../Get...Line() make a new entity (arguments set the properties of the same name), GetItemById, GetAll.../GetItems,
     /// Get&lt;Qualifier&gt;...s (the entities whose Is&lt;Qualifier&gt; flag is set), Get...(keys) (the entity of each key's values),
     /// Get...By&lt;Property&gt;(value), Delete...By&lt;Property&gt;(value), Set...(value, entity) (sets the entity's property named as the value),
     /// Insert.../Update.../Save.../Delete.../Set... change the store and give back the entity they stored (Insert...()
@@ -477,7 +478,7 @@ namespace VALNEVIK.Huxley.BusinessLayer.Framework.Core
             if (name == "get_Application") return _companyFile.Application;
             if (name == "get_CompanyFile") return _companyFile;
 
-            if ((name.StartsWith("GetNew", StringComparison.Ordinal) || name.StartsWith("Create", StringComparison.Ordinal)) && returnType.IsInterface && elementType == null)
+            if ((name.StartsWith("GetNew", StringComparison.Ordinal) || name.StartsWith("Create", StringComparison.Ordinal) || IsNewLine(name, args)) && returnType.IsInterface && elementType == null)
             {
                 var entity = GenericEntity.Create(returnType);
                 var properties = entity.GetType().GetInterfaces().SelectMany(t => t.GetProperties()).Where(p => p.CanWrite).ToList();
@@ -591,6 +592,12 @@ namespace VALNEVIK.Huxley.BusinessLayer.Framework.Core
             }
             CallsFor(_companyFile).Add(new KeyValuePair<string, object[]>(name, args));
             return GenericEntity.DefaultOf(returnType);
+        }
+
+        /// <summary>A Get...Line() of nothing (IGeneralAccountingService.GetLine()) gives a new line: a line is kept with its transaction, never on its own.</summary>
+        private static bool IsNewLine(string name, object[] args)
+        {
+            return name.StartsWith("Get", StringComparison.Ordinal) && name.EndsWith("Line", StringComparison.Ordinal) && args.Length == 0;
         }
 
         private static readonly System.Runtime.CompilerServices.ConditionalWeakTable<ICompanyFile, List<KeyValuePair<string, object[]>>> Calls =

@@ -210,3 +210,14 @@ namespace VALNEVIK.Huxley.API.Models.PricingSetup { }
 namespace VALNEVIK.Huxley.API.Entities.Configuration { }
 namespace VALNEVIK.Huxley.BusinessLayer.Entities.Configuration { }
 namespace VALNEVIK.Huxley.BusinessLayer.Extensions { }
+namespace VALNEVIK.Huxley.API.ApplicationServices.ImportExport { }
+namespace VALNEVIK.Huxley.API.Core.Cache { }
+namespace VALNEVIK.Huxley.API.Library { }
+namespace VALNEVIK.Huxley.API.Services.CompanyFile.Accounts { }
+namespace VALNEVIK.Huxley.API.Services.CompanyFile.Import { }
+namespace VALNEVIK.Huxley.API.Services.CompanyFile.TaxCodes { }
+namespace VALNEVIK.Huxley.API.UI { }
+namespace VALNEVIK.Huxley.ApplicationServices.Helpers { }
+namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Import.DataFactories.GeneralJournal { }
+namespace VALNEVIK.Huxley.PresentationDomain.Commands.Helpers.GeneralJournals { }
+namespace VALNEVIK.Huxley.Services.API.Security { }

@@ -26,6 +26,8 @@ namespace VALNEVIK.Huxley.Presentation.API.Export
     public interface IAccountBudgetPresentationExportService : IPresentationExportService<IAccountBudgetDetails> { }
     public interface ICustomListPresentationExportService : IPresentationExportService<ICustomListDetails> { }
     public interface ITaxCodePresentationExportService : IPresentationExportService<ITaxCodeDetail> { }
+    public interface IGeneralJournalPresentationExportService : IPresentationExportService<IGeneralJournalDetail> { }
+    public interface ITransactionJournalPresentationExportService : IPresentationExportService<ITransactionJournalDetail> { }
 
     public abstract class PresentationExportService<TView, TEntity> : IPresentationExportService<TView>
         where TView : class
@@ -228,6 +230,74 @@ namespace VALNEVIK.Huxley.Presentation.API.Export
         {
             view.UnitType = entity.ActivityUnitType == ActivityUnit.NonHourly ? 0 : 1;
             view.RateToUse = (int)entity.ActivityRateType;
+        }
+    }
+
+    /// <summary>General journal entries, a row per line: its account and job by number.</summary>
+    [RegisterProfiledType(typeof(IGeneralJournalPresentationExportService))]
+    public class GeneralJournalPresentationExportService : PresentationExportService<IGeneralJournalDetail, IGeneralAccountingEvent>, IGeneralJournalPresentationExportService
+    {
+        public GeneralJournalPresentationExportService(ICompanyFile companyFile) : base(companyFile)
+        {
+        }
+
+        protected override IEnumerable<IGeneralJournalDetail> Views(IGeneralAccountingEvent entity)
+        {
+            return entity.Lines.Select(line =>
+            {
+                var view = ToView(entity);
+                view.Id = entity.Id;
+                view.AccountId = Identifier(Stored<IAccount>(line.AccountId));
+                view.Amount = line.Amount.Value;
+                view.IsCredit = line.IsCredit;
+                view.JobId = Identifier(Stored<IJob>(line.JobId));
+                view.Description = line.Description;
+                return view;
+            }).ToList();
+        }
+
+        protected override void Fill(IGeneralAccountingEvent entity, IGeneralJournalDetail view)
+        {
+        }
+
+        private static string Identifier(IAccount account)
+        {
+            return account == null ? string.Empty : account.Identifier;
+        }
+
+        private static string Identifier(IJob job)
+        {
+            return job == null ? string.Empty : job.Identifier;
+        }
+    }
+
+    /// <summary>The journal transactions, a row per line: its account and job by number.</summary>
+    [RegisterProfiledType(typeof(ITransactionJournalPresentationExportService))]
+    public class TransactionJournalPresentationExportService : PresentationExportService<ITransactionJournalDetail, IJournalTransaction>, ITransactionJournalPresentationExportService
+    {
+        public TransactionJournalPresentationExportService(ICompanyFile companyFile) : base(companyFile)
+        {
+        }
+
+        protected override IEnumerable<ITransactionJournalDetail> Views(IJournalTransaction entity)
+        {
+            return entity.JournalLines.Select(line =>
+            {
+                var view = ToView(entity);
+                var account = Stored<IAccount>(line.AccountId);
+                var job = Stored<IJob>(line.JobId);
+                view.EventRecordId = entity.Id;
+                view.EventId = entity.EventIdentifier;
+                view.AccountId = account == null ? string.Empty : account.Identifier;
+                view.Amount = line.Amount.Value;
+                view.IsCredit = line.IsCredit;
+                view.JobId = job == null ? string.Empty : job.Identifier;
+                return view;
+            }).ToList();
+        }
+
+        protected override void Fill(IJournalTransaction entity, ITransactionJournalDetail view)
+        {
         }
     }
 }

@@ -122,4 +122,29 @@ namespace VALNEVIK.Huxley.Presentation.API.PresentationEntities.Export
         [ImportExport(ImportExportAttributeName.Account_ReportSubtotal, "ReportSubtotal")] bool ReportSubtotal { get; set; }
         [ImportExport(ImportExportAttributeName.Account_ParentAccount, "ParentAccountIdentifier")] string ParentAccountIdentifier { get; set; }
     }
+
+    /// <summary>A general journal line with its entry's number, date and memo (Id: the entry's).</summary>
+    public interface IGeneralJournalDetail : IEntity
+    {
+        [ImportExport(ImportExportAttributeName.GeneralJournal_EventId, "EventId")] string EventId { get; set; }
+        [ImportExport(ImportExportAttributeName.GeneralJournal_DateOccurred, "DateOccurred")] DateTime DateOccurred { get; set; }
+        [ImportExport(ImportExportAttributeName.GeneralJournal_Memo, "Memo")] string Memo { get; set; }
+        [ImportExport(ImportExportAttributeName.GeneralJournal_AccountId, "AccountId")] string AccountId { get; set; }
+        [ImportExport(ImportExportAttributeName.GeneralJournal_Amount, "Amount")] decimal Amount { get; set; }
+        [ImportExport(ImportExportAttributeName.GeneralJournal_IsCredit, "IsCredit")] bool IsCredit { get; set; }
+        [ImportExport(ImportExportAttributeName.GeneralJournal_JobId, "JobId")] string JobId { get; set; }
+        [ImportExport(ImportExportAttributeName.GeneralJournal_Description, "Description")] string Description { get; set; }
+    }
+
+    /// <summary>A line of a journal transaction with its transaction's number and date (EventRecordId: the transaction's).</summary>
+    public interface ITransactionJournalDetail : IEntity
+    {
+        int EventRecordId { get; set; }
+        [ImportExport(ImportExportAttributeName.TransactionJournal_EventId, "EventId")] string EventId { get; set; }
+        [ImportExport(ImportExportAttributeName.TransactionJournal_DateOccurred, "DateOccurred")] DateTime? DateOccurred { get; set; }
+        [ImportExport(ImportExportAttributeName.TransactionJournal_AccountId, "AccountId")] string AccountId { get; set; }
+        [ImportExport(ImportExportAttributeName.TransactionJournal_Amount, "Amount")] decimal Amount { get; set; }
+        [ImportExport(ImportExportAttributeName.TransactionJournal_IsCredit, "IsCredit")] bool IsCredit { get; set; }
+        [ImportExport(ImportExportAttributeName.TransactionJournal_JobId, "JobId")] string JobId { get; set; }
+    }
 }

@@ -58,6 +58,12 @@ namespace VALNEVIK.Huxley.Utilities
 
     public static class RoundingUtility
     {
+        /// <summary>An amount of the company's own currency, to the cent.</summary>
+        public static decimal RoundLocalCurrency(this decimal value)
+        {
+            return Math.Round(value, 2, MidpointRounding.AwayFromZero);
+        }
+
         public static decimal Round(decimal value, int decimals)
         {
             return Math.Round(value, decimals, MidpointRounding.AwayFromZero);
@@ -81,6 +87,12 @@ namespace VALNEVIK.Huxley.Utilities
         public static string RemoveCRLF(this string value)
         {
             return value == null ? null : value.Replace("\r", string.Empty).Replace("\n", string.Empty);
+        }
+
+        /// <summary>Whether the text ends with any of the given endings.</summary>
+        public static bool EndsWithAny(this string value, IEnumerable<string> endings, StringComparison comparison)
+        {
+            return value != null && endings.Any(e => value.EndsWith(e, comparison));
         }
     }
 

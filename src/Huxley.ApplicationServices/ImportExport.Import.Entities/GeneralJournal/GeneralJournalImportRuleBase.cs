@@ -138,7 +138,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Import.Entities.Gener
 
         protected ITaxCode GetTaxCodeById(string id)
         {
-            var taxInt = id.ToInteger();
+            var taxInt = id.ToInteger(0);
             return TaxCodeHelper?.GetTaxCodeById(taxInt);
         }
 
@@ -282,7 +282,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Import.Entities.Gener
             return GetValue(name, index, defaultValue).ToDecimal() ?? decimal.Zero;
         }
         
-        protected string GetValue(string name, int index, string defaultValue)
+        protected string GetValue(string name, int index, string defaultValue = EMPTY)
         {
             return _journalService.GetCellValue(name, index, defaultValue);
         }

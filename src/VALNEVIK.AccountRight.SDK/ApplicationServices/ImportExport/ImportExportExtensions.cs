@@ -209,7 +209,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport
 			return s;
 		}
 
-		public static decimal? FormatAndRoundDecimal(string value)
+		public static decimal? FormatAndRoundDecimal(this string value)
 		{
 			if (!decimal.TryParse(value, NumberStyles.Any, null, out decimal parsedValue)) return null;
 

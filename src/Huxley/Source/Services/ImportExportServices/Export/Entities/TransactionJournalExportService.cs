@@ -41,7 +41,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Export.Entities
         {
         }
 
-        protected override Helpers.ImportExportService.IExportFormatter<ITransactionJournalDetail> GetFormatter(object[] parameters)
+        protected override IExportFormatter<ITransactionJournalDetail> GetFormatter(object[] parameters)
         {
             return new TransactionJournalExportFormatter(CompanyFile);
         }

@@ -1,6 +1,6 @@
 using System;
 using System.Text.RegularExpressions;
-using VALNEVIK.Huxley.API.ValidationCodes;
+using ImportExportValidationErrorCodes = VALNEVIK.Huxley.API.ValidationCodes;
 using VALNEVIK.Huxley.API.Services.CompanyFile.ImportExport;
 using VALNEVIK.Huxley.ApplicationServices.ImportExport.Validation;
 

@@ -1,0 +1,146 @@
+using System;
+using System.Linq;
+using VALNEVIK.Huxley.API.Core;
+using VALNEVIK.Huxley.API.Entities;
+using VALNEVIK.Huxley.API.Services.Accounting;
+using VALNEVIK.Huxley.API.Services.CompanyFile.ImportExport;
+using VALNEVIK.Huxley.API.Services.CompanyFile.ImportExport.Entities;
+using VALNEVIK.Huxley.API.Services.Entities;
+using VALNEVIK.Huxley.BusinessLayer.Framework.Core;
+using Xunit;
+
+namespace ApplicationServices.Tests;
+
+public class ImportExportTransactionsTests
+{
+    [Fact]
+    public void GeneralJournalImportStoresEachEntryWithItsLinesAccountsAndJob()
+    {
+        var file = TestCompanyFile.Open();
+        var rent = ImportExportTests.StoredAccount(file, "6-1100", "Rent");
+        var accrued = ImportExportTests.StoredAccount(file, "2-1100", "Accrued expenses");
+        var job = StoredJob(file, "J100");
+
+        var results = file.Service<IGeneralJournalImportService>().Import(file, ImportExportFile.Tab(
+            "{}",
+            "EventId\tDateOccurred\tMemo\tAccountId\tAmount\tIsCredit\tJobId\tDescription",
+            "GJ000001\t2026-07-01\tAccrue rent\t6-1100\t1000.00\tN\tJ100\tJuly rent",
+            "GJ000001\t2026-07-01\tAccrue rent\t2-1100\t1000.00\tY\t\tRent payable"), DuplicateCheckMode.AllowDuplicate, IdentifyBy.AccountName);
+
+        ImportExportFile.AssertNoErrors(results);
+        var entry = file.Service<IGeneralAccountingService>().GetAllItems().Single();
+        Assert.Equal(("GJ000001", "Accrue rent", new DateTime(2026, 7, 1)), (entry.EventId, entry.Memo, entry.DateOccurred));
+        Assert.Equal(new[] { (rent.Id, 1000m, false, (int?)job.Id, "July rent"), (accrued.Id, 1000m, true, null, "Rent payable") },
+            entry.Lines.Select(l => (l.AccountId.Value, l.Amount.Value, l.IsCredit, l.JobId, l.Description)));
+    }
+
+    [Fact]
+    public void TransactionJournalImportStoresEachJournalWithItsLines()
+    {
+        var file = TestCompanyFile.Open();
+        var bank = ImportExportTests.StoredAccount(file, "1-1110", "Cheque account");
+        var sales = ImportExportTests.StoredAccount(file, "4-1000", "Sales");
+
+        var results = file.Service<ITransactionJournalImportService>().Import(file, ImportExportFile.Tab(
+            "{}",
+            "EventId\tDateOccurred\tMemo\tAccountId\tAmount\tIsCredit",
+            "TJ1\t2026-08-03\t\t1-1110\t250.00\tN",
+            "TJ1\t2026-08-03\t\t4-1000\t250.00\tY"), DuplicateCheckMode.ImportFileOnly, IdentifyBy.Huxley);
+
+        ImportExportFile.AssertNoErrors(results);
+        var journal = file.Service<IGeneralAccountingService>().GetAllItems().Single();
+        Assert.Equal(("TJ1", "Imported Journal Entry", new DateTime(2026, 8, 3)), (journal.EventId, journal.Memo, journal.DateOccurred));
+        Assert.Equal(new[] { (bank.Id, 250m, false), (sales.Id, 250m, true) }, journal.Lines.Select(l => (l.AccountId.Value, l.Amount.Value, l.IsCredit)));
+    }
+
+    [Fact]
+    public void GeneralJournalExportWritesAnEntryAsABlockOfLines()
+    {
+        var file = TestCompanyFile.Open();
+        var rent = ImportExportTests.StoredAccount(file, "6-1100", "Rent");
+        var accrued = ImportExportTests.StoredAccount(file, "2-1100", "Accrued expenses");
+        var journals = file.Service<IGeneralAccountingService>();
+        foreach (var (number, amount) in new[] { ("GJ000007", 1000m), ("GJ000008", 25.5m) })
+        {
+            var entry = journals.GetNewItem();
+            entry.EventId = number;
+            entry.Memo = "Accrue rent";
+            entry.DateOccurred = new DateTime(2026, 7, 1);
+            entry.Lines.Add(JournalLine(journals, rent, amount, false));
+            entry.Lines.Add(JournalLine(journals, accrued, amount, true));
+            journals.InsertItem(entry);
+        }
+
+        var text = file.Service<IGeneralJournalExportService>().Export();
+
+        Assert.Equal(new[]
+        {
+            "{}",
+            "EventId\tDateOccurred\tMemo\tAccountId\tAmount\tIsCredit\tJobId\tDescription",
+            "GJ000007\t07/01/2026\tAccrue rent\t6-1100\t$1,000.00\tN\t\t",
+            "GJ000007\t07/01/2026\tAccrue rent\t2-1100\t$1,000.00\tY\t\t",
+            "",
+            "GJ000008\t07/01/2026\tAccrue rent\t6-1100\t$25.50\tN\t\t",
+            "GJ000008\t07/01/2026\tAccrue rent\t2-1100\t$25.50\tY\t\t",
+            ""
+        }, text.Replace("\r", "").Split('\n'));
+    }
+
+    [Fact]
+    public void TransactionJournalExportWritesEachJournalTransactionAsABlockOfLines()
+    {
+        var file = TestCompanyFile.Open();
+        var bank = ImportExportTests.StoredAccount(file, "1-1110", "Cheque account");
+        var sales = ImportExportTests.StoredAccount(file, "4-1000", "Sales");
+        foreach (var (number, amount) in new[] { ("00000012", 99.95m), ("00000013", 10m) })
+        {
+            var transaction = file.New<IJournalTransaction>();
+            transaction.EventIdentifier = number;
+            transaction.DateOccurred = new DateTime(2026, 8, 3);
+            transaction.JournalLines.Add(PostedLine(file, bank, amount, false));
+            transaction.JournalLines.Add(PostedLine(file, sales, amount, true));
+            file.Stored(transaction);
+        }
+
+        var text = file.Service<ITransactionJournalExportService>().Export();
+
+        Assert.Equal(new[]
+        {
+            "{}",
+            "EventId\tDateOccurred\tAccountId\tAmount\tIsCredit\tJobId",
+            "00000012\t08/03/2026\t1-1110\t$99.95\tN\t",
+            "00000012\t08/03/2026\t4-1000\t$99.95\tY\t",
+            "",
+            "00000013\t08/03/2026\t1-1110\t$10.00\tN\t",
+            "00000013\t08/03/2026\t4-1000\t$10.00\tY\t",
+            ""
+        }, text.Replace("\r", "").Split('\n'));
+    }
+
+    private static IJournalLine PostedLine(CompanyFile file, IAccount account, decimal amount, bool isCredit)
+    {
+        var line = file.New<IJournalLine>();
+        line.AccountId = account.Id;
+        line.Amount.Value = amount;
+        line.IsCredit = isCredit;
+        return line;
+    }
+
+    private static IGeneralAccountingEventLine JournalLine(IGeneralAccountingService journals, IAccount account, decimal amount, bool isCredit)
+    {
+        var line = journals.GetLine();
+        line.AccountId = account.Id;
+        line.Amount.Value = amount;
+        line.IsCredit = isCredit;
+        return line;
+    }
+
+    internal static IJob StoredJob(CompanyFile file, string number)
+    {
+        var jobs = file.Service<IJobService>();
+        var job = jobs.GetNewItem();
+        job.Identifier = number;
+        job.Name = "Job " + number;
+        return jobs.InsertItem(job);
+    }
+}
