@@ -447,4 +447,13 @@ namespace VALNEVIK.Huxley.Presentation.API.PresentationEntities
     public interface ICardJobSummary : IEntity
     {
     }
+
+    /// <summary>A job's expense line (of a spend money, a bill or a pay) that may be reimbursed.</summary>
+    public interface IJobReimburseSummary : IEntity
+    {
+        Type DomainType { get; set; }
+        int EventId { get; set; }
+        int LineId { get; set; }
+        int JobId { get; set; }
+    }
 }

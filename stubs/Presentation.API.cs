@@ -27,6 +27,7 @@ namespace VALNEVIK.Huxley.Presentation.API
         IEnumerable<IBankRegisterSummary> GetBankRegisterSummary(int accountId, DateTime fromDate, DateTime toDate);
         IEnumerable<ITaxCodeSummary> GetTaxCodeSummary();
         IEnumerable<ICardJobSummary> GetCardJobs(int cardId);
+        IEnumerable<IJobReimburseSummary> GetJobReimburseSummary(int jobId, bool isReimbursed);
         bool JournalTransactionHasReconciledLineItemByBusinessEventId(int businessEventId);
         IEnumerable<IOpenSaleList> GetOpenSaleEvents();
         IEnumerable<IOpenPurchaseList> GetOpenPurchaseEvents();

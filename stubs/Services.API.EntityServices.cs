@@ -95,6 +95,8 @@ namespace VALNEVIK.Huxley.Services.API.EntityServices
 
     public interface ISAPICashPaymentEventService : ICashPaymentService, ISAPIBusinessObjectService<ICashPaymentEvent>, IIntBusinessObjectService<ICashPaymentEvent>
     {
+        void ReimburseExpenses(int eventId, int lineId);
+        void UnReimburseExpenses(int eventId, int lineId);
         ICashPaymentEvent GetItemById(IDataSession session, int id);
         ICashPaymentEvent GetItemById(int id, bool includeDeleted);
         bool IsFinanciallyEditable(ICashPaymentEvent cashPaymentEvent);
@@ -175,6 +177,8 @@ namespace VALNEVIK.Huxley.Services.API.EntityServices
     }
     public interface ISAPIPurchaseEventService : IPurchaseEventService, IIntBusinessObjectService<IPurchaseEvent>
     {
+        void ReimburseExpenses(int eventId, int lineId);
+        void UnReimburseExpenses(int eventId, int lineId);
         IPurchaseEvent GetItemById(int id, bool includeDeleted);
         IPurchaseEvent GetReversal(IPurchaseEvent purchaseEvent);
         string GetNextEventId();

@@ -43,6 +43,8 @@ namespace VALNEVIK.Huxley.Services.API.PayrollAU.Services
 
     public interface ISAPIEmployeePaymentEventService : IEmployeePaymentEventService, IIntBusinessObjectService<IEmployeePaymentEvent>
     {
+        void ReimburseExpenses(int eventId, int lineId, int jobId);
+        void UnReimburseExpenses(int eventId, int lineId, int jobId);
         bool IsFinanciallyEditable(IEmployeePaymentEvent employeePaymentEvent);
         IEmployeePaymentEvent GetReversal(IEmployeePaymentEvent employeePaymentEvent);
         string GetNextReversalEventId();

@@ -308,6 +308,24 @@ public class ListsSetupRulesTests
         Assert.Equal(lookups.OrderBy(l => l), composite.LookupData.Keys.OrderBy(l => l));
     }
 
+    [Fact]
+    public void ReimbursedExpensesAreUnreimbursedAndAJobWithoutThemIsRefused()
+    {
+        var file = TestCompanyFile.Open();
+        ListsSetupTests.Expense(file, typeof(IPurchaseEvent), 7, 8);
+        var service = file.Service<IJobReimburseContainerService>();
+        var container = service.GetCompositeObjectById(null, 3, 0).ObjectContainer;
+        container.IsReimbursed = true;
+
+        service.ProcessContainer(container);
+        container.JobsReimbursed = null;
+        var error = Assert.Throws<ArgumentException>(() => service.ProcessContainer(container));
+
+        var call = GenericService.CallsFor(file).Single(c => c.Key.Contains("ReimburseExpenses"));
+        Assert.Equal(new object[] { "UnReimburseExpenses", 7, 8 }, call.Value.Prepend(call.Key));
+        Assert.Equal(("You must provide a list of JobsReimbursed to process (Parameter 'JobReimburseContainer')", "JobReimburseContainer"), (error.Message, error.ParamName));
+    }
+
     private static CompanyFile CardFile()
     {
         var file = TestCompanyFile.Open();

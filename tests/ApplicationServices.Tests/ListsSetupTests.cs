@@ -532,6 +532,31 @@ public class ListsSetupTests
         Assert.Equal((2020, MonthsOfYear.July, cardId), (loaded.CardRegisters[0].Year, loaded.CardRegisters[0].Month, loaded.CardRegisters[0].CardId));
     }
 
+    [Fact]
+    public void JobReimburseContainerHandsEachExpenseLineToItsEventsServiceToReimburse()
+    {
+        var file = TestCompanyFile.Open();
+        var card = file.Stored<ICard>();
+        Expense(file, typeof(ICashPaymentEvent), 5, 6);
+        Expense(file, typeof(IPurchaseEvent), 7, 8);
+        Expense(file, typeof(IEmployeePaymentEvent), 9, 10).JobId = 3;
+        var service = file.Service<IJobReimburseContainerService>();
+        var container = service.GetCompositeObjectById(null, 3, card.Id).ObjectContainer;
+        Assert.Same(card, container.Card);
+
+        service.ProcessContainer(container);
+
+        var reimbursed = GenericService.CallsFor(file).Where(c => c.Key == "ReimburseExpenses").Select(c => c.Value);
+        Assert.Equal(new[] { new object[] { 5, 6 }, new object[] { 7, 8 }, new object[] { 9, 10, 3 } }, reimbursed);
+    }
+
+    internal static IJobReimburseSummary Expense(CompanyFile file, Type eventType, int eventId, int lineId)
+    {
+        var expense = file.Stored<IJobReimburseSummary>();
+        (expense.DomainType, expense.EventId, expense.LineId) = (eventType, eventId, lineId);
+        return expense;
+    }
+
     private static IActivitySlip Slip(CompanyFile file, int cardId, int activityId, DateTime date)
     {
         var slip = file.Stored<IActivitySlip>();
