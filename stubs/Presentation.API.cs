@@ -41,8 +41,6 @@ namespace VALNEVIK.Huxley.Presentation.API
         IEnumerable<IStockAlertList> GetStockAlert();
         IEnumerable<IContactAlertList> GetContactAlert();
         IEnumerable<IBankFeedsFindTransactionJournalLineSummary> GetUnreconciledJournalTransactions(VALNEVIK.Huxley.API.BankFeeds.IBankFeedsFindTransactionFilter filter);
-
-
         BusinessEventApprovedReconciledStatus GetBusinessEventApprovedReconciledStatus(int businessEventId);
         IEnumerable<IBusinessEventStateSummary> GetBusinessEventsStateSummaryByIds(List<int?> businessEventIds);
         bool AnyForeignCurrencyJournalTransactions();
@@ -86,8 +84,6 @@ namespace VALNEVIK.Huxley.Presentation.API
         ILocationLookup GetLocationLookupById(int locationId);
         IEnumerable<ICardLookup> GetAllCardLookups();
         IEnumerable<IAccountLookup> GetDetailAccountLookupsForAssociatedBankFeeds();
-
-
         ICardLookup GetCardLookupById(int id);
         ICurrencyLookup GetCurrencyLookupById(int id);
         IList<IAccountLookup> GetDetailAccountLookupsBySubAccountTypes(IEnumerable<SubAccountType> subAccountTypes);

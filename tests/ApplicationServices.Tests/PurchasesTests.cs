@@ -13,6 +13,7 @@ using VALNEVIK.Huxley.ApplicationServices.Core;
 using VALNEVIK.Huxley.BusinessLayer.Framework.Core;
 using VALNEVIK.Huxley.Presentation.API.PresentationEntities;
 using VALNEVIK.Huxley.Services.API.EntityServices;
+using VALNEVIK.Huxley.Services.ARLiveBridge;
 using Xunit;
 
 namespace ApplicationServices.Tests;
@@ -196,7 +197,13 @@ public class PurchasesTests
         Assert.Empty(service.UnlinkDocument(document));
         Assert.Null(service.GetDocumentMetadata(document.DocumentId.ToString()));
         service.DeleteDocument(document.DocumentId.ToString());
-        Assert.Equal(0, service.GetInTrayDocumentsCount());
+
+        var calls = RunNewStack.CallsFor(purchases.File);
+        Assert.Equal(new[] { "InvokeUpdateLinkedDocument", "InvokeUpdateLinkedDocument", "InvokeGetDocumentMetadata", "InvokeDeleteLinkedDocument" }, calls.Select(c => c.Key));
+        var links = calls.Take(2).Select(c => (ILinkedDocumentContainer)c.Value[1]).ToList();
+        Assert.Equal(new[] { (document, false), (document, true) }, links.Select(l => (l.LinkedDocument, l.Unlinking)));
+        Assert.Equal(new[] { document.DocumentId.ToString() }, (IEnumerable<string>)calls[2].Value[1]);
+        Assert.Equal(document.DocumentId, ((ILinkedDocumentContainer)calls[3].Value[1]).LinkedDocument.DocumentId);
     }
 
     [Fact]
@@ -204,9 +211,14 @@ public class PurchasesTests
     {
         var purchases = new Purchases();
         var service = purchases.Service<ILinkExistingBillContainerService>();
+        var document = purchases.File.New<ILinkedDocument>();
 
-        Assert.False(service.LinkDocument(purchases.File.New<ILinkedDocument>()));
-        Assert.Null(service.GetPurchaseEvents(null, null).ObjectContainer.PurchaseEvents);
+        Assert.False(service.LinkDocument(document));
+        service.GetPurchaseEvents(null, null);
+
+        var calls = RunNewStack.CallsFor(purchases.File);
+        Assert.Equal(new[] { "InvokeUpdateLinkedDocument", "InvokeGetPurchaseEvents" }, calls.Select(c => c.Key));
+        Assert.Same(document, ((ILinkedDocumentContainer)calls[0].Value[1]).LinkedDocument);
     }
 
     [Fact]
@@ -216,7 +228,9 @@ public class PurchasesTests
         var service = purchases.Service<IPurchaseEventContainerService>();
 
         Assert.Null(service.GetPayBillOnlineData("doc-1"));
-        Assert.Null(service.GetNewContainer().PurchaseEvent);
+
+        var call = Assert.Single(RunNewStack.CallsFor(purchases.File));
+        Assert.Equal(("InvokeGetPayBillOnlineData", "doc-1"), (call.Key, ((IPayBillOnlineDataContainer)call.Value[1]).DocumentId));
     }
 
     [Fact]
