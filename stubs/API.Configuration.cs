@@ -99,6 +99,7 @@ namespace VALNEVIK.Huxley.API.Configuration
         UnKnown = Unknown,
         au = Australia,
         nz = NewZealand,
-        Esa
+        Esa,
+        Both
     }
 }

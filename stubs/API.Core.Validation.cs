@@ -15,6 +15,7 @@ namespace VALNEVIK.Huxley.API.Core.Validation
         NormalError,
         Critical,
         Message = Error,
+        Validation = Error,
 
         // The import rules' severities: a rule that rejects the record is an error, one that requires a changed value a warning,
         // one that only cleanses the value informational (not reported).

@@ -179,7 +179,13 @@ namespace VALNEVIK.Huxley.API.Core
         IndividualCategory,
         IncomeAccounts,
         CurrencySymbolPlacement,
-        City
+        City,
+        SuperConsolidationWorkerTypes,
+        SuperCalculationBasis,
+        SuperEventPayFrequencies,
+        SuperannuationFunds,
+        Activity,
+        JobStat
     }
 
     public interface ICompanyFile
@@ -373,6 +379,7 @@ namespace VALNEVIK.Huxley.API.Core
     public static class Languages
     {
         public const string EmployeePaymentEventService_StatementDateText = "Pay {0}";
+        public const string ReversalMemoText = "Reversal of {0} dated {1}";
     }
 
     public static class ListItemExtensions

@@ -103,6 +103,7 @@ namespace VALNEVIK.Huxley.API.Entities.PayrollAU
 
     public interface IEmployeePaymentTemplate : IAggregateRoot
     {
+        IList<IPayRunTimeAllocationData> TimeAllocationData { get; }
         int PayRunId { get; set; }
         int EmployeeId { get; set; }
         IList<IEmployeePaymentTemplateLineBase> Lines { get; }
@@ -352,5 +353,30 @@ namespace VALNEVIK.Huxley.API.Entities.PayrollAU
     public interface IEmployeePayrollDetailsUserDefinedSuperannuationDeductionAfterTaxLine : IEmployeePayrollDetailsLineBase
     {
         int SuperannuationDeductionAfterTaxPayrollCategoryId { get; set; }
+    }
+
+    /// <summary>A payment of superannuation to the funds; a reversal points at the payment it reverses.</summary>
+    public interface IPaySuperannuationEvent : IAggregateRoot
+    {
+        string EventId { get; set; }
+        DateTime DateOccurred { get; set; }
+        string Memo { get; set; }
+        bool IsReversal { get; set; }
+        int? ReversalBusinessEventId { get; set; }
+        int? ReversedPaySuperannuationEventId { get; set; }
+    }
+
+    /// <summary>Hours an employee worked on a day, that a pay run pays (HoursPaid of them are paid already).</summary>
+    public interface ITimesheetEntry : IAggregateRoot
+    {
+        DateTime Date { get; set; }
+        int EmployeeId { get; set; }
+        int? CustomerId { get; set; }
+        int? JobId { get; set; }
+        int? HourlyWagesPayrollCategoryId { get; set; }
+        decimal Hours { get; set; }
+        decimal HoursPaid { get; set; }
+        string StartStopDescription { get; set; }
+        string Notes { get; set; }
     }
 }

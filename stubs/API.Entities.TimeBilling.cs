@@ -47,6 +47,15 @@ namespace VALNEVIK.Huxley.API.Entities.TimeBilling
         int CardId { get; set; }
         DateTime Date { get; set; }
         int? HourlySalaryPayrollCategoryId { get; set; }
+        int ProviderCardId { get; set; }
+        int? CustomerId { get; set; }
+        decimal Rate { get; set; }
+        decimal UnitCount { get; set; }
+        decimal PaidToEmployeeAmount { get; set; }
+        DateTime? StartTime { get; set; }
+        DateTime? EndTime { get; set; }
+        string StartStopDescription { get; set; }
+        string Notes { get; set; }
     }
 
     /// <summary>The activity slips a time billing invoice bills, one line each.</summary>
@@ -68,7 +77,9 @@ namespace VALNEVIK.Huxley.API.Entities.TimeBilling
     {
         Other,
         Hourly,
-        NonHourly
+        NonHourly,
+        Time = Hourly,
+        Expense = NonHourly
     }
 
     /// <summary>Which rate an activity bills at: the employee's, the customer card's or its own.</summary>

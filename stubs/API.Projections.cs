@@ -1,5 +1,7 @@
 // Stand-in for the product's API model (VALNEVIK.Huxley.API.Projections).
 
+using System;
+
 namespace VALNEVIK.Huxley.API.Projections
 {
     public interface IValidationReferenceData
@@ -16,6 +18,14 @@ namespace VALNEVIK.Huxley.API.Projections
 
     public interface IBatchPaymentStatusProjection
     {
+        Guid BatchPaymentId { get; set; }
+        string Status { get; set; }
+    }
+
+    /// <summary>What is owed to a superannuation fund for an employee and a payroll category.</summary>
+    public interface IPaySuperSummaryProjection
+    {
+        decimal Amount { get; set; }
     }
 
     public interface ISentEmailLogProjection

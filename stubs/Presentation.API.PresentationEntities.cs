@@ -327,6 +327,8 @@ namespace VALNEVIK.Huxley.Presentation.API.PresentationEntities
     public interface ITimesheetSummary : IEntity
     {
         int? Activity { get; set; }
+        int? Customer { get; set; }
+        int? Job { get; set; }
         decimal? Hour { get; set; }
         decimal? HoursPaid { get; set; }
     }

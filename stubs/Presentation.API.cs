@@ -68,6 +68,7 @@ namespace VALNEVIK.Huxley.Presentation.API
     public interface IPresentationTimesheetService : IService
     {
         IEnumerable<ITimesheetSummary> GetTimesheetSummary(int employeeId, int? customerId, DateTime startDate, DateTime endDate);
+        IEnumerable<ITimesheetSummary> GetPreviousTimesheetSummary(int employeeId, DateTime startDate);
     }
 
     public enum ItemType

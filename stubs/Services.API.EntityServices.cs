@@ -244,6 +244,7 @@ namespace VALNEVIK.Huxley.Services.API.EntityServices
 
     public interface ISAPIActivityService : IActivityService, IIntBusinessObjectService<IActivity>
     {
+        decimal GetDefaultRate(IDataSession session, int activityId, int employeeId, int? customerId);
     }
 
     public interface ISAPICompanySettingsService : ICompanySettingsService, IValidator
@@ -352,5 +353,9 @@ namespace VALNEVIK.Huxley.Services.API.EntityServices
     public interface ISAPICardRegisterService : IIntBusinessObjectService<ICardRegister>
     {
         void SetCardOnNewItems(int cardId, IEnumerable<ICardRegister> registers);
+    }
+
+    public interface ISAPIJobService : IJobService
+    {
     }
 }

@@ -1,6 +1,7 @@
 // Stand-in for the service layer's payroll services (VALNEVIK.Huxley.Services.API.PayrollAU.Services).
 using System.Collections.Generic;
 using VALNEVIK.Huxley.API.Core;
+using VALNEVIK.Huxley.API.Core.Validation;
 using VALNEVIK.Huxley.API.Entities;
 using VALNEVIK.Huxley.API.Entities.PayrollAU;
 using VALNEVIK.Huxley.API.Services.Core;
@@ -57,6 +58,17 @@ namespace VALNEVIK.Huxley.Services.API.PayrollAU.Services
         IEmployeePaymentTemplate GetItemById(IDataSession session, int id);
         IPayRunTimeAllocationData GetNewPayRunTimeAllocationData(int? timeSheetId, int? activitySlipId, decimal hours);
         IEnumerable<int> GetEmployeeEntitlementIdsWithLinkedWagesPayrollCategory(IDataSession session, int employeeId, int wagesPayrollCategoryId);
+        IEnumerable<IEmployeePaymentTemplate> GetEmployeePaymentTemplatesByActivitySlipIds(IDataSession session, IEnumerable<int> activitySlipIds);
+        IEnumerable<IEmployeePaymentTemplate> GetEmployeePaymentTemplatesByTimesheetIds(IDataSession session, IEnumerable<int> timesheetIds);
+        IEmployeePaymentTemplate UpdateItem(IDataSession session, IEmployeePaymentTemplate template, bool validate);
+    }
+
+    public interface ISAPITimesheetEntryService : IIntBusinessObjectService<ITimesheetEntry>
+    {
+        ITimesheetEntry GetItemById(IDataSession session, int id);
+        ITimesheetEntry InsertItem(IDataSession session, ITimesheetEntry timesheetEntry, out IEnumerable<IValidationResult> validationResults);
+        ITimesheetEntry UpdateItem(IDataSession session, ITimesheetEntry timesheetEntry, out IEnumerable<IValidationResult> validationResults);
+        void DeleteItem(IDataSession session, int id);
     }
 
     public interface ISAPIWagesPayrollCategoryService : IWagesPayrollCategoryService

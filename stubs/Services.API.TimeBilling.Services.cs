@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using VALNEVIK.Huxley.API.Core;
+using VALNEVIK.Huxley.API.Core.Validation;
 using VALNEVIK.Huxley.API.Entities.TimeBilling;
 using VALNEVIK.Huxley.API.Services.Core;
 
@@ -16,5 +17,9 @@ namespace VALNEVIK.Huxley.Services.API.TimeBilling.Services
     {
         IEnumerable<IActivitySlip> GetActivitySlipByCardId(int cardId);
         IEnumerable<IActivitySlip> GetItemsByDateRange(IDataSession session, int cardId, DateTime dateFrom, DateTime dateTo);
+        IActivitySlip GetItemById(IDataSession session, int id);
+        IActivitySlip InsertItem(IDataSession session, IActivitySlip activitySlip, out IEnumerable<IValidationResult> validationResults);
+        IActivitySlip UpdateItem(IDataSession session, IActivitySlip activitySlip, out IEnumerable<IValidationResult> validationResults);
+        void DeleteItem(IDataSession session, int id);
     }
 }

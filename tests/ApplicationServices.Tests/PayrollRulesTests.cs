@@ -10,6 +10,8 @@ using VALNEVIK.Huxley.API.Services.Entities;
 using VALNEVIK.Huxley.ApplicationServices.Container;
 using VALNEVIK.Huxley.Presentation.API.PresentationEntities;
 using VALNEVIK.Huxley.API.Entities.PayrollAU;
+using VALNEVIK.Huxley.API.Entities.TimeBilling;
+using VALNEVIK.Huxley.API.MSuper;
 using VALNEVIK.Huxley.API.Enums;
 using VALNEVIK.Huxley.API.Services.PayrollAU;
 using VALNEVIK.Huxley.ApplicationServices.Container.API;
@@ -239,6 +241,63 @@ public class PayrollRulesTests
         Assert.Single(RunNewStack.CallsFor(file));
         Assert.False(fresh.IsNew);
         Assert.Equal(new[] { stored, fresh }, container.EmployeePaymentSummaries);
+    }
+
+    [Fact]
+    public void PaySuperannuationReversalIsSavedWithoutRegisteringEmployeesAndItsBatchIsRefreshed()
+    {
+        var file = TestCompanyFile.Open();
+        var service = file.Service<IPaySuperannuationContainerService>();
+        var container = service.GetNewContainer();
+        container.PaySuperannuationEvent = file.New<IPaySuperannuationEvent>();
+        container.PaySuperannuationEvent.ReversedPaySuperannuationEventId = 7;
+        var batch = GenericEntity.Create<ISuperBatchPayment>();
+        (batch.BatchPaymentId, batch.BatchPaymentStatus) = (Guid.NewGuid(), "Pending");
+
+        service.ProcessContainer(container);
+        var payments = service.CopyPaySuperContainerToManagePaymentsContainer(new PaySuperannuationContainer { BatchPayment = batch, AuthenticationToken = "token" });
+
+        Assert.Equal(new[] { "InvokeLoadSuperSummary", "InvokeSaveSuperannuationEvent" }, RunNewStack.CallsFor(file).Select(c => c.Key));
+        var refresh = Assert.Single(payments.BatchPaymentIdsToRefresh);
+        Assert.Equal((batch.BatchPaymentId, "Pending", "token"), (refresh.BatchPaymentId, refresh.Status, payments.AuthenticationToken));
+        AssertRefused("You must provide an Pay Superannuation Event to process", () => service.ProcessContainer(service.GetNewContainer()));
+    }
+
+    [Fact]
+    public void TimesheetRowGivenAnActivityTurnsItsTimesheetDaysIntoActivitySlips()
+    {
+        var file = TestCompanyFile.Open();
+        var monday = new DateTime(2025, 3, 3);
+        var entry = PayrollTests.Entry(file, 6m, 0m);
+        var activity = file.Stored<IActivity>();
+        var service = file.Service<ITimesheetEntryContainerService>();
+        var container = service.GetNewContainer();
+        (container.SelectedEmployeeId, container.StartDate) = (42, monday);
+        container.TimesheetRows = new[] { new TimesheetContainerRow { IsActivityNull = true, Activity = activity, Day2 = 6m, Day2Id = entry.Id, Day5 = 1m, IsDay5Dirty = true } };
+
+        service.ProcessContainer(container);
+
+        Assert.Empty(file.Entities(typeof(ITimesheetEntry)));
+        Assert.Equal(new[] { monday.AddDays(1), monday.AddDays(4) }, file.Entities(typeof(IActivitySlip)).Cast<IActivitySlip>().Select(s => s.Date).OrderBy(d => d));
+        AssertRefused("You must provide TimesheetRows to process", () => service.ProcessContainer(service.GetNewContainer()));
+    }
+
+    [Fact]
+    public void TimesheetSlipOfANonChargeableActivityLosesItsBilling()
+    {
+        var file = TestCompanyFile.Open();
+        var activity = file.Stored<IActivity>();
+        var slip = file.Stored<IActivitySlip>();
+        (slip.Rate, slip.AdjustmentAmount, slip.AlreadyBilledCount) = (90m, 15m, 2m);
+        var service = file.Service<ITimesheetEntryContainerService>();
+        var container = service.GetNewContainer();
+        container.TimesheetRows = new[] { new TimesheetContainerRow { Activity = activity, JobId = 3, Day1 = 5m, Day1Id = slip.Id, IsDay1Dirty = true } };
+
+        service.ProcessContainer(container);
+
+        Assert.Equal((0m, 0m, 0m, 5m, (int?)3), (slip.Rate, slip.AdjustmentAmount, slip.AlreadyBilledCount, slip.UnitCount, slip.JobId));
+        service.DeleteTimesheets(new[] { slip.Id }, new int[0]);
+        Assert.Empty(file.Entities(typeof(IActivitySlip)));
     }
 
     private static ICustomListValue CustomListValue(VALNEVIK.Huxley.BusinessLayer.Framework.Core.CompanyFile file, CustomListType type, int listIndex)

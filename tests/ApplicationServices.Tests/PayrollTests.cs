@@ -15,6 +15,7 @@ using VALNEVIK.Huxley.Services.ARLiveBridge;
 using VALNEVIK.Huxley.API.Configuration;
 using VALNEVIK.Huxley.API.Entities;
 using VALNEVIK.Huxley.API.Entities.PayrollAU;
+using VALNEVIK.Huxley.API.Entities.TimeBilling;
 using VALNEVIK.Huxley.ApplicationServices.Container.API;
 using VALNEVIK.Huxley.ApplicationServices.Payroll;
 using VALNEVIK.Huxley.Presentation.API;
@@ -521,6 +522,55 @@ public class PayrollTests
     }
 
     [Fact]
+    public void PaySuperannuationRegistersTheEmployeesThenSavesACopyOfThePayment()
+    {
+        var file = TestCompanyFile.Open();
+        var service = file.Service<IPaySuperannuationContainerService>();
+        var container = service.GetNewContainer();
+        container.PaySuperannuationEvent = file.New<IPaySuperannuationEvent>();
+        container.PaySuperannuationEvent.Memo = "June super";
+
+        Assert.True(service.ProcessContainer(container, out var results, out var updatedId));
+
+        var calls = RunNewStack.CallsFor(file);
+        Assert.Equal(new[] { "InvokeLoadSuperSummary", "InvokeSaveEmployeeRegistration", "InvokeSaveSuperannuationEvent" }, calls.Select(c => c.Key));
+        var handed = Assert.IsType<PaySuperannuationContainer>(calls[2].Value[1]);
+        Assert.NotSame(container, handed);
+        Assert.Equal("June super", handed.PaySuperannuationEvent.Memo);
+        Assert.Null(updatedId);
+    }
+
+    [Fact]
+    public void TimesheetEntryInsertsUpdatesAndDeletesTheDaysOfEachRow()
+    {
+        var file = TestCompanyFile.Open();
+        var monday = new DateTime(2025, 3, 3);
+        var tuesdayEntry = Entry(file, 6m, 0m);
+        var wednesdayEntry = Entry(file, 5m, 2m);
+        var activity = file.Stored<IActivity>();
+        var service = file.Service<ITimesheetEntryContainerService>();
+        var container = service.GetTimesheetContainer(null, 42, monday, monday.AddDays(6)).ObjectContainer;
+        (container.SelectedEmployeeId, container.StartDate) = (42, monday);
+        container.TimesheetRows = new[]
+        {
+            new TimesheetContainerRow { IsActivityNull = true, IsDirty = true, PayrollCategoryId = 5, Day1 = 8m, Day2 = 0m, Day2Id = tuesdayEntry.Id, Day3 = 4m, Day3Id = wednesdayEntry.Id },
+            new TimesheetContainerRow { Activity = activity, IsDirty = true, Day4 = 3m, Notes = "Site visit" }
+        };
+
+        service.ProcessContainer(container, out bool isPaidToEmployee, out bool isHoursPaid);
+
+        var entries = file.Entities(typeof(ITimesheetEntry)).Cast<ITimesheetEntry>().ToList();
+        Assert.DoesNotContain(tuesdayEntry, entries);
+        Assert.Equal((4m, (int?)5), (wednesdayEntry.Hours, wednesdayEntry.HourlyWagesPayrollCategoryId));
+        var added = entries.Single(e => e != wednesdayEntry);
+        Assert.Equal((monday, 8m, 42, (int?)5), (added.Date, added.Hours, added.EmployeeId, added.HourlyWagesPayrollCategoryId));
+        var slip = Assert.Single(file.Entities(typeof(IActivitySlip)).Cast<IActivitySlip>());
+        Assert.Equal((activity.Id, monday.AddDays(3), 3m, 42, "Site visit"), (slip.ActivityId, slip.Date, slip.UnitCount, slip.ProviderCardId, slip.Notes));
+        Assert.True(isHoursPaid);
+        Assert.False(isPaidToEmployee);
+    }
+
+    [Fact]
     public void PayRunValidationServiceHandsTheEntityToTheNewStack()
     {
         var file = TestCompanyFile.Open();
@@ -551,6 +601,13 @@ public class PayrollTests
         var template = file.Stored<IElectronicReportingSpecificationDataTemplate>();
         file.Stored<IElectronicReportingSpecification>().ElectronicReportingSpecificationDataTemplateId = template.Id;
         return template;
+    }
+
+    internal static ITimesheetEntry Entry(VALNEVIK.Huxley.BusinessLayer.Framework.Core.CompanyFile file, decimal hours, decimal hoursPaid)
+    {
+        var entry = file.Stored<ITimesheetEntry>();
+        (entry.Hours, entry.HoursPaid) = (hours, hoursPaid);
+        return entry;
     }
 
     internal static ICustomList CustomList(VALNEVIK.Huxley.BusinessLayer.Framework.Core.CompanyFile file, CustomListType type)

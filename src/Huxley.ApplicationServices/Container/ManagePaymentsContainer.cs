@@ -9,5 +9,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.Container
     public class ManagePaymentsContainer : IManagePaymentsContainer
     {
         public IList<IBatchPaymentProjection> BatchPayments { get; set; }
+        public IList<IBatchPaymentStatusProjection> BatchPaymentIdsToRefresh { get; set; }
+        public string AuthenticationToken { get; set; }
     }
 }

@@ -7,5 +7,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.Container.API
     public interface IManagePaymentsContainer : IObjectContainer
     {
         IList<IBatchPaymentProjection> BatchPayments { get; set; }
+        IList<IBatchPaymentStatusProjection> BatchPaymentIdsToRefresh { get; set; }
+        string AuthenticationToken { get; set; }
     }
 }
