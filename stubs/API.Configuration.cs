@@ -93,6 +93,7 @@ namespace VALNEVIK.Huxley.API.Configuration
         CA,
         Container,
         Nz,
+        Universal,
         AllCountries,
         Irrelevant,
         Declared,

@@ -16,6 +16,8 @@ namespace VALNEVIK.Huxley.API.Core.Validation
         Critical,
         Message = Error,
         Validation = Error,
+        Blocking = Error,
+        Failure = Error,
 
         // The import rules' severities: a rule that rejects the record is an error, one that requires a changed value a warning,
         // one that only cleanses the value informational (not reported).

@@ -10,7 +10,7 @@ namespace VALNEVIK.Huxley.API.Entities.Lines
         IMutableAmount Amount { get; }
         int? JobId { get; set; }
         string Description { get; set; }
-        ITaxTransaction TaxTransaction { get; }
+        ITaxTransaction TaxTransaction { get; set; }
     }
 
     public interface ICashReceiptEventLineBase : IBusinessObject
@@ -19,7 +19,7 @@ namespace VALNEVIK.Huxley.API.Entities.Lines
         IMutableAmount Amount { get; }
         int? JobId { get; set; }
         string Description { get; set; }
-        ITaxTransaction TaxTransaction { get; }
+        ITaxTransaction TaxTransaction { get; set; }
     }
 
 

@@ -12,6 +12,9 @@ namespace VALNEVIK.Huxley.API.Entities
 {
     public enum DefaultAccountSettingType
     {
+        BankAccountFee,
+        PurchasesPaymentAccount,
+        PuchaseReceiveGoodsAndServicesTaken,
         ExchangeRateVarianceAccountId,
         CostOfSale,
         CustomerCardAccount,
@@ -238,7 +241,11 @@ namespace VALNEVIK.Huxley.API.Entities
         NonGst = NotReportIn,
         ExportCode = ExemptOut,
         TaxFreeCode = ExemptIn,
-        Purchases = Purchase
+        Purchases = Purchase,
+        Normal = 20,
+        Capital = 21,
+        GroupOfCapital = 22,
+        GroupOfBarter = 23
     }
 
     /// <summary>The tax a line carries: its tax code and the tax amount.</summary>

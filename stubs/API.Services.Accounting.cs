@@ -19,7 +19,15 @@ namespace VALNEVIK.Huxley.API.Services.Accounting
         ICashPaymentEventElectronicPaymentFromPayLiabilityLine GetNewElectronicPaymentFromPayLiabilityLine();
     }
 
-    public interface IIntCashPaymentEventService : IIntBusinessObjectService<ICashPaymentEvent> { }
+    public interface IIntCashPaymentEventService : IIntBusinessObjectService<ICashPaymentEvent>
+    {
+        string GetNextEventId(int accountId);
+    }
+
+    public interface IIntCashReceiptEventService : IIntBusinessObjectService<ICashReceiptEvent>
+    {
+        string GetNextEventId();
+    }
 
     public interface ICashReceiptService : IBusinessObjectService<ICashReceiptEvent>
     {
@@ -33,6 +41,7 @@ namespace VALNEVIK.Huxley.API.Services.Accounting
         IPayBillToPurchaseEventLine GetNewEventLine();
         IPayBillToPurchaseOrderLine GetNewOrderLine();
         string GetNextEventId(int accountId);
+        IEnumerable<IJournalTransaction> PreviewEvent(IPayBillEvent payBillEvent);
     }
 
     public interface IReceivePaymentEventService : IBusinessObjectService<IReceivePaymentEvent>
@@ -48,7 +57,12 @@ namespace VALNEVIK.Huxley.API.Services.Accounting
 
     public interface IIntSaleEventService : IBusinessObjectService<ISaleEvent> { }
 
-    public interface IPurchaseEventService : IBusinessObjectService<IPurchaseEvent> { }
+    public interface IPurchaseEventService : IBusinessObjectService<IPurchaseEvent>
+    {
+        IPurchaseEventMiscellaneousLine GetNewMiscellaneousLine();
+        IPurchaseEvent SetTax(IPurchaseEvent purchaseEvent, int lineIndex, ITaxCode taxCode, decimal amountInclusive);
+        IEnumerable<IJournalTransaction> PreviewEvent(IPurchaseEvent purchaseEvent);
+    }
 
     public interface IIntPurchaseEventService : IIntBusinessObjectService<IPurchaseEvent>
     {

@@ -79,6 +79,14 @@ namespace VALNEVIK.Huxley.API.Services.Core
         void UpdateProperties(IEnumerable<IUserProperty> properties);
     }
 
+    /// <summary>Lists of ids the user selected on a screen, kept by key (the rows ticked on prepare bank deposit).</summary>
+    public interface ISelectedItemStoreService : IService
+    {
+        IEnumerable<int> GetSelectedItemIdByKey(string key);
+        void DeleteSelectedItemIdByKey(string key);
+        void InsertSelectedItemId(string key, IList<int> ids);
+    }
+
     public interface ICompanyPropertyService : IService
     {
         ICompanyProperty GetPropertyByName(string name);

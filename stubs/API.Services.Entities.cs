@@ -26,6 +26,9 @@ namespace VALNEVIK.Huxley.API.Services.Entities
     public interface IJournalService : IBusinessObjectService<IJournalTransaction>
     {
         IEnumerable<IJournalTransaction> GetAllTransactions();
+        IEnumerable<IJournalTransaction> GetTransactionsByEvent(int eventId);
+        void UpdateJournalLinesClearStatus(IEnumerable<IJournalTransaction> transactions);
+        void ValidateReconcile(DateTime statementDate, ref IEnumerable<IValidationResult> results);
     }
 
     public interface IJobBalanceService : IService

@@ -362,6 +362,13 @@ namespace VALNEVIK.Huxley.API
         ScheduleNameAlreadyExists,
         ScheduleNameMustBeUnique,
         TransactionDateAfterFinishDate,
+        AccountSubTypeRequired,
+        AccountTypeRequired,
+        NotBarterTax,
+        NotCapitalTax,
+        SingleEventAmountPositiveRange,
+        ValueMustBePositive,
+        ValueOutOfRange,
         RestrictedItemUseWarning
     }
 
@@ -403,6 +410,17 @@ namespace VALNEVIK.Huxley.API
         PurchaseService_ContainerNotProvided,
         EntityDataInvalid,
         EntityNotFound
+    }
+
+    /// <summary>The journal a transaction is recorded in: general, sales, purchases, cash payments, cash receipts, inventory.</summary>
+    public enum SourceJournalType
+    {
+        GJ,
+        SJ,
+        PJ,
+        CP,
+        CR,
+        IJ
     }
 
     public delegate void WarningsConfirmationDelegate(WarningsConfirmationEventArgs e);

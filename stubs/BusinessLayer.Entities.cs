@@ -16,9 +16,37 @@ namespace VALNEVIK.Huxley.BusinessLayer.Entities
         internal bool UseLiveCurrencyRates { get { return ((IIntCompanyPreferences)this).UseLiveCurrencyRates; } }
     }
 
-    /// <summary>The business layer's account: its parent and chart level under the names the business layer gives them.</summary>
-    public class Account : GenericEntity
+    /// <summary>
+    /// The business layer's account: its parent and chart level under the names the business layer gives them. One made with new (an
+    /// empty account) keeps its own values; the company file's accounts read and write through the contract.
+    /// </summary>
+    public class Account : GenericEntity, IAccount
     {
+        private decimal _openingBalance;
+
+        int IEntity.Id { get; set; }
+        bool IBusinessObject.IsNew { get; set; } = true;
+        int IAccount.Level { get; set; }
+        int? IAccount.ParentAccountId { get; set; }
+        bool IAccount.IsSystem { get; set; }
+        bool IAccount.IsImmutable { get; set; }
+        bool IAccount.ReportSubtotal { get; set; }
+        string IAccount.AccountantLinkCode { get; set; }
+        string IAccount.AccountDescription { get; set; }
+        CashFlowClassification IAccount.ClassificationForStatementOfCashFlow { get; set; }
+        VALNEVIK.Huxley.API.ValueObjects.IAccountBankingDetails IAccount.BankingDetails { get; set; }
+        bool IAccount.IsHeader { get; set; }
+        bool IAccount.IsDetail { get; set; }
+        bool IAccount.IsBalanceSheet { get; set; }
+        SubAccountType IAccount.SubType { get; set; }
+        string IAccount.Identifier { get; set; }
+        string IAccount.AccountName { get; set; }
+        bool IAccount.IsVisible { get; set; }
+        int? IAccount.TaxCodeId { get; set; }
+        AccountType IAccount.AccountType { get; set; }
+        bool IAccount.IsPostable { get; set; }
+        IMutableAmount IAccount.OpeningBalance { get { return new MutableAmount(() => _openingBalance, v => _openingBalance = v); } }
+
         public int? ParentPtr
         {
             get { return ((IAccount)this).ParentAccountId; }

@@ -23,6 +23,53 @@ namespace VALNEVIK.Huxley.Presentation.API.PresentationEntities
     {
     }
 
+    /// <summary>An unreconciled journal line of the account being reconciled, with the transaction it belongs to and its row version.</summary>
+    public interface IReconcileTransactionJournalLineSummary : IEntity
+    {
+        int JournalLineId { get; set; }
+        byte[] JournalLineChangeCtr { get; set; }
+        IReconcileTransactionJournalParent JournalParent { get; set; }
+    }
+
+    public interface IReconcileTransactionJournalParent
+    {
+        int JournalTransactionId { get; set; }
+        int? GroupId { get; set; }
+    }
+
+    /// <summary>Which account's unreconciled lines to list, up to which statement date, and what the client already holds of them.</summary>
+    public interface IReconcileAccountsFilter
+    {
+        int? AccountId { get; }
+        DateTime? StatementDate { get; }
+        DeltaRefreshVersion DeltaRefreshVersionInfo { get; }
+    }
+
+    public class ReconcileAccountsFilterDTO : IReconcileAccountsFilter
+    {
+        public ReconcileAccountsFilterDTO(int accountId)
+        {
+            AccountId = accountId;
+        }
+
+        public int? AccountId { get; set; }
+        public DateTime? StatementDate { get; set; }
+        public DeltaRefreshVersion DeltaRefreshVersionInfo { get; set; }
+    }
+
+    /// <summary>What the client holds of a list: its highest row version and record id and its row count (valid when neither count is negative).</summary>
+    public class DeltaRefreshVersion
+    {
+        public ulong MaxVersion { get; set; }
+        public int MaxRecordId { get; set; }
+        public int RowCount { get; set; }
+
+        public bool IsValid()
+        {
+            return RowCount >= 0 && MaxRecordId >= 0;
+        }
+    }
+
     /// <summary>A recurring schedule, with the template it creates its transactions from.</summary>
     public interface IScheduleSummary : IEntity
     {

@@ -41,6 +41,8 @@ namespace VALNEVIK.Huxley.Presentation.API
         IEnumerable<IStockAlertList> GetStockAlert();
         IEnumerable<IContactAlertList> GetContactAlert();
         IEnumerable<IBankFeedsFindTransactionJournalLineSummary> GetUnreconciledJournalTransactions(VALNEVIK.Huxley.API.BankFeeds.IBankFeedsFindTransactionFilter filter);
+        IEnumerable<IReconcileTransactionJournalLineSummary> GetUnreconciledJournalTransactions(IReconcileAccountsFilter filter);
+
         BusinessEventApprovedReconciledStatus GetBusinessEventApprovedReconciledStatus(int businessEventId);
         IEnumerable<IBusinessEventStateSummary> GetBusinessEventsStateSummaryByIds(List<int?> businessEventIds);
         bool AnyForeignCurrencyJournalTransactions();

@@ -49,6 +49,11 @@ namespace VALNEVIK.Huxley.Services.API.Entities
         object Clone();
     }
 
+    public interface ISAPIAccountIdentifierSequenceService : IService
+    {
+        string GetNextFormattedValue(VALNEVIK.Huxley.API.Core.IDataSession session, int accountId);
+    }
+
     public interface ISAPIIdentifierSequenceService : IService
     {
         string IncrementAndReturnFormattedValue(IdentifierSequenceEventType eventType);

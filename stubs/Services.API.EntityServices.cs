@@ -84,6 +84,8 @@ namespace VALNEVIK.Huxley.Services.API.EntityServices
         IAccount GetItemById(IDataSession session, int id);
         decimal GetCurrentBalance(int accountId);
         IAccount GetVisibleItemWithBankOrCredit();
+        decimal GetReconciledTotal(int accountId);
+        IEnumerable<IAccount> GetAllVisibleItemsWithCreditOrPaymentAccount();
     }
 
     public interface ISAPICardService : ICardService, IDeletingService, IIntBusinessObjectService<ICard>

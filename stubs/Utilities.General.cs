@@ -7,6 +7,11 @@ namespace VALNEVIK.Huxley.Utilities.General
 {
     public static class GeneralExtensions
     {
+        public static HashSet<T> ToSet<T>(this IEnumerable<T> items)
+        {
+            return new HashSet<T>(items);
+        }
+
         public static bool IsNotEmpty<T>(this IEnumerable<T> items)
         {
             return items != null && items.Any();

@@ -73,6 +73,13 @@ namespace VALNEVIK.Huxley.ValidationFramework
 
     public delegate bool BusinessRuleHandler(object businessObject, BusinessRuleArgs e);
 
+    /// <summary>When a rule runs: as a field changes, or when the object is saved.</summary>
+    public enum RuleType
+    {
+        OnSave,
+        Onchange
+    }
+
     /// <summary>A rule on one property of an entity, with its severity, its result code and its parameters.</summary>
     public class BusinessRule : IBusinessRule
     {
@@ -91,6 +98,14 @@ namespace VALNEVIK.Huxley.ValidationFramework
             Description = description;
             IsActive = true;
         }
+
+        public BusinessRule(BusinessRuleHandler handler, Severity severity, string propertyName, string description, RuleType ruleType)
+            : this(handler, severity, propertyName, description)
+        {
+            RuleType = ruleType;
+        }
+
+        public RuleType RuleType { get; set; }
 
         public string Description { get; set; }
 

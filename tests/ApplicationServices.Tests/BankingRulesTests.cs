@@ -19,6 +19,8 @@ using VALNEVIK.Huxley.Services.ARLiveBridge;
 using VALNEVIK.Huxley.Services.API.Events;
 using VALNEVIK.Huxley.BusinessLayer.Framework.Core;
 using VALNEVIK.Huxley.API.Services.Accounting;
+using VALNEVIK.Huxley.API.Core.Validation;
+using VALNEVIK.Huxley.ApplicationServices.Banking.Helpers;
 using Xunit;
 
 namespace ApplicationServices.Tests
@@ -292,6 +294,63 @@ namespace ApplicationServices.Tests
             Assert.Equal("InvokeReceiveMoneyProcess", RunNewStack.CallsFor(file).Single().Key);
             Assert.DoesNotContain(GenericService.CallsFor(file), c => c.Key == "CopyEventToTemplate");
             Assert.Equal("refund to card", supplier.RefundDetails.Notes);
+        }
+
+        [Fact]
+        public void BankDepositAdjustmentsNeedAnAmountAPositiveOneAndWarnOfAnAccountOfTheWrongType()
+        {
+            var file = TestCompanyFile.Open();
+            var sales = file.Stored<IAccount>();
+            sales.AccountType = AccountType.Income;
+            var service = file.Service<IBankDepositAdjustmentsService>();
+            var none = service.GetBankDepositAdjustments(1);
+            var negative = service.GetBankDepositAdjustments(1);
+            negative.AdjustmentAmount.Value = -4m;
+            negative.ValidateAdjustmentSection = true;
+            var onIncome = service.GetBankDepositAdjustments(1);
+            onIncome.FeeAmount.Value = 3m;
+            onIncome.ExpenseAccountId = sales.Id;
+
+            Assert.Null(service.Process(none, out var noneResults, false));
+            Assert.Null(service.Process(onIncome, out var warnings, true));
+            Assert.Empty(file.Service<ICashPaymentService>().GetAllItems());
+            Assert.NotNull(service.Process(onIncome, out _, false));
+
+            Assert.Equal(ValidationCodes.ValueMustBePositive, Assert.Single(noneResults).Code);
+            var negativeResult = Assert.Single(service.Validate(negative, "AdjustmentAmount"));
+            Assert.Equal((Severity.Error, ValidationCodes.ValueOutOfRange), (negativeResult.Severity, negativeResult.Code));
+            var warning = Assert.Single(warnings);
+            Assert.Equal((Severity.Warning, ValidationCodes.AccountTypeRequired, "ExpenseAccountId"), (warning.Severity, warning.Code, warning.PropertyName));
+            Assert.Single(file.Service<ICashPaymentService>().GetAllItems());
+        }
+
+        [Fact]
+        public void ReconcilingRefreshesOnlyTheChangedLinesWhenTheClientsCopyIsCurrentAndShowsNothingForAnUnknownAccount()
+        {
+            var file = TestCompanyFile.Open();
+            var service = file.Service<IReconcileAccountsContainerService>();
+            var held = new DeltaRefreshVersion { MaxVersion = 10, RowCount = 3, MaxRecordId = 50 };
+
+            Assert.True(service.IsDeltaRefresh(held, 12, 4, 1));
+            Assert.False(service.IsDeltaRefresh(held, 12, 5, 1));
+            Assert.False(service.IsDeltaRefresh(held, 9, 3, 0));
+            Assert.False(service.IsDeltaRefresh(new DeltaRefreshVersion(), 0, 0, 0));
+            Assert.False(service.IsDeltaRefresh(new DeltaRefreshVersion { RowCount = -1 }, 12, 4, 1));
+            Assert.False(service.IsDeltaRefresh(null, 12, 4, 1));
+
+            var unknown = service.GetReconcileAccountsContainerObject(null, new ReconcileAccountsFilterDTO(404)).ObjectContainer;
+            Assert.Equal((0, 0m), (unknown.Account.Id, unknown.ReconcileTotal));
+            Assert.Empty(unknown.ReconcileAccountSummaryList);
+        }
+
+        [Fact]
+        public void APurchaseOfNoAmountIsRefused()
+        {
+            var service = TestCompanyFile.Open().Service<IPurchaseHelperService>();
+
+            var error = Assert.Throws<HuxleyValidationException>(() => service.Process(service.GetNewItem(), out _));
+
+            Assert.Equal(ValidationCodes.SingleEventAmountPositiveRange, Assert.Single(error.ValidationResults).Code);
         }
     }
 }

@@ -17,6 +17,10 @@ using VALNEVIK.Huxley.API.Services.EventTemplates;
 using VALNEVIK.Huxley.Presentation.API.PresentationEntities;
 using VALNEVIK.Huxley.Domain.LLBLGen.DTOs;
 using VALNEVIK.Huxley.Services.ARLiveBridge;
+using System.Collections.Generic;
+using VALNEVIK.Huxley.Services.API.Journal;
+using VALNEVIK.Huxley.BusinessLayer.Framework.Core;
+using VALNEVIK.Huxley.API.Entities.Lines;
 using Xunit;
 
 namespace ApplicationServices.Tests
@@ -394,6 +398,130 @@ namespace ApplicationServices.Tests
             Assert.NotNull(service.GetPaymentEvents(null, null).ObjectContainer);
             Assert.True(service.LinkDocument(file.New<ILinkedDocument>()));
             Assert.Equal(new[] { "InvokeGetPaymentEvents", "InvokeUpdateLinkedDocument" }, RunNewStack.CallsFor(file).Select(c => c.Key));
+        }
+
+        [Fact]
+        public void PrepareBankDepositSavesTheDepositAndKeepsTheReceiptsTheUserHadSelected()
+        {
+            var file = TestCompanyFile.Open();
+            var selected = file.Stored<ICompanyPropertyString>();
+            selected.Name = "PBD.SelectedRows";
+            selected.Value = "3,5";
+            var service = file.Service<IPrepareBankDepositContainerService>();
+            var container = service.GetNewContainer();
+            Assert.Equal(new[] { 3, 5 }, container.StoredSelectedItemIds);
+            container.CashReceipt.Amount.Value = 450m;
+
+            Assert.True(service.ProcessContainer(container, out _));
+
+            Assert.Equal(450m, Assert.Single(file.Service<ICashReceiptService>().GetAllItems()).Amount.Value);
+            Assert.False(container.CashReceipt.IsNew);
+            service.SavedSelectedItemIds(new[] { 7 });
+            Assert.Equal("", selected.Value);
+        }
+
+        private static IAccount Account(VALNEVIK.Huxley.BusinessLayer.Framework.Core.CompanyFile file, AccountType type)
+        {
+            var account = file.Stored<IAccount>();
+            account.AccountType = type;
+            return account;
+        }
+
+        [Fact]
+        public void BankDepositAdjustmentsRecordsTheBankFeeAsAPaymentFromTheDepositAccount()
+        {
+            var file = TestCompanyFile.Open();
+            var fees = Account(file, AccountType.Expense);
+            var service = file.Service<IBankDepositAdjustmentsService>();
+            var adjustments = service.GetBankDepositAdjustments(1);
+            adjustments.FeeAmount.Value = 2.50m;
+            adjustments.ExpenseAccountId = fees.Id;
+            adjustments.FeeMemo = "Merchant fee";
+
+            var processed = service.Process(adjustments, out var results, true);
+
+            Assert.Empty(results);
+            var payment = Assert.Single(file.Service<ICashPaymentService>().GetAllItems());
+            Assert.Equal((1, "Merchant fee", fees.Id, 2.50m), (payment.AccountId.Value, payment.Memo, payment.Lines.Single().AccountId.Value, payment.Lines.Single().Amount.Value));
+            Assert.Equal(payment.Id, processed.FeeCPEId);
+            Assert.Empty(file.Service<ICashReceiptService>().GetAllItems());
+        }
+
+        [Fact]
+        public void BankDepositAdjustmentsContainerRecordsTheAdjustmentAsAReceiptIntoTheDepositAccount()
+        {
+            var file = TestCompanyFile.Open();
+            var interest = Account(file, AccountType.Income);
+            var service = file.Service<IBankDepositAdjustmentsContainerService>();
+            var container = service.GetCompositeObjectNewContainerByAccountId(null, 1).ObjectContainer;
+            container.BankDepositAdjustment.AdjustmentAmount.Value = 12m;
+            container.BankDepositAdjustment.IncomeAccountId = interest.Id;
+
+            Assert.True(service.ProcessContainer(container, out _));
+
+            var receipt = Assert.Single(file.Service<ICashReceiptService>().GetAllItems());
+            Assert.Equal((1, interest.Id, 12m), (receipt.AccountId.Value, receipt.Lines.Single().AccountId.Value, receipt.Lines.Single().Amount.Value));
+            Assert.Equal(receipt.Id, container.BankDepositAdjustment.AdjustmentCREId);
+        }
+
+        [Fact]
+        public void ReconcileAccountsLoadsTheAccountAndReconcilesTheTickedLinesToTheStatementDate()
+        {
+            var file = TestCompanyFile.Open();
+            var bank = file.Stored<IAccount>();
+            var service = file.Service<IReconcileAccountsContainerService>();
+            Assert.Same(bank, service.GetCompositeObjectById(null, bank.Id).ObjectContainer.Account);
+            var line = file.New<IReconcileTransactionJournalLineSummary>();
+            line.JournalLineId = 71;
+            line.JournalParent.JournalTransactionId = 70;
+
+            Assert.True(service.Reconcile(new[] { line }, new DateTime(2024, 3, 31), out var results, false));
+
+            var call = Assert.Single(GenericService.CallsFor(file), c => c.Key == "Reconcile");
+            var reconciled = Assert.Single((IEnumerable<IJournalTransactionLineSummary>)call.Value[0]);
+            Assert.Equal((70, 71, new DateTime(2024, 3, 31)), (reconciled.JournalTransactionId, reconciled.JournalLineId, (DateTime)call.Value[1]));
+            Assert.False(service.Reconcile(new[] { line }, null));
+        }
+
+        [Fact]
+        public void BankRegisterSavesASpendMoneyOnTheRegistersAccountWithTheStatementText()
+        {
+            var file = TestCompanyFile.Open();
+            var service = file.Service<IBankRegisterContainerService>();
+            var container = service.GetCompositeObject().ObjectContainer;
+            var spend = container.NewSpendMoneyHelperObject;
+            spend.LineAccountId = 6;
+            spend.EventAmount = 30m;
+            spend.DateOccurred = new DateTime(2024, 3, 4, 15, 30, 0);
+            container.HelperObjectToSave = spend;
+            container.EventAccountId = 1;
+            container.StatementText = "ATM FEE";
+
+            Assert.True(service.ProcessContainer(container, out _));
+
+            var payment = Assert.Single(file.Service<ICashPaymentService>().GetAllItems());
+            Assert.Equal((1, "ATM FEE", new DateTime(2024, 3, 4), 30m), (payment.AccountId.Value, payment.Text01, payment.DateOccurred, payment.Lines.Single().Amount.Value));
+        }
+
+        [Fact]
+        public void PurchaseHelperRecordsAPurchaseAndThePaymentThatPaysIt()
+        {
+            var file = TestCompanyFile.Open();
+            file.Stored<IDefaultAccountSetting>().AccountId = 40;
+            var service = file.Service<IPurchaseHelperService>();
+            var helper = service.GetNewItem();
+            helper.EventAccountId = 1;
+            helper.CardId = 9;
+            helper.LineAccountId = 6;
+            helper.EventAmount = 75m;
+            helper.PaymentMemo = "Cash purchase";
+
+            Assert.True(service.Process(helper, out var results));
+
+            var purchase = Assert.Single(file.Service<IPurchaseEventService>().GetAllItems());
+            var payment = Assert.Single(file.Service<IPayBillEventService>().GetAllItems());
+            Assert.Equal((40, 6, 75m), (purchase.AccountId.Value, ((IPurchaseEventMiscellaneousLine)purchase.Lines.Single()).AccountId.Value, ((IPurchaseEventMiscellaneousLine)purchase.Lines.Single()).Amount.Value));
+            Assert.Equal((1, 9, "Cash purchase", purchase.Id), (payment.AccountId.Value, payment.CardId.Value, payment.Memo, payment.Lines.Single().PurchaseEventId));
         }
     }
 }

@@ -32,10 +32,10 @@ namespace VALNEVIK.Huxley.ApplicationServices.Container
 		{
 			base.SetupCompositeObject(composite);
 
-			SetLookupValues(composite, Enums.SetType.Countries);
-			SetLookupValues(composite, Enums.SetType.States);
-			SetLookupValues(composite, Enums.SetType.Salutations);
-			SetLookupValues(composite, Enums.SetType.Currencies);
+			SetLookupValues(composite, SetType.Countries);
+			SetLookupValues(composite, SetType.States);
+			SetLookupValues(composite, SetType.Salutations);
+			SetLookupValues(composite, SetType.Currencies);
 		}
 
 		#endregion

@@ -1,14 +1,14 @@
-namespace VALNEVIK.Brivodex.ApplicationServices.Banking.Helpers
+namespace VALNEVIK.Huxley.ApplicationServices.Banking.Helpers
 {
 	#region namespaces
 
 	using Core;
 
-	using VALNEVIK.Brivodex.API.Core;
-	using VALNEVIK.Brivodex.API.Entities;
-	using VALNEVIK.Brivodex.API.Entities.Lines;
-	using VALNEVIK.Brivodex.BusinessLayer.Utilities;
-	using VALNEVIK.Brivodex.Utilities.Attributes;
+	using VALNEVIK.Huxley.API.Core;
+	using VALNEVIK.Huxley.API.Entities;
+	using VALNEVIK.Huxley.API.Entities.Lines;
+	using VALNEVIK.Huxley.BusinessLayer.Utilities;
+	using VALNEVIK.Huxley.Utilities.Attributes;
 
 	using System;
 	using System.Linq;

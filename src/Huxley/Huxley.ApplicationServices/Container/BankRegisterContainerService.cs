@@ -8,6 +8,7 @@ using VALNEVIK.Huxley.API.Enums;
 using VALNEVIK.Huxley.ApplicationServices.Attachment;
 using VALNEVIK.Huxley.ApplicationServices.Banking.Helpers;
 using VALNEVIK.Huxley.ApplicationServices.Container.API;
+using VALNEVIK.Huxley.ServiceModel;
 using VALNEVIK.Huxley.ApplicationServices.Core;
 using VALNEVIK.Huxley.ApplicationServices.Multicurrency;
 using VALNEVIK.Huxley.BusinessLayer.Framework.Core;
