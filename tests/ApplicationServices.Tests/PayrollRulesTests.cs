@@ -3,21 +3,21 @@ using System.Collections.Generic;
 using System.Linq;
 using VALNEVIK.Huxley.API;
 using VALNEVIK.Huxley.API.Entities;
-using VALNEVIK.Huxley.API.Enums.Payroll;
-using VALNEVIK.Huxley.API.Exceptions;
-using VALNEVIK.Huxley.API.Services.Core;
-using VALNEVIK.Huxley.API.Services.Entities;
-using VALNEVIK.Huxley.ApplicationServices.Container;
-using VALNEVIK.Huxley.Presentation.API.PresentationEntities;
 using VALNEVIK.Huxley.API.Entities.PayrollAU;
 using VALNEVIK.Huxley.API.Entities.TimeBilling;
-using VALNEVIK.Huxley.API.MSuper;
 using VALNEVIK.Huxley.API.Enums;
+using VALNEVIK.Huxley.API.Enums.Payroll;
+using VALNEVIK.Huxley.API.Exceptions;
+using VALNEVIK.Huxley.API.MSuper;
+using VALNEVIK.Huxley.API.Services.Core;
+using VALNEVIK.Huxley.API.Services.Entities;
 using VALNEVIK.Huxley.API.Services.PayrollAU;
+using VALNEVIK.Huxley.ApplicationServices.Container;
 using VALNEVIK.Huxley.ApplicationServices.Container.API;
-using VALNEVIK.Huxley.BusinessLayer.Framework.Core;
-using VALNEVIK.Huxley.Services.ARLiveBridge;
 using VALNEVIK.Huxley.ApplicationServices.Payroll;
+using VALNEVIK.Huxley.BusinessLayer.Framework.Core;
+using VALNEVIK.Huxley.Presentation.API.PresentationEntities;
+using VALNEVIK.Huxley.Services.ARLiveBridge;
 using Xunit;
 
 namespace ApplicationServices.Tests;
@@ -300,7 +300,7 @@ public class PayrollRulesTests
         Assert.Empty(file.Entities(typeof(IActivitySlip)));
     }
 
-    private static ICustomListValue CustomListValue(VALNEVIK.Huxley.BusinessLayer.Framework.Core.CompanyFile file, CustomListType type, int listIndex)
+    private static ICustomListValue CustomListValue(CompanyFile file, CustomListType type, int listIndex)
     {
         var list = file.Stored<ICustomList>();
         (list.Type, list.ListIndex) = (type, listIndex);

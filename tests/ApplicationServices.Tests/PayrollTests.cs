@@ -1,25 +1,25 @@
 using System;
 using System.Collections.Generic;
-using VALNEVIK.Huxley.API;
 using System.Linq;
+using VALNEVIK.Huxley.API;
+using VALNEVIK.Huxley.API.Configuration;
 using VALNEVIK.Huxley.API.DTO;
+using VALNEVIK.Huxley.API.Entities;
+using VALNEVIK.Huxley.API.Entities.PayrollAU;
+using VALNEVIK.Huxley.API.Entities.TimeBilling;
 using VALNEVIK.Huxley.API.Enums;
 using VALNEVIK.Huxley.API.Enums.Payroll;
 using VALNEVIK.Huxley.API.Services.Core;
 using VALNEVIK.Huxley.API.Services.Entities;
 using VALNEVIK.Huxley.API.Services.PayrollAU;
 using VALNEVIK.Huxley.ApplicationServices.Container;
-using VALNEVIK.Huxley.BusinessLayer.Framework.Core;
-using VALNEVIK.Huxley.ReplacementServers;
-using VALNEVIK.Huxley.Services.ARLiveBridge;
-using VALNEVIK.Huxley.API.Configuration;
-using VALNEVIK.Huxley.API.Entities;
-using VALNEVIK.Huxley.API.Entities.PayrollAU;
-using VALNEVIK.Huxley.API.Entities.TimeBilling;
 using VALNEVIK.Huxley.ApplicationServices.Container.API;
 using VALNEVIK.Huxley.ApplicationServices.Payroll;
+using VALNEVIK.Huxley.BusinessLayer.Framework.Core;
 using VALNEVIK.Huxley.Presentation.API;
 using VALNEVIK.Huxley.Presentation.API.PresentationEntities;
+using VALNEVIK.Huxley.ReplacementServers;
+using VALNEVIK.Huxley.Services.ARLiveBridge;
 using Xunit;
 
 namespace ApplicationServices.Tests;
@@ -582,35 +582,35 @@ public class PayrollTests
         Assert.Empty(service.GetValidationRules(typeof(ISuperannuationFund)));
     }
 
-    internal static T Summary<T>(VALNEVIK.Huxley.BusinessLayer.Framework.Core.CompanyFile file, string description) where T : class
+    internal static T Summary<T>(CompanyFile file, string description) where T : class
     {
         var summary = file.Stored<T>();
         typeof(T).GetProperty("Description").SetValue(summary, description);
         return summary;
     }
 
-    private static ITimesheetSummary Timesheet(VALNEVIK.Huxley.BusinessLayer.Framework.Core.CompanyFile file, int? activity, decimal hour, decimal? hoursPaid)
+    private static ITimesheetSummary Timesheet(CompanyFile file, int? activity, decimal hour, decimal? hoursPaid)
     {
         var timesheet = file.Stored<ITimesheetSummary>();
         (timesheet.Activity, timesheet.Hour, timesheet.HoursPaid) = (activity, hour, hoursPaid);
         return timesheet;
     }
 
-    private static IElectronicReportingSpecificationDataTemplate PaymentSummaryTemplate(VALNEVIK.Huxley.BusinessLayer.Framework.Core.CompanyFile file)
+    private static IElectronicReportingSpecificationDataTemplate PaymentSummaryTemplate(CompanyFile file)
     {
         var template = file.Stored<IElectronicReportingSpecificationDataTemplate>();
         file.Stored<IElectronicReportingSpecification>().ElectronicReportingSpecificationDataTemplateId = template.Id;
         return template;
     }
 
-    internal static ITimesheetEntry Entry(VALNEVIK.Huxley.BusinessLayer.Framework.Core.CompanyFile file, decimal hours, decimal hoursPaid)
+    internal static ITimesheetEntry Entry(CompanyFile file, decimal hours, decimal hoursPaid)
     {
         var entry = file.Stored<ITimesheetEntry>();
         (entry.Hours, entry.HoursPaid) = (hours, hoursPaid);
         return entry;
     }
 
-    internal static ICustomList CustomList(VALNEVIK.Huxley.BusinessLayer.Framework.Core.CompanyFile file, CustomListType type)
+    internal static ICustomList CustomList(CompanyFile file, CustomListType type)
     {
         var list = file.Stored<ICustomList>();
         list.Type = type;
