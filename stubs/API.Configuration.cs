@@ -4,6 +4,7 @@ namespace VALNEVIK.Huxley.API.Configuration
     public enum ProductCode
     {
         Unknown,
+        OBAccountRight,
         AROnline,
         Null,
         Blank = Unknown,

@@ -208,7 +208,7 @@ namespace VALNEVIK.Huxley.API.Core
         IProductProfile ProductProfile { get; }
         bool IsOnlineFile { get; }
         Guid Id { get; }
-        IDataSession GetSummaryDataSession(bool readOnly);
+        IUnitOfWork GetSummaryDataSession(bool readOnly);
         Diagnostics.IBRVPolicy BRVPolicy { get; }
         ICulture Culture { get; }
         Entities.IAccountingProperties AccountingProperties { get; }

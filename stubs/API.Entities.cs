@@ -190,6 +190,7 @@ namespace VALNEVIK.Huxley.API.Entities
         string AccountantLinkCode { get; set; }
         string AccountDescription { get; set; }
         CashFlowClassification ClassificationForStatementOfCashFlow { get; set; }
+        bool IsProfitAndLossAccount { get; }
         IAccountBankingDetails BankingDetails { get; set; }
         bool IsHeader { get; set; }
         bool IsDetail { get; set; }
@@ -602,8 +603,79 @@ namespace VALNEVIK.Huxley.API.Entities
         IList<IJournalLine> JournalLines { get; }
     }
 
+    [ImportExport(ImportExportAttributeName.Item_Number, "ItemNumber", IsMandatory = true)]
+    [ImportExport(ImportExportAttributeName.Item_Name, "ItemName")]
+    [ImportExport(ImportExportAttributeName.Item_Buy, "IsPurchased")]
+    [ImportExport(ImportExportAttributeName.Item_Sell, "IsSold")]
+    [ImportExport(ImportExportAttributeName.Item_Inventory, "IsInventoried")]
+    [ImportExport(ImportExportAttributeName.Item_AssetAccount, "AssetAccountId")]
+    [ImportExport(ImportExportAttributeName.Item_IncomeAccount, "IncomeAccountId")]
+    [ImportExport(ImportExportAttributeName.Item_ExpenseAccount, "CostOfSalesAccountId")]
+    [ImportExport(ImportExportAttributeName.Item_Description, "ItemDescription")]
+    [ImportExport(ImportExportAttributeName.Item_UseDescription, "UseItemDescriptionOnSalesPurchases")]
+    [ImportExport(ImportExportAttributeName.Item_BuyingUnit, "BuyingUnitOfMeasure")]
+    [ImportExport(ImportExportAttributeName.Item_ItemsPerBuyingUnit, "NumberItemsPerBuyingUnit")]
+    [ImportExport(ImportExportAttributeName.Item_ReorderQuantity, "DefaultReorderQuantity")]
+    [ImportExport(ImportExportAttributeName.Item_AlertLevel, "RestockingAlertLevel")]
+    [ImportExport(ImportExportAttributeName.Item_StandardCost, "StandardCost")]
+    [ImportExport(ImportExportAttributeName.Item_BuyTaxCode, "BuyTaxCodeId")]
+    [ImportExport(ImportExportAttributeName.Item_SellingPrice, "BaseSellingPrice")]
+    [ImportExport(ImportExportAttributeName.Item_SellingUnit, "SellingUnitOfMeasure")]
+    [ImportExport(ImportExportAttributeName.Item_ItemsPerSellingUnit, "NumberItemsPerSellingUnit")]
+    [ImportExport(ImportExportAttributeName.Item_SellTaxCode, "SellTaxCodeId")]
+    [ImportExport(ImportExportAttributeName.Item_InclusiveTax, "IsInclusive")]
+    [ImportExport(ImportExportAttributeName.Item_CalcSalesTaxOn, "CalcSalesTaxOn")]
+    [ImportExport(ImportExportAttributeName.Item_Inactive, "IsInactive")]
+    [ImportExport(ImportExportAttributeName.Item_Supplier, "SupplierId")]
+    [ImportExport(ImportExportAttributeName.Item_SupplierItemNumber, "SupplierItemNumber")]
+    [ImportExport(ImportExportAttributeName.Item_QuantityBreak1, "QuantityBreak1")]
+    [ImportExport(ImportExportAttributeName.Item_QuantityBreak2, "QuantityBreak2")]
+    [ImportExport(ImportExportAttributeName.Item_QuantityBreak3, "QuantityBreak3")]
+    [ImportExport(ImportExportAttributeName.Item_QuantityBreak4, "QuantityBreak4")]
+    [ImportExport(ImportExportAttributeName.Item_QuantityBreak5, "QuantityBreak5")]
+    [ImportExport(ImportExportAttributeName.Item_PriceLevelABreak1, "PriceLevelABreak1")]
+    [ImportExport(ImportExportAttributeName.Item_PriceLevelABreak2, "PriceLevelABreak2")]
+    [ImportExport(ImportExportAttributeName.Item_PriceLevelABreak3, "PriceLevelABreak3")]
+    [ImportExport(ImportExportAttributeName.Item_PriceLevelABreak4, "PriceLevelABreak4")]
+    [ImportExport(ImportExportAttributeName.Item_PriceLevelABreak5, "PriceLevelABreak5")]
+    [ImportExport(ImportExportAttributeName.Item_PriceLevelBBreak1, "PriceLevelBBreak1")]
+    [ImportExport(ImportExportAttributeName.Item_PriceLevelBBreak2, "PriceLevelBBreak2")]
+    [ImportExport(ImportExportAttributeName.Item_PriceLevelBBreak3, "PriceLevelBBreak3")]
+    [ImportExport(ImportExportAttributeName.Item_PriceLevelBBreak4, "PriceLevelBBreak4")]
+    [ImportExport(ImportExportAttributeName.Item_PriceLevelBBreak5, "PriceLevelBBreak5")]
+    [ImportExport(ImportExportAttributeName.Item_PriceLevelCBreak1, "PriceLevelCBreak1")]
+    [ImportExport(ImportExportAttributeName.Item_PriceLevelCBreak2, "PriceLevelCBreak2")]
+    [ImportExport(ImportExportAttributeName.Item_PriceLevelCBreak3, "PriceLevelCBreak3")]
+    [ImportExport(ImportExportAttributeName.Item_PriceLevelCBreak4, "PriceLevelCBreak4")]
+    [ImportExport(ImportExportAttributeName.Item_PriceLevelCBreak5, "PriceLevelCBreak5")]
+    [ImportExport(ImportExportAttributeName.Item_PriceLevelDBreak1, "PriceLevelDBreak1")]
+    [ImportExport(ImportExportAttributeName.Item_PriceLevelDBreak2, "PriceLevelDBreak2")]
+    [ImportExport(ImportExportAttributeName.Item_PriceLevelDBreak3, "PriceLevelDBreak3")]
+    [ImportExport(ImportExportAttributeName.Item_PriceLevelDBreak4, "PriceLevelDBreak4")]
+    [ImportExport(ImportExportAttributeName.Item_PriceLevelDBreak5, "PriceLevelDBreak5")]
+    [ImportExport(ImportExportAttributeName.Item_PriceLevelEBreak1, "PriceLevelEBreak1")]
+    [ImportExport(ImportExportAttributeName.Item_PriceLevelEBreak2, "PriceLevelEBreak2")]
+    [ImportExport(ImportExportAttributeName.Item_PriceLevelEBreak3, "PriceLevelEBreak3")]
+    [ImportExport(ImportExportAttributeName.Item_PriceLevelEBreak4, "PriceLevelEBreak4")]
+    [ImportExport(ImportExportAttributeName.Item_PriceLevelEBreak5, "PriceLevelEBreak5")]
+    [ImportExport(ImportExportAttributeName.Item_PriceLevelFBreak1, "PriceLevelFBreak1")]
+    [ImportExport(ImportExportAttributeName.Item_PriceLevelFBreak2, "PriceLevelFBreak2")]
+    [ImportExport(ImportExportAttributeName.Item_PriceLevelFBreak3, "PriceLevelFBreak3")]
+    [ImportExport(ImportExportAttributeName.Item_PriceLevelFBreak4, "PriceLevelFBreak4")]
+    [ImportExport(ImportExportAttributeName.Item_PriceLevelFBreak5, "PriceLevelFBreak5")]
     public interface IItem : IAggregateRoot
     {
+        string ItemNumber { get; set; }
+        string ItemName { get; set; }
+        string ItemDescription { get; set; }
+        bool UseItemDescriptionOnSalesPurchases { get; set; }
+        bool IsInactive { get; set; }
+        IPurchasedItem PurchasedItem { get; set; }
+        int? SellAcctId { get; set; }
+        int? ExpenseAccountId { get; set; }
+        int? CostOfSalesAccountId { get; set; }
+        int? AssetAccountId { get; set; }
+        IList<IItemCustomFieldValue> CustomFieldValues { get; }
         ISoldItem SoldItem { get; set; }
         bool IsPurchased { get; set; }
         bool IsSold { get; set; }
@@ -904,7 +976,8 @@ namespace VALNEVIK.Huxley.API.Entities
         Sale,
         Project,
         CARD,
-        DeliveryMethod
+        DeliveryMethod,
+        Item
     }
 
     public interface ICustomField : IAggregateRoot
@@ -1325,9 +1398,10 @@ namespace VALNEVIK.Huxley.API.Entities
         public const string CreatedByScreen = "CreatedByScreen";
     }
 
-    public interface IInventoriedItem
+    public interface IInventoriedItem : IBusinessObject
     {
         int Id { get; set; }
+        double MinimumLevelForReinventoryAlert { get; set; }
         int? DefaultSellLocationId { get; set; }
         int? DefaultReceiveLocationId { get; set; }
     }
@@ -1403,9 +1477,49 @@ namespace VALNEVIK.Huxley.API.Entities
         IList<IInventoryAdjustmentEventLine> Lines { get; }
     }
 
-    public interface ISoldItem
+    public interface ISoldItem : IBusinessObject
     {
-        decimal BaseSellingPrice { get; set; }
+        decimal? BaseSellingPrice { get; set; }
+        string SellingUnitOfMeasure { get; set; }
+        int? SellTaxCodeId { get; set; }
+        bool IsInclusive { get; set; }
+        CalculateSalesTaxOn CalcSalesTaxOn { get; set; }
+        int? TaxBasisPriceLevelId { get; set; }
+        double? NumberItemsPerSellingUnit { get; set; }
+        IList<ISoldItemPriceMatrixLine> PriceMatrix { get; }
+    }
+
+    public enum CalculateSalesTaxOn
+    {
+        Wholesale,
+        Retail,
+        PriceLevel
+    }
+
+    /// <summary>The price of a sold item at one price level from a quantity on.</summary>
+    public interface ISoldItemPriceMatrixLine
+    {
+        int PriceLevelId { get; set; }
+        double Quantity { get; set; }
+        decimal PriceForQuantity { get; set; }
+    }
+
+    public interface IPurchasedItem : IBusinessObject
+    {
+        string BuyingUnitOfMeasure { get; set; }
+        int? BuyTaxCodeId { get; set; }
+        double DefaultReorderQuantity { get; set; }
+        double? NumberItemsPerBuyingUnit { get; set; }
+        double RestockingAlertLevel { get; set; }
+        int? SupplierId { get; set; }
+        string SupplierItemNumber { get; set; }
+        decimal StandardCost { get; set; }
+    }
+
+    public interface IItemCustomFieldValue
+    {
+        int Index { get; set; }
+        string Value { get; set; }
     }
 
     public interface ICardImage : IDomainObject

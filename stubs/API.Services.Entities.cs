@@ -111,6 +111,12 @@ namespace VALNEVIK.Huxley.API.Services.Entities
     public interface IItemService : IBusinessObjectService<IItem>
     {
         bool AreAnyInventoriedItem(int[] itemIds);
+        IItem GetItemByNumber(string itemNumber);
+        IItem MakePurchased(IItem item, bool isPurchased);
+        IItem MakeSold(IItem item, bool isSold);
+        IItem MakeInventoried(IItem item, bool isInventoried);
+        ISoldItemPriceMatrixLine GetNewSoldItemPriceMatrixLineForSoldItem();
+        IItemCustomFieldValue GetNewItemCustomFieldValue();
         IEnumerable<IItem> GetItemByIds(IDataSession session, int[] ids);
     }
 

@@ -1,5 +1,7 @@
 // Stand-in for the business layer's repositories (VALNEVIK.Huxley.BusinessLayer.API.Repositories). The data access layer is not here:
 // the repository factory hands out no repository.
+using VALNEVIK.Huxley.API.Core;
+
 namespace VALNEVIK.Huxley.BusinessLayer.API.Repositories
 {
     public interface IRepositoryFactory
@@ -9,6 +11,9 @@ namespace VALNEVIK.Huxley.BusinessLayer.API.Repositories
 
     public interface IItemRepository
     {
+        bool ItemExists(IUnitOfWork unitOfWork, int itemId);
+        bool HasPurchaseTransactionsByItem(IUnitOfWork unitOfWork, int itemId);
+        bool HasSaleTransactionsByItem(IUnitOfWork unitOfWork, int itemId);
     }
 
     public class RepositoryFactory : IRepositoryFactory

@@ -2,6 +2,7 @@
 // entity under that name (the company file's entities of that contract are instances of it), its members read through the contract.
 using VALNEVIK.Huxley.API.Core;
 using System.Collections.Generic;
+using System.Linq;
 using VALNEVIK.Huxley.API.Entities;
 using VALNEVIK.Huxley.API.Entities.Lines;
 using VALNEVIK.Huxley.BusinessLayer.Framework.Core;
@@ -17,8 +18,9 @@ namespace VALNEVIK.Huxley.BusinessLayer.Entities
     }
 
     /// <summary>
-    /// The business layer's account: its parent and chart level under the names the business layer gives them. One made with new (an
-    /// empty account) keeps its own values; the company file's accounts read and write through the contract.
+    /// The business layer's account: its parent and chart level under the names the business layer gives them, and whether it is a
+    /// profit and loss account (income to other expense, as its type says). One made with new (an empty account) keeps its own values;
+    /// the company file's accounts read and write through the contract.
     /// </summary>
     public class Account : GenericEntity, IAccount
     {
@@ -46,6 +48,16 @@ namespace VALNEVIK.Huxley.BusinessLayer.Entities
         AccountType IAccount.AccountType { get; set; }
         bool IAccount.IsPostable { get; set; }
         IMutableAmount IAccount.OpeningBalance { get { return new MutableAmount(() => _openingBalance, v => _openingBalance = v); } }
+        bool IAccount.IsProfitAndLossAccount { get { return ((IAccount)this).AccountType >= AccountType.Income; } }
+
+        protected override object Invoke(System.Reflection.MethodInfo method, object[] args)
+        {
+            if (method.Name == "get_IsProfitAndLossAccount")
+            {
+                return ((IAccount)this).AccountType >= AccountType.Income;
+            }
+            return base.Invoke(method, args);
+        }
 
         public int? ParentPtr
         {
@@ -109,5 +121,29 @@ namespace VALNEVIK.Huxley.BusinessLayer.Entities
     public class ReceivePaymentToSaleOrderLine : GenericEntity
     {
         internal int? SaleOrderId { get { return ((IReceivePaymentToSaleOrderLine)this).SaleOrderId; } }
+    }
+
+    /// <summary>
+    /// The business layer's item: its accounts under the names the versions of this layer give them (the asset account is the
+    /// inventoried account, the income account the selling account, the expense or cost of sales account the buying account).
+    /// </summary>
+    public class Item : GenericEntity
+    {
+        private static readonly System.Collections.Generic.Dictionary<string, string> Same = new System.Collections.Generic.Dictionary<string, string>
+        {
+            { "AssetAccountId", "InventoriedAcctId" },
+            { "ExpenseAccountId", "BuyAcctId" },
+            { "CostOfSalesAccountId", "BuyAcctId" },
+        };
+
+        protected override object Invoke(System.Reflection.MethodInfo method, object[] args)
+        {
+            string name;
+            if (method.Name.Length > 4 && Same.TryGetValue(method.Name.Substring(4), out name))
+            {
+                method = typeof(IItem).GetProperty(name).GetAccessors().Single(a => a.Name.StartsWith(method.Name.Substring(0, 4), System.StringComparison.Ordinal));
+            }
+            return base.Invoke(method, args);
+        }
     }
 }

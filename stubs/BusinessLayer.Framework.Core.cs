@@ -100,7 +100,7 @@ namespace VALNEVIK.Huxley.BusinessLayer.Framework.Core
             return new DataContext();
         }
 
-        public IDataSession GetSummaryDataSession(bool readOnly)
+        public IUnitOfWork GetSummaryDataSession(bool readOnly)
         {
             return new DataContext();
         }
@@ -300,7 +300,8 @@ namespace VALNEVIK.Huxley.BusinessLayer.Framework.Core
     }
 
     /// <summary>
-    /// A property bag that implements any entity contract: properties keep what is set, collections start empty; a property named
+    /// A property bag that implements any entity contract: properties keep what is set, collections and parts (an item's sold item:
+    /// business objects that are no aggregate roots) start empty; a property named
     /// Tracked&lt;Name&gt; reads the value Name had when the entity was last stored (before that, the empty value of its type); Clone() copies it.
     /// </summary>
     public class GenericEntity : DispatchProxy
@@ -395,11 +396,17 @@ namespace VALNEVIK.Huxley.BusinessLayer.Framework.Core
             {
                 return Activator.CreateInstance(typeof(List<>).MakeGenericType(elementType));
             }
-            if (type.IsInterface && !typeof(IEntity).IsAssignableFrom(type) && !typeof(IEnumerable).IsAssignableFrom(type))
+            if (type.IsInterface && (!typeof(IEntity).IsAssignableFrom(type) || IsPart(type)) && !typeof(IEnumerable).IsAssignableFrom(type))
             {
                 return DefaultOf(type) ?? Create(type);
             }
             return DefaultOf(type);
+        }
+
+        /// <summary>A part of its entity (an item's sold item): a business object of its own that is no aggregate root.</summary>
+        private static bool IsPart(Type type)
+        {
+            return typeof(IBusinessObject).IsAssignableFrom(type) && !typeof(IAggregateRoot).IsAssignableFrom(type);
         }
 
         internal static Type ElementType(Type type)
@@ -441,6 +448,7 @@ namespace VALNEVIK.Huxley.BusinessLayer.Framework.Core
     /// GetNew.../Create.../Get...Line() make a new entity (arguments set the properties of the same name), GetItemById, GetAll.../GetItems,
     /// Get&lt;Qualifier&gt;...s (the entities whose Is&lt;Qualifier&gt; flag is set), Get...(keys) (the entity of each key's values),
     /// Get...By&lt;Property&gt;(value), Delete...By&lt;Property&gt;(value), Set...(value, entity) (sets the entity's property named as the value),
+    /// Make&lt;Kind&gt;(entity, yes) (sets the entity's Is&lt;Kind&gt;: an item made sold, and hands it back),
     /// Insert.../Update.../Save.../Delete.../Set... change the store and give back the entity they stored (Insert...()
     /// with nothing given stores a new entity of its return type), Get...() keeps one entity of a type (settings and preferences), a Get... of a value that is
     /// no entity (a row version summary) gives an empty one; a yes/no question by id answers with the entity's flag it names (IsItemExistIsInventoriedItem(id)); any other member given an
@@ -575,6 +583,15 @@ namespace VALNEVIK.Huxley.BusinessLayer.Framework.Core
             if (name.StartsWith("Set", StringComparison.Ordinal))
             {
                 SetNamedProperties(entityArgs.Concat(entityListArgs), parameterInfos, args);
+            }
+            if (name.StartsWith("Make", StringComparison.Ordinal) && entityArgs.Count == 1 && args.Length == 2 && args[1] is bool)
+            {
+                var flag = entityArgs[0].GetType().GetInterfaces().Select(t => t.GetProperty("Is" + name.Substring(4))).FirstOrDefault(p => p != null && p.CanWrite);
+                if (flag != null)
+                {
+                    flag.SetValue(entityArgs[0], args[1]);
+                }
+                return entityArgs[0];
             }
             if (name.StartsWith("Set", StringComparison.Ordinal) && entityArgs.Count == 1)
             {

@@ -23,6 +23,7 @@ namespace VALNEVIK.Huxley.Presentation.API.Export
     public interface IJobPresentationExportService : IPresentationExportService<IJobDetail> { }
     public interface IAccountPresentationExportService : IPresentationExportService<IAccountDetails> { }
     public interface IActivityPresentationExportService : IPresentationExportService<IActivityDetail> { }
+    public interface IItemPresentationExportService : IPresentationExportService<IItemDetail> { }
     public interface IAccountBudgetPresentationExportService : IPresentationExportService<IAccountBudgetDetails> { }
     public interface ICustomListPresentationExportService : IPresentationExportService<ICustomListDetails> { }
     public interface ITaxCodePresentationExportService : IPresentationExportService<ITaxCodeDetail> { }
@@ -298,6 +299,73 @@ namespace VALNEVIK.Huxley.Presentation.API.Export
 
         protected override void Fill(IJournalTransaction entity, ITransactionJournalDetail view)
         {
+        }
+    }
+
+    /// <summary>
+    /// Items with what they are (bought, sold, inventoried) marked as the import reads it (any text), their accounts by number and tax
+    /// codes by code, supplier by name, how sales tax is worked out coded as the import reads it (0 wholesale, 3 retail, 3 and the level for a
+    /// price level), and the price matrix as quantity breaks and the price of each level at each break.
+    /// </summary>
+    [RegisterProfiledType(typeof(IItemPresentationExportService))]
+    public class ItemPresentationExportService : PresentationExportService<IItemDetail, IItem>, IItemPresentationExportService
+    {
+        public ItemPresentationExportService(ICompanyFile companyFile) : base(companyFile)
+        {
+        }
+
+        protected override void Fill(IItem entity, IItemDetail view)
+        {
+            view.IsPurchased = entity.IsPurchased ? "Y" : string.Empty;
+            view.IsSold = entity.IsSold ? "Y" : string.Empty;
+            view.IsInventoried = entity.IsInventoried ? "Y" : string.Empty;
+            view.UseItemDescriptionOnSalesPurchases = entity.UseItemDescriptionOnSalesPurchases ? "Y" : string.Empty;
+            view.AssetAccountId = Number(Stored<IAccount>(entity.InventoriedAcctId));
+            view.IncomeAccountId = Number(Stored<IAccount>(entity.SellAcctId));
+            view.CostOfSalesAccountId = Number(Stored<IAccount>(entity.BuyAcctId));
+            if (entity.IsPurchased)
+            {
+                var purchased = entity.PurchasedItem;
+                view.BuyingUnitOfMeasure = purchased.BuyingUnitOfMeasure;
+                view.NumberItemsPerBuyingUnit = purchased.NumberItemsPerBuyingUnit;
+                view.DefaultReorderQuantity = purchased.DefaultReorderQuantity;
+                view.RestockingAlertLevel = purchased.RestockingAlertLevel;
+                view.StandardCost = purchased.StandardCost;
+                view.BuyTaxCodeId = Code(purchased.BuyTaxCodeId);
+                view.SupplierItemNumber = purchased.SupplierItemNumber;
+                var supplier = Stored<ICard>(purchased.SupplierId);
+                view.SupplierId = supplier == null ? string.Empty : supplier.IsIndividual ? supplier.Name + ", " + supplier.Name2 : supplier.CompanyName;
+            }
+            if (entity.IsSold)
+            {
+                var sold = entity.SoldItem;
+                view.BaseSellingPrice = sold.BaseSellingPrice;
+                view.SellingUnitOfMeasure = sold.SellingUnitOfMeasure;
+                view.NumberItemsPerSellingUnit = sold.NumberItemsPerSellingUnit;
+                view.SellTaxCodeId = Code(sold.SellTaxCodeId);
+                view.IsInclusive = sold.IsInclusive;
+                view.CalcSalesTaxOn = sold.CalcSalesTaxOn == CalculateSalesTaxOn.Wholesale ? 0 : 3 + sold.TaxBasisPriceLevelId.GetValueOrDefault();
+                var quantities = sold.PriceMatrix.Select(line => line.Quantity).Distinct().OrderBy(q => q).Take(5).ToList();
+                for (var quantityBreak = 1; quantityBreak <= quantities.Count; quantityBreak++)
+                {
+                    typeof(IItemDetail).GetProperty("QuantityBreak" + quantityBreak).SetValue(view, quantities[quantityBreak - 1]);
+                    foreach (var line in sold.PriceMatrix.Where(l => l.Quantity == quantities[quantityBreak - 1] && l.PriceLevelId >= 1 && l.PriceLevelId <= 6))
+                    {
+                        typeof(IItemDetail).GetProperty("PriceLevel" + (char)('A' + line.PriceLevelId - 1) + "Break" + quantityBreak).SetValue(view, line.PriceForQuantity);
+                    }
+                }
+            }
+        }
+
+        private static string Number(IAccount account)
+        {
+            return account == null ? string.Empty : account.Identifier.Replace("-", string.Empty);
+        }
+
+        private string Code(int? taxCodeId)
+        {
+            var taxCode = Stored<ITaxCode>(taxCodeId);
+            return taxCode == null ? string.Empty : taxCode.Code;
         }
     }
 }

@@ -147,4 +147,68 @@ namespace VALNEVIK.Huxley.Presentation.API.PresentationEntities.Export
         [ImportExport(ImportExportAttributeName.TransactionJournal_IsCredit, "IsCredit")] bool IsCredit { get; set; }
         [ImportExport(ImportExportAttributeName.TransactionJournal_JobId, "JobId")] string JobId { get; set; }
     }
+
+    public interface IItemDetail : IEntity
+    {
+        [ImportExport(ImportExportAttributeName.Item_Number, "ItemNumber")] string ItemNumber { get; set; }
+        [ImportExport(ImportExportAttributeName.Item_Name, "ItemName")] string ItemName { get; set; }
+        [ImportExport(ImportExportAttributeName.Item_Buy, "IsPurchased")] string IsPurchased { get; set; }
+        [ImportExport(ImportExportAttributeName.Item_Sell, "IsSold")] string IsSold { get; set; }
+        [ImportExport(ImportExportAttributeName.Item_Inventory, "IsInventoried")] string IsInventoried { get; set; }
+        [ImportExport(ImportExportAttributeName.Item_AssetAccount, "AssetAccountId")] string AssetAccountId { get; set; }
+        [ImportExport(ImportExportAttributeName.Item_IncomeAccount, "IncomeAccountId")] string IncomeAccountId { get; set; }
+        [ImportExport(ImportExportAttributeName.Item_ExpenseAccount, "CostOfSalesAccountId")] string CostOfSalesAccountId { get; set; }
+        [ImportExport(ImportExportAttributeName.Item_Description, "ItemDescription")] string ItemDescription { get; set; }
+        [ImportExport(ImportExportAttributeName.Item_UseDescription, "UseItemDescriptionOnSalesPurchases")] string UseItemDescriptionOnSalesPurchases { get; set; }
+        [ImportExport(ImportExportAttributeName.Item_BuyingUnit, "BuyingUnitOfMeasure")] string BuyingUnitOfMeasure { get; set; }
+        [ImportExport(ImportExportAttributeName.Item_ItemsPerBuyingUnit, "NumberItemsPerBuyingUnit")] double? NumberItemsPerBuyingUnit { get; set; }
+        [ImportExport(ImportExportAttributeName.Item_ReorderQuantity, "DefaultReorderQuantity")] double DefaultReorderQuantity { get; set; }
+        [ImportExport(ImportExportAttributeName.Item_AlertLevel, "RestockingAlertLevel")] double RestockingAlertLevel { get; set; }
+        [ImportExport(ImportExportAttributeName.Item_StandardCost, "StandardCost")] decimal StandardCost { get; set; }
+        [ImportExport(ImportExportAttributeName.Item_BuyTaxCode, "BuyTaxCodeId")] string BuyTaxCodeId { get; set; }
+        [ImportExport(ImportExportAttributeName.Item_SellingPrice, "BaseSellingPrice")] decimal? BaseSellingPrice { get; set; }
+        [ImportExport(ImportExportAttributeName.Item_SellingUnit, "SellingUnitOfMeasure")] string SellingUnitOfMeasure { get; set; }
+        [ImportExport(ImportExportAttributeName.Item_ItemsPerSellingUnit, "NumberItemsPerSellingUnit")] double? NumberItemsPerSellingUnit { get; set; }
+        [ImportExport(ImportExportAttributeName.Item_SellTaxCode, "SellTaxCodeId")] string SellTaxCodeId { get; set; }
+        [ImportExport(ImportExportAttributeName.Item_InclusiveTax, "IsInclusive")] bool IsInclusive { get; set; }
+        [ImportExport(ImportExportAttributeName.Item_CalcSalesTaxOn, "CalcSalesTaxOn")] int CalcSalesTaxOn { get; set; }
+        [ImportExport(ImportExportAttributeName.Item_Inactive, "IsInactive")] bool IsInactive { get; set; }
+        [ImportExport(ImportExportAttributeName.Item_Supplier, "SupplierId")] string SupplierId { get; set; }
+        [ImportExport(ImportExportAttributeName.Item_SupplierItemNumber, "SupplierItemNumber")] string SupplierItemNumber { get; set; }
+        [ImportExport(ImportExportAttributeName.Item_QuantityBreak1, "QuantityBreak1")] double? QuantityBreak1 { get; set; }
+        [ImportExport(ImportExportAttributeName.Item_QuantityBreak2, "QuantityBreak2")] double? QuantityBreak2 { get; set; }
+        [ImportExport(ImportExportAttributeName.Item_QuantityBreak3, "QuantityBreak3")] double? QuantityBreak3 { get; set; }
+        [ImportExport(ImportExportAttributeName.Item_QuantityBreak4, "QuantityBreak4")] double? QuantityBreak4 { get; set; }
+        [ImportExport(ImportExportAttributeName.Item_QuantityBreak5, "QuantityBreak5")] double? QuantityBreak5 { get; set; }
+        [ImportExport(ImportExportAttributeName.Item_PriceLevelABreak1, "PriceLevelABreak1")] decimal? PriceLevelABreak1 { get; set; }
+        [ImportExport(ImportExportAttributeName.Item_PriceLevelABreak2, "PriceLevelABreak2")] decimal? PriceLevelABreak2 { get; set; }
+        [ImportExport(ImportExportAttributeName.Item_PriceLevelABreak3, "PriceLevelABreak3")] decimal? PriceLevelABreak3 { get; set; }
+        [ImportExport(ImportExportAttributeName.Item_PriceLevelABreak4, "PriceLevelABreak4")] decimal? PriceLevelABreak4 { get; set; }
+        [ImportExport(ImportExportAttributeName.Item_PriceLevelABreak5, "PriceLevelABreak5")] decimal? PriceLevelABreak5 { get; set; }
+        [ImportExport(ImportExportAttributeName.Item_PriceLevelBBreak1, "PriceLevelBBreak1")] decimal? PriceLevelBBreak1 { get; set; }
+        [ImportExport(ImportExportAttributeName.Item_PriceLevelBBreak2, "PriceLevelBBreak2")] decimal? PriceLevelBBreak2 { get; set; }
+        [ImportExport(ImportExportAttributeName.Item_PriceLevelBBreak3, "PriceLevelBBreak3")] decimal? PriceLevelBBreak3 { get; set; }
+        [ImportExport(ImportExportAttributeName.Item_PriceLevelBBreak4, "PriceLevelBBreak4")] decimal? PriceLevelBBreak4 { get; set; }
+        [ImportExport(ImportExportAttributeName.Item_PriceLevelBBreak5, "PriceLevelBBreak5")] decimal? PriceLevelBBreak5 { get; set; }
+        [ImportExport(ImportExportAttributeName.Item_PriceLevelCBreak1, "PriceLevelCBreak1")] decimal? PriceLevelCBreak1 { get; set; }
+        [ImportExport(ImportExportAttributeName.Item_PriceLevelCBreak2, "PriceLevelCBreak2")] decimal? PriceLevelCBreak2 { get; set; }
+        [ImportExport(ImportExportAttributeName.Item_PriceLevelCBreak3, "PriceLevelCBreak3")] decimal? PriceLevelCBreak3 { get; set; }
+        [ImportExport(ImportExportAttributeName.Item_PriceLevelCBreak4, "PriceLevelCBreak4")] decimal? PriceLevelCBreak4 { get; set; }
+        [ImportExport(ImportExportAttributeName.Item_PriceLevelCBreak5, "PriceLevelCBreak5")] decimal? PriceLevelCBreak5 { get; set; }
+        [ImportExport(ImportExportAttributeName.Item_PriceLevelDBreak1, "PriceLevelDBreak1")] decimal? PriceLevelDBreak1 { get; set; }
+        [ImportExport(ImportExportAttributeName.Item_PriceLevelDBreak2, "PriceLevelDBreak2")] decimal? PriceLevelDBreak2 { get; set; }
+        [ImportExport(ImportExportAttributeName.Item_PriceLevelDBreak3, "PriceLevelDBreak3")] decimal? PriceLevelDBreak3 { get; set; }
+        [ImportExport(ImportExportAttributeName.Item_PriceLevelDBreak4, "PriceLevelDBreak4")] decimal? PriceLevelDBreak4 { get; set; }
+        [ImportExport(ImportExportAttributeName.Item_PriceLevelDBreak5, "PriceLevelDBreak5")] decimal? PriceLevelDBreak5 { get; set; }
+        [ImportExport(ImportExportAttributeName.Item_PriceLevelEBreak1, "PriceLevelEBreak1")] decimal? PriceLevelEBreak1 { get; set; }
+        [ImportExport(ImportExportAttributeName.Item_PriceLevelEBreak2, "PriceLevelEBreak2")] decimal? PriceLevelEBreak2 { get; set; }
+        [ImportExport(ImportExportAttributeName.Item_PriceLevelEBreak3, "PriceLevelEBreak3")] decimal? PriceLevelEBreak3 { get; set; }
+        [ImportExport(ImportExportAttributeName.Item_PriceLevelEBreak4, "PriceLevelEBreak4")] decimal? PriceLevelEBreak4 { get; set; }
+        [ImportExport(ImportExportAttributeName.Item_PriceLevelEBreak5, "PriceLevelEBreak5")] decimal? PriceLevelEBreak5 { get; set; }
+        [ImportExport(ImportExportAttributeName.Item_PriceLevelFBreak1, "PriceLevelFBreak1")] decimal? PriceLevelFBreak1 { get; set; }
+        [ImportExport(ImportExportAttributeName.Item_PriceLevelFBreak2, "PriceLevelFBreak2")] decimal? PriceLevelFBreak2 { get; set; }
+        [ImportExport(ImportExportAttributeName.Item_PriceLevelFBreak3, "PriceLevelFBreak3")] decimal? PriceLevelFBreak3 { get; set; }
+        [ImportExport(ImportExportAttributeName.Item_PriceLevelFBreak4, "PriceLevelFBreak4")] decimal? PriceLevelFBreak4 { get; set; }
+        [ImportExport(ImportExportAttributeName.Item_PriceLevelFBreak5, "PriceLevelFBreak5")] decimal? PriceLevelFBreak5 { get; set; }
+    }
 }

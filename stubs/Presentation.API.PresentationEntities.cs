@@ -13,6 +13,11 @@ namespace VALNEVIK.Huxley.Presentation.API.PresentationEntities
 
     public interface ICardLookup : ILookupKey
     {
+        CardType Type { get; set; }
+        bool IsIndividual { get; set; }
+        string Name { get; set; }
+        string Name2 { get; set; }
+        string CompanyName { get; set; }
     }
 
     public interface ICategorySummary : IEntity

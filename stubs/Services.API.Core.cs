@@ -18,7 +18,7 @@ namespace VALNEVIK.Huxley.Services.API.Core
         IContainer Container { get; }
         IDataContext GetNewUnitOfWork(bool readOnly);
         IRepositoryFactory RepositoryFactory { get; }
-        IDataSession GetSummaryDataSession(bool readOnly);
+        IUnitOfWork GetSummaryDataSession(bool readOnly);
     }
 
     public interface ISAPIBusinessObjectService<T> : IBusinessObjectService<T> where T : class

@@ -351,6 +351,51 @@ public class ImportExportTests
         Assert.Equal(("Labour", ActivityRateSource.Activity, 85m, copiedIncome.Id, true), (copied.Name, copied.ActivityRateType, copied.Rate, copied.IncomeAccountId, copied.IsVisible));
     }
 
+    [Fact]
+    public void ItemImportStoresEachItemAsBoughtSoldAndInventoriedWithItsAccountsAndPrices()
+    {
+        var file = TestCompanyFile.Open();
+        var (asset, income, costOfSales, gst) = ItemSetup(file);
+
+        var results = file.Service<IItemImportService>().Import(file, ImportExportFile.Tab(
+            "ItemNumber\tItemName\tIsPurchased\tIsSold\tIsInventoried\tAssetAccountId\tIncomeAccountId\tCostOfSalesAccountId\tStandardCost\tBuyTaxCodeId\tBaseSellingPrice\tSellTaxCodeId",
+            "WIDGET\tWidget\tY\tY\tY\t11300\t41000\t51000\t12.50\tGST\t25.00\tGST"), DuplicateCheckMode.RejectWithCode, IdentifyBy.Identifier);
+
+        ImportExportFile.AssertNoErrors(results);
+        var item = file.Service<IItemService>().GetItemByNumber("WIDGET");
+        Assert.Equal(("Widget", true, true, true), (item.ItemName, item.IsPurchased, item.IsSold, item.IsInventoried));
+        Assert.Equal(((int?)asset.Id, (int?)income.Id, (int?)costOfSales.Id), (item.InventoriedAcctId, item.SellAcctId, item.BuyAcctId));
+        Assert.Equal((12.50m, (int?)gst.Id, (decimal?)25.00m, (int?)gst.Id), (item.PurchasedItem.StandardCost, item.PurchasedItem.BuyTaxCodeId, item.SoldItem.BaseSellingPrice, item.SoldItem.SellTaxCodeId));
+        Assert.Equal(6, item.SoldItem.PriceMatrix.Count(line => line.PriceForQuantity == 25.00m));
+    }
+
+    [Fact]
+    public void ItemExportWritesTheStoredItemsInTheLayoutTheImportReads()
+    {
+        var file = TestCompanyFile.Open();
+        var (asset, income, costOfSales, gst) = ItemSetup(file);
+        var items = file.Service<IItemService>();
+        var item = items.GetNewItem();
+        (item.ItemNumber, item.ItemName, item.IsSold, item.SellAcctId) = ("BOLT", "Bolt", true, income.Id);
+        (item.SoldItem.BaseSellingPrice, item.SoldItem.SellTaxCodeId) = (1.20m, gst.Id);
+        items.InsertItem(item);
+
+        var text = file.Service<IItemExportService>().Export();
+
+        var copy = TestCompanyFile.Open();
+        var (_, copiedIncome, _, copiedGst) = ItemSetup(copy);
+        ImportExportFile.AssertNoErrors(copy.Service<IItemImportService>().Import(copy, text, DuplicateCheckMode.RejectWithCode, IdentifyBy.Identifier));
+        var copied = copy.Service<IItemService>().GetItemByNumber("BOLT");
+        Assert.Equal(("Bolt", true, false, (int?)copiedIncome.Id), (copied.ItemName, copied.IsSold, copied.IsPurchased, copied.SellAcctId));
+        Assert.Equal(((decimal?)1.20m, (int?)copiedGst.Id), (copied.SoldItem.BaseSellingPrice, copied.SoldItem.SellTaxCodeId));
+    }
+
+    private static (IAccount, IAccount, IAccount, ITaxCode) ItemSetup(CompanyFile file)
+    {
+        var gst = file.Service<ITaxCodeService>().InsertItem(NewTaxCode(file.Service<ITaxCodeService>(), "GST", TaxCodeType.Gst));
+        return (StoredAccount(file, "1-1300", "Inventory"), StoredAccount(file, "4-1000", "Sales"), StoredAccount(file, "5-1000", "Cost of sales"), gst);
+    }
+
     internal static IAccount StoredAccount(CompanyFile file, string number, string name, bool isHeader = false)
     {
         var accounts = file.Service<IAccountService>();
