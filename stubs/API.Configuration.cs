@@ -102,6 +102,7 @@ namespace VALNEVIK.Huxley.API.Configuration
         au = Australia,
         nz = NewZealand,
         Esa,
-        Both
+        Both,
+        GlobalNonSOX
     }
 }

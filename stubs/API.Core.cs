@@ -196,7 +196,10 @@ namespace VALNEVIK.Huxley.API.Core
         SuperEventPayFrequencies,
         SuperannuationFunds,
         Activity,
-        JobStat
+        JobStat,
+        PrintInvoices,
+        ChargeType,
+        NonCustomerAccountType
     }
 
     public interface ICompanyFile
@@ -248,6 +251,16 @@ namespace VALNEVIK.Huxley.API.Core
         string InvoiceFinanceResourceId { get; }
         string AuditNotificationServiceBusQueueConnectionString { get; }
         string AuditNotificationServiceBusQueueName { get; }
+        string PopeyeApiUrl { get; }
+        string PopeyeApiDeveloperKey { get; }
+    }
+
+    /// <summary>Where the Popeye (online invoice) API is, the key it is called with, and how long a request may take.</summary>
+    public interface IPopeyeConfigurationSettings
+    {
+        string BaseUrl { get; }
+        string ApiKey { get; }
+        TimeSpan RequestTimeout { get; }
     }
 
     public interface IIdamConfigurationSettings

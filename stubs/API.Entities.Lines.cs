@@ -60,6 +60,13 @@ namespace VALNEVIK.Huxley.API.Entities.Lines
     }
 
     public interface ISaleEventHeaderLine : ISaleEventLineBase { }
+
+    public interface ISaleEventMiscellaneousLine : ISaleEventFinancialLine
+    {
+        int? AccountId { get; set; }
+        int? JobId { get; set; }
+    }
+
     public interface ISaleEventSubTotalLine : ISaleEventLineBase { }
     public interface ISaleEventFreightLine : ISaleEventFinancialLine { }
 

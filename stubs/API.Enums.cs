@@ -60,7 +60,18 @@ namespace VALNEVIK.Huxley.API.Enums
         Both,
         PrintForm,
         PrintAdvice,
-        PrintCheque
+        PrintCheque,
+        PrintDocument,
+        EmailDocument
+    }
+
+    /// <summary>The layout of the sales to list for printing or emailing.</summary>
+    public enum SaleType
+    {
+        ServiceOnly,
+        ItemOnly,
+        ProfessionalOnly,
+        TimeBillingOnly
     }
 
     public enum PreferencesWarnForDuplicateOnSaleAction
@@ -264,6 +275,9 @@ namespace VALNEVIK.Huxley.API.Enums
         Invoice = NewInvoiceEmail,
         Quote = QuoteEmail,
         SaleOrder = CheckoutEmail,
+        Order = CheckoutEmail,
+        CashReceipt = Receipt,
+        PaySupplierReceipt = Receipt,
         PrintInvoice = 64
     }
 
@@ -376,6 +390,8 @@ namespace VALNEVIK.Huxley.API.Enums
 
     public enum PrintingReceiptType
     {
+        CashReceipt,
+        ReceivePayment
     }
 
     public enum NoticeType

@@ -113,6 +113,20 @@ namespace VALNEVIK.Huxley.BusinessLayer.Entities
         public int RecordID { get; set; }
     }
 
+    /// <summary>The business layer's sale: its balance due is what its amount and tax come to less what has been paid (the form appendix shows it).</summary>
+    public class SaleEvent : GenericEntity
+    {
+        protected override object Invoke(System.Reflection.MethodInfo method, object[] args)
+        {
+            if (method.Name != "GetBalanceDue")
+            {
+                return base.Invoke(method, args);
+            }
+            var sale = (ISaleEvent)this;
+            return sale.Amount.Value + sale.EffectiveTaxAmount.Value - sale.PaidToDate.Value;
+        }
+    }
+
     public class ReceivePaymentToSaleEventLine : GenericEntity
     {
         internal int? SaleEventId { get { return ((IReceivePaymentToSaleEventLine)this).SaleEventId; } }

@@ -230,6 +230,8 @@ namespace VALNEVIK.Huxley.BusinessLayer.Framework.Core
         public string InvoiceFinanceResourceId { get; set; }
         public string AuditNotificationServiceBusQueueConnectionString { get; set; }
         public string AuditNotificationServiceBusQueueName { get; set; }
+        public string PopeyeApiUrl { get; set; }
+        public string PopeyeApiDeveloperKey { get; set; }
     }
 
     /// <summary>The sign-in (IDAM) settings; empty until a setting is given.</summary>
@@ -285,7 +287,10 @@ namespace VALNEVIK.Huxley.BusinessLayer.Framework.Core
                 .FirstOrDefault();
             if (registered != null)
             {
-                return Activator.CreateInstance(registered, companyFile);
+                // with the company file; a parameter after it that is optional (a client for tests to give) takes its default
+                var constructor = registered.GetConstructors().OrderBy(c => c.GetParameters().Length)
+                    .First(c => c.GetParameters().Length > 0 && c.GetParameters()[0].ParameterType.IsInstanceOfType(companyFile) && c.GetParameters().Skip(1).All(p => p.IsOptional));
+                return constructor.Invoke(new object[] { companyFile }.Concat(constructor.GetParameters().Skip(1).Select(p => p.DefaultValue)).ToArray());
             }
             if (serviceType.IsInterface)
             {
@@ -453,7 +458,7 @@ namespace VALNEVIK.Huxley.BusinessLayer.Framework.Core
     /// with nothing given stores a new entity of its return type), Get...() keeps one entity of a type (settings and preferences), a Get... of a value that is
     /// no entity (a row version summary) gives an empty one; a yes/no question by id answers with the entity's flag it names (IsItemExistIsInventoriedItem(id)); any other member given an
     /// entity of the type it returns hands that entity back (SetTax(order, line, taxCode) returns the order), else it returns the empty value of its type (an empty list or dictionary) and is
-    /// noted (CallsFor). Data sessions passed in are not needed: the store is live.
+    /// noted (CallsFor), as an Update... given no entity is. Data sessions passed in are not needed: the store is live.
     /// </summary>
     public class GenericService : DispatchProxy
     {
@@ -514,6 +519,11 @@ namespace VALNEVIK.Huxley.BusinessLayer.Framework.Core
                 foreach (var entity in entityArgs.Concat(entityListArgs))
                 {
                     _companyFile.Insert(entity);
+                }
+                if (entityArgs.Count + entityListArgs.Count == 0)
+                {
+                    // an update of records by their ids (UpdateDocumentAction(session, ids, action)) is the business layer's own work
+                    CallsFor(_companyFile).Add(new KeyValuePair<string, object[]>(name, args));
                 }
                 return entityArgs.FirstOrDefault(returnType.IsInstanceOfType) ?? GenericEntity.DefaultOf(returnType);
             }
@@ -677,13 +687,15 @@ namespace VALNEVIK.Huxley.BusinessLayer.Framework.Core
 
         /// <summary>
         /// Whether a list getter's name names its entity type (GetAllItems, GetItems, GetAllCustomLists, GetCategorySummary,
-        /// GetDefaultAccounts, GetItemList), so that it lists all of them; a qualified one (GetForeignCurrencyAccounts) has nothing to go on
-        /// but a flag it names or the property it is got by.
+        /// GetDefaultAccounts, GetItemList), or each of its words but For (GetEmailReceipts: IPrintReceiptsEmailSummary,
+        /// GetPrintSummaryForInvoices: IPrintInvoicesSummary), so that it lists all of them; a qualified one (GetForeignCurrencyAccounts)
+        /// has nothing to go on but a flag it names or the property it is got by.
         /// </summary>
         private static bool NamesTheType(string name, int byIndex, Type elementType)
         {
             var named = Named(name, byIndex);
-            return named.Length == 0 || named == "Item" || elementType.Name.Substring(1).Contains(named, StringComparison.Ordinal);
+            return named.Length == 0 || named == "Item" || elementType.Name.Substring(1).Contains(named, StringComparison.Ordinal) ||
+                   System.Text.RegularExpressions.Regex.Split(named, "(?<!^)(?=[A-Z])").Where(w => w != "For").All(w => elementType.Name.Contains(w, StringComparison.Ordinal));
         }
 
         private static string Named(string name, int byIndex)

@@ -260,3 +260,6 @@ namespace VALNEVIK.Huxley.DataAccessLayer.Context { }
 namespace VALNEVIK.Huxley.Utilities.Abstractions { }
 namespace VALNEVIK.Huxley.API.MApp.Container { }
 namespace VALNEVIK.Huxley.API.MApp.Results { }
+namespace VALNEVIK.Huxley.API.Data { }
+namespace VALNEVIK.Huxley.BusinessLayer.Core.Entities { }
+namespace VALNEVIK.Huxley.DataAccessLayer.API.DataAccess { }

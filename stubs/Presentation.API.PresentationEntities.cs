@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using VALNEVIK.Huxley.API.Core;
 using VALNEVIK.Huxley.BusinessLayer.Infrastructure;
 using VALNEVIK.Huxley.API.Entities;
+using VALNEVIK.Huxley.API.Enums;
 
 namespace VALNEVIK.Huxley.Presentation.API.PresentationEntities
 {
@@ -270,7 +271,7 @@ namespace VALNEVIK.Huxley.Presentation.API.PresentationEntities
     }
 
     /// <summary>The card a receipt is emailed to.</summary>
-    public interface IPrintReceiptsEmailSummary
+    public interface IPrintReceiptsEmailSummary : IPrintReceiptsSummary
     {
         int? CardId { get; }
     }
@@ -424,11 +425,36 @@ namespace VALNEVIK.Huxley.Presentation.API.PresentationEntities
     {
     }
 
+    /// <summary>A cash receipt or customer payment as the receipts to print list it.</summary>
     public interface IPrintReceiptsSummary : IEntity
+    {
+        PrintingReceiptType ReceiptType { get; set; }
+        string ReceiptNumber { get; set; }
+        DateTime ReceiptDate { get; set; }
+    }
+
+    /// <summary>A sale invoice, order or quote as the sales to print list it.</summary>
+    public interface IPrintInvoicesSummary : IEntity
+    {
+        PrintSource Type { get; set; }
+        DateTime DateOccurred { get; set; }
+    }
+
+    /// <summary>A sale invoice, order or quote as the sales to email list it.</summary>
+    public interface IPrintInvoicesEmailSummary : IPrintInvoicesSummary
     {
     }
 
-    public interface IPrintReceiptContainer
+    /// <summary>Which sales to list: of one sale type, or the sale type last chosen where it is blank (PropertyValue is the type's detailed layout).</summary>
+    public interface IInvoiceSummaryFilter
+    {
+        bool IsSaleTypeBlank { get; }
+        int? PropertyValue { get; }
+        SaleType SaleType { get; }
+    }
+
+    /// <summary>Which receipts to list.</summary>
+    public interface IReceiptSummaryFilter
     {
     }
 

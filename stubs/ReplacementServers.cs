@@ -207,7 +207,7 @@ namespace VALNEVIK.Huxley.ReplacementServers
                 Method = requestLine[0],
                 Path = Uri.UnescapeDataString(target[0]),
                 Query = target.Length == 1 ? new Dictionary<string, string>() : target[1].Split('&').Select(p => p.Split(new[] { '=' }, 2))
-                    .ToDictionary(p => Uri.UnescapeDataString(p[0]), p => p.Length > 1 ? Uri.UnescapeDataString(p[1]) : string.Empty),
+                    .ToDictionary(p => Uri.UnescapeDataString(p[0]), p => p.Length > 1 ? Uri.UnescapeDataString(p[1].Replace('+', ' ')) : string.Empty),
                 Headers = headers,
                 Body = Encoding.UTF8.GetString(body)
             };
@@ -509,6 +509,135 @@ namespace VALNEVIK.Huxley.ReplacementServers
                 return new ServerReply(HttpStatusCode.BadRequest, new { message = "Rates are published against " + _baseCurrency + " only." });
             }
             return new ServerReply(HttpStatusCode.OK, new { timestamp = DateTimeOffset.UtcNow.ToUnixTimeSeconds(), @base = currency, rates = _rates });
+        }
+    }
+
+    /// <summary>
+    /// The online invoice service (Popeye). GET /invoice/{invoice}/business/{business}/generate-view-url?formName=..&amp;source=.. gives the
+    /// invoice's view link (one for each business, invoice, form and source: an opaque token under /view/) with its QR code as a PNG (base64).
+    /// GET /invoice/{invoice}/invoice-crn?company_id=..&amp;amount=..&amp;due_date=..&amp;invoice_number=.. gives the server's BPay biller code and the
+    /// customer reference number (CRN) that pays the invoice: one for each business and invoice, issued in turn, with its MOD10V01 (Luhn) check
+    /// digit, kept with the amount in cents and the due date (yyyy-MM-dd) last asked for. A request without what it needs is refused.
+    /// </summary>
+    public class PopeyeServer : ReplacementServer
+    {
+        private readonly ConcurrentDictionary<string, string> _tokens = new ConcurrentDictionary<string, string>();
+        private readonly ConcurrentDictionary<string, ViewLink> _links = new ConcurrentDictionary<string, ViewLink>();
+        private readonly ConcurrentDictionary<string, Payable> _payables = new ConcurrentDictionary<string, Payable>();
+        private readonly ConcurrentDictionary<string, string> _references = new ConcurrentDictionary<string, string>();
+
+        /// <summary>What a view link opens: the business's invoice in a form, for where it was asked from.</summary>
+        public class ViewLink
+        {
+            public string Business { get; set; }
+            public string Invoice { get; set; }
+            public string FormName { get; set; }
+            public string Source { get; set; }
+        }
+
+        /// <summary>The invoice a customer reference number pays, and for how much (in cents) by when.</summary>
+        public class Payable
+        {
+            public string Business { get; set; }
+            public string Invoice { get; set; }
+            public string InvoiceNumber { get; set; }
+            public long AmountInCents { get; set; }
+            public DateTime DueDate { get; set; }
+        }
+
+        public PopeyeServer(string billerCode)
+        {
+            BillerCode = billerCode;
+        }
+
+        public string BillerCode { get; private set; }
+
+        /// <summary>The invoice that a view link the server gave opens, or null.</summary>
+        public ViewLink Open(string url)
+        {
+            ViewLink link;
+            return url != null && url.StartsWith(Url + "/view/", StringComparison.Ordinal) && _links.TryGetValue(url.Substring(Url.Length + 6), out link) ? link : null;
+        }
+
+        /// <summary>What a customer reference number the server issued pays, or null.</summary>
+        public Payable Paying(string crn)
+        {
+            Payable payable;
+            return crn != null && _payables.TryGetValue(crn, out payable) ? payable : null;
+        }
+
+        protected override ServerReply Answer(ServerRequest request)
+        {
+            var segments = request.Segments;
+            if (request.Method != "GET" || segments[0] != "invoice")
+            {
+                return ServerReply.NotFound(request);
+            }
+            if (segments.Length == 5 && segments[2] == "business" && segments[4] == "generate-view-url")
+            {
+                return ViewUrl(new ViewLink { Invoice = segments[1], Business = segments[3], FormName = Query(request, "formName"), Source = Query(request, "source") });
+            }
+            if (segments.Length == 3 && segments[2] == "invoice-crn")
+            {
+                return Reference(request, segments[1]);
+            }
+            return ServerReply.NotFound(request);
+        }
+
+        private ServerReply ViewUrl(ViewLink link)
+        {
+            if (new[] { link.Invoice, link.Business, link.FormName, link.Source }.Any(string.IsNullOrWhiteSpace))
+            {
+                return new ServerReply(HttpStatusCode.BadRequest, new { message = "An invoice, business, form name and source are required." });
+            }
+            var token = _tokens.GetOrAdd(string.Join("/", link.Business, link.Invoice, link.FormName, link.Source), key => Guid.NewGuid().ToString("N"));
+            _links.TryAdd(token, link);
+            var url = Url + "/view/" + token;
+            using (var data = new QRCoder.QRCodeGenerator().CreateQrCode(url, QRCoder.QRCodeGenerator.ECCLevel.M))
+            {
+                return new ServerReply(HttpStatusCode.OK, new { encryptedUrl = url, qrCode = Convert.ToBase64String(new QRCoder.PngByteQRCode(data).GetGraphic(4)) });
+            }
+        }
+
+        private ServerReply Reference(ServerRequest request, string invoice)
+        {
+            long amount;
+            DateTime dueDate;
+            var payable = new Payable { Business = Query(request, "company_id"), Invoice = invoice, InvoiceNumber = Query(request, "invoice_number") };
+            if (string.IsNullOrWhiteSpace(payable.Business) || string.IsNullOrWhiteSpace(invoice) || string.IsNullOrWhiteSpace(payable.InvoiceNumber))
+            {
+                return new ServerReply(HttpStatusCode.BadRequest, new { message = "A business, invoice and invoice number are required." });
+            }
+            if (!long.TryParse(Query(request, "amount"), System.Globalization.NumberStyles.None, System.Globalization.CultureInfo.InvariantCulture, out amount) || amount <= 0)
+            {
+                return new ServerReply(HttpStatusCode.BadRequest, new { message = "The amount must be a whole number of cents above nothing." });
+            }
+            if (!DateTime.TryParseExact(Query(request, "due_date"), "yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out dueDate))
+            {
+                return new ServerReply(HttpStatusCode.BadRequest, new { message = "The due date must be given as yyyy-MM-dd." });
+            }
+            payable.AmountInCents = amount;
+            payable.DueDate = dueDate;
+            string crn;
+            lock (_references)
+            {
+                crn = _references.GetOrAdd(payable.Business + "/" + invoice, key => WithCheckDigit((_references.Count + 1).ToString("D9")));
+            }
+            _payables[crn] = payable;
+            return new ServerReply(HttpStatusCode.OK, new { BillerCode, CRN = crn });
+        }
+
+        /// <summary>The number with its MOD10V01 (Luhn) check digit after it, as BPay references carry it.</summary>
+        public static string WithCheckDigit(string number)
+        {
+            var sum = number.Reverse().Select((c, i) => (c - '0') * (i % 2 == 0 ? 2 : 1)).Sum(d => d / 10 + d % 10);
+            return number + (10 - sum % 10) % 10;
+        }
+
+        private static string Query(ServerRequest request, string name)
+        {
+            string value;
+            return request.Query.TryGetValue(name, out value) ? value : null;
         }
     }
 }

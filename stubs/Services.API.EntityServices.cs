@@ -309,6 +309,21 @@ namespace VALNEVIK.Huxley.Services.API.EntityServices
         ISaleEventLine GetNewLine();
         ISaleEvent GetNewFinanceCharge();
         Dictionary<int, int> GetSaleEventIdListBySourceSaleOrderIdList(List<int> saleOrderIds);
+        void UpdateDocumentAction(IDataSession session, List<int> ids, DocumentAction documentAction);
+    }
+
+    public interface ISAPISaleOrderService : IIntBusinessObjectService<ISaleOrder>
+    {
+        void UpdateDocumentAction(IDataSession session, List<int> ids, DocumentAction documentAction);
+    }
+
+    public interface ISAPISaleQuoteService : IIntBusinessObjectService<ISaleQuote>
+    {
+        void UpdateDocumentAction(IDataSession session, List<int> ids, DocumentAction documentAction);
+    }
+
+    public interface ISAPIJobService : IIntBusinessObjectService<IJob>
+    {
     }
 
     public interface ISAPISettleSaleReturnEventService : IIntBusinessObjectService<ISettleSaleReturnEvent>
@@ -326,6 +341,8 @@ namespace VALNEVIK.Huxley.Services.API.EntityServices
         bool IsFinanciallyEditable(ICashReceiptEvent cashReceiptEvent);
         ICashReceiptEvent InsertItem(IDataSession session, ICashReceiptEvent item, bool assignEventId);
         ICashReceiptEvent InsertItem(ICashReceiptEvent item);
+        void UpdateDocumentAction(IDataSession session, IEnumerable<int> ids, DocumentAction documentAction);
+        void UpdateReceiptAlreadyPrinted(IEnumerable<int> ids, IEnumerable<string> receiptNumbers);
     }
 
     public interface ISAPIActivitySlipTransactionService : IActivitySlipTransactionService
@@ -350,6 +367,8 @@ namespace VALNEVIK.Huxley.Services.API.EntityServices
         string GetNextEventId();
         IPaymentDetails GetNewPaymentDetails();
         IReceivePaymentEvent GetReversal(IReceivePaymentEvent receivePayment);
+        void UpdateDocumentAction(IDataSession session, IEnumerable<int> ids, DocumentAction documentAction);
+        void UpdateReceiptAlreadyPrinted(IEnumerable<int> ids, IEnumerable<string> receiptNumbers);
     }
 
     public interface ISAPICardRegisterService : IIntBusinessObjectService<ICardRegister>

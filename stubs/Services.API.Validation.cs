@@ -18,7 +18,7 @@ namespace VALNEVIK.Huxley.Services.API.Validation
         IEnumerable<IValidationResult> ValidateAggregate(IDataSession session, object entity);
     }
 
-    public interface ISAPIValidationService : IService
+    public interface ISAPIValidationService : IService, IValidator
     {
         IValidationContext CreateContext(bool ignoreWarnings);
         IEnumerable<IValidationResult> Validate(object entity, ICompanyFile companyFile, IDataSession session, IValidationContext context);

@@ -1,4 +1,4 @@
-// Stand-in for the bridge to the product's new stack (not here: every call answers the empty value of its return type, and is noted for the company file it names) (VALNEVIK.Huxley.Services.ARLiveBridge).
+// Stand-in for the bridge to the product's new stack (not here: every call answers the empty value of its return type, or what the new stack is told it holds for the company file, and is noted for the company file it names) (VALNEVIK.Huxley.Services.ARLiveBridge).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -30,12 +30,26 @@ namespace VALNEVIK.Huxley.Services.ARLiveBridge
             return Execute<object>(nameof(InvokeGetPaymentEvents), args);
         }
 
+        private static readonly ConditionalWeakTable<ICompanyFile, Dictionary<string, object>> Held =
+            new ConditionalWeakTable<ICompanyFile, Dictionary<string, object>>();
+
+        /// <summary>Tells the new stack what it holds for a company file and answers a method with (the business's online payment settings).</summary>
+        public static void Holds(ICompanyFile companyFile, string method, object answer)
+        {
+            Held.GetOrCreateValue(companyFile)[method] = answer;
+        }
+
         public static T Execute<T>(string method, params object[] args)
         {
             var companyFile = args.OfType<ICompanyFile>().FirstOrDefault();
             if (companyFile != null)
             {
                 CallsFor(companyFile).Add(new KeyValuePair<string, object[]>(method, args));
+                object held;
+                if (Held.GetOrCreateValue(companyFile).TryGetValue(method, out held))
+                {
+                    return (T)held;
+                }
             }
             var type = typeof(T);
             if (type.IsClass && type.GetConstructor(Type.EmptyTypes) != null)

@@ -5,6 +5,7 @@ using System.Collections.Specialized;
 using System.Net;
 using System.Net.Http;
 using System.Net.Http.Headers;
+using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
@@ -16,6 +17,7 @@ namespace VALNEVIK.Huxley.Utilities.RestClient
     {
         RestResponse PostJson(string path, object body);
         T GetJson<T>(string path, Action<StringDictionary> headers);
+        Task<HttpResponseMessage> Get(string path);
         Task<HttpResponseMessage> Get(string path, Action<StringDictionary> headers);
         Task<HttpResponseMessage> PostJson(string path, object body, Action<StringDictionary> headers);
         Task<HttpResponseMessage> PutJson(string path, object body, Action<StringDictionary> headers);
@@ -41,6 +43,13 @@ namespace VALNEVIK.Huxley.Utilities.RestClient
             }
         }
 
+        /// <summary>A client that gives up on a request after the timeout (it shows no client certificate: its callers give none).</summary>
+        public HttpRestClient(string domain, StringDictionary headers, X509Certificate2 certificate, TimeSpan timeout)
+            : this(domain, headers)
+        {
+            _client.Timeout = timeout;
+        }
+
         public RestResponse PostJson(string path, object body)
         {
             var response = PostJson(path, body, null).GetAwaiter().GetResult();
@@ -51,6 +60,11 @@ namespace VALNEVIK.Huxley.Utilities.RestClient
         {
             var response = Get(path, headers).GetAwaiter().GetResult();
             return JsonConvert.DeserializeObject<T>(Read(response));
+        }
+
+        public Task<HttpResponseMessage> Get(string path)
+        {
+            return Get(path, null);
         }
 
         public Task<HttpResponseMessage> Get(string path, Action<StringDictionary> headers)
@@ -101,6 +115,25 @@ namespace VALNEVIK.Huxley.Utilities.RestClient
         public void Dispose()
         {
             _client.Dispose();
+        }
+    }
+
+    public static class HttpResponseExtensions
+    {
+        /// <summary>Waits for the answer (up to the timeout) and reads its JSON body as T; an answer that is not a success is thrown as a RestClientHttpException.</summary>
+        public static T WaitForResponseAndDeserializeAsJson<T>(this Task<HttpResponseMessage> request, TimeSpan timeout)
+        {
+            if (!request.Wait(timeout))
+            {
+                throw new TimeoutException("No answer came within " + timeout + ".");
+            }
+            var response = request.Result;
+            var text = response.Content.ReadAsStringAsync().GetAwaiter().GetResult();
+            if (!response.IsSuccessStatusCode)
+            {
+                throw new RestClientHttpException(response.StatusCode, response.Headers, text);
+            }
+            return JsonConvert.DeserializeObject<T>(text);
         }
     }
 

@@ -1,20 +1,20 @@
-using VALNEVIK.Brivodex.API.Core.Validation;
-using VALNEVIK.Brivodex.API.Entities;
-using VALNEVIK.Brivodex.API.Enums;
+using VALNEVIK.Huxley.API.Core.Validation;
+using VALNEVIK.Huxley.API.Entities;
+using VALNEVIK.Huxley.API.Enums;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using VALNEVIK.Brivodex.ApplicationServices.Container.API;
-using VALNEVIK.Brivodex.ServiceModel;
-using VALNEVIK.Brivodex.API.Core;
-using VALNEVIK.Brivodex.ApplicationServices.Core;
-using VALNEVIK.Brivodex.BusinessLayer.Framework.Core;
-using VALNEVIK.Brivodex.DataAccessLayer.Data;
-using VALNEVIK.Brivodex.Services.API.EntityServices;
-using VALNEVIK.Brivodex.Services.API.Validation;
-using VALNEVIK.Brivodex.API.Configuration;
+using VALNEVIK.Huxley.ApplicationServices.Container.API;
+using VALNEVIK.Huxley.ServiceModel;
+using VALNEVIK.Huxley.API.Core;
+using VALNEVIK.Huxley.ApplicationServices.Core;
+using VALNEVIK.Huxley.BusinessLayer.Framework.Core;
+using VALNEVIK.Huxley.DataAccessLayer.Data;
+using VALNEVIK.Huxley.Services.API.EntityServices;
+using VALNEVIK.Huxley.Services.API.Validation;
+using VALNEVIK.Huxley.API.Configuration;
 
-namespace VALNEVIK.Brivodex.ApplicationServices.Container
+namespace VALNEVIK.Huxley.ApplicationServices.Container
 {
     [Serializable]
     public class JobDetailContainer : IJobDetailContainer

@@ -1,6 +1,6 @@
-using VALNEVIK.Brivodex.API.ApplicationServices.Popeye;
+using VALNEVIK.Huxley.API.ApplicationServices.Popeye;
 
-namespace VALNEVIK.Brivodex.ApplicationServices.Popeye
+namespace VALNEVIK.Huxley.ApplicationServices.Popeye
 {
    /// <summary>
    /// Refer to Jira HUX-83798 and HUX-80015

@@ -2,7 +2,7 @@ using System;
 using Newtonsoft.Json;
 
 // Developer References: HUX-84457
-namespace VALNEVIK.Brivodex.ApplicationServices.Popeye
+namespace VALNEVIK.Huxley.ApplicationServices.Popeye
 {
    /// <summary>
    /// This Converter is used to deserializse object (string) into given converter type (byte[])

@@ -1,5 +1,5 @@
-using VALNEVIK.Brivodex.API.ApplicationServices.Popeye;
-namespace VALNEVIK.Brivodex.ApplicationServices.Popeye
+using VALNEVIK.Huxley.API.ApplicationServices.Popeye;
+namespace VALNEVIK.Huxley.ApplicationServices.Popeye
 {
    public class OnlineInvoiceCopyLink : IOnlineInvoiceCopyLink
    {

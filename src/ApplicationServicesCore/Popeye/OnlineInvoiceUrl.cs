@@ -1,7 +1,7 @@
 using Newtonsoft.Json;
-using VALNEVIK.Brivodex.API.ApplicationServices.Popeye;
+using VALNEVIK.Huxley.API.ApplicationServices.Popeye;
 
-namespace VALNEVIK.Brivodex.ApplicationServices.Popeye
+namespace VALNEVIK.Huxley.ApplicationServices.Popeye
 {
    /// <summary>
    /// Refer to Jira HUX-83798 and HUX-84457

@@ -1,7 +1,7 @@
 using System;
-using VALNEVIK.Brivodex.API.Core;
+using VALNEVIK.Huxley.API.Core;
 
-namespace VALNEVIK.Brivodex.ApplicationServices.Popeye
+namespace VALNEVIK.Huxley.ApplicationServices.Popeye
 {
    public class PopeyeConfigurationSettings : IPopeyeConfigurationSettings
    {

@@ -5,24 +5,24 @@ using System.Linq;
 using System.Net;
 using System.Security.Cryptography.X509Certificates;
 using System.ServiceModel;
-using VALNEVIK.Brivodex.API;
-using VALNEVIK.Brivodex.API.ApplicationServices.Popeye;
-using VALNEVIK.Brivodex.API.Configuration;
-using VALNEVIK.Brivodex.API.Core;
-using VALNEVIK.Brivodex.API.Core.Validation;
-using VALNEVIK.Brivodex.API.Entities;
-using VALNEVIK.Brivodex.API.Enums;
-using VALNEVIK.Brivodex.API.Services.Collection;
-using VALNEVIK.Brivodex.API.Services.Core;
-using VALNEVIK.Brivodex.API.Services.Validation;
-using VALNEVIK.Brivodex.ApplicationServices.Container.API;
-using VALNEVIK.Brivodex.ApplicationServices.Core;
-using VALNEVIK.Brivodex.BusinessLayer.Framework.Core;
-using VALNEVIK.Brivodex.Services.API.Validation;
-using VALNEVIK.Brivodex.ServiceModel;
-using VALNEVIK.Brivodex.Utilities.RestClient;
+using VALNEVIK.Huxley.API;
+using VALNEVIK.Huxley.API.ApplicationServices.Popeye;
+using VALNEVIK.Huxley.API.Configuration;
+using VALNEVIK.Huxley.API.Core;
+using VALNEVIK.Huxley.API.Core.Validation;
+using VALNEVIK.Huxley.API.Entities;
+using VALNEVIK.Huxley.API.Enums;
+using VALNEVIK.Huxley.API.Services.Collection;
+using VALNEVIK.Huxley.API.Services.Core;
+using VALNEVIK.Huxley.ApplicationServices.Payroll;
+using VALNEVIK.Huxley.ApplicationServices.Container.API;
+using VALNEVIK.Huxley.ApplicationServices.Core;
+using VALNEVIK.Huxley.BusinessLayer.Framework.Core;
+using VALNEVIK.Huxley.Services.API.Validation;
+using VALNEVIK.Huxley.ServiceModel;
+using VALNEVIK.Huxley.Utilities.RestClient;
 
-namespace VALNEVIK.Brivodex.ApplicationServices.Popeye
+namespace VALNEVIK.Huxley.ApplicationServices.Popeye
 {
    [RegisterProfiledType(typeof(IPopeyeService))]
    [EndpointContract(typeof(IPopeyeService))]

@@ -1,25 +1,25 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using VALNEVIK.Brivodex.API.ApplicationServices.CustomEmailContent;
-using VALNEVIK.Brivodex.API.Core;
-using VALNEVIK.Brivodex.API.Core.Validation;
-using VALNEVIK.Brivodex.API.Enums;
-using VALNEVIK.Brivodex.ApplicationServices.Container.API;
-using VALNEVIK.Brivodex.ApplicationServices.Core;
-using VALNEVIK.Brivodex.BusinessLayer.Framework.Core;
-using VALNEVIK.Brivodex.DataAccessLayer.Data;
-using VALNEVIK.Brivodex.ServiceModel;
-using VALNEVIK.Brivodex.Services.API.EntityServices;
-using VALNEVIK.Brivodex.Presentation.API;
-using VALNEVIK.Brivodex.Presentation.API.PresentationEntities;
-using VALNEVIK.Brivodex.API.Services.Accounting;
-using VALNEVIK.Brivodex.Utilities;
-using VALNEVIK.Brivodex.API.Configuration;
-using VALNEVIK.Brivodex.PresentationDomain.PresentationEntities;
-using VALNEVIK.Brivodex.Services.API.Validation;
+using VALNEVIK.Huxley.API.ApplicationServices.CustomEmailContent;
+using VALNEVIK.Huxley.API.Core;
+using VALNEVIK.Huxley.API.Core.Validation;
+using VALNEVIK.Huxley.API.Enums;
+using VALNEVIK.Huxley.ApplicationServices.Container.API;
+using VALNEVIK.Huxley.ApplicationServices.Core;
+using VALNEVIK.Huxley.BusinessLayer.Framework.Core;
+using VALNEVIK.Huxley.DataAccessLayer.Data;
+using VALNEVIK.Huxley.ServiceModel;
+using VALNEVIK.Huxley.Services.API.EntityServices;
+using VALNEVIK.Huxley.Presentation.API;
+using VALNEVIK.Huxley.Presentation.API.PresentationEntities;
+using VALNEVIK.Huxley.API.Services.Accounting;
+using VALNEVIK.Huxley.Utilities;
+using VALNEVIK.Huxley.API.Configuration;
+using VALNEVIK.Huxley.PresentationDomain.PresentationEntities;
+using VALNEVIK.Huxley.Services.API.Validation;
 
-namespace VALNEVIK.Brivodex.ApplicationServices.Container
+namespace VALNEVIK.Huxley.ApplicationServices.Container
 {
     [RegisterProfiledType(typeof(IPrintReceiptContainerService), ProductCode.Accounting, ComplianceRegion.GlobalNonSOX)]
     [EndpointContract(typeof(IPrintReceiptContainerService))]

@@ -3,27 +3,28 @@ using System.Collections.Generic;
 using System.Linq;
 using System.ServiceModel;
 using System.Transactions;
-using VALNEVIK.Brivodex.API;
-using VALNEVIK.Brivodex.API.Configuration;
-using VALNEVIK.Brivodex.API.Core;
-using VALNEVIK.Brivodex.API.Core.Validation;
-using VALNEVIK.Brivodex.API.Data;
-using VALNEVIK.Brivodex.API.Entities.Lines;
-using VALNEVIK.Brivodex.API.Services;
-using VALNEVIK.Brivodex.API.Services.Accounting;
-using VALNEVIK.Brivodex.API.Services.Core;
-using VALNEVIK.Brivodex.API.Services.Entities;
-using VALNEVIK.Brivodex.ApplicationServices.Core;
-using VALNEVIK.Brivodex.BusinessLayer.Core.Entities;
-using VALNEVIK.Brivodex.BusinessLayer.Framework.Core;
-using VALNEVIK.Brivodex.BusinessLayer.Framework.Utilities;
-using VALNEVIK.Brivodex.DataAccessLayer.API.DataAccess;
-using VALNEVIK.Brivodex.ServiceModel;
-using VALNEVIK.Brivodex.Services.API.Core;
-using VALNEVIK.Brivodex.ValidationFramework;
+using VALNEVIK.Huxley.API;
+using VALNEVIK.Huxley.API.Configuration;
+using VALNEVIK.Huxley.API.Core;
+using VALNEVIK.Huxley.API.Core.Validation;
+using VALNEVIK.Huxley.API.Data;
+using VALNEVIK.Huxley.API.Entities;
+using VALNEVIK.Huxley.API.Entities.Lines;
+using VALNEVIK.Huxley.API.Services;
+using VALNEVIK.Huxley.API.Services.Accounting;
+using VALNEVIK.Huxley.API.Services.Core;
+using VALNEVIK.Huxley.API.Services.Entities;
+using VALNEVIK.Huxley.ApplicationServices.Core;
+using VALNEVIK.Huxley.BusinessLayer.Core.Entities;
+using VALNEVIK.Huxley.BusinessLayer.Framework.Core;
+using VALNEVIK.Huxley.BusinessLayer.Framework.Utilities;
+using VALNEVIK.Huxley.DataAccessLayer.API.DataAccess;
+using VALNEVIK.Huxley.ServiceModel;
+using VALNEVIK.Huxley.Services.API.Core;
+using VALNEVIK.Huxley.ValidationFramework;
 
 
-namespace VALNEVIK.Brivodex.ApplicationServices.Banking.Helpers
+namespace VALNEVIK.Huxley.ApplicationServices.Banking.Helpers
 {
     /// <summary>
     /// Represents an extension service that provides a simplified method
@@ -75,7 +76,7 @@ namespace VALNEVIK.Brivodex.ApplicationServices.Banking.Helpers
 
             if (validationResults.Where(x => x.Severity == Severity.Error).Count() > 0)
             {
-                throw new BrivodexValidationException(validationResults);
+                throw new HuxleyValidationException(validationResults);
             }
 
             if (validationResults.Count() > 0)
@@ -95,7 +96,7 @@ namespace VALNEVIK.Brivodex.ApplicationServices.Banking.Helpers
         /// <returns><c>true</c> if the object is saved; otherwise, <c>false</c>.</returns>
         public bool Process(IReceivePaymentHelperObject helper)
         {
-            using (var ts = new BrivodexTransactionScope(CompanyFile.Connection as ISAPIConnection, new System.TimeSpan(1, 0, 0)))
+            using (var ts = new HuxleyTransactionScope(CompanyFile.Connection as ISAPIConnection, new System.TimeSpan(1, 0, 0)))
             {
                 this.PerformProcessAction(helper);
                 ts.Complete();

@@ -1,13 +1,13 @@
 using System;
 using System.ComponentModel;
 using System.Linq;
-using VALNEVIK.Brivodex.API.Core;
-using VALNEVIK.Brivodex.API.Entities;
-using VALNEVIK.Brivodex.API.Entities.Lines;
-using VALNEVIK.Brivodex.ApplicationServices.Banking.Helpers;
-using VALNEVIK.Brivodex.Utilities.Attributes;
+using VALNEVIK.Huxley.API.Core;
+using VALNEVIK.Huxley.API.Entities;
+using VALNEVIK.Huxley.API.Entities.Lines;
+using VALNEVIK.Huxley.ApplicationServices.Banking.Helpers;
+using VALNEVIK.Huxley.Utilities.Attributes;
 
-namespace VALNEVIK.Brivodex.ApplicationServices.Banking.Helpers
+namespace VALNEVIK.Huxley.ApplicationServices.Banking.Helpers
 {
     /// <summary>
     ///     A helper object to support extension methods with sales events
@@ -26,7 +26,7 @@ namespace VALNEVIK.Brivodex.ApplicationServices.Banking.Helpers
         /// <summary>
         /// Initialise a new Instance of the <see cref="SaleHelperObject"/> class from an existing sale event.
         /// </summary>
-        /// <param name="saleEvent"><see cref="VALNEVIK.Brivodex.API.Entities.ISaleEvent"/> that is to be used to create a new <see cref="SaleHelperObject"/>.</param>
+        /// <param name="saleEvent"><see cref="VALNEVIK.Huxley.API.Entities.ISaleEvent"/> that is to be used to create a new <see cref="SaleHelperObject"/>.</param>
         public SaleHelperObject(ISaleEvent saleEvent)
         {
             EventAccountId = saleEvent.AccountId.Value;
