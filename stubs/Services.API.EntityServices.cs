@@ -322,10 +322,6 @@ namespace VALNEVIK.Huxley.Services.API.EntityServices
         void UpdateDocumentAction(IDataSession session, List<int> ids, DocumentAction documentAction);
     }
 
-    public interface ISAPIJobService : IIntBusinessObjectService<IJob>
-    {
-    }
-
     public interface ISAPISettleSaleReturnEventService : IIntBusinessObjectService<ISettleSaleReturnEvent>
     {
         ISettleSaleReturnEvent GetNewItem(ISaleEvent source);
@@ -376,7 +372,7 @@ namespace VALNEVIK.Huxley.Services.API.EntityServices
         void SetCardOnNewItems(int cardId, IEnumerable<ICardRegister> registers);
     }
 
-    public interface ISAPIJobService : IJobService
+    public interface ISAPIJobService : IJobService, IIntBusinessObjectService<IJob>
     {
     }
 }
