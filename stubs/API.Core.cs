@@ -126,6 +126,11 @@ namespace VALNEVIK.Huxley.API.Core
         SearchActivePeriodType,
         States,
         TaxCodeList,
+        EmployeePayrollDetails,
+        IntegrationGLAccounts,
+        Reimbursement,
+        SalesPersons,
+        TradingTerms,
         TermsOfPaymentFrequency,
         PeriodicPaymentCode,
         PublicInvoiceReferenceTypeWithPONumber,
@@ -318,6 +323,11 @@ namespace VALNEVIK.Huxley.API.Core
     }
 
     public interface IAggregateRoot : IBusinessObject
+    {
+    }
+
+    /// <summary>A debit or credit of a journal transaction, as the transaction journal screen lists it.</summary>
+    public interface IFindTransactionDebitCredit : IEntity
     {
     }
 

@@ -397,4 +397,9 @@ namespace VALNEVIK.Huxley.API.Enums
     public enum NoticeType
     {
     }
+
+    /// <summary>How a search treats the thirteenth (year-end adjustments) period; the code names none of its values.</summary>
+    public enum Period13Options
+    {
+    }
 }

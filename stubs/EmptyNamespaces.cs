@@ -89,7 +89,6 @@ namespace VALNEVIK.Huxley.ApplicationServices.BusinessServices { }
 namespace VALNEVIK.Huxley.DataAccessLayer.ObjectContainer { }
 namespace VALNEVIK.Huxley.API.Services.Utilities { }
 namespace VALNEVIK.Huxley.Services.API.EntityServices.TaxCode { }
-namespace VALNEVIK.Huxley.Services.API.EntityServices.RecurringTransaction { }
 namespace VALNEVIK.Huxley.Services.API.Plugins { }
 namespace VALNEVIK.Huxley.IAPI { }
 namespace VALNEVIK.Huxley.API.Security { }

@@ -42,6 +42,8 @@ namespace VALNEVIK.Huxley.Presentation.API
         IEnumerable<IContactAlertList> GetContactAlert();
         IEnumerable<IBankFeedsFindTransactionJournalLineSummary> GetUnreconciledJournalTransactions(VALNEVIK.Huxley.API.BankFeeds.IBankFeedsFindTransactionFilter filter);
         IEnumerable<IReconcileTransactionJournalLineSummary> GetUnreconciledJournalTransactions(IReconcileAccountsFilter filter);
+        IEnumerable<IFindTransactionDebitCredit> FindTransactionsByAccount(int? accountId, DateTime? dateFrom, DateTime? dateTo, VALNEVIK.Huxley.API.SourceJournalType? sourceJournalType,
+            string eventIdFrom, string eventIdTo, decimal? amountFrom, decimal? amountTo, string memo, Period13Options period13Options);
 
         BusinessEventApprovedReconciledStatus GetBusinessEventApprovedReconciledStatus(int businessEventId);
         IEnumerable<IBusinessEventStateSummary> GetBusinessEventsStateSummaryByIds(List<int?> businessEventIds);

@@ -38,6 +38,23 @@ namespace VALNEVIK.Huxley.Services.API.EntityServices
 
     public interface ISAPITransferMoneyTemplateService : ITransferMoneyTemplateService { }
 
+    public interface ISAPIGeneralAccountingEventService : IIntBusinessObjectService<IGeneralAccountingEvent>
+    {
+        string GetNextEventId();
+        IGeneralAccountingEvent GetReversal(IGeneralAccountingEvent generalAccountingEvent);
+        bool IsFinanciallyEditable(IGeneralAccountingEvent generalAccountingEvent);
+        bool IsFinanciallyDeletable(IGeneralAccountingEvent generalAccountingEvent);
+        void DeleteItem(int id);
+        bool DeleteItem(int id, out IEnumerable<IValidationResult> results);
+    }
+
+    public interface ISAPIGeneralAccountingEventTemplateService : IGeneralAccountingEventTemplateService
+    {
+        IAggregateRoot CreateEventFromTemplate(IGeneralAccountingEventTemplate template);
+        void CopyEventToTemplate(IGeneralAccountingEvent generalAccountingEvent, IGeneralAccountingEventTemplate template);
+        void Save2Template(IDataSession session, ISAPIGeneralAccountingEvent generalAccountingEvent);
+    }
+
     public interface ISAPICashPaymentEventTemplateService : ICashPaymentEventTemplateService
     {
         ICashPaymentEventTemplate GetItemById(IDataSession session, int id);

@@ -23,6 +23,11 @@ namespace VALNEVIK.Huxley.Services.API.Events
         object Clone();
     }
 
+    public interface ISAPIGeneralAccountingEvent : IGeneralAccountingEvent
+    {
+        int? SourceTemplateId { get; set; }
+    }
+
     public interface ISAPISaleEvent : ISaleEvent
     {
         bool IsFinanciallyEditable { get; }

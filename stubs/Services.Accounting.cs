@@ -22,6 +22,17 @@ namespace VALNEVIK.Huxley.Services.Accounting.EventManagement
         }
     }
 
+    public class GeneralAccountingService
+    {
+        /// <summary>What recording (or deleting) general journals in the new stack gave them: their ids and the validation results.</summary>
+        public class GeneralAccoutingEventProcessReturn
+        {
+            public int? UpdatedRecordJournalId { get; set; }
+            public IEnumerable<int> UpdatedRecordJournalIds { get; set; }
+            public IEnumerable<IValidationResult> ValidationResults { get; set; }
+        }
+    }
+
     public class CashReceiptService
     {
         /// <summary>What saving a receive money in the new stack gave it: its id, number and the validation results.</summary>

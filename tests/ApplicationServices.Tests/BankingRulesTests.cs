@@ -352,5 +352,25 @@ namespace ApplicationServices.Tests
 
             Assert.Equal(ValidationCodes.SingleEventAmountPositiveRange, Assert.Single(error.ValidationResults).Code);
         }
+
+        [Fact]
+        public void EditingARecurringJournalsTemplateSavesTheJournalToTheTemplateAndAContainerWithNoJournalIsRefused()
+        {
+            var file = TestCompanyFile.Open();
+            var template = file.Stored<IGeneralAccountingEventTemplate>();
+            var action = file.Stored<ICreateGeneralAccountingEventFromTemplateAction>();
+            action.TemplateId = template.Id;
+            var service = file.Service<IRecordJournalContainerService>();
+            var container = service.GetNewContainer();
+            container.IsInEditTemplateMode = true;
+            container.ActionId = action.Id;
+
+            Assert.True(service.ProcessContainer(container, out _, out _));
+
+            Assert.Contains(GenericService.CallsFor(file), c => c.Key == "CopyEventToTemplate" && c.Value[0] == container.GeneralAccountingEvent);
+            Assert.Empty(RunNewStack.CallsFor(file));
+            container.GeneralAccountingEvent = null;
+            Assert.Throws<ArgumentException>(() => service.ProcessContainer(container, out _, out _));
+        }
     }
 }

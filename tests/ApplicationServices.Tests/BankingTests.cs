@@ -21,6 +21,7 @@ using System.Collections.Generic;
 using VALNEVIK.Huxley.Services.API.Journal;
 using VALNEVIK.Huxley.BusinessLayer.Framework.Core;
 using VALNEVIK.Huxley.API.Entities.Lines;
+using VALNEVIK.Huxley.API.Enums;
 using Xunit;
 
 namespace ApplicationServices.Tests
@@ -522,6 +523,35 @@ namespace ApplicationServices.Tests
             var payment = Assert.Single(file.Service<IPayBillEventService>().GetAllItems());
             Assert.Equal((40, 6, 75m), (purchase.AccountId.Value, ((IPurchaseEventMiscellaneousLine)purchase.Lines.Single()).AccountId.Value, ((IPurchaseEventMiscellaneousLine)purchase.Lines.Single()).Amount.Value));
             Assert.Equal((1, 9, "Cash purchase", purchase.Id), (payment.AccountId.Value, payment.CardId.Value, payment.Memo, payment.Lines.Single().PurchaseEventId));
+        }
+
+        [Fact]
+        public void RecordJournalHandsTheJournalToTheNewStackAndDeletesThroughIt()
+        {
+            var file = TestCompanyFile.Open();
+            var service = file.Service<IRecordJournalContainerService>();
+            var container = service.GetNewContainer();
+
+            Assert.True(service.ProcessContainer(container, out _, out _));
+            service.DeleteItem(31);
+
+            Assert.Equal(new[] { container.GeneralAccountingEvent }, container.GeneralAccountingEventList);
+            Assert.Equal(new[] { "InvokeGeneralAccountingProcess", "InvokeDeleteGeneralAccountingProcess" }, RunNewStack.CallsFor(file).Select(c => c.Key));
+            Assert.Equal(31, RunNewStack.CallsFor(file)[1].Value[1]);
+        }
+
+        [Fact]
+        public void TransactionJournalListsTheAccountsTransactionsFoundWithTheFilters()
+        {
+            var file = TestCompanyFile.Open();
+            var service = file.Service<ITransactionJournalContainerService>();
+
+            var composite = service.GetTransactionsByAccount(null, 1, new DateTime(2024, 3, 1), new DateTime(2024, 3, 31), SourceJournalType.CP, null, null, null, null, "rent", default(Period13Options));
+
+            Assert.Empty(composite.ObjectContainer.JournalTransactionList);
+            var find = Assert.Single(GenericService.CallsFor(file), c => c.Key == "FindTransactionsByAccount");
+            Assert.Equal(new object[] { 1, new DateTime(2024, 3, 1), new DateTime(2024, 3, 31), SourceJournalType.CP }, find.Value.Take(4));
+            Assert.Equal("rent", find.Value[8]);
         }
     }
 }
