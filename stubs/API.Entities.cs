@@ -689,6 +689,7 @@ namespace VALNEVIK.Huxley.API.Entities
     public interface IJobBalance : IBusinessObject
     {
         int JobId { get; set; }
+        int AccountId { get; set; }
         decimal OpeningBalance { get; set; }
     }
 

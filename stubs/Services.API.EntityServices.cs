@@ -392,4 +392,10 @@ namespace VALNEVIK.Huxley.Services.API.EntityServices
     public interface ISAPIJobService : IJobService, IIntBusinessObjectService<IJob>
     {
     }
+
+    public interface ISAPIJobBalanceService : IService
+    {
+        IEnumerable<IJobBalance> GetAllJobBalancesByJobId(int jobId);
+        void SetOpeningBalanceAndUpdateChanges(IJob job, int accountId, decimal openingBalance);
+    }
 }

@@ -326,6 +326,26 @@ public class ListsSetupRulesTests
         Assert.Equal(("You must provide a list of JobsReimbursed to process (Parameter 'JobReimburseContainer')", "JobReimburseContainer"), (error.Message, error.ParamName));
     }
 
+    [Fact]
+    public void OnlyTheOpeningBalancesOfJobsThatStillExistTakeTheirNewValue()
+    {
+        var file = TestCompanyFile.Open();
+        var service = file.Service<IJobBalancesContainerService>();
+        var ofMissingJob = file.New<IJobBalance>();
+        ofMissingJob.JobId = 99;
+        var ofJob = file.New<IJobBalance>();
+        ofJob.JobId = file.Stored<IJob>().Id;
+        var container = service.GetNewContainer();
+        container.JobBalancesUpdatedList = new Dictionary<IJobBalance, decimal>();
+
+        container.JobBalanceList.Add(ofMissingJob);
+        Assert.True(service.ProcessContainer(container, out _));
+        container.JobBalanceList.Add(ofJob);
+        Assert.Throws<KeyNotFoundException>(() => service.ProcessContainer(container, out _));
+        container.JobBalanceList = null;
+        AssertRefused("You must provide an jobBalanceList to process", () => service.ProcessContainer(container));
+    }
+
     private static CompanyFile CardFile()
     {
         var file = TestCompanyFile.Open();

@@ -550,6 +550,24 @@ public class ListsSetupTests
         Assert.Equal(new[] { new object[] { 5, 6 }, new object[] { 7, 8 }, new object[] { 9, 10, 3 } }, reimbursed);
     }
 
+    [Fact]
+    public void JobBalancesContainerLoadsAJobsOpeningBalancesAndSavesTheChangedOnes()
+    {
+        var file = TestCompanyFile.Open();
+        var job = file.Stored<IJob>();
+        var balance = file.Stored<IJobBalance>();
+        (balance.JobId, balance.AccountId) = (job.Id, 4);
+        file.Stored<IJobBalance>().JobId = 99;
+        var service = file.Service<IJobBalancesContainerService>();
+
+        var container = service.GetContainerObjectById(job.Id);
+        Assert.Equal(new[] { balance }, container.JobBalanceList);
+
+        container.JobBalancesUpdatedList = new Dictionary<IJobBalance, decimal> { { balance, 250m } };
+        Assert.True(service.ProcessContainer(container, out var results));
+        Assert.Empty(results);
+    }
+
     internal static IJobReimburseSummary Expense(CompanyFile file, Type eventType, int eventId, int lineId)
     {
         var expense = file.Stored<IJobReimburseSummary>();
