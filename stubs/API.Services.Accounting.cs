@@ -53,6 +53,8 @@ namespace VALNEVIK.Huxley.API.Services.Accounting
 
     public interface ISaleEventService : IBusinessObjectService<ISaleEvent>
     {
+        ISaleEventMiscellaneousLine GetNewMiscellaneousLine();
+        ISaleEvent SetTax(ISaleEvent saleEvent, int lineIndex, ITaxCode taxCode, decimal amountInclusive);
     }
 
     public interface IIntSaleEventService : IBusinessObjectService<ISaleEvent> { }

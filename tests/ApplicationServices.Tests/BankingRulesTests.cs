@@ -21,6 +21,7 @@ using VALNEVIK.Huxley.BusinessLayer.Framework.Core;
 using VALNEVIK.Huxley.API.Services.Accounting;
 using VALNEVIK.Huxley.API.Core.Validation;
 using VALNEVIK.Huxley.ApplicationServices.Banking.Helpers;
+using VALNEVIK.Huxley.API.Entities.Lines;
 using Xunit;
 
 namespace ApplicationServices.Tests
@@ -371,6 +372,35 @@ namespace ApplicationServices.Tests
             Assert.Empty(RunNewStack.CallsFor(file));
             container.GeneralAccountingEvent = null;
             Assert.Throws<ArgumentException>(() => service.ProcessContainer(container, out _, out _));
+        }
+
+        [Fact]
+        public void TheBankRegisterRecordsASalePaidAtOnceWithAMemoNamingTheCardAndSaleAndAPurchasePaymentAfterTheCardOrDefault()
+        {
+            var file = TestCompanyFile.Open();
+            var service = file.Service<IBankRegisterContainerService>();
+            var container = service.GetCompositeObject().ObjectContainer;
+            container.EventAccountId = 1;
+            container.CardName = "Jo's Cafe";
+            var sale = container.NewSaleHelperObject;
+            sale.EventId = "INV7";
+            sale.LineAccountId = 4;
+            sale.EventAmount = 55m;
+            container.HelperObjectToSave = sale;
+            Assert.True(service.ProcessContainer(container, out _));
+            var purchase = container.NewPurchaseHelperObject;
+            purchase.EventAmount = 20m;
+            container.HelperObjectToSave = purchase;
+            Assert.True(service.ProcessContainer(container, out _));
+            container.CardName = null;
+            Assert.True(service.ProcessContainer(container, out _));
+
+            var saleEvent = Assert.Single(file.Service<ISaleEventService>().GetAllItems());
+            var customerPayment = Assert.Single(file.Service<IReceivePaymentEventService>().GetAllItems());
+            Assert.Equal(("INV7", 4, 55m), (saleEvent.EventId, ((ISaleEventMiscellaneousLine)saleEvent.Lines.Single()).AccountId.Value, ((ISaleEventMiscellaneousLine)saleEvent.Lines.Single()).Amount.Value));
+            Assert.Equal((1, "Jo's Cafe for SJINV7", saleEvent.Id), (customerPayment.AccountId.Value, customerPayment.Memo, customerPayment.Lines.Single().SaleEventId.Value));
+            Assert.Equal(new[] { "Jo's Cafe", "DEFAULT" }, file.Service<IPayBillEventService>().GetAllItems().Select(p => p.Memo));
+            Assert.Throws<HuxleyValidationException>(() => file.Service<ISaleHelperService>().Process(file.Service<ISaleHelperService>().GetNewItem(), out _));
         }
     }
 }
