@@ -22,6 +22,7 @@ namespace VALNEVIK.Huxley.API.Core.Validation
         // The import rules' severities: a rule that rejects the record is an error, one that requires a changed value a warning,
         // one that only cleanses the value informational (not reported).
         Informational = Information,
+        Info = Information,
         Reject = Error,
         Require = Warning,
         Cleanse = Information,

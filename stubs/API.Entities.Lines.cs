@@ -217,9 +217,16 @@ namespace VALNEVIK.Huxley.API.Entities.Lines
         int? AccountId { get; set; }
     }
 
-    public interface IInventoryAdjustmentEventLine
+    public interface IInventoryAdjustmentEventLine : IBusinessObject
     {
         int? ItemId { get; set; }
+        int? LocationId { get; set; }
+        decimal? UnitCount { get; set; }
+        decimal? UnitAmount { get; set; }
+        decimal? TotalAmount { get; set; }
+        int? AccountId { get; set; }
+        int? JobId { get; set; }
+        string Description { get; set; }
     }
 
     public interface IReceiveRefundForPurchaseEventLine : IBusinessObject

@@ -868,6 +868,7 @@ namespace VALNEVIK.Huxley.API.Entities
         int? DefaultSupplierFreightTaxCodeId { get; set; }
         bool UseMultiCurrency { get; set; }
         bool TrackCategories { get; set; }
+        bool AllowNegativeInventory { get; set; }
         PreferencesUseCategoryTrackingAction RequireCategory { get; set; }
         bool WarnTransactionNoJobAssigned { get; set; }
         bool LockPeriods { get; set; }
@@ -896,7 +897,9 @@ namespace VALNEVIK.Huxley.API.Entities
         Optional,
         Warning,
         Error,
-        Mandatory = Error
+        Mandatory = Error,
+        Always = Error,
+        AskDuringTransaction = Warning
     }
 
     public interface ICompanySendEmailProfile : IBusinessObject
@@ -1471,9 +1474,24 @@ namespace VALNEVIK.Huxley.API.Entities
         IList<IBuildItemEventLine> Lines { get; }
     }
 
+    [ImportExport(ImportExportAttributeName.InventoryAdjustment_EventId, "EventId")]
+    [ImportExport(ImportExportAttributeName.InventoryAdjustment_Date, "DateOccurred")]
+    [ImportExport(ImportExportAttributeName.InventoryAdjustment_YearEndAdjustment, "IsYearEndAdjustment")]
+    [ImportExport(ImportExportAttributeName.InventoryAdjustment_Memo, "Memo")]
+    [ImportExport(ImportExportAttributeName.InventoryAdjustment_Category, "CategoryId")]
+    [ImportExport(ImportExportAttributeName.InventoryAdjustment_ItemNumber, "ItemId", IsMandatory = true)]
+    [ImportExport(ImportExportAttributeName.InventoryAdjustment_Location, "LocationId")]
+    [ImportExport(ImportExportAttributeName.InventoryAdjustment_Quantity, "Quantity")]
+    [ImportExport(ImportExportAttributeName.InventoryAdjustment_UnitCost, "UnitAmount")]
+    [ImportExport(ImportExportAttributeName.InventoryAdjustment_Amount, "Amount")]
+    [ImportExport(ImportExportAttributeName.InventoryAdjustment_Account, "AccountId")]
+    [ImportExport(ImportExportAttributeName.InventoryAdjustment_Job, "JobId")]
+    [ImportExport(ImportExportAttributeName.InventoryAdjustment_AllocationMemo, "Description")]
     public interface IInventoryAdjustmentEvent : IAggregateRoot
     {
         string EventId { get; set; }
+        string Memo { get; set; }
+        bool DateOccurredIs13Period { get; set; }
         DateTime DateOccurred { get; set; }
         int? CategoryId { get; set; }
         IList<IInventoryAdjustmentEventLine> Lines { get; }

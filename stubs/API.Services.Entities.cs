@@ -108,6 +108,18 @@ namespace VALNEVIK.Huxley.API.Services.Entities
     {
         IEnumerable<ICustomListValue> GetValuesByList(int customListId);
     }
+    public interface IInventoryAdjustmentEventService : IBusinessObjectService<IInventoryAdjustmentEvent>
+    {
+        IInventoryAdjustmentEventLine GetNewLine();
+    }
+
+    /// <summary>The item quantities and values the inventory holds.</summary>
+    public interface IInventoryPoolService : IService
+    {
+        double GetQuantityOnHandForPurchasesAndAdjustments(int itemId);
+        decimal GetCurrentValueOnHandForPurchasesAndAdjustments(int itemId);
+    }
+
     public interface IItemService : IBusinessObjectService<IItem>
     {
         bool AreAnyInventoriedItem(int[] itemIds);

@@ -1,4 +1,6 @@
 // Stand-in: the namespaces that the code imports and from which it uses nothing (so that its using lines compile).
+namespace VALNEVIK.Huxley.API.Services.Entities.Helpers.InventoryAdjustments { }
+namespace VALNEVIK.Huxley.PresentationDomain.Commands.Helpers.InventoryAdjustments { }
 namespace VALNEVIK.Huxley.API.ImportExport { }
 namespace VALNEVIK.Huxley.API.Communication { }
 namespace VALNEVIK.Huxley.API.Core.Collections { }

@@ -21,6 +21,7 @@ namespace VALNEVIK.Huxley.Presentation.API.Export
     }
 
     public interface IJobPresentationExportService : IPresentationExportService<IJobDetail> { }
+    public interface IInventoryAdjustmentPresentationExportService : IPresentationExportService<IInventoryAdjustmentDetail> { }
     public interface IAccountPresentationExportService : IPresentationExportService<IAccountDetails> { }
     public interface IActivityPresentationExportService : IPresentationExportService<IActivityDetail> { }
     public interface IItemPresentationExportService : IPresentationExportService<IItemDetail> { }
@@ -88,6 +89,41 @@ namespace VALNEVIK.Huxley.Presentation.API.Export
             }
             Fill(entity, view);
             return view;
+        }
+    }
+
+    /// <summary>Inventory adjustments, a row per line: its item, location, account and job by number.</summary>
+    [RegisterProfiledType(typeof(IInventoryAdjustmentPresentationExportService))]
+    public class InventoryAdjustmentPresentationExportService : PresentationExportService<IInventoryAdjustmentDetail, IInventoryAdjustmentEvent>, IInventoryAdjustmentPresentationExportService
+    {
+        public InventoryAdjustmentPresentationExportService(ICompanyFile companyFile) : base(companyFile)
+        {
+        }
+
+        protected override IEnumerable<IInventoryAdjustmentDetail> Views(IInventoryAdjustmentEvent entity)
+        {
+            return entity.Lines.Select(line =>
+            {
+                var view = ToView(entity);
+                var item = Stored<IItem>(line.ItemId);
+                var location = Stored<ILocation>(line.LocationId);
+                var account = Stored<IAccount>(line.AccountId);
+                var job = Stored<IJob>(line.JobId);
+                view.EventRecordId = entity.Id;
+                view.ItemId = item == null ? string.Empty : item.ItemNumber;
+                view.LocationId = location == null ? string.Empty : location.Identifier;
+                view.Quantity = line.UnitCount;
+                view.UnitAmount = line.UnitAmount;
+                view.Amount = line.TotalAmount;
+                view.AccountId = account == null ? string.Empty : account.Identifier;
+                view.JobId = job == null ? string.Empty : job.Identifier;
+                view.Description = line.Description;
+                return view;
+            }).ToList();
+        }
+
+        protected override void Fill(IInventoryAdjustmentEvent entity, IInventoryAdjustmentDetail view)
+        {
         }
     }
 

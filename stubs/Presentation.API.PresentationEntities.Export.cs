@@ -57,6 +57,23 @@ namespace VALNEVIK.Huxley.Presentation.API.PresentationEntities.Export
     {
     }
 
+    /// <summary>A line of an inventory adjustment with its adjustment's number, date and memo (EventRecordId: the adjustment's).</summary>
+    public interface IInventoryAdjustmentDetail : IEntity
+    {
+        int EventRecordId { get; set; }
+        [ImportExport(ImportExportAttributeName.InventoryAdjustment_EventId, "EventId")] string EventId { get; set; }
+        [ImportExport(ImportExportAttributeName.InventoryAdjustment_Date, "DateOccurred")] DateTime DateOccurred { get; set; }
+        [ImportExport(ImportExportAttributeName.InventoryAdjustment_Memo, "Memo")] string Memo { get; set; }
+        [ImportExport(ImportExportAttributeName.InventoryAdjustment_ItemNumber, "ItemId")] string ItemId { get; set; }
+        [ImportExport(ImportExportAttributeName.InventoryAdjustment_Location, "LocationId")] string LocationId { get; set; }
+        [ImportExport(ImportExportAttributeName.InventoryAdjustment_Quantity, "Quantity")] decimal? Quantity { get; set; }
+        [ImportExport(ImportExportAttributeName.InventoryAdjustment_UnitCost, "UnitAmount")] decimal? UnitAmount { get; set; }
+        [ImportExport(ImportExportAttributeName.InventoryAdjustment_Amount, "Amount")] decimal? Amount { get; set; }
+        [ImportExport(ImportExportAttributeName.InventoryAdjustment_Account, "AccountId")] string AccountId { get; set; }
+        [ImportExport(ImportExportAttributeName.InventoryAdjustment_Job, "JobId")] string JobId { get; set; }
+        [ImportExport(ImportExportAttributeName.InventoryAdjustment_AllocationMemo, "Description")] string Description { get; set; }
+    }
+
     public interface IJobDetail : IEntity
     {
         [ImportExport(ImportExportAttributeName.Job_Number, "Identifier")] string Identifier { get; set; }

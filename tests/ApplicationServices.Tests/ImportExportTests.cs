@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -388,6 +389,75 @@ public class ImportExportTests
         var copied = copy.Service<IItemService>().GetItemByNumber("BOLT");
         Assert.Equal(("Bolt", true, false, (int?)copiedIncome.Id), (copied.ItemName, copied.IsSold, copied.IsPurchased, copied.SellAcctId));
         Assert.Equal(((decimal?)1.20m, (int?)copiedGst.Id), (copied.SoldItem.BaseSellingPrice, copied.SoldItem.SellTaxCodeId));
+    }
+
+    [Fact]
+    public void InventoryAdjustmentImportStoresEachBlockAsAnAdjustmentWithALinePerRow()
+    {
+        var file = TestCompanyFile.Open();
+        var (widget, bolt, account) = AdjustmentSetup(file);
+
+        var results = file.Service<IInventoryAdjustmentImportService>().Import(file, ImportExportFile.Tab(
+            "EventId\tDateOccurred\tMemo\tItemId\tQuantity\tUnitAmount\tAmount\tAccountId",
+            "IA1\t2026-07-05\tStocktake\tWIDGET\t10\t2.50\t25.00\t51000",
+            "\t\t\tBOLT\t4\t\t2.00\t51000",
+            "",
+            "IA2\t2026-07-06\tFound\tBOLT\t5\t1.00\t\t51000"), DuplicateCheckMode.Individual, IdentifyBy.AllMatch);
+
+        ImportExportFile.AssertNoErrors(results);
+        var adjustments = file.Service<IInventoryAdjustmentEventService>().GetAllItems().ToList();
+        Assert.Equal(new[] { "IA1", "IA2" }, adjustments.Select(a => a.EventId));
+        Assert.Equal(("Stocktake", new DateTime(2026, 7, 5)), (adjustments[0].Memo, adjustments[0].DateOccurred));
+        Assert.Equal(new[] { ((int?)widget.Id, 10m, 25.00m), (bolt.Id, 4m, 2.00m) }, adjustments[0].Lines.Select(l => (l.ItemId, l.UnitCount.Value, l.TotalAmount.Value)));
+        Assert.Equal((0.5m, (int?)account.Id), (adjustments[0].Lines[1].UnitAmount.Value, adjustments[0].Lines[1].AccountId));
+        Assert.Equal(5.00m, adjustments[1].Lines.Single().TotalAmount);
+    }
+
+    [Fact]
+    public void InventoryAdjustmentExportWritesEachAdjustmentAsABlockTheImportReadsBack()
+    {
+        var file = TestCompanyFile.Open();
+        var (widget, bolt, account) = AdjustmentSetup(file);
+        var adjustments = file.Service<IInventoryAdjustmentEventService>();
+        List<IInventoryAdjustmentEvent> copied;
+        foreach (var (number, item, quantity) in new[] { ("IA7", widget, 3m), ("IA8", bolt, 6m) })
+        {
+            var adjustment = adjustments.GetNewItem();
+            (adjustment.EventId, adjustment.DateOccurred, adjustment.Memo) = (number, new DateTime(2026, 8, 1), "Count " + number);
+            var line = adjustments.GetNewLine();
+            (line.ItemId, line.UnitCount, line.UnitAmount, line.TotalAmount, line.AccountId) = (item.Id, quantity, 2m, quantity * 2m, account.Id);
+            adjustment.Lines.Add(line);
+            adjustments.InsertItem(adjustment);
+        }
+
+        var culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("en-AU");
+        try
+        {
+            // The export writes amounts in dollars, as the Australian file's culture reads them back.
+            var text = file.Service<IInventoryAdjustmentExportService>().Export();
+
+            var copy = TestCompanyFile.Open();
+            AdjustmentSetup(copy);
+            ImportExportFile.AssertNoErrors(copy.Service<IInventoryAdjustmentImportService>().Import(copy, text, DuplicateCheckMode.Individual, IdentifyBy.AllMatch));
+            copied = copy.Service<IInventoryAdjustmentEventService>().GetAllItems().ToList();
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
+        }
+        Assert.Equal(new[] { ("IA7", "Count IA7", 3m, 6.00m), ("IA8", "Count IA8", 6m, 12.00m) },
+            copied.Select(a => (a.EventId, a.Memo, a.Lines.Single().UnitCount.Value, a.Lines.Single().TotalAmount.Value)));
+    }
+
+    private static (IItem, IItem, IAccount) AdjustmentSetup(CompanyFile file)
+    {
+        var items = file.Service<IItemService>();
+        var widget = items.GetNewItem();
+        widget.ItemNumber = "WIDGET";
+        var bolt = items.GetNewItem();
+        bolt.ItemNumber = "BOLT";
+        return (items.InsertItem(widget), items.InsertItem(bolt), StoredAccount(file, "5-1000", "Cost of sales"));
     }
 
     private static (IAccount, IAccount, IAccount, ITaxCode) ItemSetup(CompanyFile file)

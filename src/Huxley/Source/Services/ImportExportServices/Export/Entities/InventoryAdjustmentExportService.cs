@@ -95,7 +95,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Export.Entities
 
             if (eof)
             {
-                section = string.Format("{0}", sEOL);
+                section = _currentRecHeaderPos == 0 ? string.Empty : Environment.NewLine;
                 ExportHeaderLine(stream, _currentRecHeaderPos, section);
             }
         }
