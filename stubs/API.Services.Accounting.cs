@@ -91,5 +91,6 @@ namespace VALNEVIK.Huxley.API.Services.Accounting
     public interface ITaxService : IService
     {
         ITaxTransaction CreateTaxTransaction(ITaxCode taxCode, DateTime dateOccurred, decimal amount, bool isTaxExclusive, bool isPurchase, int? foreignCurrencyId);
+        ITaxTransaction CreateTaxTransaction(ITaxCode taxCode, DateTime dateOccurred, decimal amount, bool isTaxExclusive);
     }
 }

@@ -123,6 +123,13 @@ namespace VALNEVIK.Huxley.API.Services.CompanyFile.ImportExport
         IEnumerable<IEnumerable<string>> RecordLines { get; }
     }
 
+    /// <summary>An import of one kind of data: the rows of a record (or block) with the property each column maps to go in with the data cache.</summary>
+    public interface IImportService : IService
+    {
+        IDataCache Cache { get; set; }
+        IEnumerable<IImportResult> ImportData(ImportSettings settings, IEnumerable<PropertyMapping> mappings, IEnumerable<IEnumerable<string>> rows);
+    }
+
     /// <summary>An open data file being imported.</summary>
     public interface IImportExportContext
     {

@@ -64,6 +64,7 @@ namespace VALNEVIK.Huxley.API.Services.Entities
 
     public interface ITaxCodeService : IBusinessObjectService<ITaxCode>
     {
+        ITaxCode GetTaxCodeByCode(string code);
         ITaxCode GetDefaultTaxCode();
     }
 

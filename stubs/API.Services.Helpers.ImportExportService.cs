@@ -96,17 +96,15 @@ namespace VALNEVIK.Huxley.API.Services.Helpers.ImportExportService
     }
 
     /// <summary>The import of one kind of data, as the import screens and the master import drive it.</summary>
-    public interface IIntImportService : IService
+    public interface IIntImportService : IImportService
     {
         ImportExportTypes MainType { get; set; }
         ImportExportSubTypes SubType { get; set; }
-        IDataCache Cache { get; set; }
         ImportExportRecordFormat RecordFormat { get; }
         bool IsSameType(ImportExportTypes mainType, ImportExportSubTypes subType);
         IEnumerable<IImportExportPropertyInfo> GetProperties();
         IEnumerable<ImportTypeIdentifier> GetTypeIdentifiers();
         void VerifyPropertyMappings(ImportSettings settings, IEnumerable<PropertyMapping> mappings);
-        IEnumerable<IImportResult> ImportData(ImportSettings settings, IEnumerable<PropertyMapping> mappings, IEnumerable<IEnumerable<string>> rows);
     }
 
     /// <summary>One way of identifying records, the fields it needs and the duplicate modes it allows.</summary>

@@ -10,6 +10,13 @@ namespace VALNEVIK.Huxley.API
     public enum ValidationCodes
     {
         None,
+        HuxleyImportOutOfBoundException,
+        PaymentMethodRequired,
+        TaxCodeInvalid,
+        TotalsDoNotAdd,
+        Unknown,
+        UseInvalidJob,
+        UseInvalidSupplierCurrency,
         AccountIdIsNull,
         AllocationMemoLongerThanMaxLength,
         CategoryNotFoundAndMissingInImport,

@@ -15,6 +15,10 @@ namespace VALNEVIK.Huxley.ValidationFramework
         {
         }
 
+        public ValidationResult(ValidationCodes code) : this(code, Severity.Error)
+        {
+        }
+
         public ValidationResult(ValidationCodes code, Severity severity)
         {
             Code = code;

@@ -4,6 +4,7 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
+using VALNEVIK.Huxley.API;
 using VALNEVIK.Huxley.API.Core.Validation;
 using VALNEVIK.Huxley.API.Entities;
 using VALNEVIK.Huxley.API.Entities.TimeBilling;
@@ -12,6 +13,7 @@ using VALNEVIK.Huxley.API.Services.CompanyFile.ImportExport.Entities;
 using VALNEVIK.Huxley.API.Services.Entities;
 using VALNEVIK.Huxley.API.Services.Helpers.ImportExportService;
 using VALNEVIK.Huxley.API.Services.TimeBilling;
+using VALNEVIK.Huxley.ApplicationServices.Container.API;
 using VALNEVIK.Huxley.ApplicationServices.ImportExport.Import;
 using VALNEVIK.Huxley.BusinessLayer.Framework.Core;
 using Xunit;
@@ -448,6 +450,24 @@ public class ImportExportTests
         }
         Assert.Equal(new[] { ("IA7", "Count IA7", 3m, 6.00m), ("IA8", "Count IA8", 6m, 12.00m) },
             copied.Select(a => (a.EventId, a.Memo, a.Lines.Single().UnitCount.Value, a.Lines.Single().TotalAmount.Value)));
+    }
+
+    [Fact]
+    public void RetailImportManagerReportsEachTaxCodeRowTheCompanyFileDoesNotHave()
+    {
+        var file = TestCompanyFile.Open();
+        file.Service<ITaxCodeService>().InsertItem(NewTaxCode(file.Service<ITaxCodeService>(), "GST", TaxCodeType.Gst));
+
+        var results = file.Service<IRetailImportManagerContainerService>().ImportData(new[]
+        {
+            new[] { "0", "GST" },
+            new[] { "", "" },
+            new[] { "0", "VAT" },
+        }, false, ImportFileVersion.AtLeast12_1).ToList();
+
+        var result = Assert.Single(results);
+        Assert.Equal((ImportResultType.HasErrors, ValidationCodes.TaxCodeInvalid), (result.Type, result.ValidationResults.Single().Code));
+        Assert.Equal(new[] { "0", "VAT" }, result.RecordLines.Single());
     }
 
     private static (IItem, IItem, IAccount) AdjustmentSetup(CompanyFile file)
