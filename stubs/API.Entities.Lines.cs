@@ -1,4 +1,5 @@
 // Stand-in for the product's API model (VALNEVIK.Huxley.API.Entities.Lines): the lines of spend-money (cash payment), purchase and pay-bill events.
+using System;
 using VALNEVIK.Huxley.API.Core;
 using VALNEVIK.Huxley.API.Entities;
 
@@ -55,8 +56,89 @@ namespace VALNEVIK.Huxley.API.Entities.Lines
     /// <summary>A sale line with an amount and the tax on it.</summary>
     public interface ISaleEventFinancialLine : ISaleEventLineBase
     {
+        int? AccountId { get; set; }
+        int? JobId { get; set; }
         IMutableAmount Amount { get; }
         ITaxTransaction TaxTransaction { get; set; }
+    }
+
+    public interface ISaleEventProfessionalLine : ISaleEventFinancialLine
+    {
+        DateTime? Date { get; set; }
+    }
+
+    /// <summary>A time billing invoice's line for an activity: the units of it and their rate.</summary>
+    public interface ISaleEventTimeBillingLine : ISaleEventFinancialLine
+    {
+        DateTime? Date { get; set; }
+        int? ActivityId { get; set; }
+        decimal UnitCount { get; set; }
+        IMutableAmount UnitAmount { get; }
+    }
+
+    /// <summary>A sale order line with an amount and the tax on it.</summary>
+    public interface ISaleOrderFinancialLine : IBusinessObject
+    {
+        int? AccountId { get; set; }
+        int? JobId { get; set; }
+        string Description { get; set; }
+        IMutableAmount Amount { get; }
+        ITaxTransaction TaxTransaction { get; set; }
+    }
+
+    public interface ISaleOrderItemLine : ISaleOrderFinancialLine
+    {
+        int? ItemId { get; set; }
+        int? LocationId { get; set; }
+        decimal UnitCount { get; set; }
+        IMutableAmount UnitAmount { get; }
+        decimal PercentDiscount { get; set; }
+        DateTime? Date { get; set; }
+    }
+
+    public interface ISaleOrderProfessionalLine : ISaleOrderFinancialLine
+    {
+        DateTime? Date { get; set; }
+    }
+
+    public interface ISaleOrderTimeBillingLine : ISaleOrderFinancialLine
+    {
+        DateTime? Date { get; set; }
+        int? ActivityId { get; set; }
+        decimal UnitCount { get; set; }
+        IMutableAmount UnitAmount { get; }
+    }
+
+    /// <summary>A quote line with an amount and the tax on it.</summary>
+    public interface ISaleQuoteFinancialLine : IBusinessObject
+    {
+        int? AccountId { get; set; }
+        int? JobId { get; set; }
+        string Description { get; set; }
+        IMutableAmount Amount { get; }
+        ITaxTransaction TaxTransaction { get; set; }
+    }
+
+    public interface ISaleQuoteItemLine : ISaleQuoteFinancialLine
+    {
+        int? ItemId { get; set; }
+        decimal UnitCount { get; set; }
+        IMutableAmount UnitAmount { get; }
+        decimal PercentDiscount { get; set; }
+        DateTime? Date { get; set; }
+    }
+
+    public interface ISaleQuoteProfessionalLine : ISaleQuoteFinancialLine
+    {
+        DateTime? Date { get; set; }
+    }
+
+    public interface ISaleQuoteTimeBillingLine : ISaleQuoteFinancialLine
+    {
+        DateTime? Date { get; set; }
+        int? ActivityId { get; set; }
+        decimal UnitCount { get; set; }
+        IMutableAmount UnitAmount { get; }
     }
 
     public interface ISaleEventHeaderLine : ISaleEventLineBase { }
@@ -72,6 +154,11 @@ namespace VALNEVIK.Huxley.API.Entities.Lines
 
     public interface ISaleEventItemLine : ISaleEventFinancialLine
     {
+        int? ItemId { get; set; }
+        int? LocationId { get; set; }
+        decimal PercentDiscount { get; set; }
+        IMutableAmount TotalAmount { get; }
+        DateTime? Date { get; set; }
         decimal UnitCount { get; set; }
         string UnitOfMeasure { get; set; }
         IMutableAmount UnitAmount { get; }

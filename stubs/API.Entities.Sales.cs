@@ -26,6 +26,7 @@ namespace VALNEVIK.Huxley.API.Entities
     public interface IPaymentDetails
     {
         int PaymentMethodId { get; set; }
+        string Notes { get; set; }
     }
 
     /// <summary>What a customer payment pays of one invoice.</summary>

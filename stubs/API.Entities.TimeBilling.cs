@@ -27,7 +27,7 @@ namespace VALNEVIK.Huxley.API.Entities.TimeBilling
         string Description { get; set; }
         bool UseDescriptionOnSales { get; set; }
         ActivityRateSource ActivityRateType { get; set; }
-        decimal Rate { get; set; }
+        decimal? Rate { get; set; }
         bool IsVisible { get; set; }
         bool Chargeable { get; set; }
         int? IncomeAccountId { get; set; }

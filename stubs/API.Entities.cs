@@ -34,7 +34,13 @@ namespace VALNEVIK.Huxley.API.Entities
         PayBillOrderBalanceAccount,
         PayBillPayingAccount,
         TradeDebtorsControlAccount,
-        TradeCreditorsControlAccount
+        TradeCreditorsControlAccount,
+        SalesFreightChargesAccount,
+        UndepositedFunds,
+        Bank,
+        AccountReceivable,
+        FreightRevenue,
+        Deposit
     }
 
     public enum InvoiceLayoutType
@@ -44,7 +50,8 @@ namespace VALNEVIK.Huxley.API.Entities
         Item,
         Professional,
         TimeBilling,
-        ItemAndService
+        ItemAndService,
+        ItemAccessOnly
     }
 
     public enum PurchaseLayoutType
@@ -246,7 +253,17 @@ namespace VALNEVIK.Huxley.API.Entities
         Normal = 20,
         Capital = 21,
         GroupOfCapital = 22,
-        GroupOfBarter = 23
+        GroupOfBarter = 23,
+        GSTTax = Gst,
+        LCTTax = Lct,
+        NOTTax = NotReportIn,
+        FPTTax = ExemptIn,
+        CanadianPSTTax = ExemptOut,
+        VATTax = InputTaxed,
+        SSTTax = Duty,
+        Group = Consolidated,
+        Basic = Undefined,
+        NotCollected = Customerpay
     }
 
     /// <summary>The tax a line carries: its tax code and the tax amount.</summary>
@@ -255,6 +272,14 @@ namespace VALNEVIK.Huxley.API.Entities
         int TaxCodeId { get; set; }
         IMutableAmount EffectiveTaxAmount { get; }
         decimal EffectiveTaxAmountForeign { get; set; }
+        IList<ITaxTransactionComponent> Component { get; }
+    }
+
+    /// <summary>The tax of one tax code of a line's tax (a consolidated code has one for each code it includes).</summary>
+    public interface ITaxTransactionComponent : IBusinessObject
+    {
+        int TaxCodeId { get; set; }
+        IMutableAmount Amount { get; }
     }
 
     [ImportExport(ImportExportAttributeName.NonConTaxCode_Code, "Code", IsMandatory = true)]
@@ -334,6 +359,11 @@ namespace VALNEVIK.Huxley.API.Entities
         ITerm CreditTerms { get; set; }
     }
 
+    /// <summary>A card as the business layer keeps it inside.</summary>
+    public interface IIntCard : ICard
+    {
+    }
+
     public interface ICard : IAggregateRoot
     {
         IList<int> CustomListValues { get; }
@@ -353,6 +383,8 @@ namespace VALNEVIK.Huxley.API.Entities
 
     public interface ISellingDetails
     {
+        ICreditTerms CreditTerms { get; }
+        DocumentAction InvoiceDelivery { get; set; }
         int? TaxCodeId { get; set; }
         int? FreightTaxCodeId { get; set; }
         bool UseCustomerTaxCode { get; set; }
@@ -389,12 +421,25 @@ namespace VALNEVIK.Huxley.API.Entities
     }
 
     /// <summary>How a customer pays: the payment method and its details.</summary>
-    public interface ICardPaymentDetails
+    public interface ICardPaymentDetails : IPaymentDetails
     {
-        int PaymentMethodId { get; set; }
         string CardName { get; set; }
         string CardNumber { get; set; }
-        string Notes { get; set; }
+        string AuthorisationCode { get; set; }
+    }
+
+    /// <summary>How a payment is made from a bank account or by cheque.</summary>
+    public interface IBankPaymentDetails : IPaymentDetails
+    {
+        string BankNumber { get; set; }
+        string AccountNumber { get; set; }
+        string AccountName { get; set; }
+        string ChequeNumber { get; set; }
+    }
+
+    /// <summary>Payment details as the business layer keeps them: a card's and a bank account's details both, the payment method saying which apply.</summary>
+    public interface IPaymentMethodDetails : ICardPaymentDetails, IBankPaymentDetails
+    {
     }
 
     /// <summary>The tax a line carries.</summary>
@@ -539,6 +584,7 @@ namespace VALNEVIK.Huxley.API.Entities
         IList<IReceivePaymentEventLine> Lines { get; }
         string EventId { get; set; }
         int? CategoryId { get; set; }
+        IPaymentDetails PaymentBankingDetails { get; set; }
     }
 
     public interface IReceivePaymentEventLine : IBusinessObject
@@ -676,6 +722,7 @@ namespace VALNEVIK.Huxley.API.Entities
         int? CostOfSalesAccountId { get; set; }
         int? AssetAccountId { get; set; }
         IList<IItemCustomFieldValue> CustomFieldValues { get; }
+        int? IncomeAccountId { get; set; }
         ISoldItem SoldItem { get; set; }
         bool IsPurchased { get; set; }
         bool IsSold { get; set; }
@@ -798,6 +845,25 @@ namespace VALNEVIK.Huxley.API.Entities
 
     public interface IPaymentMethod : IAggregateRoot
     {
+        PaymentType Type { get; set; }
+        string Description { get; set; }
+    }
+
+    /// <summary>The kind of a payment method, which says which payment details it takes.</summary>
+    public enum PaymentType
+    {
+        Other,
+        Cash,
+        Cheque,
+        CreditCard,
+        DirectDebit,
+        Eftpos,
+        GiftCard,
+        Giro,
+        Visa,
+        Master,
+        Bank,
+        Card
     }
 
     public interface ICurrency : IAggregateRoot
@@ -867,6 +933,10 @@ namespace VALNEVIK.Huxley.API.Entities
         bool VendorUseCardTaxCode { get; set; }
         int? DefaultSupplierFreightTaxCodeId { get; set; }
         bool UseMultiCurrency { get; set; }
+        bool AllowNegativeInventory { get; set; }
+        PreferencesWarnForDuplicateOnSaleAction DuplicateSaleWarningType { get; set; }
+        bool GroupUndepositedFunds { get; set; }
+        bool WarnDuplicateInvoice { get; set; }
         bool TrackCategories { get; set; }
         bool AllowNegativeInventory { get; set; }
         PreferencesUseCategoryTrackingAction RequireCategory { get; set; }
@@ -899,7 +969,8 @@ namespace VALNEVIK.Huxley.API.Entities
         Error,
         Mandatory = Error,
         Always = Error,
-        AskDuringTransaction = Warning
+        AskDuringTransaction = Warning,
+        Enabled = Error
     }
 
     public interface ICompanySendEmailProfile : IBusinessObject
@@ -929,6 +1000,7 @@ namespace VALNEVIK.Huxley.API.Entities
     {
         bool DefaultChequeAlreadyPrinted { get; set; }
         bool SearchAccountsByName { get; set; }
+        bool IncludeItemsonTimeBillingInvoices { get; set; }
     }
 
     public interface IUserProperty : IBusinessObject
@@ -1145,6 +1217,14 @@ namespace VALNEVIK.Huxley.API.Entities
 
     public interface ISaleQuote : IAggregateRoot
     {
+        int? CategoryId { get; set; }
+        DocumentAction DocumentActionIntended { get; set; }
+        IList<ISaleQuoteFinancialLine> Lines { get; }
+        IDictionary<string, PropertyObject> Properties { get; }
+        string Memo { get; set; }
+        string Address { get; set; }
+        string Comment { get; set; }
+        ICreditTerms CreditTerms { get; }
         string EventId { get; set; }
         DateTime DueDate { get; set; }
         int? CardId { get; set; }
@@ -1160,6 +1240,14 @@ namespace VALNEVIK.Huxley.API.Entities
 
     public interface ISaleOrder : IAggregateRoot
     {
+        int? CategoryId { get; set; }
+        DocumentAction DocumentActionIntended { get; set; }
+        IList<ISaleOrderFinancialLine> Lines { get; }
+        IDictionary<string, PropertyObject> Properties { get; }
+        string Memo { get; set; }
+        string Address { get; set; }
+        string Comment { get; set; }
+        ICreditTerms CreditTerms { get; }
         IMutableAmount Amount { get; }
         IMutableAmount EffectiveTaxAmount { get; }
         IMutableAmount PaidToDate { get; }
@@ -1177,8 +1265,16 @@ namespace VALNEVIK.Huxley.API.Entities
         decimal GetForeignBalanceDue();
     }
 
-    public interface ISaleEvent : IAggregateRoot
+    public partial interface ISaleEvent : IAggregateRoot
     {
+        bool CanApplySurcharge { get; set; }
+        DocumentAction DocumentActionIntended { get; set; }
+        string Memo { get; set; }
+        string Address { get; set; }
+        int? ReferralSourceId { get; set; }
+        int? SalesPersonId { get; set; }
+        int? ShippingMethodId { get; set; }
+        DateTime? PromisedDate { get; set; }
         string EventId { get; set; }
         IMutableAmount Amount { get; }
         IMutableAmount EffectiveTaxAmount { get; }
@@ -1345,6 +1441,10 @@ namespace VALNEVIK.Huxley.API.Entities
     public interface ICreditTerms
     {
         TermsPaymentType? PaymentType { get; set; }
+        int NumberOfDaysForDiscount { get; set; }
+        int NumberOfDaysForBalanceDue { get; set; }
+        double DiscountForEarlyPayment { get; set; }
+        double ChargeForLatePayment { get; set; }
     }
 
     public enum AddressType

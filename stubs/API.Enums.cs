@@ -71,11 +71,17 @@ namespace VALNEVIK.Huxley.API.Enums
         ServiceOnly,
         ItemOnly,
         ProfessionalOnly,
-        TimeBillingOnly
+        TimeBillingOnly,
+        Ask
     }
 
+    /// <summary>What a sale is checked against for duplicates: its invoice number, its customer's purchase order number, or both.</summary>
     public enum PreferencesWarnForDuplicateOnSaleAction
     {
+        None,
+        Invoices,
+        CustomerPO,
+        Both
     }
 
     public enum PreferencesIfCreditLimitExceededOnSaleAction
@@ -376,7 +382,10 @@ namespace VALNEVIK.Huxley.API.Enums
     {
         COD,
         PrePaid,
-        InAGivenNumberOfDays
+        InAGivenNumberOfDays,
+        OnADayOfTheMonth,
+        NumberOfDaysAfterEndOfMonth,
+        DayOfMonthAfterEndOfMonth
     }
 
     /// <summary>Why an employee was paid an employment termination payment.</summary>

@@ -47,6 +47,8 @@ namespace VALNEVIK.Huxley.API.Services.Accounting
     public interface IReceivePaymentEventService : IBusinessObjectService<IReceivePaymentEvent>
     {
         IReceivePaymentEventLine GetNewSaleEventLine();
+        IReceivePaymentToSaleOrderLine GetNewSaleOrderLine();
+        IPaymentDetails GetNewPaymentDetails();
     }
 
     public interface ITransferMoneyEventService : IBusinessObjectService<ITransferMoneyEvent> { }
@@ -55,9 +57,19 @@ namespace VALNEVIK.Huxley.API.Services.Accounting
     {
         ISaleEventMiscellaneousLine GetNewMiscellaneousLine();
         ISaleEvent SetTax(ISaleEvent saleEvent, int lineIndex, ITaxCode taxCode, decimal amountInclusive);
+        ISaleEventLine GetNewLine();
+        ISaleEventFreightLine GetNewFreightLine();
+        ISaleEventItemLine GetNewItemLine();
+        ISaleEventProfessionalLine GetNewProfessionalLine();
+        ISaleEventFinancialLine GetNewMiscellaneousLine();
+        ISaleEventTimeBillingLine GetNewTimeBillingLine();
     }
 
-    public interface IIntSaleEventService : IBusinessObjectService<ISaleEvent> { }
+    public interface IIntSaleEventService : IBusinessObjectService<ISaleEvent>
+    {
+        bool IsDuplicateSaleEvent(string invoiceNumber);
+        bool IsDuplicateCustomerPo(int cardId, string customerPo, int saleEventId);
+    }
 
     public interface IPurchaseEventService : IBusinessObjectService<IPurchaseEvent>
     {
@@ -87,6 +99,36 @@ namespace VALNEVIK.Huxley.API.Services.Accounting
     }
 
     public interface IIntGeneralAccountingEventService : IBusinessObjectService<IGeneralAccountingEvent>, IDeletingService { }
+
+    public interface ISaleOrderService : IBusinessObjectService<ISaleOrder>
+    {
+        ISaleOrderFinancialLine GetNewLine();
+        ISaleOrderFinancialLine GetNewFreightLine();
+        ISaleOrderItemLine GetNewItemLine();
+        ISaleOrderProfessionalLine GetNewProfessionalLine();
+        ISaleOrderFinancialLine GetNewMiscellaneousLine();
+        ISaleOrderTimeBillingLine GetNewTimeBillingLine();
+    }
+
+    public interface ISaleQuoteService : IBusinessObjectService<ISaleQuote>
+    {
+        ISaleQuoteFinancialLine GetNewLine();
+        ISaleQuoteFinancialLine GetNewFreightLine();
+        ISaleQuoteItemLine GetNewItemLine();
+        ISaleQuoteProfessionalLine GetNewProfessionalLine();
+        ISaleQuoteFinancialLine GetNewMiscellaneousLine();
+        ISaleQuoteTimeBillingLine GetNewTimeBillingLine();
+    }
+
+    /// <summary>Sets the tax of a document's line from the tax codes it is given, without reading them again (the imports' tax).</summary>
+    public interface ITaxLocalOnlyService<T> : IService where T : class
+    {
+        T SetTaxLocally(T entity, int lineIndex, ITaxCode taxCode, IDictionary<int, ITaxCode> taxCodes);
+    }
+
+    public interface ISaleEventServiceLocalTax : ITaxLocalOnlyService<ISaleEvent> { }
+    public interface ISaleOrderServiceLocalTax : ITaxLocalOnlyService<ISaleOrder> { }
+    public interface ISaleQuoteServiceLocalTax : ITaxLocalOnlyService<ISaleQuote> { }
 
     public interface ITaxService : IService
     {

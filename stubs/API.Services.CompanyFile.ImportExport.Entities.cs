@@ -47,6 +47,7 @@ namespace VALNEVIK.Huxley.API.Services.CompanyFile.ImportExport.Entities
     public interface IItemExportService : IExportService { }
     public interface IJobExportService : IExportService { }
     public interface IGeneralJournalExportService : IExportService { }
+    public interface ISaleExportService : IExportService { }
     public interface ITransactionJournalExportService : IExportService { }
     public interface ITaxCodeExportService : IExportService
     {

@@ -50,14 +50,18 @@ namespace VALNEVIK.Huxley.API.Services.CompanyFile.ImportExport
         SkipDuplicate = 0x800,
         Reject = 0x1000,
         Delete = 0x8000,
-        Error = 0x10000,
         AllowDuplicate = 0x20000,
         OverwriteFile = 0x40000,
         ImportFileOnly = 0x80000,
 
         // Rejecting a duplicate, as the versions of the services name it (the service gives the rejection its own code).
         RejectWithCode = Reject,
-        RejectDuplicate = Reject
+        RejectDuplicate = Reject,
+        Append = 0x200000,
+        Error = Reject,
+        UpdateDuplicates = Overwrite,
+        ImportMode = Reject | UpdateDuplicates,
+        DepositCheckForMatchingFlag = Reject | UpdateDuplicates
     }
 
     /// <summary>How an import identifies the stored record a file record stands for.</summary>
@@ -74,7 +78,15 @@ namespace VALNEVIK.Huxley.API.Services.CompanyFile.ImportExport
         DataId = 0x40,
         AllMatch = 0x80,
         AccountName = 0x100,
-        Huxley = 0x200
+        Huxley = 0x200,
+        InvoiceNumber = 0x400,
+        BackOrderNumber = 0x800,
+        OrderNumber = 0x1000,
+        UID = 0x2000,
+        Number = 0x4000,
+        ActivityOrItemNumber = 0x8000,
+        ContributionCode = 0x10000,
+        RecordId = 0x20000
     }
 
     public enum ImportFileVersion
@@ -83,9 +95,12 @@ namespace VALNEVIK.Huxley.API.Services.CompanyFile.ImportExport
         AtLeast12_1,
         Premier,
         PremierV3,
-        Huxley = AtLeast12_1,
         OneSix,
-        OneSeventeen
+        OneSeventeen,
+        Huxley = AtLeast12_1,
+        V2021_1 = AtLeast12_1,
+        PremierFormat = PremierV3,
+        Ver13_1 = AtLeast12_1
     }
 
     /// <summary>What the user chose for an import: the kind of data, the file's version and what to do with duplicates.</summary>
@@ -98,6 +113,8 @@ namespace VALNEVIK.Huxley.API.Services.CompanyFile.ImportExport
         public DuplicateCheckMode DuplicateCheckMode { get; set; }
         public SkipConsolidate SkipConsolidate { get; set; }
         public bool SuppressChanges { get; set; }
+        public bool? OnlineInvoicePayment { get; set; }
+        public bool? ApplySurcharge { get; set; }
     }
 
     public enum SkipConsolidate
@@ -338,7 +355,75 @@ namespace VALNEVIK.Huxley.API.Services.CompanyFile.ImportExport
         Item_PriceLevelFBreak2,
         Item_PriceLevelFBreak3,
         Item_PriceLevelFBreak4,
-        Item_PriceLevelFBreak5
+        Item_PriceLevelFBreak5,
+        Sales_LastName,
+        Sales_FirstName,
+        Sales_CardId,
+        Sales_RecordId,
+        Sales_AddressLine1,
+        Sales_AddressLine2,
+        Sales_AddressLine3,
+        Sales_AddressLine4,
+        Sales_SaleStatus,
+        Sales_Inclusive,
+        Sales_InvoiceNo,
+        Sales_Date,
+        Sales_CustomerPO,
+        Sales_ShipVia,
+        Sales_DeliveryStatus,
+        Sales_Description,
+        Sales_AccountNumber,
+        Sales_Amount,
+        Sales_IncTaxAmount,
+        Sales_Job,
+        Sales_Comment,
+        Sales_JournalMemo,
+        Sales_SalespersonLastName,
+        Sales_SalespersonFirstName,
+        Sales_ShippingDate,
+        Sales_ReferralSource,
+        Sales_TaxCode,
+        Sales_NonGstAmount,
+        Sales_TaxAmount,
+        Sales_GstAmount,
+        Sales_LctAmount,
+        Sales_FreightAmount,
+        Sales_IncFreightAmount,
+        Sales_FreightTaxCode,
+        Sales_FreightNonGstAmount,
+        Sales_FreightTaxAmount,
+        Sales_FreightGstAmount,
+        Sales_FreightLctAmount,
+        Sales_CurrencyCode,
+        Sales_ExchangeRate,
+        Sales_PaymentTerms,
+        Sales_DiscountDays,
+        Sales_BalanceDueDays,
+        Sales_Discount,
+        Sales_MonthlyCharge,
+        Sales_AmountPaid,
+        Sales_PaymentMethod,
+        Sales_PaymentNotes,
+        Sales_NameOnCard,
+        Sales_CardNumber,
+        Sales_AuthorisationCode,
+        Sales_Bsb,
+        Sales_BankAccountNumber,
+        Sales_BankAccountName,
+        Sales_ChequeNumber,
+        Sales_Category,
+        ItemSales_ItemNumber,
+        ItemSales_Quantity,
+        ItemSales_Price,
+        ItemSales_IncTaxPrice,
+        ItemSales_Discount,
+        ItemSales_Location,
+        ProfessionalSales_Date,
+        TimeBillingSales_Date,
+        TimeBillingSales_ActivityId,
+        TimeBillingSales_Units,
+        TimeBillingSales_Rate,
+        TimeBillingSales_Location,
     }
 
     /// <summary>Labels a field of an import or export layout on the entity (or export view) property it maps to.</summary>

@@ -76,6 +76,8 @@ namespace VALNEVIK.Huxley.API.Services.Entities
     public interface ICardService : IBusinessObjectService<ICard>
     {
         ICustomer GetNewCustomer();
+        ICard GetCardByIdentifier(string identifier);
+        IEnumerable<ICard> GetCardsByName(string name2, string name);
         IEnumerable<ICustomer> GetAllCustomers();
         IEnumerable<ISupplier> GetAllSuppliers();
         ISupplier GetNewSupplier();
@@ -90,6 +92,9 @@ namespace VALNEVIK.Huxley.API.Services.Entities
 
     public interface IIntCardService : IIntBusinessObjectService<ICard>
     {
+        IEnumerable<ICustomer> GetAllCustomers();
+        IIntCard GetCardByIdentifier(string identifier);
+        IEnumerable<IIntCard> GetCardsByName(string name2, string name);
         IEnumerable<ICard> GetCardByTaxCodeId(int taxCodeId);
         IEnumerable<ICard> GetAllForeignCurrencyCards();
     }
@@ -131,6 +136,8 @@ namespace VALNEVIK.Huxley.API.Services.Entities
         ISoldItemPriceMatrixLine GetNewSoldItemPriceMatrixLineForSoldItem();
         IItemCustomFieldValue GetNewItemCustomFieldValue();
         IEnumerable<IItem> GetItemByIds(IDataSession session, int[] ids);
+        IItem GetItemByNumber(string itemNumber);
+        IEnumerable<IItem> GetItemByNumbers(IEnumerable<string> itemNumber);
     }
 
     public interface IIntItemService : IIntBusinessObjectService<IItem>
@@ -142,7 +149,27 @@ namespace VALNEVIK.Huxley.API.Services.Entities
     {
         IJob GetJobByIdentifier(string identifier);
     }
-    public interface ILocationService : IBusinessObjectService<ILocation> { }
+    public interface ILocationService : IBusinessObjectService<ILocation>
+    {
+        ILocation GetDefaultLocation();
+        int GetDefaultLocationId();
+        ILocation GetLocationByIdentifier(string identifier);
+        int ItemCount();
+    }
+
+    public interface IPaymentMethodService : IBusinessObjectService<IPaymentMethod> { }
+
+    public interface IIntJobService : IIntBusinessObjectService<IJob>
+    {
+        IJob GetJobByIdentifier(string identifier);
+    }
+
+    /// <summary>The quantities of items on hand, in all locations or one.</summary>
+    public interface IIntInventoryPoolService : IService
+    {
+        decimal GetQuantityOnHandByItem(int itemId);
+        decimal GetQuantityOnHandByItemAndLocation(int itemId, int locationId);
+    }
     public interface IReferralSourceService : IBusinessObjectService<IReferralSource> { }
     public interface IIntReferralSourceService : IIntBusinessObjectService<IReferralSource> { }
     public interface IShippingMethodService : IBusinessObjectService<IShippingMethod> { }

@@ -449,11 +449,11 @@ namespace VALNEVIK.Huxley.BusinessLayer.Framework.Core
 
     /// <summary>
     /// Implements any business service contract by the names of its members, against the company file's store:
-    /// GetNew.../Create... make a new entity (arguments set the properties of the same name; GetNewEmployee sets its Type to Employee), GetItemById, GetAll.../GetItems,
-    /// GetNew.../Create.../Get...Line() make a new entity (arguments set the properties of the same name), GetItemById, GetAll.../GetItems,
+    /// GetNew.../Create.../Get...Line() make a new entity (arguments set the properties of the same name; GetNewEmployee sets its Type to Employee), GetItemById, GetAll.../GetItems,
     /// Get&lt;Qualifier&gt;...s (the entities whose Is&lt;Qualifier&gt; flag is set), Get...(keys) (the entity of each key's values),
     /// Get...By&lt;Property&gt;(value), Delete...By&lt;Property&gt;(value), Set...(value, entity) (sets the entity's property named as the value),
     /// Make&lt;Kind&gt;(entity, yes) (sets the entity's Is&lt;Kind&gt;: an item made sold, and hands it back),
+    /// Get...By&lt;Property&gt;(value), Get...(value) of a value its parameter names a property of (GetDefaultAccount(settingType): the one of that kind, kept new if there is none), Delete...By&lt;Property&gt;(value), Set...(value, entity) (sets the entity's property named as the value),
     /// Insert.../Update.../Save.../Delete.../Set... change the store and give back the entity they stored (Insert...()
     /// with nothing given stores a new entity of its return type), Get...() keeps one entity of a type (settings and preferences), a Get... of a value that is
     /// no entity (a row version summary) gives an empty one; a yes/no question by id answers with the entity's flag it names (IsItemExistIsInventoriedItem(id)); any other member given an
@@ -588,6 +588,10 @@ namespace VALNEVIK.Huxley.BusinessLayer.Framework.Core
                 {
                     return _companyFile.Entities(returnType).FirstOrDefault(e => MatchesEach(e, parameterInfos, args));
                 }
+                if (values.Length > 0 && parameterInfos.Where(p => !typeof(IDataSession).IsAssignableFrom(p.ParameterType)).All(p => PropertyNamed(returnType, p.Name) != null))
+                {
+                    return _companyFile.Entities(returnType).FirstOrDefault(e => MatchesEach(e, parameterInfos, args)) ?? _companyFile.Insert(NewWith(returnType, parameterInfos, args));
+                }
                 return _companyFile.Entities(returnType).FirstOrDefault() ?? _companyFile.Insert((IEntity)GenericEntity.Create(returnType));
             }
             if (name.StartsWith("Set", StringComparison.Ordinal))
@@ -619,6 +623,27 @@ namespace VALNEVIK.Huxley.BusinessLayer.Framework.Core
             }
             CallsFor(_companyFile).Add(new KeyValuePair<string, object[]>(name, args));
             return GenericEntity.DefaultOf(returnType);
+        }
+
+        /// <summary>The property of the contract (or the contracts it extends) of the name given, in any case.</summary>
+        private static PropertyInfo PropertyNamed(Type contract, string name)
+        {
+            return contract.GetInterfaces().Append(contract).SelectMany(t => t.GetProperties()).FirstOrDefault(p => string.Equals(p.Name, name, StringComparison.OrdinalIgnoreCase));
+        }
+
+        /// <summary>A new entity of the contract with the properties the parameters name set to the values given (a setting of the kind asked for).</summary>
+        private static IEntity NewWith(Type contract, ParameterInfo[] parameters, object[] args)
+        {
+            var entity = (IEntity)GenericEntity.Create(contract);
+            for (var i = 0; i < parameters.Length; i++)
+            {
+                var property = PropertyNamed(contract, parameters[i].Name);
+                if (property != null && property.CanWrite)
+                {
+                    property.SetValue(entity, args[i]);
+                }
+            }
+            return entity;
         }
 
         /// <summary>A Get...Line() of nothing (IGeneralAccountingService.GetLine()) gives a new line: a line is kept with its transaction, never on its own.</summary>
@@ -670,7 +695,13 @@ namespace VALNEVIK.Huxley.BusinessLayer.Framework.Core
                            properties.FirstOrDefault(p => p.Name == propertyName + "Id") ??
                            properties.FirstOrDefault(p => p.Name + "s" == propertyName) ??
                            properties.FirstOrDefault(p => string.Equals(p.Name, parameterName, StringComparison.OrdinalIgnoreCase));
-            return property != null && Equals(property.GetValue(entity), value);
+            return property != null && (Equals(property.GetValue(entity), value) || (NoText(property.GetValue(entity)) && NoText(value)));
+        }
+
+        /// <summary>A text that is empty, or no text: a card without a first name matches the first name "" that a file gives.</summary>
+        private static bool NoText(object value)
+        {
+            return value == null ? true : value is string && ((string)value).Length == 0;
         }
 
         /// <summary>

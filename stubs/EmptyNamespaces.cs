@@ -21,7 +21,6 @@ namespace VALNEVIK.Huxley.API.Services.Payroll { }
 namespace VALNEVIK.Huxley.API.ApplicationServices.Rules { }
 namespace VALNEVIK.Huxley.Services.DataTransfer { }
 namespace VALNEVIK.Huxley.BusinessLayer.BusinessRule.Core { }
-namespace VALNEVIK.Huxley.BusinessLayer.Services { }
 namespace VALNEVIK.Huxley.Core.Base { }
 namespace VALNEVIK.Huxley.API.Services.OrderQuote { }
 namespace VALNEVIK.Huxley.BusinessLayer.Entities.Lines { }

@@ -29,6 +29,7 @@ namespace VALNEVIK.Huxley.Presentation.API.Export
     public interface ICustomListPresentationExportService : IPresentationExportService<ICustomListDetails> { }
     public interface ITaxCodePresentationExportService : IPresentationExportService<ITaxCodeDetail> { }
     public interface IGeneralJournalPresentationExportService : IPresentationExportService<IGeneralJournalDetail> { }
+    public interface ISalePresentationExportService : IPresentationExportService<ISaleDetail> { }
     public interface ITransactionJournalPresentationExportService : IPresentationExportService<ITransactionJournalDetail> { }
 
     public abstract class PresentationExportService<TView, TEntity> : IPresentationExportService<TView>
@@ -267,6 +268,7 @@ namespace VALNEVIK.Huxley.Presentation.API.Export
         {
             view.UnitType = entity.ActivityUnitType == ActivityUnit.NonHourly ? 0 : 1;
             view.RateToUse = (int)entity.ActivityRateType;
+            view.Rate = entity.Rate.GetValueOrDefault();
         }
     }
 

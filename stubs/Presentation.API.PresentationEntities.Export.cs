@@ -228,4 +228,10 @@ namespace VALNEVIK.Huxley.Presentation.API.PresentationEntities.Export
         [ImportExport(ImportExportAttributeName.Item_PriceLevelFBreak4, "PriceLevelFBreak4")] decimal? PriceLevelFBreak4 { get; set; }
         [ImportExport(ImportExportAttributeName.Item_PriceLevelFBreak5, "PriceLevelFBreak5")] decimal? PriceLevelFBreak5 { get; set; }
     }
+
+    /// <summary>A line of a sale with its sale's customer, number and date (EventRecordId: the sale's).</summary>
+    public interface ISaleDetail : IEntity
+    {
+        int EventRecordId { get; set; }
+    }
 }

@@ -70,7 +70,7 @@ namespace VALNEVIK.Huxley.Services.API.Entities
 
     public interface ISAPIItem : IItem { }
 
-    public interface ISAPICard : ICard
+    public interface ISAPICard : IIntCard
     {
         bool UseSuppliedUid { get; set; }
     }

@@ -10,6 +10,12 @@ namespace VALNEVIK.Huxley.Utilities.General
         public static HashSet<T> ToSet<T>(this IEnumerable<T> items)
         {
             return new HashSet<T>(items);
+    }
+
+        /// <summary>Whether the value is one of the values given.</summary>
+        public static bool In<T>(this T value, params T[] values)
+        {
+            return values.Contains(value);
         }
 
         public static bool IsNotEmpty<T>(this IEnumerable<T> items)

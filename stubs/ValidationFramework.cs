@@ -25,6 +25,13 @@ namespace VALNEVIK.Huxley.ValidationFramework
             Severity = severity;
         }
 
+        /// <summary>A result with the values its message names (an unexpected error's message, code and stack).</summary>
+        public ValidationResult(ValidationCodes code, Severity severity, params object[] parameters)
+            : this(code, severity)
+        {
+            Parameters = parameters;
+        }
+
         public ValidationCodes Code { get; set; }
         public Severity Severity { get; set; }
         public object BusinessObject { get; set; }

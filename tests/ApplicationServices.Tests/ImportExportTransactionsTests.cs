@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using VALNEVIK.Huxley.API.Core;
 using VALNEVIK.Huxley.API.Entities;
+using VALNEVIK.Huxley.API.Entities.Lines;
 using VALNEVIK.Huxley.API.Services.Accounting;
 using VALNEVIK.Huxley.API.Services.CompanyFile.ImportExport;
 using VALNEVIK.Huxley.API.Services.CompanyFile.ImportExport.Entities;
@@ -133,6 +134,49 @@ public class ImportExportTransactionsTests
         line.Amount.Value = amount;
         line.IsCredit = isCredit;
         return line;
+    }
+
+    [Fact]
+    public void ServiceSalesImportStoresAnInvoiceWithItsLinesAndTheirTax()
+    {
+        var file = TestCompanyFile.Open();
+        var customer = StoredCustomer(file, "Acme Pty Ltd");
+        var income = ImportExportTests.StoredAccount(file, "4-1000", "Sales");
+        var gst = StoredTaxCode(file, "GST", 10);
+
+        var results = file.Service<ISalesServiceImportService>().Import(file, ImportExportFile.Tab(
+            "{}",
+            "Name\tInvoicesNo\tDateInvoices\tDescription\tAccountNO\tAmount\tTaxCode\tSalesStatus",
+            "Acme Pty Ltd\t00000101\t2026-07-15\tConsulting\t4-1000\t1000.00\tGST\tI",
+            "Acme Pty Ltd\t00000101\t2026-07-15\tTravel\t4-1000\t200.00\tGST\tI"), DuplicateCheckMode.UpdateDuplicates, IdentifyBy.None);
+
+        ImportExportFile.AssertNoErrors(results);
+        var sale = file.Service<ISaleEventService>().GetAllItems().Single();
+        Assert.Equal(("00000101", customer.Id, new DateTime(2026, 7, 15)), (sale.EventId, sale.CardId.Value, sale.DateOccurred));
+        Assert.Equal(new[] { ("Consulting", 1000m, gst.Id, 100m), ("Travel", 200m, gst.Id, 20m) },
+            sale.Lines.OfType<ISaleEventLine>().Select(l => (l.Description, l.Amount.Value, l.TaxTransaction.TaxCodeId, l.TaxTransaction.EffectiveTaxAmount.Value)));
+        Assert.All(sale.Lines.OfType<ISaleEventLine>(), l => Assert.Equal(income.Id, l.AccountId));
+    }
+
+    internal static ICustomer StoredCustomer(CompanyFile file, string companyName)
+    {
+        var cards = file.Service<ICardService>();
+        var customer = cards.GetNewCustomer();
+        customer.Name = companyName;
+        customer.CompanyName = companyName;
+        customer.Type = CardType.Customer;
+        cards.InsertItem(customer);
+        return customer;
+    }
+
+    internal static ITaxCode StoredTaxCode(CompanyFile file, string code, double rate)
+    {
+        var codes = file.Service<ITaxCodeService>();
+        var taxCode = codes.GetNewItem();
+        taxCode.Code = code;
+        taxCode.CodeType = TaxCodeType.Gst;
+        taxCode.Rate = rate;
+        return codes.InsertItem(taxCode);
     }
 
     internal static IJob StoredJob(CompanyFile file, string number)

@@ -138,7 +138,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport
 			return double.TryParse(s, numberStyles, null, out double _);
 		}
 
-		public static double ToDouble(this string s, double defaultValue)
+		public static double ToDouble(this string s, double defaultValue = 0)
 		{
 			if (double.TryParse(s, NumberStyles.Any, null, out double ret))
 				return ret;

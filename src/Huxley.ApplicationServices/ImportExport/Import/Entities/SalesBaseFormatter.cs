@@ -409,7 +409,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Import.Entities
                     }
                     return true;
                 case "Amount":
-                    line.SetPropertyValue("Amount", value.ToDecimal());
+                    line.SetPropertyValue("Amount.Value", value.ToDecimal(0));
                     return true;
                 case "NonGSTAmount":
                 case "TaxCode":
@@ -448,7 +448,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Import.Entities
                     return;
                 }
                 var term = customer.SellingDetails.CreditTerms;
-                paymentType = term.PaymentType;
+                paymentType = term.PaymentType.GetValueOrDefault();
                 numberOfDaysForDiscount = term.NumberOfDaysForDiscount;
                 numberOfDaysForBalanceDue = term.NumberOfDaysForBalanceDue;
                 discountForEarlyPayment = term.DiscountForEarlyPayment;
@@ -485,7 +485,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Import.Entities
                 entity.AccountId = _companyFile.GetDefaultAccountId(DefaultAccountSettingType.AccountReceivable);
                 entity.DocumentActionIntended = GetDocumentAction(GetPropertyValueFromBuffer("DeliveryStatus", 0, ""), entity.CardId);
 
-                var amountPaid = GetPropertyValueFromBuffer("AmountPaid", 0, "0").ToDecimal();
+                var amountPaid = GetPropertyValueFromBuffer("AmountPaid", 0, "0").ToDecimal(0);
                 if (amountPaid > 0)
                 {
                     var paymentService = _companyFile.Application.CreateService<IReceivePaymentEventService>(_companyFile);
@@ -528,7 +528,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Import.Entities
                     }
                 }
 
-                var freightAmount = GetPropertyValueFromBuffer("FreightAmount", 0, "").ToDecimal();
+                var freightAmount = GetPropertyValueFromBuffer("FreightAmount", 0, "").ToDecimal(0);
                 var freightAccountId = _companyFile.DefaultAccountSettingsService.GetDefaultAccount(DefaultAccountSettingType.SalesFreightChargesAccount).AccountId;
                 if (!freightAccountId.HasValue && freightAmount != 0)
                 {
@@ -546,10 +546,10 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Import.Entities
                     var freightTaxedEntity = taxService.SetTaxLocally(entity, freightLineIndex, freightTaxCode, TaxCodes);
                     entity.Lines[freightLineIndex] = freightTaxedEntity.Lines[freightLineIndex];
 
-                    var freightTaxAmount = GetPropertyValueFromBuffer("FreightTaxAmount", recordIndex, "").ToDecimal();
-                    var freightGstAmount = GetPropertyValueFromBuffer("FreightGstAmount", recordIndex, "").ToDecimal();
-                    var freightNonGstAmount = GetPropertyValueFromBuffer("FreightNonGSTAmount", recordIndex, "").ToDecimal();
-                    var freightLctAmount = GetPropertyValueFromBuffer("FreightLctAmount", recordIndex, "").ToDecimal();
+                    var freightTaxAmount = GetPropertyValueFromBuffer("FreightTaxAmount", recordIndex, "").ToDecimal(0);
+                    var freightGstAmount = GetPropertyValueFromBuffer("FreightGstAmount", recordIndex, "").ToDecimal(0);
+                    var freightNonGstAmount = GetPropertyValueFromBuffer("FreightNonGSTAmount", recordIndex, "").ToDecimal(0);
+                    var freightLctAmount = GetPropertyValueFromBuffer("FreightLctAmount", recordIndex, "").ToDecimal(0);
                     CalculateTaxAmount(
                         freightTaxAmount, freightGstAmount, freightNonGstAmount, freightLctAmount, ((ISaleEventFinancialLine)entity.Lines[freightLineIndex]).TaxTransaction.Component);
                 }
@@ -561,10 +561,10 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Import.Entities
                 var taxedEntity = taxService.SetTaxLocally(entity, lineIndex, voucherTaxCode, TaxCodes);
                 entity.Lines[lineIndex] = taxedEntity.Lines[lineIndex];
 
-                var taxAmount = GetPropertyValueFromBuffer("TaxAmount", recordIndex, "").ToDecimal();
-                var gstAmount = GetPropertyValueFromBuffer("GSTAmount", recordIndex, "").ToDecimal();
-                var nonGstAmount = GetPropertyValueFromBuffer("NonGSTAmount", recordIndex, "").ToDecimal();
-                var lctAmount = GetPropertyValueFromBuffer("LCTAmount", recordIndex, "").ToDecimal();
+                var taxAmount = GetPropertyValueFromBuffer("TaxAmount", recordIndex, "").ToDecimal(0);
+                var gstAmount = GetPropertyValueFromBuffer("GSTAmount", recordIndex, "").ToDecimal(0);
+                var nonGstAmount = GetPropertyValueFromBuffer("NonGSTAmount", recordIndex, "").ToDecimal(0);
+                var lctAmount = GetPropertyValueFromBuffer("LCTAmount", recordIndex, "").ToDecimal(0);
                 CalculateTaxAmount(
                     taxAmount, gstAmount, nonGstAmount, lctAmount, ((ISaleEventFinancialLine)entity.Lines[lineIndex]).TaxTransaction.Component);
             }
@@ -585,7 +585,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Import.Entities
             {
                 entity.DocumentActionIntended = GetDocumentAction(GetPropertyValueFromBuffer("DeliveryStatus", 0, ""), entity.CardId);
 
-                var amountPaid = GetPropertyValueFromBuffer("AmountPaid", 0, "0").ToDecimal();
+                var amountPaid = GetPropertyValueFromBuffer("AmountPaid", 0, "0").ToDecimal(0);
                 if (amountPaid > 0)
                 {
                     var paymentService = _companyFile.Application.CreateService<IReceivePaymentEventService>(_companyFile);
@@ -628,7 +628,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Import.Entities
                     }
                 }
 
-                var freightAmount = GetPropertyValueFromBuffer("FreightAmount", 0, "").ToDecimal();
+                var freightAmount = GetPropertyValueFromBuffer("FreightAmount", 0, "").ToDecimal(0);
                 if (freightAmount != 0)
                 {
                     var freightAccountId = _companyFile.DefaultAccountSettingsService.GetDefaultAccount(DefaultAccountSettingType.SalesFreightChargesAccount).AccountId;
@@ -649,10 +649,10 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Import.Entities
                         entity = taxService.SetTaxLocally(entity, freightLineIndex, freightTaxCode, TaxCodes);
                         var freight = (ISaleOrderFinancialLine)entity.Lines[freightLineIndex];
 
-                        var freightTaxAmount = GetPropertyValueFromBuffer("FreightTaxAmount", recordIndex, "").ToDecimal();
-                        var freightGstAmount = GetPropertyValueFromBuffer("FreightGstAmount", recordIndex, "").ToDecimal();
-                        var freightNonGstAmount = GetPropertyValueFromBuffer("FreightNonGSTAmount", recordIndex, "").ToDecimal();
-                        var freightLctAmount = GetPropertyValueFromBuffer("FreightLctAmount", recordIndex, "").ToDecimal();
+                        var freightTaxAmount = GetPropertyValueFromBuffer("FreightTaxAmount", recordIndex, "").ToDecimal(0);
+                        var freightGstAmount = GetPropertyValueFromBuffer("FreightGstAmount", recordIndex, "").ToDecimal(0);
+                        var freightNonGstAmount = GetPropertyValueFromBuffer("FreightNonGSTAmount", recordIndex, "").ToDecimal(0);
+                        var freightLctAmount = GetPropertyValueFromBuffer("FreightLctAmount", recordIndex, "").ToDecimal(0);
                         CalculateTaxAmount(
                             freightTaxAmount, freightGstAmount, freightNonGstAmount, freightLctAmount, freight.TaxTransaction.Component);
                     }
@@ -665,10 +665,10 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Import.Entities
                 entity = taxService.SetTaxLocally(entity, lineIndex, voucherTaxCode, TaxCodes);
                 var voucher = (ISaleOrderFinancialLine)entity.Lines[lineIndex];
 
-                var taxAmount = GetPropertyValueFromBuffer("TaxAmount", recordIndex, "").ToDecimal();
-                var gstAmount = GetPropertyValueFromBuffer("GSTAmount", recordIndex, "").ToDecimal();
-                var nonGstAmount = GetPropertyValueFromBuffer("NonGSTAmount", recordIndex, "").ToDecimal();
-                var lctAmount = GetPropertyValueFromBuffer("LCTAmount", recordIndex, "").ToDecimal();
+                var taxAmount = GetPropertyValueFromBuffer("TaxAmount", recordIndex, "").ToDecimal(0);
+                var gstAmount = GetPropertyValueFromBuffer("GSTAmount", recordIndex, "").ToDecimal(0);
+                var nonGstAmount = GetPropertyValueFromBuffer("NonGSTAmount", recordIndex, "").ToDecimal(0);
+                var lctAmount = GetPropertyValueFromBuffer("LCTAmount", recordIndex, "").ToDecimal(0);
                 CalculateTaxAmount(
                     taxAmount, gstAmount, nonGstAmount, lctAmount, voucher.TaxTransaction.Component);
             }
@@ -688,7 +688,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Import.Entities
             {
                 entity.DocumentActionIntended = GetDocumentAction(GetPropertyValueFromBuffer("DeliveryStatus", 0, ""), entity.CardId);
 
-                var freightAmount = GetPropertyValueFromBuffer("FreightAmount", 0, "").ToDecimal();
+                var freightAmount = GetPropertyValueFromBuffer("FreightAmount", 0, "").ToDecimal(0);
                 if (freightAmount != 0)
                 {
                     var freightAccountId = _companyFile.DefaultAccountSettingsService.GetDefaultAccount(DefaultAccountSettingType.SalesFreightChargesAccount).AccountId;
@@ -709,10 +709,10 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Import.Entities
                         entity = taxService.SetTaxLocally(entity, freightLineIndex, freightTaxCode, TaxCodes);
                         var freight = (ISaleQuoteFinancialLine)entity.Lines[freightLineIndex];
 
-                        var freightTaxAmount = GetPropertyValueFromBuffer("FreightTaxAmount", recordIndex, "").ToDecimal();
-                        var freightGstAmount = GetPropertyValueFromBuffer("FreightGstAmount", recordIndex, "").ToDecimal();
-                        var freightNonGstAmount = GetPropertyValueFromBuffer("FreightNonGSTAmount", recordIndex, "").ToDecimal();
-                        var freightLctAmount = GetPropertyValueFromBuffer("FreightLctAmount", recordIndex, "").ToDecimal();
+                        var freightTaxAmount = GetPropertyValueFromBuffer("FreightTaxAmount", recordIndex, "").ToDecimal(0);
+                        var freightGstAmount = GetPropertyValueFromBuffer("FreightGstAmount", recordIndex, "").ToDecimal(0);
+                        var freightNonGstAmount = GetPropertyValueFromBuffer("FreightNonGSTAmount", recordIndex, "").ToDecimal(0);
+                        var freightLctAmount = GetPropertyValueFromBuffer("FreightLctAmount", recordIndex, "").ToDecimal(0);
                         CalculateTaxAmount(
                             freightTaxAmount, freightGstAmount, freightNonGstAmount, freightLctAmount, freight.TaxTransaction.Component);
                     }
@@ -725,10 +725,10 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Import.Entities
                 entity = taxService.SetTaxLocally(entity, lineIndex, voucherTaxCode, TaxCodes);
                 var voucher = (ISaleQuoteFinancialLine)entity.Lines[lineIndex];
 
-                var taxAmount = GetPropertyValueFromBuffer("TaxAmount", recordIndex, "").ToDecimal();
-                var gstAmount = GetPropertyValueFromBuffer("GSTAmount", recordIndex, "").ToDecimal();
-                var nonGstAmount = GetPropertyValueFromBuffer("NonGSTAmount", recordIndex, "").ToDecimal();
-                var lctAmount = GetPropertyValueFromBuffer("LCTAmount", recordIndex, "").ToDecimal();
+                var taxAmount = GetPropertyValueFromBuffer("TaxAmount", recordIndex, "").ToDecimal(0);
+                var gstAmount = GetPropertyValueFromBuffer("GSTAmount", recordIndex, "").ToDecimal(0);
+                var nonGstAmount = GetPropertyValueFromBuffer("NonGSTAmount", recordIndex, "").ToDecimal(0);
+                var lctAmount = GetPropertyValueFromBuffer("LCTAmount", recordIndex, "").ToDecimal(0);
                 CalculateTaxAmount(
                     taxAmount, gstAmount, nonGstAmount, lctAmount, voucher.TaxTransaction.Component);
             }

@@ -35,6 +35,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Import
     using VALNEVIK.Huxley.Utilities.ARLive.Account;
     using VALNEVIK.Huxley.Utilities.General;
     using VALNEVIK.Huxley.ValidationFramework;
+    using ImportExportService = VALNEVIK.Huxley.API.Services.Helpers.ImportExportService;
 
     public abstract class SalesImportService : SalesCustomValidatingImportService<ISaleEvent>
     {
@@ -760,7 +761,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Import
             return defaultVal;
         }
 
-        protected string GetRecordValue(string propertyName, int recordIndex, string defaultValue)
+        protected string GetRecordValue(string propertyName, int recordIndex, string defaultValue = "")
         {
             if (_records == null || _mappings == null)
             {
@@ -2339,7 +2340,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Import
 				{
 					if (_currentCard != null)
 					{
-						_currentFreightTaxCode = _taxCodeHelper.GetTaxCodeById(_currentCard.SellingDetails.TaxCodeId);
+						_currentFreightTaxCode = _taxCodeHelper.GetTaxCodeById(_currentCard.SellingDetails.TaxCodeId.GetValueOrDefault());
 						value = _currentFreightTaxCode.Id.ToString();
 					}
 					e.SetWarningCode(ValidationCodes.ImportShipTaxCodeCannotBeEmpty);

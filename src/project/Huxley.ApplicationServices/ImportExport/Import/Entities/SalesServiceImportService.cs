@@ -54,20 +54,20 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Import.Entities
             ImportValidationManager<T> ImportValidationManager)
         {
             base.AddCommonFieldsValidations(ImportValidationManager);
-            ImportValidationManager.AddImportRule(this.ValidationAddress, Severity.Warning, this.PROPERTY_ADDR_LINE1);
-            ImportValidationManager.AddImportRule(this.ValidationShipment, Severity.Warning, this.PROPERTY_SHIPMENT_VIA);
-            ImportValidationManager.AddImportRule(this.ValidationDeliveryStatus, Severity.Warning, this.PROPERTY_DELIVERY_STATUS);
-            ImportValidationManager.AddImportRule(this.ValidationDescription, Severity.Warning, this.PROPERTY_DESCRIPTION);
-            ImportValidationManager.AddImportRule(this.ValidateAccount, Severity.Error, this.PROPERTY_ACCOUNT_NO);
-            ImportValidationManager.AddImportRule(this.ValidateComment, Severity.Warning, this.PROPERTY_COMMENT);
-            ImportValidationManager.AddImportRule(this.ValidateJournalMemo, Severity.Warning, this.PROPERTY_JOURNAL_MEMO);
-            ImportValidationManager.AddImportRule(this.ValidateShippingDate, Severity.Warning, this.PROPERTY_SHIPPING_DATE);
-            ImportValidationManager.AddImportRule(this.ValidateFreightAmount, Severity.Error, this.PROPERTY_FREIGHT_AMOUNT);
-            ImportValidationManager.AddImportRule(this.ValidateFreightTaxCode, Severity.Warning, this.PROPERTY_FREIGHT_TAX_CODE, true);
-            ImportValidationManager.AddImportRule(this.ValidateTaxAmount, Severity.Error, this.PROPERTY_FREIGHT_TAX_AMOUNT);
-            ImportValidationManager.AddImportRule(this.ValidateTaxAmount, Severity.Error, this.PROPERTY_FREIGHT_NON_GST_AMOUNT);
-            ImportValidationManager.AddImportRule(this.ValidateTaxAmount, Severity.Error, this.PROPERTY_FREIGHT_GST_AMOUNT);
-            ImportValidationManager.AddImportRule(this.ValidateTaxAmount, Severity.Error, this.PROPERTY_FREIGHT_LCT_AMOUNT);
+            ImportValidationManager.AddImportRule(this.ValidationAddress, Severity.Warning, PROPERTY_ADDR_LINE1);
+            ImportValidationManager.AddImportRule(this.ValidationShipment, Severity.Warning, PROPERTY_SHIPMENT_VIA);
+            ImportValidationManager.AddImportRule(this.ValidationDeliveryStatus, Severity.Warning, PROPERTY_DELIVERY_STATUS);
+            ImportValidationManager.AddImportRule(this.ValidationDescription, Severity.Warning, PROPERTY_DESCRIPTION);
+            ImportValidationManager.AddImportRule(this.ValidateAccount, Severity.Error, PROPERTY_ACCOUNT_NO);
+            ImportValidationManager.AddImportRule(this.ValidateComment, Severity.Warning, PROPERTY_COMMENT);
+            ImportValidationManager.AddImportRule(this.ValidateJournalMemo, Severity.Warning, PROPERTY_JOURNAL_MEMO);
+            ImportValidationManager.AddImportRule(this.ValidateShippingDate, Severity.Warning, PROPERTY_SHIPPING_DATE);
+            ImportValidationManager.AddImportRule(this.ValidateFreightAmount, Severity.Error, PROPERTY_FREIGHT_AMOUNT);
+            ImportValidationManager.AddImportRule(this.ValidateFreightTaxCode, Severity.Warning, PROPERTY_FREIGHT_TAX_CODE, true);
+            ImportValidationManager.AddImportRule(this.ValidateTaxAmount, Severity.Error, PROPERTY_FREIGHT_TAX_AMOUNT);
+            ImportValidationManager.AddImportRule(this.ValidateTaxAmount, Severity.Error, PROPERTY_FREIGHT_NON_GST_AMOUNT);
+            ImportValidationManager.AddImportRule(this.ValidateTaxAmount, Severity.Error, PROPERTY_FREIGHT_GST_AMOUNT);
+            ImportValidationManager.AddImportRule(this.ValidateTaxAmount, Severity.Error, PROPERTY_FREIGHT_LCT_AMOUNT);
         }
 
         /// <summary>
