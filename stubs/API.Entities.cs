@@ -1305,7 +1305,6 @@ namespace VALNEVIK.Huxley.API.Entities
         int? ForeignCurrencyId { get; set; }
         decimal? CurrencyExchangeRate { get; set; }
         decimal AllocatedAmountForeign { get; set; }
-        string Memo { get; set; }
     }
 
     public interface IInvoicePaymentSchedule : IBusinessObject

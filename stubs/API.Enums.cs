@@ -62,7 +62,8 @@ namespace VALNEVIK.Huxley.API.Enums
         PrintAdvice,
         PrintCheque,
         PrintDocument,
-        EmailDocument
+        EmailDocument,
+        Ask
     }
 
     /// <summary>The layout of the sales to list for printing or emailing.</summary>

@@ -61,7 +61,6 @@ namespace VALNEVIK.Huxley.API.Services.Accounting
         ISaleEventFreightLine GetNewFreightLine();
         ISaleEventItemLine GetNewItemLine();
         ISaleEventProfessionalLine GetNewProfessionalLine();
-        ISaleEventFinancialLine GetNewMiscellaneousLine();
         ISaleEventTimeBillingLine GetNewTimeBillingLine();
     }
 

@@ -136,7 +136,6 @@ namespace VALNEVIK.Huxley.API.Services.Entities
         ISoldItemPriceMatrixLine GetNewSoldItemPriceMatrixLineForSoldItem();
         IItemCustomFieldValue GetNewItemCustomFieldValue();
         IEnumerable<IItem> GetItemByIds(IDataSession session, int[] ids);
-        IItem GetItemByNumber(string itemNumber);
         IEnumerable<IItem> GetItemByNumbers(IEnumerable<string> itemNumber);
     }
 

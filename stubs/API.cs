@@ -570,7 +570,6 @@ namespace VALNEVIK.Huxley.API
         ValueMustBePositive,
         ValueOutOfRange,
         RestrictedItemUseWarning,
-        RestrictedItemUseWarning,
         NoError = None,
         NoErrors = None,
         Ok = None,
