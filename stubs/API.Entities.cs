@@ -938,7 +938,6 @@ namespace VALNEVIK.Huxley.API.Entities
         bool GroupUndepositedFunds { get; set; }
         bool WarnDuplicateInvoice { get; set; }
         bool TrackCategories { get; set; }
-        bool AllowNegativeInventory { get; set; }
         PreferencesUseCategoryTrackingAction RequireCategory { get; set; }
         bool WarnTransactionNoJobAssigned { get; set; }
         bool LockPeriods { get; set; }

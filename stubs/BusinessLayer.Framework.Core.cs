@@ -453,7 +453,7 @@ namespace VALNEVIK.Huxley.BusinessLayer.Framework.Core
     /// Get&lt;Qualifier&gt;...s (the entities whose Is&lt;Qualifier&gt; flag is set), Get...(keys) (the entity of each key's values),
     /// Get...By&lt;Property&gt;(value), Delete...By&lt;Property&gt;(value), Set...(value, entity) (sets the entity's property named as the value),
     /// Make&lt;Kind&gt;(entity, yes) (sets the entity's Is&lt;Kind&gt;: an item made sold, and hands it back),
-    /// Get...By&lt;Property&gt;(value), Get...(value) of a value its parameter names a property of (GetDefaultAccount(settingType): the one of that kind, kept new if there is none), Delete...By&lt;Property&gt;(value), Set...(value, entity) (sets the entity's property named as the value),
+    /// Get...By&lt;Property&gt;(value), Get...(value) of a value its parameter names a property of (GetDefaultAccount(settingType): the one of that kind, else the first kept, else a new one of that kind), Delete...By&lt;Property&gt;(value), Set...(value, entity) (sets the entity's property named as the value),
     /// Insert.../Update.../Save.../Delete.../Set... change the store and give back the entity they stored (Insert...()
     /// with nothing given stores a new entity of its return type), Get...() keeps one entity of a type (settings and preferences), a Get... of a value that is
     /// no entity (a row version summary) gives an empty one; a yes/no question by id answers with the entity's flag it names (IsItemExistIsInventoriedItem(id)); any other member given an
@@ -590,7 +590,7 @@ namespace VALNEVIK.Huxley.BusinessLayer.Framework.Core
                 }
                 if (values.Length > 0 && parameterInfos.Where(p => !typeof(IDataSession).IsAssignableFrom(p.ParameterType)).All(p => PropertyNamed(returnType, p.Name) != null))
                 {
-                    return _companyFile.Entities(returnType).FirstOrDefault(e => MatchesEach(e, parameterInfos, args)) ?? _companyFile.Insert(NewWith(returnType, parameterInfos, args));
+                    return _companyFile.Entities(returnType).FirstOrDefault(e => MatchesEach(e, parameterInfos, args)) ?? _companyFile.Entities(returnType).FirstOrDefault() ?? _companyFile.Insert(NewWith(returnType, parameterInfos, args));
                 }
                 return _companyFile.Entities(returnType).FirstOrDefault() ?? _companyFile.Insert((IEntity)GenericEntity.Create(returnType));
             }
