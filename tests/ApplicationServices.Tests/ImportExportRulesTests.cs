@@ -1,7 +1,13 @@
 using System.IO;
 using System.Linq;
 using System.Text;
+using VALNEVIK.Huxley.API;
+using VALNEVIK.Huxley.API.Configuration;
+using VALNEVIK.Huxley.API.Core.Validation;
+using VALNEVIK.Huxley.API.Entities;
 using VALNEVIK.Huxley.API.Services.CompanyFile.ImportExport;
+using VALNEVIK.Huxley.API.Services.CompanyFile.ImportExport.Entities;
+using VALNEVIK.Huxley.API.Services.Entities;
 using VALNEVIK.Huxley.API.Services.Helpers.ImportExportService;
 using VALNEVIK.Huxley.ApplicationServices.ImportExport.Import;
 using Xunit;
@@ -39,5 +45,118 @@ public class ImportExportRulesTests
         Assert.Equal(ImportFileVersion.LessThan12_1, data.FileVersion);
         Assert.Equal(new[] { "1", "2" }, data.GetNextRecords().Select(r => r.Fields[1]));
         Assert.Equal(new[] { "1" }, data.GetNextRecords().Select(r => r.Fields[1]));
+    }
+
+    [Fact]
+    public void ARecordThatBreaksAnImportRuleIsReportedWithItsRowAndMessageAndIsNotStored()
+    {
+        var file = TestCompanyFile.Open();
+
+        var results = file.Service<IAccountImportService>().Import(file, ImportExportFile.Tab(
+            "AccountNumber\tAccountName\tAccountType",
+            "71000\tSuspense\tBank",
+            "61000\tRent\tExpense"), DuplicateCheckMode.Update, IdentifyBy.Identifier);
+
+        var rejected = results[0];
+        Assert.Equal(ImportResultType.HasErrors, rejected.Type);
+        Assert.Equal((ValidationCodes.ImportRecordAccountNumberUnexpectedPrefix, "AccountNumber"), (rejected.ValidationResults.Single(v => v.Severity == Severity.Error).Code, rejected.ValidationResults.Single(v => v.Severity == Severity.Error).PropertyName));
+        Assert.Equal(new[] { "71000", "Suspense", "Bank" }, rejected.RecordLines.Single());
+        Assert.NotEqual(ImportResultType.HasErrors, results[1].Type);
+        Assert.Equal(new[] { "6-1000" }, file.Service<IAccountService>().GetAllItems().Select(a => a.Identifier));
+    }
+
+    [Fact]
+    public void AValueThatBreaksAWarningRuleIsCorrectedReportedAndTheRecordStored()
+    {
+        var file = TestCompanyFile.Open();
+
+        var result = file.Service<IJobImportService>().Import(file, ImportExportFile.Tab(
+            "Identifier\tName\tIsHeader\tPercentCompleted",
+            "400\tFencing\tX\t150%"), DuplicateCheckMode.Add, IdentifyBy.None).Single();
+
+        Assert.Equal(ImportResultType.HasWarnings, result.Type);
+        Assert.Equal(new[] { ValidationCodes.ImportJobHeaderError, ValidationCodes.ImportJobPercentageAbove100 }, result.ValidationResults.Select(v => v.Code));
+        var job = file.Service<IJobService>().GetJobByIdentifier("400");
+        Assert.Equal((false, 0m), (job.IsHeader, job.PercentCompleted));
+    }
+
+    [Fact]
+    public void UpdateModeChangesTheStoredRecordAndSkipModeLeavesItAlone()
+    {
+        var file = TestCompanyFile.Open();
+        var rent = ImportExportTests.StoredAccount(file, "6-1000", "Rent");
+        rent.SubType = SubAccountType.Expense;
+        var import = file.Service<IAccountImportService>();
+
+        import.Import(file, ImportExportFile.Tab("AccountNumber\tAccountName", "61000\tOffice rent"), DuplicateCheckMode.Skip, IdentifyBy.Identifier);
+        Assert.Equal("Rent", rent.AccountName);
+        import.Import(file, ImportExportFile.Tab("AccountNumber\tAccountName", "61000\tOffice rent"), DuplicateCheckMode.Update, IdentifyBy.Identifier);
+
+        Assert.Equal(("Office rent", 1), (rent.AccountName, file.Service<IAccountService>().GetAllItems().Count()));
+    }
+
+    [Fact]
+    public void RejectModeReportsTheDuplicateWithTheImportsOwnCodeAndKeepsTheStoredRecord()
+    {
+        var file = TestCompanyFile.Open();
+        var items = file.Service<IItemService>();
+        var widget = items.GetNewItem();
+        (widget.ItemNumber, widget.ItemName) = ("WIDGET", "Widget");
+        items.InsertItem(widget);
+
+        var results = file.Service<IItemImportService>().Import(file, ImportExportFile.Tab("ItemNumber\tItemName", "WIDGET\tGadget"), DuplicateCheckMode.RejectWithCode, IdentifyBy.Identifier);
+
+        Assert.Equal(ValidationCodes.ItemCodeInUse, results.Single().ValidationResults.Single(v => v.Severity == Severity.Error).Code);
+        Assert.Equal(("Widget", 1), (widget.ItemName, items.GetAllItems().Count()));
+    }
+
+    [Fact]
+    public void HeadersWithoutAMandatoryFieldAreRefusedAndThoseTheLayoutLacksLeftOut()
+    {
+        var helper = TestCompanyFile.Open().Service<IImportHelperService>();
+        var jobs = new ImportSettings { Type = ImportExportTypes.Job, SubType = ImportExportSubTypes.Job_General, IdentifyBy = IdentifyBy.None, DuplicateCheckMode = DuplicateCheckMode.Add };
+
+        var missing = helper.ValidateHeaders(jobs, new[] { "Name", "IsHeader" }).Single();
+
+        Assert.Equal((ValidationCodes.IntImportMissingMandatoryField, "Identifier"), (missing.Code, missing.PropertyName));
+        Assert.Empty(helper.ValidateHeaders(jobs, new[] { "Identifier", "Name", "Colour" }));
+    }
+
+    [Fact]
+    public void AnImportRefusesAModeOrIdentifierItDoesNotAccept()
+    {
+        var file = TestCompanyFile.Open();
+        var text = ImportExportFile.Tab("AccountNumber\tAccountName", "61000\tRent");
+
+        Assert.Throws<HuxleyApplicationException>(() => file.Service<IAccountImportService>().Import(file, text, DuplicateCheckMode.Delete, IdentifyBy.Identifier));
+        Assert.Throws<HuxleyApplicationException>(() => file.Service<IAccountImportService>().Import(file, text, DuplicateCheckMode.Update, IdentifyBy.Name));
+        Assert.Empty(file.Service<IAccountService>().GetAllItems());
+    }
+
+    [Fact]
+    public void TheImportsOfferedLeaveOutThoseTheProductLacks()
+    {
+        var lite = TestCompanyFile.Open(ProductCode.AccountingLite).Service<IImportMetadataService>().GetMetadata().TypeMetadata.Select(t => t.Type).ToList();
+        var full = TestCompanyFile.Open().Service<IImportMetadataService>().GetMetadata().TypeMetadata.Select(t => t.Type).ToList();
+
+        Assert.Contains(ImportExportTypes.Account, lite);
+        Assert.DoesNotContain(ImportExportTypes.Job, lite);
+        Assert.DoesNotContain(ImportExportTypes.InventoryAdjustment, lite);
+        Assert.DoesNotContain(ImportExportTypes.Activity, lite);
+        Assert.Contains(ImportExportTypes.Activity, full);
+        Assert.Contains(ImportExportTypes.Job, full);
+    }
+
+    [Fact]
+    public void AnExportRefusesAFieldItsLayoutLacksOrAFormatItCannotWriteAndWritesNoFileWithoutRecords()
+    {
+        var file = TestCompanyFile.Open();
+        var export = file.Service<IJobExportService>();
+        var identifier = new[] { new PropertyMapping { ColumnNumber = 0, Property = "Identifier" } };
+
+        Assert.Null(export.ExportData("TAB", identifier, null));
+        file.Service<IJobService>().InsertItem(file.Service<IJobService>().GetNewItem());
+        Assert.Throws<HuxleyApplicationException>(() => export.ExportData("TAB", new[] { new PropertyMapping { ColumnNumber = 0, Property = "Colour" } }, null));
+        Assert.Throws<HuxleyApplicationException>(() => export.ExportData("XLS", identifier, null));
     }
 }
