@@ -61,7 +61,9 @@ namespace VALNEVIK.Huxley.API.Configuration
         Declared,
         Business,
         UnKnown = Unknown,
-        IGO
+        IGO,
+        Anywhere,
+        ARLockbox
     }
 
     public enum ComplianceRegion

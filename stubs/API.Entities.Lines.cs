@@ -74,6 +74,7 @@ namespace VALNEVIK.Huxley.API.Entities.Lines
         int? ActivityId { get; set; }
         decimal UnitCount { get; set; }
         IMutableAmount UnitAmount { get; }
+        decimal? CostOfSales { get; set; }
     }
 
     /// <summary>A sale order line with an amount and the tax on it.</summary>
@@ -94,6 +95,8 @@ namespace VALNEVIK.Huxley.API.Entities.Lines
         IMutableAmount UnitAmount { get; }
         decimal PercentDiscount { get; set; }
         DateTime? Date { get; set; }
+        decimal? AmountForeign { get; set; }
+        decimal? UnitAmountForeign { get; set; }
     }
 
     public interface ISaleOrderProfessionalLine : ISaleOrderFinancialLine
@@ -163,6 +166,9 @@ namespace VALNEVIK.Huxley.API.Entities.Lines
         string UnitOfMeasure { get; set; }
         IMutableAmount UnitAmount { get; }
         decimal? UnitAmountInclusive { get; set; }
+        decimal? UnitAmountForeign { get; set; }
+        decimal? UnitAmountInclusiveForeign { get; set; }
+        decimal UnitBackOrder { get; set; }
     }
 
     public interface ISaleEventLine : ISaleEventFinancialLine
@@ -319,4 +325,14 @@ namespace VALNEVIK.Huxley.API.Entities.Lines
     public interface IReceiveRefundForPurchaseEventLine : IBusinessObject
     {
     }
+
+    public interface ISaleOrderFreightLine : ISaleOrderFinancialLine { }
+
+    public interface IPurchaseOrderMiscellaneousLine : IPurchaseOrderLineBase { }
+
+    public interface IPurchaseOrderProfessionalLine : IPurchaseOrderLineBase { }
+
+    public interface IPurchaseQuoteLineBase : IBusinessObject { }
+
+    public interface IPurchaseQuoteFreightLine : IPurchaseQuoteLineBase { }
 }

@@ -42,12 +42,15 @@ namespace VALNEVIK.Huxley.API.Entities
         bool NotInvolveReceiveItem { get; set; }
         int? SourceTemplateId { get; set; }
         ITerm CreditTerms { get; set; }
+        Guid? UID { get; set; }
     }
 
     public interface IPurchaseQuote : IAggregateRoot
     {
         int? CardId { get; set; }
         DateTime DateOccurred { get; set; }
+        string EventId { get; set; }
+        Guid? UID { get; set; }
     }
 
     /// <summary>Items received against a purchase order before they are billed.</summary>

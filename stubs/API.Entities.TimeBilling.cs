@@ -87,7 +87,8 @@ namespace VALNEVIK.Huxley.API.Entities.TimeBilling
     {
         Employee,
         Card,
-        Activity
+        Activity,
+        Customer = Card
     }
 
     /// <summary>An activity's monthly units, sales and cost of sales for one year.</summary>
@@ -116,5 +117,13 @@ namespace VALNEVIK.Huxley.API.Entities.TimeBilling
 
         public int Year { get; private set; }
         public int TimeBillingTaskId { get; private set; }
+    }
+
+    /// <summary>A slip a sale bills, with its activity and what it costs an hour.</summary>
+    public interface ISaleEventSlipLineProjection
+    {
+        int SlipId { get; set; }
+        IActivity Activity { get; set; }
+        decimal CostPerHour { get; set; }
     }
 }

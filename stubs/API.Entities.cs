@@ -40,7 +40,16 @@ namespace VALNEVIK.Huxley.API.Entities
         Bank,
         AccountReceivable,
         FreightRevenue,
-        Deposit
+        Deposit,
+        AccountsPayablePrincipal,
+        BankingAccount,
+        ElectronicPaymentAccount,
+        SaleSales,
+        PaymentsBankAccount,
+        UndepositedFundsAccountSet,
+        DefaultBankAccount,
+        UndepositedFundsAccount,
+        DefaultSalesHistoryAccount
     }
 
     public enum InvoiceLayoutType
@@ -125,7 +134,10 @@ namespace VALNEVIK.Huxley.API.Entities
         Revenue = Income,
         COS = CostOfSales,
         Expenses = Expense,
-        OtherExpenses = OtherExpense
+        OtherExpenses = OtherExpense,
+        Banking,
+        ElectronicPaymentBanking,
+        Card
     }
 
     /// <summary>How an account shows on the statement of cash flows; the import and export write it O, I or F (the versions name them twice).</summary>
@@ -585,6 +597,10 @@ namespace VALNEVIK.Huxley.API.Entities
         string EventId { get; set; }
         int? CategoryId { get; set; }
         IPaymentDetails PaymentBankingDetails { get; set; }
+        int? ForeignCurrencyId { get; set; }
+        string ForeignCurrencyCode { get; set; }
+        decimal? CurrencyExchangeRate { get; set; }
+        TransactionSourceOption? PaymentSource { get; set; }
     }
 
     public interface IReceivePaymentEventLine : IBusinessObject
@@ -592,6 +608,7 @@ namespace VALNEVIK.Huxley.API.Entities
         int? SaleEventId { get; set; }
         int? AccountId { get; set; }
         IMutableAmount Amount { get; }
+        decimal? AmountForeign { get; set; }
     }
 
     /// <summary>Money moved from one account to another.</summary>
@@ -1006,6 +1023,7 @@ namespace VALNEVIK.Huxley.API.Entities
     {
         string Name { get; set; }
         int UserId { get; set; }
+        string Value { get; set; }
     }
 
     public interface IUserPropertyBool : IUserProperty
@@ -1170,14 +1188,17 @@ namespace VALNEVIK.Huxley.API.Entities
     public interface ISaleEventTemplate : IAggregateRoot
     {
         bool? SaveChanges { get; set; }
+        int? CardId { get; set; }
     }
     public interface ISaleOrderTemplate : IAggregateRoot
     {
         bool? SaveChanges { get; set; }
+        int? CardId { get; set; }
     }
     public interface ISaleQuoteTemplate : IAggregateRoot
     {
         bool? SaveChanges { get; set; }
+        int? CardId { get; set; }
     }
     public interface IPurchaseEventTemplate : IAggregateRoot
     {
@@ -1187,10 +1208,12 @@ namespace VALNEVIK.Huxley.API.Entities
     public interface IPurchaseOrderTemplate : IAggregateRoot
     {
         bool? SaveChanges { get; set; }
+        int? CardId { get; set; }
     }
     public interface IPurchaseQuoteTemplate : IAggregateRoot
     {
         bool? SaveChanges { get; set; }
+        int? CardId { get; set; }
     }
 
     public interface ICreateCashPaymentEventFromTemplateAction : ICreateFromTemplateAction { }
@@ -1235,9 +1258,12 @@ namespace VALNEVIK.Huxley.API.Entities
         IMutableAmount EffectiveTaxAmount { get; }
         IMutableAmount AmountForeign { get; }
         decimal EffectiveTaxAmountForeign { get; set; }
+        int? ActivitySlipTransactionId { get; set; }
+        Guid? LifecycleUID { get; set; }
+        Guid? UID { get; set; }
     }
 
-    public interface ISaleOrder : IAggregateRoot
+    public interface ISaleOrder : IAggregateRoot, IBusinessDocument
     {
         int? CategoryId { get; set; }
         DocumentAction DocumentActionIntended { get; set; }
@@ -1262,9 +1288,17 @@ namespace VALNEVIK.Huxley.API.Entities
         string ForeignCurrencyCode { get; set; }
         decimal GetBalanceDue();
         decimal GetForeignBalanceDue();
+        int? ActivitySlipTransactionId { get; set; }
+        decimal? CurrencyExchangeRate { get; set; }
+        int? ForeignCurrencyId { get; set; }
+        Guid? LifecycleUID { get; set; }
+        Guid? UID { get; set; }
+        SaleOrderStatus Status { get; set; }
+        int? SourceTemplateId { get; set; }
+        int? BackOrderedEventId { get; set; }
     }
 
-    public partial interface ISaleEvent : IAggregateRoot
+    public partial interface ISaleEvent : IAggregateRoot, IBusinessDocument
     {
         bool CanApplySurcharge { get; set; }
         DocumentAction DocumentActionIntended { get; set; }
@@ -1304,6 +1338,15 @@ namespace VALNEVIK.Huxley.API.Entities
         int? ForeignCurrencyId { get; set; }
         decimal? CurrencyExchangeRate { get; set; }
         decimal AllocatedAmountForeign { get; set; }
+        int? ConnectedBusinessEventId { get; set; }
+        bool IsOpen { get; set; }
+        int? MerchantFeeId { get; set; }
+        decimal? MerchantFeeAmount { get; set; }
+        int? SourceTemplateId { get; set; }
+        int? ActivityTransactionId { get; set; }
+        bool IsReversal { get; set; }
+        Guid? LifecycleUID { get; set; }
+        TransactionSourceOption? TransactionSource { get; set; }
     }
 
     public interface IInvoicePaymentSchedule : IBusinessObject
@@ -1371,12 +1414,17 @@ namespace VALNEVIK.Huxley.API.Entities
         string DocumentId { get; set; }
         DateTime? ReceivedOn { get; set; }
         IList<AttachmentRelationship> Relationships { get; set; }
+        bool IsLandscape { get; set; }
+        bool IsMultipage { get; set; }
+        long? OriginalFileSize { get; set; }
+        string ThumbnailUri { get; set; }
     }
 
     /// <summary>What the online document store answered to an upload.</summary>
     public interface IAttachmentUploadInfo
     {
         string DocumentId { get; set; }
+        string ThumbnailUri { get; set; }
     }
 
     /// <summary>A document's link to the business event it was received for.</summary>
@@ -1393,7 +1441,10 @@ namespace VALNEVIK.Huxley.API.Entities
     public enum InTrayDocumentType
     {
         Incoming,
-        Outgoing
+        Outgoing,
+        Quote,
+        Order,
+        SaleInvoice
     }
 
     /// <summary>Where a document is uploaded to before the in tray takes it.</summary>
@@ -1436,7 +1487,7 @@ namespace VALNEVIK.Huxley.API.Entities
         string Branch { get; set; }
     }
 
-    public interface ICreditTerms
+    public interface ICreditTerms : ITerm
     {
         TermsPaymentType? PaymentType { get; set; }
         int NumberOfDaysForDiscount { get; set; }
@@ -1493,6 +1544,11 @@ namespace VALNEVIK.Huxley.API.Entities
         {
             return Value is bool && (bool)Value;
         }
+
+        public int ToIntOrDefault()
+        {
+            return Value is int ? (int)Value : 0;
+        }
     }
 
     public static class EventPropertyKeys
@@ -1507,6 +1563,7 @@ namespace VALNEVIK.Huxley.API.Entities
         double MinimumLevelForReinventoryAlert { get; set; }
         int? DefaultSellLocationId { get; set; }
         int? DefaultReceiveLocationId { get; set; }
+        IItemAutoBuild ItemAutoBuild { get; set; }
     }
 
     /// <summary>An account's activity and budget of one month.</summary>
@@ -1626,18 +1683,57 @@ namespace VALNEVIK.Huxley.API.Entities
     {
         string BuyingUnitOfMeasure { get; set; }
         int? BuyTaxCodeId { get; set; }
-        double DefaultReorderQuantity { get; set; }
+        double? DefaultReorderQuantity { get; set; }
         double? NumberItemsPerBuyingUnit { get; set; }
         double RestockingAlertLevel { get; set; }
         int? SupplierId { get; set; }
         string SupplierItemNumber { get; set; }
         decimal StandardCost { get; set; }
+        decimal LastPurchasedPrice { get; set; }
     }
 
     public interface IItemCustomFieldValue
     {
         int Index { get; set; }
         string Value { get; set; }
+    }
+
+    public enum SaleOrderStatus
+    {
+        Open,
+        Closed
+    }
+
+    /// <summary>A document of the business (a sale, an order) with the properties the screens keep on it.</summary>
+    public interface IBusinessDocument
+    {
+        IDictionary<string, PropertyObject> Properties { get; }
+    }
+
+    /// <summary>A payment's or refund's spend-money event as a total (the merchant fee taken with it).</summary>
+    public interface ICashPaymentEventSummary : IEntity
+    {
+        decimal? Amount { get; set; }
+        decimal? EffectiveTaxAmount { get; set; }
+    }
+
+    public interface IItemAutoBuild
+    {
+        IList<IBusinessObject> ItemAutoBuildLine { get; }
+    }
+
+    /// <summary>An item's stock at one location.</summary>
+    public interface IInventoryPool : IEntity
+    {
+        int? LocationId { get; set; }
+    }
+
+    /// <summary>What a sale moved of an item's stock.</summary>
+    public interface IInventoryTransaction : IEntity
+    {
+        int ItemId { get; set; }
+        int InventoryPoolId { get; set; }
+        double Quantity { get; set; }
     }
 
     public interface ICardImage : IDomainObject

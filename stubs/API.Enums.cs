@@ -285,7 +285,9 @@ namespace VALNEVIK.Huxley.API.Enums
         Order = CheckoutEmail,
         CashReceipt = Receipt,
         PaySupplierReceipt = Receipt,
-        PrintInvoice = 64
+        PrintInvoice = 64,
+        Sale = NewInvoiceEmail,
+        SaleQuote = QuoteEmail
     }
 
     public enum FlareOnboardingJourneyType
@@ -411,5 +413,11 @@ namespace VALNEVIK.Huxley.API.Enums
     /// <summary>How a search treats the thirteenth (year-end adjustments) period; the code names none of its values.</summary>
     public enum Period13Options
     {
+    }
+
+    /// <summary>Where the money of a payment or refund came from or went to (a merchant: an online card payment).</summary>
+    public enum TransactionSourceOption
+    {
+        Merchant
     }
 }

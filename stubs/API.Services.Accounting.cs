@@ -2,6 +2,8 @@
 using System;
 using System.Collections.Generic;
 using VALNEVIK.Huxley.API.Entities;
+using VALNEVIK.Huxley.API.Entities.Events;
+using VALNEVIK.Huxley.API.Entities.TimeBilling;
 using VALNEVIK.Huxley.API.Entities.Lines;
 using VALNEVIK.Huxley.API.Core;
 using VALNEVIK.Huxley.API.Services.Core;
@@ -34,6 +36,7 @@ namespace VALNEVIK.Huxley.API.Services.Accounting
         ICashReceiptEventLine GetNewLine();
         ICashReceiptEvent SetTax(ICashReceiptEvent cashReceiptEvent, int lineNumber, ITaxCode taxCode, decimal amount);
         IEnumerable<IJournalTransaction> PreviewEvent(ICashReceiptEvent cashReceiptEvent);
+        IPaymentDetails GetNewPaymentDetails();
     }
 
     public interface IPayBillEventService : IBusinessObjectService<IPayBillEvent>
@@ -49,6 +52,8 @@ namespace VALNEVIK.Huxley.API.Services.Accounting
         IReceivePaymentEventLine GetNewSaleEventLine();
         IReceivePaymentToSaleOrderLine GetNewSaleOrderLine();
         IPaymentDetails GetNewPaymentDetails();
+        IEnumerable<IReceivePaymentEvent> GetPaymentsBySaleEventId(int saleEventId);
+        IEnumerable<ICashPaymentEventSummary> GetCashPaymentEventsByPaymentIds(int[] paymentIds);
     }
 
     public interface ITransferMoneyEventService : IBusinessObjectService<ITransferMoneyEvent> { }
@@ -68,6 +73,14 @@ namespace VALNEVIK.Huxley.API.Services.Accounting
     {
         bool IsDuplicateSaleEvent(string invoiceNumber);
         bool IsDuplicateCustomerPo(int cardId, string customerPo, int saleEventId);
+        string GetNextEventId();
+        string GetNextMiscEventId();
+        ISaleEvent GetReversal(ISaleEvent saleEvent);
+        ISaleEvent GetSaleEvent(ISaleOrder saleOrder);
+        ISaleEvent GetSaleEvent(ISaleQuote saleQuote);
+        IEnumerable<ISaleEvent> InsertItemsWithActivitySlipTransactions(List<ISaleEvent> items, IList<IActivitySlipTransaction> activitySlipTransactions);
+        ISaleEvent SetTax(ISaleEvent saleEvent, int lineIndex, ITaxCode taxCode);
+        ISaleEvent SetTax(ISaleEvent saleEvent, int lineIndex, ITaxCode taxCode, decimal amount);
     }
 
     public interface IPurchaseEventService : IBusinessObjectService<IPurchaseEvent>
@@ -102,7 +115,8 @@ namespace VALNEVIK.Huxley.API.Services.Accounting
     public interface ISaleOrderService : IBusinessObjectService<ISaleOrder>
     {
         ISaleOrderFinancialLine GetNewLine();
-        ISaleOrderFinancialLine GetNewFreightLine();
+        ISaleOrderFreightLine GetNewFreightLine();
+        ISaleOrder GetSaleOrdersByBackOrderSaleEventId(int saleEventId);
         ISaleOrderItemLine GetNewItemLine();
         ISaleOrderProfessionalLine GetNewProfessionalLine();
         ISaleOrderFinancialLine GetNewMiscellaneousLine();
@@ -131,7 +145,13 @@ namespace VALNEVIK.Huxley.API.Services.Accounting
 
     public interface ITaxService : IService
     {
-        ITaxTransaction CreateTaxTransaction(ITaxCode taxCode, DateTime dateOccurred, decimal amount, bool isTaxExclusive, bool isPurchase, int? foreignCurrencyId);
+        ITaxTransaction CreateTaxTransaction(ITaxCode taxCode, DateTime dateOccurred, decimal amount, bool isTaxExclusive, bool isPurchase, int? foreignCurrencyId = null);
         ITaxTransaction CreateTaxTransaction(ITaxCode taxCode, DateTime dateOccurred, decimal amount, bool isTaxExclusive);
+    }
+
+    public interface IPayRefundEventService : IService
+    {
+        IEnumerable<IPayRefundEvent> GetRefundsBySaleEventId(int saleEventId);
+        IEnumerable<ICashPaymentEventSummary> GetCashPaymentEventsByRefundIds(int[] refundIds);
     }
 }

@@ -6,6 +6,7 @@ using System.Linq;
 using VALNEVIK.Huxley.API.Core;
 using VALNEVIK.Huxley.API.Core.Validation;
 using VALNEVIK.Huxley.API.Entities;
+using VALNEVIK.Huxley.API.Entities.TimeBilling;
 using VALNEVIK.Huxley.API.Enums;
 using VALNEVIK.Huxley.API.Services.Core;
 using VALNEVIK.Huxley.API.ValueObjects;
@@ -124,6 +125,8 @@ namespace VALNEVIK.Huxley.API.Services.Entities
     {
         double GetQuantityOnHandForPurchasesAndAdjustments(int itemId);
         decimal GetCurrentValueOnHandForPurchasesAndAdjustments(int itemId);
+        IInventoryPool GetItemById(int id);
+        decimal GetQuantityOnHandByItemAndLocation(int itemId, int? locationId);
     }
 
     public interface IItemService : IBusinessObjectService<IItem>
@@ -218,14 +221,18 @@ namespace VALNEVIK.Huxley.API.Services.Entities
     public interface IPurchaseQuoteTemplateService : IBusinessObjectService<IPurchaseQuoteTemplate>
     {
         IPurchaseQuoteTemplate CreateTemplateFromEvent(IPurchaseQuote ev);
+        IPurchaseQuote CreateEventFromTemplate(IPurchaseQuoteTemplate template);
+        void CopyEventToTemplate(IPurchaseQuote ev, IPurchaseQuoteTemplate template);
     }
     public interface IPurchaseOrderTemplateService : IBusinessObjectService<IPurchaseOrderTemplate>
     {
         IPurchaseOrderTemplate CreateTemplateFromEvent(IPurchaseOrder ev);
+        IPurchaseOrder CreateEventFromTemplate(IPurchaseOrderTemplate template);
     }
     public interface ISaleOrderTemplateService : IBusinessObjectService<ISaleOrderTemplate>
     {
         ISaleOrderTemplate CreateTemplateFromEvent(ISaleOrder ev);
+        ISaleOrder CreateEventFromTemplate(ISaleOrderTemplate template);
     }
 
     public interface IIntPaymentMethodService : IIntBusinessObjectService<IPaymentMethod> { }
@@ -238,7 +245,12 @@ namespace VALNEVIK.Huxley.API.Services.Entities
     }
 
     public interface IIntSaleOrderService : IBusinessObjectService<ISaleOrder> { }
-    public interface IIntSaleQuoteService : IBusinessObjectService<ISaleQuote> { }
+    public interface IIntSaleQuoteService : IBusinessObjectService<ISaleQuote>
+    {
+        string GetNextEventId();
+        string GetNextMiscEventId();
+        IEnumerable<ISaleQuote> InsertItemsWithActivitySlipTransactions(List<ISaleQuote> items, IEnumerable<IActivitySlipTransaction> activitySlipTransactions);
+    }
 
     public interface IUserService : IBusinessObjectService<IUser>
     {
@@ -305,5 +317,14 @@ namespace VALNEVIK.Huxley.API.Services.Entities
     public interface ICardRegisterService : IBusinessObjectService<ICardRegister>
     {
         IEnumerable<ICardRegister> GetItems(IEnumerable<CardRegisterKey> keys);
+    }
+
+    public interface IInventoryTransactionService : IService
+    {
+        IEnumerable<IInventoryTransaction> GetTransactionsByEventId(int eventId);
+    }
+
+    public interface IPurchaseQuoteService : IBusinessObjectService<IPurchaseQuote>
+    {
     }
 }

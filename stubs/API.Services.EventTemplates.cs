@@ -26,10 +26,12 @@ namespace VALNEVIK.Huxley.API.Services.EventTemplates
     public interface ISaleEventTemplateService : IBusinessObjectService<ISaleEventTemplate>
     {
         ISaleEventTemplate CreateTemplateFromEvent(ISaleEvent ev);
+        ISaleEvent CreateEventFromTemplate(ISaleEventTemplate template);
     }
     public interface ISaleQuoteTemplateService : IBusinessObjectService<ISaleQuoteTemplate>
     {
         ISaleQuoteTemplate CreateTemplateFromEvent(ISaleQuote ev);
+        ISaleQuote CreateEventFromTemplate(ISaleQuoteTemplate template);
     }
     public interface IPurchaseEventTemplateService : IBusinessObjectService<IPurchaseEventTemplate>
     {

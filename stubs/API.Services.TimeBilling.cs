@@ -5,7 +5,10 @@ using VALNEVIK.Huxley.API.Services.Core;
 
 namespace VALNEVIK.Huxley.API.Services.TimeBilling
 {
-    public interface IActivitySlipService : IBusinessObjectService<IActivitySlip> { }
+    public interface IActivitySlipService : IBusinessObjectService<IActivitySlip>
+    {
+        decimal GetCostPerHourByCardId(int cardId);
+    }
 
     public interface IActivityService : IBusinessObjectService<IActivity>
     {

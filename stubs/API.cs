@@ -573,7 +573,12 @@ namespace VALNEVIK.Huxley.API
         NoError = None,
         NoErrors = None,
         Ok = None,
-        Valid = None
+        Valid = None,
+        DuplicateEventId,
+        OnChequeRestrictionConflict,
+        CreditCardDebtWillExceedLimit,
+        ExpectedDateOfDeliveryInThePast,
+        NotEnoughStockForDocument
     }
 
     public enum ExceptionCodes
@@ -615,7 +620,10 @@ namespace VALNEVIK.Huxley.API
         ArgumentUIIncorrectValue,
         PurchaseService_ContainerNotProvided,
         EntityDataInvalid,
-        EntityNotFound
+        EntityNotFound,
+        CannotFullFillRequestOfPurchaseOrder,
+        SystemPreferenceNotInitialised,
+        UnExpected
     }
 
     /// <summary>The journal a transaction is recorded in: general, sales, purchases, cash payments, cash receipts, inventory.</summary>
@@ -727,6 +735,10 @@ namespace VALNEVIK.Huxley.API
     public class HuxleyDataException : HuxleyApplicationException
     {
         public HuxleyDataException(global::VALNEVIK.Huxley.API.ExceptionCodes code) : base(code, code.ToString())
+        {
+        }
+
+        public HuxleyDataException(global::VALNEVIK.Huxley.API.ExceptionCodes code, string message) : base(code, message)
         {
         }
     }

@@ -113,9 +113,20 @@ namespace VALNEVIK.Huxley.BusinessLayer.Entities
         public int RecordID { get; set; }
     }
 
-    /// <summary>The business layer's sale: its balance due is what its amount and tax come to less what has been paid (the form appendix shows it).</summary>
+    /// <summary>
+    /// The business layer's sale: its balance due is what its amount and tax come to less what has been paid (the form appendix shows it);
+    /// its record id is its Id, and it keeps its stored event properties.
+    /// </summary>
     public class SaleEvent : GenericEntity
     {
+        public int RecordID
+        {
+            get { return ((IEntity)this).Id; }
+            set { ((IEntity)this).Id = value; }
+        }
+
+        public IList<SaleEventProperty> EventProperty { get; } = new List<SaleEventProperty>();
+
         protected override object Invoke(System.Reflection.MethodInfo method, object[] args)
         {
             if (method.Name != "GetBalanceDue")
@@ -159,5 +170,16 @@ namespace VALNEVIK.Huxley.BusinessLayer.Entities
             }
             return base.Invoke(method, args);
         }
+    }
+
+    public class SaleEventProperty
+    {
+        public int RecordID { get; set; }
+    }
+
+    /// <summary>A line's tax as the business layer's class (the code reads its tax code through it).</summary>
+    public class TaxTransaction : GenericEntity
+    {
+        public int TaxCodeId { get { return ((ITaxTransaction)this).TaxCodeId; } }
     }
 }

@@ -200,16 +200,35 @@ namespace VALNEVIK.Huxley.BusinessLayer.Framework.Core
     public class Memoizer : IMemoizer
     {
         private readonly Dictionary<Type, object> _properties = new Dictionary<Type, object>();
+        private readonly Dictionary<object, object> _results = new Dictionary<object, object>();
 
         public T GetProperty<T>()
+        {
+            return GetOrAddProperty(() => (T)GenericEntity.Create(typeof(T)));
+        }
+
+        public T GetOrAddProperty<T>(Func<T> create)
         {
             object property;
             if (!_properties.TryGetValue(typeof(T), out property))
             {
-                property = GenericEntity.Create(typeof(T));
+                property = create();
                 _properties[typeof(T)] = property;
             }
             return (T)property;
+        }
+
+        /// <summary>What a function gave for these arguments in this unit of work, asked once.</summary>
+        public TResult GetOrAddResult<T1, T2, TResult>(Func<T1, T2, TResult> create, T1 first, T2 second)
+        {
+            object result;
+            var key = Tuple.Create(create.Method, (object)first, (object)second);
+            if (!_results.TryGetValue(key, out result))
+            {
+                result = create(first, second);
+                _results[key] = result;
+            }
+            return (TResult)result;
         }
     }
 
@@ -455,7 +474,7 @@ namespace VALNEVIK.Huxley.BusinessLayer.Framework.Core
     /// Make&lt;Kind&gt;(entity, yes) (sets the entity's Is&lt;Kind&gt;: an item made sold, and hands it back),
     /// Get...By&lt;Property&gt;(value), Get...(value) of a value its parameter names a property of (GetDefaultAccount(settingType): the one of that kind, else the first kept, else a new one of that kind), Delete...By&lt;Property&gt;(value), Set...(value, entity) (sets the entity's property named as the value),
     /// Insert.../Update.../Save.../Delete.../Set... change the store and give back the entity they stored (Insert...()
-    /// with nothing given stores a new entity of its return type), Get...() keeps one entity of a type (settings and preferences), a Get... of a value that is
+    /// with nothing given stores a new entity of its return type; one that returns a list gives back those it stored), Get...() keeps one entity of a type (settings and preferences), a Get... of a value that is
     /// no entity (a row version summary) gives an empty one; a yes/no question by id answers with the entity's flag it names (IsItemExistIsInventoriedItem(id)); any other member given an
     /// entity of the type it returns hands that entity back (SetTax(order, line, taxCode) returns the order), else it returns the empty value of its type (an empty list or dictionary) and is
     /// noted (CallsFor), as an Update... given no entity is. Data sessions passed in are not needed: the store is live.
@@ -497,7 +516,8 @@ namespace VALNEVIK.Huxley.BusinessLayer.Framework.Core
                 var properties = entity.GetType().GetInterfaces().SelectMany(t => t.GetProperties()).Where(p => p.CanWrite).ToList();
                 for (var i = 0; i < parameterInfos.Length; i++)
                 {
-                    var property = properties.FirstOrDefault(p => string.Equals(p.Name, parameterInfos[i].Name, StringComparison.OrdinalIgnoreCase));
+                    var named = properties.Where(p => string.Equals(p.Name, parameterInfos[i].Name, StringComparison.OrdinalIgnoreCase)).ToList();
+                    var property = named.FirstOrDefault(p => p.PropertyType.IsAssignableFrom(parameterInfos[i].ParameterType)) ?? named.FirstOrDefault();
                     if (property != null)
                     {
                         property.SetValue(entity, args[i]);
@@ -524,6 +544,10 @@ namespace VALNEVIK.Huxley.BusinessLayer.Framework.Core
                 {
                     // an update of records by their ids (UpdateDocumentAction(session, ids, action)) is the business layer's own work
                     CallsFor(_companyFile).Add(new KeyValuePair<string, object[]>(name, args));
+                }
+                if (elementType != null && typeof(IEntity).IsAssignableFrom(elementType))
+                {
+                    return ToList(elementType, entityArgs.Concat(entityListArgs).Where(elementType.IsInstanceOfType));
                 }
                 return entityArgs.FirstOrDefault(returnType.IsInstanceOfType) ?? GenericEntity.DefaultOf(returnType);
             }
@@ -787,7 +811,8 @@ namespace VALNEVIK.Huxley.BusinessLayer.Framework.Core
                 var properties = entity.GetType().GetInterfaces().SelectMany(t => t.GetProperties()).Where(p => p.CanWrite).ToList();
                 for (var i = 0; i < parameterInfos.Length; i++)
                 {
-                    var property = properties.FirstOrDefault(p => string.Equals(p.Name, parameterInfos[i].Name, StringComparison.OrdinalIgnoreCase));
+                    var named = properties.Where(p => string.Equals(p.Name, parameterInfos[i].Name, StringComparison.OrdinalIgnoreCase)).ToList();
+                    var property = named.FirstOrDefault(p => p.PropertyType.IsAssignableFrom(parameterInfos[i].ParameterType)) ?? named.FirstOrDefault();
                     if (property != null && !(args[i] is IEntity) && property.PropertyType.IsInstanceOfType(args[i]))
                     {
                         property.SetValue(entity, args[i]);

@@ -1,6 +1,7 @@
 // Stand-in for the business layer's utilities (VALNEVIK.Huxley.BusinessLayer.Utilities).
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using VALNEVIK.Huxley.API.Core;
@@ -69,6 +70,32 @@ namespace VALNEVIK.Huxley.BusinessLayer.Utilities
                 }
             }
             return copy;
+        }
+    }
+
+    /// <summary>Copies the properties a contract names from one object to another (a line copied onto a new line of another document).</summary>
+    public static class InterfaceCopier
+    {
+        public static void CopyReferenceAndValueType<T>(object destination, object source)
+        {
+            var properties = typeof(T).GetProperties().Concat(typeof(T).GetInterfaces().SelectMany(i => i.GetProperties()));
+            foreach (var property in properties)
+            {
+                var from = property.DeclaringType.IsInstanceOfType(source) ? property : source.GetType().GetInterfaces().SelectMany(i => i.GetProperties()).FirstOrDefault(p => p.Name == property.Name);
+                if (from == null || !from.CanRead)
+                {
+                    continue;
+                }
+                var value = from.GetValue(source);
+                if (property.CanWrite)
+                {
+                    property.SetValue(destination, value);
+                }
+                else if (value is IMutableAmount && property.GetValue(destination) is IMutableAmount)
+                {
+                    ((IMutableAmount)property.GetValue(destination)).Value = ((IMutableAmount)value).Value;
+                }
+            }
         }
     }
 }

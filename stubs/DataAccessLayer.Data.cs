@@ -1,4 +1,5 @@
 // Stand-in for the data access layer (VALNEVIK.Huxley.DataAccessLayer.Data).
+using System;
 using VALNEVIK.Huxley.API.Core;
 using VALNEVIK.Huxley.BusinessLayer.Framework.Core;
 
@@ -13,6 +14,8 @@ namespace VALNEVIK.Huxley.DataAccessLayer.Data
     public interface IMemoizer
     {
         T GetProperty<T>();
+        T GetOrAddProperty<T>(Func<T> create);
+        TResult GetOrAddResult<T1, T2, TResult>(Func<T1, T2, TResult> create, T1 first, T2 second);
     }
 
     public interface IDataContext : IUnitOfWork, ISubmittableContext

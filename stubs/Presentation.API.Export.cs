@@ -366,7 +366,7 @@ namespace VALNEVIK.Huxley.Presentation.API.Export
                 var purchased = entity.PurchasedItem;
                 view.BuyingUnitOfMeasure = purchased.BuyingUnitOfMeasure;
                 view.NumberItemsPerBuyingUnit = purchased.NumberItemsPerBuyingUnit;
-                view.DefaultReorderQuantity = purchased.DefaultReorderQuantity;
+                view.DefaultReorderQuantity = purchased.DefaultReorderQuantity.GetValueOrDefault();
                 view.RestockingAlertLevel = purchased.RestockingAlertLevel;
                 view.StandardCost = purchased.StandardCost;
                 view.BuyTaxCodeId = Code(purchased.BuyTaxCodeId);

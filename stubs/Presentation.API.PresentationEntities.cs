@@ -120,6 +120,9 @@ namespace VALNEVIK.Huxley.Presentation.API.PresentationEntities
         string AccountName { get; }
         string Identifier { get; }
         int AccountType { get; }
+        bool IsHeader { get; set; }
+        /// <summary>The account's sub type, which the detail account lookups are asked by.</summary>
+        SubAccountType SubAccountType { get; set; }
     }
 
     public interface IBankRegisterSummary : IEntity
@@ -134,6 +137,9 @@ namespace VALNEVIK.Huxley.Presentation.API.PresentationEntities
 
     public interface IBuildOrBuySummary : IEntity
     {
+        int ItemId { get; set; }
+        int? LocationId { get; set; }
+        decimal Quantity { get; set; }
     }
 
     public interface IEmploymentClassificationSummary : IEntity
@@ -535,5 +541,39 @@ namespace VALNEVIK.Huxley.Presentation.API.PresentationEntities
         int EventId { get; set; }
         int LineId { get; set; }
         int JobId { get; set; }
+    }
+
+    /// <summary>An item a sale has too few of: what to build, buy or back order.</summary>
+    public interface IBackOrderListSummary : IEntity
+    {
+        int ItemId { get; set; }
+        string ItemName { get; set; }
+        string ItemNumber { get; set; }
+        int LocationId { get; set; }
+        string LocationIdentifier { get; set; }
+        decimal Quantity { get; set; }
+        bool CanBuy { get; set; }
+        bool CanBuild { get; set; }
+        bool CanBackOrder { get; set; }
+        decimal BuyRatio { get; set; }
+        decimal SellRatio { get; set; }
+        BackOrderListAction Action { get; set; }
+    }
+
+    public enum BackOrderListAction
+    {
+        Build,
+        Buy,
+        BackOrder
+    }
+
+    public interface IPaymentMethodLookup : ILookupKey
+    {
+        PaymentType Type { get; set; }
+    }
+
+    public interface ICustomerSellingDetailsSummary : IEntity
+    {
+        decimal? BillingRate { get; set; }
     }
 }

@@ -96,6 +96,7 @@ namespace VALNEVIK.Huxley.Presentation.API
         IEnumerable<IEmploymentClassificationLookup> GetAllEmploymentClassificationLookups();
         IEnumerable<ICardLookup> GetAllEmployeeLookups();
         decimal GetCustomerCardTotalBalance();
+        IEnumerable<IPaymentMethodLookup> GetAllPaymentMethodLookups();
     }
 
     public interface IPresentationPrintEmailService : IService
@@ -169,6 +170,7 @@ namespace VALNEVIK.Huxley.Presentation.API
         IAgedAnalysis GetAgedPayableAnalysis(int cardId, DateTime asOfDate, bool isUseTransactionTerms);
         IEnumerable<ICardSummary> GetCardSummary(DateTime clientTime);
         IEnumerable<ICardSummary> GetCardSummary();
+        ICustomerSellingDetailsSummary GetCustomerSellingDetailsSummary(int cardId);
     }
 
     public interface IPresentationReportablePaymentsService : IService
@@ -228,11 +230,16 @@ namespace VALNEVIK.Huxley.Presentation.API
     public interface IPresentationSalesService : IService
     {
         IEnumerable<ISaleRegisterSummary> GetSaleOrderSummary(int? customerId, DateTime fromDate, DateTime toDate);
-        IEnumerable<ISaleRegisterSummary> GetSaleInvoiceSummary(int? customerId, DateTime fromDate, DateTime toDate, InvoiceStatus invoiceStatus = InvoiceStatus.All);
+        IEnumerable<ISaleRegisterSummary> GetSaleInvoiceSummary(int? customerId, DateTime? fromDate, DateTime? toDate, InvoiceStatus invoiceStatus = InvoiceStatus.All);
         IEnumerable<ISaleRegisterSummary> GetSaleReturnsSummary(int? customerId);
         ISaleDiscountSummary GetSaleEventDiscountById(int saleEventId);
         ISaleDiscountSummary GetSaleOrderDiscountById(int saleOrderId);
         ICardSaleSummary GetCardSaleSummary(int cardId, DateTime? from, DateTime? to, InvoiceStatus invoiceStatus);
+        IBackOrderListSummary GetBackOrderListSummary();
+        IBuildOrBuySummary GetBuildOrBuySummary(int itemId, int? locationId, decimal quantity);
+        decimal GetDiscountOrderTotal(int saleOrderId);
+        IEnumerable<ISaleRegisterSummary> GetSaleOrderAndQuoteSummary(int? cardId, DateTime? from, DateTime? to);
+        IOrderPaymentTotal GetTotalPaymentTowardsOrderInLocalWithOptionalMigratedGainLoss(int saleOrderId);
     }
 
     public enum InvoiceStatus

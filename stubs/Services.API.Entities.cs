@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using VALNEVIK.Huxley.API.Entities;
+using VALNEVIK.Huxley.API.Entities.TimeBilling;
 using VALNEVIK.Huxley.API.Enums;
 using VALNEVIK.Huxley.API.Services.Core;
 using VALNEVIK.Huxley.DataAccessLayer.Data;
@@ -19,6 +20,7 @@ namespace VALNEVIK.Huxley.Services.API.Entities
         bool DeleteInvoiceQuote { get; set; }
         bool UseCreditLimitWarning { get; set; }
         PreferencesIfCreditLimitExceededOnSaleAction LimitCreditType { get; set; }
+        bool UseInventoryPrice { get; set; }
     }
 
     /// <summary>The service layer's account, with the values it had when read (Tracked...).</summary>
@@ -80,4 +82,9 @@ namespace VALNEVIK.Huxley.Services.API.Entities
     public interface ISAPISupplier : ISupplier, ISAPICard { }
     public interface ISAPIEmployee : IEmployee, ISAPICard { }
     public interface ISAPIPersonal : IPersonal, ISAPICard { }
+    /// <summary>A sale line with the activity it bills (time billing).</summary>
+    public interface ISAPISaleLineProjection
+    {
+        IActivity Activity { get; set; }
+    }
 }

@@ -4,6 +4,7 @@ using VALNEVIK.Huxley.API.Core;
 using VALNEVIK.Huxley.DataAccessLayer.Data;
 using VALNEVIK.Huxley.API.Entities;
 using VALNEVIK.Huxley.Services.API.Events;
+using VALNEVIK.Huxley.Services.API.Entities;
 using VALNEVIK.Huxley.API.Core.Validation;
 using VALNEVIK.Huxley.API.Entities.Lines;
 using VALNEVIK.Huxley.API.Entities.Events;
@@ -165,6 +166,7 @@ namespace VALNEVIK.Huxley.Services.API.EntityServices
     public interface ISAPITaxCodeService : ITaxCodeService, IIntBusinessObjectService<ITaxCode>
     {
         IEnumerable<ITaxCode> GetAllItems(bool includeInactive);
+        ITaxCode GetItemById(IDataSession session, int id);
     }
 
     public interface ISAPIPaymentMethodService : IService
@@ -233,6 +235,12 @@ namespace VALNEVIK.Huxley.Services.API.EntityServices
         void ReverseAndCreateNewReceiveItemEvent(IPurchaseOrder purchaseOrder);
         void UpdateDocumentAction(IDataSession session, List<int> ids, DocumentAction documentAction);
         void UpdateReportableStatus(IEnumerable<IReportablePaymentDTO> changedTransactions);
+        new IEnumerable<IPurchaseOrder> InsertItems(IEnumerable<IPurchaseOrder> items);
+        string GetNextMiscEventId();
+        IPurchaseOrder GetPurchaseOrder(IPurchaseQuote purchaseQuote);
+        IPurchaseOrder GetPurchaseOrder(ISaleOrder saleOrder);
+        IPurchaseOrder GetPurchaseOrder(ISaleQuote saleQuote);
+        IPurchaseOrder GetPurchaseOrder(IEnumerable<int> purchaseEventIds);
     }
 
     public interface ISAPIAccountBalanceService : IIntBusinessObjectService<IAccountBalance>
@@ -275,9 +283,15 @@ namespace VALNEVIK.Huxley.Services.API.EntityServices
     public interface ISAPIPurchaseQuoteService : IIntBusinessObjectService<IPurchaseQuote>
     {
         void UpdateDocumentAction(IDataSession session, List<int> ids, DocumentAction documentAction);
+        IPurchaseQuote GetItemById(int id, bool forEdit);
+        string GetNextEventId();
+        string GetNextMiscEventId();
     }
 
-    public interface ISAPIPurchaseOrderTemplateService : IService { }
+    public interface ISAPIPurchaseOrderTemplateService : IIntBusinessObjectService<IPurchaseOrderTemplate>
+    {
+        void CopyEventToTemplate(IPurchaseOrder purchaseOrder, IPurchaseOrderTemplate template);
+    }
 
     public interface ISAPIReceiveItemEventService : IIntBusinessObjectService<IReceiveItemEvent>
     {
@@ -288,6 +302,8 @@ namespace VALNEVIK.Huxley.Services.API.EntityServices
         IReceiveItemEvent InsertItem(IDataSession session, IReceiveItemEvent item, bool validate);
         IReceiveItemEvent UpdateItem(IDataSession session, IReceiveItemEvent item, bool validate);
         void UnlinkReceiveItemEventLineToPurchaseOrderItemLine(int receiveItemId);
+        bool IsReceiveItemHasReversalByOrderId(int purchaseOrderId);
+        bool IsReceiveItemReversalByOrderId(int purchaseOrderId);
     }
 
     public interface ISAPISettlePurchaseReturnEventService : IIntBusinessObjectService<ISettlePurchaseReturnEvent>
@@ -316,6 +332,7 @@ namespace VALNEVIK.Huxley.Services.API.EntityServices
         void RemoveItemImage(IItemImage itemImage);
         bool IsItemExistIsInventoriedItem(int itemId);
         IItem UpdateItem(IDataSession session, IItem item, bool ignoreWarnings);
+        IDictionary<int, double> GetSoldItemWithNumberItemsPerSellingUnit();
     }
 
     public interface ISAPISaleEventService : IIntBusinessObjectService<ISaleEvent>
@@ -327,16 +344,11 @@ namespace VALNEVIK.Huxley.Services.API.EntityServices
         ISaleEvent GetNewFinanceCharge();
         Dictionary<int, int> GetSaleEventIdListBySourceSaleOrderIdList(List<int> saleOrderIds);
         void UpdateDocumentAction(IDataSession session, List<int> ids, DocumentAction documentAction);
-    }
-
-    public interface ISAPISaleOrderService : IIntBusinessObjectService<ISaleOrder>
-    {
-        void UpdateDocumentAction(IDataSession session, List<int> ids, DocumentAction documentAction);
-    }
-
-    public interface ISAPISaleQuoteService : IIntBusinessObjectService<ISaleQuote>
-    {
-        void UpdateDocumentAction(IDataSession session, List<int> ids, DocumentAction documentAction);
+        IEnumerable<ISAPISaleLineProjection> GetSaleEventLines(int saleEventId);
+        void MovePaymentsAgainstSale(ISaleEvent saleEvent, IDataSession session);
+        void UpdateSaleTemplate(IDataSession session, ISaleEvent saleEvent, bool updateTemplate);
+        void UpdateSourceOrder(IDataSession session, ISAPISaleEvent saleEvent);
+        void UpdatingOriginatingQuote(IDataSession session, ISAPISaleEvent saleEvent);
     }
 
     public interface ISAPISettleSaleReturnEventService : IIntBusinessObjectService<ISettleSaleReturnEvent>
@@ -358,9 +370,10 @@ namespace VALNEVIK.Huxley.Services.API.EntityServices
         void UpdateReceiptAlreadyPrinted(IEnumerable<int> ids, IEnumerable<string> receiptNumbers);
     }
 
-    public interface ISAPIActivitySlipTransactionService : IActivitySlipTransactionService
+    public interface ISAPIActivitySlipTransactionService : IActivitySlipTransactionService, IValidator
     {
         IActivitySlipTransaction GetNewItem();
+        IActivitySlipTransaction UpdateItem(IDataSession session, IActivitySlipTransaction item, bool ignoreWarnings);
     }
 
     public interface ISAPIReceiveRefundEventService : IIntBusinessObjectService<IReceiveRefundEvent>
@@ -382,6 +395,48 @@ namespace VALNEVIK.Huxley.Services.API.EntityServices
         IReceivePaymentEvent GetReversal(IReceivePaymentEvent receivePayment);
         void UpdateDocumentAction(IDataSession session, IEnumerable<int> ids, DocumentAction documentAction);
         void UpdateReceiptAlreadyPrinted(IEnumerable<int> ids, IEnumerable<string> receiptNumbers);
+        IReceivePaymentToSaleOrderLine GetNewSaleOrderLine();
+    }
+
+    public interface ISAPISaleOrderService : IIntBusinessObjectService<ISaleOrder>
+    {
+        void UpdateDocumentAction(IDataSession session, List<int> ids, DocumentAction documentAction);
+        ISaleOrderItemLine GetNewItemLine();
+        string GetNextEventId();
+        string GetNextMiscEventId();
+        ISaleOrder GetSaleOrder(ISaleQuote saleQuote);
+        IEnumerable<ISAPISaleLineProjection> GetSaleOrderLines(int saleOrderId);
+        ISaleOrder GetSaleOrdersByBackOrderSaleEventId(int saleEventId);
+        IEnumerable<ISaleOrder> InsertItems(List<ISaleOrder> items, ref IEnumerable<IValidationResult> results);
+        IEnumerable<ISaleOrder> InsertItemsWithActivitySlipTransactions(List<ISaleOrder> items, IEnumerable<IActivitySlipTransaction> activitySlipTransactions, ref IEnumerable<IValidationResult> results);
+        ISaleOrder SetTax(ISaleOrder saleOrder, int lineIndex, ITaxCode taxCode);
+        ISaleOrder SetTax(ISaleOrder saleOrder, int lineIndex, ITaxCode taxCode, decimal amount);
+    }
+
+    public interface ISAPISaleOrderTemplateService : IIntBusinessObjectService<ISaleOrderTemplate>
+    {
+        void CopyEventToTemplate(ISaleOrder saleOrder, ISaleOrderTemplate template);
+        IEnumerable<ISAPISaleLineProjection> GetSaleOrderLines(int templateId);
+    }
+
+    public interface ISAPISaleQuoteService : IIntBusinessObjectService<ISaleQuote>
+    {
+        void UpdateDocumentAction(IDataSession session, List<int> ids, DocumentAction documentAction);
+        IEnumerable<ISAPISaleLineProjection> GetSaleQuoteLines(int saleQuoteId);
+    }
+
+    public interface ISAPISaleQuoteTemplateService : IIntBusinessObjectService<ISaleQuoteTemplate>
+    {
+        void CopyEventToTemplate(ISaleQuote saleQuote, ISaleQuoteTemplate template);
+        IEnumerable<ISAPISaleLineProjection> GetSaleQuoteLines(int templateId);
+    }
+
+    public interface ISAPISaleEventTemplateService : IIntBusinessObjectService<ISaleEventTemplate>
+    {
+        IEnumerable<ISAPISaleLineProjection> GetSaleEventLines(int templateId);
+        ISaleEventTemplate GetItemById(IDataSession session, int id);
+        void CopyEventToTemplate(ISaleEvent saleEvent, ISaleEventTemplate template);
+        ISaleEventTemplate UpdateItem(IDataSession session, ISaleEventTemplate template, bool ignoreWarnings);
     }
 
     public interface ISAPICardRegisterService : IIntBusinessObjectService<ICardRegister>

@@ -31,6 +31,7 @@ namespace VALNEVIK.Huxley.Services.API.Events
     public interface ISAPISaleEvent : ISaleEvent
     {
         bool IsFinanciallyEditable { get; }
+        object Clone();
     }
 
     public interface ISAPISettleSaleReturnEvent : ISettleSaleReturnEvent

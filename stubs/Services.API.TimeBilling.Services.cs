@@ -11,6 +11,7 @@ namespace VALNEVIK.Huxley.Services.API.TimeBilling.Services
     public interface IActivitySlipTransactionService : IService
     {
         IActivitySlipTransactionLine GetNewLine(int activitySlipId, decimal amount, decimal units);
+        IActivitySlipTransaction GetItemById(int id);
     }
 
     public interface ISAPIActivitySlipService : IIntBusinessObjectService<IActivitySlip>
@@ -21,5 +22,6 @@ namespace VALNEVIK.Huxley.Services.API.TimeBilling.Services
         IActivitySlip InsertItem(IDataSession session, IActivitySlip activitySlip, out IEnumerable<IValidationResult> validationResults);
         IActivitySlip UpdateItem(IDataSession session, IActivitySlip activitySlip, out IEnumerable<IValidationResult> validationResults);
         void DeleteItem(IDataSession session, int id);
+        IEnumerable<ISaleEventSlipLineProjection> GetSaleEventSlipTransactionLineProjection(IDataSession session, IEnumerable<int> slipIds);
     }
 }

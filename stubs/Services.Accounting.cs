@@ -44,6 +44,18 @@ namespace VALNEVIK.Huxley.Services.Accounting.EventManagement
         }
     }
 
+    public class SaleEventService
+    {
+        /// <summary>What saving a sale in the new stack gave it: its ids and number.</summary>
+        public class SaleEventProcessReturn
+        {
+            public int SavedSaleId { get; set; }
+            public int? SavedCardId { get; set; }
+            public string SavedEventId { get; set; }
+            public Guid? SavedUid { get; set; }
+        }
+    }
+
     public class PurchaseEventService
     {
         /// <summary>What saving a bill in the new stack gave it: its ids and number.</summary>

@@ -68,6 +68,30 @@ namespace VALNEVIK.Huxley.Utilities
         {
             return Math.Round(value, decimals, MidpointRounding.AwayFromZero);
         }
+
+        /// <summary>A price of one unit: to six places, as the sale screens keep unit prices.</summary>
+        public static decimal RoundUnitAmount(decimal value)
+        {
+            return Round(value, 6);
+        }
+    }
+
+    public static class DictionaryExtensions
+    {
+        /// <summary>The value under the key, else the default the function gives.</summary>
+        public static TValue GetValueOr<TKey, TValue>(this IDictionary<TKey, TValue> dictionary, TKey key, Func<TValue> defaultValue)
+        {
+            TValue value;
+            return dictionary != null && dictionary.TryGetValue(key, out value) ? value : defaultValue();
+        }
+    }
+
+    public static class DecimalExtensions
+    {
+        public static decimal Round(this decimal value, int decimals)
+        {
+            return RoundingUtility.Round(value, decimals);
+        }
     }
 
     public static class StringExtensions

@@ -13,6 +13,10 @@ using VALNEVIK.Huxley.API.Services.Core;
 using VALNEVIK.Huxley.ApplicationServices.Container;
 using VALNEVIK.Huxley.ApplicationServices.Container.API;
 using VALNEVIK.Huxley.ApplicationServices.Core;
+using VALNEVIK.Huxley.ApplicationServices.ResetParameters;
+using VALNEVIK.Huxley.API.Entities.Lines;
+using VALNEVIK.Huxley.API.Services.Entities;
+using VALNEVIK.Huxley.Services.ARLiveBridge;
 using VALNEVIK.Huxley.BusinessLayer.Framework.Core;
 using VALNEVIK.Huxley.Presentation.API.PresentationEntities;
 using Xunit;
@@ -49,6 +53,183 @@ public class SalesRulesTests
         AssertRefused("You must provide an Receive Refund Event to process", () => settle.ProcessContainer(new SettleReturnsAndDebitsContainer()));
         AssertRefused("You must provide an PrintAdvicesEmailList to process", () => advices.ProcessContainer(printAdvices));
         AssertRefused("You must provide an PrintAdvicesSummaryList to process", () => advices.ProcessContainer(printCheques));
+        var sale = file.Service<ISaleContainerService>();
+        AssertRefused("You must provide an saleevent to process", () => sale.ProcessContainer(new SaleEventContainer()));
+        AssertRefused("You must provide an Sale Order entity to process", () => sale.ProcessContainer(new SaleOrderContainer()));
+        AssertRefused("You must provide an Sale Quote entity to process", () => sale.ProcessContainer(new SaleQuoteContainer()));
+        AssertRefused("You must provide an Purchase Order entity to process", () => file.Service<IPurchaseOrderContainerService>().ProcessContainer(new PurchaseOrderContainer()));
+        AssertRefused("You must provide an Purchase Quote entity to process", () => file.Service<IPurchaseQuoteContainerService>().ProcessContainer(new PurchaseQuoteContainer()));
+    }
+
+    [Fact]
+    public void SaleContainerRefusesToLinkNoDocumentAndAttachmentsOfAnUnknownSale()
+    {
+        var service = TestCompanyFile.Open().Service<ISaleContainerService>();
+
+        Assert.Equal("document", Assert.Throws<ArgumentException>(() => service.LinkDocument(null)).ParamName);
+        Assert.Equal("document", Assert.Throws<ArgumentException>(() => service.UnlinkDocument(null)).ParamName);
+        var error = Assert.Throws<HuxleyApplicationException>(() => service.AddAttachments(new SaleContainer()));
+        Assert.Equal((ExceptionCodes.UnExpected, "Unsupported SaleContainer type for AddAttachments."), (error.Code, error.Message));
+    }
+
+    [Fact]
+    public void SaleOfMoreThanIsOnHandIsNotSavedAndTheShortfallIsListedToBuyFromTheSupplier()
+    {
+        var file = TestCompanyFile.Open();
+        var item = file.Stored<IItem>();
+        item.ItemName = "Espresso beans";
+        item.ItemNumber = "BEAN-1";
+        item.IsInventoried = true;
+        item.IsPurchased = true;
+        item.PurchasedItem.SupplierId = file.Stored<ICard>().Id;
+        var location = file.Stored<ILocation>();
+        location.Identifier = "STORE";
+        var service = file.Service<ISaleContainerService>();
+        var container = service.GetCompositeObjectNewSaleEventContainer(null, new SaleEventResetParameters()).ObjectContainer;
+        var line = file.New<ISaleEventItemLine>();
+        line.ItemId = item.Id;
+        line.UnitCount = 3m;
+        container.SaleEvent.Lines.Add(line);
+        var lines = new List<SaleEventItemLineObject> { new SaleEventItemLineObject { ItemLine = line, Location = location, IsItemInventoried = true } };
+
+        Assert.False(service.ProcessContainerWithNegativeInventoryCheck(container, 0, true, lines, out var results, out var savedId, out _, out _, out var savedEventId, out var backOrders));
+
+        var warning = Assert.Single(results);
+        Assert.Equal((ValidationCodes.NotEnoughStockForDocument, Severity.Warning, (object)container.SaleEvent), (warning.Code, warning.Severity, warning.BusinessObject));
+        Assert.Equal((0, "-1"), (savedId, savedEventId));
+        var shortfall = Assert.Single(backOrders);
+        Assert.Equal((item.Id, "Espresso beans", "BEAN-1", location.Id, "STORE", 3m), (shortfall.ItemId, shortfall.ItemName, shortfall.ItemNumber, shortfall.LocationId, shortfall.LocationIdentifier, shortfall.Quantity));
+        Assert.Equal((true, false, true, BackOrderListAction.Buy), (shortfall.CanBuy, shortfall.CanBuild, shortfall.CanBackOrder, shortfall.Action));
+        Assert.Empty(RunNewStack.CallsFor(file));
+        Assert.Empty(file.Entities(typeof(ISaleEvent)));
+    }
+
+    [Theory]
+    [InlineData("service", true)]
+    [InlineData("stock sold", true)]
+    [InlineData("no lines", false)]
+    [InlineData("saved", false)]
+    [InlineData("reversal", false)]
+    [InlineData("time billing", false)]
+    [InlineData("back order", false)]
+    [InlineData("stock returned", false)]
+    public void TheNewStackTakesOnlyNewSalesWithoutTimeBillingBackOrdersOrStockReturned(string sale, bool newStack)
+    {
+        var file = TestCompanyFile.Open();
+        var container = new SaleEventContainer { SaleEvent = file.New<ISaleEvent>() };
+        var item = file.Stored<IItem>();
+        item.IsInventoried = true;
+        var line = file.New<ISaleEventItemLine>();
+        line.ItemId = item.Id;
+        line.UnitCount = sale == "stock returned" ? -1m : 1m;
+        container.SaleEvent.Lines.Add(sale == "service" ? file.New<ISaleEventLine>() : line);
+        switch (sale)
+        {
+            case "no lines": container.SaleEvent.Lines.Clear(); break;
+            case "saved": file.Stored(container.SaleEvent); break;
+            case "reversal": container.SaleEvent.IsReversal = true; break;
+            case "time billing": container.SaleEvent.Lines.Add(file.New<ISaleEventTimeBillingLine>()); break;
+            case "back order": container.ItemLines = new List<SaleEventItemLineObject> { new SaleEventItemLineObject { ItemLine = line, UnitBackOrder = 1m } }; break;
+        }
+
+        Assert.Equal(newStack, SaleEventContainerService.IsValidContainerForNewStack(file.Service<IItemService>(), container));
+    }
+
+    [Theory]
+    [InlineData(2, 0, 2)]
+    [InlineData(-1, 0, 0)]
+    [InlineData(-1, -1, 1)]
+    public void ANewOrderForACustomerIsPaidByTheLastMethodUsedElseTheSessionsDefaultElseCash(int last, int sessionDefault, int chosen)
+    {
+        var file = TestCompanyFile.Open();
+        SalesTests.Default(file, DefaultAccountSettingType.DefaultBankAccount);
+        SalesTests.Default(file, DefaultAccountSettingType.UndepositedFundsAccount);
+        var methods = new[] { PaymentType.CreditCard, PaymentType.Cash, PaymentType.CreditCard }.Select(type =>
+        {
+            var lookup = file.Stored<IPaymentMethodLookup>();
+            lookup.Type = type;
+            return lookup.Id;
+        }).ToArray();
+        Func<int, int> id = i => i < 0 ? 404 : methods[i];
+        var reset = new SaleOrderResetParameters { CardId = file.Stored<ICard>().Id, LastPaymentMethodId = id(last), DefaultPaymentMethodId = id(sessionDefault) };
+
+        var container = file.Service<ISaleContainerService>().GetCompositeObjectNewSaleOrderContainer(null, reset).ObjectContainer;
+
+        Assert.Equal(methods[chosen], container.PaymentMethodId);
+    }
+
+    [Fact]
+    public void EditingARecurringOrdersTemplateSavesTheTemplateAndNoOrder()
+    {
+        var file = TestCompanyFile.Open();
+        var template = file.Stored<ISaleOrderTemplate>();
+        template.CardId = file.Stored<ICard>().Id;
+        var container = new SaleOrderContainer { SaleOrder = file.New<ISaleOrder>(), TemplateSource = template, IsInEditTemplateMode = true };
+
+        Assert.True(file.Service<ISaleContainerService>().ProcessContainer(container, out _, out var savedId, out _, out var savedCardId, out _));
+
+        Assert.Equal((template.Id, template.CardId.Value), (savedId, savedCardId));
+        Assert.Empty(file.Entities(typeof(ISaleOrder)));
+        Assert.Contains(GenericService.CallsFor(file), c => c.Key == "CopyEventToTemplate" && c.Value[0] == container.SaleOrder && c.Value[1] == template);
+    }
+
+    [Fact]
+    public void PurchaseOrderFromItemsToReorderBuysWholeReorderQuantitiesFromTheFirstItemsSupplier()
+    {
+        var purchases = new PurchasesTests.Purchases();
+        var file = purchases.File;
+        file.Stored<IDefaultAccountSetting>().SettingType = DefaultAccountSettingType.BankingAccount;
+        file.Stored<IDefaultAccountSetting>().SettingType = DefaultAccountSettingType.ElectronicPaymentAccount;
+        var beans = Reorder(file, purchases.Supplier.Id, 4, 2.5m);
+        var cups = Reorder(file, purchases.Supplier.Id, 10, 1.2m);
+        var otherSuppliers = Reorder(file, purchases.Supplier.Id + 1, null, 9m);
+        var reset = new PurchaseOrderResetParameters
+        {
+            PurchaseOrderLoadAction = PurchaseOrderLoadAction.NewFromItem,
+            ItemSummary = new[] { Shortfall(file, beans, 5m), Shortfall(file, cups, 3m), Shortfall(file, otherSuppliers, 1m) }
+        };
+        var service = (PurchaseOrderContainerService)purchases.Service<IPurchaseOrderContainerService>();
+
+        var order = service.GetCompositeObjectNewContainer(null, reset).ObjectContainer.PurchaseOrder;
+
+        Assert.Equal(purchases.Supplier.Id, order.CardId);
+        Assert.Equal(new[] { (beans.Id, 8m, 20m, 2.5m), (cups.Id, 10m, 12m, 1.2m) },
+            order.Lines.Cast<IPurchaseOrderItemLine>().Select(l => (l.ItemId.Value, l.UnitCount, l.Amount.Value, l.UnitAmount.Value)));
+    }
+
+    [Fact]
+    public void PurchaseOrderNeedsTheDefaultBankingAccountsAndAKnownWayToStart()
+    {
+        var file = TestCompanyFile.Open();
+        var service = (PurchaseOrderContainerService)file.Service<IPurchaseOrderContainerService>();
+        var reset = new PurchaseOrderResetParameters { PurchaseOrderLoadAction = PurchaseOrderLoadAction.GetNew };
+
+        var banking = Assert.Throws<HuxleyDataException>(() => service.GetCompositeObjectNewContainer(null, reset));
+        file.Stored<IDefaultAccountSetting>().SettingType = DefaultAccountSettingType.BankingAccount;
+        var electronic = Assert.Throws<HuxleyDataException>(() => service.GetCompositeObjectNewContainer(null, reset));
+        reset.PurchaseOrderLoadAction = (PurchaseOrderLoadAction)99;
+        var unknown = Assert.Throws<HuxleyApplicationException>(() => service.GetCompositeObjectNewContainer(null, reset));
+
+        Assert.Equal((ExceptionCodes.SystemPreferenceNotInitialised, "Default Banking Account missing"), (banking.Code, banking.Message));
+        Assert.Equal((ExceptionCodes.SystemPreferenceNotInitialised, "Default Electroninc Banking Account missing"), (electronic.Code, electronic.Message));
+        Assert.Equal(ExceptionCodes.CannotFullFillRequestOfPurchaseOrder, unknown.Code);
+    }
+
+    private static IItem Reorder(CompanyFile file, int supplierId, double? reorderQuantity, decimal lastPrice)
+    {
+        var item = file.Stored<IItem>();
+        item.PurchasedItem.SupplierId = supplierId;
+        item.PurchasedItem.DefaultReorderQuantity = reorderQuantity;
+        item.PurchasedItem.LastPurchasedPrice = lastPrice;
+        return item;
+    }
+
+    private static IBuildOrBuySummary Shortfall(CompanyFile file, IItem item, decimal quantity)
+    {
+        var summary = file.New<IBuildOrBuySummary>();
+        summary.ItemId = item.Id;
+        summary.Quantity = quantity;
+        return summary;
     }
 
     [Theory]

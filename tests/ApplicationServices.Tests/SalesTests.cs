@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using VALNEVIK.Huxley.API.ApplicationServices.Container;
@@ -13,6 +14,7 @@ using VALNEVIK.Huxley.API.Services.Core;
 using VALNEVIK.Huxley.ApplicationServices.Container;
 using VALNEVIK.Huxley.ApplicationServices.Container.API;
 using VALNEVIK.Huxley.ApplicationServices.Core;
+using VALNEVIK.Huxley.ApplicationServices.ResetParameters;
 using VALNEVIK.Huxley.BusinessLayer.Framework.Core;
 using VALNEVIK.Huxley.Presentation.API.PresentationEntities;
 using VALNEVIK.Huxley.Services.API.Events;
@@ -423,6 +425,189 @@ public class SalesTests
 
         Assert.Equal("Remittance with Logo", service.GetStringUserProperty("PrintAdvices.Form"));
         Assert.Single(file.Entities(typeof(IUserPropertyString)));
+    }
+
+    [Fact]
+    public void SaleContainerHandsANewServiceInvoiceToTheNewStackAsACopyAndMovesTheOrdersPaymentsToIt()
+    {
+        var file = TestCompanyFile.Open();
+        var customer = file.Stored<ICard>();
+        var service = file.Service<ISaleContainerService>();
+        var container = service.GetCompositeObjectNewSaleEventContainer(null, new SaleEventResetParameters { CardId = customer.Id }).ObjectContainer;
+        var invoice = container.SaleEvent;
+        invoice.CardId = customer.Id;
+        invoice.Lines.Add(file.New<ISaleEventLine>());
+
+        Assert.True(service.ProcessContainer(container, out var results, out _, out _, out _, out _));
+
+        var call = Assert.Single(RunNewStack.CallsFor(file));
+        var handed = Assert.IsType<SaleEventContainer>(call.Value[1]);
+        Assert.Equal(("InvokeSaleEventProcess", (int?)customer.Id), (call.Key, container.SelectedCardId));
+        Assert.NotSame(invoice, handed.SaleEvent);
+        Assert.Single(handed.SaleEvent.Lines);
+        Assert.Equal(new[] { ("UpdatingOriginatingQuote", handed.SaleEvent), ("MovePaymentsAgainstSale", handed.SaleEvent) },
+            GenericService.CallsFor(file).Where(c => c.Key == "UpdatingOriginatingQuote" || c.Key == "MovePaymentsAgainstSale").Select(c => (c.Key, c.Value.OfType<ISaleEvent>().Single())));
+    }
+
+    [Fact]
+    public void SaleContainerSavesAnInvoiceWithABackOrderPuttingTheBackOrderOnAnOrderAndThePaymentOnAReceivePayment()
+    {
+        var file = TestCompanyFile.Open();
+        var customer = file.Stored<ICard>();
+        var bank = file.Stored<IAccount>();
+        var service = file.Service<ISaleContainerService>();
+        var container = (ISaleEventContainer)service.GetCompositeObjectNewSaleEventContainer(null, new SaleEventResetParameters()).ObjectContainer;
+        var invoice = container.SaleEvent;
+        invoice.EventId = "00000041";
+        invoice.CardId = customer.Id;
+        var line = file.New<ISaleEventItemLine>();
+        line.ItemId = file.Stored<IItem>().Id;
+        line.UnitCount = 2m;
+        line.UnitAmount.Value = 10m;
+        line.Amount.Value = 20m;
+        line.TaxTransaction = file.New<ITaxTransaction>();
+        line.TaxTransaction.TaxCodeId = file.Stored<ITaxCode>().Id;
+        invoice.Lines.Add(line);
+        container.ItemLines = new List<SaleEventItemLineObject> { new SaleEventItemLineObject { ItemLine = line, UnitBackOrder = 3m, IsTaxExclusive = true } };
+        container.HasPayment = true;
+        container.PaidToday = 5m;
+        container.AccountId = bank.Id;
+        container.PaymentMemo = "Payment; ";
+
+        Assert.True(service.ProcessContainer(container, out var results, out var savedId, out _, out var savedCardId, out var savedEventId));
+
+        Assert.Empty(RunNewStack.CallsFor(file));
+        Assert.Equal((invoice.Id, customer.Id, "00000041"), (savedId, savedCardId, savedEventId));
+        var backOrder = (ISaleOrder)Assert.Single(file.Entities(typeof(ISaleOrder)));
+        var backOrderLine = Assert.IsAssignableFrom<ISaleOrderItemLine>(Assert.Single(backOrder.Lines));
+        Assert.Equal(((int?)invoice.Id, (int?)customer.Id, 3m, 30m), (backOrder.BackOrderedEventId, backOrder.CardId, backOrderLine.UnitCount, backOrderLine.Amount.Value));
+        var payment = (IReceivePaymentEvent)Assert.Single(file.Entities(typeof(IReceivePaymentEvent)));
+        var paymentLine = Assert.IsAssignableFrom<IReceivePaymentEventLine>(Assert.Single(payment.Lines));
+        Assert.Equal(((int?)bank.Id, "Payment; 00000041", (int?)invoice.Id, 5m), (payment.AccountId, payment.Memo, paymentLine.SaleEventId, paymentLine.Amount.Value));
+    }
+
+    [Fact]
+    public void SaleContainerSavesANewOrderAndTheDepositPaidTodayIntoTheDefaultBankAccount()
+    {
+        var file = TestCompanyFile.Open();
+        var customer = file.Stored<ICard>();
+        customer.CompanyName = "Clearwater Cafe";
+        var bank = Default(file, DefaultAccountSettingType.DefaultBankAccount);
+        var undeposited = Default(file, DefaultAccountSettingType.UndepositedFundsAccount);
+        var salesHistory = Default(file, DefaultAccountSettingType.DefaultSalesHistoryAccount);
+        var service = file.Service<ISaleContainerService>();
+        var container = service.GetCompositeObjectNewSaleOrderContainer(null, new SaleOrderResetParameters()).ObjectContainer;
+        Assert.Equal((bank, undeposited), (container.BankAccount.Id, container.UndepositedFundsAccount.Id));
+        var order = container.SaleOrder;
+        order.EventId = "00000052";
+        order.CardId = customer.Id;
+        container.PaidToday = 40m;
+        container.IsPaymentBankAccount = true;
+
+        Assert.True(service.ProcessContainer(container, out var results, out var savedId, out _, out _, out var savedEventId));
+
+        Assert.Equal((order.Id, "00000052"), (savedId, savedEventId));
+        var deposit = (IReceivePaymentEvent)Assert.Single(file.Entities(typeof(IReceivePaymentEvent)));
+        var depositLine = Assert.IsAssignableFrom<IReceivePaymentToSaleOrderLine>(Assert.Single(deposit.Lines));
+        Assert.Equal(((int?)bank, (int?)customer.Id, "Clearwater Cafe for 00000052"), (deposit.AccountId, deposit.CardId, deposit.Memo));
+        Assert.Equal(((int?)order.Id, 40m, (int?)salesHistory), (depositLine.SaleOrderId, depositLine.Amount.Value, depositLine.AccountId));
+    }
+
+    [Fact]
+    public void SaleContainerSavesANewQuoteForTheCustomerChosen()
+    {
+        var file = TestCompanyFile.Open();
+        var customer = file.Stored<ICard>();
+        var service = file.Service<ISaleContainerService>();
+        var container = service.GetCompositeObjectNewSaleQuoteContainer(null, new SaleQuoteResetParameters { CardId = customer.Id }).ObjectContainer;
+        var quote = container.SaleQuote;
+        quote.EventId = "00000063";
+        quote.CardId = container.SelectedCardId;
+
+        Assert.True(service.ProcessContainer(container, out var results, out var savedId, out _, out var savedCardId, out _));
+
+        Assert.Same(quote, Assert.Single(file.Entities(typeof(ISaleQuote))));
+        Assert.Equal((quote.Id, customer.Id), (savedId, savedCardId));
+        Assert.Same(quote, service.GetSaleQuoteContainerByid(null, quote.Id, false, 0).ObjectContainer.SaleQuote);
+    }
+
+    [Fact]
+    public void SalesRegisterListsTheCustomersOrdersQuotesAndInvoicesAndItsReturnsApart()
+    {
+        var file = TestCompanyFile.Open();
+        var customer = file.Stored<ICard>();
+        customer.Name = "Clearwater Cafe";
+        var order = file.Stored<ISaleOrder>();
+        order.CardId = customer.Id;
+        var quote = file.Stored<ISaleQuote>();
+        quote.CardId = customer.Id;
+        var invoice = Sale(file, "00000070", 110m, customer.Id);
+        var credit = Sale(file, "00000071", -20m, customer.Id);
+        Sale(file, "00000072", 50m, customer.Id + 100);
+        var service = file.Service<ISalesRegisterContainerService>();
+
+        var all = service.GetAllSaleRegisterSummary(null, customer.Id, null, null).ObjectContainer.SaleRegisters;
+        var returns = service.GetSaleReturnsSummary(customer.Id).ObjectContainer.SaleRegisters;
+
+        Assert.Equal(new[] { order.Id, quote.Id, invoice.Id }, all.Select(r => r.Id));
+        Assert.Equal(("00000071", "Clearwater Cafe"), (Assert.Single(returns).EventId, returns.Single().CustomerName));
+    }
+
+    [Fact]
+    public void PurchaseOrderContainerSavesTheOrderAndPaysWhatIsPaidTodayFromTheBank()
+    {
+        var purchases = new PurchasesTests.Purchases();
+        var payable = purchases.File.Stored<IAccount>();
+        purchases.Default(DefaultAccountSettingType.AccountsPayablePrincipal, payable);
+        purchases.Default(DefaultAccountSettingType.ElectronicPaymentAccount, purchases.Bank);
+        var service = purchases.Service<IPurchaseOrderContainerService>();
+        var container = service.GetNewContainer();
+        var order = container.PurchaseOrder = purchases.File.New<IPurchaseOrder>();
+        order.EventId = "PO0001";
+        order.CardId = purchases.Supplier.Id;
+        order.DateOccurred = new DateTime(2026, 3, 9);
+        container.SelectedSupplier = purchases.Supplier;
+        container.PaidToday = 30m;
+        container.IsBankAccount = true;
+        container.BankAccountId = purchases.Bank.Id;
+
+        Assert.True(service.ProcessContainer(container, out _));
+
+        Assert.Same(order, Assert.Single(purchases.File.Entities(typeof(IPurchaseOrder))));
+        var payment = (IPayBillEvent)Assert.Single(purchases.File.Entities(typeof(IPayBillEvent)));
+        Assert.Equal(((int?)purchases.Bank.Id, (int?)purchases.Supplier.Id, "Paper Supplies for PO0001", "Paper Supplies", new DateTime(2026, 3, 9)),
+            (payment.AccountId, payment.CardId, payment.Memo, payment.Address, payment.DateOccurred));
+        var paymentLine = Assert.IsAssignableFrom<IPayBillToPurchaseOrderLine>(Assert.Single(payment.Lines));
+        Assert.Equal((order.Id, 30m, payable.Id), (paymentLine.PurchaseOrderId, paymentLine.Amount.Value, paymentLine.AccountId));
+    }
+
+    [Fact]
+    public void PurchaseQuoteContainerSavesTheQuoteAndLoadsItWithItsSupplier()
+    {
+        var purchases = new PurchasesTests.Purchases();
+        var service = purchases.Service<IPurchaseQuoteContainerService>();
+        var container = service.GetNewContainer();
+        var quote = container.PurchaseQuote = purchases.File.New<IPurchaseQuote>();
+        quote.EventId = "PQ0001";
+        quote.CardId = purchases.Supplier.Id;
+
+        Assert.True(service.ProcessContainer(container, out _));
+
+        Assert.Same(quote, Assert.Single(purchases.File.Entities(typeof(IPurchaseQuote))));
+        var loaded = ((PurchaseQuoteContainerService)service).GetCompositeObjectById(null, quote.Id, false, 0).ObjectContainer;
+        Assert.Equal((quote, purchases.Supplier), (loaded.PurchaseQuote, loaded.SelectedSupplier));
+    }
+
+    internal static int Default(CompanyFile file, DefaultAccountSettingType type)
+    {
+        var account = file.Stored<IAccount>();
+        var setting = file.Stored<IDefaultAccountSetting>();
+        setting.SettingType = type;
+        setting.AccountId = account.Id;
+        var lookup = file.Stored<IAccountLookup>();
+        lookup.Id = account.Id;
+        lookup.SubAccountType = SubAccountType.Bank;
+        return account.Id;
     }
 
     internal static IStatementSummaryFilter StatementFilter(CompanyFile file, int? type, bool blank)

@@ -9,11 +9,11 @@ using VALNEVIK.Huxley.API.Services.Entities;
 using VALNEVIK.Huxley.API.Services.EventTemplates;
 using VALNEVIK.Huxley.API.Services.RecurringTransaction;
 using VALNEVIK.Huxley.ApplicationServices.Container.API;
-using VALNEVIK.Huxley.ApplicationServices.Container.Core;
 using VALNEVIK.Huxley.ApplicationServices.Core;
 using VALNEVIK.Huxley.ApplicationServices.ResetParameters.API;
 using VALNEVIK.Huxley.BusinessLayer.Framework.Core;
 using VALNEVIK.Huxley.DataAccessLayer.Data;
+using VALNEVIK.Huxley.Services.API.Entities;
 using VALNEVIK.Huxley.Services.API.EntityServices;
 using VALNEVIK.Huxley.Services.API.EntityServices.RecurringTransaction;
 using VALNEVIK.Huxley.Services.API.Validation;
@@ -257,7 +257,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.Container
             ISaleQuoteTemplate template = null;
 
             container.SaleQuote = isTemplate ? GetSaleQuoteFromTemplateByActionId(actionId, out template) : saleQuoteService.GetItemById(id);
-            container.CustomEmailContent = customEmailContentService.GetCustomEmailContent(API.Enums.EmailType.SaleQuote, id);
+            container.CustomEmailContent = customEmailContentService.GetCustomEmailContent(VALNEVIK.Huxley.API.Enums.EmailType.SaleQuote, id);
             if (container.SaleQuote == null)
             {
                 return composite;

@@ -1,0 +1,6 @@
+namespace VALNEVIK.Huxley.ApplicationServices.Container.API
+{
+    public interface IPurchaseOrderContainerService : IObjectContainerBusinessService<IPurchaseOrderContainer>
+    {
+    }
+}
