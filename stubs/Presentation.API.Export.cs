@@ -70,6 +70,16 @@ namespace VALNEVIK.Huxley.Presentation.API.Export
 
         protected abstract void Fill(TEntity entity, TView view);
 
+        /// <summary>An account's number as the imports read it: without its dash (an alphanumeric identifier as it is).</summary>
+        protected static string AccountNumber(IAccount account)
+        {
+            if (account == null)
+            {
+                return string.Empty;
+            }
+            return AccountUtility.IsValidAccountNumber(account.Identifier) ? account.Identifier.Replace("-", string.Empty) : account.Identifier;
+        }
+
         /// <summary>The entity's rows in the export view: one, unless the kind of data lays an entity out on several lines.</summary>
         protected virtual IEnumerable<TView> Views(TEntity entity)
         {
@@ -211,7 +221,7 @@ namespace VALNEVIK.Huxley.Presentation.API.Export
         {
             var taxCode = Stored<ITaxCode>(entity.TaxCodeId);
             var parent = Stored<IAccount>(entity.ParentAccountId);
-            view.AccountNumber = AccountUtility.IsValidAccountNumber(entity.Identifier) ? entity.Identifier.Replace("-", string.Empty) : entity.Identifier;
+            view.AccountNumber = AccountNumber(entity);
             view.IsHeader = entity.IsHeader ? "H" : string.Empty;
             view.OpeningBalance = entity.OpeningBalance.Value;
             view.AccountType = entity.IsHeader ? "1" + (int)entity.AccountType : "0" + (int)entity.SubType;
@@ -243,7 +253,7 @@ namespace VALNEVIK.Huxley.Presentation.API.Export
 
         protected override void Fill(IAccount entity, IAccountBudgetDetails view)
         {
-            view.AccountNumber = AccountUtility.IsValidAccountNumber(entity.Identifier) ? entity.Identifier.Replace("-", string.Empty) : entity.Identifier;
+            view.AccountNumber = AccountNumber(entity);
             var start = CompanyFile.AccountingProperties.StartOfFinancialYear;
             var budgets = Stored<IAccountBudget>().Where(b => b.Key.AccountId == entity.Id).ToList();
             for (var period = 1; period <= 24; period++)
@@ -358,9 +368,9 @@ namespace VALNEVIK.Huxley.Presentation.API.Export
             view.IsSold = entity.IsSold ? "Y" : string.Empty;
             view.IsInventoried = entity.IsInventoried ? "Y" : string.Empty;
             view.UseItemDescriptionOnSalesPurchases = entity.UseItemDescriptionOnSalesPurchases ? "Y" : string.Empty;
-            view.AssetAccountId = Number(Stored<IAccount>(entity.InventoriedAcctId));
-            view.IncomeAccountId = Number(Stored<IAccount>(entity.SellAcctId));
-            view.CostOfSalesAccountId = Number(Stored<IAccount>(entity.BuyAcctId));
+            view.AssetAccountId = AccountNumber(Stored<IAccount>(entity.InventoriedAcctId));
+            view.IncomeAccountId = AccountNumber(Stored<IAccount>(entity.SellAcctId));
+            view.CostOfSalesAccountId = AccountNumber(Stored<IAccount>(entity.BuyAcctId));
             if (entity.IsPurchased)
             {
                 var purchased = entity.PurchasedItem;
@@ -393,11 +403,6 @@ namespace VALNEVIK.Huxley.Presentation.API.Export
                     }
                 }
             }
-        }
-
-        private static string Number(IAccount account)
-        {
-            return account == null ? string.Empty : account.Identifier.Replace("-", string.Empty);
         }
 
         private string Code(int? taxCodeId)
