@@ -11,6 +11,8 @@ using VALNEVIK.Huxley.API.Entities.TimeBilling;
 using VALNEVIK.Huxley.API.Entities.SendEmail;
 using VALNEVIK.Huxley.API.Enums;
 using VALNEVIK.Huxley.API.Services.Core;
+using VALNEVIK.Huxley.API.Services.Entities;
+using VALNEVIK.Huxley.API.Services.EventTemplates;
 using VALNEVIK.Huxley.ApplicationServices.Container;
 using VALNEVIK.Huxley.ApplicationServices.Container.API;
 using VALNEVIK.Huxley.ApplicationServices.Core;
@@ -596,6 +598,75 @@ public class SalesTests
         Assert.Same(quote, Assert.Single(purchases.File.Entities(typeof(IPurchaseQuote))));
         var loaded = ((PurchaseQuoteContainerService)service).GetCompositeObjectById(null, quote.Id, false, 0).ObjectContainer;
         Assert.Equal((quote, purchases.Supplier), (loaded.PurchaseQuote, loaded.SelectedSupplier));
+    }
+
+    [Fact]
+    public void SentEmailLogAsksTheNewStackForTheEmailsSentInThePeriod()
+    {
+        var file = TestCompanyFile.Open();
+        var container = new SentEmailLogContainer { FromUtcDateTime = new DateTime(2026, 3, 1), ToUtcDateTime = new DateTime(2026, 3, 31), UserName = "Administrator" };
+
+        var log = file.Service<ISentEmailLogContainerService>().GetSentEmailLog(container);
+
+        var call = Assert.Single(RunNewStack.CallsFor(file));
+        Assert.Equal(("InvokeGetSentEmailLog", (object)container), (call.Key, call.Value[1]));
+        Assert.Empty(log);
+    }
+
+    [Fact]
+    public void SaleOrderTemplateContainerSavesARecurringOrderThatKeepsItsChanges()
+    {
+        var file = TestCompanyFile.Open();
+        var action = file.New<ICreateSaleOrderFromTemplateAction>();
+        Recurring(file, file.Service<ISaleOrderTemplateContainerService>(), c => (c.Entity, c.CreateAction) = (file.New<ISaleOrder>(), action));
+
+        var template = Assert.Single(file.Service<ISaleOrderTemplateService>().GetAllItems());
+        Assert.Equal((template.Id, true), (action.TemplateId, template.SaveChanges == true));
+    }
+
+    [Fact]
+    public void SaleQuoteTemplateContainerSavesARecurringQuoteThatKeepsItsChanges()
+    {
+        var file = TestCompanyFile.Open();
+        var action = file.New<ICreateSaleQuoteFromTemplateAction>();
+        Recurring(file, file.Service<ISaleQuoteTemplateContainerService>(), c => (c.Entity, c.CreateAction) = (file.New<ISaleQuote>(), action));
+
+        var template = Assert.Single(file.Service<ISaleQuoteTemplateService>().GetAllItems());
+        Assert.Equal((template.Id, true), (action.TemplateId, template.SaveChanges == true));
+    }
+
+    [Fact]
+    public void PurchaseOrderTemplateContainerSavesARecurringOrderThatKeepsItsChanges()
+    {
+        var file = TestCompanyFile.Open();
+        var action = file.New<ICreatePurchaseOrderFromTemplateAction>();
+        Recurring(file, file.Service<IPurchaseOrderTemplateContainerService>(), c => (c.Entity, c.CreateAction) = (file.New<IPurchaseOrder>(), action));
+
+        var template = Assert.Single(file.Service<IPurchaseOrderTemplateService>().GetAllItems());
+        Assert.Equal((template.Id, true), (action.TemplateId, template.SaveChanges == true));
+    }
+
+    [Fact]
+    public void PurchaseQuoteTemplateContainerSavesARecurringQuoteThatKeepsItsChanges()
+    {
+        var file = TestCompanyFile.Open();
+        var action = file.New<ICreatePurchaseQuoteFromTemplateAction>();
+        Recurring(file, file.Service<IPurchaseQuoteTemplateContainerService>(), c => (c.Entity, c.CreateAction) = (file.New<IPurchaseQuote>(), action));
+
+        var template = Assert.Single(file.Service<IPurchaseQuoteTemplateService>().GetAllItems());
+        Assert.Equal((template.Id, true), (action.TemplateId, template.SaveChanges == true));
+    }
+
+    /// <summary>Saves a new recurring schedule through its template container: recorded automatically, keeping the changes made to it.</summary>
+    private static void Recurring<TContainer>(CompanyFile file, IObjectContainerBusinessService<TContainer> service, Action<TContainer> setEntity)
+        where TContainer : class, IRecurringTransactionScheduleContainerBase
+    {
+        var container = service.GetNewContainer();
+        container.IsNew = container.IsAutomaticallyRecorded = container.SaveMyChanges = true;
+        container.SubPeriodicSchedule = file.New<ISubPeriodicSchedule>();
+        setEntity(container);
+        Assert.True(service.ProcessContainer(container, out var results));
+        Assert.Empty(results);
     }
 
     internal static int Default(CompanyFile file, DefaultAccountSettingType type)
