@@ -126,8 +126,10 @@ namespace VALNEVIK.Huxley.API.Enums
         EmailDetails
     }
 
+    /// <summary>What a new bill is loaded from; None (the default) is a new bill of its own.</summary>
     public enum PurchaseBillLoadAction
     {
+        None,
         Quote,
         PurchaseOrder,
         Template

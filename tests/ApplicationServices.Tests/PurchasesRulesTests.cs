@@ -230,6 +230,20 @@ public class PurchasesRulesTests
         Assert.StartsWith("Card not found with given CardId", error.Message);
     }
 
+    [Fact]
+    public void PurchaseContainerRefusesAContainerItHasNoScreenForAndADocumentThatIsNotThere()
+    {
+        var purchases = new PurchasesTests.Purchases();
+        var service = purchases.Service<IPurchaseContainerService>();
+
+        var error = Assert.Throws<HuxleyApplicationException>(() => service.ProcessContainerWithReset(new PurchaseContainer(), null, out _, out _, out _, out _, out _));
+        var link = Assert.Throws<ArgumentException>(() => service.LinkDocument(null));
+        var unlink = Assert.Throws<ArgumentException>(() => service.UnlinkDocument(null));
+
+        Assert.Equal((ExceptionCodes.PurchaseService_ContainerNotProvided, "Do not invoke ProcessContainer-WithReset without providing the required ResetParameters."), (error.Code, error.Message));
+        Assert.Equal(("Can not link without a Document reference (Parameter 'document')", "Can not unlink without a Document reference (Parameter 'document')"), (link.Message, unlink.Message));
+    }
+
     private static void AssertRefused(string message, Action process)
     {
         var error = Assert.Throws<ArgumentException>(process);

@@ -10,6 +10,7 @@ using VALNEVIK.Huxley.API.Services.EventTemplates;
 using VALNEVIK.Huxley.ApplicationServices.Container;
 using VALNEVIK.Huxley.ApplicationServices.Container.API;
 using VALNEVIK.Huxley.ApplicationServices.Core;
+using VALNEVIK.Huxley.ApplicationServices.ResetParameters;
 using VALNEVIK.Huxley.BusinessLayer.Framework.Core;
 using VALNEVIK.Huxley.Presentation.API.PresentationEntities;
 using VALNEVIK.Huxley.Services.API.EntityServices;
@@ -364,5 +365,27 @@ public class PurchasesTests
         Assert.Empty(results);
         var template = Assert.Single(purchases.Service<IPurchaseEventTemplateService>().GetAllItems());
         Assert.Equal((template.Id, (bool?)true), (container.CreateAction.TemplateId, template.SaveChanges));
+    }
+
+    [Fact]
+    public void PurchaseContainerSavesABillAndLoadsItBackWithItsSupplierAndBackOrder()
+    {
+        var purchases = new Purchases();
+        var openOrder = purchases.File.Stored<IPurchaseOrder>();
+        openOrder.CardId = purchases.Supplier.Id;
+        var service = purchases.Service<IPurchaseContainerService>();
+        var container = service.GetCompositeObjectNewPurchaseBillContainer(null, new PurchaseEventResetParameters { CardId = purchases.Supplier.Id }).ObjectContainer;
+        Assert.True(container.PurchaseEvent.IsNew);
+        container.PurchaseEvent = purchases.NewBill(out var line);
+        container.PurchaseEventItemLines = new List<PurchaseEventItemLineContainer> { new PurchaseEventItemLineContainer { ItemLine = line, UnitBackOrder = 1m, IsTaxExclusive = true } };
+
+        service.ProcessContainer(container, out var savedId, out var savedCardId, out var savedEventId, out _, out _);
+
+        Assert.Equal((purchases.Supplier.Id, "B0002"), (savedCardId, savedEventId));
+        var loaded = service.GetPurchaseBillContainerById(null, savedId, false, false, 0).ObjectContainer;
+        Assert.Equal((22m, 20m, 1), (loaded.PurchaseEvent.Amount.Value + loaded.PurchaseEvent.EffectiveTaxAmount.Value, loaded.PurchaseEvent.Lines.Single().Amount.Value, loaded.PurchaseEvent.Lines.Count));
+        Assert.Same(purchases.Supplier, loaded.SelectedSupplier);
+        Assert.True(loaded.HasBackOrderLink);
+        Assert.Equal(2, loaded.OrderAndQuoteSummaries.Count(s => s.PurchaseType == PurchaseRegisterType.PurchaseOrder));
     }
 }

@@ -9,7 +9,7 @@ using VALNEVIK.Huxley.Presentation.API.PresentationEntities;
 namespace VALNEVIK.Huxley.ApplicationServices.Container
 {
     [Serializable]
-    public class PurchaseOrderContainer : IPurchaseOrderContainer
+    public class PurchaseOrderContainer : PurchaseContainer, IPurchaseOrderContainer
     {
         public IPurchaseOrder PurchaseOrder { get; set; }
         public List<PurchaseOrderItemLineContainer> PurchaseOrderItemLines { get; set; }
@@ -35,7 +35,5 @@ namespace VALNEVIK.Huxley.ApplicationServices.Container
         public IEnumerable<IBusinessRuleDescriptor> PurchaseOrderFreightLineRules { get; set; }
         public IEnumerable<IBusinessRuleDescriptor> PurchaseOrderLineBaseRules { get; set; }
         public IEnumerable<IBusinessRuleDescriptor> CashReceiptEventLineRules { get; set; }
-        public bool IsMultiLocationExists { get; set; }
-        public IDictionary<string, string> UserPropertyString { get; set; }
     }
 }

@@ -8,7 +8,7 @@ using VALNEVIK.Huxley.Presentation.API.PresentationEntities;
 namespace VALNEVIK.Huxley.ApplicationServices.Container
 {
     [Serializable]
-    public class PurchaseQuoteContainer : IPurchaseQuoteContainer
+    public class PurchaseQuoteContainer : PurchaseContainer, IPurchaseQuoteContainer
     {
         public IPurchaseQuote PurchaseQuote { get; set; }
         public ISupplier SelectedSupplier { get; set; }
@@ -21,6 +21,5 @@ namespace VALNEVIK.Huxley.ApplicationServices.Container
         public IEnumerable<IBusinessRuleDescriptor> PurchaseQuoteRules { get; set; }
         public IEnumerable<IBusinessRuleDescriptor> PurchaseQuoteLineRules { get; set; }
         public IEnumerable<IBusinessRuleDescriptor> PurchaseQuoteFreightLineRules { get; set; }
-        public IDictionary<string, string> UserPropertyString { get; set; }
     }
 }

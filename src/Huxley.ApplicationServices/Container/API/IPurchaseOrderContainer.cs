@@ -7,7 +7,7 @@ using VALNEVIK.Huxley.Presentation.API.PresentationEntities;
 namespace VALNEVIK.Huxley.ApplicationServices.Container.API
 {
     /// <summary>A purchase order with its items' quantities and prices as entered, the deposit paid today and the items received against it.</summary>
-    public interface IPurchaseOrderContainer : IObjectContainer
+    public interface IPurchaseOrderContainer : IPurchaseContainer
     {
         IPurchaseOrder PurchaseOrder { get; set; }
         List<PurchaseOrderItemLineContainer> PurchaseOrderItemLines { get; set; }

@@ -6,7 +6,7 @@ using VALNEVIK.Huxley.Presentation.API.PresentationEntities;
 namespace VALNEVIK.Huxley.ApplicationServices.Container.API
 {
     /// <summary>A purchase quote with its supplier, or the recurring template it is created from or edited as.</summary>
-    public interface IPurchaseQuoteContainer : IObjectContainer
+    public interface IPurchaseQuoteContainer : IPurchaseContainer
     {
         IPurchaseQuote PurchaseQuote { get; set; }
         ISupplier SelectedSupplier { get; set; }
