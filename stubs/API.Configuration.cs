@@ -63,7 +63,10 @@ namespace VALNEVIK.Huxley.API.Configuration
         UnKnown = Unknown,
         IGO,
         Anywhere,
-        ARLockbox
+        ARLockbox,
+        Unspecified = Unknown,
+        Office,
+        OfficeLegacy
     }
 
     public enum ComplianceRegion
@@ -101,6 +104,7 @@ namespace VALNEVIK.Huxley.API.Configuration
         Irrelevant,
         Declared,
         UnKnown = Unknown,
+        Unspecified = Unknown,
         au = Australia,
         nz = NewZealand,
         Esa,

@@ -26,7 +26,8 @@ namespace VALNEVIK.Huxley.API.Core.Validation
         Reject = Error,
         Require = Warning,
         Cleanse = Information,
-        Completion = Information
+        Completion = Information,
+        OK = None
     }
 
     public interface IValidationResult

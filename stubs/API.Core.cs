@@ -302,6 +302,7 @@ namespace VALNEVIK.Huxley.API.Core
     public interface IApplication
     {
         T CreateService<T>(ICompanyFile companyFile);
+        T CreateService<T>(ICompanyFile companyFile, VALNEVIK.Huxley.API.AuditHistory.IAuditHistoryNotifier auditHistoryNotifier);
         object CreateService(Type serviceType);
         object CreateService(Type serviceType, ICompanyFile companyFile);
         IConfigurationSettings ConfigurationSettings { get; }

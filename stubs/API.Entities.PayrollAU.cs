@@ -15,6 +15,76 @@ namespace VALNEVIK.Huxley.API.Entities.PayrollAU
         int CurrentYear { get; set; }
         SuperRateAssistantState SuperRateAssistantExecutionState { get; set; }
         int? DefaultSuperannuationFundId { get; set; }
+        decimal HoursInWorkWeek { get; set; }
+    }
+
+    /// <summary>A PAYG withholding tax table (by its description).</summary>
+    public interface ITaxTable : IAggregateRoot
+    {
+        string Description { get; set; }
+    }
+
+    /// <summary>An employee's basis of employment, status, pay basis, payslip delivery and how the employment ended (numbered as the card import codes them).</summary>
+    public enum EmploymentType
+    {
+        Individual,
+        LabourHire,
+        Other,
+        Contractor
+    }
+
+    public enum EmploymentStatus
+    {
+        FullTime,
+        PartTime,
+        Other,
+        Casual
+    }
+
+    public enum EmployeePayBasis
+    {
+        Salary,
+        Hourly
+    }
+
+    public enum PaySlipDeliveryOptions
+    {
+        ToBePrinted,
+        ToBeEmailed,
+        ToBePrintedAndEmailed,
+        AlreadyPrintedOrSent
+    }
+
+    public enum EmployeeTerminationMethod
+    {
+        Contract,
+        NotSpecified,
+        Salary,
+        Other
+    }
+
+    /// <summary>How and by whom an employee's employment was ended, and why.</summary>
+    public interface IEmployeeTerminationDetailsVO
+    {
+        string TerminatedBy { get; set; }
+        string TerminationReason { get; set; }
+        EmployeeTerminationMethod TerminationMethod { get; set; }
+    }
+
+    /// <summary>A standard pay line whose amount is set directly.</summary>
+    public interface IEmployeePayrollDetailsSettableFinancialLine
+    {
+        decimal Amount { get; set; }
+    }
+
+    /// <summary>How often an employee is paid (numbered as the card import codes W, F, T, M and Q).</summary>
+    public enum FrequencyOfPay
+    {
+        Weekly,
+        Fortnightly,
+        TwiceMonthly,
+        Monthly,
+        Quarterly
     }
 
     public interface IEmploymentClassification : IAggregateRoot
@@ -293,6 +363,7 @@ namespace VALNEVIK.Huxley.API.Entities.PayrollAU
     public interface IEmployeePayrollDetailsHourlyWagesLine : IEmployeePayrollDetailsLineBase
     {
         int HourlyWagesPayrollCategoryId { get; set; }
+        decimal Hours { get; set; }
     }
 
     public interface IEmployeePayrollDetailsTaxLine : IEmployeePayrollDetailsLineBase

@@ -49,7 +49,8 @@ namespace VALNEVIK.Huxley.API.Entities
         UndepositedFundsAccountSet,
         DefaultBankAccount,
         UndepositedFundsAccount,
-        DefaultSalesHistoryAccount
+        DefaultSalesHistoryAccount,
+        WagesExpense
     }
 
     public enum InvoiceLayoutType
@@ -323,6 +324,17 @@ namespace VALNEVIK.Huxley.API.Entities
         bool IsWithholding { get; set; }
     }
 
+    [ImportExport(ImportExportAttributeName.ContactLog_LastName, "Name")]
+    [ImportExport(ImportExportAttributeName.ContactLog_FirstName, "Name2")]
+    [ImportExport(ImportExportAttributeName.ContactLog_CardId, "CardId")]
+    [ImportExport(ImportExportAttributeName.ContactLog_CardRecordId, "CardRecordId")]
+    [ImportExport(ImportExportAttributeName.ContactLog_Contact, "ContactName")]
+    [ImportExport(ImportExportAttributeName.ContactLog_Date, "Date")]
+    [ImportExport(ImportExportAttributeName.ContactLog_Notes, "Notes")]
+    [ImportExport(ImportExportAttributeName.ContactLog_ElapsedTime, "ElapsedTime")]
+    [ImportExport(ImportExportAttributeName.ContactLog_RecontactDate, "ReContactDate")]
+    [ImportExport(ImportExportAttributeName.ContactLog_RemoveFromAlert, "RemoveFromContactAlert")]
+    [ImportExport(ImportExportAttributeName.ContactLog_RecordId, "ContactLogRecordId")]
     public interface IContactLog : IAggregateRoot
     {
         int CardId { get; set; }
@@ -342,6 +354,31 @@ namespace VALNEVIK.Huxley.API.Entities
         EmploymentCategory EmploymentCategory { get; set; }
         string PaySlipEmail { get; set; }
         int EmployeeId { get; set; }
+        decimal CostPerHour { get; set; }
+        decimal BillingRate { get; set; }
+        PayrollAU.EmploymentType EmploymentBasis { get; set; }
+        int? EmploymentClassificationId { get; set; }
+        DateTime? DateOfBirth { get; set; }
+        Gender EmployeeGender { get; set; }
+        DateTime? StartDate { get; set; }
+        DateTime? TerminationDate { get; set; }
+        PayrollAU.FrequencyOfPay PayFrequency { get; set; }
+        decimal WeeklyPayPeriodHours { get; set; }
+        int? SuperannuationFundId { get; set; }
+        string SuperannuationFundMembershipNumber { get; set; }
+        string TaxFileNumber { get; set; }
+        int? TaxTableId { get; set; }
+        decimal WithholdingVariationRate { get; set; }
+        decimal TotalRebates { get; set; }
+        decimal ExtraTax { get; set; }
+        int? CategoryId { get; set; }
+        PayrollAU.EmploymentStatus Status { get; set; }
+        PayrollAU.PaySlipDeliveryOptions PaySlipDelivery { get; set; }
+        string Memo { get; set; }
+        PayrollAU.EmployeePayBasis PayBasis { get; set; }
+        decimal HourlyRate { get; set; }
+        decimal AnnualSalary { get; set; }
+        PayrollAU.IEmployeeTerminationDetailsVO TerminationDetails { get; set; }
     }
 
     /// <summary>A supplier's bill (purchase invoice), also a debit (negative bill), a discount or a finance charge.</summary>
@@ -376,6 +413,110 @@ namespace VALNEVIK.Huxley.API.Entities
     {
     }
 
+    [ImportExport(ImportExportAttributeName.Card_LastName, "Name")]
+    [ImportExport(ImportExportAttributeName.Card_FirstName, "Name2")]
+    [ImportExport(ImportExportAttributeName.Card_CardId, "CardId")]
+    [ImportExport(ImportExportAttributeName.Card_Inactive, "IsVisible")]
+    [ImportExport(ImportExportAttributeName.Card_Currency, "AssignedCurrencyId")]
+    [ImportExport(ImportExportAttributeName.Card_Notes, "Notes")]
+    [ImportExport(ImportExportAttributeName.Card_RecordId, "RecordId")]
+    [ImportExport(ImportExportAttributeName.Card_Address1Line1, "Address1Line1")]
+    [ImportExport(ImportExportAttributeName.Card_Address1Line2, "Address1Line2")]
+    [ImportExport(ImportExportAttributeName.Card_Address1Line3, "Address1Line3")]
+    [ImportExport(ImportExportAttributeName.Card_Address1Line4, "Address1Line4")]
+    [ImportExport(ImportExportAttributeName.Card_Address1City, "Address1City")]
+    [ImportExport(ImportExportAttributeName.Card_Address1State, "Address1State")]
+    [ImportExport(ImportExportAttributeName.Card_Address1Postcode, "Address1Postcode")]
+    [ImportExport(ImportExportAttributeName.Card_Address1Country, "Address1Country")]
+    [ImportExport(ImportExportAttributeName.Card_Address1Phone1, "Address1Phone01")]
+    [ImportExport(ImportExportAttributeName.Card_Address1Phone2, "Address1Phone02")]
+    [ImportExport(ImportExportAttributeName.Card_Address1Phone3, "Address1Phone03")]
+    [ImportExport(ImportExportAttributeName.Card_Address1Fax, "Address1Fax")]
+    [ImportExport(ImportExportAttributeName.Card_Address1Email, "Address1Email")]
+    [ImportExport(ImportExportAttributeName.Card_Address1Website, "Address1WebAddress")]
+    [ImportExport(ImportExportAttributeName.Card_Address1Salutation, "Address1Salutation")]
+    [ImportExport(ImportExportAttributeName.Card_Address2Line1, "Address2Line1")]
+    [ImportExport(ImportExportAttributeName.Card_Address2Line2, "Address2Line2")]
+    [ImportExport(ImportExportAttributeName.Card_Address2Line3, "Address2Line3")]
+    [ImportExport(ImportExportAttributeName.Card_Address2Line4, "Address2Line4")]
+    [ImportExport(ImportExportAttributeName.Card_Address2City, "Address2City")]
+    [ImportExport(ImportExportAttributeName.Card_Address2State, "Address2State")]
+    [ImportExport(ImportExportAttributeName.Card_Address2Postcode, "Address2Postcode")]
+    [ImportExport(ImportExportAttributeName.Card_Address2Country, "Address2Country")]
+    [ImportExport(ImportExportAttributeName.Card_Address2Phone1, "Address2Phone01")]
+    [ImportExport(ImportExportAttributeName.Card_Address2Phone2, "Address2Phone02")]
+    [ImportExport(ImportExportAttributeName.Card_Address2Phone3, "Address2Phone03")]
+    [ImportExport(ImportExportAttributeName.Card_Address2Fax, "Address2Fax")]
+    [ImportExport(ImportExportAttributeName.Card_Address2Email, "Address2Email")]
+    [ImportExport(ImportExportAttributeName.Card_Address2Website, "Address2WebAddress")]
+    [ImportExport(ImportExportAttributeName.Card_Address2Salutation, "Address2Salutation")]
+    [ImportExport(ImportExportAttributeName.Card_CustomList1, "CustomList1")]
+    [ImportExport(ImportExportAttributeName.Card_CustomList2, "CustomList2")]
+    [ImportExport(ImportExportAttributeName.Card_CustomList3, "CustomList3")]
+    [ImportExport(ImportExportAttributeName.Card_CustomField1, "CustomField1")]
+    [ImportExport(ImportExportAttributeName.Card_CustomField2, "CustomField2")]
+    [ImportExport(ImportExportAttributeName.Card_CustomField3, "CustomField3")]
+    [ImportExport(ImportExportAttributeName.CustomerCard_BillingRate, "BillingRate")]
+    [ImportExport(ImportExportAttributeName.CustomerCard_PaymentIsDue, "PaymentType")]
+    [ImportExport(ImportExportAttributeName.CustomerCard_DiscountDays, "NumberOfDaysForDiscount")]
+    [ImportExport(ImportExportAttributeName.CustomerCard_BalanceDueDays, "NumberOfDaysForBalanceDue")]
+    [ImportExport(ImportExportAttributeName.CustomerCard_EarlyPaymentDiscount, "DiscountForEarlyPayment")]
+    [ImportExport(ImportExportAttributeName.CustomerCard_LatePaymentCharge, "ChargeForLatePayment")]
+    [ImportExport(ImportExportAttributeName.CustomerCard_TaxCode, "TaxCodeId")]
+    [ImportExport(ImportExportAttributeName.CustomerCard_FreightTaxCode, "FreightTaxCodeId")]
+    [ImportExport(ImportExportAttributeName.CustomerCard_UseCustomerTaxCode, "UseTaxCode")]
+    [ImportExport(ImportExportAttributeName.CustomerCard_TaxIdNumber, "TaxIDNumber")]
+    [ImportExport(ImportExportAttributeName.CustomerCard_VolumeDiscount, "VolumeDiscountRate")]
+    [ImportExport(ImportExportAttributeName.CustomerCard_ABN, "ABNNumber", Region = VALNEVIK.Huxley.API.Configuration.ComplianceRegion.Australia)]
+    [ImportExport(ImportExportAttributeName.CustomerCard_ABNBranch, "ABNBranch", Region = VALNEVIK.Huxley.API.Configuration.ComplianceRegion.Australia)]
+    [ImportExport(ImportExportAttributeName.CustomerCard_IncomeAccount, "AccountId")]
+    [ImportExport(ImportExportAttributeName.CustomerCard_PriceLevel, "PriceLevelId")]
+    [ImportExport(ImportExportAttributeName.CustomerCard_InvoiceLayout, "LayoutType")]
+    [ImportExport(ImportExportAttributeName.CustomerCard_InvoiceDelivery, "DeliveryType")]
+    [ImportExport(ImportExportAttributeName.CustomerCard_PrintedForm, "PrintedForm")]
+    [ImportExport(ImportExportAttributeName.CustomerCard_Memo, "Memo")]
+    [ImportExport(ImportExportAttributeName.CustomerCard_PaymentMethod, "PaymentMethodId")]
+    [ImportExport(ImportExportAttributeName.CustomerCard_PaymentNotes, "PaymentNotes")]
+    [ImportExport(ImportExportAttributeName.CustomerCard_BSB, "BankNumber")]
+    [ImportExport(ImportExportAttributeName.CustomerCard_BankAccountNumber, "AccountNumber")]
+    [ImportExport(ImportExportAttributeName.CustomerCard_BankAccountName, "AccountName")]
+    [ImportExport(ImportExportAttributeName.SupplierCard_PaymentIsDue, "PaymentType")]
+    [ImportExport(ImportExportAttributeName.SupplierCard_DiscountDays, "NumberOfDaysForDiscount")]
+    [ImportExport(ImportExportAttributeName.SupplierCard_BalanceDueDays, "NumberOfDaysForBalanceDue")]
+    [ImportExport(ImportExportAttributeName.SupplierCard_EarlyPaymentDiscount, "DiscountForEarlyPayment")]
+    [ImportExport(ImportExportAttributeName.SupplierCard_TaxCode, "TaxCodeId")]
+    [ImportExport(ImportExportAttributeName.SupplierCard_FreightTaxCode, "FreightTaxCodeId")]
+    [ImportExport(ImportExportAttributeName.SupplierCard_UseSupplierTaxCode, "UseTaxCode")]
+    [ImportExport(ImportExportAttributeName.SupplierCard_TaxIdNumber, "TaxIDNumber")]
+    [ImportExport(ImportExportAttributeName.SupplierCard_VolumeDiscount, "VolumeDiscountRate")]
+    [ImportExport(ImportExportAttributeName.SupplierCard_ABN, "ABNNumber", Region = VALNEVIK.Huxley.API.Configuration.ComplianceRegion.Australia)]
+    [ImportExport(ImportExportAttributeName.SupplierCard_ABNBranch, "ABNBranch", Region = VALNEVIK.Huxley.API.Configuration.ComplianceRegion.Australia)]
+    [ImportExport(ImportExportAttributeName.SupplierCard_PurchaseLayout, "LayoutType")]
+    [ImportExport(ImportExportAttributeName.SupplierCard_PurchaseDelivery, "DeliveryType")]
+    [ImportExport(ImportExportAttributeName.SupplierCard_PrintedForm, "PrintedForm")]
+    [ImportExport(ImportExportAttributeName.SupplierCard_Memo, "Memo")]
+    [ImportExport(ImportExportAttributeName.SupplierCard_CostPerHour, "CostPerHour")]
+    [ImportExport(ImportExportAttributeName.SupplierCard_RemittanceMethod, "RemittanceMethod")]
+    [ImportExport(ImportExportAttributeName.SupplierCard_RemittanceAddress, "RemittanceAddress")]
+    [ImportExport(ImportExportAttributeName.SupplierCard_ReportTaxablePayments, "ReportTaxablePayments", Region = VALNEVIK.Huxley.API.Configuration.ComplianceRegion.Australia)]
+    [ImportExport(ImportExportAttributeName.SupplierCard_BSB, "BankNumber")]
+    [ImportExport(ImportExportAttributeName.SupplierCard_BankAccountNumber, "AccountNumber")]
+    [ImportExport(ImportExportAttributeName.SupplierCard_BankAccountName, "AccountName")]
+    [ImportExport(ImportExportAttributeName.SupplierCard_StatementText, "Detail1")]
+    [ImportExport(ImportExportAttributeName.EmployeeCard_PaymentMethod, "EmployeePaymentMethod")]
+    [ImportExport(ImportExportAttributeName.EmployeeCard_BankAccounts, "NumberOfBankAccounts")]
+    [ImportExport(ImportExportAttributeName.EmployeeCard_BSB, "BankNumber")]
+    [ImportExport(ImportExportAttributeName.EmployeeCard_BankAccountNumber, "AccountNumber")]
+    [ImportExport(ImportExportAttributeName.EmployeeCard_BankAccountName, "AccountName")]
+    [ImportExport(ImportExportAttributeName.EmployeeCard_BankValue, "BankValue")]
+    [ImportExport(ImportExportAttributeName.EmployeeCard_BankValueType, "BankValueType")]
+    [ImportExport(ImportExportAttributeName.EmployeeCard_StatementText, "Detail1")]
+    [ImportExport(ImportExportAttributeName.EmployeeCard_BillingRate, "BillingRate")]
+    [ImportExport(ImportExportAttributeName.EmployeeCard_CostPerHour, "CostPerHour")]
+    [ImportExport(ImportExportAttributeName.EmployeeCard_TaxFileNumber, "TaxFileNumber", Region = VALNEVIK.Huxley.API.Configuration.ComplianceRegion.Australia)]
+    [ImportExport(ImportExportAttributeName.EmployeeCard_DateOfBirth, "DateOfBirth", Region = VALNEVIK.Huxley.API.Configuration.ComplianceRegion.Australia)]
+    [ImportExport(ImportExportAttributeName.EmployeeCard_Gender, "EmployeeGender", Region = VALNEVIK.Huxley.API.Configuration.ComplianceRegion.Australia)]
+    [ImportExport(ImportExportAttributeName.EmployeeCard_StartDate, "StartDate", Region = VALNEVIK.Huxley.API.Configuration.ComplianceRegion.Australia)]
     public interface ICard : IAggregateRoot
     {
         IList<int> CustomListValues { get; }
@@ -391,6 +532,17 @@ namespace VALNEVIK.Huxley.API.Entities
         bool IsIndividual { get; set; }
         Guid? UID { get; set; }
         IDictionary<int, IAddress> Addresses { get; }
+        bool IsVisible { get; set; }
+        string Notes { get; set; }
+        IList<int> Tags { get; }
+        IList<ICardCustomFieldValue> CustomFieldValues { get; }
+    }
+
+    /// <summary>One of a card's three custom fields (Index 0 to 2) and its text.</summary>
+    public interface ICardCustomFieldValue
+    {
+        int Index { get; set; }
+        string Value { get; set; }
     }
 
     public interface ISellingDetails
@@ -407,16 +559,39 @@ namespace VALNEVIK.Huxley.API.Entities
         IABN ABN { get; }
         string NZBNNumber { get; set; }
         string TaxIdNumber { get; set; }
+        int? SaleCommentId { get; set; }
+        int? SalesPersonId { get; set; }
+        int? ShippingMethodId { get; set; }
+        decimal BillingRate { get; set; }
+        double VolumeDiscountRate { get; set; }
+        string PrintedForm { get; set; }
+        string Memo { get; set; }
     }
 
-    public interface IBuyingDetails
+    /// <summary>The tax codes a supplier's purchases take by default.</summary>
+    public interface ISupplierBuyingDetails
     {
-        string Memo { get; set; }
         int? TaxCodeId { get; set; }
         int? FreightTaxCodeId { get; set; }
+    }
+
+    public interface IBuyingDetails : ISupplierBuyingDetails
+    {
+        string Memo { get; set; }
         bool UseSupplierTaxCode { get; set; }
         IMutableAmount CreditLimit { get; }
         PurchaseLayoutType PurchaseLayout { get; set; }
+        int? ExpenseAccountId { get; set; }
+        int? PurchaseCommentId { get; set; }
+        DocumentAction PurchaseDelivery { get; set; }
+        IMutableAmount CostPerHour { get; }
+        ICreditTerms CreditTerms { get; }
+        IABN ABN { get; }
+        string TaxIdNumber { get; set; }
+        int? ShippingMethodId { get; set; }
+        string PrintedForm { get; set; }
+        double VolumeDiscountRate { get; set; }
+        bool TaxablePaymentsReporting { get; set; }
     }
 
     public interface ICustomer : ICard
@@ -452,6 +627,10 @@ namespace VALNEVIK.Huxley.API.Entities
     /// <summary>Payment details as the business layer keeps them: a card's and a bank account's details both, the payment method saying which apply.</summary>
     public interface IPaymentMethodDetails : ICardPaymentDetails, IBankPaymentDetails
     {
+        string Notes { get; set; }
+        string BankNumber { get; set; }
+        string AccountNumber { get; set; }
+        string AccountName { get; set; }
     }
 
     /// <summary>The tax a line carries.</summary>
@@ -484,6 +663,7 @@ namespace VALNEVIK.Huxley.API.Entities
     {
         IBankingDetails BankDetails { get; set; }
         DocumentAction RemittanceMethod { get; set; }
+        string Email { get; set; }
     }
 
     public interface IEmployee : ICard
@@ -510,7 +690,9 @@ namespace VALNEVIK.Huxley.API.Entities
         Customer,
         Supplier,
         Employee,
-        Personal
+        Personal,
+        SalesPerson = Employee,
+        PersonalCard = Personal
     }
 
     public enum PayMethod
@@ -519,7 +701,9 @@ namespace VALNEVIK.Huxley.API.Entities
         Cheque,
         DirectDeposit,
         Undefined,
-        ElectronicPayment = DirectDeposit
+        ElectronicPayment = DirectDeposit,
+        Electronic = DirectDeposit,
+        Unknown = Undefined
     }
 
     public enum AllocationType
@@ -880,7 +1064,9 @@ namespace VALNEVIK.Huxley.API.Entities
         Visa,
         Master,
         Bank,
-        Card
+        Card,
+        DebitCard,
+        ChequeOrMoneyOrder = Cheque
     }
 
     public interface ICurrency : IAggregateRoot
@@ -1738,6 +1924,7 @@ namespace VALNEVIK.Huxley.API.Entities
 
     public interface ICardImage : IDomainObject
     {
+        global::System.Drawing.Image Image { get; set; }
     }
 
     /// <summary>A card's purchases or sales of one month.</summary>

@@ -54,6 +54,7 @@ namespace VALNEVIK.Huxley.API.Enums
     public enum DocumentAction
     {
         None,
+        Unknown = None,
         Print,
         Email,
         PrintAndEmail,
@@ -383,6 +384,7 @@ namespace VALNEVIK.Huxley.API.Enums
         EFTPOS
     }
 
+    /// <summary>When payment is due, numbered as the card import codes it (0 to 5); paid at once by card or with no credit terms: on delivery or before.</summary>
     public enum TermsPaymentType
     {
         COD,
@@ -390,7 +392,9 @@ namespace VALNEVIK.Huxley.API.Enums
         InAGivenNumberOfDays,
         OnADayOfTheMonth,
         NumberOfDaysAfterEndOfMonth,
-        DayOfMonthAfterEndOfMonth
+        DayOfMonthAfterEndOfMonth,
+        NoCreditTerms = COD,
+        CreditCard = PrePaid
     }
 
     /// <summary>Why an employee was paid an employment termination payment.</summary>

@@ -49,6 +49,8 @@ namespace VALNEVIK.Huxley.API.Services.CompanyFile.ImportExport.Entities
     public interface IGeneralJournalExportService : IExportService { }
     public interface ISaleExportService : IExportService { }
     public interface ITransactionJournalExportService : IExportService { }
+    public interface ICardExportService : IExportService { }
+    public interface IContactLogExportService : IExportService { }
     public interface ITaxCodeExportService : IExportService
     {
         bool IsConsolidated { get; set; }

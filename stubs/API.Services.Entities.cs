@@ -91,13 +91,27 @@ namespace VALNEVIK.Huxley.API.Services.Entities
         void RemoveCardImage(ICardImage cardImage);
     }
 
-    public interface IIntCardService : IIntBusinessObjectService<ICard>
+    public interface IIntCardService : ICardService, IIntBusinessObjectService<ICard>
     {
         IEnumerable<ICustomer> GetAllCustomers();
         IIntCard GetCardByIdentifier(string identifier);
         IEnumerable<IIntCard> GetCardsByName(string name2, string name);
         IEnumerable<ICard> GetCardByTaxCodeId(int taxCodeId);
         IEnumerable<ICard> GetAllForeignCurrencyCards();
+        IAddress GetNewAddress();
+        ICardCustomFieldValue GetNewCardCustomFieldValue();
+        void SetAllTransactionAsTaxablePaymentsReporting(int[] supplierIds);
+    }
+
+    /// <summary>Keeps each card's balance and history; a new card gets its history when it is stored.</summary>
+    public interface ICardBalanceAndHistoryService : IService
+    {
+        void CreateItem(int cardId);
+    }
+
+    public interface ITagService : IService
+    {
+        ITag GetTagByName(string name);
     }
 
     public interface IIntCurrencyService : IService

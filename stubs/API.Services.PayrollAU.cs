@@ -92,11 +92,15 @@ namespace VALNEVIK.Huxley.API.Services.PayrollAU
         DateTime? GetTaxTableRevisionDate();
         DateTime? GetTaxTableRevisionDate(bool throwIfMissing);
         bool IsTaxTableDataLoaded();
+        ITaxTable GetItemById(int id);
+        ITaxTable GetTaxTableByDescription(string description);
     }
 
     public interface IEmployeePayrollDetailsService : IBusinessObjectService<IEmployeePayrollDetails>
     {
         IEmployeePayrollDetails GetEmployeePayrollDetailsByEmployee(int employeeId);
+        IEmployeePayrollDetailsHourlyWagesLine GetNewHourlyLine();
+        IEmployeeTerminationDetailsVO GetNewEmployeeTerminationDetailsVO(DateTime terminationDate);
         IEnumerable<IEmployeePayrollCategoryRegisters> GetCalculatedPayHistory(int employeeId, int payrollYear);
     }
 
@@ -107,7 +111,10 @@ namespace VALNEVIK.Huxley.API.Services.PayrollAU
     public interface IPayLiabilityEventService : IBusinessObjectService<IPayLiabilityEvent> { }
     public interface IEmploymentClassificationService : IBusinessObjectService<IEmploymentClassification> { }
     public interface ISuperannuationFundService : IBusinessObjectService<ISuperannuationFund> { }
-    public interface IWagesPayrollCategoryService : IBusinessObjectService<IWagesPayrollCategory> { }
+    public interface IWagesPayrollCategoryService : IBusinessObjectService<IWagesPayrollCategory>
+    {
+        IWagesPayrollCategory GetSystemHourlyWages();
+    }
     public interface IIntWagesPayrollCategoryService : IIntBusinessObjectService<IWagesPayrollCategory> { }
     public interface IWagesGroupPayrollCategoryService : IBusinessObjectService<IWagesGroupPayrollCategory> { }
     public interface IIntWagesGroupPayrollCategoryService : IIntBusinessObjectService<IWagesGroupPayrollCategory> { }

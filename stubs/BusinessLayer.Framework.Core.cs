@@ -291,6 +291,18 @@ namespace VALNEVIK.Huxley.BusinessLayer.Framework.Core
             return (T)CreateService(typeof(T), companyFile);
         }
 
+        /// <summary>A service that reports the audit history of its changes to the notifier given, where it takes one.</summary>
+        public T CreateService<T>(ICompanyFile companyFile, VALNEVIK.Huxley.API.AuditHistory.IAuditHistoryNotifier auditHistoryNotifier)
+        {
+            var service = CreateService<T>(companyFile);
+            var auditable = service as VALNEVIK.Huxley.API.AuditHistory.IAuditableService;
+            if (auditable != null)
+            {
+                auditable.InjectAuditHistoryNotifier(auditHistoryNotifier);
+            }
+            return service;
+        }
+
         public object CreateService(Type serviceType)
         {
             return CreateService(serviceType, _companyFile);
@@ -485,9 +497,26 @@ namespace VALNEVIK.Huxley.BusinessLayer.Framework.Core
 
         public static object Create(Type contract, CompanyFile companyFile)
         {
-            var proxy = DispatchProxy.Create(GenericEntity.Widest(contract), typeof(GenericService));
+            var widest = GenericEntity.Widest(contract);
+            var proxy = DispatchProxy.Create(widest, ServiceClass(widest));
             ((GenericService)proxy)._companyFile = companyFile;
             return proxy;
+        }
+
+        private static readonly Lazy<List<Type>> ServiceClasses = new Lazy<List<Type>>(() =>
+            typeof(GenericService).Assembly.GetTypes().Where(t => t.IsSubclassOf(typeof(GenericService))).ToList());
+
+        /// <summary>The business layer's class of a service contract (ICardService, IIntCardService, ISAPICardService: CardService), where one is declared, else the generic service.</summary>
+        private static Type ServiceClass(Type contract)
+        {
+            var names = contract.GetInterfaces().Append(contract).Select(i => i.Name).ToList();
+            return ServiceClasses.Value.FirstOrDefault(t => new[] { "I", "IInt", "ISAPI" }.Any(prefix => names.Contains(prefix + t.Name))) ?? typeof(GenericService);
+        }
+
+        /// <summary>The company file whose store the service answers from.</summary>
+        protected CompanyFile CompanyFile
+        {
+            get { return _companyFile; }
         }
 
         protected override object Invoke(MethodInfo method, object[] args)

@@ -50,13 +50,4 @@ namespace VALNEVIK.Huxley.BusinessLayer.Utilities.AuditHistory
             _messages.Clear();
         }
     }
-
-    public static class AuditHistoryApplicationExtensions
-    {
-        /// <summary>A service whose changes the notifier keeps (the stand-in's services write none).</summary>
-        public static T CreateService<T>(this IApplication application, ICompanyFile companyFile, ICachedAuditHistoryNotifier auditHistoryNotifier)
-        {
-            return application.CreateService<T>(companyFile);
-        }
-    }
 }

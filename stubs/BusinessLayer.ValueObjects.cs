@@ -12,5 +12,11 @@ namespace VALNEVIK.Huxley.BusinessLayer.ValueObjects
         public string Country { get; set; }
         public string Email { get; set; }
         public string Phone01 { get; set; }
+        public string Phone02 { get; set; }
+        public string Phone03 { get; set; }
+        public string Fax { get; set; }
+        public string WebAddress { get; set; }
+        public string Salutation { get; set; }
+        public string ContactName { get; set; }
     }
 }

@@ -295,3 +295,12 @@ namespace VALNEVIK.Utilities.Core { }
 namespace VALNEVIK.Huxley.API.Entities.OrderQuote { }
 namespace VALNEVIK.Huxley.API.Services.Core.Validation { }
 namespace VALNEVIK.Huxley.ApplicationServices.Extensions { }
+namespace VALNEVIK.Huxley.Cache { }
+namespace VALNEVIK.Huxley.Common.Extensions { }
+namespace VALNEVIK.Huxley.API.ErrorCodes { }
+namespace VALNEVIK.Huxley.API.Events { }
+namespace VALNEVIK.Huxley.API.Entities.FinancialServices.Eft { }
+namespace VALNEVIK.Huxley.VersionIndependent.Utilities.Localization { }
+namespace VALNEVIK.Huxley.ApplicationServices.RealTime.DataAccessProvider { }
+namespace VALNEVIK.Huxley.Security.API.Services { }
+namespace VALNEVIK.Huxley.API.Utility.Exceptions { }

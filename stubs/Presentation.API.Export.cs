@@ -7,6 +7,7 @@ using System.Linq;
 using VALNEVIK.Huxley.API.Core;
 using VALNEVIK.Huxley.API.Entities;
 using VALNEVIK.Huxley.API.Entities.TimeBilling;
+using VALNEVIK.Huxley.API.Enums;
 using VALNEVIK.Huxley.API.Services.Core;
 using VALNEVIK.Huxley.BusinessLayer.Framework.Core;
 using VALNEVIK.Huxley.Utilities.ARLive.Account;
@@ -31,6 +32,8 @@ namespace VALNEVIK.Huxley.Presentation.API.Export
     public interface IGeneralJournalPresentationExportService : IPresentationExportService<IGeneralJournalDetail> { }
     public interface ISalePresentationExportService : IPresentationExportService<ISaleDetail> { }
     public interface ITransactionJournalPresentationExportService : IPresentationExportService<ITransactionJournalDetail> { }
+    public interface ICardPresentationExportService : IPresentationExportService<ICardDetail> { }
+    public interface IContactLogPresentationExportService : IPresentationExportService<IContactLogDetail> { }
 
     public abstract class PresentationExportService<TView, TEntity> : IPresentationExportService<TView>
         where TView : class
@@ -409,6 +412,158 @@ namespace VALNEVIK.Huxley.Presentation.API.Export
         {
             var taxCode = Stored<ITaxCode>(taxCodeId);
             return taxCode == null ? string.Empty : taxCode.Code;
+        }
+    }
+
+    /// <summary>
+    /// Cards in the card file's layout: the company's name or the person's last name, the card ID, Inactive (Y/N), the first two addresses
+    /// (each line column the whole street, which the export splits), custom fields, and the customer's or supplier's selling or buying
+    /// details (tax codes by code, income account by number, payment method by name, delivery and remittance as the export codes them:
+    /// 0 none, 1 print, 2 email, 3 both) and an employee's payment method (1 cash, 2 cheque, 3 electronic).
+    /// </summary>
+    [RegisterProfiledType(typeof(ICardPresentationExportService))]
+    public class CardPresentationExportService : PresentationExportService<ICardDetail, ICard>, ICardPresentationExportService
+    {
+        public CardPresentationExportService(ICompanyFile companyFile) : base(companyFile)
+        {
+        }
+
+        protected override void Fill(ICard entity, ICardDetail view)
+        {
+            view.Name = entity.IsIndividual ? entity.Name : entity.CompanyName;
+            view.CardId = entity.Identifier;
+            view.IsVisible = !entity.IsVisible;
+            view.RecordId = entity.Id.ToString();
+            foreach (var address in entity.Addresses.Where(a => a.Key <= 2 && a.Value != null))
+            {
+                var prefix = "Address" + address.Key;
+                foreach (var line in new[] { "Line1", "Line2", "Line3", "Line4" })
+                {
+                    Set(view, prefix + line, address.Value.Street);
+                }
+                Set(view, prefix + "City", address.Value.City);
+                Set(view, prefix + "State", address.Value.State);
+                Set(view, prefix + "Postcode", address.Value.PostalCode);
+                Set(view, prefix + "Country", address.Value.Country);
+                Set(view, prefix + "Phone01", address.Value.Phone01);
+                Set(view, prefix + "Phone02", address.Value.Phone02);
+                Set(view, prefix + "Phone03", address.Value.Phone03);
+                Set(view, prefix + "Fax", address.Value.Fax);
+                Set(view, prefix + "Email", address.Value.Email);
+                Set(view, prefix + "WebAddress", address.Value.WebAddress);
+                Set(view, prefix + "Salutation", address.Value.Salutation);
+            }
+            foreach (var field in entity.CustomFieldValues)
+            {
+                Set(view, "CustomField" + (field.Index + 1), field.Value);
+            }
+            var customer = entity as ICustomer;
+            if (customer != null && entity.Type == CardType.Customer)
+            {
+                var selling = customer.SellingDetails;
+                view.TaxCodeId = Code(selling.TaxCodeId);
+                view.FreightTaxCodeId = Code(selling.FreightTaxCodeId);
+                view.UseTaxCode = selling.UseCustomerTaxCode ? "Y" : "N";
+                view.ABNNumber = selling.ABN.Number;
+                view.ABNBranch = selling.ABN.Branch;
+                view.TaxIDNumber = selling.TaxIdNumber;
+                view.Memo = selling.Memo;
+                view.AccountId = Number(Stored<IAccount>(selling.IncomeAccountId));
+                view.BillingRate = selling.BillingRate.ToString();
+                view.PriceLevelId = selling.PriceLevelId.ToString();
+                view.DeliveryType = Delivery(selling.InvoiceDelivery);
+                Terms(view, selling.CreditTerms);
+                view.ChargeForLatePayment = selling.CreditTerms.ChargeForLatePayment.ToString();
+                var method = Stored<IPaymentMethod>(customer.PaymentDetails.PaymentMethodId);
+                view.PaymentMethodId = method == null ? string.Empty : method.Description;
+                view.PaymentNotes = customer.PaymentDetails.Notes;
+                var bank = customer.PaymentDetails as IBankPaymentDetails;
+                if (bank != null)
+                {
+                    view.BankNumber = bank.BankNumber;
+                    view.AccountNumber = bank.AccountNumber;
+                    view.AccountName = bank.AccountName;
+                }
+            }
+            var supplier = entity as ISupplier;
+            if (supplier != null && entity.Type == CardType.Supplier)
+            {
+                var buying = supplier.BuyingDetails;
+                view.TaxCodeId = Code(buying.TaxCodeId);
+                view.FreightTaxCodeId = Code(buying.FreightTaxCodeId);
+                view.UseTaxCode = buying.UseSupplierTaxCode ? "Y" : "N";
+                view.ABNNumber = buying.ABN.Number;
+                view.ABNBranch = buying.ABN.Branch;
+                view.TaxIDNumber = buying.TaxIdNumber;
+                view.Memo = buying.Memo;
+                view.CostPerHour = buying.CostPerHour.Value.ToString();
+                view.ReportTaxablePayments = buying.TaxablePaymentsReporting ? "Y" : "N";
+                Terms(view, buying.CreditTerms);
+                view.RemittanceMethod = Delivery(supplier.PaymentDetails.RemittanceMethod);
+                view.RemittanceAddress = supplier.PaymentDetails.Email;
+                if (supplier.PaymentDetails.BankDetails != null)
+                {
+                    view.BankNumber = supplier.PaymentDetails.BankDetails.BankNumber;
+                    view.AccountNumber = supplier.PaymentDetails.BankDetails.AccountNumber;
+                    view.AccountName = supplier.PaymentDetails.BankDetails.AccountName;
+                    view.Detail1 = supplier.PaymentDetails.BankDetails.Detail1;
+                }
+            }
+            var employee = entity as IEmployee;
+            if (employee != null && entity.Type == CardType.Employee)
+            {
+                view.EmployeePaymentMethod = ((int)employee.PaymentMethod + 1).ToString();
+            }
+        }
+
+        private static void Terms(ICardDetail view, ICreditTerms terms)
+        {
+            view.PaymentType = terms.PaymentType.HasValue ? ((int)terms.PaymentType.Value).ToString() : string.Empty;
+            view.NumberOfDaysForDiscount = terms.NumberOfDaysForDiscount.ToString();
+            view.NumberOfDaysForBalanceDue = terms.NumberOfDaysForBalanceDue.ToString();
+            view.DiscountForEarlyPayment = terms.DiscountForEarlyPayment.ToString();
+        }
+
+        private static string Delivery(DocumentAction action)
+        {
+            return action == DocumentAction.Both || action == DocumentAction.PrintAndEmail ? "3" : ((int)action).ToString();
+        }
+
+        private static void Set(ICardDetail view, string property, string value)
+        {
+            typeof(ICardDetail).GetProperty(property).SetValue(view, value);
+        }
+
+        private static string Number(IAccount account)
+        {
+            return account == null ? string.Empty : account.Identifier.Replace("-", string.Empty);
+        }
+
+        private string Code(int? taxCodeId)
+        {
+            var taxCode = Stored<ITaxCode>(taxCodeId);
+            return taxCode == null ? string.Empty : taxCode.Code;
+        }
+    }
+
+    /// <summary>Contact log entries with their card's name (the company's, or the person's last and first names) and card ID.</summary>
+    [RegisterProfiledType(typeof(IContactLogPresentationExportService))]
+    public class ContactLogPresentationExportService : PresentationExportService<IContactLogDetail, IContactLog>, IContactLogPresentationExportService
+    {
+        public ContactLogPresentationExportService(ICompanyFile companyFile) : base(companyFile)
+        {
+        }
+
+        protected override void Fill(IContactLog entity, IContactLogDetail view)
+        {
+            var card = Stored<ICard>(entity.CardId);
+            view.RecordId = entity.Id;
+            if (card != null)
+            {
+                view.Name = card.IsIndividual ? card.Name : card.CompanyName;
+                view.Name2 = card.Name2;
+                view.CardId = card.Identifier;
+            }
         }
     }
 }

@@ -234,4 +234,148 @@ namespace VALNEVIK.Huxley.Presentation.API.PresentationEntities.Export
     {
         int EventRecordId { get; set; }
     }
+
+    /// <summary>A card in the card file's layout, its fields as text as the import reads them (IsVisible: the Inactive column; address lines: the whole street).</summary>
+    public interface ICardDetail : IEntity
+    {
+        [ImportExport(ImportExportAttributeName.Card_LastName, "Name")] string Name { get; set; }
+        [ImportExport(ImportExportAttributeName.Card_FirstName, "Name2")] string Name2 { get; set; }
+        [ImportExport(ImportExportAttributeName.Card_CardId, "CardId")] string CardId { get; set; }
+        [ImportExport(ImportExportAttributeName.Card_Inactive, "IsVisible")] bool IsVisible { get; set; }
+        [ImportExport(ImportExportAttributeName.Card_Currency, "AssignedCurrencyId")] string AssignedCurrencyId { get; set; }
+        [ImportExport(ImportExportAttributeName.Card_Notes, "Notes")] string Notes { get; set; }
+        [ImportExport(ImportExportAttributeName.Card_RecordId, "RecordId")] string RecordId { get; set; }
+        [ImportExport(ImportExportAttributeName.Card_Address1Line1, "Address1Line1")] string Address1Line1 { get; set; }
+        [ImportExport(ImportExportAttributeName.Card_Address1Line2, "Address1Line2")] string Address1Line2 { get; set; }
+        [ImportExport(ImportExportAttributeName.Card_Address1Line3, "Address1Line3")] string Address1Line3 { get; set; }
+        [ImportExport(ImportExportAttributeName.Card_Address1Line4, "Address1Line4")] string Address1Line4 { get; set; }
+        [ImportExport(ImportExportAttributeName.Card_Address1City, "Address1City")] string Address1City { get; set; }
+        [ImportExport(ImportExportAttributeName.Card_Address1State, "Address1State")] string Address1State { get; set; }
+        [ImportExport(ImportExportAttributeName.Card_Address1Postcode, "Address1Postcode")] string Address1Postcode { get; set; }
+        [ImportExport(ImportExportAttributeName.Card_Address1Country, "Address1Country")] string Address1Country { get; set; }
+        [ImportExport(ImportExportAttributeName.Card_Address1Phone1, "Address1Phone01")] string Address1Phone01 { get; set; }
+        [ImportExport(ImportExportAttributeName.Card_Address1Phone2, "Address1Phone02")] string Address1Phone02 { get; set; }
+        [ImportExport(ImportExportAttributeName.Card_Address1Phone3, "Address1Phone03")] string Address1Phone03 { get; set; }
+        [ImportExport(ImportExportAttributeName.Card_Address1Fax, "Address1Fax")] string Address1Fax { get; set; }
+        [ImportExport(ImportExportAttributeName.Card_Address1Email, "Address1Email")] string Address1Email { get; set; }
+        [ImportExport(ImportExportAttributeName.Card_Address1Website, "Address1WebAddress")] string Address1WebAddress { get; set; }
+        [ImportExport(ImportExportAttributeName.Card_Address1Salutation, "Address1Salutation")] string Address1Salutation { get; set; }
+        [ImportExport(ImportExportAttributeName.Card_Address2Line1, "Address2Line1")] string Address2Line1 { get; set; }
+        [ImportExport(ImportExportAttributeName.Card_Address2Line2, "Address2Line2")] string Address2Line2 { get; set; }
+        [ImportExport(ImportExportAttributeName.Card_Address2Line3, "Address2Line3")] string Address2Line3 { get; set; }
+        [ImportExport(ImportExportAttributeName.Card_Address2Line4, "Address2Line4")] string Address2Line4 { get; set; }
+        [ImportExport(ImportExportAttributeName.Card_Address2City, "Address2City")] string Address2City { get; set; }
+        [ImportExport(ImportExportAttributeName.Card_Address2State, "Address2State")] string Address2State { get; set; }
+        [ImportExport(ImportExportAttributeName.Card_Address2Postcode, "Address2Postcode")] string Address2Postcode { get; set; }
+        [ImportExport(ImportExportAttributeName.Card_Address2Country, "Address2Country")] string Address2Country { get; set; }
+        [ImportExport(ImportExportAttributeName.Card_Address2Phone1, "Address2Phone01")] string Address2Phone01 { get; set; }
+        [ImportExport(ImportExportAttributeName.Card_Address2Phone2, "Address2Phone02")] string Address2Phone02 { get; set; }
+        [ImportExport(ImportExportAttributeName.Card_Address2Phone3, "Address2Phone03")] string Address2Phone03 { get; set; }
+        [ImportExport(ImportExportAttributeName.Card_Address2Fax, "Address2Fax")] string Address2Fax { get; set; }
+        [ImportExport(ImportExportAttributeName.Card_Address2Email, "Address2Email")] string Address2Email { get; set; }
+        [ImportExport(ImportExportAttributeName.Card_Address2Website, "Address2WebAddress")] string Address2WebAddress { get; set; }
+        [ImportExport(ImportExportAttributeName.Card_Address2Salutation, "Address2Salutation")] string Address2Salutation { get; set; }
+        [ImportExport(ImportExportAttributeName.Card_CustomList1, "CustomList1")] string CustomList1 { get; set; }
+        [ImportExport(ImportExportAttributeName.Card_CustomList2, "CustomList2")] string CustomList2 { get; set; }
+        [ImportExport(ImportExportAttributeName.Card_CustomList3, "CustomList3")] string CustomList3 { get; set; }
+        [ImportExport(ImportExportAttributeName.Card_CustomField1, "CustomField1")] string CustomField1 { get; set; }
+        [ImportExport(ImportExportAttributeName.Card_CustomField2, "CustomField2")] string CustomField2 { get; set; }
+        [ImportExport(ImportExportAttributeName.Card_CustomField3, "CustomField3")] string CustomField3 { get; set; }
+        [ImportExport(ImportExportAttributeName.CustomerCard_BillingRate, "BillingRate")]
+        [ImportExport(ImportExportAttributeName.EmployeeCard_BillingRate, "BillingRate")]
+        string BillingRate { get; set; }
+        [ImportExport(ImportExportAttributeName.CustomerCard_PaymentIsDue, "PaymentType")]
+        [ImportExport(ImportExportAttributeName.SupplierCard_PaymentIsDue, "PaymentType")]
+        string PaymentType { get; set; }
+        [ImportExport(ImportExportAttributeName.CustomerCard_DiscountDays, "NumberOfDaysForDiscount")]
+        [ImportExport(ImportExportAttributeName.SupplierCard_DiscountDays, "NumberOfDaysForDiscount")]
+        string NumberOfDaysForDiscount { get; set; }
+        [ImportExport(ImportExportAttributeName.CustomerCard_BalanceDueDays, "NumberOfDaysForBalanceDue")]
+        [ImportExport(ImportExportAttributeName.SupplierCard_BalanceDueDays, "NumberOfDaysForBalanceDue")]
+        string NumberOfDaysForBalanceDue { get; set; }
+        [ImportExport(ImportExportAttributeName.CustomerCard_EarlyPaymentDiscount, "DiscountForEarlyPayment")]
+        [ImportExport(ImportExportAttributeName.SupplierCard_EarlyPaymentDiscount, "DiscountForEarlyPayment")]
+        string DiscountForEarlyPayment { get; set; }
+        [ImportExport(ImportExportAttributeName.CustomerCard_LatePaymentCharge, "ChargeForLatePayment")] string ChargeForLatePayment { get; set; }
+        [ImportExport(ImportExportAttributeName.CustomerCard_TaxCode, "TaxCodeId")]
+        [ImportExport(ImportExportAttributeName.SupplierCard_TaxCode, "TaxCodeId")]
+        string TaxCodeId { get; set; }
+        [ImportExport(ImportExportAttributeName.CustomerCard_FreightTaxCode, "FreightTaxCodeId")]
+        [ImportExport(ImportExportAttributeName.SupplierCard_FreightTaxCode, "FreightTaxCodeId")]
+        string FreightTaxCodeId { get; set; }
+        [ImportExport(ImportExportAttributeName.CustomerCard_UseCustomerTaxCode, "UseTaxCode")]
+        [ImportExport(ImportExportAttributeName.SupplierCard_UseSupplierTaxCode, "UseTaxCode")]
+        string UseTaxCode { get; set; }
+        [ImportExport(ImportExportAttributeName.CustomerCard_TaxIdNumber, "TaxIDNumber")]
+        [ImportExport(ImportExportAttributeName.SupplierCard_TaxIdNumber, "TaxIDNumber")]
+        string TaxIDNumber { get; set; }
+        [ImportExport(ImportExportAttributeName.CustomerCard_VolumeDiscount, "VolumeDiscountRate")]
+        [ImportExport(ImportExportAttributeName.SupplierCard_VolumeDiscount, "VolumeDiscountRate")]
+        string VolumeDiscountRate { get; set; }
+        [ImportExport(ImportExportAttributeName.CustomerCard_ABN, "ABNNumber")]
+        [ImportExport(ImportExportAttributeName.SupplierCard_ABN, "ABNNumber")]
+        string ABNNumber { get; set; }
+        [ImportExport(ImportExportAttributeName.CustomerCard_ABNBranch, "ABNBranch")]
+        [ImportExport(ImportExportAttributeName.SupplierCard_ABNBranch, "ABNBranch")]
+        string ABNBranch { get; set; }
+        [ImportExport(ImportExportAttributeName.CustomerCard_IncomeAccount, "AccountId")] string AccountId { get; set; }
+        [ImportExport(ImportExportAttributeName.CustomerCard_PriceLevel, "PriceLevelId")] string PriceLevelId { get; set; }
+        [ImportExport(ImportExportAttributeName.CustomerCard_InvoiceLayout, "LayoutType")]
+        [ImportExport(ImportExportAttributeName.SupplierCard_PurchaseLayout, "LayoutType")]
+        string LayoutType { get; set; }
+        [ImportExport(ImportExportAttributeName.CustomerCard_InvoiceDelivery, "DeliveryType")]
+        [ImportExport(ImportExportAttributeName.SupplierCard_PurchaseDelivery, "DeliveryType")]
+        string DeliveryType { get; set; }
+        [ImportExport(ImportExportAttributeName.CustomerCard_PrintedForm, "PrintedForm")]
+        [ImportExport(ImportExportAttributeName.SupplierCard_PrintedForm, "PrintedForm")]
+        string PrintedForm { get; set; }
+        [ImportExport(ImportExportAttributeName.CustomerCard_Memo, "Memo")]
+        [ImportExport(ImportExportAttributeName.SupplierCard_Memo, "Memo")]
+        string Memo { get; set; }
+        [ImportExport(ImportExportAttributeName.CustomerCard_PaymentMethod, "PaymentMethodId")] string PaymentMethodId { get; set; }
+        [ImportExport(ImportExportAttributeName.CustomerCard_PaymentNotes, "PaymentNotes")] string PaymentNotes { get; set; }
+        [ImportExport(ImportExportAttributeName.CustomerCard_BSB, "BankNumber")]
+        [ImportExport(ImportExportAttributeName.SupplierCard_BSB, "BankNumber")]
+        [ImportExport(ImportExportAttributeName.EmployeeCard_BSB, "BankNumber")]
+        string BankNumber { get; set; }
+        [ImportExport(ImportExportAttributeName.CustomerCard_BankAccountNumber, "AccountNumber")]
+        [ImportExport(ImportExportAttributeName.SupplierCard_BankAccountNumber, "AccountNumber")]
+        [ImportExport(ImportExportAttributeName.EmployeeCard_BankAccountNumber, "AccountNumber")]
+        string AccountNumber { get; set; }
+        [ImportExport(ImportExportAttributeName.CustomerCard_BankAccountName, "AccountName")]
+        [ImportExport(ImportExportAttributeName.SupplierCard_BankAccountName, "AccountName")]
+        [ImportExport(ImportExportAttributeName.EmployeeCard_BankAccountName, "AccountName")]
+        string AccountName { get; set; }
+        [ImportExport(ImportExportAttributeName.SupplierCard_CostPerHour, "CostPerHour")]
+        [ImportExport(ImportExportAttributeName.EmployeeCard_CostPerHour, "CostPerHour")]
+        string CostPerHour { get; set; }
+        [ImportExport(ImportExportAttributeName.SupplierCard_RemittanceMethod, "RemittanceMethod")] string RemittanceMethod { get; set; }
+        [ImportExport(ImportExportAttributeName.SupplierCard_RemittanceAddress, "RemittanceAddress")] string RemittanceAddress { get; set; }
+        [ImportExport(ImportExportAttributeName.SupplierCard_ReportTaxablePayments, "ReportTaxablePayments")] string ReportTaxablePayments { get; set; }
+        [ImportExport(ImportExportAttributeName.SupplierCard_StatementText, "Detail1")]
+        [ImportExport(ImportExportAttributeName.EmployeeCard_StatementText, "Detail1")]
+        string Detail1 { get; set; }
+        [ImportExport(ImportExportAttributeName.EmployeeCard_PaymentMethod, "EmployeePaymentMethod")] string EmployeePaymentMethod { get; set; }
+        [ImportExport(ImportExportAttributeName.EmployeeCard_BankAccounts, "NumberOfBankAccounts")] string NumberOfBankAccounts { get; set; }
+        [ImportExport(ImportExportAttributeName.EmployeeCard_BankValue, "BankValue")] string BankValue { get; set; }
+        [ImportExport(ImportExportAttributeName.EmployeeCard_BankValueType, "BankValueType")] string BankValueType { get; set; }
+        [ImportExport(ImportExportAttributeName.EmployeeCard_TaxFileNumber, "TaxFileNumber")] string TaxFileNumber { get; set; }
+        [ImportExport(ImportExportAttributeName.EmployeeCard_DateOfBirth, "DateOfBirth")] string DateOfBirth { get; set; }
+        [ImportExport(ImportExportAttributeName.EmployeeCard_Gender, "EmployeeGender")] string EmployeeGender { get; set; }
+        [ImportExport(ImportExportAttributeName.EmployeeCard_StartDate, "StartDate")] string StartDate { get; set; }
+    }
+
+    /// <summary>A contact log entry with its card's name and card ID, as the contact log export lays it out (the time spent in minutes).</summary>
+    public interface IContactLogDetail : IEntity
+    {
+        [ImportExport(ImportExportAttributeName.ContactLog_LastName, "Name")] string Name { get; set; }
+        [ImportExport(ImportExportAttributeName.ContactLog_FirstName, "Name2")] string Name2 { get; set; }
+        [ImportExport(ImportExportAttributeName.ContactLog_CardId, "CardId")] string CardId { get; set; }
+        [ImportExport(ImportExportAttributeName.ContactLog_RecordId, "RecordId")] int RecordId { get; set; }
+        [ImportExport(ImportExportAttributeName.ContactLog_Contact, "ContactName")] string ContactName { get; set; }
+        [ImportExport(ImportExportAttributeName.ContactLog_Date, "ContactDate")] DateTime ContactDate { get; set; }
+        [ImportExport(ImportExportAttributeName.ContactLog_Notes, "Notes")] string Notes { get; set; }
+        [ImportExport(ImportExportAttributeName.ContactLog_ElapsedTime, "ElapseTime")] int ElapseTime { get; set; }
+        [ImportExport(ImportExportAttributeName.ContactLog_RecontactDate, "NextContactDate")] DateTime? NextContactDate { get; set; }
+    }
 }

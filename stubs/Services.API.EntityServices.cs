@@ -106,11 +106,10 @@ namespace VALNEVIK.Huxley.Services.API.EntityServices
         IEnumerable<IAccount> GetAllVisibleItemsWithCreditOrPaymentAccount();
     }
 
-    public interface ISAPICardService : ICardService, IDeletingService, IIntBusinessObjectService<ICard>
+    public interface ISAPICardService : IIntCardService, IDeletingService
     {
         void SetAllTransactionAsTaxablePaymentsReporting(IDataContext session, int[] supplierIds);
         ICard GetItemById(IDataSession session, int id);
-        IAddress GetNewAddress();
     }
 
     public interface ISAPICashPaymentEventService : ICashPaymentService, ISAPIBusinessObjectService<ICashPaymentEvent>, IIntBusinessObjectService<ICashPaymentEvent>

@@ -90,6 +90,22 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport
 			return defaultValue;
 		}
 
+		public static T GetFirstValueByName<T>(this IEnumerable<RuleParameter> parameters, string name, T defaultValue)
+		{
+			var value = parameters.GetFirstValueByName(name, (string)null);
+			if (value == null)
+				return defaultValue;
+
+			try
+			{
+				return (T)Convert.ChangeType(value, typeof(T));
+			}
+			catch (FormatException)
+			{
+				return defaultValue;
+			}
+		}
+
 		public static string Append(this string s, string appendStr, Int32 count)
 		{
 			return (count <= 0) ? s : (s + appendStr).Append(appendStr, count - 1);

@@ -11,6 +11,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Import.Entities
     using VALNEVIK.Huxley.API.Services.Entities;
     using VALNEVIK.Huxley.API.Services.PayrollAU;
     using VALNEVIK.Huxley.BusinessLayer.Entities;
+    using VALNEVIK.Huxley.BusinessLayer.Entities.PayrollAU;
     using VALNEVIK.Huxley.Services.API.Core;
     internal class CardEmployeeFormatter : LineImportFormatter<ICard>
     {

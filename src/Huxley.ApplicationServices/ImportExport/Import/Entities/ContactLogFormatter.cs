@@ -34,7 +34,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Import.Entities
                 var columnValue = record.Fields[mapping.ColumnNumber];
                 switch (mapping.Property)
                 {
-                    case "Contact":
+                    case "ContactName":
                         if (string.IsNullOrEmpty(columnValue)) break;
 
                         entity.ContactName = columnValue;

@@ -1,25 +1,25 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using VALNEVIK.Brivodex.API;
-using VALNEVIK.Brivodex.API.AuditHistory;
-using VALNEVIK.Brivodex.API.Core;
-using VALNEVIK.Brivodex.API.Core.Validation;
-using VALNEVIK.Brivodex.API.Entities;
-using VALNEVIK.Brivodex.API.Services.CompanyFile.ImportExport;
-using VALNEVIK.Brivodex.API.Services.CompanyFile.ImportExport.Entities;
-using VALNEVIK.Brivodex.API.Services.Core;
-using VALNEVIK.Brivodex.API.Services.Entities;
-using VALNEVIK.Brivodex.API.Services.Helpers.ImportExportService;
-using VALNEVIK.Brivodex.ApplicationServices.ImportExport.Validation;
-using VALNEVIK.Brivodex.BusinessLayer.Framework.Core;
-using VALNEVIK.Brivodex.VersionIndependent.Utilities.Localization;
+using VALNEVIK.Huxley.API;
+using VALNEVIK.Huxley.API.AuditHistory;
+using VALNEVIK.Huxley.API.Core;
+using VALNEVIK.Huxley.API.Core.Validation;
+using VALNEVIK.Huxley.API.Entities;
+using VALNEVIK.Huxley.API.Services.CompanyFile.ImportExport;
+using VALNEVIK.Huxley.API.Services.CompanyFile.ImportExport.Entities;
+using VALNEVIK.Huxley.API.Services.Core;
+using VALNEVIK.Huxley.API.Services.Entities;
+using VALNEVIK.Huxley.API.Services.Helpers.ImportExportService;
+using VALNEVIK.Huxley.ApplicationServices.ImportExport.Validation;
+using VALNEVIK.Huxley.BusinessLayer.Framework.Core;
+using VALNEVIK.Huxley.VersionIndependent.Utilities.Localization;
 using System.Text.RegularExpressions;
-using VALNEVIK.Brivodex.API.Configuration;
-using VALNEVIK.Brivodex.ValidationFramework;
-using VALNEVIK.Brivodex.Services.API.EntityServices;
+using VALNEVIK.Huxley.API.Configuration;
+using VALNEVIK.Huxley.ValidationFramework;
+using VALNEVIK.Huxley.Services.API.EntityServices;
 
-namespace VALNEVIK.Brivodex.ApplicationServices.ImportExport.Import.Entities
+namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Import.Entities
  {
 	[RegisterProfiledType(typeof (ICardSupplierImportServices), default(ProductCode), default(ComplianceRegion))]
 	public class CardSupplierImportServices : ImportService<ICard, ICardService>, ICardSupplierImportServices

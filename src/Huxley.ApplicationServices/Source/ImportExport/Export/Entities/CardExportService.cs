@@ -11,7 +11,6 @@ using VALNEVIK.Huxley.API.Services.CompanyFile.ImportExport.Entities;
 using VALNEVIK.Huxley.API.Services.Container;
 using VALNEVIK.Huxley.API.Services.Core;
 using VALNEVIK.Huxley.API.Services.Entities;
-using VALNEVIK.Huxley.API.Services.Exception;
 using VALNEVIK.Huxley.API.Utility.Exceptions;
 using VALNEVIK.Huxley.BusinessLayer.Framework.Core;
 using VALNEVIK.Huxley.Core.Extensions;

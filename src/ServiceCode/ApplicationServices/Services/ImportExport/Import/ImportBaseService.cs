@@ -144,14 +144,14 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Import
 
         public virtual IEnumerable<ImportTypeIdentifier> GetTypeIdentifiers()
         {
-            return Enum.GetValues(typeof(IdentifyBy)).Cast<IdentifyBy>()
+            return Enum.GetValues(typeof(IdentifyBy)).Cast<IdentifyBy>().Distinct()
                 .Where(flag => this.AcceptableIdentifyBy == flag || (this.AcceptableIdentifyBy & flag) != 0)
                 .Select(identifier => new { identifier, mode = GetAcceptableMode(identifier) })
                 .Select(id => new ImportTypeIdentifier
                 {
                     IdentifyBy = id.identifier,
                     RequiredProperties = GetRequiredProperties(id.identifier),
-                    DuplicateCheckModes = Enum.GetValues(typeof(DuplicateCheckMode)).Cast<DuplicateCheckMode>()
+                    DuplicateCheckModes = Enum.GetValues(typeof(DuplicateCheckMode)).Cast<DuplicateCheckMode>().Distinct()
                     .Where(flag => id.mode == flag || (id.mode & flag) != 0).ToList()
                 }
                 )

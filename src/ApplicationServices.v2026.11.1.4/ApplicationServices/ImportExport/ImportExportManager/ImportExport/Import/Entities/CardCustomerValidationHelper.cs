@@ -1402,7 +1402,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Import.Entities
             if (sellingDetails == null)
                 return TermsPaymentType.NoCreditTerms;
 
-            return sellingDetails.CreditTerms.PaymentType;
+            return sellingDetails.CreditTerms.PaymentType ?? TermsPaymentType.NoCreditTerms;
         }
 
 
@@ -1614,7 +1614,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Import.Entities
                     accountNumber = accountNumber.Replace("-", "");
                     if (accountNumber.Length > 5)
                         accountNumber = accountNumber.Remove(5);
-                    accountNumber = ARLive.Account.AccountUtility.GetFormattedAccountNumber(accountNumber);
+                    accountNumber = VALNEVIK.Huxley.Utilities.ARLive.Account.AccountUtility.GetFormattedAccountNumber(accountNumber);
                     if (accountNumber == null)
                     {
                         value = "";
