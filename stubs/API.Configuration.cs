@@ -60,13 +60,13 @@ namespace VALNEVIK.Huxley.API.Configuration
         CoreServices,
         Declared,
         Business,
-        UnKnown = Unknown,
         IGO,
         Anywhere,
         ARLockbox,
-        Unspecified = Unknown,
         Office,
-        OfficeLegacy
+        OfficeLegacy,
+        UnKnown = Unknown,
+        Unspecified = Unknown
     }
 
     public enum ComplianceRegion
@@ -103,12 +103,12 @@ namespace VALNEVIK.Huxley.API.Configuration
         AllCountries,
         Irrelevant,
         Declared,
+        Esa,
+        Both,
+        GlobalNonSOX,
         UnKnown = Unknown,
         Unspecified = Unknown,
         au = Australia,
-        nz = NewZealand,
-        Esa,
-        Both,
-        GlobalNonSOX
+        nz = NewZealand
     }
 }

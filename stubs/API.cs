@@ -570,17 +570,12 @@ namespace VALNEVIK.Huxley.API
         ValueMustBePositive,
         ValueOutOfRange,
         RestrictedItemUseWarning,
-        NoError = None,
-        NoErrors = None,
-        Ok = None,
-        Valid = None,
         DuplicateEventId,
         OnChequeRestrictionConflict,
         CreditCardDebtWillExceedLimit,
         ExpectedDateOfDeliveryInThePast,
         NotEnoughStockForDocument,
         // The card and contact log imports' messages.
-        NONE = None,
         AddressTooLong,
         CardIdLengthTooLong,
         CardImageTooLong,
@@ -805,7 +800,14 @@ namespace VALNEVIK.Huxley.API
         WarningTerminationReasonTruncated,
         WarningWagesExpenseAccountDefaulted,
         WarningWithholdingVariationRateAbove100,
-        WebSiteTooLong
+        WebSiteTooLong,
+
+        // No message, as the versions name it (at the enum's end, so that no other code shares its number).
+        NoError = None,
+        NoErrors = None,
+        Ok = None,
+        Valid = None,
+        NONE = None
     }
 
     public enum ExceptionCodes
