@@ -109,6 +109,11 @@ namespace VALNEVIK.Huxley.API.Configuration
         UnKnown = Unknown,
         Unspecified = Unknown,
         au = Australia,
-        nz = NewZealand
+        nz = NewZealand,
+        nz = NewZealand,
+        Esa,
+        Both,
+        GlobalNonSOX,
+        UnitedKingdom = UK
     }
 }

@@ -27,7 +27,11 @@ namespace VALNEVIK.Huxley.API.Core.Validation
         Require = Warning,
         Cleanse = Information,
         Completion = Information,
-        OK = None
+        OK = None,
+        Optional = Information,
+        Required = Warning,
+        SkipRecord = Error,
+        StopImport = Error
     }
 
     public interface IValidationResult

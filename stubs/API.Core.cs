@@ -7,6 +7,12 @@ using VALNEVIK.Huxley.API.Enums;
 
 namespace VALNEVIK.Huxley.API.Core
 {
+    /// <summary>The limits of a transaction's amounts.</summary>
+    public static class TransactionUtilities
+    {
+        public const decimal MaximumApplicableAmount = 9999999999999m;
+    }
+
     public enum SetType
     {
         Account,
@@ -347,6 +353,7 @@ namespace VALNEVIK.Huxley.API.Core
 
     public interface IConnection
     {
+        bool IsForInProcMode { get; }
     }
 
     public interface ILicence

@@ -7,6 +7,7 @@ namespace VALNEVIK.Huxley.API.Entities.Lines
 {
     public interface ICashPaymentEventLineBase : IBusinessObject
     {
+        decimal? AmountForeign { get; set; }
         int? AccountId { get; set; }
         IMutableAmount Amount { get; }
         int? JobId { get; set; }
@@ -16,6 +17,7 @@ namespace VALNEVIK.Huxley.API.Entities.Lines
 
     public interface ICashReceiptEventLineBase : IBusinessObject
     {
+        decimal? AmountForeign { get; set; }
         int? AccountId { get; set; }
         IMutableAmount Amount { get; }
         int? JobId { get; set; }
@@ -200,14 +202,49 @@ namespace VALNEVIK.Huxley.API.Entities.Lines
     }
 
     /// <summary>A bill's expense line (a miscellaneous bill's line, a finance charge's line).</summary>
-    public interface IPurchaseEventLine : IPurchaseEventLineBase { }
-
-    public interface IPurchaseEventMiscellaneousLine : IPurchaseEventLineBase { }
-
-    public interface IPurchaseEventFreightLine : IPurchaseEventLineBase { }
-
-    public interface IPurchaseEventItemLine : IPurchaseEventLineBase
+    /// <summary>A bill's line with an amount and the tax on it.</summary>
+    public interface IPurchaseEventFinancialLine : IPurchaseEventLineBase
     {
+    }
+
+    public interface IPurchaseEventLine : IPurchaseEventFinancialLine { }
+
+    public interface IPurchaseEventProfessionalLine : IPurchaseEventFinancialLine
+    {
+        DateTime? Date { get; set; }
+    }
+
+    public interface IPurchaseOrderProfessionalLine : IPurchaseOrderFinancialLine
+    {
+        DateTime? Date { get; set; }
+    }
+
+    public interface IPurchaseQuoteProfessionalLine : IPurchaseQuoteFinancialLine
+    {
+        DateTime? Date { get; set; }
+    }
+
+    public interface IPurchaseQuoteItemLine : IPurchaseQuoteFinancialLine
+    {
+        decimal? UnitAmountForeign { get; set; }
+        decimal? AmountForeign { get; set; }
+        int? ItemId { get; set; }
+        decimal UnitCount { get; set; }
+        IMutableAmount UnitAmount { get; }
+        decimal PercentDiscount { get; set; }
+    }
+
+    public interface IPurchaseEventMiscellaneousLine : IPurchaseEventFinancialLine { }
+
+    public interface IPurchaseEventFreightLine : IPurchaseEventFinancialLine { }
+
+    public interface IPurchaseEventItemLine : IPurchaseEventFinancialLine
+    {
+        int? LocationId { get; set; }
+        decimal PercentDiscount { get; set; }
+        decimal? UnitAmountForeign { get; set; }
+        decimal? TotalAmountForeign { get; set; }
+        IMutableAmount TotalAmount { get; }
         int? ItemId { get; set; }
         decimal UnitCount { get; set; }
         IMutableAmount UnitAmount { get; }
@@ -226,7 +263,33 @@ namespace VALNEVIK.Huxley.API.Entities.Lines
 
     public interface IPurchaseOrderFreightLine : IPurchaseOrderLineBase { }
 
-    public interface IPurchaseOrderItemLine : IPurchaseOrderLineBase
+    /// <summary>A purchase order's line with an amount and the tax on it.</summary>
+    public interface IPurchaseOrderFinancialLine : IPurchaseOrderLineBase
+    {
+    }
+
+    /// <summary>A supplier quote's line with an amount and the tax on it.</summary>
+    public interface IPurchaseQuoteFinancialLine : IBusinessObject
+    {
+        decimal? AmountForeign { get; set; }
+        int? AccountId { get; set; }
+        string Description { get; set; }
+        int? JobId { get; set; }
+        IMutableAmount Amount { get; }
+        ITaxTransaction TaxTransaction { get; set; }
+    }
+
+    /// <summary>A line of a payment to a supplier: what it pays of a bill or an order.</summary>
+    public interface IPayBillEventLineBase : IBusinessObject
+    {
+    }
+
+    /// <summary>A line of a customer payment: what it pays of an invoice or an order.</summary>
+    public interface IReceivePaymentEventLineBase : IBusinessObject
+    {
+    }
+
+    public interface IPurchaseOrderItemLine : IPurchaseOrderFinancialLine
     {
         int? ItemId { get; set; }
         int? LocationId { get; set; }

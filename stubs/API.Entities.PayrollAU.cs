@@ -120,7 +120,10 @@ namespace VALNEVIK.Huxley.API.Entities.PayrollAU
         int? AccountId { get; set; }
     }
 
-    public interface IWagesPayrollCategory : IPayrollCategory { }
+    public interface IWagesPayrollCategory : IPayrollCategory
+    {
+        WagePayrollCategoryType WageType { get; set; }
+    }
     public interface IWagesGroupPayrollCategory : IPayrollCategoryBase { }
     public interface IHourlyGroupPayrollCategory : IPayrollCategoryBase { }
     public interface ITaxPayrollCategory : IPayrollCategory { }

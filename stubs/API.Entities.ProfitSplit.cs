@@ -21,7 +21,7 @@ namespace VALNEVIK.Huxley.API.Entities.ProfitSplit
 
     public interface IProfitSplitAllocation
     {
-        int CurrentEarningsAccountRecordId { get; set; }
+        int? CurrentEarningsAccountRecordId { get; set; }
         int RetainedEarningsAccountRecordId { get; set; }
     }
 

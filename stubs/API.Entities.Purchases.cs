@@ -28,6 +28,10 @@ namespace VALNEVIK.Huxley.API.Entities
 
     public interface IPurchaseOrder : IAggregateRoot, IForeignCurrencyDetails
     {
+        string Address { get; set; }
+        DocumentAction DocumentActionIntended { get; set; }
+        string DateInvoices { get; set; }
+        string DeliveryStatus { get; set; }
         string EventId { get; set; }
         int? CardId { get; set; }
         int? CategoryId { get; set; }
@@ -45,8 +49,16 @@ namespace VALNEVIK.Huxley.API.Entities
         Guid? UID { get; set; }
     }
 
-    public interface IPurchaseQuote : IAggregateRoot
+    public interface IPurchaseQuote : IAggregateRoot, IForeignCurrencyDetails
     {
+        string EventId { get; set; }
+        string Address { get; set; }
+        bool IsForeignPurchase { get; }
+        DocumentAction DocumentActionIntended { get; set; }
+        IList<VALNEVIK.Huxley.API.Entities.Lines.IPurchaseQuoteFinancialLine> Lines { get; }
+        IDictionary<string, PropertyObject> Properties { get; }
+        string DateInvoices { get; set; }
+        string DeliveryStatus { get; set; }
         int? CardId { get; set; }
         DateTime DateOccurred { get; set; }
         string EventId { get; set; }

@@ -38,6 +38,8 @@ namespace VALNEVIK.Huxley.API.Entities.TimeBilling
 
     public interface IActivitySlip : IAggregateRoot
     {
+        string Identifier { get; set; }
+        int ElapsedTime { get; set; }
         int? JobId { get; set; }
         decimal AdjustmentCount { get; set; }
         decimal AdjustmentAmount { get; set; }
@@ -79,7 +81,9 @@ namespace VALNEVIK.Huxley.API.Entities.TimeBilling
         Hourly,
         NonHourly,
         Time = Hourly,
-        Expense = NonHourly
+        Expense = NonHourly,
+        Hours = Hourly,
+        Count = NonHourly
     }
 
     /// <summary>Which rate an activity bills at: the employee's, the customer card's or its own.</summary>

@@ -50,8 +50,20 @@ namespace VALNEVIK.Huxley.API.Entities
         DefaultBankAccount,
         UndepositedFundsAccount,
         DefaultSalesHistoryAccount,
-        WagesExpense
+        WagesExpense,
+        FreightChargedToYou,
+        ElectronicPaymentAccount,
+        BoughtInventoryService,
+        ParerosCapital,
+        Receipts,
+        PaymentsToSupplierTaxAccount,
+        PayBillAccount,
+        GoodsReceived,
+        ChequePayments,
+        BankAccountCustomerReceipts,
+        PayBill
     }
+
 
     public enum InvoiceLayoutType
     {
@@ -70,7 +82,9 @@ namespace VALNEVIK.Huxley.API.Entities
         Service,
         Item,
         Professional,
-        ItemAndService
+        ItemAndService,
+        EmailDetails,
+        NotSet = DefaultValue
     }
 
     // Numbered as the account number's first digit (EasyAddAccountService reads it from "^[1-68-9]").
@@ -202,6 +216,7 @@ namespace VALNEVIK.Huxley.API.Entities
     [ImportExport(ImportExportAttributeName.Budgets_NextYearPeriod12, "Budgets.NextYearPeriod12")]
     public interface IAccount : IAggregateRoot
     {
+        int? ForeignCurrencyId { get; set; }
         int Level { get; set; }
         int? ParentAccountId { get; set; }
         bool IsSystem { get; set; }
@@ -276,7 +291,19 @@ namespace VALNEVIK.Huxley.API.Entities
         SSTTax = Duty,
         Group = Consolidated,
         Basic = Undefined,
-        NotCollected = Customerpay
+        NotCollected = Customerpay,
+        Combo = Consolidated,
+        Composite = Consolidated,
+        GST = Gst,
+        BalanceDue = VoluntaryWithholdings,
+        Withheld = NoABNTFN,
+        TaxableCapital = Gst,
+        NonTaxable = NotReportIn,
+        ExGST = ExemptOut,
+        NotReportable = NotReportIn,
+        ExemptFromGst = ExemptIn,
+        Incapacity = Free,
+        Export = ExemptOut
     }
 
     /// <summary>The tax a line carries: its tax code and the tax amount.</summary>
@@ -291,8 +318,15 @@ namespace VALNEVIK.Huxley.API.Entities
     /// <summary>The tax of one tax code of a line's tax (a consolidated code has one for each code it includes).</summary>
     public interface ITaxTransactionComponent : IBusinessObject
     {
+        decimal Rate { get; set; }
+        decimal? AmountForeign { get; set; }
         int TaxCodeId { get; set; }
         IMutableAmount Amount { get; }
+    }
+
+    /// <summary>The tax withheld of a line (no ABN withholding, voluntary withholding): it lessens what is paid.</summary>
+    public interface IWithheldComponent : ITaxTransactionComponent
+    {
     }
 
     [ImportExport(ImportExportAttributeName.NonConTaxCode_Code, "Code", IsMandatory = true)]
@@ -347,6 +381,7 @@ namespace VALNEVIK.Huxley.API.Entities
 
     public interface IEmployeePayrollDetails : IAggregateRoot
     {
+        decimal BillingRate { get; set; }
         IList<PayrollAU.IEmployeePayrollDetailsLineBase> StandardPay { get; }
         IList<PayrollAU.IEmployeePayrollDetailsEntitlementAccrual> EntitlementAccruals { get; }
         int? WagesExpenseAccountId { get; set; }
@@ -384,6 +419,13 @@ namespace VALNEVIK.Huxley.API.Entities
     /// <summary>A supplier's bill (purchase invoice), also a debit (negative bill), a discount or a finance charge.</summary>
     public interface IPurchaseEvent : IAggregateRoot, IForeignCurrencyDetails
     {
+        string Address { get; set; }
+        string ReferenceForCard { get; set; }
+        bool IsOverpaid { get; set; }
+        DocumentAction DocumentActionIntended { get; set; }
+        string DateInvoices { get; set; }
+        string DeliveryStatus { get; set; }
+        DateTime? ShippingDate { get; set; }
         string EventId { get; set; }
         int? CardId { get; set; }
         int? AccountId { get; set; }
@@ -547,6 +589,7 @@ namespace VALNEVIK.Huxley.API.Entities
 
     public interface ISellingDetails
     {
+        decimal? BillingRate { get; set; }
         ICreditTerms CreditTerms { get; }
         DocumentAction InvoiceDelivery { get; set; }
         int? TaxCodeId { get; set; }
@@ -571,6 +614,9 @@ namespace VALNEVIK.Huxley.API.Entities
     /// <summary>The tax codes a supplier's purchases take by default.</summary>
     public interface ISupplierBuyingDetails
     {
+        ICreditTerms CreditTerms { get; }
+        DocumentAction PurchaseDelivery { get; set; }
+        string Memo { get; set; }
         int? TaxCodeId { get; set; }
         int? FreightTaxCodeId { get; set; }
     }
@@ -643,7 +689,7 @@ namespace VALNEVIK.Huxley.API.Entities
     }
 
     /// <summary>Money received into an account (receive money).</summary>
-    public interface ICashReceiptEvent : IAggregateRoot
+    public interface ICashReceiptEvent : IAggregateRoot, IForeignCurrencyDetails
     {
         int? AccountId { get; set; }
         string EventId { get; set; }
@@ -723,16 +769,24 @@ namespace VALNEVIK.Huxley.API.Entities
     }
 
     /// <summary>An event that moves money out of an account to a card: spend money, pay bill, pay employee, pay liability.</summary>
-    public interface IBaseTransferEvent : IAggregateRoot
+    /// <summary>A transaction of the company's books: its number and the date it occurred.</summary>
+    public interface IBusinessDocument : IAggregateRoot
     {
-        int? AccountId { get; set; }
-        int? CardId { get; set; }
+        string EventId { get; set; }
         DateTime DateOccurred { get; set; }
         string Memo { get; set; }
     }
 
-    public interface ICashPaymentEvent : IBaseTransferEvent
+    public interface IBaseTransferEvent : IBusinessDocument
     {
+        int? AccountId { get; set; }
+        int? CardId { get; set; }
+        string Memo { get; set; }
+    }
+
+    public interface ICashPaymentEvent : IBaseTransferEvent, IForeignCurrencyDetails
+    {
+        DocumentAction DocumentActionIntended { get; set; }
         Guid UID { get; set; }
         int? CategoryId { get; set; }
         string Address { get; set; }
@@ -751,6 +805,7 @@ namespace VALNEVIK.Huxley.API.Entities
 
     public interface IPayBillEvent : IBaseTransferEvent, IForeignCurrencyDetails
     {
+        bool ChequeAlreadyPrinted { get; set; }
         string EventId { get; set; }
         int? CategoryId { get; set; }
         string Address { get; set; }
@@ -1071,6 +1126,7 @@ namespace VALNEVIK.Huxley.API.Entities
 
     public interface ICurrency : IAggregateRoot
     {
+        decimal ManualExchangeRate { get; set; }
         string Code { get; set; }
     }
 
@@ -1137,6 +1193,9 @@ namespace VALNEVIK.Huxley.API.Entities
         int? DefaultSupplierFreightTaxCodeId { get; set; }
         bool UseMultiCurrency { get; set; }
         bool AllowNegativeInventory { get; set; }
+        PreferencesUseTimesheetsAction UseTimesheetsAction { get; set; }
+        bool WarnDuplicatePO { get; set; }
+        PreferencesWarnForDuplicateOnPurchasesAction DuplicatePurchaseWarningType { get; set; }
         PreferencesWarnForDuplicateOnSaleAction DuplicateSaleWarningType { get; set; }
         bool GroupUndepositedFunds { get; set; }
         bool WarnDuplicateInvoice { get; set; }
@@ -1172,7 +1231,9 @@ namespace VALNEVIK.Huxley.API.Entities
         Mandatory = Error,
         Always = Error,
         AskDuringTransaction = Warning,
-        Enabled = Error
+        Enabled = Error,
+        NoError = Optional,
+        Banking_PayBills_Sales = Error
     }
 
     public interface ICompanySendEmailProfile : IBusinessObject
@@ -1867,6 +1928,7 @@ namespace VALNEVIK.Huxley.API.Entities
 
     public interface IPurchasedItem : IBusinessObject
     {
+        decimal LastPurchasedPrice { get; set; }
         string BuyingUnitOfMeasure { get; set; }
         int? BuyTaxCodeId { get; set; }
         double? DefaultReorderQuantity { get; set; }

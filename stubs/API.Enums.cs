@@ -64,7 +64,13 @@ namespace VALNEVIK.Huxley.API.Enums
         PrintCheque,
         PrintDocument,
         EmailDocument,
-        Ask
+        Ask,
+        PickPack,
+        Split,
+        Template,
+        Recurring,
+        NoPrintOrEmail,
+        Approve
     }
 
     /// <summary>The layout of the sales to list for printing or emailing.</summary>
@@ -75,6 +81,30 @@ namespace VALNEVIK.Huxley.API.Enums
         ProfessionalOnly,
         TimeBillingOnly,
         Ask
+    }
+
+    /// <summary>What timesheets do: populate the pay run with their hours, or only record the hours (and activity slips).</summary>
+    public enum PreferencesUseTimesheetsAction
+    {
+        None,
+        PopulateOnPayrun,
+        RecordOnly
+    }
+
+    /// <summary>What a purchase is checked against for duplicates: its purchase order number, its supplier's invoice number, or both.</summary>
+    public enum PreferencesWarnForDuplicateOnPurchasesAction
+    {
+        None,
+        WarnOnDuplicatePONumber,
+        WarnOnDuplicateSupplierInvoice,
+        WarnOnDuplicatePONumberAndSupplierInvoice
+    }
+
+    /// <summary>How a wages payroll category pays: a salary, or wages by the hour.</summary>
+    public enum WagePayrollCategoryType
+    {
+        Salary,
+        Hourly
     }
 
     /// <summary>What a sale is checked against for duplicates: its invoice number, its customer's purchase order number, or both.</summary>
@@ -394,7 +424,8 @@ namespace VALNEVIK.Huxley.API.Enums
         NumberOfDaysAfterEndOfMonth,
         DayOfMonthAfterEndOfMonth,
         NoCreditTerms = COD,
-        CreditCard = PrePaid
+        CreditCard = PrePaid,
+        NetAccountAmount
     }
 
     /// <summary>Why an employee was paid an employment termination payment.</summary>

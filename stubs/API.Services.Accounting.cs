@@ -14,6 +14,7 @@ namespace VALNEVIK.Huxley.API.Services.Accounting
     {
         ICashPaymentEventLine GetNewLine();
         ICashPaymentEvent SetTax(ICashPaymentEvent cashPaymentEvent, int lineNumber, ITaxCode taxCode, decimal amount);
+        ICashPaymentEvent SetTax(ICashPaymentEvent cashPaymentEvent, int lineNumber, ITaxCode taxCode);
         IEnumerable<IJournalTransaction> PreviewEvent(ICashPaymentEvent cashPaymentEvent);
         ICashPaymentEventElectronicPaymentFromCashPaymentLine GetNewElectronicPaymentFromCashPaymentLine();
         ICashPaymentEventElectronicPaymentFromPayBillLine GetNewElectronicPaymentFromPayBillLine();
@@ -23,6 +24,7 @@ namespace VALNEVIK.Huxley.API.Services.Accounting
 
     public interface IIntCashPaymentEventService : IIntBusinessObjectService<ICashPaymentEvent>
     {
+        bool IsDuplicateChequeExists(ICashPaymentEvent cashPaymentEvent);
         string GetNextEventId(int accountId);
     }
 
@@ -35,6 +37,8 @@ namespace VALNEVIK.Huxley.API.Services.Accounting
     {
         ICashReceiptEventLine GetNewLine();
         ICashReceiptEvent SetTax(ICashReceiptEvent cashReceiptEvent, int lineNumber, ITaxCode taxCode, decimal amount);
+        ICashReceiptEvent SetTax(ICashReceiptEvent cashReceiptEvent, int lineNumber, ITaxCode taxCode);
+        IPaymentDetails GetNewPaymentDetails();
         IEnumerable<IJournalTransaction> PreviewEvent(ICashReceiptEvent cashReceiptEvent);
         IPaymentDetails GetNewPaymentDetails();
     }
@@ -60,6 +64,8 @@ namespace VALNEVIK.Huxley.API.Services.Accounting
 
     public interface ISaleEventService : IBusinessObjectService<ISaleEvent>
     {
+        IEnumerable<ISaleEvent> GetSaleEventsByInvoiceNo(string eventId);
+        IEnumerable<ISaleEvent> GetSaleEventsByReferenceForCard(string referenceForCard);
         ISaleEventMiscellaneousLine GetNewMiscellaneousLine();
         ISaleEvent SetTax(ISaleEvent saleEvent, int lineIndex, ITaxCode taxCode, decimal amountInclusive);
         ISaleEventLine GetNewLine();
@@ -85,6 +91,10 @@ namespace VALNEVIK.Huxley.API.Services.Accounting
 
     public interface IPurchaseEventService : IBusinessObjectService<IPurchaseEvent>
     {
+        IPurchaseEventLine GetNewLine();
+        IPurchaseEventFreightLine GetNewFreightLine();
+        IPurchaseEventItemLine GetNewItemLine();
+        IPurchaseEventProfessionalLine GetNewProfessionalLine();
         IPurchaseEventMiscellaneousLine GetNewMiscellaneousLine();
         IPurchaseEvent SetTax(IPurchaseEvent purchaseEvent, int lineIndex, ITaxCode taxCode, decimal amountInclusive);
         IEnumerable<IJournalTransaction> PreviewEvent(IPurchaseEvent purchaseEvent);
@@ -92,6 +102,10 @@ namespace VALNEVIK.Huxley.API.Services.Accounting
 
     public interface IIntPurchaseEventService : IIntBusinessObjectService<IPurchaseEvent>
     {
+        bool IsDuplicatePurchaseEvent(string eventId);
+        bool IsDuplicateSupplierInvoice(int cardId, string supplierInvoice, int purchaseEventId);
+        IEnumerable<int> GetPurchasesIdByReferenceForCard(string referenceForCard);
+        IEnumerable<int> GetPurchasesIdByEventId(string eventId);
         string GetNextEventId();
         IPurchaseEventLine GetNewHistoricalLine();
         IPurchaseEvent GetReversal(IPurchaseEvent purchaseEvent);
@@ -125,6 +139,7 @@ namespace VALNEVIK.Huxley.API.Services.Accounting
 
     public interface ISaleQuoteService : IBusinessObjectService<ISaleQuote>
     {
+        bool HasQuoteRecord(string eventId);
         ISaleQuoteFinancialLine GetNewLine();
         ISaleQuoteFinancialLine GetNewFreightLine();
         ISaleQuoteItemLine GetNewItemLine();
@@ -140,8 +155,40 @@ namespace VALNEVIK.Huxley.API.Services.Accounting
     }
 
     public interface ISaleEventServiceLocalTax : ITaxLocalOnlyService<ISaleEvent> { }
+    public interface IPurchaseEventServiceLocalTax : ITaxLocalOnlyService<IPurchaseEvent> { }
+    public interface IPurchaseOrderServiceLocalTax : ITaxLocalOnlyService<IPurchaseOrder> { }
+    public interface IPurchaseQuoteServiceLocalTax : ITaxLocalOnlyService<IPurchaseQuote> { }
     public interface ISaleOrderServiceLocalTax : ITaxLocalOnlyService<ISaleOrder> { }
     public interface ISaleQuoteServiceLocalTax : ITaxLocalOnlyService<ISaleQuote> { }
+
+    public interface IIntPayBillEventService : IBusinessObjectService<IPayBillEvent>, IDeletingService
+    {
+        bool IsDuplicateChequeExists(IPayBillEvent payBillEvent);
+    }
+
+    public interface IReceiveItemEventService : IBusinessObjectService<IReceiveItemEvent>
+    {
+        IReceiveItemEventLine GetNewLine();
+        IReceiveItemEvent GetNewReceiveItemFromPurchaseOrder(IPurchaseOrder purchaseOrder);
+    }
+
+    public interface IPurchaseOrderService : IBusinessObjectService<IPurchaseOrder>
+    {
+        IPurchaseOrderFinancialLine GetNewLine();
+        IPurchaseOrderFinancialLine GetNewFreightLine();
+        IPurchaseOrderItemLine GetNewItemLine();
+        IPurchaseOrderProfessionalLine GetNewProfessionalLine();
+        IPurchaseOrderFinancialLine GetNewMiscellaneousLine();
+    }
+
+    public interface IPurchaseQuoteService : IBusinessObjectService<IPurchaseQuote>
+    {
+        IPurchaseQuoteFinancialLine GetNewLine();
+        IPurchaseQuoteFinancialLine GetNewFreightLine();
+        IPurchaseQuoteItemLine GetNewItemLine();
+        IPurchaseQuoteProfessionalLine GetNewProfessionalLine();
+        IPurchaseQuoteFinancialLine GetNewMiscellaneousLine();
+    }
 
     public interface ITaxService : IService
     {

@@ -47,6 +47,11 @@ namespace VALNEVIK.Huxley.API.Services.CompanyFile.ImportExport.Entities
     public interface IItemExportService : IExportService { }
     public interface IJobExportService : IExportService { }
     public interface IGeneralJournalExportService : IExportService { }
+    public interface IPurchaseExportService : IExportService { }
+    public interface ITimeSheetExportService : IExportService { }
+    public interface IActivitySlipExportService : IExportService { }
+    public interface ICashPaymentExportService : IExportService { }
+    public interface ICashReceiptExportService : IExportService { }
     public interface ISaleExportService : IExportService { }
     public interface ITransactionJournalExportService : IExportService { }
     public interface ICardExportService : IExportService { }

@@ -95,7 +95,15 @@ namespace VALNEVIK.Huxley.API.Services.CompanyFile.ImportExport
 
         // The contact log import: edit the log the file names, or add it where none is stored (EditAdd); edit only (EditOnly).
         EditAdd = Update,
-        EditOnly = UpdateOnly
+        EditOnly = UpdateOnly,
+        Ignore = 0x1000000,
+        IdNumber = 0x2000000,
+        CardIdentifier = 0x4000000,
+        ValuePair = 0x8000000,
+        Warn = Update,
+        SkipWithMessages = Skip,
+        UpdateExisting = Update,
+        AllowDuplicates = AllowDuplicate
     }
 
     /// <summary>How an import identifies the stored record a file record stands for.</summary>
@@ -130,7 +138,22 @@ namespace VALNEVIK.Huxley.API.Services.CompanyFile.ImportExport
         // The third block of identifier rules of the card validation helpers, as each version names it.
         LinkedES = NameAndRecordId,
         UniqueCardId = NameAndRecordId,
-        RecordID = RecordId
+        RecordID = RecordId,
+        AutoDetect = 0x40000,
+        AgencyCode = 0x80000,
+        LastName = Name,
+        LastNameAndFirstName = Name,
+        LastNameFirstName = Name,
+        CardId = ContributionCode,
+        CardIdentifier = ContributionCode,
+        ReferenceId = ContributionCode,
+        CardRecordIdentifier = RecordId,
+        RowId = RecordId,
+        ID = RecordId,
+        Uid = UID,
+        GetRecordByCardIdentification = ContributionCode,
+        GetRecordByContactNameExactMatch = Name,
+        GetRecordById = RecordId
     }
 
     public enum ImportFileVersion
@@ -144,7 +167,10 @@ namespace VALNEVIK.Huxley.API.Services.CompanyFile.ImportExport
         Huxley = AtLeast12_1,
         V2021_1 = AtLeast12_1,
         PremierFormat = PremierV3,
-        Ver13_1 = AtLeast12_1
+        Ver13_1 = AtLeast12_1,
+        Version1Premier = Premier,
+        PremierVersion1 = Premier,
+        Version1 = LessThan12_1
     }
 
     /// <summary>What the user chose for an import: the kind of data, the file's version and what to do with duplicates.</summary>
@@ -582,7 +608,16 @@ namespace VALNEVIK.Huxley.API.Services.CompanyFile.ImportExport
         ContactLog_ElapsedTime,
         ContactLog_RecontactDate,
         ContactLog_RemoveFromAlert,
-        ContactLog_RecordId
+        ContactLog_RecordId,
+        SupplierLastName,
+        CardIdSupplier,
+        CardIdSupplierRecId,
+        LastName,
+        IdentifyByReferenceId,
+        IdentifyByRowId,
+        CustomerLastName,
+        CardId,
+        CardRecordId
     }
 
     /// <summary>Labels a field of an import or export layout on the entity (or export view) property it maps to.</summary>
@@ -639,6 +674,11 @@ namespace VALNEVIK.Huxley.API.Services.CompanyFile.ImportExport
             ValidationResults = validationResults;
         }
 
+        public HuxleyImportException(string message) : base(message)
+        {
+            ValidationResults = new IValidationResult[0];
+        }
+
         public HuxleyImportException(IValidationResult validationResult) : this(new[] { validationResult })
         {
         }
@@ -675,5 +715,44 @@ namespace VALNEVIK.Huxley.API.Services.CompanyFile.ImportExport
 
         public int PercentComplete { get; private set; }
         public string Description { get; private set; }
+    }
+
+    /// <summary>Writes the accounts and the journal of a period as a CeeData file, reporting how far it has got.</summary>
+    public interface IExportToCeeDataService : IService
+    {
+        event ExportToCeeDataProgress ExportToCeeDataProgress;
+        string ExportToCeeData(DateTime startDate, DateTime endDate, string jrnlType);
+    }
+
+    public delegate void ExportToCeeDataProgress(object sender, ExportToCeeDataEventArgs e);
+
+    /// <summary>How far an export to CeeData has got, in percent.</summary>
+    public class ExportToCeeDataEventArgs : EventArgs
+    {
+        public ExportToCeeDataEventArgs(int percentComplete)
+        {
+            PercentComplete = percentComplete;
+        }
+
+        public int PercentComplete { get; private set; }
+    }
+
+    /// <summary>Imports a Retail Manager file (tax codes, suppliers, purchases and journals) through the retail import container.</summary>
+    public interface IRetailManagerImportService : IService
+    {
+        event ImportRetailManagerProgress ImportRetailManagerProgress;
+        IDataCache Cache { get; set; }
+        IImportExportContext OpenData(Stream stream);
+        string GetHeader(IImportExportContext data);
+        IEnumerable<IImportResult> ImportData(IImportExportContext context, bool suppressChanges);
+    }
+
+    public delegate void ImportRetailManagerProgress(object sender, EventArgs e);
+
+    /// <summary>Imports the accounts an accountant sends back (the account layout through the master import).</summary>
+    public interface IReceiveFromAccountantService : IService
+    {
+        IDataCache Cache { get; set; }
+        IEnumerable<IImportResult> ImportData(IEnumerable<IEnumerable<string>> rows, bool suppressChanges);
     }
 }

@@ -93,6 +93,9 @@ namespace VALNEVIK.Huxley.API.Services.Entities
 
     public interface IIntCardService : ICardService, IIntBusinessObjectService<ICard>
     {
+        IEnumerable<ISupplier> GetAllSuppliers();
+        IEnumerable<IEmployee> GetAllEmployees();
+        IEnumerable<IIntCard> GetCardsByNameAndType(string name2, string name, CardType type);
         IEnumerable<ICustomer> GetAllCustomers();
         IIntCard GetCardByIdentifier(string identifier);
         IEnumerable<IIntCard> GetCardsByName(string name2, string name);

@@ -20,7 +20,8 @@ namespace VALNEVIK.Huxley.API.Services.Helpers.ImportExportService
         SingleLine,
         Multiline,
         SingleRecord = SingleLine,
-        MultipleRecordBlock = Multiline
+        MultipleRecordBlock = Multiline,
+        Name
     }
 
     public enum ImportExportFirstLine
@@ -32,7 +33,8 @@ namespace VALNEVIK.Huxley.API.Services.Helpers.ImportExportService
     public enum ImportExportFormat
     {
         Tab,
-        CSV
+        CSV,
+        Csv = CSV
     }
 
     public enum ImportExportTypes
@@ -56,7 +58,8 @@ namespace VALNEVIK.Huxley.API.Services.Helpers.ImportExportService
         ContactLog,
         Sales,
         Purchase,
-        TimesheetJob
+        TimesheetJob,
+        Data
     }
 
     public enum ImportExportSubTypes
@@ -92,7 +95,9 @@ namespace VALNEVIK.Huxley.API.Services.Helpers.ImportExportService
         Purchase_Item,
         Purchase_Pro,
         Purchase_Misc,
-        TimesheetJob_General
+        TimesheetJob_General,
+        ReceiveFromAccountant,
+        PurchasesTimeBilling
     }
 
     /// <summary>The import of one kind of data, as the import screens and the master import drive it.</summary>

@@ -157,4 +157,9 @@ namespace VALNEVIK.Huxley.API.Services.PayrollAU
         IEnumerable<int> GetEmployeesWithSuperDeductionAfterTaxDetailLine(IBasicPayrollCategoryRef payrollCategoryRef);
         IEnumerable<int> GetEmployeesWithSuperDeductionBeforeTaxDetailLine(IBasicPayrollCategoryRef payrollCategoryRef);
     }
+
+    /// <summary>The timesheet entries of employees.</summary>
+    public interface ITimesheetEntryService : IBusinessObjectService<ITimesheetEntry>
+    {
+    }
 }

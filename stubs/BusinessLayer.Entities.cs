@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Linq;
 using VALNEVIK.Huxley.API.Entities;
 using VALNEVIK.Huxley.API.Entities.Lines;
+using VALNEVIK.Huxley.API.Entities.PayrollAU;
 using VALNEVIK.Huxley.BusinessLayer.Framework.Core;
 using VALNEVIK.Huxley.BusinessLayer.Utilities;
 
@@ -37,6 +38,7 @@ namespace VALNEVIK.Huxley.BusinessLayer.Entities
         string IAccount.AccountDescription { get; set; }
         CashFlowClassification IAccount.ClassificationForStatementOfCashFlow { get; set; }
         VALNEVIK.Huxley.API.ValueObjects.IAccountBankingDetails IAccount.BankingDetails { get; set; }
+        int? IAccount.ForeignCurrencyId { get; set; }
         bool IAccount.IsHeader { get; set; }
         bool IAccount.IsDetail { get; set; }
         bool IAccount.IsBalanceSheet { get; set; }
@@ -181,5 +183,41 @@ namespace VALNEVIK.Huxley.BusinessLayer.Entities
     public class TaxTransaction : GenericEntity
     {
         public int TaxCodeId { get { return ((ITaxTransaction)this).TaxCodeId; } }
+    }
+
+    /// <summary>The lines of an employee's standard pay as the business layer keeps them: the timesheet import tells them by their classes.</summary>
+    public class EmployeePayrollDetailsLine : PayrollAU.EmployeePayrollDetailsLineBase, IEmployeePayrollDetailsLine
+    {
+        public int SalaryWagesPayrollCategoryId { get; set; }
+    }
+
+    public class EmployeePayrollDetailsHourlyWagesLine : PayrollAU.EmployeePayrollDetailsLineBase, IEmployeePayrollDetailsHourlyWagesLine
+    {
+        public int HourlyWagesPayrollCategoryId { get; set; }
+    }
+
+    public class EmployeePayrollDetailsTaxLine : PayrollAU.EmployeePayrollDetailsLineBase, IEmployeePayrollDetailsTaxLine
+    {
+        public int TaxPayrollCategoryId { get; set; }
+    }
+
+    public class EmployeePayrollDetailsSuperannuationExpenseLine : PayrollAU.EmployeePayrollDetailsLineBase, IEmployeePayrollDetailsSuperannuationExpenseLine
+    {
+        public int SuperannuationExpensePayrollCategoryId { get; set; }
+    }
+
+    public class EmployeePayrollDetailsSuperannuationDeductionBeforeTaxLine : PayrollAU.EmployeePayrollDetailsLineBase, IEmployeePayrollDetailsSuperannuationDeductionBeforeTaxLine
+    {
+        public int SuperannuationDeductionBeforeTaxPayrollCategoryId { get; set; }
+    }
+
+    public class EmployeePayrollDetailsEntitlementLine : PayrollAU.EmployeePayrollDetailsLineBase, IEmployeePayrollDetailsEntitlementLine
+    {
+        public int EntitlementPayrollCategoryId { get; set; }
+    }
+
+    public class EmployeePayrollDetailsDeductionLine : PayrollAU.EmployeePayrollDetailsLineBase, IEmployeePayrollDetailsDeductionLine
+    {
+        public int DeductionPayrollCategoryId { get; set; }
     }
 }

@@ -179,6 +179,7 @@ namespace VALNEVIK.Huxley.BusinessLayer.Framework.Core
     {
         public bool IsSqlAzureConnection { get { return false; } }
         public string ConnectionString { get { return null; } }
+        public bool IsForInProcMode { get { return true; } }
     }
 
     public class DataContext : IDataContext

@@ -18,7 +18,7 @@ namespace VALNEVIK.Huxley.Presentation.API.Export
     public interface IPresentationExportService<T> : IService where T : class
     {
         IEnumerable<T> GetAllItems();
-        IEnumerable<T> GetItems(object[] criterias);
+        IEnumerable<T> GetItems(params object[] criterias);
     }
 
     public interface IJobPresentationExportService : IPresentationExportService<IJobDetail> { }
@@ -30,6 +30,11 @@ namespace VALNEVIK.Huxley.Presentation.API.Export
     public interface ICustomListPresentationExportService : IPresentationExportService<ICustomListDetails> { }
     public interface ITaxCodePresentationExportService : IPresentationExportService<ITaxCodeDetail> { }
     public interface IGeneralJournalPresentationExportService : IPresentationExportService<IGeneralJournalDetail> { }
+    public interface IPurchasePresentationExportService : IPresentationExportService<IPurchaseDetail> { }
+    public interface ITimeSheetPresentationExportService : IPresentationExportService<ITimeSheetDetail> { }
+    public interface IActivitySlipPresentationExportService : IPresentationExportService<IActivitySlipDetail> { }
+    public interface ICashPaymentPresentationExportService : IPresentationExportService<ICashPaymentDetail> { }
+    public interface ICashReceiptPresentationExportService : IPresentationExportService<ICashReceiptDetail> { }
     public interface ISalePresentationExportService : IPresentationExportService<ISaleDetail> { }
     public interface ITransactionJournalPresentationExportService : IPresentationExportService<ITransactionJournalDetail> { }
     public interface ICardPresentationExportService : IPresentationExportService<ICardDetail> { }
@@ -56,7 +61,7 @@ namespace VALNEVIK.Huxley.Presentation.API.Export
             return Stored<TEntity>().SelectMany(Views).ToList();
         }
 
-        public IEnumerable<TView> GetItems(object[] criterias)
+        public virtual IEnumerable<TView> GetItems(params object[] criterias)
         {
             return GetAllItems();
         }
@@ -339,10 +344,12 @@ namespace VALNEVIK.Huxley.Presentation.API.Export
                 var account = Stored<IAccount>(line.AccountId);
                 var job = Stored<IJob>(line.JobId);
                 view.EventRecordId = entity.Id;
+                view.JournalLineId = line.Id;
                 view.EventId = entity.EventIdentifier;
+                view.DateOccurred = entity.DateOccurred.GetValueOrDefault();
                 view.AccountId = account == null ? string.Empty : account.Identifier;
                 view.Amount = line.Amount.Value;
-                view.IsCredit = line.IsCredit;
+                view.IsCredit = line.IsCredit ? "Y" : "N";
                 view.JobId = job == null ? string.Empty : job.Identifier;
                 return view;
             }).ToList();

@@ -157,11 +157,13 @@ namespace VALNEVIK.Huxley.Presentation.API.PresentationEntities.Export
     public interface ITransactionJournalDetail : IEntity
     {
         int EventRecordId { get; set; }
+        int? JournalLineId { get; set; }
+        string Memo { get; set; }
         [ImportExport(ImportExportAttributeName.TransactionJournal_EventId, "EventId")] string EventId { get; set; }
-        [ImportExport(ImportExportAttributeName.TransactionJournal_DateOccurred, "DateOccurred")] DateTime? DateOccurred { get; set; }
+        [ImportExport(ImportExportAttributeName.TransactionJournal_DateOccurred, "DateOccurred")] DateTime DateOccurred { get; set; }
         [ImportExport(ImportExportAttributeName.TransactionJournal_AccountId, "AccountId")] string AccountId { get; set; }
-        [ImportExport(ImportExportAttributeName.TransactionJournal_Amount, "Amount")] decimal Amount { get; set; }
-        [ImportExport(ImportExportAttributeName.TransactionJournal_IsCredit, "IsCredit")] bool IsCredit { get; set; }
+        [ImportExport(ImportExportAttributeName.TransactionJournal_Amount, "Amount")] decimal? Amount { get; set; }
+        [ImportExport(ImportExportAttributeName.TransactionJournal_IsCredit, "IsCredit")] string IsCredit { get; set; }
         [ImportExport(ImportExportAttributeName.TransactionJournal_JobId, "JobId")] string JobId { get; set; }
     }
 
@@ -377,5 +379,33 @@ namespace VALNEVIK.Huxley.Presentation.API.PresentationEntities.Export
         [ImportExport(ImportExportAttributeName.ContactLog_Notes, "Notes")] string Notes { get; set; }
         [ImportExport(ImportExportAttributeName.ContactLog_ElapsedTime, "ElapseTime")] int ElapseTime { get; set; }
         [ImportExport(ImportExportAttributeName.ContactLog_RecontactDate, "NextContactDate")] DateTime? NextContactDate { get; set; }
+    }
+
+    /// <summary>A line of a bill with its bill's supplier, number and date (EventRecordId: the bill's).</summary>
+    public interface IPurchaseDetail : IEntity
+    {
+        string PurchaseStatus { get; set; }
+        int EventRecordId { get; set; }
+    }
+
+    /// <summary>A timesheet entry: its employee, date, hours and what they were for.</summary>
+    public interface ITimeSheetDetail : IEntity
+    {
+    }
+
+    /// <summary>A line of a spend money transaction with its transaction's account, payee and date (EventRecordId: the transaction's).</summary>
+    public interface ICashPaymentDetail : IEntity
+    {
+        decimal? Amount { get; set; }
+        decimal? EffectiveTaxAmount { get; set; }
+        int EventRecordId { get; set; }
+    }
+
+    /// <summary>A line of a receive money transaction with its transaction's account, payer and date (EventRecordId: the transaction's).</summary>
+    public interface ICashReceiptDetail : IEntity
+    {
+        decimal? Amount { get; set; }
+        decimal? EffectiveTaxAmount { get; set; }
+        int EventRecordId { get; set; }
     }
 }

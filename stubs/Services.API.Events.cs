@@ -12,6 +12,7 @@ namespace VALNEVIK.Huxley.Services.API.Events
 
     public interface ISAPICashPaymentEvent : ICashPaymentEvent
     {
+        bool DateOccurredIs13Period { get; set; }
         bool UseSuppliedUid { get; set; }
         int? SourceTemplateId { get; set; }
         object Clone();
@@ -19,6 +20,7 @@ namespace VALNEVIK.Huxley.Services.API.Events
 
     public interface ISAPICashReceiptEvent : ICashReceiptEvent
     {
+        bool DateOccurredIs13Period { get; set; }
         int? SourceTemplateId { get; set; }
         object Clone();
     }

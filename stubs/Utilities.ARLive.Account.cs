@@ -20,6 +20,12 @@ namespace VALNEVIK.Huxley.Utilities.ARLive.Account
             return match.Success ? match.Groups[1].Value + "-" + match.Groups[2].Value : null;
         }
 
+        /// <summary>A numeric account identifier written as the company file writes it (1-1100); any other as given.</summary>
+        public static string NormalizeNonAlphaAccountIdentifier(string identifier)
+        {
+            return GetFormattedAccountNumber(identifier) ?? identifier;
+        }
+
         public static bool VerifyAlphaAccountIdentifierLength(string identifier)
         {
             return !string.IsNullOrEmpty(identifier) && identifier.Length <= 10;

@@ -64,6 +64,23 @@ namespace VALNEVIK.Huxley.Utilities
             return Math.Round(value, 2, MidpointRounding.AwayFromZero);
         }
 
+        /// <summary>An amount that may be missing, to the cent (a missing one is none).</summary>
+        public static decimal RoundLocalCurrency(this decimal? value)
+        {
+            return RoundLocalCurrency(value.GetValueOrDefault());
+        }
+
+        /// <summary>A unit amount, to the hundredth of a cent.</summary>
+        public static decimal RoundUnitAmount(this decimal value)
+        {
+            return Math.Round(value, 4, MidpointRounding.AwayFromZero);
+        }
+
+        public static decimal RoundUnitAmount(this decimal? value)
+        {
+            return RoundUnitAmount(value.GetValueOrDefault());
+        }
+
         public static decimal Round(decimal value, int decimals)
         {
             return Math.Round(value, decimals, MidpointRounding.AwayFromZero);

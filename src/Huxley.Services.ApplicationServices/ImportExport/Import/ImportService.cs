@@ -433,6 +433,21 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Import
             return defaultVal;
         }
 
+        protected TValue GetRecordValue<TValue>(string propertyName, int recordIndex, TValue defaultValue)
+        {
+            var value = GetRecordValue(propertyName, recordIndex, null);
+            return value == null ? defaultValue : (TValue)Convert.ChangeType(value, typeof(TValue));
+        }
+
+        protected TValue GetValidRecordValue<TValue>(string propertyName, Predicate<TValue> validateValue, TValue defaultValue)
+        {
+            return GetAllRecordValues(propertyName)
+                .Select(x => x == null ? default(TValue) : (TValue)Convert.ChangeType(x, typeof(TValue)))
+                .Where(x => validateValue(x))
+                .DefaultIfEmpty(defaultValue)
+                .First();
+        }
+
         protected int GetRecordCount()
         {
             if (Records == null)
@@ -440,7 +455,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Import
             return Records.Count();
         }
 
-        protected string GetRecordValue(string propertyName, int recordIndex, string defaultValue)
+        protected string GetRecordValue(string propertyName, int recordIndex, string defaultValue = null)
         {
             if (Records == null || Mappings == null)
                 return defaultValue;

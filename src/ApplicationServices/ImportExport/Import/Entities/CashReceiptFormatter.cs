@@ -123,10 +123,10 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Import.Entities
 							l.AccountId = data1.ToInteger();
 							break;
 						case "Amount":
-                            line = data1.ToDecimal();
+                            line = data1.ToDecimal(0);
 							break;
 					    case "ExTaxAmount":
-					        line = data1.ToDecimal();
+					        line = data1.ToDecimal(0);
 					        break;
                         case "JobId":
 					        if (!deposit || string.IsNullOrEmpty(data1))
@@ -149,7 +149,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Import.Entities
 				            {
 				                break;
 				            }
-						    taxLine += data1.ToDecimal();
+						    taxLine += data1.ToDecimal(0);
 				            break;
                         case "CategoryId":
 							if (!deposit)
@@ -269,7 +269,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Import.Entities
 					if (tc != null)
 					{
 						int lindex = entity.Lines.IndexOf(l);
-						l = crs.SetTax(entity, lindex, tc).Lines[lindex];
+						l = (ICashReceiptEventLine)crs.SetTax(entity, lindex, tc).Lines[lindex];
 						if (l.TaxTransaction != null)
 						{
 							if (entity.ForeignCurrencyId != null)
@@ -311,7 +311,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Import.Entities
 				}
 				else
 				{
-                    entity.PaymentBankingDetails = bankDetails;
+                    entity.PaymentBankingDetails = (ICardPaymentDetails)bankDetails;
 				}
 
 				deposit = true;

@@ -23,8 +23,6 @@ using VALNEVIK.Huxley.ApplicationServices.Validation;
 using VALNEVIK.Huxley.BusinessLayer;
 using VALNEVIK.Huxley.BusinessLayer.Entities;
 using VALNEVIK.Huxley.BusinessLayer.Framework.Core;
-using VALNEVIK.Huxley.CompanyFile;
-using VALNEVIK.Huxley.CompanyFile.Security;
 using VALNEVIK.Huxley.Utilities;
 
 namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Import.Entities
@@ -244,7 +242,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Import.Entities
     {
       if (string.IsNullOrEmpty(value))
       {
-        value = DateUtility.TodayForServices.ToString();
+        value = DateUtility.TodayForServices().ToString();
       }
       else
       {

@@ -134,7 +134,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Import.Entities
             ImportValidationManager.AddImportRule(ValidateShippingMethod, Severity.Error, PROPERTY_SHIP_VIA);
             ImportValidationManager.AddImportRule(ValidateDeliveryStatus, Severity.Error, PROPERTY_DELIVERY_STATUS);
             ImportValidationManager.AddImportRule(ValidateFreightAmount, Severity.Warning, PROPERTY_FREIGHT_AMOUNT);
-            ImportValidationManager.AddImportRule(ValidateFreightTax, Severity.Error, PROPERTY_FREIGHT_TAX_CODE, ignoreEmpty: true);
+            ImportValidationManager.AddImportRule(ValidateFreightTax, Severity.Error, PROPERTY_FREIGHT_TAX_CODE, true);
             ImportValidationManager.AddImportRule(ValidateTaxAmount, Severity.Warning, PROPERTY_FREIGHT_TAX_AMOUNT);
             ImportValidationManager.AddImportRule(ValidateTaxAmount, Severity.Warning, PROPERTY_FREIGHT_NON_GST_AMOUNT);
             ImportValidationManager.AddImportRule(ValidateTaxAmount, Severity.Warning, PROPERTY_FREIGHT_GST_AMOUNT);

@@ -778,7 +778,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Import
         /// <param name="recordIndex">Index of the record.</param>
         /// <param name="defaultValue">The default value if property is not found.</param>
         /// <returns>field value</returns>
-        protected string GetRecordValue(string propertyName, int recordIndex, string defaultValue)
+        protected string GetRecordValue(string propertyName, int recordIndex, string defaultValue = "")
         {
             if (_records == null || _mappings == null)
             {
@@ -2038,7 +2038,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Import
                 }
 
                 var defaultTaxCode = _currentCard != null && _currentCard.BuyingDetails != null
-                    ? GetTaxCodeById(_currentCard.BuyingDetails.FreightTaxCodeId)
+                    ? GetTaxCodeById(_currentCard.BuyingDetails.FreightTaxCodeId.GetValueOrDefault())
                     : null;
 
                 if (hasFreightGst)

@@ -29,9 +29,9 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Import.Entities
         {
             var eventService = _companyFile.Application.CreateService<IPayBillEventService>(_companyFile);
             var lineNo = 0;
-            var AccountId = _companyFile.DefaultAccountSettingsService.GetDefaultAccount(API.Core.DefaultAccountSettingType.PayBill).AccountId;
+            var AccountId = _companyFile.DefaultAccountSettingsService.GetDefaultAccount(API.Entities.DefaultAccountSettingType.PayBill).AccountId;
 
-            ((API.Entities.IBusinessDocument)entity).DateOccurred = DateUtility.TodayForServices.Invoke();
+            ((API.Entities.IBusinessDocument)entity).DateOccurred = DateUtility.TodayForServices();
             
             foreach (var item in data)
             {
@@ -119,7 +119,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Import.Entities
                             break;
                         case "DateOccurred":
                             if (lineNo > 0) continue;
-                            ((API.Entities.IBusinessDocument)entity).DateOccurred = value.ToDateTime() ?? DateUtility.TodayForServices.Invoke();
+                            ((API.Entities.IBusinessDocument)entity).DateOccurred = value.ToDateTime() ?? DateUtility.TodayForServices();
                             break;
                         case "DeliveryIntention":
                             if (lineNo > 0) continue;

@@ -110,14 +110,14 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Import.Entities
                 itemLine.LocationId = locationId ?? DefaultLocationId;
             }
 
-            itemLine.UnitCount = GetPropertyValueFromBuffer("Quantity", recordIndex).ToDecimal();
-            itemLine.PercentDiscount = GetPropertyValueFromBuffer("ItemDiscount", recordIndex).ToDecimal();
+            itemLine.UnitCount = GetPropertyValueFromBuffer("Quantity", recordIndex).ToDecimal(0);
+            itemLine.PercentDiscount = GetPropertyValueFromBuffer("ItemDiscount", recordIndex).ToDecimal(0);
 
             if (entity.IsForeignPurchase)
             {
                 // foreign
-                var amountForeign = GetPropertyValueFromBuffer("Price", recordIndex).ToDecimal();
-                var totalForeign = GetPropertyValueFromBuffer("Total", recordIndex).ToDecimal();
+                var amountForeign = GetPropertyValueFromBuffer("Price", recordIndex).ToDecimal(0);
+                var totalForeign = GetPropertyValueFromBuffer("Total", recordIndex).ToDecimal(0);
 
                 itemLine.UnitAmountForeign = amountForeign;
                 itemLine.UnitAmount.Value = (amountForeign / entity.CurrencyExchangeRate.GetValueOrDefault(1)).RoundUnitAmount();
@@ -126,8 +126,8 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Import.Entities
             }
             else
             {
-                itemLine.UnitAmount.Value = GetPropertyValueFromBuffer("Price", recordIndex).ToDecimal();
-                itemLine.TotalAmount.Value = GetPropertyValueFromBuffer("Total", recordIndex).ToDecimal();
+                itemLine.UnitAmount.Value = GetPropertyValueFromBuffer("Price", recordIndex).ToDecimal(0);
+                itemLine.TotalAmount.Value = GetPropertyValueFromBuffer("Total", recordIndex).ToDecimal(0);
             }
             return entity;
         }
@@ -176,7 +176,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Import.Entities
             {
                 itemLine.AccountId = _companyFile.GetDefaultAccountId(DefaultAccountSettingType.GoodsReceived);
                 var receiveLine = receiveItemService.GetNewLine();
-                receiveLine.UnitCount = GetPropertyValueFromBuffer("Received", recordIndex).ToDecimal();
+                receiveLine.UnitCount = GetPropertyValueFromBuffer("Received", recordIndex).ToDecimal(0);
                 receiveItem.Lines.Add(receiveLine);
             }
             else
@@ -190,14 +190,14 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Import.Entities
                 itemLine.LocationId = locationId ?? DefaultLocationId;
             }
 
-            itemLine.UnitCount = GetPropertyValueFromBuffer("Quantity", recordIndex).ToDecimal();
-            itemLine.PercentDiscount = GetPropertyValueFromBuffer("ItemDiscount", recordIndex).ToDecimal();
+            itemLine.UnitCount = GetPropertyValueFromBuffer("Quantity", recordIndex).ToDecimal(0);
+            itemLine.PercentDiscount = GetPropertyValueFromBuffer("ItemDiscount", recordIndex).ToDecimal(0);
 
             if (entity.IsForeignPurchase)
             {
                 // foreign
-                var amountForeign = GetPropertyValueFromBuffer("Price", recordIndex).ToDecimal();
-                var totalForeign = GetPropertyValueFromBuffer("Total", recordIndex).ToDecimal();
+                var amountForeign = GetPropertyValueFromBuffer("Price", recordIndex).ToDecimal(0);
+                var totalForeign = GetPropertyValueFromBuffer("Total", recordIndex).ToDecimal(0);
 
                 itemLine.UnitAmountForeign = amountForeign;
                 itemLine.UnitAmount.Value = (amountForeign / entity.CurrencyExchangeRate.GetValueOrDefault(1)).RoundUnitAmount();
@@ -206,8 +206,8 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Import.Entities
             }
             else
             {
-                itemLine.UnitAmount.Value = GetPropertyValueFromBuffer("Price", recordIndex).ToDecimal();
-                itemLine.Amount.Value = GetPropertyValueFromBuffer("Total", recordIndex).ToDecimal();
+                itemLine.UnitAmount.Value = GetPropertyValueFromBuffer("Price", recordIndex).ToDecimal(0);
+                itemLine.Amount.Value = GetPropertyValueFromBuffer("Total", recordIndex).ToDecimal(0);
             }            
             return entity;
         }
@@ -246,14 +246,14 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Import.Entities
             var item = GetItemById(itesmLine.ItemId);
 
             itesmLine.AccountId = item.IsInventoried ? item.InventoriedAcctId : item.BuyAcctId;
-            itesmLine.UnitCount = GetPropertyValueFromBuffer("Quantity", recordIndex).ToDecimal();
-            itesmLine.PercentDiscount = GetPropertyValueFromBuffer("ItemDiscount", recordIndex).ToDecimal();
+            itesmLine.UnitCount = GetPropertyValueFromBuffer("Quantity", recordIndex).ToDecimal(0);
+            itesmLine.PercentDiscount = GetPropertyValueFromBuffer("ItemDiscount", recordIndex).ToDecimal(0);
 
             if (entity.IsForeignPurchase)
             {
                 // foreign
-                var amountForeign = GetPropertyValueFromBuffer("Price", recordIndex).ToDecimal();
-                var totalForeign = GetPropertyValueFromBuffer("Total", recordIndex).ToDecimal();
+                var amountForeign = GetPropertyValueFromBuffer("Price", recordIndex).ToDecimal(0);
+                var totalForeign = GetPropertyValueFromBuffer("Total", recordIndex).ToDecimal(0);
 
                 itesmLine.UnitAmountForeign = amountForeign;
                 itesmLine.UnitAmount.Value = (amountForeign / entity.CurrencyExchangeRate.GetValueOrDefault(1)).RoundUnitAmount();
@@ -262,8 +262,8 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Import.Entities
             }
             else
             {
-                itesmLine.UnitAmount.Value = GetPropertyValueFromBuffer("Price", recordIndex).ToDecimal();
-                itesmLine.Amount.Value = GetPropertyValueFromBuffer("Total", recordIndex).ToDecimal();
+                itesmLine.UnitAmount.Value = GetPropertyValueFromBuffer("Price", recordIndex).ToDecimal(0);
+                itesmLine.Amount.Value = GetPropertyValueFromBuffer("Total", recordIndex).ToDecimal(0);
             }            
             return entity;
         }

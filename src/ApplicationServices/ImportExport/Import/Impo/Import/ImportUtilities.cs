@@ -22,6 +22,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Import
             ImportServiceDeclaration.Create<ITaxCodeImportService>(ImportExportTypes.TaxCode, ImportExportSubTypes.TaxCode_GeneralShortFormat, x => ((ITaxCodeImportService)x).IsConsolidated = true),
             ImportServiceDeclaration.Create<IAccountImportService>(ImportExportTypes.Account, ImportExportSubTypes.Account_General),
             ImportServiceDeclaration.Create<IAccountBudgetImportService>(ImportExportTypes.Account, ImportExportSubTypes.AccountBudget_Amounts),
+            ImportServiceDeclaration.Create<IAccountImportService>(ImportExportTypes.Data, ImportExportSubTypes.ReceiveFromAccountant),
             ImportServiceDeclaration.Create<IItemImportService>(ImportExportTypes.Item, ImportExportSubTypes.Item_General),
             ImportServiceDeclaration.Create<IJobImportService>(ImportExportTypes.Job, ImportExportSubTypes.Job_General),
             ImportServiceDeclaration.Create<ICustomListValueImportService>(ImportExportTypes.CustomListValue, ImportExportSubTypes.CustomListValue_Value),

@@ -298,7 +298,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Import.Entities
                 }
 
                 var term = card.BuyingDetails.CreditTerms;
-                paymentType = term.PaymentType;
+                paymentType = term.PaymentType.GetValueOrDefault();
                 discountDays = term.NumberOfDaysForDiscount;
                 numberOfDayForBalanceDue = term.NumberOfDaysForBalanceDue;
                 discountForEarlyPayment = term.DiscountForEarlyPayment;
@@ -306,8 +306,8 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Import.Entities
             else
             {
                 paymentType = (TermsPaymentType)paymentDue.ToInteger();
-                discountDays = GetPropertyValueFromBuffer("TermsDiscountDays", 0, "").ToInteger();
-                numberOfDayForBalanceDue = GetPropertyValueFromBuffer("TermsBalanceDueDays", 0, "").ToInteger();
+                discountDays = GetPropertyValueFromBuffer("TermsDiscountDays", 0, "").ToInteger(0);
+                numberOfDayForBalanceDue = GetPropertyValueFromBuffer("TermsBalanceDueDays", 0, "").ToInteger(0);
                 discountForEarlyPayment = GetPropertyValueFromBuffer("TermsPercentDiscount", 0, "").ToDouble();
             }
 
@@ -493,7 +493,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Import.Entities
                 entity.EventId = GetPropertyValueFromBuffer("PoNumber", recordIndex, "").Trim();
                 entity.Address = GetPropertyValueFromBuffer("AddrLine1", 0, "") ?? "";
 
-                var amountPaid = GetPropertyValueFromBuffer("AmountPaid", 0, "0").ToDecimal();
+                var amountPaid = GetPropertyValueFromBuffer("AmountPaid", 0, "0").ToDecimal(0);
                 if (amountPaid > 0)
                 {
                     //Populate Pay Bill fields
@@ -526,7 +526,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Import.Entities
                 //Populate Freight
                 if (ShouldCreateFreightLine())
                 {
-                    var freightAmount = GetPropertyValueFromBuffer("FreightAmount", 0, "").ToDecimal();
+                    var freightAmount = GetPropertyValueFromBuffer("FreightAmount", 0, "").ToDecimal(0);
                     var freightAccountId = _companyFile.DefaultAccountSettingsService.GetDefaultAccount(DefaultAccountSettingType.FreightChargedToYou).AccountId;
                     if (freightAmount != 0 && !freightAccountId.HasValue)
                     {
@@ -613,7 +613,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Import.Entities
                 entity.EventId = GetPropertyValueFromBuffer("PoNumber", recordIndex, "").Trim();
                 entity.Address = GetPropertyValueFromBuffer("AddrLine1", 0, "") ?? "";
 
-                var amountPaid = GetPropertyValueFromBuffer("AmountPaid", 0, "0").ToDecimal();
+                var amountPaid = GetPropertyValueFromBuffer("AmountPaid", 0, "0").ToDecimal(0);
                 if (amountPaid > 0)
                 {
                     //Populate Pay Bill fields
@@ -648,7 +648,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Import.Entities
                 //Populate Freight
                 if (ShouldCreateFreightLine())
                 {
-                    var freightAmount = GetPropertyValueFromBuffer("FreightAmount", 0, "").ToDecimal();
+                    var freightAmount = GetPropertyValueFromBuffer("FreightAmount", 0, "").ToDecimal(0);
                     var freightAccountId = _companyFile.DefaultAccountSettingsService.GetDefaultAccount(DefaultAccountSettingType.FreightChargedToYou).AccountId;
                     if (freightAmount != 0 && !freightAccountId.HasValue)
                     {
@@ -737,7 +737,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Import.Entities
                 //Populate Freight
                 if (ShouldCreateFreightLine())
                 {
-                    var freightAmount = GetPropertyValueFromBuffer("FreightAmount", 0, "").ToDecimal();
+                    var freightAmount = GetPropertyValueFromBuffer("FreightAmount", 0, "").ToDecimal(0);
                     var freightAccountId = _companyFile.DefaultAccountSettingsService.GetDefaultAccount(DefaultAccountSettingType.FreightChargedToYou).AccountId;
                     if (freightAmount != 0 && !freightAccountId.HasValue)
                     {
@@ -808,7 +808,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Import.Entities
             _propertyValueBuffer[propertyName].Add(value);
         }
 
-        protected string GetPropertyValueFromBuffer(string propertyName, int recordIndex, string defaultValue)
+        protected string GetPropertyValueFromBuffer(string propertyName, int recordIndex = 0, string defaultValue = "")
         {
             if (!_propertyValueBuffer.ContainsKey(propertyName))
             {

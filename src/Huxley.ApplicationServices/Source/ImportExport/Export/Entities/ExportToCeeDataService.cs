@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using VALNEVIK.Huxley.API.Configuration;
 using VALNEVIK.Huxley.API.Core;
+using VALNEVIK.Huxley.API.Entities;
 using VALNEVIK.Huxley.API.Entities.ProfitSplit;
 using VALNEVIK.Huxley.API.Services.CompanyFile;
 using VALNEVIK.Huxley.API.Services.CompanyFile.ImportExport;

@@ -273,7 +273,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Import.Entities
                         if (taxCodeCache[taxCodeNo] != null)
                         {
                             var index = entity.Lines.IndexOf(line);
-                            line = writeService.SetTax(entity, index, taxCodeCache[taxCodeNo]).Lines[index];
+                            line = (ICashPaymentEventLine)writeService.SetTax(entity, index, taxCodeCache[taxCodeNo]).Lines[index];
                             if(line.TaxTransaction!=null)
                             {
                                 if ((effectiveTaxAmount == 0 && taxCodeCache[taxCodeNo].Rate.CompareTo(0d) != 0) || effectiveTaxAmount != 0)
