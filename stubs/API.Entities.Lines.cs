@@ -393,7 +393,6 @@ namespace VALNEVIK.Huxley.API.Entities.Lines
 
     public interface IPurchaseOrderMiscellaneousLine : IPurchaseOrderLineBase { }
 
-    public interface IPurchaseOrderProfessionalLine : IPurchaseOrderLineBase { }
 
     public interface IPurchaseQuoteLineBase : IBusinessObject { }
 

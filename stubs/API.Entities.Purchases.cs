@@ -51,7 +51,6 @@ namespace VALNEVIK.Huxley.API.Entities
 
     public interface IPurchaseQuote : IAggregateRoot, IForeignCurrencyDetails
     {
-        string EventId { get; set; }
         string Address { get; set; }
         bool IsForeignPurchase { get; }
         DocumentAction DocumentActionIntended { get; set; }

@@ -52,7 +52,6 @@ namespace VALNEVIK.Huxley.API.Entities
         DefaultSalesHistoryAccount,
         WagesExpense,
         FreightChargedToYou,
-        ElectronicPaymentAccount,
         BoughtInventoryService,
         ParerosCapital,
         Receipts,
@@ -381,7 +380,6 @@ namespace VALNEVIK.Huxley.API.Entities
 
     public interface IEmployeePayrollDetails : IAggregateRoot
     {
-        decimal BillingRate { get; set; }
         IList<PayrollAU.IEmployeePayrollDetailsLineBase> StandardPay { get; }
         IList<PayrollAU.IEmployeePayrollDetailsEntitlementAccrual> EntitlementAccruals { get; }
         int? WagesExpenseAccountId { get; set; }
@@ -605,7 +603,6 @@ namespace VALNEVIK.Huxley.API.Entities
         int? SaleCommentId { get; set; }
         int? SalesPersonId { get; set; }
         int? ShippingMethodId { get; set; }
-        decimal BillingRate { get; set; }
         double VolumeDiscountRate { get; set; }
         string PrintedForm { get; set; }
         string Memo { get; set; }
@@ -770,11 +767,13 @@ namespace VALNEVIK.Huxley.API.Entities
 
     /// <summary>An event that moves money out of an account to a card: spend money, pay bill, pay employee, pay liability.</summary>
     /// <summary>A transaction of the company's books: its number and the date it occurred.</summary>
+    /// <summary>A document of the business (a sale, an order, a payment): its number, date and memo, and the properties the screens keep on it.</summary>
     public interface IBusinessDocument : IAggregateRoot
     {
         string EventId { get; set; }
         DateTime DateOccurred { get; set; }
         string Memo { get; set; }
+        IDictionary<string, PropertyObject> Properties { get; }
     }
 
     public interface IBaseTransferEvent : IBusinessDocument
@@ -826,7 +825,7 @@ namespace VALNEVIK.Huxley.API.Entities
         decimal? AmountForeign { get; set; }
     }
 
-    public interface IReceivePaymentEvent : IAggregateRoot
+    public interface IReceivePaymentEvent : IAggregateRoot, IBusinessDocument
     {
         int? AccountId { get; set; }
         int? CardId { get; set; }
@@ -1937,7 +1936,6 @@ namespace VALNEVIK.Huxley.API.Entities
         int? SupplierId { get; set; }
         string SupplierItemNumber { get; set; }
         decimal StandardCost { get; set; }
-        decimal LastPurchasedPrice { get; set; }
     }
 
     public interface IItemCustomFieldValue
@@ -1950,12 +1948,6 @@ namespace VALNEVIK.Huxley.API.Entities
     {
         Open,
         Closed
-    }
-
-    /// <summary>A document of the business (a sale, an order) with the properties the screens keep on it.</summary>
-    public interface IBusinessDocument
-    {
-        IDictionary<string, PropertyObject> Properties { get; }
     }
 
     /// <summary>A payment's or refund's spend-money event as a total (the merchant fee taken with it).</summary>

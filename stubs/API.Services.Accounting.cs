@@ -38,7 +38,6 @@ namespace VALNEVIK.Huxley.API.Services.Accounting
         ICashReceiptEventLine GetNewLine();
         ICashReceiptEvent SetTax(ICashReceiptEvent cashReceiptEvent, int lineNumber, ITaxCode taxCode, decimal amount);
         ICashReceiptEvent SetTax(ICashReceiptEvent cashReceiptEvent, int lineNumber, ITaxCode taxCode);
-        IPaymentDetails GetNewPaymentDetails();
         IEnumerable<IJournalTransaction> PreviewEvent(ICashReceiptEvent cashReceiptEvent);
         IPaymentDetails GetNewPaymentDetails();
     }
@@ -179,15 +178,6 @@ namespace VALNEVIK.Huxley.API.Services.Accounting
         IPurchaseOrderItemLine GetNewItemLine();
         IPurchaseOrderProfessionalLine GetNewProfessionalLine();
         IPurchaseOrderFinancialLine GetNewMiscellaneousLine();
-    }
-
-    public interface IPurchaseQuoteService : IBusinessObjectService<IPurchaseQuote>
-    {
-        IPurchaseQuoteFinancialLine GetNewLine();
-        IPurchaseQuoteFinancialLine GetNewFreightLine();
-        IPurchaseQuoteItemLine GetNewItemLine();
-        IPurchaseQuoteProfessionalLine GetNewProfessionalLine();
-        IPurchaseQuoteFinancialLine GetNewMiscellaneousLine();
     }
 
     public interface ITaxService : IService

@@ -343,5 +343,10 @@ namespace VALNEVIK.Huxley.API.Services.Entities
 
     public interface IPurchaseQuoteService : IBusinessObjectService<IPurchaseQuote>
     {
+        IPurchaseQuoteFinancialLine GetNewLine();
+        IPurchaseQuoteFinancialLine GetNewFreightLine();
+        IPurchaseQuoteItemLine GetNewItemLine();
+        IPurchaseQuoteProfessionalLine GetNewProfessionalLine();
+        IPurchaseQuoteFinancialLine GetNewMiscellaneousLine();
     }
 }

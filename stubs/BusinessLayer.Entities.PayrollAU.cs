@@ -40,20 +40,10 @@ namespace VALNEVIK.Huxley.BusinessLayer.Entities.PayrollAU
         public decimal Amount { get; set; }
     }
 
-    public class EmployeePayrollDetailsLine : EmployeePayrollDetailsLineBase, IEmployeePayrollDetailsLine
-    {
-        public int SalaryWagesPayrollCategoryId { get; set; }
-    }
-
-    public class EmployeePayrollDetailsHourlyWagesLine : EmployeePayrollDetailsLineBase, IEmployeePayrollDetailsHourlyWagesLine
-    {
-        public int HourlyWagesPayrollCategoryId { get; set; }
-        public decimal Hours { get; set; }
-    }
-
     public class EmployeePayrollDetailsUserDefinedEntitlementLine : EmployeePayrollDetailsLineBase, IEmployeePayrollDetailsUserDefinedEntitlementLine
     {
         public int EntitlementPayrollCategoryId { get; set; }
         public decimal Hours { get; set; }
     }
+
 }

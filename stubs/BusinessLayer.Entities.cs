@@ -185,7 +185,7 @@ namespace VALNEVIK.Huxley.BusinessLayer.Entities
         public int TaxCodeId { get { return ((ITaxTransaction)this).TaxCodeId; } }
     }
 
-    /// <summary>The lines of an employee's standard pay as the business layer keeps them: the timesheet import tells them by their classes.</summary>
+    // The lines of an employee's standard pay as the business layer keeps them: the timesheet and activity slip imports tell them by their classes.
     public class EmployeePayrollDetailsLine : PayrollAU.EmployeePayrollDetailsLineBase, IEmployeePayrollDetailsLine
     {
         public int SalaryWagesPayrollCategoryId { get; set; }
@@ -194,6 +194,7 @@ namespace VALNEVIK.Huxley.BusinessLayer.Entities
     public class EmployeePayrollDetailsHourlyWagesLine : PayrollAU.EmployeePayrollDetailsLineBase, IEmployeePayrollDetailsHourlyWagesLine
     {
         public int HourlyWagesPayrollCategoryId { get; set; }
+        public decimal Hours { get; set; }
     }
 
     public class EmployeePayrollDetailsTaxLine : PayrollAU.EmployeePayrollDetailsLineBase, IEmployeePayrollDetailsTaxLine

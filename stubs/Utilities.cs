@@ -71,11 +71,6 @@ namespace VALNEVIK.Huxley.Utilities
         }
 
         /// <summary>A unit amount, to the hundredth of a cent.</summary>
-        public static decimal RoundUnitAmount(this decimal value)
-        {
-            return Math.Round(value, 4, MidpointRounding.AwayFromZero);
-        }
-
         public static decimal RoundUnitAmount(this decimal? value)
         {
             return RoundUnitAmount(value.GetValueOrDefault());
@@ -87,7 +82,7 @@ namespace VALNEVIK.Huxley.Utilities
         }
 
         /// <summary>A price of one unit: to six places, as the sale screens keep unit prices.</summary>
-        public static decimal RoundUnitAmount(decimal value)
+        public static decimal RoundUnitAmount(this decimal value)
         {
             return Round(value, 6);
         }

@@ -57,12 +57,6 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport
 			return defaultValue;
 		}
 
-		public static T GetFirstValueByName<T>(this IEnumerable<RuleParameter> parameters, string name, T defaultValue)
-		{
-			var value = parameters.GetFirstValueByName(name, (string)null);
-			return value == null ? defaultValue : (T)Convert.ChangeType(value, typeof(T), CultureInfo.InvariantCulture);
-		}
-
 		public static int GetFirstValueByName(this IEnumerable<RuleParameter> parameters, string name, int defaultValue)
 		{
 			if (parameters == null || !parameters.Any())
