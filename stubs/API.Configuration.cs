@@ -110,10 +110,6 @@ namespace VALNEVIK.Huxley.API.Configuration
         Unspecified = Unknown,
         au = Australia,
         nz = NewZealand,
-        nz = NewZealand,
-        Esa,
-        Both,
-        GlobalNonSOX,
         UnitedKingdom = UK
     }
 }
