@@ -169,4 +169,23 @@ public class ImportExportCardsRulesTests
         var log = file.Service<IContactLogService>().GetAllItems().Single();
         Assert.Equal((card.Id, "Mary", DateTime.Today, 0), (log.CardId, log.ContactName, log.ContactDate.Date, log.ElapseTime));
     }
+
+    [Fact]
+    public void EditingOnlyAContactLogByItsRecordIdRefusesTheRecordThatNamesNoStoredLog()
+    {
+        var file = TestCompanyFile.Open();
+        var card = ImportExportCardsTests.StoredCard(file, "Acme Pty Ltd", null, "CUS001");
+        var log = file.Service<IContactLogService>().GetNewItem(card.Id);
+        log.ContactName = "Mary";
+        file.Service<IContactLogService>().InsertItem(log);
+
+        var results = file.Service<IContactLogImportService>().Import(file, ImportExportFile.Tab(
+            "Name\tName2\tContactName\tDate\tContactLogRecordId",
+            "Acme Pty Ltd\t\tJoan\t2026-03-01\t" + log.Id,
+            "Acme Pty Ltd\t\tJill\t2026-03-02\t999"), DuplicateCheckMode.EditOnly, IdentifyBy.RecordID);
+
+        Assert.Empty(results[0].ValidationResults);
+        Assert.Equal(ValidationCodes.ContactLogImportCantFindMatchingItem, results[1].ValidationResults.Single().Code);
+        Assert.Same(log, file.Service<IContactLogService>().GetAllItems().Single());
+    }
 }

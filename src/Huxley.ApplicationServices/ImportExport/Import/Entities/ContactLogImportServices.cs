@@ -297,7 +297,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Import.Entities
 									_card != null && x.CardId == _card.Id && _logRecordId.HasValue &&
 									x.Id == _logRecordId.Value).FirstOrDefault();
 
-						if (_mode == DuplicateCheckMode.EditOnly && _contactLog != null)
+						if (_mode == DuplicateCheckMode.EditOnly && _contactLog == null)
 						{
 							throw new HuxleyValidationException(new ValidationResult(ValidationCodes.ContactLogImportCantFindMatchingItem,
 								Severity.Warning));
