@@ -7,6 +7,7 @@ using VALNEVIK.Huxley.API.Services.Accounting;
 using VALNEVIK.Huxley.API.Services.CompanyFile.ImportExport;
 using VALNEVIK.Huxley.API.Services.CompanyFile.ImportExport.Entities;
 using VALNEVIK.Huxley.API.Services.Entities;
+using VALNEVIK.Huxley.API.Services.TimeBilling;
 using VALNEVIK.Huxley.BusinessLayer.Framework.Core;
 using Xunit;
 
@@ -156,6 +157,104 @@ public class ImportExportTransactionsTests
         Assert.Equal(new[] { ("Consulting", 1000m, gst.Id, 100m), ("Travel", 200m, gst.Id, 20m) },
             sale.Lines.OfType<ISaleEventLine>().Select(l => (l.Description, l.Amount.Value, l.TaxTransaction.TaxCodeId, l.TaxTransaction.EffectiveTaxAmount.Value)));
         Assert.All(sale.Lines.OfType<ISaleEventLine>(), l => Assert.Equal(income.Id, l.AccountId));
+    }
+
+    [Fact]
+    public void ItemSalesImportStoresAnInvoiceWithItsItemLines()
+    {
+        var file = TestCompanyFile.Open();
+        var customer = StoredCustomer(file, "Acme Pty Ltd");
+        var income = ImportExportTests.StoredAccount(file, "4-2000", "Sales of goods");
+        var widget = StoredItem(file, "W-1", income);
+
+        var results = file.Service<ISalesItemImportService>().Import(file, ImportExportFile.Tab(
+            "{}",
+            "Name\tInvoicesNo\tDateInvoices\tItemNumber\tQuantity\tPrice\tItemLineDiscount\tAmount\tSalesStatus",
+            "Acme Pty Ltd\t00000102\t2026-07-16\tW-1\t3\t20.00\t10\t54.00\tI"), DuplicateCheckMode.UpdateDuplicates, IdentifyBy.InvoiceNumber);
+
+        ImportExportFile.AssertNoErrors(results);
+        var sale = file.Service<ISaleEventService>().GetAllItems().Single();
+        Assert.Equal(("00000102", customer.Id, new DateTime(2026, 7, 16)), (sale.EventId, sale.CardId.Value, sale.DateOccurred));
+        var line = sale.Lines.OfType<ISaleEventItemLine>().Single();
+        Assert.Equal((widget.Id, income.Id, 3m, 20m, 10m, 54m), (line.ItemId.Value, line.AccountId.Value, line.UnitCount, line.UnitAmount.Value, line.PercentDiscount, line.TotalAmount.Value));
+    }
+
+    [Fact]
+    public void ProfessionalSalesImportStoresAnInvoiceWithItsDatedLines()
+    {
+        var file = TestCompanyFile.Open();
+        var customer = StoredCustomer(file, "Acme Pty Ltd");
+        var fees = ImportExportTests.StoredAccount(file, "4-3000", "Fees");
+
+        var results = file.Service<ISalesProImportService>().Import(file, ImportExportFile.Tab(
+            "{}",
+            "Name\tInvoicesNo\tDateInvoices\tDetailDate\tDescription\tAccountNO\tAmount\tSalesStatus",
+            "Acme Pty Ltd\t00000103\t2026-07-20\t2026-07-02\tSite visit\t4-3000\t300.00\tI",
+            "Acme Pty Ltd\t00000103\t2026-07-20\t2026-07-09\tReport\t4-3000\t450.00\tI"), DuplicateCheckMode.Overwrite, IdentifyBy.Number);
+
+        ImportExportFile.AssertNoErrors(results);
+        var sale = file.Service<ISaleEventService>().GetAllItems().Single();
+        Assert.Equal(("00000103", customer.Id), (sale.EventId, sale.CardId.Value));
+        Assert.Equal(new[] { (new DateTime(2026, 7, 2), "Site visit", 300m), (new DateTime(2026, 7, 9), "Report", 450m) },
+            sale.Lines.OfType<ISaleEventProfessionalLine>().Select(l => (l.Date.Value, l.Description, l.Amount.Value)));
+        Assert.All(sale.Lines.OfType<ISaleEventProfessionalLine>(), l => Assert.Equal(fees.Id, l.AccountId));
+    }
+
+    [Fact]
+    public void TimeBillingSalesImportStoresAnInvoiceWithItsActivityLines()
+    {
+        var file = TestCompanyFile.Open();
+        var customer = StoredCustomer(file, "Acme Pty Ltd");
+        var income = ImportExportTests.StoredAccount(file, "4-4000", "Consulting income");
+        var activities = file.Service<IActivityService>();
+        var consulting = activities.GetNewItem();
+        consulting.Identifier = "CONSULT";
+        consulting.Name = "Consulting";
+        consulting.IncomeAccountId = income.Id;
+        consulting = activities.InsertItem(consulting);
+
+        var results = file.Service<ISalesTimebillingImportService>().Import(file, ImportExportFile.Tab(
+            "{}",
+            "Name\tInvoicesNo\tDateInvoices\tDetailDate\tActivityId\tUnitCount\tUnitAmount\tAmount\tSalesStatus",
+            "Acme Pty Ltd\t00000104\t2026-07-21\t2026-07-03\tCONSULT\t2.5\t120.00\t300.00\tI"), DuplicateCheckMode.UpdateDuplicates, IdentifyBy.ActivityOrItemNumber);
+
+        ImportExportFile.AssertNoErrors(results);
+        var sale = file.Service<ISaleEventService>().GetAllItems().Single();
+        Assert.Equal(("00000104", customer.Id), (sale.EventId, sale.CardId.Value));
+        var line = sale.Lines.OfType<ISaleEventTimeBillingLine>().Single();
+        Assert.Equal((new DateTime(2026, 7, 3), consulting.Id, income.Id, 2.5m, 120m, 300m),
+            (line.Date.Value, line.ActivityId.Value, line.AccountId.Value, line.UnitCount, line.UnitAmount.Value, line.Amount.Value));
+    }
+
+    [Fact]
+    public void MiscellaneousSalesImportStoresAnInvoiceWithItsLines()
+    {
+        var file = TestCompanyFile.Open();
+        var customer = StoredCustomer(file, "Acme Pty Ltd");
+        var other = ImportExportTests.StoredAccount(file, "4-9000", "Other income");
+
+        var results = file.Service<ISalesMiscImportService>().Import(file, ImportExportFile.Tab(
+            "{}",
+            "Name\tInvoicesNo\tDateInvoices\tDescription\tAccountNO\tAmount\tSalesStatus",
+            "Acme Pty Ltd\t00000105\t2026-07-22\tScrap sold\t4-9000\t80.00\tI"), DuplicateCheckMode.UpdateDuplicates, IdentifyBy.InvoiceNumber);
+
+        ImportExportFile.AssertNoErrors(results);
+        var sale = file.Service<ISaleEventService>().GetAllItems().Single();
+        Assert.Equal(("00000105", customer.Id, new DateTime(2026, 7, 22)), (sale.EventId, sale.CardId.Value, sale.DateOccurred));
+        var line = sale.Lines.OfType<ISaleEventMiscellaneousLine>().Single();
+        Assert.Equal(("Scrap sold", other.Id, 80m), (line.Description, line.AccountId.Value, line.Amount.Value));
+    }
+
+    internal static IItem StoredItem(CompanyFile file, string number, IAccount income)
+    {
+        var items = file.Service<IItemService>();
+        var item = items.GetNewItem();
+        item.ItemNumber = number;
+        item.ItemName = "Item " + number;
+        item.IsSold = true;
+        item.IncomeAccountId = income.Id;
+        item.SellAcctId = income.Id;
+        return items.InsertItem(item);
     }
 
     internal static ICustomer StoredCustomer(CompanyFile file, string companyName)
