@@ -1,5 +1,5 @@
 // Stand-in for the product's API model (VALNEVIK.Huxley.API.Entities): the fields of the transaction import layouts (sales, purchases,
-// payments) labelled on the entities they import into. A layout's fields share its prefix (Sales_ and ServiceSales_, ItemSales_ ...).
+// payments) labelled on the entities they import into. A layout's fields share its prefix (Sales_ and ItemSales_ ..., Purchases_ and ItemPurchases_ ...).
 using VALNEVIK.Huxley.API.Services.CompanyFile.ImportExport;
 
 namespace VALNEVIK.Huxley.API.Entities
@@ -73,6 +73,65 @@ namespace VALNEVIK.Huxley.API.Entities
     [ImportExport(ImportExportAttributeName.TimeBillingSales_Rate, "UnitAmount")]
     [ImportExport(ImportExportAttributeName.TimeBillingSales_Location, "LocationId")]
     public partial interface ISaleEvent
+    {
+    }
+
+    [ImportExport(ImportExportAttributeName.Purchases_LastName, "Name")]
+    [ImportExport(ImportExportAttributeName.Purchases_FirstName, "Name2")]
+    [ImportExport(ImportExportAttributeName.Purchases_CardId, "CardID")]
+    [ImportExport(ImportExportAttributeName.Purchases_RecordId, "RecordID")]
+    [ImportExport(ImportExportAttributeName.Purchases_AddressLine1, "AddrLine1")]
+    [ImportExport(ImportExportAttributeName.Purchases_AddressLine2, "AddrLine2")]
+    [ImportExport(ImportExportAttributeName.Purchases_AddressLine3, "AddrLine3")]
+    [ImportExport(ImportExportAttributeName.Purchases_AddressLine4, "AddrLine4")]
+    [ImportExport(ImportExportAttributeName.Purchases_PurchaseStatus, "PurchaseStatus")]
+    [ImportExport(ImportExportAttributeName.Purchases_Inclusive, "Inclusive")]
+    [ImportExport(ImportExportAttributeName.Purchases_PurchaseNo, "PoNumber")]
+    [ImportExport(ImportExportAttributeName.Purchases_Date, "DateInvoices")]
+    [ImportExport(ImportExportAttributeName.Purchases_SupplierInvoiceNo, "SupplierInvoiceNo")]
+    [ImportExport(ImportExportAttributeName.Purchases_ShipVia, "ShipVia")]
+    [ImportExport(ImportExportAttributeName.Purchases_DeliveryStatus, "DeliveryStatus")]
+    [ImportExport(ImportExportAttributeName.Purchases_Description, "Description")]
+    [ImportExport(ImportExportAttributeName.Purchases_AccountNumber, "AccountNo")]
+    [ImportExport(ImportExportAttributeName.Purchases_Amount, "Amount")]
+    [ImportExport(ImportExportAttributeName.Purchases_IncTaxAmount, "IncTaxAmount")]
+    [ImportExport(ImportExportAttributeName.Purchases_Job, "Job")]
+    [ImportExport(ImportExportAttributeName.Purchases_Comment, "Comment")]
+    [ImportExport(ImportExportAttributeName.Purchases_JournalMemo, "JournalMemo")]
+    [ImportExport(ImportExportAttributeName.Purchases_ShippingDate, "ShippingDate")]
+    [ImportExport(ImportExportAttributeName.Purchases_TaxCode, "TaxCode")]
+    [ImportExport(ImportExportAttributeName.Purchases_NonGstAmount, "NonGSTAmount")]
+    [ImportExport(ImportExportAttributeName.Purchases_TaxAmount, "EffectiveTaxAmount")]
+    [ImportExport(ImportExportAttributeName.Purchases_GstAmount, "GSTAmount")]
+    [ImportExport(ImportExportAttributeName.Purchases_ImportDutyAmount, "ImportDutyAmount")]
+    [ImportExport(ImportExportAttributeName.Purchases_FreightAmount, "FreightAmount")]
+    [ImportExport(ImportExportAttributeName.Purchases_IncFreightAmount, "IncTaxFreightAmount")]
+    [ImportExport(ImportExportAttributeName.Purchases_FreightTaxCode, "FreightTaxCode")]
+    [ImportExport(ImportExportAttributeName.Purchases_FreightNonGstAmount, "FreightNonGSTAmount")]
+    [ImportExport(ImportExportAttributeName.Purchases_FreightTaxAmount, "EffectiveFreightTaxAmount")]
+    [ImportExport(ImportExportAttributeName.Purchases_FreightGstAmount, "FreightGSTAmount")]
+    [ImportExport(ImportExportAttributeName.Purchases_FreightImportDutyAmount, "FreightImportDutyAmount")]
+    [ImportExport(ImportExportAttributeName.Purchases_CurrencyCode, "CurrencyCode")]
+    [ImportExport(ImportExportAttributeName.Purchases_ExchangeRate, "ExchangeRate")]
+    [ImportExport(ImportExportAttributeName.Purchases_PaymentTerms, "TermsPaymentDue")]
+    [ImportExport(ImportExportAttributeName.Purchases_DiscountDays, "TermsDiscountDays")]
+    [ImportExport(ImportExportAttributeName.Purchases_BalanceDueDays, "TermsBalanceDueDays")]
+    [ImportExport(ImportExportAttributeName.Purchases_Discount, "TermsPercentDiscount")]
+    [ImportExport(ImportExportAttributeName.Purchases_AmountPaid, "AmountPaid")]
+    [ImportExport(ImportExportAttributeName.Purchases_Category, "Category")]
+    [ImportExport(ImportExportAttributeName.ItemPurchases_ItemNumber, "ItemNumber")]
+    [ImportExport(ImportExportAttributeName.ItemPurchases_Quantity, "Quantity")]
+    [ImportExport(ImportExportAttributeName.ItemPurchases_Received, "Received")]
+    [ImportExport(ImportExportAttributeName.ItemPurchases_Billed, "Billed")]
+    [ImportExport(ImportExportAttributeName.ItemPurchases_Order, "Order")]
+    [ImportExport(ImportExportAttributeName.ItemPurchases_Price, "Price")]
+    [ImportExport(ImportExportAttributeName.ItemPurchases_IncTaxPrice, "IncTaxPrice")]
+    [ImportExport(ImportExportAttributeName.ItemPurchases_Discount, "ItemDiscount")]
+    [ImportExport(ImportExportAttributeName.ItemPurchases_Total, "Total")]
+    [ImportExport(ImportExportAttributeName.ItemPurchases_IncTaxTotal, "IncTaxTotal")]
+    [ImportExport(ImportExportAttributeName.ItemPurchases_Location, "LocationID")]
+    [ImportExport(ImportExportAttributeName.ProfessionalPurchases_Date, "DetailDate")]
+    public partial interface IPurchaseEvent
     {
     }
 }

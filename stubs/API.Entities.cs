@@ -415,7 +415,7 @@ namespace VALNEVIK.Huxley.API.Entities
     }
 
     /// <summary>A supplier's bill (purchase invoice), also a debit (negative bill), a discount or a finance charge.</summary>
-    public interface IPurchaseEvent : IAggregateRoot, IForeignCurrencyDetails
+    public partial interface IPurchaseEvent : IAggregateRoot, IForeignCurrencyDetails
     {
         string Address { get; set; }
         string ReferenceForCard { get; set; }

@@ -245,6 +245,103 @@ public class ImportExportTransactionsTests
         Assert.Equal(("Scrap sold", other.Id, 80m), (line.Description, line.AccountId.Value, line.Amount.Value));
     }
 
+    [Fact]
+    public void ServicePurchasesImportStoresABillWithItsLinesAndTheirTax()
+    {
+        var file = TestCompanyFile.Open();
+        var supplier = StoredSupplier(file, "Paper Co");
+        var stationery = ImportExportTests.StoredAccount(file, "6-2000", "Stationery");
+        var gst = StoredTaxCode(file, "GST", 10);
+
+        var results = file.Service<IPurchaseServiceImportService>().Import(file, ImportExportFile.Tab(
+            "{}",
+            "Name\tPoNumber\tDateInvoices\tSupplierInvoiceNo\tDescription\tAccountNo\tAmount\tTaxCode\tPurchaseStatus",
+            "Paper Co\t00000201\t2026-07-10\tINV-77\tPaper\t6-2000\t100.00\tGST\tB",
+            "Paper Co\t00000201\t2026-07-10\tINV-77\tToner\t6-2000\t60.00\tGST\tB"), DuplicateCheckMode.Update, IdentifyBy.Id);
+
+        ImportExportFile.AssertNoErrors(results);
+        var bill = file.Service<IPurchaseEventService>().GetAllItems().Single();
+        Assert.Equal(("00000201", supplier.Id, new DateTime(2026, 7, 10)), (bill.EventId, bill.CardId.Value, bill.DateOccurred));
+        Assert.Equal(new[] { ("Paper", 100m, gst.Id, 10m), ("Toner", 60m, gst.Id, 6m) },
+            bill.Lines.Where(l => l.Description != null).Select(l => (l.Description, l.Amount.Value, l.TaxTransaction.TaxCodeId, l.TaxTransaction.EffectiveTaxAmount.Value)));
+        Assert.All(bill.Lines.Where(l => l.Description != null), l => Assert.Equal(stationery.Id, l.AccountId));
+    }
+
+    [Fact]
+    public void ItemPurchasesImportStoresABillWithItsItemLines()
+    {
+        var file = TestCompanyFile.Open();
+        var supplier = StoredSupplier(file, "Paper Co");
+        var purchases = ImportExportTests.StoredAccount(file, "5-1000", "Purchases");
+        var items = file.Service<IItemService>();
+        var paper = items.GetNewItem();
+        paper.ItemNumber = "P-1";
+        paper.ItemName = "Paper";
+        paper.IsPurchased = true;
+        paper.BuyAcctId = purchases.Id;
+        paper = items.InsertItem(paper);
+
+        var results = file.Service<IPurchaseItemImportService>().Import(file, ImportExportFile.Tab(
+            "{}",
+            "Name\tPoNumber\tDateInvoices\tItemNumber\tQuantity\tReceived\tPrice\tItemDiscount\tTotal\tPurchaseStatus",
+            "Paper Co\t00000202\t2026-07-11\tP-1\t10\t10\t4.50\t0\t45.00\tB"), DuplicateCheckMode.ValuePair, IdentifyBy.Uid);
+
+        ImportExportFile.AssertNoErrors(results);
+        var bill = file.Service<IPurchaseEventService>().GetAllItems().Single();
+        Assert.Equal(("00000202", supplier.Id, new DateTime(2026, 7, 11)), (bill.EventId, bill.CardId.Value, bill.DateOccurred));
+        var line = bill.Lines.OfType<IPurchaseEventItemLine>().Single();
+        Assert.Equal((paper.Id, purchases.Id, 10m, 4.5m, 45m), (line.ItemId.Value, line.AccountId.Value, line.UnitCount, line.UnitAmount.Value, line.TotalAmount.Value));
+    }
+
+    [Fact]
+    public void ProfessionalPurchasesImportStoresABillWithItsDatedLines()
+    {
+        var file = TestCompanyFile.Open();
+        var supplier = StoredSupplier(file, "Legal Eagles");
+        var legal = ImportExportTests.StoredAccount(file, "6-3000", "Legal fees");
+
+        var results = file.Service<IPurchaseProImportService>().Import(file, ImportExportFile.Tab(
+            "{}",
+            "Name\tPoNumber\tDateInvoices\tDetailDate\tDescription\tAccountNo\tAmount\tPurchaseStatus",
+            "Legal Eagles\t00000203\t2026-07-12\t2026-07-01\tContract review\t6-3000\t900.00\tB"), DuplicateCheckMode.Update, IdentifyBy.Id);
+
+        ImportExportFile.AssertNoErrors(results);
+        var bill = file.Service<IPurchaseEventService>().GetAllItems().Single();
+        Assert.Equal(("00000203", supplier.Id), (bill.EventId, bill.CardId.Value));
+        var line = bill.Lines.OfType<IPurchaseEventProfessionalLine>().Single();
+        Assert.Equal((new DateTime(2026, 7, 1), "Contract review", legal.Id, 900m), (line.Date.Value, line.Description, line.AccountId.Value, line.Amount.Value));
+    }
+
+    [Fact]
+    public void MiscellaneousPurchasesImportStoresABillWithItsLines()
+    {
+        var file = TestCompanyFile.Open();
+        var supplier = StoredSupplier(file, "Council");
+        var rates = ImportExportTests.StoredAccount(file, "6-4000", "Rates");
+
+        var results = file.Service<IPurchaseMiscImportService>().Import(file, ImportExportFile.Tab(
+            "{}",
+            "Name\tPoNumber\tDateInvoices\tDescription\tAccountNo\tAmount\tPurchaseStatus",
+            "Council\t00000204\t2026-07-13\tQuarterly rates\t6-4000\t420.00\tB"), DuplicateCheckMode.Update, IdentifyBy.Id);
+
+        ImportExportFile.AssertNoErrors(results);
+        var bill = file.Service<IPurchaseEventService>().GetAllItems().Single();
+        Assert.Equal(("00000204", supplier.Id, new DateTime(2026, 7, 13)), (bill.EventId, bill.CardId.Value, bill.DateOccurred));
+        var line = bill.Lines.OfType<IPurchaseEventMiscellaneousLine>().Single();
+        Assert.Equal(("Quarterly rates", rates.Id, 420m), (line.Description, line.AccountId.Value, line.Amount.Value));
+    }
+
+    internal static ISupplier StoredSupplier(CompanyFile file, string companyName)
+    {
+        var cards = file.Service<ICardService>();
+        var supplier = cards.GetNewSupplier();
+        supplier.Name = companyName;
+        supplier.CompanyName = companyName;
+        supplier.Type = CardType.Supplier;
+        cards.InsertItem(supplier);
+        return supplier;
+    }
+
     internal static IItem StoredItem(CompanyFile file, string number, IAccount income)
     {
         var items = file.Service<IItemService>();

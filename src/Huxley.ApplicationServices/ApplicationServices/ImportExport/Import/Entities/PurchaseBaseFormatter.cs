@@ -476,11 +476,11 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Import.Entities
                 if (entity.IsForeignPurchase)
                 {
                     line.SetPropertyValue("AmountForeign", amount);
-                    line.SetPropertyValue("Amount", (amount / entity.CurrencyExchangeRate.GetValueOrDefault(1)).RoundLocalCurrency());
+                    line.SetPropertyValue("Amount.Value", (amount / entity.CurrencyExchangeRate.GetValueOrDefault(1)).RoundLocalCurrency());
                 }
                 else
                 {
-                    line.SetPropertyValue("Amount", amount);
+                    line.SetPropertyValue("Amount.Value", amount);
                 }
             }
 
@@ -598,11 +598,11 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Import.Entities
                 if (entity.IsForeignPurchase)
                 {
                     line.SetPropertyValue("AmountForeign", amount);
-                    line.SetPropertyValue("Amount", (amount/entity.CurrencyExchangeRate.GetValueOrDefault(1)).RoundLocalCurrency());
+                    line.SetPropertyValue("Amount.Value", (amount/entity.CurrencyExchangeRate.GetValueOrDefault(1)).RoundLocalCurrency());
                 }
                 else
                 {
-                    line.SetPropertyValue("Amount", amount);
+                    line.SetPropertyValue("Amount.Value", amount);
                 }
             }
 
@@ -720,11 +720,11 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Import.Entities
                 if (entity.IsForeignPurchase)
                 {
                     line.SetPropertyValue("AmountForeign", amount);
-                    line.SetPropertyValue("Amount",(amount/entity.CurrencyExchangeRate.GetValueOrDefault(1)).RoundLocalCurrency());
+                    line.SetPropertyValue("Amount.Value",(amount/entity.CurrencyExchangeRate.GetValueOrDefault(1)).RoundLocalCurrency());
                 }
                 else
                 {
-                    line.SetPropertyValue("Amount", amount);
+                    line.SetPropertyValue("Amount.Value", amount);
                 }
             }
 
