@@ -1,5 +1,6 @@
 // Stand-in for the product's API model (VALNEVIK.Huxley.API.Entities): the fields of the transaction import layouts (sales, purchases,
 // payments) labelled on the entities they import into. A layout's fields share its prefix (Sales_ and ItemSales_ ..., Purchases_ and ItemPurchases_ ...).
+using System;
 using VALNEVIK.Huxley.API.Services.CompanyFile.ImportExport;
 
 namespace VALNEVIK.Huxley.API.Entities
@@ -133,5 +134,9 @@ namespace VALNEVIK.Huxley.API.Entities
     [ImportExport(ImportExportAttributeName.ProfessionalPurchases_Date, "DetailDate")]
     public partial interface IPurchaseEvent
     {
+        // The fields of a bill the purchase import writes besides those declared with the bill: its shipping method, promised date and comment.
+        int? ShippingMethodId { get; set; }
+        DateTime? PromisedDate { get; set; }
+        string Comment { get; set; }
     }
 }

@@ -231,10 +231,49 @@ namespace VALNEVIK.Huxley.Presentation.API.PresentationEntities.Export
         [ImportExport(ImportExportAttributeName.Item_PriceLevelFBreak5, "PriceLevelFBreak5")] decimal? PriceLevelFBreak5 { get; set; }
     }
 
-    /// <summary>A line of a sale with its sale's customer, number and date (EventRecordId: the sale's).</summary>
+    /// <summary>
+    /// A line of a sale with its sale's customer, number and date (EventRecordId: the sale's) in the sales layouts' fields: the sale's
+    /// whole address in each address line (the export keeps the line of its number), its delivery status as the number of its document
+    /// action, the line's account and job by number, tax code by code, the currency by its id (the export writes its code).
+    /// </summary>
     public interface ISaleDetail : IEntity
     {
         int EventRecordId { get; set; }
+        [ImportExport(ImportExportAttributeName.Sales_LastName, "Name")] string Name { get; set; }
+        [ImportExport(ImportExportAttributeName.Sales_FirstName, "Name2")] string Name2 { get; set; }
+        [ImportExport(ImportExportAttributeName.Sales_AddressLine1, "Address1")] string Address1 { get; set; }
+        [ImportExport(ImportExportAttributeName.Sales_AddressLine2, "Address2")] string Address2 { get; set; }
+        [ImportExport(ImportExportAttributeName.Sales_AddressLine3, "Address3")] string Address3 { get; set; }
+        [ImportExport(ImportExportAttributeName.Sales_AddressLine4, "Address4")] string Address4 { get; set; }
+        [ImportExport(ImportExportAttributeName.Sales_InvoiceNo, "EventId")] string EventId { get; set; }
+        [ImportExport(ImportExportAttributeName.Sales_Date, "DateOccurred")] DateTime DateOccurred { get; set; }
+        [ImportExport(ImportExportAttributeName.Sales_CustomerPO, "ReferenceForCard")] string ReferenceForCard { get; set; }
+        [ImportExport(ImportExportAttributeName.Sales_DeliveryStatus, "DeliveryIntention")] int DeliveryIntention { get; set; }
+        [ImportExport(ImportExportAttributeName.ItemSales_ItemNumber, "ItemNumber")] string ItemNumber { get; set; }
+        [ImportExport(ImportExportAttributeName.ProfessionalSales_Date, "DetailDate")]
+        [ImportExport(ImportExportAttributeName.TimeBillingSales_Date, "DetailDate")]
+        DateTime? DetailDate { get; set; }
+        [ImportExport(ImportExportAttributeName.TimeBillingSales_ActivityId, "ActivityId")] string ActivityId { get; set; }
+        [ImportExport(ImportExportAttributeName.ItemSales_Quantity, "UnitCount")]
+        [ImportExport(ImportExportAttributeName.TimeBillingSales_Units, "UnitCount")]
+        decimal? UnitCount { get; set; }
+        [ImportExport(ImportExportAttributeName.Sales_Description, "Description")] string Description { get; set; }
+        [ImportExport(ImportExportAttributeName.ItemSales_Price, "UnitAmount")]
+        [ImportExport(ImportExportAttributeName.TimeBillingSales_Rate, "UnitAmount")]
+        decimal? UnitAmount { get; set; }
+        [ImportExport(ImportExportAttributeName.ItemSales_Discount, "PercentDiscount")] decimal? PercentDiscount { get; set; }
+        [ImportExport(ImportExportAttributeName.Sales_AccountNumber, "AccountId")] string AccountId { get; set; }
+        [ImportExport(ImportExportAttributeName.Sales_Amount, "Amount")] decimal Amount { get; set; }
+        [ImportExport(ImportExportAttributeName.Sales_Job, "JobId")] string JobId { get; set; }
+        [ImportExport(ImportExportAttributeName.Sales_Comment, "Comment")] string Comment { get; set; }
+        [ImportExport(ImportExportAttributeName.Sales_JournalMemo, "Memo")] string Memo { get; set; }
+        [ImportExport(ImportExportAttributeName.Sales_ShippingDate, "PromisedDate")] DateTime? PromisedDate { get; set; }
+        [ImportExport(ImportExportAttributeName.Sales_TaxCode, "TaxCodeId")] string TaxCodeId { get; set; }
+        [ImportExport(ImportExportAttributeName.Sales_TaxAmount, "EffectiveTaxAmount")] decimal EffectiveTaxAmount { get; set; }
+        [ImportExport(ImportExportAttributeName.Sales_FreightAmount, "FreightAmount")] decimal FreightAmount { get; set; }
+        [ImportExport(ImportExportAttributeName.Sales_FreightTaxAmount, "FreightTaxAmount")] decimal FreightTaxAmount { get; set; }
+        [ImportExport(ImportExportAttributeName.Sales_CurrencyCode, "CurrencyId")] string CurrencyId { get; set; }
+        [ImportExport(ImportExportAttributeName.Sales_AmountPaid, "PaidToDate")] decimal PaidToDate { get; set; }
     }
 
     /// <summary>A card in the card file's layout, its fields as text as the import reads them (IsVisible: the Inactive column; address lines: the whole street).</summary>
@@ -382,10 +421,42 @@ namespace VALNEVIK.Huxley.Presentation.API.PresentationEntities.Export
     }
 
     /// <summary>A line of a bill with its bill's supplier, number and date (EventRecordId: the bill's).</summary>
+    /// <summary>
+    /// A line of a purchase with its purchase's supplier, number and date (EventRecordId: the purchase's; PurchaseStatus: B for a bill) in
+    /// the purchases layouts' fields, written as a sale's line is.
+    /// </summary>
     public interface IPurchaseDetail : IEntity
     {
-        string PurchaseStatus { get; set; }
         int EventRecordId { get; set; }
+        [ImportExport(ImportExportAttributeName.Purchases_LastName, "Name")] string Name { get; set; }
+        [ImportExport(ImportExportAttributeName.Purchases_FirstName, "Name2")] string Name2 { get; set; }
+        [ImportExport(ImportExportAttributeName.Purchases_AddressLine1, "Address1")] string Address1 { get; set; }
+        [ImportExport(ImportExportAttributeName.Purchases_AddressLine2, "Address2")] string Address2 { get; set; }
+        [ImportExport(ImportExportAttributeName.Purchases_AddressLine3, "Address3")] string Address3 { get; set; }
+        [ImportExport(ImportExportAttributeName.Purchases_AddressLine4, "Address4")] string Address4 { get; set; }
+        [ImportExport(ImportExportAttributeName.Purchases_PurchaseNo, "EventId")] string EventId { get; set; }
+        [ImportExport(ImportExportAttributeName.Purchases_Date, "DateOccurred")] DateTime DateOccurred { get; set; }
+        [ImportExport(ImportExportAttributeName.Purchases_SupplierInvoiceNo, "ReferenceForCard")] string ReferenceForCard { get; set; }
+        [ImportExport(ImportExportAttributeName.Purchases_DeliveryStatus, "DeliveryIntention")] int DeliveryIntention { get; set; }
+        [ImportExport(ImportExportAttributeName.ItemPurchases_ItemNumber, "ItemNumber")] string ItemNumber { get; set; }
+        [ImportExport(ImportExportAttributeName.ProfessionalPurchases_Date, "DetailDate")] DateTime? DetailDate { get; set; }
+        [ImportExport(ImportExportAttributeName.ItemPurchases_Quantity, "UnitCount")] decimal? UnitCount { get; set; }
+        [ImportExport(ImportExportAttributeName.Purchases_Description, "Description")] string Description { get; set; }
+        [ImportExport(ImportExportAttributeName.ItemPurchases_Price, "UnitAmount")] decimal? UnitAmount { get; set; }
+        [ImportExport(ImportExportAttributeName.ItemPurchases_Discount, "PercentDiscount")] decimal? PercentDiscount { get; set; }
+        [ImportExport(ImportExportAttributeName.Purchases_AccountNumber, "AccountId")] string AccountId { get; set; }
+        [ImportExport(ImportExportAttributeName.Purchases_Amount, "Amount")] decimal Amount { get; set; }
+        [ImportExport(ImportExportAttributeName.Purchases_Job, "JobId")] string JobId { get; set; }
+        [ImportExport(ImportExportAttributeName.Purchases_Comment, "Comment")] string Comment { get; set; }
+        [ImportExport(ImportExportAttributeName.Purchases_JournalMemo, "Memo")] string Memo { get; set; }
+        [ImportExport(ImportExportAttributeName.Purchases_ShippingDate, "PromisedDate")] DateTime? PromisedDate { get; set; }
+        [ImportExport(ImportExportAttributeName.Purchases_TaxCode, "TaxCodeId")] string TaxCodeId { get; set; }
+        [ImportExport(ImportExportAttributeName.Purchases_TaxAmount, "EffectiveTaxAmount")] decimal EffectiveTaxAmount { get; set; }
+        [ImportExport(ImportExportAttributeName.Purchases_FreightAmount, "FreightAmount")] decimal FreightAmount { get; set; }
+        [ImportExport(ImportExportAttributeName.Purchases_FreightTaxAmount, "FreightTaxAmount")] decimal FreightTaxAmount { get; set; }
+        [ImportExport(ImportExportAttributeName.Purchases_CurrencyCode, "CurrencyId")] string CurrencyId { get; set; }
+        [ImportExport(ImportExportAttributeName.Purchases_AmountPaid, "PaidToDate")] decimal PaidToDate { get; set; }
+        [ImportExport(ImportExportAttributeName.Purchases_PurchaseStatus, "PurchaseStatus")] string PurchaseStatus { get; set; }
     }
 
     /// <summary>A timesheet entry: its employee, date, hours and what they were for.</summary>

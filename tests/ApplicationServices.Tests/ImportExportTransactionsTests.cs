@@ -331,6 +331,62 @@ public class ImportExportTransactionsTests
         Assert.Equal(("Quarterly rates", rates.Id, 420m), (line.Description, line.AccountId.Value, line.Amount.Value));
     }
 
+    [Fact]
+    public void SaleExportWritesEachSaleAsABlockOfItsLines()
+    {
+        var file = TestCompanyFile.Open();
+        StoredCustomer(file, "Acme Pty Ltd");
+        ImportExportTests.StoredAccount(file, "4-1000", "Sales");
+        StoredTaxCode(file, "GST", 10);
+        ImportExportFile.AssertNoErrors(file.Service<ISalesServiceImportService>().Import(file, ImportExportFile.Tab(
+            "{}",
+            "Name\tInvoicesNo\tDateInvoices\tDescription\tAccountNO\tAmount\tTaxCode\tSalesStatus",
+            "Acme Pty Ltd\t00000101\t2026-07-15\tConsulting\t4-1000\t1000.00\tGST\tI",
+            "Acme Pty Ltd\t00000101\t2026-07-15\tTravel\t4-1000\t200.00\tGST\tI",
+            "",
+            "Acme Pty Ltd\t00000102\t2026-07-16\tReport\t4-1000\t50.00\tGST\tI"), DuplicateCheckMode.UpdateDuplicates, IdentifyBy.None));
+
+        var text = file.Service<ISaleExportService>().Export("Sales_");
+
+        var lines = text.Replace("\r", "").Split('\n');
+        var columns = lines[1].Split('\t').ToList();
+        Assert.Equal((7, "{}", "", ""), (lines.Length, lines[0], lines[4], lines[6]));
+        Assert.Equal(new[]
+        {
+            ("Acme Pty Ltd", "00000101", "07/15/2026", "Consulting", "4-1000", "$1,000.00", "GST", "$100.00", "$.00"),
+            ("Acme Pty Ltd", "00000101", "07/15/2026", "Travel", "4-1000", "$200.00", "GST", "$20.00", "$.00"),
+            ("Acme Pty Ltd", "00000102", "07/16/2026", "Report", "4-1000", "$50.00", "GST", "$5.00", "$.00")
+        }, new[] { lines[2], lines[3], lines[5] }.Select(l => l.Split('\t')).Select(f => (f[columns.IndexOf("Name")], f[columns.IndexOf("EventId")],
+            f[columns.IndexOf("DateOccurred")], f[columns.IndexOf("Description")], f[columns.IndexOf("AccountId")], f[columns.IndexOf("Amount")],
+            f[columns.IndexOf("TaxCodeId")], f[columns.IndexOf("EffectiveTaxAmount")], f[columns.IndexOf("PaidToDate")])));
+    }
+
+    [Fact]
+    public void PurchaseExportWritesEachBillAsABlockOfItsLines()
+    {
+        var file = TestCompanyFile.Open();
+        StoredSupplier(file, "Paper Co");
+        ImportExportTests.StoredAccount(file, "6-2000", "Stationery");
+        ImportExportFile.AssertNoErrors(file.Service<IPurchaseServiceImportService>().Import(file, ImportExportFile.Tab(
+            "{}",
+            "Name\tPoNumber\tDateInvoices\tSupplierInvoiceNo\tDescription\tAccountNo\tAmount\tPurchaseStatus",
+            "Paper Co\t00000201\t2026-07-10\tINV-77\tPaper\t6-2000\t100.00\tB",
+            "Paper Co\t00000201\t2026-07-10\tINV-77\tToner\t6-2000\t60.00\tB"), DuplicateCheckMode.Update, IdentifyBy.Id));
+
+        var text = file.Service<IPurchaseExportService>().Export("Purchases_");
+
+        var lines = text.Replace("\r", "").Split('\n');
+        var columns = lines[1].Split('\t').ToList();
+        Assert.Equal((5, "{}", ""), (lines.Length, lines[0], lines[4]));
+        Assert.Equal(new[]
+        {
+            ("Paper Co", "00000201", "07/10/2026", "INV-77", "Paper", "6-2000", "$100", "B"),
+            ("Paper Co", "00000201", "07/10/2026", "INV-77", "Toner", "6-2000", "$60", "B")
+        }, new[] { lines[2], lines[3] }.Select(l => l.Split('\t')).Select(f => (f[columns.IndexOf("Name")], f[columns.IndexOf("EventId")],
+            f[columns.IndexOf("DateOccurred")], f[columns.IndexOf("ReferenceForCard")], f[columns.IndexOf("Description")], f[columns.IndexOf("AccountId")],
+            f[columns.IndexOf("Amount")], f[columns.IndexOf("PurchaseStatus")])));
+    }
+
     internal static ISupplier StoredSupplier(CompanyFile file, string companyName)
     {
         var cards = file.Service<ICardService>();

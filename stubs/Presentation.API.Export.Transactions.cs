@@ -1,0 +1,182 @@
+// Stand-in for the presentation layer's export services of transactions (VALNEVIK.Huxley.Presentation.API.Export): sales and purchases
+// a row per line, as Presentation.API.Export.cs lays out the other kinds of data. A line's account and job are written by number (as
+// the general journal's are), its tax code by code, its card by name.
+using System.Collections.Generic;
+using System.Linq;
+using VALNEVIK.Huxley.API.Core;
+using VALNEVIK.Huxley.API.Entities;
+using VALNEVIK.Huxley.API.Entities.Lines;
+using VALNEVIK.Huxley.API.Entities.TimeBilling;
+using VALNEVIK.Huxley.BusinessLayer.Framework.Core;
+using VALNEVIK.Huxley.Presentation.API.PresentationEntities.Export;
+
+namespace VALNEVIK.Huxley.Presentation.API.Export
+{
+    /// <summary>The lookups of a transaction's export: the text of what a transaction refers to by id.</summary>
+    public abstract class TransactionPresentationExportService<TView, TEntity> : PresentationExportService<TView, TEntity>
+        where TView : class
+        where TEntity : class, IEntity
+    {
+        protected TransactionPresentationExportService(ICompanyFile companyFile) : base(companyFile)
+        {
+        }
+
+        protected override void Fill(TEntity entity, TView view)
+        {
+        }
+
+        protected string AccountIdentifier(int? accountId)
+        {
+            var account = Stored<IAccount>(accountId);
+            return account == null ? string.Empty : account.Identifier;
+        }
+
+        protected string JobIdentifier(int? jobId)
+        {
+            var job = Stored<IJob>(jobId);
+            return job == null ? string.Empty : job.Identifier;
+        }
+
+        protected string TaxCode(ITaxTransaction tax)
+        {
+            var taxCode = tax == null ? null : Stored<ITaxCode>(tax.TaxCodeId);
+            return taxCode == null ? string.Empty : taxCode.Code;
+        }
+
+        protected static decimal TaxAmount(ITaxTransaction tax)
+        {
+            return tax == null || tax.EffectiveTaxAmount == null ? 0m : tax.EffectiveTaxAmount.Value;
+        }
+
+        protected static decimal Value(IMutableAmount amount)
+        {
+            return amount == null ? 0m : amount.Value;
+        }
+
+        /// <summary>The card's name as the imports read it: a company's name, or a person's last name, and the person's first name.</summary>
+        protected (string Name, string Name2) CardName(int? cardId)
+        {
+            var card = Stored<ICard>(cardId);
+            if (card == null)
+            {
+                return (string.Empty, string.Empty);
+            }
+            return (card.IsIndividual || string.IsNullOrEmpty(card.CompanyName) ? card.Name : card.CompanyName, card.Name2);
+        }
+
+        protected string ItemNumber(int? itemId)
+        {
+            var item = Stored<IItem>(itemId);
+            return item == null ? string.Empty : item.ItemNumber;
+        }
+
+        protected string ActivityIdentifier(int? activityId)
+        {
+            var activity = Stored<IActivity>(activityId);
+            return activity == null ? string.Empty : activity.Identifier;
+        }
+    }
+
+    /// <summary>
+    /// Sales, a row per line but the freight line: the customer's name and the sale's address, number, date and delivery status, the line's
+    /// account, job, tax code and amounts, the sale's freight and amount paid; an item line's item, units, price and discount, a time billing
+    /// line's activity, date, units and rate, a professional line's date.
+    /// </summary>
+    [RegisterProfiledType(typeof(ISalePresentationExportService))]
+    public class SalePresentationExportService : TransactionPresentationExportService<ISaleDetail, ISaleEvent>, ISalePresentationExportService
+    {
+        public SalePresentationExportService(ICompanyFile companyFile) : base(companyFile)
+        {
+        }
+
+        protected override IEnumerable<ISaleDetail> Views(ISaleEvent entity)
+        {
+            var freight = entity.Lines.OfType<ISaleEventFreightLine>().FirstOrDefault();
+            return entity.Lines.OfType<ISaleEventFinancialLine>().Where(line => !(line is ISaleEventFreightLine)).Select(line =>
+            {
+                var view = ToView(entity);
+                view.EventRecordId = entity.Id;
+                (view.Name, view.Name2) = CardName(entity.CardId);
+                view.Address1 = view.Address2 = view.Address3 = view.Address4 = entity.Address;
+                view.DeliveryIntention = (int)entity.DocumentActionIntended;
+                view.Description = line.Description;
+                view.AccountId = AccountIdentifier(line.AccountId);
+                view.Amount = Value(line.Amount);
+                view.JobId = JobIdentifier(line.JobId);
+                view.TaxCodeId = TaxCode(line.TaxTransaction);
+                view.EffectiveTaxAmount = TaxAmount(line.TaxTransaction);
+                view.FreightAmount = freight == null ? 0m : Value(freight.Amount);
+                view.FreightTaxAmount = freight == null ? 0m : TaxAmount(freight.TaxTransaction);
+                view.CurrencyId = entity.ForeignCurrencyId.HasValue ? entity.ForeignCurrencyId.ToString() : string.Empty;
+                view.PaidToDate = Value(entity.PaidToDate);
+                switch (line)
+                {
+                    case ISaleEventItemLine item:
+                        view.ItemNumber = ItemNumber(item.ItemId);
+                        view.DetailDate = item.Date;
+                        view.UnitCount = item.UnitCount;
+                        view.UnitAmount = Value(item.UnitAmount);
+                        view.PercentDiscount = item.PercentDiscount;
+                        break;
+                    case ISaleEventTimeBillingLine timeBilling:
+                        view.ActivityId = ActivityIdentifier(timeBilling.ActivityId);
+                        view.DetailDate = timeBilling.Date;
+                        view.UnitCount = timeBilling.UnitCount;
+                        view.UnitAmount = Value(timeBilling.UnitAmount);
+                        break;
+                    case ISaleEventProfessionalLine professional:
+                        view.DetailDate = professional.Date;
+                        break;
+                }
+                return view;
+            }).ToList();
+        }
+    }
+
+    /// <summary>Bills (their purchase status B), a row per line but the freight line, written as a sale's lines are.</summary>
+    [RegisterProfiledType(typeof(IPurchasePresentationExportService))]
+    public class PurchasePresentationExportService : TransactionPresentationExportService<IPurchaseDetail, IPurchaseEvent>, IPurchasePresentationExportService
+    {
+        public PurchasePresentationExportService(ICompanyFile companyFile) : base(companyFile)
+        {
+        }
+
+        protected override IEnumerable<IPurchaseDetail> Views(IPurchaseEvent entity)
+        {
+            var freight = entity.Lines.OfType<IPurchaseEventFreightLine>().FirstOrDefault();
+            return entity.Lines.Where(line => !(line is IPurchaseEventFreightLine)).Select(line =>
+            {
+                var view = ToView(entity);
+                view.EventRecordId = entity.Id;
+                view.PurchaseStatus = "B";
+                (view.Name, view.Name2) = CardName(entity.CardId);
+                view.Address1 = view.Address2 = view.Address3 = view.Address4 = entity.Address;
+                view.DeliveryIntention = (int)entity.DocumentActionIntended;
+                view.PromisedDate = entity.PromisedDate ?? entity.ShippingDate;
+                view.Description = line.Description;
+                view.AccountId = AccountIdentifier(line.AccountId);
+                view.Amount = Value(line.Amount);
+                view.JobId = JobIdentifier(line.JobId);
+                view.TaxCodeId = TaxCode(line.TaxTransaction);
+                view.EffectiveTaxAmount = TaxAmount(line.TaxTransaction);
+                view.FreightAmount = freight == null ? 0m : Value(freight.Amount);
+                view.FreightTaxAmount = freight == null ? 0m : TaxAmount(freight.TaxTransaction);
+                view.CurrencyId = entity.ForeignCurrencyId.HasValue ? entity.ForeignCurrencyId.ToString() : string.Empty;
+                view.PaidToDate = Value(entity.PaidToDate);
+                switch (line)
+                {
+                    case IPurchaseEventItemLine item:
+                        view.ItemNumber = ItemNumber(item.ItemId);
+                        view.UnitCount = item.UnitCount;
+                        view.UnitAmount = Value(item.UnitAmount);
+                        view.PercentDiscount = item.PercentDiscount;
+                        break;
+                    case IPurchaseEventProfessionalLine professional:
+                        view.DetailDate = professional.Date;
+                        break;
+                }
+                return view;
+            }).ToList();
+        }
+    }
+}
