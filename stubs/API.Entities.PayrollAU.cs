@@ -441,7 +441,7 @@ namespace VALNEVIK.Huxley.API.Entities.PayrollAU
     }
 
     /// <summary>Hours an employee worked on a day, that a pay run pays (HoursPaid of them are paid already).</summary>
-    public interface ITimesheetEntry : IAggregateRoot
+    public partial interface ITimesheetEntry : IAggregateRoot
     {
         DateTime Date { get; set; }
         int EmployeeId { get; set; }

@@ -36,7 +36,7 @@ namespace VALNEVIK.Huxley.API.Entities.TimeBilling
         string UnitDescription { get; set; }
     }
 
-    public interface IActivitySlip : IAggregateRoot
+    public partial interface IActivitySlip : IAggregateRoot
     {
         string Identifier { get; set; }
         int ElapsedTime { get; set; }

@@ -686,7 +686,7 @@ namespace VALNEVIK.Huxley.API.Entities
     }
 
     /// <summary>Money received into an account (receive money).</summary>
-    public interface ICashReceiptEvent : IAggregateRoot, IForeignCurrencyDetails
+    public partial interface ICashReceiptEvent : IAggregateRoot, IForeignCurrencyDetails
     {
         int? AccountId { get; set; }
         string EventId { get; set; }
@@ -783,7 +783,7 @@ namespace VALNEVIK.Huxley.API.Entities
         string Memo { get; set; }
     }
 
-    public interface ICashPaymentEvent : IBaseTransferEvent, IForeignCurrencyDetails
+    public partial interface ICashPaymentEvent : IBaseTransferEvent, IForeignCurrencyDetails
     {
         DocumentAction DocumentActionIntended { get; set; }
         Guid UID { get; set; }
@@ -802,7 +802,7 @@ namespace VALNEVIK.Huxley.API.Entities
         int? LinkedRefundId { get; set; }
     }
 
-    public interface IPayBillEvent : IBaseTransferEvent, IForeignCurrencyDetails
+    public partial interface IPayBillEvent : IBaseTransferEvent, IForeignCurrencyDetails
     {
         bool ChequeAlreadyPrinted { get; set; }
         string EventId { get; set; }
@@ -825,7 +825,7 @@ namespace VALNEVIK.Huxley.API.Entities
         decimal? AmountForeign { get; set; }
     }
 
-    public interface IReceivePaymentEvent : IAggregateRoot, IBusinessDocument
+    public partial interface IReceivePaymentEvent : IAggregateRoot, IBusinessDocument
     {
         int? AccountId { get; set; }
         int? CardId { get; set; }

@@ -483,7 +483,8 @@ namespace VALNEVIK.Huxley.BusinessLayer.Framework.Core
     /// Implements any business service contract by the names of its members, against the company file's store:
     /// GetNew.../Create.../Get...Line() make a new entity (arguments set the properties of the same name; GetNewEmployee sets its Type to Employee), GetItemById, GetAll.../GetItems,
     /// Get&lt;Qualifier&gt;...s (the entities whose Is&lt;Qualifier&gt; flag is set), Get...(keys) (the entity of each key's values),
-    /// Get...By&lt;Property&gt;(value), Delete...By&lt;Property&gt;(value), Set...(value, entity) (sets the entity's property named as the value),
+    /// Get...By&lt;Property&gt;(value), Get...IdBy&lt;Property&gt;(value) (the ids of the service's entities it finds: GetPurchasesIdByEventId(eventId)),
+    /// Delete...By&lt;Property&gt;(value), Set...(value, entity) (sets the entity's property named as the value),
     /// Make&lt;Kind&gt;(entity, yes) (sets the entity's Is&lt;Kind&gt;: an item made sold, and hands it back),
     /// Get...By&lt;Property&gt;(value), Get...(value) of a value its parameter names a property of (GetDefaultAccount(settingType): the one of that kind, else the first kept, else a new one of that kind), Delete...By&lt;Property&gt;(value), Set...(value, entity) (sets the entity's property named as the value),
     /// Insert.../Update.../Save.../Delete.../Set... change the store and give back the entity they stored (Insert...()
@@ -606,6 +607,12 @@ namespace VALNEVIK.Huxley.BusinessLayer.Framework.Core
                 var found = _companyFile.Entities(type).FirstOrDefault(e => e.Id == (int)values[0]);
                 return name == "ItemExists" ? (object)(found != null) : found;
             }
+            var idsOf = name.StartsWith("Get", StringComparison.Ordinal) && values.Length == 1 && returnType.IsAssignableFrom(typeof(List<int>)) ? ServiceEntityType(method) : null;
+            var idsBy = name.IndexOf("IdBy", StringComparison.Ordinal) > 0 ? name.IndexOf("IdBy", StringComparison.Ordinal) + 4 : name.IndexOf("IdsBy", StringComparison.Ordinal) + 5;
+            if (idsOf != null && idsBy > 4)
+            {
+                return _companyFile.Entities(idsOf).Where(e => Matches(e, name.Substring(idsBy), parameterInfos.Last().Name, values[0])).Select(e => e.Id).ToList();
+            }
             var keys = values.OfType<IEnumerable>().Where(a => !(a is string)).SelectMany(a => a.Cast<object>()).Concat(values).Where(IsKey).ToList();
             if (name.StartsWith("Get", StringComparison.Ordinal) && keys.Count > 0 && typeof(IEntity).IsAssignableFrom(elementType ?? returnType))
             {
@@ -715,6 +722,14 @@ namespace VALNEVIK.Huxley.BusinessLayer.Framework.Core
             return Calls.GetOrCreateValue(companyFile);
         }
 
+        /// <summary>The entity of the service that declares the method (IPurchaseEventService: IPurchaseEvent), where it is the service of an entity.</summary>
+        private static Type ServiceEntityType(MethodInfo method)
+        {
+            return method.DeclaringType.GetInterfaces().Append(method.DeclaringType)
+                .Where(t => t.IsGenericType && t.GetGenericTypeDefinition() == typeof(VALNEVIK.Huxley.API.Services.Core.IBusinessObjectService<>))
+                .Select(t => t.GetGenericArguments()[0]).FirstOrDefault();
+        }
+
         /// <summary>
         /// The yes/no flag of the service's entity that a question by id names (IsItemExistIsInventoriedItem(id), AreAnyInventoriedItem(ids):
         /// the item's IsInventoried), where the service is one of an entity and the question is asked of ids.
@@ -725,9 +740,7 @@ namespace VALNEVIK.Huxley.BusinessLayer.Framework.Core
             {
                 return null;
             }
-            var entityType = method.DeclaringType.GetInterfaces().Append(method.DeclaringType)
-                .Where(t => t.IsGenericType && t.GetGenericTypeDefinition() == typeof(VALNEVIK.Huxley.API.Services.Core.IBusinessObjectService<>))
-                .Select(t => t.GetGenericArguments()[0]).FirstOrDefault();
+            var entityType = ServiceEntityType(method);
             return entityType == null ? null : entityType.GetProperties()
                 .FirstOrDefault(p => p.PropertyType == typeof(bool) && p.Name.StartsWith("Is", StringComparison.Ordinal) && name.Substring(2).Contains(p.Name.Substring(2), StringComparison.Ordinal));
         }

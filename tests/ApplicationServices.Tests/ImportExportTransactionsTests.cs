@@ -387,6 +387,44 @@ public class ImportExportTransactionsTests
             f[columns.IndexOf("Amount")], f[columns.IndexOf("PurchaseStatus")])));
     }
 
+    [Fact]
+    public void PayBillsImportStoresAPaymentOfTheBillItNames()
+    {
+        var file = TestCompanyFile.Open();
+        var supplier = StoredSupplier(file, "Paper Co");
+        var bank = StoredBankAccount(file, "1-1110", "Cheque account");
+        var payables = ImportExportTests.StoredAccount(file, "2-2000", "Trade creditors");
+        var linked = file.Stored<IDefaultAccountSetting>();
+        linked.SettingType = DefaultAccountSettingType.PayBill;
+        linked.AccountId = payables.Id;
+        var bills = file.Service<IPurchaseEventService>();
+        var bill = bills.GetNewItem();
+        bill.EventId = "00000201";
+        bill.CardId = supplier.Id;
+        bill.ReferenceForCard = "INV-77";
+        bill.DateOccurred = new DateTime(2026, 7, 10);
+        bill.Amount.Value = 160m;
+        bill = bills.InsertItem(bill);
+
+        var results = file.Service<IPayBillImportService>().Import(file, ImportExportFile.Tab(
+            "{}",
+            "LastName\tAccountId\tEventId\tDateOccurred\tMemo\tPurchaseNumber\tAmount",
+            "Paper Co\t1-1110\t1001\t2026-07-20\tPaying paper\t00000201\t160.00"), DuplicateCheckMode.Reject, IdentifyBy.LastName);
+
+        ImportExportFile.AssertNoErrors(results);
+        var payment = file.Service<IPayBillEventService>().GetAllItems().Single();
+        Assert.Equal(("1001", supplier.Id, bank.Id, new DateTime(2026, 7, 20), "Paying paper"), (payment.EventId, payment.CardId.Value, payment.AccountId.Value, payment.DateOccurred, payment.Memo));
+        var line = payment.Lines.Single();
+        Assert.Equal((bill.Id, payables.Id, 160m), (line.PurchaseEventId.Value, line.AccountId.Value, line.Amount.Value));
+    }
+
+    internal static IAccount StoredBankAccount(CompanyFile file, string number, string name)
+    {
+        var account = ImportExportTests.StoredAccount(file, number, name);
+        account.SubType = SubAccountType.Bank;
+        return account;
+    }
+
     internal static ISupplier StoredSupplier(CompanyFile file, string companyName)
     {
         var cards = file.Service<ICardService>();

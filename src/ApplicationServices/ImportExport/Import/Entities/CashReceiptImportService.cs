@@ -59,7 +59,8 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Import.Entities
 
         private readonly MultiCurrencyTransactionImportValidator _multiCurrencyImportValidator;
 
-        private static readonly IReadOnlyDictionary<string, IEnumerable<ImportFileVersion>> PropetyRestrictToVersion;
+        private static readonly IReadOnlyDictionary<string, IEnumerable<ImportFileVersion>> PropetyRestrictToVersion =
+            new Dictionary<string, IEnumerable<ImportFileVersion>>();
 
         private readonly Dictionary<int, IAccount> _currentAllocationAccounts = new Dictionary<int, IAccount>();
         private IAccount _currentDepositAccount;
