@@ -197,7 +197,8 @@ namespace VALNEVIK.Huxley.API.Entities
     [ImportExport(ImportExportAttributeName.ReceivePayment_InvoiceDate, "InvoiceDate")]
     [ImportExport(ImportExportAttributeName.ReceivePayment_CustomerPONo, "CustomerPONo")]
     [ImportExport(ImportExportAttributeName.ReceivePayment_Amount, "Amount")]
-    public partial interface IReceivePaymentEvent
+    // A customer payment is a transfer of money as a bill payment is (its formatter sets its deposit account as a transfer's).
+    public partial interface IReceivePaymentEvent : IBaseTransferEvent
     {
     }
 

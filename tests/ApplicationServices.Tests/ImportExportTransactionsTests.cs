@@ -418,6 +418,32 @@ public class ImportExportTransactionsTests
         Assert.Equal((bill.Id, payables.Id, 160m), (line.PurchaseEventId.Value, line.AccountId.Value, line.Amount.Value));
     }
 
+    [Fact]
+    public void ReceivePaymentsImportStoresAPaymentOfTheInvoiceItNames()
+    {
+        var file = TestCompanyFile.Open();
+        var customer = StoredCustomer(file, "Acme Pty Ltd");
+        var bank = StoredBankAccount(file, "1-1110", "Cheque account");
+        var sales = file.Service<ISaleEventService>();
+        var invoice = sales.GetNewItem();
+        invoice.EventId = "00000101";
+        invoice.CardId = customer.Id;
+        invoice.DateOccurred = new DateTime(2026, 7, 15);
+        invoice.Amount.Value = 1320m;
+        invoice = sales.InsertItem(invoice);
+
+        var results = file.Service<IReceivePaymentImportService>().Import(file, ImportExportFile.Tab(
+            "{}",
+            "LastName\tAccountId\tEventId\tDateOccurred\tMemo\tInvoiceNo\tAmount",
+            "Acme Pty Ltd\t11110\tCR000001\t2026-07-30\tPayment of invoice\t00000101\t1320.00"), DuplicateCheckMode.AllowDuplicates, IdentifyBy.LastNameFirstName);
+
+        ImportExportFile.AssertNoErrors(results);
+        var payment = file.Service<IReceivePaymentEventService>().GetAllItems().Single();
+        Assert.Equal(("CR000001", customer.Id, bank.Id, new DateTime(2026, 7, 30), "Payment of invoice"), (payment.EventId, payment.CardId.Value, payment.AccountId.Value, payment.DateOccurred, payment.Memo));
+        var line = payment.Lines.Single();
+        Assert.Equal((invoice.Id, 1320m), (line.SaleEventId.Value, line.Amount.Value));
+    }
+
     internal static IAccount StoredBankAccount(CompanyFile file, string number, string name)
     {
         var account = ImportExportTests.StoredAccount(file, number, name);
