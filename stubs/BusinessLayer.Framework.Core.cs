@@ -489,8 +489,8 @@ namespace VALNEVIK.Huxley.BusinessLayer.Framework.Core
     /// Get...By&lt;Property&gt;(value), Get...(value) of a value its parameter names a property of (GetDefaultAccount(settingType): the one of that kind, else the first kept, else a new one of that kind), Delete...By&lt;Property&gt;(value), Set...(value, entity) (sets the entity's property named as the value),
     /// Insert.../Update.../Save.../Delete.../Set... change the store and give back the entity they stored (Insert...()
     /// with nothing given stores a new entity of its return type; one that returns a list gives back those it stored), Get...() keeps one entity of a type (settings and preferences), a Get... of a value that is
-    /// no entity (a row version summary) gives an empty one; a yes/no question by id answers with the entity's flag it names (IsItemExistIsInventoriedItem(id)); any other member given an
-    /// entity of the type it returns hands that entity back (SetTax(order, line, taxCode) returns the order), else it returns the empty value of its type (an empty list or dictionary) and is
+    /// no entity (a row version summary) gives an empty one; a yes/no question by id answers with the entity's flag it names (IsItemExistIsInventoriedItem(id)); SetTax(document, lineIndex, taxCode) taxes the
+    /// document's line at the code (as the local tax services do); any other member given an entity of the type it returns hands that entity back (SetTax(order, line, taxCode, amount) returns the order), else it returns the empty value of its type (an empty list or dictionary) and is
     /// noted (CallsFor), as an Update... given no entity is. Data sessions passed in are not needed: the store is live.
     /// </summary>
     public class GenericService : DispatchProxy
@@ -600,6 +600,12 @@ namespace VALNEVIK.Huxley.BusinessLayer.Framework.Core
             {
                 var ids = args.OfType<int>().Concat(args.OfType<IEnumerable<int>>().SelectMany(i => i)).ToList();
                 return _companyFile.Entities(asked.DeclaringType).Any(e => ids.Contains(e.Id) && (bool)asked.GetValue(e));
+            }
+            if (name == "SetTax" && args.Length == 3 && args[0] is IEntity && args[1] is int && args[2] is ITaxCode)
+            {
+                // a document's line taxed at a code (SetTax(cashPayment, lineIndex, taxCode)): the tax of a line as the local tax services set it
+                VALNEVIK.Huxley.BusinessLayer.Services.LineTax.Set(args[0], (int)args[1], (ITaxCode)args[2], id => _companyFile.Entities(typeof(ITaxCode)).Cast<ITaxCode>().First(c => c.Id == id));
+                return args[0];
             }
             if (name == "GetItemById" || name == "ItemExists")
             {

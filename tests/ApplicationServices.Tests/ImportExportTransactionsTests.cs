@@ -444,6 +444,30 @@ public class ImportExportTransactionsTests
         Assert.Equal((invoice.Id, 1320m), (line.SaleEventId.Value, line.Amount.Value));
     }
 
+    [Fact]
+    public void SpendMoneyImportStoresAPaymentItsFirstRecordTotalsWithTheAllocationsOfTheOthers()
+    {
+        var file = TestCompanyFile.Open();
+        var supplier = StoredSupplier(file, "Paper Co");
+        var bank = StoredBankAccount(file, "1-1110", "Cheque account");
+        var stationery = ImportExportTests.StoredAccount(file, "6-2000", "Stationery");
+        var postage = ImportExportTests.StoredAccount(file, "6-2100", "Postage");
+        var gst = StoredTaxCode(file, "GST", 10);
+
+        var results = file.Service<ICashPaymentImportService>().Import(file, ImportExportFile.Tab(
+            "{}",
+            "AccountId\tEventId\tDateOccurred\tLastName\tFirstName\tCardId\tRecordId\tMemo\tAllocationAccountId\tDescription\tAmount\tTaxCodeId\tEffectiveTaxAmount",
+            "11110\t501\t2026-07-05\tPaper Co\t\t\t\tOffice supplies\t\t\t100.00\t\t",
+            "11110\t501\t2026-07-05\tPaper Co\t\t\t\tOffice supplies\t62000\tPaper\t80.00\tGST\t8.00",
+            "11110\t501\t2026-07-05\tPaper Co\t\t\t\tOffice supplies\t62100\tStamps\t20.00\tGST\t2.00"), DuplicateCheckMode.Update, IdentifyBy.LastNameAndFirstName);
+
+        ImportExportFile.AssertNoErrors(results);
+        var payment = file.Service<ICashPaymentService>().GetAllItems().Single();
+        Assert.Equal(("501", supplier.Id, bank.Id, new DateTime(2026, 7, 5), "Office supplies"), (payment.EventId, payment.CardId.Value, payment.AccountId.Value, payment.DateOccurred, payment.Memo));
+        Assert.Equal(new[] { (stationery.Id, "Paper", 80m, gst.Id, 8m), (postage.Id, "Stamps", 20m, gst.Id, 2m) },
+            payment.Lines.Select(l => (l.AccountId.Value, l.Description, l.Amount.Value, l.TaxTransaction.TaxCodeId, l.TaxTransaction.Component.Single().Amount.Value)));
+    }
+
     internal static IAccount StoredBankAccount(CompanyFile file, string number, string name)
     {
         var account = ImportExportTests.StoredAccount(file, number, name);
