@@ -486,6 +486,7 @@ namespace VALNEVIK.Huxley.BusinessLayer.Framework.Core
     /// Get...By&lt;Property&gt;(value), Get...IdBy&lt;Property&gt;(value) (the ids of the service's entities it finds: GetPurchasesIdByEventId(eventId)),
     /// Delete...By&lt;Property&gt;(value), Set...(value, entity) (sets the entity's property named as the value),
     /// Make&lt;Kind&gt;(entity, yes) (sets the entity's Is&lt;Kind&gt;: an item made sold, and hands it back),
+    /// Get&lt;Document&gt;(a document of another kind) (GetSaleEvent(quote)): a new document with the given one's values of the same names,
     /// Get...By&lt;Property&gt;(value), Get...(value) of a value its parameter names a property of (GetDefaultAccount(settingType): the one of that kind, else the first kept, else a new one of that kind), Delete...By&lt;Property&gt;(value), Set...(value, entity) (sets the entity's property named as the value),
     /// Insert.../Update.../Save.../Delete.../Set... change the store and give back the entity they stored (Insert...()
     /// with nothing given stores a new entity of its return type; one that returns a list gives back those it stored), Get...() keeps one entity of a type (settings and preferences), a Get... of a value that is
@@ -643,6 +644,21 @@ namespace VALNEVIK.Huxley.BusinessLayer.Framework.Core
                     found = flag != null ? found.Where(e => Equals(flag.GetValue(e), true)) : byIndex > 0 && values.Length > 0 ? found : Enumerable.Empty<IEntity>();
                 }
                 return ToList(elementType, found);
+            }
+            if (name.StartsWith("Get", StringComparison.Ordinal) && name.IndexOf("By", StringComparison.Ordinal) < 0 && values.Length == 1 && entityArgs.Count == 1 &&
+                returnType.IsInterface && typeof(IEntity).IsAssignableFrom(returnType) && !returnType.IsInstanceOfType(entityArgs[0]))
+            {
+                // a document made from one of another kind (GetSaleEvent(quote): the invoice a quote converts to): a new one with the values of its properties of the same names
+                var made = GenericEntity.Create(returnType);
+                foreach (var property in made.GetType().GetInterfaces().SelectMany(t => t.GetProperties()).Where(p => p.CanWrite && p.DeclaringType != typeof(IEntity) && p.DeclaringType != typeof(IBusinessObject)))
+                {
+                    var from = PropertyNamed(entityArgs[0].GetType(), property.Name);
+                    if (from != null && property.PropertyType.IsAssignableFrom(from.PropertyType))
+                    {
+                        property.SetValue(made, from.GetValue(entityArgs[0]));
+                    }
+                }
+                return made;
             }
             if (name.StartsWith("Get", StringComparison.Ordinal) && typeof(IEntity).IsAssignableFrom(returnType))
             {

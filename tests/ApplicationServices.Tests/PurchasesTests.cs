@@ -10,6 +10,7 @@ using VALNEVIK.Huxley.API.Services.EventTemplates;
 using VALNEVIK.Huxley.ApplicationServices.Container;
 using VALNEVIK.Huxley.ApplicationServices.Container.API;
 using VALNEVIK.Huxley.ApplicationServices.Core;
+using VALNEVIK.Huxley.ApplicationServices.ImportExport;
 using VALNEVIK.Huxley.ApplicationServices.ResetParameters;
 using VALNEVIK.Huxley.BusinessLayer.Framework.Core;
 using VALNEVIK.Huxley.Presentation.API.PresentationEntities;
@@ -113,17 +114,18 @@ public class PurchasesTests
     }
 
     [Fact]
-    public void PayBillContainerSavesThePaymentWithItsFinanceCharge()
+    public void PayBillContainerPaysTheBillWhoseBalanceDueFallsByTheAmountAndSavesTheFinanceCharge()
     {
         var purchases = new Purchases();
         var service = purchases.Service<IPayBillContainerService>();
+        service.InitBaseBusinessEventSummary(false, purchases.Supplier.Id, false, purchases.Bank.Id, out _, out var owedBefore, out _, out _);
         var container = service.GetNewContainer();
         var payBill = container.PayBill;
         payBill.CardId = purchases.Supplier.Id;
         payBill.AccountId = purchases.Bank.Id;
         var payment = purchases.Service<IPayBillEventService>().GetNewEventLine();
         payment.PurchaseEventId = purchases.Bill.Id;
-        payment.Amount.Value = 110m;
+        payment.Amount.Value = 60m;
         payBill.Lines.Add(payment);
         container.FinanceChargeLine.Amount.Value = 12.5m;
         payBill.Lines.Add(container.FinanceChargeLine);
@@ -137,13 +139,16 @@ public class PurchasesTests
 
         service.ProcessContainerPayBill(container, out var processed);
 
+        service.InitBaseBusinessEventSummary(false, purchases.Supplier.Id, false, purchases.Bank.Id, out _, out var owedAfter, out _, out _);
+        Assert.Equal((110m, 50m, 50m), (owedBefore, owedAfter, purchases.Bill.GetBalanceDue()));
+
         var charge = processed.FinanceCharge;
         Assert.False(charge.IsNew);
         Assert.Equal(("Late fee", purchases.Supplier.Id, new DateTime(2026, 3, 14)), (charge.Memo, charge.CardId.Value, charge.DateOccurred));
         var chargeLine = Assert.Single(charge.Lines);
         Assert.Equal((purchases.Expense.Id, 12.5m), (chargeLine.AccountId.Value, chargeLine.Amount.Value));
         var loaded = service.GetContainerObjectById(payBill.Id).PayBill;
-        Assert.Equal(new[] { ((int?)purchases.Bill.Id, 110m), (charge.Id, 12.5m) },
+        Assert.Equal(new[] { ((int?)purchases.Bill.Id, 60m), (charge.Id, 12.5m) },
             loaded.Lines.Cast<IPayBillToPurchaseEventLine>().Select(l => (l.PurchaseEventId, l.Amount.Value)));
     }
 

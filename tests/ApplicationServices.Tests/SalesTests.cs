@@ -534,6 +534,113 @@ public class SalesTests
     }
 
     [Fact]
+    public void SaleEventContainerSavesATimeBillingInvoiceWhoseLinesTaxAndTotalComeBackOnLoad()
+    {
+        var file = TestCompanyFile.Open();
+        var customer = file.Stored<ICard>();
+        var salesAccount = Default(file, DefaultAccountSettingType.SaleSales);
+        var service = file.Service<ISaleEventContainerService>();
+        var container = service.GetNewContainer();
+        var invoice = container.SaleEvent = file.New<ISaleEvent>();
+        invoice.EventId = "00000090";
+        invoice.CardId = customer.Id;
+        var line = file.New<ISaleEventTimeBillingLine>();
+        line.UnitCount = 2m;
+        line.UnitAmount.Value = 60m;
+        line.Amount.Value = 120m;
+        line.TaxTransaction = file.New<ITaxTransaction>();
+        line.TaxTransaction.TaxCodeId = file.Stored<ITaxCode>().Id;
+        line.TaxTransaction.EffectiveTaxAmount.Value = 12m;
+        invoice.Lines.Add(line);
+        invoice.Amount.Value = 120m;
+        invoice.EffectiveTaxAmount.Value = 12m;
+
+        Assert.True(service.ProcessContainer(container, out var results));
+
+        Assert.Empty(RunNewStack.CallsFor(file));
+        var loaded = file.Service<ISaleContainerService>().GetSaleEventContainerById(null, invoice.Id, false).ObjectContainer;
+        Assert.Equal((invoice.Id, false, (int?)customer.Id, salesAccount), (loaded.SaleEvent.Id, loaded.SaleEvent.IsNew, loaded.SelectedCardId, loaded.SaleEventAccount.Id));
+        var loadedLine = Assert.IsAssignableFrom<ISaleEventTimeBillingLine>(Assert.Single(loaded.SaleEvent.Lines));
+        Assert.Equal((2m, 120m, 12m), (loadedLine.UnitCount, loadedLine.Amount.Value, loadedLine.TaxTransaction.EffectiveTaxAmount.Value));
+        Assert.Equal(132m, loaded.SaleEvent.Amount.Value + loaded.SaleEvent.EffectiveTaxAmount.Value);
+    }
+
+    [Fact]
+    public void SaleOrderContainerSavesTheOrderAQuoteConvertsToForTheQuotesCustomer()
+    {
+        var file = TestCompanyFile.Open();
+        Default(file, DefaultAccountSettingType.DefaultBankAccount);
+        Default(file, DefaultAccountSettingType.UndepositedFundsAccount);
+        var cash = file.Stored<IPaymentMethodLookup>();
+        cash.Type = PaymentType.Cash;
+        var customer = file.Stored<ICard>();
+        var quote = file.New<ISaleQuote>();
+        quote.CardId = customer.Id;
+        file.Stored(quote);
+        var sales = file.Service<ISaleContainerService>();
+        var container = sales.GetCompositeObjectNewSaleOrderContainer(null, new SaleOrderResetParameters { SaleId = quote.Id }).ObjectContainer;
+        var order = container.SaleOrder;
+        Assert.Equal((quote, (int?)customer.Id, cash.Id, true), (container.ConvertedSaleQuote, container.SelectedCardId, container.PaymentMethodId, order.IsNew));
+        order.EventId = "00000094";
+
+        Assert.True(file.Service<ISaleOrderContainerService>().ProcessContainer(container, out var results));
+
+        Assert.Same(order, Assert.Single(file.Entities(typeof(ISaleOrder))));
+        var loaded = sales.GetSaleOrderContainerById(null, order.Id, false, 0).ObjectContainer;
+        Assert.Equal((order, (int?)customer.Id), (loaded.SaleOrder, loaded.SelectedCardId));
+    }
+
+    [Fact]
+    public void SaleQuoteContainerSavesAQuoteWhoseLineAndTotalComeBackOnLoad()
+    {
+        var file = TestCompanyFile.Open();
+        var customer = file.Stored<ICard>();
+        var service = file.Service<ISaleQuoteContainerService>();
+        var container = service.GetNewContainer();
+        var quote = container.SaleQuote = file.New<ISaleQuote>();
+        quote.EventId = "00000095";
+        quote.CardId = customer.Id;
+        var line = file.New<ISaleQuoteItemLine>();
+        line.ItemId = file.Stored<IItem>().Id;
+        line.UnitCount = 4m;
+        line.Amount.Value = 48m;
+        quote.Lines.Add(line);
+        quote.Amount.Value = 48m;
+
+        Assert.True(service.ProcessContainer(container, out var results));
+
+        Assert.Empty(results);
+        var loaded = file.Service<ISaleContainerService>().GetSaleQuoteContainerByid(null, quote.Id, false, 0).ObjectContainer;
+        Assert.Equal((quote.Id, false, (int?)customer.Id, 48m), (loaded.SaleQuote.Id, loaded.SaleQuote.IsNew, loaded.SelectedCardId, loaded.SaleQuote.Amount.Value));
+        var loadedLine = Assert.IsAssignableFrom<ISaleQuoteItemLine>(Assert.Single(loaded.SaleQuote.Lines));
+        Assert.Equal((4m, 48m), (loadedLine.UnitCount, loadedLine.Amount.Value));
+    }
+
+    [Fact]
+    public void SaleContainerConvertsAQuoteToANewInvoiceForTheQuotesCustomerAndHandsTheQuoteOnWithIt()
+    {
+        var file = TestCompanyFile.Open();
+        var customer = file.Stored<ICard>();
+        var quote = file.New<ISaleQuote>();
+        quote.CardId = customer.Id;
+        file.Stored(quote);
+        var earlierInvoice = Sale(file, "00000096", 80m, customer.Id);
+        var service = file.Service<ISaleContainerService>();
+        var reset = new SaleEventResetParameters { LoadingAction = SaleEventContainerLoadingAction.ConvertFromQuote, SaleId = quote.Id };
+
+        var container = service.GetCompositeObjectNewSaleEventContainer(null, reset).ObjectContainer;
+
+        var invoice = container.SaleEvent;
+        Assert.NotSame(earlierInvoice, invoice);
+        Assert.Equal((quote, (int?)customer.Id, true), (container.ConvertedSaleQuote, container.SelectedCardId, invoice.IsNew));
+        invoice.Lines.Add(file.New<ISaleEventLine>());
+        Assert.True(service.ProcessContainer(container, out _, out _, out _, out _, out _));
+        var handed = Assert.IsType<SaleEventContainer>(Assert.Single(RunNewStack.CallsFor(file)).Value[1]);
+        Assert.Same(quote, handed.ConvertedSaleQuote);
+        Assert.Contains(GenericService.CallsFor(file), c => c.Key == "UpdatingOriginatingQuote" && c.Value[1] == handed.SaleEvent);
+    }
+
+    [Fact]
     public void SalesRegisterListsTheCustomersOrdersQuotesAndInvoicesAndItsReturnsApart()
     {
         var file = TestCompanyFile.Open();
