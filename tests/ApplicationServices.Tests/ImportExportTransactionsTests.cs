@@ -468,6 +468,30 @@ public class ImportExportTransactionsTests
             payment.Lines.Select(l => (l.AccountId.Value, l.Description, l.Amount.Value, l.TaxTransaction.TaxCodeId, l.TaxTransaction.Component.Single().Amount.Value)));
     }
 
+    [Fact]
+    public void ReceiveMoneyImportStoresAReceiptItsFirstRecordTotalsWithTheAllocationsOfTheOthers()
+    {
+        var file = TestCompanyFile.Open();
+        var customer = StoredCustomer(file, "Acme Pty Ltd");
+        var bank = StoredBankAccount(file, "1-1110", "Cheque account");
+        var interest = ImportExportTests.StoredAccount(file, "8-1000", "Interest income");
+        var rent = ImportExportTests.StoredAccount(file, "8-2000", "Rent income");
+        var gst = StoredTaxCode(file, "GST", 10);
+
+        var results = file.Service<ICashReceiptImportService>().Import(file, ImportExportFile.Tab(
+            "{}",
+            "AccountId\tEventId\tDateOccurred\tLastName\tMemo\tAllocationAccountId\tDescription\tAmount\tTaxCodeId\tEffectiveTaxAmount",
+            "11110\tCR000007\t2026-07-06\tAcme Pty Ltd\tSundry receipts\t\t\t550.00\t\t",
+            "11110\tCR000007\t2026-07-06\tAcme Pty Ltd\tSundry receipts\t81000\tInterest\t50.00\t\t",
+            "11110\tCR000007\t2026-07-06\tAcme Pty Ltd\tSundry receipts\t82000\tShed rent\t500.00\tGST\t50.00"), DuplicateCheckMode.UpdateExisting, IdentifyBy.Name);
+
+        ImportExportFile.AssertNoErrors(results);
+        var receipt = file.Service<ICashReceiptService>().GetAllItems().Single();
+        Assert.Equal(("CR000007", customer.Id, bank.Id, new DateTime(2026, 7, 6), "Sundry receipts"), (receipt.EventId, receipt.CardId.Value, receipt.AccountId.Value, receipt.DateOccurred, receipt.Memo));
+        Assert.Equal(new[] { (interest.Id, "Interest", 50m, 0, 0m), (rent.Id, "Shed rent", 500m, gst.Id, 50m) },
+            receipt.Lines.Select(l => (l.AccountId.Value, l.Description, l.Amount.Value, l.TaxTransaction.TaxCodeId, l.TaxTransaction.Component.Sum(c => c.Amount.Value))));
+    }
+
     internal static IAccount StoredBankAccount(CompanyFile file, string number, string name)
     {
         var account = ImportExportTests.StoredAccount(file, number, name);
