@@ -1,5 +1,5 @@
-// Stand-in for the presentation layer's export services of transactions (VALNEVIK.Huxley.Presentation.API.Export): sales and purchases
-// a row per line, as Presentation.API.Export.cs lays out the other kinds of data. A line's account and job are written by number (as
+// Stand-in for the presentation layer's export services of transactions (VALNEVIK.Huxley.Presentation.API.Export): sales, purchases,
+// spend and receive money a row per line, as Presentation.API.Export.cs lays out the other kinds of data. A line's account and job are written by number (as
 // the general journal's are), its tax code by code, its card by name.
 using System.Collections.Generic;
 using System.Linq;
@@ -128,6 +128,65 @@ namespace VALNEVIK.Huxley.Presentation.API.Export
                         view.DetailDate = professional.Date;
                         break;
                 }
+                return view;
+            }).ToList();
+        }
+    }
+
+    /// <summary>
+    /// Spend money transactions, a row per allocation line: the bank account and allocation account by number (as the import reads them),
+    /// the payee's name and the transaction's address, the line's job and tax code and amounts (the export writes the transaction's own row).
+    /// </summary>
+    [RegisterProfiledType(typeof(ICashPaymentPresentationExportService))]
+    public class CashPaymentPresentationExportService : TransactionPresentationExportService<ICashPaymentDetail, ICashPaymentEvent>, ICashPaymentPresentationExportService
+    {
+        public CashPaymentPresentationExportService(ICompanyFile companyFile) : base(companyFile)
+        {
+        }
+
+        protected override IEnumerable<ICashPaymentDetail> Views(ICashPaymentEvent entity)
+        {
+            return entity.Lines.Select(line =>
+            {
+                var view = ToView(entity);
+                view.EventRecordId = entity.Id;
+                view.AccountId = AccountNumber(Stored<IAccount>(entity.AccountId));
+                (view.LastName, view.FirstName) = CardName(entity.CardId);
+                view.Address1 = view.Address2 = view.Address3 = view.Address4 = entity.Address;
+                view.DeliveryIntention = (int)entity.DocumentActionIntended;
+                view.AllocationAccountId = AccountNumber(Stored<IAccount>(line.AccountId));
+                view.Amount = Value(line.Amount);
+                view.JobId = JobIdentifier(line.JobId);
+                view.TaxCodeId = TaxCode(line.TaxTransaction);
+                view.EffectiveTaxAmount = TaxAmount(line.TaxTransaction);
+                view.CurrencyId = entity.ForeignCurrencyId.HasValue ? entity.ForeignCurrencyId.ToString() : string.Empty;
+                return view;
+            }).ToList();
+        }
+    }
+
+    /// <summary>Receive money transactions, a row per allocation line, written as spend money's are.</summary>
+    [RegisterProfiledType(typeof(ICashReceiptPresentationExportService))]
+    public class CashReceiptPresentationExportService : TransactionPresentationExportService<ICashReceiptDetail, ICashReceiptEvent>, ICashReceiptPresentationExportService
+    {
+        public CashReceiptPresentationExportService(ICompanyFile companyFile) : base(companyFile)
+        {
+        }
+
+        protected override IEnumerable<ICashReceiptDetail> Views(ICashReceiptEvent entity)
+        {
+            return entity.Lines.Select(line =>
+            {
+                var view = ToView(entity);
+                view.EventRecordId = entity.Id;
+                view.AccountId = AccountNumber(Stored<IAccount>(entity.AccountId));
+                (view.LastName, view.FirstName) = CardName(entity.CardId);
+                view.AllocationAccountId = AccountNumber(Stored<IAccount>(line.AccountId));
+                view.Amount = Value(line.Amount);
+                view.JobId = JobIdentifier(line.JobId);
+                view.TaxCodeId = TaxCode(line.TaxTransaction);
+                view.EffectiveTaxAmount = TaxAmount(line.TaxTransaction);
+                view.CurrencyId = entity.ForeignCurrencyId.HasValue ? entity.ForeignCurrencyId.ToString() : string.Empty;
                 return view;
             }).ToList();
         }

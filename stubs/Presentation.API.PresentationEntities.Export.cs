@@ -464,19 +464,49 @@ namespace VALNEVIK.Huxley.Presentation.API.PresentationEntities.Export
     {
     }
 
-    /// <summary>A line of a spend money transaction with its transaction's account, payee and date (EventRecordId: the transaction's).</summary>
+    /// <summary>
+    /// A line of a spend money transaction with its transaction's account, payee and date (EventRecordId: the transaction's) in the spend
+    /// money layout's fields: accounts by number as the import reads them, the payee's name, the whole address in each address line, the
+    /// line's tax code by code, the remittance status as the number of its document action. A line's fields are those the export clears
+    /// on the transaction's own row (allocation account, job, tax code and tax): no description.
+    /// </summary>
     public interface ICashPaymentDetail : IEntity
     {
-        decimal? Amount { get; set; }
-        decimal? EffectiveTaxAmount { get; set; }
         int EventRecordId { get; set; }
+        [ImportExport(ImportExportAttributeName.CashPayment_AccountId, "AccountId")] string AccountId { get; set; }
+        [ImportExport(ImportExportAttributeName.CashPayment_ChequeNumber, "EventId")] string EventId { get; set; }
+        [ImportExport(ImportExportAttributeName.CashPayment_Date, "DateOccurred")] DateTime DateOccurred { get; set; }
+        [ImportExport(ImportExportAttributeName.CashPayment_LastName, "LastName")] string LastName { get; set; }
+        [ImportExport(ImportExportAttributeName.CashPayment_FirstName, "FirstName")] string FirstName { get; set; }
+        [ImportExport(ImportExportAttributeName.CashPayment_Address1, "Address1")] string Address1 { get; set; }
+        [ImportExport(ImportExportAttributeName.CashPayment_Address2, "Address2")] string Address2 { get; set; }
+        [ImportExport(ImportExportAttributeName.CashPayment_Address3, "Address3")] string Address3 { get; set; }
+        [ImportExport(ImportExportAttributeName.CashPayment_Address4, "Address4")] string Address4 { get; set; }
+        [ImportExport(ImportExportAttributeName.CashPayment_Memo, "Memo")] string Memo { get; set; }
+        [ImportExport(ImportExportAttributeName.CashPayment_AllocationAccountId, "AllocationAccountId")] string AllocationAccountId { get; set; }
+        [ImportExport(ImportExportAttributeName.CashPayment_Amount, "Amount")] decimal? Amount { get; set; }
+        [ImportExport(ImportExportAttributeName.CashPayment_JobId, "JobId")] string JobId { get; set; }
+        [ImportExport(ImportExportAttributeName.CashPayment_TaxCodeId, "TaxCodeId")] string TaxCodeId { get; set; }
+        [ImportExport(ImportExportAttributeName.CashPayment_TaxAmount, "EffectiveTaxAmount")] decimal? EffectiveTaxAmount { get; set; }
+        [ImportExport(ImportExportAttributeName.CashPayment_CurrencyCode, "CurrencyId")] string CurrencyId { get; set; }
+        [ImportExport(ImportExportAttributeName.CashPayment_DeliveryStatus, "DeliveryIntention")] int DeliveryIntention { get; set; }
     }
 
-    /// <summary>A line of a receive money transaction with its transaction's account, payer and date (EventRecordId: the transaction's).</summary>
+    /// <summary>A line of a receive money transaction with its transaction's account, payer and date (EventRecordId: the transaction's), written as a spend money line is.</summary>
     public interface ICashReceiptDetail : IEntity
     {
-        decimal? Amount { get; set; }
-        decimal? EffectiveTaxAmount { get; set; }
         int EventRecordId { get; set; }
+        [ImportExport(ImportExportAttributeName.CashReceipt_AccountId, "AccountId")] string AccountId { get; set; }
+        [ImportExport(ImportExportAttributeName.CashReceipt_EventId, "EventId")] string EventId { get; set; }
+        [ImportExport(ImportExportAttributeName.CashReceipt_Date, "DateOccurred")] DateTime DateOccurred { get; set; }
+        [ImportExport(ImportExportAttributeName.CashReceipt_LastName, "LastName")] string LastName { get; set; }
+        [ImportExport(ImportExportAttributeName.CashReceipt_FirstName, "FirstName")] string FirstName { get; set; }
+        [ImportExport(ImportExportAttributeName.CashReceipt_Memo, "Memo")] string Memo { get; set; }
+        [ImportExport(ImportExportAttributeName.CashReceipt_AllocationAccountId, "AllocationAccountId")] string AllocationAccountId { get; set; }
+        [ImportExport(ImportExportAttributeName.CashReceipt_Amount, "Amount")] decimal? Amount { get; set; }
+        [ImportExport(ImportExportAttributeName.CashReceipt_JobId, "JobId")] string JobId { get; set; }
+        [ImportExport(ImportExportAttributeName.CashReceipt_TaxCodeId, "TaxCodeId")] string TaxCodeId { get; set; }
+        [ImportExport(ImportExportAttributeName.CashReceipt_TaxAmount, "EffectiveTaxAmount")] decimal? EffectiveTaxAmount { get; set; }
+        [ImportExport(ImportExportAttributeName.CashReceipt_CurrencyCode, "CurrencyId")] string CurrencyId { get; set; }
     }
 }

@@ -492,6 +492,72 @@ public class ImportExportTransactionsTests
             receipt.Lines.Select(l => (l.AccountId.Value, l.Description, l.Amount.Value, l.TaxTransaction.TaxCodeId, l.TaxTransaction.Component.Sum(c => c.Amount.Value))));
     }
 
+    [Fact]
+    public void SpendMoneyExportWritesEachPaymentAsItsOwnRowAndItsAllocations()
+    {
+        var file = TestCompanyFile.Open();
+        StoredSupplier(file, "Paper Co");
+        StoredBankAccount(file, "1-1110", "Cheque account");
+        ImportExportTests.StoredAccount(file, "6-2000", "Stationery");
+        ImportExportTests.StoredAccount(file, "6-2100", "Postage");
+        ImportExportFile.AssertNoErrors(file.Service<ICashPaymentImportService>().Import(file, ImportExportFile.Tab(
+            "{}",
+            "AccountId\tEventId\tDateOccurred\tLastName\tFirstName\tCardId\tRecordId\tMemo\tAllocationAccountId\tDescription\tAmount",
+            "11110\t501\t2026-07-05\tPaper Co\t\t\t\tOffice supplies\t\t\t1100.00",
+            "11110\t501\t2026-07-05\tPaper Co\t\t\t\tOffice supplies\t62000\tPaper\t1080.00",
+            "11110\t501\t2026-07-05\tPaper Co\t\t\t\tOffice supplies\t62100\tStamps\t20.00",
+            "",
+            "11110\t502\t2026-07-06\tPaper Co\t\t\t\tStamps\t\t\t5.00",
+            "11110\t502\t2026-07-06\tPaper Co\t\t\t\tStamps\t62100\tStamps\t5.00"), DuplicateCheckMode.Update, IdentifyBy.LastNameAndFirstName));
+
+        var text = file.Service<ICashPaymentExportService>().Export();
+
+        var lines = text.Replace("\r", "").Split('\n');
+        var columns = lines[1].Split('\t').ToList();
+        Assert.Equal((9, "{}", "", ""), (lines.Length, lines[0], lines[5], lines[8]));
+        Assert.Equal(new[]
+        {
+            ("11110", "501", "07/05/2026", "Paper Co", "Office supplies", "", "1,100.00"),
+            ("", "501", "07/05/2026", "Paper Co", "Office supplies", "62000", "1,080.00"),
+            ("", "501", "07/05/2026", "Paper Co", "Office supplies", "62100", "20.00"),
+            ("11110", "502", "07/06/2026", "Paper Co", "Stamps", "", "5.00"),
+            ("", "502", "07/06/2026", "Paper Co", "Stamps", "62100", "5.00")
+        }, new[] { lines[2], lines[3], lines[4], lines[6], lines[7] }.Select(l => l.Split('\t')).Select(f => (f[columns.IndexOf("AccountId")],
+            f[columns.IndexOf("EventId")], f[columns.IndexOf("DateOccurred")], f[columns.IndexOf("LastName")], f[columns.IndexOf("Memo")],
+            f[columns.IndexOf("AllocationAccountId")], f[columns.IndexOf("Amount")])));
+    }
+
+    [Fact]
+    public void ReceiveMoneyExportWritesEachReceiptAsItsOwnRowWithTheTaxAndItsAllocations()
+    {
+        var file = TestCompanyFile.Open();
+        StoredCustomer(file, "Acme Pty Ltd");
+        StoredBankAccount(file, "1-1110", "Cheque account");
+        ImportExportTests.StoredAccount(file, "8-1000", "Interest income");
+        ImportExportTests.StoredAccount(file, "8-2000", "Rent income");
+        StoredTaxCode(file, "GST", 10);
+        ImportExportFile.AssertNoErrors(file.Service<ICashReceiptImportService>().Import(file, ImportExportFile.Tab(
+            "{}",
+            "AccountId\tEventId\tDateOccurred\tLastName\tMemo\tAllocationAccountId\tAmount\tTaxCodeId\tEffectiveTaxAmount",
+            "11110\tCR000007\t2026-07-06\tAcme Pty Ltd\tSundry receipts\t\t550.00\t\t",
+            "11110\tCR000007\t2026-07-06\tAcme Pty Ltd\tSundry receipts\t81000\t50.00\t\t",
+            "11110\tCR000007\t2026-07-06\tAcme Pty Ltd\tSundry receipts\t82000\t500.00\tGST\t50.00"), DuplicateCheckMode.UpdateExisting, IdentifyBy.Name));
+
+        var text = file.Service<ICashReceiptExportService>().Export();
+
+        var lines = text.Replace("\r", "").Split('\n');
+        var columns = lines[1].Split('\t').ToList();
+        Assert.Equal((6, "{}", ""), (lines.Length, lines[0], lines[5]));
+        Assert.Equal(new[]
+        {
+            ("11110", "CR000007", "07/06/2026", "Acme Pty Ltd", "", "$600.00", "", ""),
+            ("", "CR000007", "07/06/2026", "Acme Pty Ltd", "81000", "$50.00", "", "$0.00"),
+            ("", "CR000007", "07/06/2026", "Acme Pty Ltd", "82000", "$500.00", "GST", "$50.00")
+        }, lines.Skip(2).Take(3).Select(l => l.Split('\t')).Select(f => (f[columns.IndexOf("AccountId")], f[columns.IndexOf("EventId")],
+            f[columns.IndexOf("DateOccurred")], f[columns.IndexOf("LastName")], f[columns.IndexOf("AllocationAccountId")], f[columns.IndexOf("Amount")],
+            f[columns.IndexOf("TaxCodeId")], f[columns.IndexOf("EffectiveTaxAmount")])));
+    }
+
     internal static IAccount StoredBankAccount(CompanyFile file, string number, string name)
     {
         var account = ImportExportTests.StoredAccount(file, number, name);
