@@ -483,7 +483,9 @@ namespace VALNEVIK.Huxley.BusinessLayer.Framework.Core
     /// Implements any business service contract by the names of its members, against the company file's store:
     /// GetNew.../Create.../Get...Line() make a new entity (arguments set the properties of the same name; GetNewEmployee sets its Type to Employee), GetItemById, GetAll.../GetItems,
     /// Get&lt;Qualifier&gt;...s (the entities whose Is&lt;Qualifier&gt; flag is set), Get...(keys) (the entity of each key's values),
-    /// Get...By&lt;Property&gt;(value), Get...IdBy&lt;Property&gt;(value) (the ids of the service's entities it finds: GetPurchasesIdByEventId(eventId)),
+    /// Get...By&lt;Property&gt;(value), Get...IdBy&lt;Property&gt;(value) (the ids of the service's entities it finds: GetPurchasesIdByEventId(eventId)), Get&lt;X&gt;IdsBy&lt;Property&gt;(values)
+    /// (of a service of no entity: the ids of the stored I&lt;X&gt; ones found so, GetEmployeeIdsByPaymentFrequency(...)), a list getter handed the id of what its entities belong to
+    /// (GetTimesheetSummary(employeeId, ...): those whose property of that name holds it, or none),
     /// Delete...By&lt;Property&gt;(value), Set...(value, entity) (sets the entity's property named as the value),
     /// Make&lt;Kind&gt;(entity, yes) (sets the entity's Is&lt;Kind&gt;: an item made sold, and hands it back),
     /// Get&lt;Document&gt;(a document of another kind) (GetSaleEvent(quote)): a new document with the given one's values of the same names,
@@ -614,11 +616,13 @@ namespace VALNEVIK.Huxley.BusinessLayer.Framework.Core
                 var found = _companyFile.Entities(type).FirstOrDefault(e => e.Id == (int)values[0]);
                 return name == "ItemExists" ? (object)(found != null) : found;
             }
-            var idsOf = name.StartsWith("Get", StringComparison.Ordinal) && values.Length == 1 && returnType.IsAssignableFrom(typeof(List<int>)) ? ServiceEntityType(method) : null;
-            var idsBy = name.IndexOf("IdBy", StringComparison.Ordinal) > 0 ? name.IndexOf("IdBy", StringComparison.Ordinal) + 4 : name.IndexOf("IdsBy", StringComparison.Ordinal) + 5;
-            if (idsOf != null && idsBy > 4)
+            // the ids of the service's entities, else of the stored I<X> ones (GetEmployeeIdsByPaymentFrequency(...)), that Get...IdBy<Property>(value), Get<X>IdsBy<Property>(values) find
+            var idsAt = name.IndexOf("IdBy", StringComparison.Ordinal) > 0 ? name.IndexOf("IdBy", StringComparison.Ordinal) : name.IndexOf("IdsBy", StringComparison.Ordinal);
+            var idsBy = idsAt > 3 ? name.IndexOf("By", idsAt, StringComparison.Ordinal) + 2 : -1;
+            var idsOf = name.StartsWith("Get", StringComparison.Ordinal) && idsBy > 0 && values.Length > 0 && returnType.IsAssignableFrom(typeof(List<int>)) ? ServiceEntityType(method) ?? StoredContract("I" + name.Substring(3, idsAt - 3)) : null;
+            if (idsOf != null)
             {
-                return _companyFile.Entities(idsOf).Where(e => Matches(e, name.Substring(idsBy), parameterInfos.Last().Name, values[0])).Select(e => e.Id).ToList();
+                return _companyFile.Entities(idsOf).Where(e => values.Length == 1 ? Matches(e, name.Substring(idsBy), parameterInfos.Last().Name, values[0]) : MatchesEach(e, parameterInfos, args)).Select(e => e.Id).ToList();
             }
             var keys = values.OfType<IEnumerable>().Where(a => !(a is string)).SelectMany(a => a.Cast<object>()).Concat(values).Where(IsKey).ToList();
             if (name.StartsWith("Get", StringComparison.Ordinal) && keys.Count > 0 && typeof(IEntity).IsAssignableFrom(elementType ?? returnType))
@@ -637,6 +641,10 @@ namespace VALNEVIK.Huxley.BusinessLayer.Framework.Core
                 else if (byIndex > 0 && values.Length > 1)
                 {
                     found = found.Where(e => MatchesEach(e, parameterInfos, args));
+                }
+                else if (byIndex < 0 && values.Length > 0)
+                {
+                    found = found.Where(e => BelongsTo(e, parameterInfos, args));
                 }
                 if (!NamesTheType(name, byIndex, elementType))
                 {
@@ -752,6 +760,12 @@ namespace VALNEVIK.Huxley.BusinessLayer.Framework.Core
                 .Select(t => t.GetGenericArguments()[0]).FirstOrDefault();
         }
 
+        /// <summary>The contract of the given name that a stored entity has (IEmployee), if any is stored.</summary>
+        private Type StoredContract(string name)
+        {
+            return _companyFile.Entities(typeof(IEntity)).SelectMany(e => e.GetType().GetInterfaces()).FirstOrDefault(t => t.Name == name);
+        }
+
         /// <summary>
         /// The yes/no flag of the service's entity that a question by id names (IsItemExistIsInventoriedItem(id), AreAnyInventoriedItem(ids):
         /// the item's IsInventoried), where the service is one of an entity and the question is asked of ids.
@@ -785,6 +799,19 @@ namespace VALNEVIK.Huxley.BusinessLayer.Framework.Core
                            properties.FirstOrDefault(p => p.Name + "s" == propertyName) ??
                            properties.FirstOrDefault(p => string.Equals(p.Name, parameterName, StringComparison.OrdinalIgnoreCase));
             return property != null && (Equals(property.GetValue(entity), value) || (NoText(property.GetValue(entity)) && NoText(value)));
+        }
+
+        /// <summary>
+        /// Whether the entity belongs to each entity whose id a list getter without By is handed (GetTimesheetSummary(employeeId, customerId, ...)
+        /// lists the employee's timesheets): one whose property of the parameter's name (...Id) holds another id is left out; an id not given (null), or
+        /// an entity that names none (0), is any.
+        /// </summary>
+        private static bool BelongsTo(IEntity entity, ParameterInfo[] parameters, object[] args)
+        {
+            var properties = entity.GetType().GetInterfaces().SelectMany(t => t.GetProperties()).ToList();
+            return parameters.Select((p, i) => Tuple.Create(properties.FirstOrDefault(q => string.Equals(q.Name, p.Name, StringComparison.OrdinalIgnoreCase)), args[i]))
+                             .Where(m => m.Item1 != null && m.Item2 != null && m.Item1.Name.EndsWith("Id", StringComparison.Ordinal))
+                             .All(m => Equals(m.Item1.GetValue(entity) ?? 0, 0) || Equals(m.Item1.GetValue(entity), m.Item2));
         }
 
         /// <summary>A text that is empty, or no text: a card without a first name matches the first name "" that a file gives.</summary>

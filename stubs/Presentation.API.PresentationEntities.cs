@@ -385,6 +385,7 @@ namespace VALNEVIK.Huxley.Presentation.API.PresentationEntities
     /// <summary>A timesheet (or, with an activity, an activity slip) and how many of its hours are paid already.</summary>
     public interface ITimesheetSummary : IEntity
     {
+        int EmployeeId { get; set; }
         int? Activity { get; set; }
         int? Customer { get; set; }
         int? Job { get; set; }

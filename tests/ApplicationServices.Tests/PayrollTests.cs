@@ -315,6 +315,44 @@ public class PayrollTests
     }
 
     [Fact]
+    public void ProcessPayrollPaysEachEmployeeOfThePayRunTheirOwnTimesheetHours()
+    {
+        var file = TestCompanyFile.Open();
+        ((IIntCompanyPreferences)file.Service<ICompanyPreferencesService>().GetPreferences()).UseTimesheets = true;
+        var (ada, bob) = (file.Stored<IEmployee>(), file.Stored<IEmployee>());
+        foreach (var employee in new[] { ada, bob })
+        {
+            var details = file.Stored<IEmployeePayrollDetails>();
+            (details.EmployeeId, details.PayFrequency, details.PayBasis) = (employee.Id, FrequencyOfPay.Weekly, EmployeePayBasis.Hourly);
+            var week = file.Stored<IPayrollTimesheetSummary>();
+            (week.EmployeeId, week.StartDate, week.EndDate) = (employee.Id, new DateTime(2025, 3, 3), new DateTime(2025, 3, 9));
+        }
+        var adas = Timesheet(file, null, 8m, 3m);
+        var bobs = Timesheet(file, null, 7.5m, null);
+        var bobsSlip = Timesheet(file, 4, 2m, null);
+        (adas.EmployeeId, bobs.EmployeeId, bobsSlip.EmployeeId) = (ada.Id, bob.Id, bob.Id);
+        var service = file.Service<IProcessPayrollContainerService>();
+        var filter = GenericEntity.Create<IProcessPayrollFilter>();
+        (filter.IsFirstLoad, filter.Options) = (true, ProcessPayrollEmployeeOptions.MultipleEmployees);
+        var container = service.GetContainerObjectByFilter(null, filter).ObjectContainer;
+        Assert.Equal(2, container.AllEmployeePayrollDetails.Count);
+        (container.ProcessPayrollFilter, container.IsSavePayRunTemplates) = (filter, true);
+        (container.PayrollRun.PayPeriodStart, container.PayrollRun.PayPeriodEnd) = (new DateTime(2025, 3, 3), new DateTime(2025, 3, 9));
+        container.PayrollTimesheetCheckList = container.PayrollTimesheetSummaryList.ToDictionary(week => week, week => true);
+
+        Assert.True(service.ProcessContainer(container, out _, out var payRun, out var result));
+
+        var call = GenericService.CallsFor(file).Single(c => c.Key == "AddEmployeeTemplates");
+        var paid = ((List<EmployeePayRunData>)call.Value[1]).ToDictionary(p => p.EmployeeId, p => p.HourlyPayData.Select(h => (h.TimeSheetId, h.ActivitySlipId, h.Hours)));
+        Assert.Equal(new object[] { payRun.Id, false }, new[] { call.Value[0], call.Value[2] });
+        Assert.Equal(new[] { ((int?)adas.Id, (int?)null, 5m) }, paid[ada.Id]);
+        Assert.Equal(new[] { ((int?)bobs.Id, (int?)null, 7.5m), (null, bobsSlip.Id, 2m) }, paid[bob.Id]);
+        Assert.Equal(2, paid.Count);
+        Assert.Equal(ValidationCodes.None, result.ValidationCodes);
+        Assert.Equal(new[] { ada.Id, bob.Id }, payRun.Lines.Select(line => line.EmployeeId));
+    }
+
+    [Fact]
     public void PayLiabilitiesPayTheTickedRowsAsLinesOfTheirKind()
     {
         var file = TestCompanyFile.Open();
