@@ -3,6 +3,7 @@ using System.Linq;
 using VALNEVIK.Huxley.API.Core;
 using VALNEVIK.Huxley.API.Entities;
 using VALNEVIK.Huxley.API.Entities.Lines;
+using VALNEVIK.Huxley.API.Entities.TimeBilling;
 using VALNEVIK.Huxley.API.Services.Accounting;
 using VALNEVIK.Huxley.API.Services.CompanyFile.ImportExport;
 using VALNEVIK.Huxley.API.Services.CompanyFile.ImportExport.Entities;
@@ -206,12 +207,7 @@ public class ImportExportTransactionsTests
         var file = TestCompanyFile.Open();
         var customer = StoredCustomer(file, "Acme Pty Ltd");
         var income = ImportExportTests.StoredAccount(file, "4-4000", "Consulting income");
-        var activities = file.Service<IActivityService>();
-        var consulting = activities.GetNewItem();
-        consulting.Identifier = "CONSULT";
-        consulting.Name = "Consulting";
-        consulting.IncomeAccountId = income.Id;
-        consulting = activities.InsertItem(consulting);
+        var consulting = StoredActivity(file, "CONSULT", income);
 
         var results = file.Service<ISalesTimebillingImportService>().Import(file, ImportExportFile.Tab(
             "{}",
@@ -556,6 +552,50 @@ public class ImportExportTransactionsTests
         }, lines.Skip(2).Take(3).Select(l => l.Split('\t')).Select(f => (f[columns.IndexOf("AccountId")], f[columns.IndexOf("EventId")],
             f[columns.IndexOf("DateOccurred")], f[columns.IndexOf("LastName")], f[columns.IndexOf("AllocationAccountId")], f[columns.IndexOf("Amount")],
             f[columns.IndexOf("TaxCodeId")], f[columns.IndexOf("EffectiveTaxAmount")])));
+    }
+
+    [Fact]
+    public void ActivitySlipImportStoresASlipForItsEmployeeCustomerAndActivity()
+    {
+        var file = TestCompanyFile.Open();
+        var employee = StoredEmployee(file, "Smith", "John");
+        var customer = StoredCustomer(file, "Acme Pty Ltd");
+        var consulting = StoredActivity(file, "CONSULT", ImportExportTests.StoredAccount(file, "4-4000", "Consulting income"));
+        var job = StoredJob(file, "J100");
+
+        var results = file.Service<IActivitySlipImportService>().Import(file, ImportExportFile.Tab(
+            "{}",
+            "SlipId\tDate\tName\tName2\tCustName\tActivityId\tJob\tUnits\tRate\tNotes",
+            "SL000001\t2026-07-07\tSmith\tJohn\tAcme Pty Ltd\tCONSULT\tJ100\t2.5\t120.00\tSite work"), DuplicateCheckMode.Reject, IdentifyBy.GetRecordByContactNameExactMatch);
+
+        ImportExportFile.AssertNoErrors(results);
+        var slip = file.Service<IActivitySlipService>().GetAllItems().Single();
+        Assert.Equal(("SL000001", new DateTime(2026, 7, 7), employee.Id, customer.Id, consulting.Id, job.Id, "Site work"),
+            (slip.Identifier, slip.Date, slip.ProviderCardId, slip.CustomerId.Value, slip.ActivityId, slip.JobId.Value, slip.Notes));
+        Assert.Equal((2.5m, 120m), (slip.UnitCount, slip.Rate));
+    }
+
+    internal static IEmployee StoredEmployee(CompanyFile file, string lastName, string firstName)
+    {
+        var cards = file.Service<ICardService>();
+        var employee = cards.GetNewEmployee();
+        employee.Name = lastName;
+        employee.Name2 = firstName;
+        employee.IsIndividual = true;
+        employee.Type = CardType.Employee;
+        cards.InsertItem(employee);
+        return employee;
+    }
+
+    internal static IActivity StoredActivity(CompanyFile file, string identifier, IAccount income)
+    {
+        var activities = file.Service<IActivityService>();
+        var activity = activities.GetNewItem();
+        activity.Identifier = identifier;
+        activity.Name = identifier;
+        activity.IncomeAccountId = income.Id;
+        activity.Chargeable = true;
+        return activities.InsertItem(activity);
     }
 
     internal static IAccount StoredBankAccount(CompanyFile file, string number, string name)
