@@ -3,12 +3,15 @@ using System.Linq;
 using VALNEVIK.Huxley.API.Core;
 using VALNEVIK.Huxley.API.Entities;
 using VALNEVIK.Huxley.API.Entities.Lines;
+using VALNEVIK.Huxley.API.Entities.PayrollAU;
 using VALNEVIK.Huxley.API.Entities.TimeBilling;
 using VALNEVIK.Huxley.API.Services.Accounting;
 using VALNEVIK.Huxley.API.Services.CompanyFile.ImportExport;
 using VALNEVIK.Huxley.API.Services.CompanyFile.ImportExport.Entities;
 using VALNEVIK.Huxley.API.Services.Entities;
+using VALNEVIK.Huxley.API.Services.PayrollAU;
 using VALNEVIK.Huxley.API.Services.TimeBilling;
+using VALNEVIK.Huxley.BusinessLayer.Entities;
 using VALNEVIK.Huxley.BusinessLayer.Framework.Core;
 using Xunit;
 
@@ -573,6 +576,39 @@ public class ImportExportTransactionsTests
         Assert.Equal(("SL000001", new DateTime(2026, 7, 7), employee.Id, customer.Id, consulting.Id, job.Id, "Site work"),
             (slip.Identifier, slip.Date, slip.ProviderCardId, slip.CustomerId.Value, slip.ActivityId, slip.JobId.Value, slip.Notes));
         Assert.Equal((2.5m, 120m), (slip.UnitCount, slip.Rate));
+    }
+
+    [Fact]
+    public void TimesheetImportStoresTheHoursAnEmployeeWorkedInAPayrollCategoryOfTheirs()
+    {
+        var file = TestCompanyFile.Open();
+        var employee = StoredEmployee(file, "Smith", "John");
+        var customer = StoredCustomer(file, "Acme Pty Ltd");
+        var job = StoredJob(file, "J100");
+        var hourly = StoredHourlyCategory(file, employee, "Base Hourly");
+
+        var results = file.Service<ITimesheetImportService>().Import(file, ImportExportFile.Tab(
+            "{}",
+            "LastName\tFirstName\tPayrollCategory\tJob\tCustomerLastName\tCustomerFirstName\tNotes\tDate\tUnits",
+            "Smith\tJohn\tBase Hourly\tJ100\tAcme Pty Ltd\t\tFit-out\t2026-07-08\t7.5"), DuplicateCheckMode.CardIdentifier, IdentifyBy.Name);
+
+        ImportExportFile.AssertNoErrors(results);
+        var entry = file.Service<ITimesheetEntryService>().GetAllItems().Single();
+        Assert.Equal((employee.Id, new DateTime(2026, 7, 8), hourly.Id, job.Id, customer.Id, 7.5m, "Fit-out"),
+            (entry.EmployeeId, entry.Date, entry.HourlyWagesPayrollCategoryId.Value, entry.JobId.Value, entry.CustomerId.Value, entry.Hours, entry.Notes));
+    }
+
+    /// <summary>An hourly wages payroll category stored, in the employee's standard pay.</summary>
+    internal static IWagesPayrollCategory StoredHourlyCategory(CompanyFile file, IEmployee employee, string name)
+    {
+        var category = file.New<IWagesPayrollCategory>();
+        category.Description = name;
+        file.Stored(category);
+        var details = file.New<IEmployeePayrollDetails>();
+        details.EmployeeId = employee.Id;
+        details.StandardPay.Add(new EmployeePayrollDetailsHourlyWagesLine { HourlyWagesPayrollCategoryId = category.Id });
+        file.Stored(details);
+        return category;
     }
 
     internal static IEmployee StoredEmployee(CompanyFile file, string lastName, string firstName)
