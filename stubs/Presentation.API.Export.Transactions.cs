@@ -1,11 +1,12 @@
 // Stand-in for the presentation layer's export services of transactions (VALNEVIK.Huxley.Presentation.API.Export): sales, purchases,
-// spend and receive money a row per line, as Presentation.API.Export.cs lays out the other kinds of data. A line's account and job are written by number (as
+// spend and receive money a row per line, activity slips and timesheet entries a row each, as Presentation.API.Export.cs lays out the other kinds of data. A line's account and job are written by number (as
 // the general journal's are), its tax code by code, its card by name.
 using System.Collections.Generic;
 using System.Linq;
 using VALNEVIK.Huxley.API.Core;
 using VALNEVIK.Huxley.API.Entities;
 using VALNEVIK.Huxley.API.Entities.Lines;
+using VALNEVIK.Huxley.API.Entities.PayrollAU;
 using VALNEVIK.Huxley.API.Entities.TimeBilling;
 using VALNEVIK.Huxley.BusinessLayer.Framework.Core;
 using VALNEVIK.Huxley.Presentation.API.PresentationEntities.Export;
@@ -62,6 +63,18 @@ namespace VALNEVIK.Huxley.Presentation.API.Export
                 return (string.Empty, string.Empty);
             }
             return (card.IsIndividual || string.IsNullOrEmpty(card.CompanyName) ? card.Name : card.CompanyName, card.Name2);
+        }
+
+        protected string CardIdentifier(int? cardId)
+        {
+            var card = Stored<ICard>(cardId);
+            return card == null ? string.Empty : card.Identifier;
+        }
+
+        protected string PayrollCategoryName(int? payrollCategoryId)
+        {
+            var category = Stored<IPayrollCategoryBase>(payrollCategoryId);
+            return category == null ? string.Empty : category.Description;
         }
 
         protected string ItemNumber(int? itemId)
@@ -189,6 +202,53 @@ namespace VALNEVIK.Huxley.Presentation.API.Export
                 view.CurrencyId = entity.ForeignCurrencyId.HasValue ? entity.ForeignCurrencyId.ToString() : string.Empty;
                 return view;
             }).ToList();
+        }
+    }
+
+    /// <summary>Activity slips: the provider's and customer's names and card ID, activity and job by identifier, payroll category by name.</summary>
+    [RegisterProfiledType(typeof(IActivitySlipPresentationExportService))]
+    public class ActivitySlipPresentationExportService : TransactionPresentationExportService<IActivitySlipDetail, IActivitySlip>, IActivitySlipPresentationExportService
+    {
+        public ActivitySlipPresentationExportService(ICompanyFile companyFile) : base(companyFile)
+        {
+        }
+
+        protected override void Fill(IActivitySlip entity, IActivitySlipDetail view)
+        {
+            view.SlipId = entity.Identifier;
+            (view.Name, view.Name2) = CardName(entity.ProviderCardId);
+            view.CardId = CardIdentifier(entity.ProviderCardId);
+            (view.CustName, view.CustName2) = CardName(entity.CustomerId);
+            view.ActivityId = ActivityIdentifier(entity.ActivityId);
+            view.Job = JobIdentifier(entity.JobId);
+            view.PayrollCategory = PayrollCategoryName(entity.HourlySalaryPayrollCategoryId);
+            view.Units = entity.UnitCount;
+            view.AdjustmentUnits = entity.AdjustmentCount;
+            view.AdjustmentDollars = entity.AdjustmentAmount;
+            view.AlreadyBilledUnits = entity.AlreadyBilledCount;
+            view.AlreadyBilledDollars = entity.AlreadyBilledAmount;
+            view.StopTime = entity.EndTime;
+        }
+    }
+
+    /// <summary>Timesheet entries: the employee's and customer's names and card IDs, payroll category by name, job by number.</summary>
+    [RegisterProfiledType(typeof(ITimeSheetPresentationExportService))]
+    public class TimeSheetPresentationExportService : TransactionPresentationExportService<ITimeSheetDetail, ITimesheetEntry>, ITimeSheetPresentationExportService
+    {
+        public TimeSheetPresentationExportService(ICompanyFile companyFile) : base(companyFile)
+        {
+        }
+
+        protected override void Fill(ITimesheetEntry entity, ITimeSheetDetail view)
+        {
+            (view.LastName, view.FirstName) = CardName(entity.EmployeeId);
+            view.EmployeeCardId = CardIdentifier(entity.EmployeeId);
+            (view.CustomerLastName, view.CustomerFirstName) = CardName(entity.CustomerId);
+            view.CustomerCardId = CardIdentifier(entity.CustomerId);
+            view.PayrollCategory = PayrollCategoryName(entity.HourlyWagesPayrollCategoryId);
+            view.Job = JobIdentifier(entity.JobId);
+            view.Units = entity.Hours;
+            view.StartStopTime = entity.StartStopDescription;
         }
     }
 

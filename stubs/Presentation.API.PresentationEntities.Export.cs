@@ -53,8 +53,31 @@ namespace VALNEVIK.Huxley.Presentation.API.PresentationEntities.Export
         [ImportExport(ImportExportAttributeName.Activity_Inactive, "IsVisible")] bool IsVisible { get; set; }
     }
 
+    /// <summary>
+    /// An activity slip in the activity slip layout's fields: its employee's (or supplier's) and customer's names and card ID, its
+    /// activity and job by identifier, the payroll category by its name, its units, rate, adjustments and amounts already billed.
+    /// </summary>
     public interface IActivitySlipDetail : IEntity
     {
+        [ImportExport(ImportExportAttributeName.ActivitySlip_SlipId, "SlipId")] string SlipId { get; set; }
+        [ImportExport(ImportExportAttributeName.ActivitySlip_Date, "Date")] DateTime Date { get; set; }
+        [ImportExport(ImportExportAttributeName.ActivitySlip_Name, "Name")] string Name { get; set; }
+        [ImportExport(ImportExportAttributeName.ActivitySlip_Name2, "Name2")] string Name2 { get; set; }
+        [ImportExport(ImportExportAttributeName.ActivitySlip_CardId, "CardId")] string CardId { get; set; }
+        [ImportExport(ImportExportAttributeName.ActivitySlip_CustName, "CustName")] string CustName { get; set; }
+        [ImportExport(ImportExportAttributeName.ActivitySlip_CustName2, "CustName2")] string CustName2 { get; set; }
+        [ImportExport(ImportExportAttributeName.ActivitySlip_ActivityId, "ActivityId")] string ActivityId { get; set; }
+        [ImportExport(ImportExportAttributeName.ActivitySlip_Job, "Job")] string Job { get; set; }
+        [ImportExport(ImportExportAttributeName.ActivitySlip_PayrollCategory, "PayrollCategory")] string PayrollCategory { get; set; }
+        [ImportExport(ImportExportAttributeName.ActivitySlip_Notes, "Notes")] string Notes { get; set; }
+        [ImportExport(ImportExportAttributeName.ActivitySlip_Units, "Units")] decimal Units { get; set; }
+        [ImportExport(ImportExportAttributeName.ActivitySlip_Rate, "Rate")] decimal Rate { get; set; }
+        [ImportExport(ImportExportAttributeName.ActivitySlip_AdjustmentUnits, "AdjustmentUnits")] decimal AdjustmentUnits { get; set; }
+        [ImportExport(ImportExportAttributeName.ActivitySlip_AdjustmentDollars, "AdjustmentDollars")] decimal AdjustmentDollars { get; set; }
+        [ImportExport(ImportExportAttributeName.ActivitySlip_AlreadyBilledUnits, "AlreadyBilledUnits")] decimal AlreadyBilledUnits { get; set; }
+        [ImportExport(ImportExportAttributeName.ActivitySlip_AlreadyBilledDollars, "AlreadyBilledDollars")] decimal AlreadyBilledDollars { get; set; }
+        [ImportExport(ImportExportAttributeName.ActivitySlip_StartTime, "StartTime")] DateTime? StartTime { get; set; }
+        [ImportExport(ImportExportAttributeName.ActivitySlip_StopTime, "StopTime")] DateTime? StopTime { get; set; }
     }
 
     /// <summary>A line of an inventory adjustment with its adjustment's number, date and memo (EventRecordId: the adjustment's).</summary>
@@ -459,9 +482,24 @@ namespace VALNEVIK.Huxley.Presentation.API.PresentationEntities.Export
         [ImportExport(ImportExportAttributeName.Purchases_PurchaseStatus, "PurchaseStatus")] string PurchaseStatus { get; set; }
     }
 
-    /// <summary>A timesheet entry: its employee, date, hours and what they were for.</summary>
+    /// <summary>
+    /// A timesheet entry in the timesheet layout's fields: its employee's and customer's names and card IDs, the payroll category by its
+    /// name, the job by number, its date, hours and notes.
+    /// </summary>
     public interface ITimeSheetDetail : IEntity
     {
+        [ImportExport(ImportExportAttributeName.Timesheet_LastName, "LastName")] string LastName { get; set; }
+        [ImportExport(ImportExportAttributeName.Timesheet_FirstName, "FirstName")] string FirstName { get; set; }
+        [ImportExport(ImportExportAttributeName.Timesheet_EmployeeCardId, "EmployeeCardId")] string EmployeeCardId { get; set; }
+        [ImportExport(ImportExportAttributeName.Timesheet_PayrollCategory, "PayrollCategory")] string PayrollCategory { get; set; }
+        [ImportExport(ImportExportAttributeName.Timesheet_Job, "Job")] string Job { get; set; }
+        [ImportExport(ImportExportAttributeName.Timesheet_CustomerLastName, "CustomerLastName")] string CustomerLastName { get; set; }
+        [ImportExport(ImportExportAttributeName.Timesheet_CustomerFirstName, "CustomerFirstName")] string CustomerFirstName { get; set; }
+        [ImportExport(ImportExportAttributeName.Timesheet_CustomerCardId, "CustomerCardId")] string CustomerCardId { get; set; }
+        [ImportExport(ImportExportAttributeName.Timesheet_Notes, "Notes")] string Notes { get; set; }
+        [ImportExport(ImportExportAttributeName.Timesheet_Date, "Date")] DateTime Date { get; set; }
+        [ImportExport(ImportExportAttributeName.Timesheet_Units, "Units")] decimal Units { get; set; }
+        [ImportExport(ImportExportAttributeName.Timesheet_StartStopTime, "StartStopTime")] string StartStopTime { get; set; }
     }
 
     /// <summary>

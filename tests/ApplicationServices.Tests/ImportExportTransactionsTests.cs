@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using VALNEVIK.Huxley.API.Core;
 using VALNEVIK.Huxley.API.Entities;
@@ -596,6 +597,54 @@ public class ImportExportTransactionsTests
         var entry = file.Service<ITimesheetEntryService>().GetAllItems().Single();
         Assert.Equal((employee.Id, new DateTime(2026, 7, 8), hourly.Id, job.Id, customer.Id, 7.5m, "Fit-out"),
             (entry.EmployeeId, entry.Date, entry.HourlyWagesPayrollCategoryId.Value, entry.JobId.Value, entry.CustomerId.Value, entry.Hours, entry.Notes));
+    }
+
+    [Fact]
+    public void ActivitySlipExportWritesEachSlipWithItsCardsActivityAndJobByName()
+    {
+        var file = TestCompanyFile.Open();
+        StoredEmployee(file, "Smith", "John");
+        StoredCustomer(file, "Acme Pty Ltd");
+        StoredActivity(file, "CONSULT", ImportExportTests.StoredAccount(file, "4-4000", "Consulting income"));
+        StoredJob(file, "J100");
+        ImportExportFile.AssertNoErrors(file.Service<IActivitySlipImportService>().Import(file, ImportExportFile.Tab(
+            "{}",
+            "SlipId\tDate\tName\tName2\tCustName\tActivityId\tJob\tUnits\tRate\tNotes",
+            "SL000001\t2026-07-07\tSmith\tJohn\tAcme Pty Ltd\tCONSULT\tJ100\t2.5\t120.00\tSite work"), DuplicateCheckMode.Reject, IdentifyBy.GetRecordByContactNameExactMatch));
+
+        var rows = Rows(file.Service<IActivitySlipExportService>().Export());
+
+        var row = Assert.Single(rows);
+        Assert.Equal(("SL000001", "07/07/2026", "Smith", "John", "Acme Pty Ltd", "CONSULT", "J100", "2.50", "120.0000", "Site work"),
+            (row["SlipId"], row["Date"], row["Name"], row["Name2"], row["CustName"], row["ActivityId"], row["Job"], row["Units"], row["Rate"], row["Notes"]));
+    }
+
+    [Fact]
+    public void TimeSheetExportWritesEachEntryWithItsEmployeePayrollCategoryAndJobByName()
+    {
+        var file = TestCompanyFile.Open();
+        var employee = StoredEmployee(file, "Smith", "John");
+        StoredCustomer(file, "Acme Pty Ltd");
+        StoredJob(file, "J100");
+        StoredHourlyCategory(file, employee, "Base Hourly");
+        ImportExportFile.AssertNoErrors(file.Service<ITimesheetImportService>().Import(file, ImportExportFile.Tab(
+            "{}",
+            "LastName\tFirstName\tPayrollCategory\tJob\tCustomerLastName\tNotes\tDate\tUnits",
+            "Smith\tJohn\tBase Hourly\tJ100\tAcme Pty Ltd\tFit-out\t2026-07-08\t7.5"), DuplicateCheckMode.CardIdentifier, IdentifyBy.Name));
+
+        var rows = Rows(file.Service<ITimeSheetExportService>().Export());
+
+        var row = Assert.Single(rows);
+        Assert.Equal(("Smith", "John", "Base Hourly", "J100", "Acme Pty Ltd", "Fit-out", "07/08/2026", "7.50"),
+            (row["LastName"], row["FirstName"], row["PayrollCategory"], row["Job"], row["CustomerLastName"], row["Notes"], row["Date"], row["Units"]));
+    }
+
+    /// <summary>The data rows of an exported file (after its {} line and header), each field by its header label.</summary>
+    private static List<Dictionary<string, string>> Rows(string text)
+    {
+        var lines = text.Replace("\r", "").Split('\n').Where(l => l.Length > 0).ToList();
+        var columns = lines[1].Split('\t');
+        return lines.Skip(2).Select(l => l.Split('\t').Select((value, i) => (columns[i], value)).ToDictionary(f => f.Item1, f => f.Item2)).ToList();
     }
 
     /// <summary>An hourly wages payroll category stored, in the employee's standard pay.</summary>
