@@ -9,6 +9,7 @@ using VALNEVIK.Huxley.API.Enums;
 using VALNEVIK.Huxley.API.Enums.Payroll;
 using VALNEVIK.Huxley.API.Exceptions;
 using VALNEVIK.Huxley.API.MSuper;
+using VALNEVIK.Huxley.API.Projections;
 using VALNEVIK.Huxley.API.Services.Core;
 using VALNEVIK.Huxley.API.Services.Entities;
 using VALNEVIK.Huxley.API.Services.PayrollAU;
@@ -261,6 +262,24 @@ public class PayrollRulesTests
         var refresh = Assert.Single(payments.BatchPaymentIdsToRefresh);
         Assert.Equal((batch.BatchPaymentId, "Pending", "token"), (refresh.BatchPaymentId, refresh.Status, payments.AuthenticationToken));
         AssertRefused("You must provide an Pay Superannuation Event to process", () => service.ProcessContainer(service.GetNewContainer()));
+    }
+
+    [Fact]
+    public void PaySuperannuationReversalOffersTheEventAgainAsANewReversalOfNegatedAmounts()
+    {
+        var file = TestCompanyFile.Open();
+        var paid = file.Stored<IPaySuperannuationEvent>();
+        (paid.EventId, paid.DateOccurred) = ("SP0004", new DateTime(2025, 7, 28));
+        var line = GenericEntity.Create<IPaySuperSummaryProjection>();
+        line.Amount = 412.5m;
+        RunNewStack.Holds(file, "InvokeLoadSuperSummaryForId", new PaySuperannuationContainerResult { PaySuperannuationEvent = paid, PaySuperannuationSummaryList = new List<IPaySuperSummaryProjection> { line } });
+
+        var container = file.Service<IPaySuperannuationContainerService>().GetReversalCompositeObjectById(null, paid.Id).ObjectContainer;
+
+        var reversal = container.PaySuperannuationEvent;
+        Assert.Equal((true, true, (int?)paid.Id, (string)null), (reversal.IsNew, reversal.IsReversal, reversal.ReversalBusinessEventId, reversal.EventId));
+        Assert.Equal("Reversal of SP0004 dated " + new DateTime(2025, 7, 28).ToString("d", file.Culture.CultureInfo), reversal.Memo);
+        Assert.Equal(-412.5m, Assert.Single(container.PaySuperannuationSummaryList).Amount);
     }
 
     [Fact]
