@@ -10,6 +10,7 @@ using VALNEVIK.Huxley.API.Services.Accounting;
 using VALNEVIK.Huxley.API.Services.CompanyFile.ImportExport;
 using VALNEVIK.Huxley.API.Services.CompanyFile.ImportExport.Entities;
 using VALNEVIK.Huxley.API.Services.Entities;
+using VALNEVIK.Huxley.API.Services.Helpers.ImportExportService;
 using VALNEVIK.Huxley.API.Services.PayrollAU;
 using VALNEVIK.Huxley.API.Services.TimeBilling;
 using VALNEVIK.Huxley.BusinessLayer.Entities;
@@ -39,6 +40,30 @@ public class ImportExportTransactionsTests
         Assert.Equal(("GJ000001", "Accrue rent", new DateTime(2026, 7, 1)), (entry.EventId, entry.Memo, entry.DateOccurred));
         Assert.Equal(new[] { (rent.Id, 1000m, false, (int?)job.Id, "July rent"), (accrued.Id, 1000m, true, null, "Rent payable") },
             entry.Lines.Select(l => (l.AccountId.Value, l.Amount.Value, l.IsCredit, l.JobId, l.Description)));
+    }
+
+    [Fact]
+    public void MasterImportImportsATransactionsLinesThroughTheImportOfItsTypeMappingHeadersByLabel()
+    {
+        var file = TestCompanyFile.Open();
+        var rent = ImportExportTests.StoredAccount(file, "6-1100", "Rent");
+        var accrued = ImportExportTests.StoredAccount(file, "2-1100", "Accrued expenses");
+        var master = file.Service<IMasterImportService>();
+        var settings = new ImportSettings { Type = ImportExportTypes.GeneralJournal, SubType = ImportExportSubTypes.GeneralJournal_General, DuplicateCheckMode = DuplicateCheckMode.AllowDuplicate, IdentifyBy = IdentifyBy.AccountName };
+        var headers = new[] { "eventid", "DateOccurred", "Memo", "AccountId", "Amount", "IsCredit", "Unknown column" };
+
+        var headerResults = master.ValidateHeaders(settings, headers);
+        var results = master.Import(settings, headers, new[]
+        {
+            new[] { "GJ000009", "2026-07-31", "Accrue rent", "6-1100", "500.00", "N", "x" },
+            new[] { "GJ000009", "2026-07-31", "Accrue rent", "2-1100", "500.00", "Y", "y" }
+        }).ToList();
+
+        Assert.Empty(headerResults);
+        ImportExportFile.AssertNoErrors(results);
+        var entry = file.Service<IGeneralAccountingService>().GetAllItems().Single();
+        Assert.Equal(("GJ000009", "Accrue rent"), (entry.EventId, entry.Memo));
+        Assert.Equal(new[] { (rent.Id, false), (accrued.Id, true) }, entry.Lines.Select(l => (l.AccountId.Value, l.IsCredit)));
     }
 
     [Fact]
