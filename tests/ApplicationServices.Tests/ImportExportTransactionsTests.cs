@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Text;
 using VALNEVIK.Huxley.API.Core;
 using VALNEVIK.Huxley.API.Entities;
 using VALNEVIK.Huxley.API.Entities.Lines;
@@ -64,6 +66,28 @@ public class ImportExportTransactionsTests
         var entry = file.Service<IGeneralAccountingService>().GetAllItems().Single();
         Assert.Equal(("GJ000009", "Accrue rent"), (entry.EventId, entry.Memo));
         Assert.Equal(new[] { (rent.Id, false), (accrued.Id, true) }, entry.Lines.Select(l => (l.AccountId.Value, l.IsCredit)));
+    }
+
+    [Fact]
+    public void RetailManagerImportReadsTheFilesHeaderAndImportsItsJournalOfTakings()
+    {
+        var file = TestCompanyFile.Open();
+        var bank = ImportExportTests.StoredAccount(file, "1-1110", "Cheque account");
+        var sales = ImportExportTests.StoredAccount(file, "4-1000", "Sales");
+        var service = file.Service<IRetailManagerImportService>();
+        var text = string.Join("\r\n", "Retail Manager Export,Version 3",
+            "3,RM000001,2026-07-31,Takings,1-1110,550.00,,,,550.00,,,,",
+            ",2026-07-31,Takings,4-1000,,550.00,,,,550.00,,,");
+
+        var data = service.OpenData(new MemoryStream(Encoding.UTF8.GetBytes(text)));
+        var header = service.GetHeader(data);
+        var results = service.ImportData(data, false).ToList();
+
+        Assert.Equal("Retail Manager Export", header);
+        ImportExportFile.AssertNoErrors(results);
+        var journal = file.Service<IGeneralAccountingService>().GetAllItems().Single();
+        Assert.Equal(("RM000001", "Takings", new DateTime(2026, 7, 31)), (journal.EventId, journal.Memo, journal.DateOccurred));
+        Assert.Equal(new[] { (bank.Id, 550m, false), (sales.Id, 550m, true) }, journal.Lines.Select(l => (l.AccountId.Value, l.Amount.Value, l.IsCredit)));
     }
 
     [Fact]

@@ -138,6 +138,8 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Import
                 switch (RecordFormat)
                 {
                     case ImportExportRecordFormat.SingleRecord:
+                    case ImportExportRecordFormat.Name:
+                        // records of a kind named by their first field (the Retail Manager file's) come one at a time: their reader groups them
                         return new[]
                                {
                                    record

@@ -103,8 +103,8 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Import.Entities
 
         public GeneralJournalImportService(ICompanyFile cf) : base(cf)
         {
-            this.AcceptableMode = DuplicateCheckMode.AllowDuplicate;
-            this.AcceptableIdentifyBy = IdentifyBy.AccountName;
+            this.AcceptableMode = DuplicateCheckMode.AllowDuplicate | DuplicateCheckMode.Update;
+            this.AcceptableIdentifyBy = IdentifyBy.AccountName | IdentifyBy.Id;
             this._importRuleManager = new JournalValidationManager<IGeneralAccountingEvent>(cf, this);
         }
 
