@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
+using VALNEVIK.Huxley.API;
 using VALNEVIK.Huxley.API.Core;
 using VALNEVIK.Huxley.API.Entities;
 using VALNEVIK.Huxley.API.Entities.Lines;
@@ -88,6 +89,27 @@ public class ImportExportTransactionsTests
         var journal = file.Service<IGeneralAccountingService>().GetAllItems().Single();
         Assert.Equal(("RM000001", "Takings", new DateTime(2026, 7, 31)), (journal.EventId, journal.Memo, journal.DateOccurred));
         Assert.Equal(new[] { (bank.Id, 550m, false), (sales.Id, 550m, true) }, journal.Lines.Select(l => (l.AccountId.Value, l.Amount.Value, l.IsCredit)));
+    }
+
+    [Fact]
+    public void ReceiveFromAccountantImportsTheAccountantsAccountsAndWarnsOfATypeItCannotTake()
+    {
+        var file = TestCompanyFile.Open();
+
+        var results = file.Service<IReceiveFromAccountantService>().ImportData(new[]
+        {
+            new[] { "11110", "Cheque account", "", "C", "", "", "", "" },
+            new[] { "", "", "", "", "", "", "", "" },
+            new[] { "60000", "Expenses", "H", "", "", "", "", "" },
+            new[] { "61100", "Rent", "", "X", "", "", "", "" }
+        }, false).ToList();
+
+        Assert.Equal(3, results.Count);
+        Assert.Equal(new[] { ValidationCodes.ReceiveFromAccountantIncorrectAccountType }, results.SelectMany(r => r.ValidationResults).Select(v => v.Code));
+        var accounts = file.Service<IAccountService>();
+        Assert.Equal(("Cheque account", SubAccountType.Bank), (accounts.GetAccountByIdentifier("1-1110").AccountName, accounts.GetAccountByIdentifier("1-1110").SubType));
+        Assert.True(accounts.GetAccountByIdentifier("6-0000").IsHeader);
+        Assert.Equal("Rent", accounts.GetAccountByIdentifier("6-1100").AccountName);
     }
 
     [Fact]

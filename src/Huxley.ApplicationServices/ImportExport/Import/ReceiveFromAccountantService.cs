@@ -42,7 +42,8 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Import
             {
                 Type = ImportExportTypes.Data,
                 SubType = ImportExportSubTypes.ReceiveFromAccountant,
-                DuplicateCheckMode = DuplicateCheckMode.Ignore,
+                // an account already kept is ignored: skipped (the mode named Ignore is the card imports' adding one)
+                DuplicateCheckMode = DuplicateCheckMode.Skip,
                 SuppressChanges = suppressChanges
             };
 
