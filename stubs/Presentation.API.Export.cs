@@ -328,7 +328,10 @@ namespace VALNEVIK.Huxley.Presentation.API.Export
         }
     }
 
-    /// <summary>The journal transactions, a row per line: its account and job by number.</summary>
+    /// <summary>
+    /// The journal transactions, a row per line: its account by number without the dash (the export to CeeData puts it back), its job by
+    /// number. GetItems(start, end, journalType) gives those of the days from start to end (the transactions kept have no journal type).
+    /// </summary>
     [RegisterProfiledType(typeof(ITransactionJournalPresentationExportService))]
     public class TransactionJournalPresentationExportService : PresentationExportService<ITransactionJournalDetail, IJournalTransaction>, ITransactionJournalPresentationExportService
     {
@@ -347,7 +350,7 @@ namespace VALNEVIK.Huxley.Presentation.API.Export
                 view.JournalLineId = line.Id;
                 view.EventId = entity.EventIdentifier;
                 view.DateOccurred = entity.DateOccurred.GetValueOrDefault();
-                view.AccountId = account == null ? string.Empty : account.Identifier;
+                view.AccountId = AccountNumber(account);
                 view.Amount = line.Amount.Value;
                 view.IsCredit = line.IsCredit ? "Y" : "N";
                 view.JobId = job == null ? string.Empty : job.Identifier;
@@ -357,6 +360,16 @@ namespace VALNEVIK.Huxley.Presentation.API.Export
 
         protected override void Fill(IJournalTransaction entity, ITransactionJournalDetail view)
         {
+        }
+
+        public override IEnumerable<ITransactionJournalDetail> GetItems(params object[] criterias)
+        {
+            if (criterias.Length < 2 || !(criterias[0] is System.DateTime) || !(criterias[1] is System.DateTime))
+            {
+                return GetAllItems();
+            }
+            var (start, end) = (((System.DateTime)criterias[0]).Date, ((System.DateTime)criterias[1]).Date);
+            return GetAllItems().Where(view => view.DateOccurred.Date >= start && view.DateOccurred.Date <= end).ToList();
         }
     }
 

@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using VALNEVIK.Huxley.API;
+using VALNEVIK.Huxley.API.Configuration;
 using VALNEVIK.Huxley.API.Core;
 using VALNEVIK.Huxley.API.Entities;
 using VALNEVIK.Huxley.API.Entities.Lines;
@@ -186,13 +187,49 @@ public class ImportExportTransactionsTests
         {
             "{}",
             "EventId\tDateOccurred\tAccountId\tAmount\tIsCredit\tJobId",
-            "00000012\t08/03/2026\t1-1110\t$99.95\tN\t",
-            "00000012\t08/03/2026\t4-1000\t$99.95\tY\t",
+            "00000012\t08/03/2026\t11110\t$99.95\tN\t",
+            "00000012\t08/03/2026\t41000\t$99.95\tY\t",
             "",
-            "00000013\t08/03/2026\t1-1110\t$10.00\tN\t",
-            "00000013\t08/03/2026\t4-1000\t$10.00\tY\t",
+            "00000013\t08/03/2026\t11110\t$10.00\tN\t",
+            "00000013\t08/03/2026\t41000\t$10.00\tY\t",
             ""
         }, text.Replace("\r", "").Split('\n'));
+    }
+
+    [Fact]
+    public void ExportToCeeDataWritesTheAccountsButCapitalAndTheJournalLinesOfThePeriod()
+    {
+        var file = TestCompanyFile.Open(ProductCode.Huxley);
+        file.Company.CompanyName = "Acme Pty Ltd";
+        var bank = ImportExportTests.StoredAccount(file, "1-1110", "Cheque account");
+        var capital = ImportExportTests.StoredAccount(file, "3-1000", "Owner's capital");
+        ImportExportTests.StoredAccount(file, "4-0000", "Income", isHeader: true);
+        var sales = ImportExportTests.StoredAccount(file, "4-1000", "Sales");
+        var linked = file.Stored<IDefaultAccountSetting>();
+        linked.SettingType = DefaultAccountSettingType.ParerosCapital;
+        linked.AccountId = capital.Id;
+        foreach (var (number, date, amount) in new[] { ("CR000012", new DateTime(2026, 7, 3), 99.95m), ("CR000013", new DateTime(2026, 8, 3), 10m) })
+        {
+            var transaction = file.New<IJournalTransaction>();
+            transaction.EventIdentifier = number;
+            transaction.DateOccurred = date;
+            transaction.JournalLines.Add(PostedLine(file, bank, amount, false));
+            transaction.JournalLines.Add(PostedLine(file, sales, amount, true));
+            file.Stored(transaction);
+        }
+
+        var text = file.Service<IExportToCeeDataService>().ExportToCeeData(new DateTime(2026, 7, 1), new DateTime(2026, 7, 31), "ALL");
+
+        var lines = file.Entities(typeof(IJournalTransaction)).Cast<IJournalTransaction>().First().JournalLines;
+        Assert.Equal(new[]
+        {
+            "CDS1~Acme Pty Ltd~01/07/26~31/07/26",
+            "AC~11110~Cheque account",
+            "AC~41000~Sales",
+            "TR~260703" + lines[0].Id + "~03/07/26~1-1110~CR00012~99.95~~~",
+            "TR~260703" + lines[1].Id + "~03/07/26~4-1000~CR00012~-99.95~~~",
+            ""
+        }, text.Split("\r\n"));
     }
 
     private static IJournalLine PostedLine(CompanyFile file, IAccount account, decimal amount, bool isCredit)
