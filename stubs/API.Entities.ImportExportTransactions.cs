@@ -1,5 +1,6 @@
 // Stand-in for the product's API model (VALNEVIK.Huxley.API.Entities): the fields of the transaction import layouts (sales, purchases,
-// payments) labelled on the entities they import into. A layout's fields share its prefix (Sales_ and ItemSales_ ..., Purchases_ and ItemPurchases_ ...).
+// payments, activity slips, timesheets) labelled on the entities they import into. A layout's fields share its prefix (Sales_ and
+// ItemSales_ ..., Purchases_ and ItemPurchases_ ..., PayBill_, CashPayment_ ...).
 using System;
 using VALNEVIK.Huxley.API.Services.CompanyFile.ImportExport;
 

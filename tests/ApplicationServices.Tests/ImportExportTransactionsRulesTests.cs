@@ -5,6 +5,7 @@ using VALNEVIK.Huxley.API;
 using VALNEVIK.Huxley.API.Core.Validation;
 using VALNEVIK.Huxley.API.Entities;
 using VALNEVIK.Huxley.API.Entities.PayrollAU;
+using VALNEVIK.Huxley.API.Enums;
 using VALNEVIK.Huxley.API.Services.Accounting;
 using VALNEVIK.Huxley.API.Services.CompanyFile.ImportExport;
 using VALNEVIK.Huxley.API.Services.CompanyFile.ImportExport.Entities;
@@ -266,5 +267,33 @@ public class ImportExportTransactionsRulesTests
 
         Assert.Equal(new[] { ValidationCodes.ReceiveFromAccountantIncorrectHeader }, Codes(results));
         Assert.False(file.Service<IAccountService>().GetAccountByIdentifier("6-1100").IsHeader);
+    }
+
+    [Theory]
+    [InlineData(DocumentAction.None, "A")]
+    [InlineData(DocumentAction.Print, "P")]
+    [InlineData(DocumentAction.Email, "E")]
+    [InlineData(DocumentAction.PrintAndEmail, "B")]
+    public void ASaleIsExportedWithALineOfItsAddressInEachAddressColumnAndItsDeliveryStatusAsALetter(DocumentAction action, string status)
+    {
+        var file = TestCompanyFile.Open();
+        var customer = ImportExportTransactionsTests.StoredCustomer(file, "Acme Pty Ltd");
+        var sales = file.Service<ISaleEventService>();
+        var sale = sales.GetNewItem();
+        sale.EventId = "00000101";
+        sale.CardId = customer.Id;
+        sale.Address = "Acme Pty Ltd\r\n1 Main St\r\nSpringfield NSW 2000";
+        sale.DocumentActionIntended = action;
+        var line = sales.GetNewLine();
+        line.Description = "Consulting";
+        sale.Lines.Add(line);
+        sales.InsertItem(sale);
+
+        var lines = file.Service<ISaleExportService>().Export("Sales_").Replace("\r", "").Split('\n');
+
+        var columns = lines[1].Split('\t').ToList();
+        var fields = lines[2].Split('\t');
+        Assert.Equal(new[] { "Acme Pty Ltd", "1 Main St", "Springfield NSW 2000", "", status },
+            new[] { "Address1", "Address2", "Address3", "Address4", "DeliveryIntention" }.Select(c => fields[columns.IndexOf(c)]));
     }
 }
