@@ -930,9 +930,4 @@ namespace VALNEVIK.Huxley.BusinessLayer.Framework.Core
             return list;
         }
     }
-
-    /// <summary>The base of the helper objects the helper services fill in and validate.</summary>
-    public abstract class HelperObjectBase : IHelperObjectBase
-    {
-    }
 }

@@ -1,3 +1,4 @@
+using VALNEVIK.Huxley.API.ApplicationServices.Container;
 using VALNEVIK.Huxley.API.Services.Core;
 
 namespace VALNEVIK.Huxley.API.ApplicationServices.Notification

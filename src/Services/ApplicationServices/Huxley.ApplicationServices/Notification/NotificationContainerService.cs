@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using VALNEVIK.Huxley.API.ApplicationServices.Container;
 using VALNEVIK.Huxley.API.ApplicationServices.Notification;
 using VALNEVIK.Huxley.API.Core.Validation;
 using VALNEVIK.Huxley.API.EmailLimit;
