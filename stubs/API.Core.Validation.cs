@@ -14,14 +14,14 @@ namespace VALNEVIK.Huxley.API.Core.Validation
         FatalError,
         NormalError,
         Critical,
+        Informational,
         Message = Error,
         Validation = Error,
         Blocking = Error,
         Failure = Error,
 
         // The import rules' severities: a rule that rejects the record is an error, one that requires a changed value a warning,
-        // one that only cleanses the value informational (not reported).
-        Informational = Information,
+        // one that only cleanses the value information (reported; the import's validation drops only Informational results).
         Info = Information,
         Reject = Error,
         Require = Warning,

@@ -149,6 +149,9 @@ namespace VALNEVIK.Huxley.API.Entities
         COS = CostOfSales,
         Expenses = Expense,
         OtherExpenses = OtherExpense,
+        OwnerEquity = Equity,
+        OtherRevenue = OtherIncome,
+        SalesCostOfSales = CostOfSales,
         Banking,
         ElectronicPaymentBanking,
         Card

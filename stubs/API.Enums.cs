@@ -51,25 +51,30 @@ namespace VALNEVIK.Huxley.API.Enums
         Paid = PaidInFull
     }
 
+    /// <summary>
+    /// How a document is to be delivered, numbered as the exports write it as a letter (0 A, 1 P, 2 E, 3 B) and the sales, spend money
+    /// and card imports read the letter back: no printing or emailing (the sales import's Ask), print, email, both. The purchase
+    /// import reads P as PickPack and B as Split, the same values; its A (Print) exports as P.
+    /// </summary>
     public enum DocumentAction
     {
         None,
         Unknown = None,
+        Ask = None,
+        NoPrintOrEmail = None,
         Print,
         Email,
         PrintAndEmail,
-        Both,
+        Both = PrintAndEmail,
+        PickPack = Print,
+        Split = Both,
         PrintForm,
         PrintAdvice,
         PrintCheque,
         PrintDocument,
         EmailDocument,
-        Ask,
-        PickPack,
-        Split,
         Template,
         Recurring,
-        NoPrintOrEmail,
         Approve
     }
 

@@ -30,7 +30,9 @@ namespace VALNEVIK.Huxley.API.Services.CompanyFile.ImportExport
     /// <summary>
     /// What an import does with a record that matches a stored one. Flags, so that a service states the modes it accepts. The modes up
     /// to Standard add every record; those above look the record up first, and ImportService updates, deletes or rejects the match in
-    /// Update, Delete and Reject and leaves it alone in the others (a skip), adding the records that match nothing.
+    /// Update, Delete and Reject and leaves it alone in the others (a skip), adding the records that match nothing. A mode that updates
+    /// what it finds (the tax code import's Full, the account import's Replace, the budget formatter's Overwrite, the contact log's
+    /// EditOnly) is Update.
     /// </summary>
     [Flags]
     public enum DuplicateCheckMode
@@ -41,11 +43,11 @@ namespace VALNEVIK.Huxley.API.Services.CompanyFile.ImportExport
         Standard = 0x4,
         StrictCreateNew = 0x8,
         Individual = 0x10,
-        Full = 0x20,
         Update = 0x40,
+        Full = Update,
         UpdateOnly = 0x80,
-        Overwrite = 0x100,
-        Replace = 0x200,
+        Overwrite = Update,
+        Replace = Update,
         Skip = 0x400,
         SkipDuplicate = 0x800,
         Reject = 0x1000,
@@ -60,8 +62,6 @@ namespace VALNEVIK.Huxley.API.Services.CompanyFile.ImportExport
         Append = 0x200000,
         Error = Reject,
         UpdateDuplicates = Overwrite,
-        ImportMode = Reject | UpdateDuplicates,
-        DepositCheckForMatchingFlag = Reject | UpdateDuplicates,
         Flexible = 0x1000000,
 
         // The card imports' modes, as each version of the card validation helpers names them. A card rule applies in one mode, or in
@@ -95,7 +95,7 @@ namespace VALNEVIK.Huxley.API.Services.CompanyFile.ImportExport
 
         // The contact log import: edit the log the file names, or add it where none is stored (EditAdd); edit only (EditOnly).
         EditAdd = Update,
-        EditOnly = UpdateOnly,
+        EditOnly = Update,
         IdNumber = 0x2000000,
         CardIdentifier = 0x4000000,
         ValuePair = 0x8000000,
@@ -103,6 +103,16 @@ namespace VALNEVIK.Huxley.API.Services.CompanyFile.ImportExport
         SkipWithMessages = Skip,
         UpdateExisting = Update,
         AllowDuplicates = AllowDuplicate
+    }
+
+    /// <summary>The modes the sales imports accept together (reject or update a duplicate): no mode of their own, so not offered as one.</summary>
+    public static class DuplicateCheckModeCombinations
+    {
+        extension(DuplicateCheckMode)
+        {
+            public static DuplicateCheckMode ImportMode => DuplicateCheckMode.Reject | DuplicateCheckMode.UpdateDuplicates;
+            public static DuplicateCheckMode DepositCheckForMatchingFlag => DuplicateCheckMode.Reject | DuplicateCheckMode.UpdateDuplicates;
+        }
     }
 
     /// <summary>How an import identifies the stored record a file record stands for.</summary>
@@ -130,11 +140,11 @@ namespace VALNEVIK.Huxley.API.Services.CompanyFile.ImportExport
         RecordId = 0x20000,
         CardId = 0x40000,
         CardIdThenNameThenRecordId = 0x80000,
-        NameAndRecordId = 0x100000,
+        NameAndRecordId = Name,
         DataFileId = 0x200000,
         UserCompanyId = 0x400000,
 
-        // The third block of identifier rules of the card validation helpers, as each version names it.
+        // The third block of identifier rules of the card validation helpers, as each version names it (the supplier helper's Name).
         LinkedES = NameAndRecordId,
         UniqueCardId = NameAndRecordId,
         RecordID = RecordId,

@@ -71,6 +71,9 @@ namespace VALNEVIK.Huxley.BusinessLayer.Framework.Core
         public CompanyFile(ProductCode productCode, ComplianceRegion complianceRegion)
         {
             ProductProfile = new ProductProfile(productCode, complianceRegion);
+            Culture = new Culture(complianceRegion);
+            // the program runs in the culture of the file it opened (the desktop client in its country's): the imports parse with it
+            System.Globalization.CultureInfo.CurrentCulture = System.Globalization.CultureInfo.CurrentUICulture = Culture.CultureInfo;
             Application = new Application(this);
             Licence = new Licence(ProductProfile);
             Connection = new Connection();
@@ -85,7 +88,7 @@ namespace VALNEVIK.Huxley.BusinessLayer.Framework.Core
         public IProductProfile ProductProfile { get; private set; }
         public bool IsOnlineFile { get; set; }
         public IBRVPolicy BRVPolicy { get; } = new BRVPolicy();
-        public ICulture Culture { get; } = new Culture();
+        public ICulture Culture { get; private set; }
         public IAccountingProperties AccountingProperties { get { return Application.CreateService<IAccountingPropertiesService>(this).GetAccountingProperties(); } }
         public IDefaultAccountSettingsService DefaultAccountSettingsService { get { return Application.CreateService<IDefaultAccountSettingsService>(this); } }
         public Guid CloudDataFileGuid { get; set; }
@@ -142,10 +145,17 @@ namespace VALNEVIK.Huxley.BusinessLayer.Framework.Core
         }
     }
 
-    /// <summary>The company file's culture: the one the program runs in.</summary>
+    /// <summary>The company file's culture: its country's (en-AU, en-NZ), else the one the program runs in.</summary>
     public class Culture : ICulture
     {
-        public System.Globalization.CultureInfo CultureInfo { get { return System.Globalization.CultureInfo.CurrentCulture; } }
+        public Culture(ComplianceRegion complianceRegion)
+        {
+            CultureInfo = complianceRegion == ComplianceRegion.Australia ? System.Globalization.CultureInfo.GetCultureInfo("en-AU")
+                : complianceRegion == ComplianceRegion.NewZealand ? System.Globalization.CultureInfo.GetCultureInfo("en-NZ")
+                : System.Globalization.CultureInfo.CurrentCulture;
+        }
+
+        public System.Globalization.CultureInfo CultureInfo { get; private set; }
     }
 
     public class ProductProfile : IProductProfile

@@ -72,8 +72,24 @@ public class ImportExportCardsRulesTests
             "Acme Pty Ltd\t\tCUS001\t51 824 753 55\tXYZ"), DuplicateCheckMode.UpdateDuplicate, IdentifyBy.CardId).Single();
 
         Assert.Equal(ImportResultType.Success, result.Type);
+        Assert.Equal(new[] { ValidationCodes.IMP_ABNNBR_VAL, ValidationCodes.IMP_TAXCODE_VAL }, result.ValidationResults.Select(v => v.Code));
         var card = (ICustomer)file.Service<ICardService>().GetCardByIdentifier("CUS001");
         Assert.Equal(((int?)gst.Id, null), (card.SellingDetails.TaxCodeId, card.SellingDetails.ABN.Number));
+    }
+
+    [Fact]
+    public void CustomersIdentifiedByNameUpdateTheCardOfThatNameAndAddTheOthers()
+    {
+        var file = TestCompanyFile.Open();
+        var import = file.Service<ICardImportService>();
+        ImportExportFile.AssertNoErrors(import.Import(file, ImportExportFile.Tab("Name\tName2\tCardId\tMemo", "Acme Pty Ltd\t\tCUS001\tFirst"), DuplicateCheckMode.UpdateDuplicate, IdentifyBy.CardId));
+
+        var results = import.Import(file, ImportExportFile.Tab("Name\tName2\tCardId\tMemo", "Acme Pty Ltd\t\t\tSecond", "Beta Ltd\t\t\tNew"), DuplicateCheckMode.UpdateDuplicate, IdentifyBy.Name);
+
+        Assert.All(results, r => Assert.Equal(ImportResultType.Success, r.Type));
+        var memos = file.Service<ICardService>().GetAllItems().Cast<ICustomer>().Select(c => (c.Identifier, c.SellingDetails.Memo)).ToList();
+        Assert.Equal(2, memos.Count);
+        Assert.Contains(("CUS001", "Second"), memos);
     }
 
     [Fact]

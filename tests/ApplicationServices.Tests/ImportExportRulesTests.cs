@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -93,6 +94,38 @@ public class ImportExportRulesTests
         import.Import(file, ImportExportFile.Tab("AccountNumber\tAccountName", "61000\tOffice rent"), DuplicateCheckMode.Update, IdentifyBy.Identifier);
 
         Assert.Equal(("Office rent", 1), (rent.AccountName, file.Service<IAccountService>().GetAllItems().Count()));
+    }
+
+    [Fact]
+    public void AnAustralianAccountImportFormatsTheBsbAndTypesAnAccountWithNoTypeByItsNumber()
+    {
+        var file = TestCompanyFile.Open();
+
+        var results = file.Service<IAccountImportService>().Import(file, ImportExportFile.Tab(
+            "AccountNumber\tAccountName\tAccountType\tBankingDetails.BankDetails.BankNumber\tBankingDetails.BankDetails.BankAccountNumber",
+            "11110\tCheque Account\tBank\t062001\t12345678",
+            "31000\tOwner's Capital\t\t\t",
+            "81000\tInterest Income\t\t\t"), DuplicateCheckMode.Update, IdentifyBy.Identifier);
+
+        ImportExportFile.AssertNoErrors(results);
+        var accounts = file.Service<IAccountService>();
+        Assert.Equal("062-001", accounts.GetAccountByIdentifier("1-1110").BankingDetails.BankDetails.BankNumber);
+        Assert.Equal((SubAccountType.Equity, SubAccountType.OtherIncome), (accounts.GetAccountByIdentifier("3-1000").SubType, accounts.GetAccountByIdentifier("8-1000").SubType));
+    }
+
+    [Fact]
+    public void ASecondBudgetImportChangesTheMonthItNames()
+    {
+        var file = TestCompanyFile.Open();
+        file.AccountingProperties.StartOfFinancialYear = new DateTime(2026, 7, 1);
+        var rent = ImportExportTests.StoredAccount(file, "6-1100", "Rent");
+        var import = file.Service<IAccountBudgetImportService>();
+
+        import.Import(file, ImportExportFile.Tab("AccountNumber\tBudgets.ThisYearPeriod1\tBudgets.ThisYearPeriod2", "61100\t100.00\t100.00"), DuplicateCheckMode.Update, IdentifyBy.Identifier);
+        ImportExportFile.AssertNoErrors(import.Import(file, ImportExportFile.Tab("AccountNumber\tBudgets.ThisYearPeriod1", "61100\t250.00"), DuplicateCheckMode.Update, IdentifyBy.Identifier));
+
+        var budgets = file.Service<IAccountBudgetService>();
+        Assert.Equal((250m, 100m), (budgets.GetItemByKey(new AccountBudgetKey(rent.Id, 2026, 7)).Amount, budgets.GetItemByKey(new AccountBudgetKey(rent.Id, 2026, 8)).Amount));
     }
 
     [Fact]

@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using VALNEVIK.Huxley.API;
+using VALNEVIK.Huxley.API.Configuration;
 using VALNEVIK.Huxley.API.Core.Validation;
 using VALNEVIK.Huxley.API.Entities;
 using VALNEVIK.Huxley.API.Entities.TimeBilling;
@@ -56,6 +57,19 @@ internal static class ImportExportFile
         {
             return new StreamReader(stream).ReadToEnd();
         }
+    }
+
+    /// <summary>
+    /// Exported text with its header row in the import's labels (each column the import's field of the same attribute), as a user maps the
+    /// columns, leaving unmapped those named.
+    /// </summary>
+    public static string InImportLabels(string exported, IExportService export, IIntImportService import, params string[] unmapped)
+    {
+        var attributes = export.GetProperties().GroupBy(p => p.Label).ToDictionary(g => g.Key, g => g.First().Attribute);
+        var labels = import.GetProperties().GroupBy(p => p.Attribute).ToDictionary(g => g.Key, g => g.First().Label);
+        var lines = exported.Replace("\r", "").Split('\n');
+        lines[1] = string.Join("\t", lines[1].Split('\t').Select(l => attributes.TryGetValue(l, out var a) && labels.TryGetValue(a, out var label) && !unmapped.Contains(label) ? label : ""));
+        return string.Join("\r\n", lines);
     }
 
     public static string Tab(params string[] lines)
@@ -131,10 +145,12 @@ public class ImportExportTests
         Assert.Equal(new[] { "North" }, values.GetValuesByList(regions.Id).Select(v => v.Value));
     }
 
-    [Fact]
-    public void CustomListExportWritesTheStoredValuesInTheLayoutTheImportReads()
+    [Theory]
+    [InlineData(ComplianceRegion.Australia)]
+    [InlineData(ComplianceRegion.NewZealand)]
+    public void CustomListExportWritesTheStoredValuesInTheLayoutTheImportReads(ComplianceRegion region)
     {
-        var file = TestCompanyFile.Open();
+        var file = TestCompanyFile.Open(ProductCode.Accounting, region);
         var values = file.Service<ICustomListValueService>();
         foreach (var (list, text) in new[] { (StoredList(file, CustomListType.Sale, 2), "Walk-in"), (StoredList(file, CustomListType.Inventory, 0), "Blue") })
         {
@@ -146,7 +162,7 @@ public class ImportExportTests
 
         var exported = file.Service<ICustomListValueExportService>().Export();
 
-        var copy = TestCompanyFile.Open();
+        var copy = TestCompanyFile.Open(ProductCode.Accounting, region);
         var sales = StoredList(copy, CustomListType.Sale, 2);
         var items = StoredList(copy, CustomListType.Inventory, 0);
         ImportExportFile.AssertNoErrors(copy.Service<ICustomListValueImportService>().Import(copy, exported, DuplicateCheckMode.CreateNew, IdentifyBy.Identifier));
@@ -271,7 +287,9 @@ public class ImportExportTests
         var consolidated = metadata.TypeMetadata.Single(t => t.SubType == ImportExportSubTypes.TaxCode_GeneralShortFormat);
         Assert.Equal(ImportExportRecordFormat.SingleLine, accounts.RecordFormat);
         Assert.Equal("AccountNumber", accounts.Properties.First().Label);
-        Assert.Equal(new[] { DuplicateCheckMode.Update, DuplicateCheckMode.Replace, DuplicateCheckMode.Skip }, accounts.Identifiers.Single().DuplicateCheckModes);
+        Assert.Equal(new[] { DuplicateCheckMode.Update, DuplicateCheckMode.Skip }, accounts.Identifiers.Single().DuplicateCheckModes);
+        // each mode offered is one mode (no composite of two that an import taking one of them refuses)
+        Assert.All(metadata.TypeMetadata.SelectMany(t => t.Identifiers).SelectMany(i => i.DuplicateCheckModes), m => Assert.Equal(0, (int)m & ((int)m - 1)));
         Assert.Equal(ImportExportRecordFormat.Multiline, consolidated.RecordFormat);
         Assert.Equal(new[] { "Code", "Description", "Children" }, consolidated.Properties.Select(p => p.Label));
     }

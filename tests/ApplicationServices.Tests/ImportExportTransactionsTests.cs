@@ -10,6 +10,7 @@ using VALNEVIK.Huxley.API.Entities;
 using VALNEVIK.Huxley.API.Entities.Lines;
 using VALNEVIK.Huxley.API.Entities.PayrollAU;
 using VALNEVIK.Huxley.API.Entities.TimeBilling;
+using VALNEVIK.Huxley.API.Enums;
 using VALNEVIK.Huxley.API.Services.Accounting;
 using VALNEVIK.Huxley.API.Services.CompanyFile.ImportExport;
 using VALNEVIK.Huxley.API.Services.CompanyFile.ImportExport.Entities;
@@ -156,13 +157,21 @@ public class ImportExportTransactionsTests
         {
             "{}",
             "EventId\tDateOccurred\tMemo\tAccountId\tAmount\tIsCredit\tJobId\tDescription",
-            "GJ000007\t07/01/2026\tAccrue rent\t6-1100\t$1,000.00\tN\t\t",
-            "GJ000007\t07/01/2026\tAccrue rent\t2-1100\t$1,000.00\tY\t\t",
+            "GJ000007\t1/7/2026\tAccrue rent\t6-1100\t$1,000.00\tN\t\t",
+            "GJ000007\t1/7/2026\tAccrue rent\t2-1100\t$1,000.00\tY\t\t",
             "",
-            "GJ000008\t07/01/2026\tAccrue rent\t6-1100\t$25.50\tN\t\t",
-            "GJ000008\t07/01/2026\tAccrue rent\t2-1100\t$25.50\tY\t\t",
+            "GJ000008\t1/7/2026\tAccrue rent\t6-1100\t$25.50\tN\t\t",
+            "GJ000008\t1/7/2026\tAccrue rent\t2-1100\t$25.50\tY\t\t",
             ""
         }, text.Replace("\r", "").Split('\n'));
+
+        // read back by its import, the export gives the same journals
+        var copy = TestCompanyFile.Open();
+        var copiedRent = ImportExportTests.StoredAccount(copy, "6-1100", "Rent");
+        ImportExportTests.StoredAccount(copy, "2-1100", "Accrued expenses");
+        ImportExportFile.AssertNoErrors(copy.Service<IGeneralJournalImportService>().Import(copy, text, DuplicateCheckMode.AllowDuplicate, IdentifyBy.AccountName));
+        Assert.Equal(new[] { ("GJ000007", new DateTime(2026, 7, 1), "Accrue rent", 1000m, copiedRent.Id), ("GJ000008", new DateTime(2026, 7, 1), "Accrue rent", 25.5m, copiedRent.Id) },
+            copy.Service<IGeneralAccountingService>().GetAllItems().Select(j => (j.EventId, j.DateOccurred, j.Memo, j.Lines[0].Amount.Value, j.Lines[0].AccountId.Value)));
     }
 
     [Fact]
@@ -187,11 +196,11 @@ public class ImportExportTransactionsTests
         {
             "{}",
             "EventId\tDateOccurred\tAccountId\tAmount\tIsCredit\tJobId",
-            "00000012\t08/03/2026\t11110\t$99.95\tN\t",
-            "00000012\t08/03/2026\t41000\t$99.95\tY\t",
+            "00000012\t3/8/2026\t11110\t$99.95\tN\t",
+            "00000012\t3/8/2026\t41000\t$99.95\tY\t",
             "",
-            "00000013\t08/03/2026\t11110\t$10.00\tN\t",
-            "00000013\t08/03/2026\t41000\t$10.00\tY\t",
+            "00000013\t3/8/2026\t11110\t$10.00\tN\t",
+            "00000013\t3/8/2026\t41000\t$10.00\tY\t",
             ""
         }, text.Replace("\r", "").Split('\n'));
     }
@@ -461,9 +470,9 @@ public class ImportExportTransactionsTests
         Assert.Equal((7, "{}", "", ""), (lines.Length, lines[0], lines[4], lines[6]));
         Assert.Equal(new[]
         {
-            ("Acme Pty Ltd", "00000101", "07/15/2026", "Consulting", "4-1000", "$1,000.00", "GST", "$100.00", "$.00"),
-            ("Acme Pty Ltd", "00000101", "07/15/2026", "Travel", "4-1000", "$200.00", "GST", "$20.00", "$.00"),
-            ("Acme Pty Ltd", "00000102", "07/16/2026", "Report", "4-1000", "$50.00", "GST", "$5.00", "$.00")
+            ("Acme Pty Ltd", "00000101", "15/7/2026", "Consulting", "4-1000", "$1,000.00", "GST", "$100.00", "$.00"),
+            ("Acme Pty Ltd", "00000101", "15/7/2026", "Travel", "4-1000", "$200.00", "GST", "$20.00", "$.00"),
+            ("Acme Pty Ltd", "00000102", "16/7/2026", "Report", "4-1000", "$50.00", "GST", "$5.00", "$.00")
         }, new[] { lines[2], lines[3], lines[5] }.Select(l => l.Split('\t')).Select(f => (f[columns.IndexOf("Name")], f[columns.IndexOf("EventId")],
             f[columns.IndexOf("DateOccurred")], f[columns.IndexOf("Description")], f[columns.IndexOf("AccountId")], f[columns.IndexOf("Amount")],
             f[columns.IndexOf("TaxCodeId")], f[columns.IndexOf("EffectiveTaxAmount")], f[columns.IndexOf("PaidToDate")])));
@@ -488,11 +497,36 @@ public class ImportExportTransactionsTests
         Assert.Equal((5, "{}", ""), (lines.Length, lines[0], lines[4]));
         Assert.Equal(new[]
         {
-            ("Paper Co", "00000201", "07/10/2026", "INV-77", "Paper", "6-2000", "$100", "B"),
-            ("Paper Co", "00000201", "07/10/2026", "INV-77", "Toner", "6-2000", "$60", "B")
+            ("Paper Co", "00000201", "10/7/2026", "INV-77", "Paper", "6-2000", "$100", "B"),
+            ("Paper Co", "00000201", "10/7/2026", "INV-77", "Toner", "6-2000", "$60", "B")
         }, new[] { lines[2], lines[3] }.Select(l => l.Split('\t')).Select(f => (f[columns.IndexOf("Name")], f[columns.IndexOf("EventId")],
             f[columns.IndexOf("DateOccurred")], f[columns.IndexOf("ReferenceForCard")], f[columns.IndexOf("Description")], f[columns.IndexOf("AccountId")],
             f[columns.IndexOf("Amount")], f[columns.IndexOf("PurchaseStatus")])));
+    }
+
+    [Fact]
+    public void APurchaseExportedWithTheDefaultDeliveryStatusReadsBackWithIt()
+    {
+        var file = TestCompanyFile.Open();
+        StoredSupplier(file, "Paper Co");
+        ImportExportTests.StoredAccount(file, "6-2000", "Stationery");
+        var import = file.Service<IPurchaseServiceImportService>();
+        ImportExportFile.AssertNoErrors(import.Import(file, ImportExportFile.Tab(
+            "{}",
+            "Name\tPoNumber\tDateInvoices\tDescription\tAccountNo\tAmount\tPurchaseStatus",
+            "Paper Co\t00000201\t2026-07-10\tPaper\t6-2000\t100.00\tB"), DuplicateCheckMode.Update, IdentifyBy.Id));
+        var export = file.Service<IPurchaseExportService>();
+
+        var text = ImportExportFile.InImportLabels(export.Export("Purchases_"), export, import, "CurrencyCode");
+
+        var copy = TestCompanyFile.Open();
+        StoredSupplier(copy, "Paper Co");
+        ImportExportTests.StoredAccount(copy, "6-2000", "Stationery");
+        ImportExportFile.AssertNoErrors(copy.Service<IPurchaseServiceImportService>().Import(copy, text, DuplicateCheckMode.Update, IdentifyBy.Id));
+        var bill = file.Service<IPurchaseEventService>().GetAllItems().Single();
+        var copied = copy.Service<IPurchaseEventService>().GetAllItems().Single();
+        Assert.Equal((DocumentAction.PickPack, "00000201", 100m), (copied.DocumentActionIntended, copied.EventId, copied.Lines.Sum(l => l.Amount.Value)));
+        Assert.Equal(bill.DocumentActionIntended, copied.DocumentActionIntended);
     }
 
     [Fact]
@@ -589,7 +623,7 @@ public class ImportExportTransactionsTests
         var results = file.Service<ICashReceiptImportService>().Import(file, ImportExportFile.Tab(
             "{}",
             "AccountId\tEventId\tDateOccurred\tLastName\tMemo\tAllocationAccountId\tDescription\tAmount\tTaxCodeId\tEffectiveTaxAmount",
-            "11110\tCR000007\t2026-07-06\tAcme Pty Ltd\tSundry receipts\t\t\t550.00\t\t",
+            "11110\tCR000007\t2026-07-06\tAcme Pty Ltd\tSundry receipts\t\t\t600.00\t\t",
             "11110\tCR000007\t2026-07-06\tAcme Pty Ltd\tSundry receipts\t81000\tInterest\t50.00\t\t",
             "11110\tCR000007\t2026-07-06\tAcme Pty Ltd\tSundry receipts\t82000\tShed rent\t500.00\tGST\t50.00"), DuplicateCheckMode.UpdateExisting, IdentifyBy.Name);
 
@@ -625,11 +659,11 @@ public class ImportExportTransactionsTests
         Assert.Equal((9, "{}", "", ""), (lines.Length, lines[0], lines[5], lines[8]));
         Assert.Equal(new[]
         {
-            ("11110", "501", "07/05/2026", "Paper Co", "Office supplies", "", "1,100.00"),
-            ("", "501", "07/05/2026", "Paper Co", "Office supplies", "62000", "1,080.00"),
-            ("", "501", "07/05/2026", "Paper Co", "Office supplies", "62100", "20.00"),
-            ("11110", "502", "07/06/2026", "Paper Co", "Stamps", "", "5.00"),
-            ("", "502", "07/06/2026", "Paper Co", "Stamps", "62100", "5.00")
+            ("11110", "501", "5/7/2026", "Paper Co", "Office supplies", "", "1,100.00"),
+            ("", "501", "5/7/2026", "Paper Co", "Office supplies", "62000", "1,080.00"),
+            ("", "501", "5/7/2026", "Paper Co", "Office supplies", "62100", "20.00"),
+            ("11110", "502", "6/7/2026", "Paper Co", "Stamps", "", "5.00"),
+            ("", "502", "6/7/2026", "Paper Co", "Stamps", "62100", "5.00")
         }, new[] { lines[2], lines[3], lines[4], lines[6], lines[7] }.Select(l => l.Split('\t')).Select(f => (f[columns.IndexOf("AccountId")],
             f[columns.IndexOf("EventId")], f[columns.IndexOf("DateOccurred")], f[columns.IndexOf("LastName")], f[columns.IndexOf("Memo")],
             f[columns.IndexOf("AllocationAccountId")], f[columns.IndexOf("Amount")])));
@@ -647,7 +681,7 @@ public class ImportExportTransactionsTests
         ImportExportFile.AssertNoErrors(file.Service<ICashReceiptImportService>().Import(file, ImportExportFile.Tab(
             "{}",
             "AccountId\tEventId\tDateOccurred\tLastName\tMemo\tAllocationAccountId\tAmount\tTaxCodeId\tEffectiveTaxAmount",
-            "11110\tCR000007\t2026-07-06\tAcme Pty Ltd\tSundry receipts\t\t550.00\t\t",
+            "11110\tCR000007\t2026-07-06\tAcme Pty Ltd\tSundry receipts\t\t600.00\t\t",
             "11110\tCR000007\t2026-07-06\tAcme Pty Ltd\tSundry receipts\t81000\t50.00\t\t",
             "11110\tCR000007\t2026-07-06\tAcme Pty Ltd\tSundry receipts\t82000\t500.00\tGST\t50.00"), DuplicateCheckMode.UpdateExisting, IdentifyBy.Name));
 
@@ -658,9 +692,9 @@ public class ImportExportTransactionsTests
         Assert.Equal((6, "{}", ""), (lines.Length, lines[0], lines[5]));
         Assert.Equal(new[]
         {
-            ("11110", "CR000007", "07/06/2026", "Acme Pty Ltd", "", "$600.00", "", ""),
-            ("", "CR000007", "07/06/2026", "Acme Pty Ltd", "81000", "$50.00", "", "$0.00"),
-            ("", "CR000007", "07/06/2026", "Acme Pty Ltd", "82000", "$500.00", "GST", "$50.00")
+            ("11110", "CR000007", "6/7/2026", "Acme Pty Ltd", "", "$600.00", "", ""),
+            ("", "CR000007", "6/7/2026", "Acme Pty Ltd", "81000", "$50.00", "", "$0.00"),
+            ("", "CR000007", "6/7/2026", "Acme Pty Ltd", "82000", "$500.00", "GST", "$50.00")
         }, lines.Skip(2).Take(3).Select(l => l.Split('\t')).Select(f => (f[columns.IndexOf("AccountId")], f[columns.IndexOf("EventId")],
             f[columns.IndexOf("DateOccurred")], f[columns.IndexOf("LastName")], f[columns.IndexOf("AllocationAccountId")], f[columns.IndexOf("Amount")],
             f[columns.IndexOf("TaxCodeId")], f[columns.IndexOf("EffectiveTaxAmount")])));
@@ -723,7 +757,7 @@ public class ImportExportTransactionsTests
         var rows = Rows(file.Service<IActivitySlipExportService>().Export());
 
         var row = Assert.Single(rows);
-        Assert.Equal(("SL000001", "07/07/2026", "Smith", "John", "Acme Pty Ltd", "CONSULT", "J100", "2.50", "120.0000", "Site work"),
+        Assert.Equal(("SL000001", "7/7/2026", "Smith", "John", "Acme Pty Ltd", "CONSULT", "J100", "2.50", "120.0000", "Site work"),
             (row["SlipId"], row["Date"], row["Name"], row["Name2"], row["CustName"], row["ActivityId"], row["Job"], row["Units"], row["Rate"], row["Notes"]));
     }
 
@@ -743,7 +777,7 @@ public class ImportExportTransactionsTests
         var rows = Rows(file.Service<ITimeSheetExportService>().Export());
 
         var row = Assert.Single(rows);
-        Assert.Equal(("Smith", "John", "Base Hourly", "J100", "Acme Pty Ltd", "Fit-out", "07/08/2026", "7.50"),
+        Assert.Equal(("Smith", "John", "Base Hourly", "J100", "Acme Pty Ltd", "Fit-out", "8/7/2026", "7.50"),
             (row["LastName"], row["FirstName"], row["PayrollCategory"], row["Job"], row["CustomerLastName"], row["Notes"], row["Date"], row["Units"]));
     }
 

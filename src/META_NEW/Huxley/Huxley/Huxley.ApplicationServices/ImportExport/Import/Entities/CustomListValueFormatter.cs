@@ -74,14 +74,14 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Import.Entities
                 case "C":
                     return CustomListType.Card;
                 case "S":
-                    if (complianceRegion != ComplianceRegion.AUS)
+                    if (complianceRegion != ComplianceRegion.NZ)
                     {
                         return CustomListType.Sale;
                     }
 
                     return CustomListType.Invalid;
                 case "V":
-                    if (complianceRegion == ComplianceRegion.AUS)
+                    if (complianceRegion == ComplianceRegion.NZ)
                     {
                         return CustomListType.Sale;
                     }

@@ -226,14 +226,14 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Import.Entities
                 case "C":
                     return API.Entities.CustomListType.Card;
                 case "S":
-                    if (complianceRegion != ComplianceRegion.AUS)
+                    if (complianceRegion != ComplianceRegion.NZ)
                     {
                         return API.Entities.CustomListType.Sale;
                     }
 
                     return API.Entities.CustomListType.Invalid;
                 case "V":
-                    if (complianceRegion == ComplianceRegion.AUS)
+                    if (complianceRegion == ComplianceRegion.NZ)
                     {
                         return API.Entities.CustomListType.Sale;
                     }
