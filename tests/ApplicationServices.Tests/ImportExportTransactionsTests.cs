@@ -71,7 +71,7 @@ public class ImportExportTransactionsTests
     }
 
     [Fact]
-    public void RetailManagerImportReadsTheFilesHeaderAndImportsItsJournalOfTakings()
+    public void RetailManagerImportReadsTheFilesHeaderAndImportsTheJournalOfTakingsOfEachDay()
     {
         var file = TestCompanyFile.Open();
         var bank = ImportExportTests.StoredAccount(file, "1-1110", "Cheque account");
@@ -79,7 +79,10 @@ public class ImportExportTransactionsTests
         var service = file.Service<IRetailManagerImportService>();
         var text = string.Join("\r\n", "Retail Manager Export,Version 3",
             "3,RM000001,2026-07-31,Takings,1-1110,550.00,,,,550.00,,,,",
-            ",2026-07-31,Takings,4-1000,,550.00,,,,550.00,,,");
+            ",2026-07-31,Takings,4-1000,,550.00,,,,550.00,,,",
+            "",
+            "3,RM000002,2026-08-01,Takings,1-1110,220.00,,,,220.00,,,,",
+            ",2026-08-01,Takings,4-1000,,220.00,,,,220.00,,,");
 
         var data = service.OpenData(new MemoryStream(Encoding.UTF8.GetBytes(text)));
         var header = service.GetHeader(data);
@@ -87,9 +90,11 @@ public class ImportExportTransactionsTests
 
         Assert.Equal("Retail Manager Export", header);
         ImportExportFile.AssertNoErrors(results);
-        var journal = file.Service<IGeneralAccountingService>().GetAllItems().Single();
-        Assert.Equal(("RM000001", "Takings", new DateTime(2026, 7, 31)), (journal.EventId, journal.Memo, journal.DateOccurred));
-        Assert.Equal(new[] { (bank.Id, 550m, false), (sales.Id, 550m, true) }, journal.Lines.Select(l => (l.AccountId.Value, l.Amount.Value, l.IsCredit)));
+        var journals = file.Service<IGeneralAccountingService>().GetAllItems().ToList();
+        Assert.Equal(new[] { ("RM000001", "Takings", new DateTime(2026, 7, 31)), ("RM000002", "Takings", new DateTime(2026, 8, 1)) },
+            journals.Select(j => (j.EventId, j.Memo, j.DateOccurred)));
+        Assert.Equal(new[] { (bank.Id, 550m, false), (sales.Id, 550m, true) }, journals[0].Lines.Select(l => (l.AccountId.Value, l.Amount.Value, l.IsCredit)));
+        Assert.Equal(new[] { (bank.Id, 220m, false), (sales.Id, 220m, true) }, journals[1].Lines.Select(l => (l.AccountId.Value, l.Amount.Value, l.IsCredit)));
     }
 
     [Fact]
