@@ -558,7 +558,7 @@ public class ImportExportTransactionsTests
     }
 
     [Fact]
-    public void SpendMoneyImportStoresAPaymentItsFirstRecordTotalsWithTheAllocationsOfTheOthers()
+    public void SpendMoneyImportStoresAPaymentOfThePayeeNamedByLastNameItsFirstRecordTotalsWithTheAllocationsOfTheOthers()
     {
         var file = TestCompanyFile.Open();
         var supplier = StoredSupplier(file, "Paper Co");
@@ -569,10 +569,10 @@ public class ImportExportTransactionsTests
 
         var results = file.Service<ICashPaymentImportService>().Import(file, ImportExportFile.Tab(
             "{}",
-            "AccountId\tEventId\tDateOccurred\tLastName\tFirstName\tCardId\tRecordId\tMemo\tAllocationAccountId\tDescription\tAmount\tTaxCodeId\tEffectiveTaxAmount",
-            "11110\t501\t2026-07-05\tPaper Co\t\t\t\tOffice supplies\t\t\t100.00\t\t",
-            "11110\t501\t2026-07-05\tPaper Co\t\t\t\tOffice supplies\t62000\tPaper\t80.00\tGST\t8.00",
-            "11110\t501\t2026-07-05\tPaper Co\t\t\t\tOffice supplies\t62100\tStamps\t20.00\tGST\t2.00"), DuplicateCheckMode.Update, IdentifyBy.LastNameAndFirstName);
+            "AccountId\tEventId\tDateOccurred\tLastName\tMemo\tAllocationAccountId\tDescription\tAmount\tTaxCodeId\tEffectiveTaxAmount",
+            "11110\t501\t2026-07-05\tPaper Co\tOffice supplies\t\t\t100.00\t\t",
+            "11110\t501\t2026-07-05\tPaper Co\tOffice supplies\t62000\tPaper\t80.00\tGST\t8.00",
+            "11110\t501\t2026-07-05\tPaper Co\tOffice supplies\t62100\tStamps\t20.00\tGST\t2.00"), DuplicateCheckMode.Update, IdentifyBy.LastNameAndFirstName);
 
         ImportExportFile.AssertNoErrors(results);
         var payment = file.Service<ICashPaymentService>().GetAllItems().Single();

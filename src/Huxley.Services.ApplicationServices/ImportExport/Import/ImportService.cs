@@ -411,8 +411,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Import
         {
             if (Records == null || Mappings == null)
                 return string.Empty;
-            var mapping = Mappings.Single(x => x.Property == propertyName);
-            return Records.First().Fields[mapping.ColumnNumber];
+            return GetRecordValue(propertyName, string.Empty);
         }
 
         protected string GetRecordValue(string propertyName, string defaultVal)
