@@ -21,6 +21,7 @@ using VALNEVIK.Huxley.Presentation.API;
 using VALNEVIK.Huxley.Presentation.API.PresentationEntities;
 using VALNEVIK.Huxley.Services.ARLiveBridge;
 using VALNEVIK.Huxley.Services.API.Entities;
+using VALNEVIK.Huxley.Services.Entities.ProfitSplitService;
 using Xunit;
 
 namespace ApplicationServices.Tests;
@@ -386,6 +387,31 @@ public class ListsSetupTests
         Assert.Empty(results);
         var call = RunNewStack.CallsFor(file).Last();
         Assert.Equal(("InvokeAccountProcess", (object)container), (call.Key, call.Value[1]));
+    }
+
+    [Fact]
+    public void AccountContainerOpensAnEquityAccountOfTheAccountsSummaryWithItsOwnBalanceAndItsPlaceInTheProfitSplit()
+    {
+        var file = TestCompanyFile.Open();
+        var properties = file.Service<IAccountingPropertiesService>().GetAccountingProperties();
+        (properties.StartOfFinancialYear, properties.ConvertDate, properties.CurrentFiscalYear, properties.LastFiscalMonth) = (new DateTime(2025, 7, 1), new DateTime(2024, 7, 1), 2026, 6);
+        var retained = file.Stored<IAccount>();
+        retained.AccountType = AccountType.Equity;
+        var balance = file.Stored<IAccountBalance>();
+        (balance.AccountId, balance.CurrentBalance.Value) = (retained.Id, 5000m);
+        var summary = file.Stored<IAccountsSummary>();
+        (summary.AccountRecordId, summary.CurrentBalance) = (retained.Id, 5000m);
+        var split = file.New<IProfitSplit>();
+        (split.FiscalYear, split.LastFiscalMonth, split.CompanyType) = (2026, 6, ProfitSplitCompanyType.Default);
+        split.ProfitSplitAllocations.Add(GenericEntity.Create<IProfitSplitAllocation>());
+        split.ProfitSplitAllocations[0].RetainedEarningsAccountRecordId = retained.Id;
+        RunNewStack.Holds(file, "InvokeGetAllProfitSplits", new ProfitSplitGetReturn { ProfitSplitList = new[] { split } });
+
+        var container = file.Service<IAccountContainerService>().GetContainerObjectById(retained.Id);
+
+        Assert.Same(retained, container.Account);
+        Assert.Same(balance, container.AccountBalance);
+        Assert.Equal(ProfitSplitStatus.IsRetainedEarnings, container.ProfitSplitStatus);
     }
 
     [Fact]
