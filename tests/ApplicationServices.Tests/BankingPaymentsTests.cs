@@ -14,6 +14,8 @@ using VALNEVIK.Huxley.API.Services.Entities;
 using VALNEVIK.Huxley.ApplicationServices.Container;
 using VALNEVIK.Huxley.ApplicationServices.Container.API;
 using VALNEVIK.Huxley.BusinessLayer.Framework.Core;
+using VALNEVIK.Huxley.Services.ARLiveBridge;
+using VALNEVIK.Huxley.API.Projections;
 using Xunit;
 
 namespace ApplicationServices.Tests
@@ -154,6 +156,25 @@ namespace ApplicationServices.Tests
             Assert.Equal(9, line.AccountId);
             Assert.Equal(12.5m, line.Amount.Value);
             Assert.Throws<HuxleyDataException>(() => service.StoreSelectedRowsToCompanyProperty(new string('1', 256)));
+        }
+
+        [Fact]
+        public void ManagePaymentsContainerListsTheBatchPaymentsOfTheNewStackAndAsksItTheirStatus()
+        {
+            var file = TestCompanyFile.Open();
+            var batches = new List<IBatchPaymentProjection> { GenericEntity.Create<IBatchPaymentProjection>(), GenericEntity.Create<IBatchPaymentProjection>() };
+            var status = GenericEntity.Create<IBatchPaymentStatusProjection>();
+            (status.BatchPaymentId, status.Status) = (Guid.NewGuid(), "Paid");
+            RunNewStack.Holds(file, "InvokeLoadManagePayments", new ManagePaymentsContainerResult { BatchPayments = batches });
+            RunNewStack.Holds(file, "InvokeGetBatchPaymentStatus", new List<IBatchPaymentStatusProjection> { status });
+            var service = file.Service<IManagePaymentsContainerService>();
+
+            var container = service.GetNewContainer();
+            var statuses = service.GetBatchPaymentStatus(container);
+
+            Assert.Same(batches, container.BatchPayments);
+            Assert.Same(status, Assert.Single(statuses));
+            Assert.Same(container, RunNewStack.CallsFor(file).Last().Value[1]);
         }
 
         [Fact]

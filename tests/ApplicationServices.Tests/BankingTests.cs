@@ -526,6 +526,27 @@ namespace ApplicationServices.Tests
         }
 
         [Fact]
+        public void PayBillHelperRecordsAPaymentFromTheBankAccountToTheBankFeeAccount()
+        {
+            var file = TestCompanyFile.Open();
+            var purchases = file.Stored<IDefaultAccountSetting>();
+            (purchases.SettingType, purchases.AccountId) = (DefaultAccountSettingType.PurchasesPaymentAccount, 40);
+            var fees = file.Stored<IDefaultAccountSetting>();
+            (fees.SettingType, fees.AccountId) = (DefaultAccountSettingType.BankAccountFee, 6);
+            var service = file.Service<IPayBillHelperService>();
+            var paybill = service.GetNewItem();
+            (paybill.EventAccountId, paybill.CardId, paybill.EventId) = (1, 9, "CHQ101");
+            (paybill.EventAmount, paybill.DateOccurred, paybill.Memo) = (42.50m, new DateTime(2024, 3, 15), "Account keeping fee");
+
+            Assert.True(service.Process(paybill, out var results));
+
+            Assert.Empty(results);
+            var payment = Assert.Single(file.Service<ICashPaymentService>().GetAllItems());
+            Assert.Equal((1, 9, "CHQ101", new DateTime(2024, 3, 15), "Account keeping fee"), (payment.AccountId.Value, payment.CardId.Value, payment.EventId, payment.DateOccurred, payment.Memo));
+            Assert.Equal((6, 42.50m), (payment.Lines.Single().AccountId.Value, payment.Lines.Single().Amount.Value));
+        }
+
+        [Fact]
         public void RecordJournalHandsTheJournalToTheNewStackAndDeletesThroughIt()
         {
             var file = TestCompanyFile.Open();
