@@ -152,9 +152,9 @@ namespace VALNEVIK.Huxley.API.Entities
         OwnerEquity = Equity,
         OtherRevenue = OtherIncome,
         SalesCostOfSales = CostOfSales,
-        Banking,
-        ElectronicPaymentBanking,
-        Card
+        Banking = 30,
+        ElectronicPaymentBanking = 31,
+        Card = 32
     }
 
     /// <summary>How an account shows on the statement of cash flows; the import and export write it O, I or F (the versions name them twice).</summary>
