@@ -72,7 +72,7 @@ namespace VALNEVIK.Huxley.BusinessLayer.Framework.Core
         {
             ProductProfile = new ProductProfile(productCode, complianceRegion);
             Application = new Application(this);
-            Licence = new Licence(ProductProfile);
+            Licence = new Licence(ProductProfile, this);
             Connection = new Connection();
             CurrentUser = GenericEntity.Create<IUser>();
             Insert(CurrentUser);
@@ -88,7 +88,7 @@ namespace VALNEVIK.Huxley.BusinessLayer.Framework.Core
         public ICulture Culture { get; } = new Culture();
         public IAccountingProperties AccountingProperties { get { return Application.CreateService<IAccountingPropertiesService>(this).GetAccountingProperties(); } }
         public IDefaultAccountSettingsService DefaultAccountSettingsService { get { return Application.CreateService<IDefaultAccountSettingsService>(this); } }
-        public Guid CloudDataFileGuid { get; set; }
+        public Guid CloudDataFileGuid { get; set; } = Guid.NewGuid();
         public int UIAccessFlags { get; set; }
         public IContainer Container { get { return null; } }
         public Guid Id { get; } = Guid.NewGuid();
@@ -160,18 +160,21 @@ namespace VALNEVIK.Huxley.BusinessLayer.Framework.Core
         public ComplianceRegion ComplianceRegion { get; private set; }
     }
 
-    /// <summary>The licence stays in force: this stand-in grants no product feature and holds no key.</summary>
+    /// <summary>The licence stays in force: this stand-in grants no product feature and holds no key. It names the company file it is for (its own id).</summary>
     public class Licence : ILicence
     {
-        public Licence(IProductProfile productProfile)
+        private readonly ISAPICompanyFile _companyFile;
+
+        public Licence(IProductProfile productProfile, ISAPICompanyFile companyFile)
         {
             ProductProfile = productProfile;
+            _companyFile = companyFile;
         }
 
         public IProductProfile ProductProfile { get; private set; }
         public bool ProductHasPayrollAvailable { get { return false; } }
         public bool ProductHasMultiCurrencyAvailable { get { return false; } }
-        public Guid? DataFileGuid { get { return null; } }
+        public Guid? DataFileGuid { get { return _companyFile.CloudDataFileGuid; } }
     }
 
     /// <summary>The company file's connection: its store is in memory, not on an SQL Azure database.</summary>

@@ -1,6 +1,7 @@
 // Stand-in for the online services' servers this layer's clients call (they cannot be had here): small working replacements that listen on
 // 127.0.0.1 on a free port, over HTTP or, for the e-invoicing access point, HTTPS with a certificate of their own. Each keeps what it is sent
-// in memory and answers from it. The settings the clients read for their addresses are pointed at Url (VALNEVIK.Huxley.ReplacementServers).
+// in memory, each business's apart, and answers from it; a request that names no business is refused. The settings the clients read for
+// their addresses are pointed at Url (VALNEVIK.Huxley.ReplacementServers).
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -27,7 +28,7 @@ namespace VALNEVIK.Huxley.ReplacementServers
         public IDictionary<string, string> Headers { get; set; }
         public string Body { get; set; }
 
-        /// <summary>The path's segments; an empty segment (an id the client had not got) is kept.</summary>
+        /// <summary>The path's segments; an empty segment (an id the client had not got) is kept, so that the request is refused.</summary>
         public string[] Segments
         {
             get { return Path.Trim('/').Split('/'); }
@@ -116,6 +117,38 @@ namespace VALNEVIK.Huxley.ReplacementServers
         protected static ServerReply Unauthorized()
         {
             return new ServerReply(HttpStatusCode.Unauthorized, new { message = "A bearer token is required." });
+        }
+
+        /// <summary>The answer to a request that names no business.</summary>
+        protected static ServerReply NoBusiness()
+        {
+            return new ServerReply(HttpStatusCode.BadRequest, new { message = "A business is required." });
+        }
+
+        /// <summary>A one-page PDF document of the lines given (Helvetica, characters outside Latin-1 shown as '?').</summary>
+        protected static byte[] Pdf(params string[] lines)
+        {
+            var text = "BT /F1 12 Tf 16 TL 50 800 Td " + string.Concat(lines.Select(l => "(" + (l ?? string.Empty).Replace("\\", "\\\\").Replace("(", "\\(").Replace(")", "\\)") + ") Tj T* ")) + "ET";
+            var objects = new[]
+            {
+                "<< /Type /Catalog /Pages 2 0 R >>",
+                "<< /Type /Pages /Kids [3 0 R] /Count 1 >>",
+                "<< /Type /Page /Parent 2 0 R /MediaBox [0 0 595 842] /Contents 4 0 R /Resources << /Font << /F1 5 0 R >> >> >>",
+                "<< /Length " + text.Length + " >>\nstream\n" + text + "\nendstream",
+                "<< /Type /Font /Subtype /Type1 /BaseFont /Helvetica /Encoding /WinAnsiEncoding >>"
+            };
+            var pdf = new StringBuilder("%PDF-1.4\n");
+            var offsets = new List<int>();
+            for (var i = 0; i < objects.Length; i++)
+            {
+                offsets.Add(pdf.Length);
+                pdf.Append(i + 1).Append(" 0 obj\n").Append(objects[i]).Append("\nendobj\n");
+            }
+            var xref = pdf.Length;
+            pdf.Append("xref\n0 ").Append(objects.Length + 1).Append("\n0000000000 65535 f \n");
+            offsets.ForEach(o => pdf.Append(o.ToString("D10")).Append(" 00000 n \n"));
+            pdf.Append("trailer\n<< /Size ").Append(objects.Length + 1).Append(" /Root 1 0 R >>\nstartxref\n").Append(xref).Append("\n%%EOF\n");
+            return Encoding.Latin1.GetBytes(pdf.ToString());
         }
 
         private async Task AcceptAsync()
@@ -295,15 +328,21 @@ namespace VALNEVIK.Huxley.ReplacementServers
     }
 
     /// <summary>
-    /// The employee onboarding and benefits service (Flare). Every call needs a bearer token. A business's employees are invited (v1 and v2
-    /// invitation routes); the server keeps each invite, answers its status and invite code, cancels it, and answers the benefits questions
-    /// from the invited employees (whether any has benefits, whose email addresses are shared or invalid). An employee already invited is refused.
-    /// It keeps each business's default superannuation fund as the company file tells it (POST /benefit/businesses/{business}/default-super-fund).
+    /// The employee onboarding and benefits service (Flare). Every call needs a bearer token and names its business; the server keeps each
+    /// business's state apart and refuses a request that names none. A business's employees are invited (v1 and v2 invitation routes); the
+    /// server keeps each invite, answers its status and invite code, cancels it, and, once the employee has onboarded on Flare's side
+    /// (Onboard), answers so with the employee's onboarding snapshot and superannuation choice form (PDFs; the form names the business's
+    /// default fund). The benefits questions are answered from the invited employees (whether any has benefits, whose email addresses are
+    /// shared or invalid, the link to the business's benefits, those still to onboard, backfilling benefits to all). An employee already
+    /// invited is refused. It keeps each business's Fair Work information statement settings, whether it is a partner (Partner), and its
+    /// default superannuation fund as the company file tells it (POST /benefit/businesses/{business}/default-super-fund).
     /// </summary>
     public class FlareOnboardingServer : ReplacementServer
     {
         private readonly ConcurrentDictionary<string, Invite> _invites = new ConcurrentDictionary<string, Invite>();
         private readonly ConcurrentDictionary<string, string> _defaultSuperFunds = new ConcurrentDictionary<string, string>();
+        private readonly ConcurrentDictionary<string, JObject> _statementSettings = new ConcurrentDictionary<string, JObject>();
+        private readonly ConcurrentDictionary<string, bool> _partners = new ConcurrentDictionary<string, bool>();
 
         public class Invite
         {
@@ -315,6 +354,8 @@ namespace VALNEVIK.Huxley.ReplacementServers
             public bool IsBenefitEnabled { get; set; }
             public string ProfileId { get; set; }
             public int InstanceId { get; set; }
+            public DateTime InvitedOn { get; set; }
+            public DateTime? OnboardedOn { get; set; }
         }
 
         public IEnumerable<Invite> Invites
@@ -328,6 +369,23 @@ namespace VALNEVIK.Huxley.ReplacementServers
             get { return _defaultSuperFunds; }
         }
 
+        /// <summary>The invited employee completes onboarding on Flare's side; false if the business has not invited them.</summary>
+        public bool Onboard(string business, int employeeId)
+        {
+            var invite = Find(business, employeeId.ToString());
+            if (invite != null)
+            {
+                invite.OnboardedOn = DateTime.Now;
+            }
+            return invite != null;
+        }
+
+        /// <summary>Makes the business an integrated partner.</summary>
+        public void Partner(string business)
+        {
+            _partners[business] = true;
+        }
+
         protected override ServerReply Answer(ServerRequest request)
         {
             if (BearerToken(request) == null)
@@ -337,6 +395,10 @@ namespace VALNEVIK.Huxley.ReplacementServers
             var segments = request.Segments;
             if (request.Method == "POST" && segments.Length == 4 && segments[0] == "benefit" && segments[1] == "businesses" && segments[3] == "default-super-fund")
             {
+                if (string.IsNullOrWhiteSpace(segments[2]))
+                {
+                    return NoBusiness();
+                }
                 _defaultSuperFunds[segments[2]] = (string)request.Json()["SuperFundUsi"];
                 return new ServerReply(HttpStatusCode.OK, new { Success = true });
             }
@@ -345,7 +407,13 @@ namespace VALNEVIK.Huxley.ReplacementServers
                 return ServerReply.NotFound(request);
             }
             var business = segments[1];
+            if (string.IsNullOrWhiteSpace(business))
+            {
+                return NoBusiness();
+            }
             var route = request.Method + " " + string.Join("/", segments.Skip(2).Select((s, i) => i == 1 && segments[2] == "employees" ? "{id}" : s));
+            var invite = segments.Length == 5 ? Find(business, segments[3]) : null;
+            var benefitsUrl = Url + "/benefits/" + business;
             switch (route)
             {
                 case "POST review-invite-request":
@@ -354,19 +422,42 @@ namespace VALNEVIK.Huxley.ReplacementServers
                 case "POST employee-invites":
                     return Add(business, (JObject)request.Json()["userDetail"], "id", "guid");
                 case "GET employees/{id}/invite-status":
-                    var invited = Find(business, segments[3]);
-                    return new ServerReply(HttpStatusCode.OK, new { InviteStatusType = "Legacy", InviteStatus = "User_Invited", Success = invited != null });
+                    return invite == null ? ServerReply.NotFound(request) : new ServerReply(HttpStatusCode.OK, new { InviteStatusType = "Legacy", InviteStatus = "User_Invited", Success = true });
                 case "GET employees/{id}/invite":
-                    var invite = Find(business, segments[3]);
                     return invite == null ? ServerReply.NotFound(request) : new ServerReply(HttpStatusCode.OK, new { invite.ProfileId, invite.InstanceId });
+                case "GET employees/{id}/onboarded":
+                    return invite == null ? ServerReply.NotFound(request) : new ServerReply(HttpStatusCode.OK, new { FlareOnboarded = invite.OnboardedOn != null, EmployeeCreatedOn = invite.InvitedOn, SnapshotCreated = invite.OnboardedOn != null });
+                case "GET employees/{id}/snapshot-pdf":
+                    return invite == null || invite.OnboardedOn == null ? ServerReply.NotFound(request) : new ServerReply(HttpStatusCode.OK, new
+                    {
+                        SnapshotPdfBase64 = Convert.ToBase64String(Pdf("Onboarding snapshot", invite.FirstName + " " + invite.LastName, invite.EmailAddress, "Onboarded " + invite.OnboardedOn.Value.ToString("yyyy-MM-dd")))
+                    });
+                case "GET employees/{id}/super-form":
+                    string fund;
+                    return invite == null || invite.OnboardedOn == null ? ServerReply.NotFound(request) : new ServerReply(HttpStatusCode.OK, new
+                    {
+                        SuperFormBase64 = Convert.ToBase64String(Pdf("Superannuation standard choice form", invite.FirstName + " " + invite.LastName, "Employer's default fund USI: " + (_defaultSuperFunds.TryGetValue(business, out fund) ? fund : string.Empty)))
+                    });
                 case "POST cancel-invite":
                     var profileId = (string)request.Json()["profileId"];
                     var cancelled = _invites.Where(i => i.Value.Business == business && i.Value.ProfileId == profileId).Select(i => i.Key).ToList();
                     Invite removed;
                     cancelled.ForEach(k => _invites.TryRemove(k, out removed));
                     return new ServerReply(HttpStatusCode.OK, new { Success = cancelled.Any() });
+                case "GET benefit/status":
+                    return new ServerReply(HttpStatusCode.OK, new { BenefitStatus = Of(business).Any(i => i.IsBenefitEnabled && i.OnboardedOn != null) ? "SignedUp" : "NotSignedUp", Success = true });
                 case "GET benefit-consent":
                     return new ServerReply(HttpStatusCode.OK, new { BenefitsEnabled = Of(business).Any(i => i.IsBenefitEnabled), Success = true });
+                case "GET benefit-url":
+                    var enabled = Of(business).Any(i => i.IsBenefitEnabled);
+                    return new ServerReply(HttpStatusCode.OK, new { BenefitsUrl = enabled ? benefitsUrl : null, Success = enabled });
+                case "PUT benefit-backfill":
+                    var backfilled = Of(business).Where(i => !i.IsBenefitEnabled).ToList();
+                    backfilled.ForEach(i => i.IsBenefitEnabled = true);
+                    return new ServerReply(HttpStatusCode.OK, new { EmployeesBackfilled = backfilled.Count, Success = true });
+                case "GET salary-packaging/task-summary":
+                    var waiting = Of(business).Count(i => i.IsBenefitEnabled && i.OnboardedOn == null);
+                    return new ServerReply(HttpStatusCode.OK, new { TaskCount = waiting, TaskDescription = waiting + " employee(s) with benefits yet to finish onboarding", TaskAction = benefitsUrl, Success = true });
                 case "GET benefit-employee-check":
                     var employees = Of(business).ToList();
                     return new ServerReply(HttpStatusCode.OK, new
@@ -377,6 +468,15 @@ namespace VALNEVIK.Huxley.ReplacementServers
                             .Select(i => new Dictionary<string, string> { { i.EmployeeId.ToString(), i.EmailAddress } }).ToList(),
                         Success = true
                     });
+                case "POST fwisoptin":
+                    var posted = request.Json();
+                    _statementSettings[business] = new JObject { { "IsFwisOptedIn", posted["IsFwisOptedIn"] }, { "IsInviteOnlyOnboardingEnabled", posted["IsInviteOnlyOnboardingEnabled"] }, { "Success", true } };
+                    return new ServerReply(HttpStatusCode.OK, _statementSettings[business]);
+                case "GET fwisoptin":
+                    JObject settings;
+                    return new ServerReply(HttpStatusCode.OK, _statementSettings.TryGetValue(business, out settings) ? settings : new JObject { { "IsFwisOptedIn", false }, { "IsInviteOnlyOnboardingEnabled", true }, { "Success", true } });
+                case "GET partner-status":
+                    return new ServerReply(HttpStatusCode.OK, new { IsPartner = _partners.ContainsKey(business) });
             }
             return ServerReply.NotFound(request);
         }
@@ -392,7 +492,8 @@ namespace VALNEVIK.Huxley.ReplacementServers
                 EmailAddress = (string)employee["emailAddress"],
                 IsBenefitEnabled = (bool?)employee["isBenefitEnabled"] ?? false,
                 ProfileId = (guidName == null ? null : (string)employee[guidName]) ?? Guid.NewGuid().ToString(),
-                InstanceId = _invites.Count + 1
+                InstanceId = Of(business).Count() + 1,
+                InvitedOn = DateTime.Now
             };
             if (Find(business, invite.EmployeeId.ToString()) != null)
             {
@@ -411,11 +512,11 @@ namespace VALNEVIK.Huxley.ReplacementServers
 
         private IEnumerable<Invite> Of(string business)
         {
-            return _invites.Values.Where(i => i.Business == business);
+            return _invites.Values.Where(i => i.Business == business).OrderBy(i => i.EmployeeId);
         }
     }
 
-    /// <summary>The invoice finance service: GET /eligibility/{business} answers whether the business is offered finance, and where to apply.</summary>
+    /// <summary>The invoice finance service: GET /eligibility/{business} answers whether the business is offered finance, and where to apply; a request naming no business is refused.</summary>
     public class InvoiceFinanceServer : ReplacementServer
     {
         private readonly ConcurrentDictionary<string, string> _offers = new ConcurrentDictionary<string, string>();
@@ -423,7 +524,7 @@ namespace VALNEVIK.Huxley.ReplacementServers
         /// <summary>Offers the business finance: its eligibility answer will say so and link to where it applies.</summary>
         public void Offer(string business)
         {
-            _offers[business ?? string.Empty] = Url + "/apply/" + business;
+            _offers[business] = Url + "/apply/" + business;
         }
 
         protected override ServerReply Answer(ServerRequest request)
@@ -438,6 +539,10 @@ namespace VALNEVIK.Huxley.ReplacementServers
                 return ServerReply.NotFound(request);
             }
             var business = segments.Length > 1 ? segments[1] : string.Empty;
+            if (string.IsNullOrWhiteSpace(business))
+            {
+                return NoBusiness();
+            }
             string entryUrl;
             return _offers.TryGetValue(business, out entryUrl)
                 ? new ServerReply(HttpStatusCode.OK, new { eligible = true, message = "Invoice finance is available.", entryUrl })
@@ -447,10 +552,12 @@ namespace VALNEVIK.Huxley.ReplacementServers
 
     /// <summary>
     /// The online payment service (PurplePay): POST /company/{id}/batch takes a batch of payments whose lines add up to its amount, keeps it
-    /// and answers with the link to it; a batch whose lines do not add up is refused.
+    /// and answers with the link to it, numbered among the company's batches; a batch whose lines do not add up, or that names no company, is refused.
     /// </summary>
     public class PurplePayServer : ReplacementServer
     {
+        private readonly ConcurrentDictionary<string, int> _batchCounts = new ConcurrentDictionary<string, int>();
+
         public PurplePayServer()
         {
             Batches = new ConcurrentQueue<JObject>();
@@ -469,6 +576,10 @@ namespace VALNEVIK.Huxley.ReplacementServers
             {
                 return ServerReply.NotFound(request);
             }
+            if (string.IsNullOrWhiteSpace(segments[1]))
+            {
+                return NoBusiness();
+            }
             var batch = request.Json();
             var lines = batch["Lines"] as JArray ?? new JArray();
             if (!lines.Any() || lines.Sum(l => (decimal)l["Amount"]) != (decimal)batch["Amount"])
@@ -476,7 +587,7 @@ namespace VALNEVIK.Huxley.ReplacementServers
                 return new ServerReply(HttpStatusCode.BadRequest, new { message = "The batch's lines do not add up to its amount." });
             }
             Batches.Enqueue(batch);
-            return new ServerReply(HttpStatusCode.Created, new { selfLink = new { Url = Url + "/company/" + segments[1] + "/batch/" + Batches.Count } });
+            return new ServerReply(HttpStatusCode.Created, new { selfLink = new { Url = Url + "/company/" + segments[1] + "/batch/" + _batchCounts.AddOrUpdate(segments[1], 1, (company, count) => count + 1) } });
         }
     }
 

@@ -1,4 +1,4 @@
-// Stand-in for the maker's sign-in client (a sign-in service, not rebuilt): it hands back a bearer token naming the client and resource asked for (Valnevik.IdentityModel.Clients.LiveDirectory).
+// Stand-in for the maker's sign-in client (a sign-in service, not rebuilt): it hands back a bearer token naming the client and resource asked for; a client without an id or secret gets none (Valnevik.IdentityModel.Clients.LiveDirectory).
 
 namespace Valnevik.IdentityModel.Clients.LiveDirectory
 {
@@ -18,6 +18,10 @@ namespace Valnevik.IdentityModel.Clients.LiveDirectory
 
         public AuthenticationResult AcquireToken(ClientCredential clientCredential, string resource, UserAssertion userAssertion)
         {
+            if (string.IsNullOrEmpty(clientCredential.ClientId) || string.IsNullOrEmpty(clientCredential.ClientSecret))
+            {
+                return new AuthenticationResult();
+            }
             return new AuthenticationResult { AccessToken = _authority + ":" + clientCredential.ClientId + ":" + resource };
         }
     }
@@ -27,9 +31,11 @@ namespace Valnevik.IdentityModel.Clients.LiveDirectory
         public ClientCredential(string clientId, string clientSecret)
         {
             ClientId = clientId;
+            ClientSecret = clientSecret;
         }
 
         public string ClientId { get; private set; }
+        public string ClientSecret { get; private set; }
     }
 
     public class UserAssertion

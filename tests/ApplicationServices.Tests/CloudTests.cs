@@ -26,6 +26,7 @@ using VALNEVIK.Huxley.ApplicationServices.BASLink;
 using VALNEVIK.Huxley.ApplicationServices.Container;
 using VALNEVIK.Huxley.ApplicationServices.Container.API;
 using VALNEVIK.Huxley.BusinessLayer.Framework.Core;
+using VALNEVIK.Huxley.BusinessLayer.ValueObjects;
 using VALNEVIK.Huxley.ReplacementServers;
 using VALNEVIK.Huxley.Services.API.Entities;
 using VALNEVIK.Huxley.Services.ARLiveBridge;
@@ -47,7 +48,10 @@ public class CloudTests
         settings.HuxleyServerValnevikIdClientId = "huxley-server";
         settings.HuxleyServerValnevikIdClientSecret = "secret";
         settings.FlareOnboardingServiceResourceId = "flare-onboarding";
-        ((IdamConfigurationSettings)settings.IdamConfigurationSettings).AuthorizationServerHost = "https://idam.test";
+        var idam = (IdamConfigurationSettings)settings.IdamConfigurationSettings;
+        idam.AuthorizationServerHost = "https://idam.test";
+        idam.SecondaryClientId = "huxley-secondary";
+        idam.SecondaryClientSecret = "secret";
         return file;
     }
 
@@ -111,13 +115,30 @@ public class CloudTests
     }
 
     [Fact]
-    public void EInvoiceOfAStoredSaleCannotBeBuiltWithoutTheLicencesDataFileId()
+    public void EInvoiceOfAStoredSaleReachesTheAccessPointFromTheFileItsLicenceNames()
     {
         using var accessPoint = new EInvoiceAccessPoint();
+        TestCompanyFile.Open().Service<IEInvoiceContainerService>().SendEInvoiceRegistration(Registration(accessPoint, "51824753556"), "api-key-2");
         var file = TestCompanyFile.Open();
-        var customer = file.Stored<ICard>(file.Service<ICardService>().GetNewCustomer());
-        var sale = file.Stored(New<ISaleEvent>(s => { s.EventId = "00000042"; s.CardId = customer.Id; }));
-        file.Stored(New<ITaxCode>(t => t.Code = "GST"));
+        file.Company.CompanyName = "Acme Pty Ltd";
+        file.Company.ABN = "53004085616";
+        var gst = file.Stored(New<ITaxCode>(t => { t.Code = "GST"; t.Rate = 10; }));
+        var customer = file.Service<ICardService>().GetNewCustomer();
+        customer.CompanyName = "Clearwater Pty Ltd";
+        customer.UID = Guid.NewGuid();
+        customer.SellingDetails.ABN.Number = "51824753556";
+        customer.Addresses.Add(1, new AddressVO { Street = "2 Bay Rd", Country = "Australia" });
+        file.Stored<ICard>(customer);
+        var sale = file.Stored(New<ISaleEvent>(s => { s.EventId = "00000042"; s.UID = Guid.NewGuid(); s.CardId = customer.Id; s.DateOccurred = new DateTime(2026, 3, 2); s.DueDate = new DateTime(2026, 4, 1); }));
+        foreach (var (description, amount) in new[] { ("Design", 100m), ("Printing", 50m) })
+        {
+            var line = New<ISaleEventLine>(l => { l.Description = description; l.TaxTransaction = New<ITaxTransaction>(t => t.TaxCodeId = gst.Id); });
+            line.Amount.Value = amount;
+            line.TaxTransaction.EffectiveTaxAmount.Value = amount / 10;
+            sale.Lines.Add(line);
+        }
+        sale.Amount.Value = 150m;
+        sale.EffectiveTaxAmount.Value = 15m;
 
         var result = file.Service<IEInvoiceContainerService>().SendEInvoice(new EInvoiceContainer
         {
@@ -129,9 +150,11 @@ public class CloudTests
             TrustedAPPThumbprints = new[] { accessPoint.CertificateThumbprint }
         });
 
-        Assert.Equal(SendEInvoiceResultCodes.InvoicePayloadNotCreated, result.ResultCode);
-        Assert.StartsWith("Exception occurred building the EInvoicePayload - System.InvalidOperationException", result.Context);
-        Assert.Empty(accessPoint.Invoices);
+        Assert.Equal((SendEInvoiceResultCodes.Success, null), (result.ResultCode, result.Context));
+        var invoice = Assert.Single(accessPoint.Invoices);
+        Assert.Equal((file.CloudDataFileGuid, "53004085616", "51824753556"), ((Guid)invoice["SellerDetails"]["ID"], (string)invoice["SellerDetails"]["ABN"], (string)invoice["BuyerDetails"]["ABN"]));
+        Assert.Equal(new[] { ("Design", "GST", 100m), ("Printing", "GST", 50m) }, invoice["Lines"].Select(l => ((string)l["Description"], (string)l["TaxCode"], (decimal)l["Total"])));
+        Assert.Equal(("00000042", 165m, 15m), ((string)invoice["InvoiceNumber"], (decimal)invoice["TotalAmount"], (decimal)invoice["TotalTax"]));
     }
 
     [Fact]
@@ -176,6 +199,23 @@ public class CloudTests
     }
 
     [Fact]
+    public void EmployeeSelfOnboardingOfTwoCompanyFilesKeepsEachFilesInvites()
+    {
+        using var flare = new FlareOnboardingServer();
+        var services = new[] { SignedIn(), SignedIn() }.Select(f => { Settings(f).FlareOnboardingServiceUrl = flare.Url; return f.Service<IEmployeeSelfOnboardingContainerService>(); }).ToList();
+        var employee7 = new EmployeeSelfOnboardedContainer { EmployeeId = 7, UserToken = "user-token", UserId = "user-1" };
+
+        var sent = services.Select(s => s.ReviewAndSendInvitation(Invitation(7, "ada@example.com")).Success).ToList();
+        var invite = services[0].RetrieveOnboardingInvite(employee7);
+        var cancelled = services[0].CancelInvite(new EmployeeSelfOnboardedInviteContainer { ProfileId = invite.ProfileId, InstanceId = invite.InstanceId.Value, UserToken = "user-token", UserId = "user-1" });
+
+        Assert.Equal(new[] { true, true }, sent);
+        Assert.True(cancelled.Success);
+        Assert.Equal(new[] { false, true }, services.Select(s => s.RetrieveOnboardingInviteStatus(employee7).Success));
+        Assert.Single(flare.Invites);
+    }
+
+    [Fact]
     public void EmployeeBenefitsReportTheConsentAndTheEmployeesToCheck()
     {
         using var flare = new FlareOnboardingServer();
@@ -195,19 +235,19 @@ public class CloudTests
     }
 
     [Fact]
-    public void InvoiceFinanceAnswersTheBusinessesEligibility()
+    public void InvoiceFinanceAnswersEachBusinessesEligibility()
     {
         using var finance = new InvoiceFinanceServer();
-        var file = SignedIn();
-        Settings(file).InvoiceFinanceApi = finance.Url;
-        var service = file.Service<IInvoiceFinanceService>();
+        var files = new[] { SignedIn(), SignedIn() };
+        var services = files.Select(f => { Settings(f).InvoiceFinanceApi = finance.Url; return f.Service<IInvoiceFinanceService>(); }).ToList();
 
-        var before = service.GetInvoiceFinancialState("user-token", "user-1");
-        finance.Offer(string.Empty);
-        var after = service.GetInvoiceFinancialState("user-token", "user-1");
+        var before = services[0].GetInvoiceFinancialState("user-token", "user-1");
+        finance.Offer(files[0].CloudDataFileGuid.ToString());
+        var after = services.Select(s => s.GetInvoiceFinancialState("user-token", "user-1")).ToList();
 
         Assert.Equal((false, "The business is not eligible for invoice finance."), (before.Eligible, before.Message));
-        Assert.Equal((true, finance.Url + "/apply/"), (after.Eligible, after.RedirectLink));
+        Assert.Equal((true, finance.Url + "/apply/" + files[0].CloudDataFileGuid), (after[0].Eligible, after[0].RedirectLink));
+        Assert.Equal((false, null), (after[1].Eligible, after[1].RedirectLink));
     }
 
     [Fact]
@@ -220,7 +260,7 @@ public class CloudTests
 
         var batch = Assert.Single(purplePay.Batches);
         var line = Assert.Single(batch["Lines"]);
-        Assert.Equal((HttpStatusCode.Created, purplePay.Url + "/company/" + Guid.Empty + "/batch/1"), (response.StatusCode, response.BatchUrl));
+        Assert.Equal((HttpStatusCode.Created, purplePay.Url + "/company/" + payment.File.CloudDataFileGuid + "/batch/1"), (response.StatusCode, response.BatchUrl));
         Assert.Equal(("Paper Supplies", 15025m, "063-001"), ((string)line["PayeeName"], (decimal)line["Amount"], (string)line["Bsb"]));
         Assert.Equal(15025m, (decimal)batch["Amount"]);
     }
@@ -230,6 +270,8 @@ public class CloudTests
     {
         private readonly CompanyFile _file = SignedIn();
         private readonly ICashPaymentEvent _payment;
+
+        public CompanyFile File => _file;
 
         public OnlinePayment(PurplePayServer server, decimal owed = 150.25m)
         {
@@ -348,24 +390,26 @@ public class CloudTests
     }
 
     [Fact]
-    public void NotificationIsNotSentWhenTheEmailLimitDoesNotAllowIt()
+    public void NotificationToTwoRecipientsIsHandedOnToTheNewStackAsACopy()
     {
         var file = TestCompanyFile.Open();
         var service = file.Service<INotificationContainerService>();
+        var recipients = new[] { "ada@example.com", "grace@example.com" }.Select(e => New<IEmailRecipient>(r => r.ToEmail = e)).ToList();
         var container = new VALNEVIK.Huxley.ApplicationServices.Notification.NotificationContainer
         {
             NotificationDetails = new List<INotificationDetails>
             {
-                New<INotificationDetails>(d => d.EmailMessage = New<IEmailMessage>(m => m.To = new List<IEmailRecipient> { New<IEmailRecipient>(r => r.ToEmail = "ada@example.com") })),
-                New<INotificationDetails>(d => d.ResourceType = NotificationResourceType.Quote)
+                New<INotificationDetails>(d => { d.ResourceType = NotificationResourceType.Invoice; d.EmailMessage = New<IEmailMessage>(m => { m.Subject = "Invoice 00000042"; m.To = recipients; }); })
             }
         };
 
-        var result = service.SendNotification(container);
+        service.SendNotification(container);
 
-        Assert.False(result.WasSent);
-        Assert.Empty(result.ValidationResults);
-        Assert.Empty(RunNewStack.CallsFor(file));
+        var call = Assert.Single(RunNewStack.CallsFor(file));
+        var handedOn = Assert.IsAssignableFrom<INotificationContainer>(call.Value[1]);
+        Assert.Equal("InvokeSendNotification", call.Key);
+        Assert.NotSame(container, handedOn);
+        Assert.Equal(new[] { "ada@example.com", "grace@example.com" }, Assert.Single(handedOn.NotificationDetails).EmailMessage.To.Select(r => r.ToEmail));
     }
 
     [Fact]
@@ -417,5 +461,18 @@ public class CloudTests
         var container = file.Service<IPostLoginContainerService>().GetCompositeObject().ObjectContainer;
 
         Assert.False(container.PromptAssignUserRoles);
+    }
+
+    [Fact]
+    public void PostLoginPromptsForUserRolesWithThreeUsers()
+    {
+        var file = TestCompanyFile.Open();
+        file.Stored<IUser>();
+        file.Stored<IUser>();
+        file.Stored<IUserProperty>(New<IUserPropertyBool>(p => { p.Name = "PromptAssignUserRoles"; p.Value = true; }));
+
+        var container = file.Service<IPostLoginContainerService>().GetCompositeObject().ObjectContainer;
+
+        Assert.True(container.PromptAssignUserRoles);
     }
 }
