@@ -54,8 +54,11 @@ namespace VALNEVIK.Huxley.API.ValueObjects
         TTypeEnum PayrollCategoryTypeEnum { get; set; }
     }
 
+    /// <summary>Points at a payroll category of any kind, as linking employees to it names it (GetNewBasicPayrollCategoryRefVO(id, type)).</summary>
     public interface IBasicPayrollCategoryRef
     {
+        int PayrollCategoryId { get; set; }
+        VALNEVIK.Huxley.API.Enums.PayrollCategoryType PayrollCategoryType { get; set; }
         bool IsUserDefined { get; set; }
     }
 

@@ -1,6 +1,7 @@
 // Stand-in for the product's service framework (VALNEVIK.Huxley.BusinessLayer.Framework.Core): the registration attribute, the service base,
 // the in-memory company file with its application (CreateService finds the class registered for a contract, else hands out the generic service),
-// and the generic entity and generic service stand-ins over the company file's entity store. No business rules are rebuilt here.
+// and the generic entity and generic service stand-ins over the company file's entity store. No business rules are rebuilt here, but for
+// the reversal of a document (GetReversal): a new one of its values and lines, its amounts negated.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -407,6 +408,57 @@ namespace VALNEVIK.Huxley.BusinessLayer.Framework.Core
             return DefaultOf(method.ReturnType);
         }
 
+        /// <summary>
+        /// A new entity that reverses this one (GetReversal(event)): its values, card and lines, each line and part copied, each amount (an
+        /// IMutableAmount's value, a decimal named ...Amount) negated, marked a reversal where it has the flag; a stored entity it holds stays shared.
+        /// </summary>
+        internal GenericEntity Reversal()
+        {
+            var copy = (GenericEntity)MemberwiseClone();
+            var amount = this is IMutableAmount ? "Value" : null;
+            copy._values = _values.Where(v => v.Key != "Id").ToDictionary(v => v.Key, v => v.Value is decimal && (v.Key == amount || v.Key.EndsWith("Amount", StringComparison.Ordinal)) ? -(decimal)v.Value : Reversed(v.Value));
+            copy._tracked = new Dictionary<string, object>();
+            if (this is IBusinessObject)
+            {
+                copy._values["IsNew"] = true;
+            }
+            if (GetType().GetInterfaces().Any(i => i.GetProperty("IsReversal") != null))
+            {
+                copy._values["IsReversal"] = true;
+            }
+            return copy;
+        }
+
+        private static object Reversed(object value)
+        {
+            var entity = value as GenericEntity;
+            if (entity != null)
+            {
+                return entity is IAggregateRoot ? entity : entity.Reversal();
+            }
+            var list = value as IList;
+            if (list != null && !value.GetType().IsArray)
+            {
+                var copy = (IList)Activator.CreateInstance(value.GetType());
+                foreach (var item in list)
+                {
+                    copy.Add(Reversed(item));
+                }
+                return copy;
+            }
+            var dictionary = value as IDictionary;
+            if (dictionary != null)
+            {
+                var copy = (IDictionary)Activator.CreateInstance(value.GetType());
+                foreach (DictionaryEntry item in dictionary)
+                {
+                    copy.Add(item.Key, Reversed(item.Value));
+                }
+                return copy;
+            }
+            return value;
+        }
+
         /// <summary>The values of the entity's properties as it was last stored; a property named Tracked&lt;Name&gt; reads Name from them.</summary>
         private Dictionary<string, object> _tracked = new Dictionary<string, object>();
 
@@ -493,7 +545,7 @@ namespace VALNEVIK.Huxley.BusinessLayer.Framework.Core
     /// Insert.../Update.../Save.../Delete.../Set... change the store and give back the entity they stored (Insert...()
     /// with nothing given stores a new entity of its return type; one that returns a list gives back those it stored), Get...() keeps one entity of a type (settings and preferences), a Get... of a value that is
     /// no entity (a row version summary) gives an empty one; a yes/no question by id answers with the entity's flag it names (IsItemExistIsInventoriedItem(id)); SetTax(document, lineIndex, taxCode) taxes the
-    /// document's line at the code (as the local tax services do); any other member given an entity of the type it returns hands that entity back (SetTax(order, line, taxCode, amount) returns the order), else it returns the empty value of its type (an empty list or dictionary) and is
+    /// document's line at the code (as the local tax services do); GetReversal(event) gives a new event that reverses it (GenericEntity.Reversal); any other member given an entity of the type it returns hands that entity back (SetTax(order, line, taxCode, amount) returns the order), else it returns the empty value of its type (an empty list or dictionary) and is
     /// noted (CallsFor), as an Update... given no entity is. Data sessions passed in are not needed: the store is live.
     /// </summary>
     public class GenericService : DispatchProxy
@@ -609,6 +661,10 @@ namespace VALNEVIK.Huxley.BusinessLayer.Framework.Core
                 // a document's line taxed at a code (SetTax(cashPayment, lineIndex, taxCode)): the tax of a line as the local tax services set it
                 VALNEVIK.Huxley.BusinessLayer.Services.LineTax.Set(args[0], (int)args[1], (ITaxCode)args[2], id => _companyFile.Entities(typeof(ITaxCode)).Cast<ITaxCode>().First(c => c.Id == id));
                 return args[0];
+            }
+            if (name == "GetReversal" && entityArgs.Count == 1 && entityArgs[0] is GenericEntity)
+            {
+                return ((GenericEntity)entityArgs[0]).Reversal();
             }
             if (name == "GetItemById" || name == "ItemExists")
             {

@@ -76,7 +76,8 @@ namespace VALNEVIK.Huxley.Services.API.PayrollAU.Services
         IWagesPayrollCategory GetItemById(IDataSession session, int id);
     }
 
-    public interface ISAPIPayRunService : IPayRunService
+    /// <summary>The pay run service of the service layer: the business layer's with what it adds (process employee payments casts the pay run service it creates to it).</summary>
+    public interface ISAPIPayRunService : IIntPayRunService
     {
         IEnumerable<IEmployeePayEvent> GetUnsentPayEvents(IDataSession session);
         IEnumerable<IEmployeePayEvent> GetEmployeePayEventsByPaymentEventId(IDataSession session, int employeePaymentEventId);

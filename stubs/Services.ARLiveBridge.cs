@@ -1,4 +1,4 @@
-// Stand-in for the bridge to the product's new stack (not here: every call answers the empty value of its return type, or what the new stack is told it holds for the company file, and is noted for the company file it names) (VALNEVIK.Huxley.Services.ARLiveBridge).
+// Stand-in for the bridge to the product's new stack (not here: every call answers the empty value of its return type (an empty entity of an interface), or what the new stack is told it holds for the company file, and is noted for the company file it names) (VALNEVIK.Huxley.Services.ARLiveBridge).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -54,15 +54,25 @@ namespace VALNEVIK.Huxley.Services.ARLiveBridge
             var type = typeof(T);
             if (type.IsClass && type.GetConstructor(Type.EmptyTypes) != null)
             {
-                // an empty answer: its lists are empty rather than missing
+                // an empty answer: its lists and entities are empty rather than missing, in its fields as in its properties
                 var answer = Activator.CreateInstance(type);
                 foreach (var property in type.GetProperties().Where(p => p.CanWrite && p.GetValue(answer) == null))
                 {
-                    property.SetValue(answer, GenericEntity.DefaultOf(property.PropertyType));
+                    property.SetValue(answer, Empty(property.PropertyType));
+                }
+                foreach (var field in type.GetFields().Where(f => !f.IsInitOnly && f.GetValue(answer) == null))
+                {
+                    field.SetValue(answer, Empty(field.FieldType));
                 }
                 return (T)answer;
             }
-            return (T)GenericEntity.DefaultOf(type);
+            return (T)Empty(type);
+        }
+
+        /// <summary>The empty value of a type: an empty list, an empty entity of an interface (as the generic service's), else the default.</summary>
+        private static object Empty(Type type)
+        {
+            return GenericEntity.DefaultOf(type) ?? (type.IsInterface && !typeof(System.Collections.IEnumerable).IsAssignableFrom(type) ? GenericEntity.Create(type) : null);
         }
     }
 }

@@ -238,7 +238,7 @@ public class ListsSetupTests
         var file = TestCompanyFile.Open();
         var service = file.Service<IProfitSplitContainerService>();
         var container = service.GetCompositeObjectForCurrentFiscalYear(null).ObjectContainer;
-        Assert.Null(container.ProfitSplit);
+        Assert.True(container.ProfitSplit.IsNew);
         container.ProfitSplit = file.New<IProfitSplit>();
 
         Assert.True(service.ProcessContainer(container, out var results));

@@ -319,6 +319,88 @@ public class PayrollRulesTests
         Assert.Empty(file.Entities(typeof(IActivitySlip)));
     }
 
+    [Fact]
+    public void ProcessEmployeePaymentsSendsEachPayRunOfUnsentPayEventsOnceWithItsPaymentDate()
+    {
+        var file = TestCompanyFile.Open();
+        var service = file.Service<IProcessEmployeePaymentsContainerService>();
+        var (march, april) = (Payment(file, new DateTime(2025, 3, 14)), Payment(file, new DateTime(2025, 4, 11)));
+        var (first, second) = (Guid.NewGuid(), Guid.NewGuid());
+        foreach (var (payRun, payment) in new[] { (first, march), (first, march), (second, april) })
+        {
+            var payEvent = file.Stored<IEmployeePayEvent>();
+            (payEvent.PayrunId, payEvent.EmployeePaymentEventId) = (payRun, payment.Id);
+        }
+        var sendAll = new SendAllPayEventsContainer { AuthToken = "token", Username = "Alex" };
+
+        service.ProcessSendAllPayEvents(sendAll);
+        Assert.Empty(RunNewStack.CallsFor(file));
+        var properties = file.Service<ICompanyPropertyService>();
+        properties.InsertProperty(properties.GetNewCompanyPropertyInt("PayFreq", 1));
+        properties.InsertProperty(properties.GetNewCompanyPropertyBool(KnownCompanyProperty.STPPhase2Setting.ToString(), true));
+        service.ProcessSendAllPayEvents(sendAll);
+
+        var sent = RunNewStack.CallsFor(file).Select(c => (c.Key, (SendPayEventContainer)c.Value[1])).ToList();
+        Assert.All(sent, s => Assert.Equal(("InvokeSendPayEventProcess", "token", "Alex"), (s.Key, s.Item2.AuthToken, s.Item2.Username)));
+        Assert.Equal(new[] { (first, march.DateOccurred), (second, april.DateOccurred) }, sent.Select(s => (s.Item2.PayrunId, s.Item2.PaymentDate)));
+    }
+
+    private static IEmployeePaymentEvent Payment(CompanyFile file, DateTime date)
+    {
+        var payment = file.Stored<IEmployeePaymentEvent>();
+        payment.DateOccurred = date;
+        return payment;
+    }
+
+    [Fact]
+    public void CloseAPayrollYearShowsThatPaymentsAndPayHistoryAreKept()
+    {
+        var file = TestCompanyFile.Open();
+        file.Stored<IEmployeePaymentEvent>();
+        file.Stored<IEmployeePayrollCategoryRegisters>();
+
+        var container = file.Service<ICloseAPayrollYearContainerService>().GetCompositeObject().ObjectContainer;
+
+        Assert.True(container.HasEvents && container.HasRegisters);
+    }
+
+    [Fact]
+    public void PaymentSummaryAssistantOpensTheSessionOfThePayrollYearOrStartsOne()
+    {
+        var file = TestCompanyFile.Open();
+        var settings = file.Service<IPayrollSettingsService>().GetPayrollSettings();
+        var specification = file.Stored<IElectronicReportingSpecification>();
+        specification.ElectronicReportingSpecificationDataTemplateId = file.Stored<IElectronicReportingSpecificationDataTemplate>().Id;
+        var lastYears = file.Stored<IPaymentSummarySession>();
+        (lastYears.PayrollYear, lastYears.ElectronicReportingSpecificationId) = (2024, specification.Id);
+        var service = file.Service<IPaymentSummaryAssistantContainerService>();
+
+        settings.CurrentYear = 2025;
+        var container = service.GetNewContainer();
+        Assert.Equal((true, true, 2025, specification.Id), (container.IsFirstRun, container.PaymentSummarySession.IsNew, container.PaymentSummarySession.PayrollYear, container.PaymentSummarySession.ElectronicReportingSpecificationId));
+
+        settings.CurrentYear = 2024;
+        file.Stored<IEmployeePaymentSummary>().PaymentSummarySessionId = lastYears.Id;
+        container = service.GetNewContainer();
+        Assert.Equal((false, lastYears), (container.IsFirstRun, container.PaymentSummarySession));
+    }
+
+    [Fact]
+    public void PayrollStatusesAndPaySuperannuationReversalTakeTheNewStacksEmptyAnswerWhenItHoldsNone()
+    {
+        var file = TestCompanyFile.Open();
+        file.Service<ICompanyPreferencesService>().GetPreferences().IsStpRegistered = true;
+        var paySuper = file.Service<IPaySuperannuationContainerService>();
+
+        Assert.Equal(StpPayRunStatus.NoneYet, file.Service<IPayEmployeeContainerService>().GetStpPayRunStatus(7, "token"));
+        Assert.False(file.Service<IProcessPayrollContainerService>().GetIsStpPreviousBmsIdReady("token"));
+        Assert.Equal(default(LiveSuperServiceRegisterStatus), paySuper.CheckAndUpdateLiveSuperRegistrationStatus());
+        Assert.Equal(default(LiveSuperServiceAvailabilityStatus), paySuper.CheckAvailabilityOfSuperService());
+        var reversal = paySuper.GetReversalCompositeObjectById(null, 7).ObjectContainer;
+        Assert.True(reversal.PaySuperannuationEvent.IsReversal);
+        Assert.Empty(reversal.PaySuperannuationSummaryList);
+    }
+
     private static ICustomListValue CustomListValue(CompanyFile file, CustomListType type, int listIndex)
     {
         var list = file.Stored<ICustomList>();

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using VALNEVIK.Huxley.API;
 using VALNEVIK.Huxley.API.Configuration;
+using VALNEVIK.Huxley.API.Core;
 using VALNEVIK.Huxley.API.DTO;
 using VALNEVIK.Huxley.API.Entities;
 using VALNEVIK.Huxley.API.Entities.PayrollAU;
@@ -149,6 +150,31 @@ public class PayrollTests
     }
 
     [Fact]
+    public void DeductionPayrollCategoryLinkedToAnEmployeeShowsInTheirStandardPayOnReload()
+    {
+        var file = TestCompanyFile.Open();
+        var (ada, bob) = (file.Stored<IEmployee>(), file.Stored<IEmployee>());
+        foreach (var employee in new[] { ada, bob })
+        {
+            file.Stored<IEmployeePayrollDetails>().EmployeeId = employee.Id;
+        }
+        var service = file.Service<IDeductionPayrollCategoryContainerService>();
+        var container = service.GetNewContainer();
+        (container.AddLinkedEmployees, container.RemoveLinkedEmployees) = (new List<int> { ada.Id, bob.Id }, new List<int>());
+        Assert.True(service.ProcessContainer(container, out _));
+        var id = container.DeductionPayrollCategory.Id;
+
+        var reloaded = service.GetContainerObjectById(id);
+        (reloaded.AddLinkedEmployees, reloaded.RemoveLinkedEmployees) = (new List<int>(), new List<int> { bob.Id });
+        Assert.True(service.ProcessContainer(reloaded, out _));
+
+        var details = file.Service<IEmployeePayrollDetailsService>();
+        var line = Assert.IsAssignableFrom<IEmployeePayrollDetailsDeductionLine>(Assert.Single(details.GetEmployeePayrollDetailsByEmployee(ada.Id).StandardPay));
+        Assert.Equal(id, line.DeductionPayrollCategoryId);
+        Assert.Empty(details.GetEmployeePayrollDetailsByEmployee(bob.Id).StandardPay);
+    }
+
+    [Fact]
     public void EntitlementPayrollCategorySavesItsExemptionsAndLoadsItsBasis()
     {
         var file = TestCompanyFile.Open();
@@ -158,12 +184,15 @@ public class PayrollTests
         container.PayrollCategory.CalculationBasisPayrollCategory.PayrollCategoryTypeEnum = EntitlementCalculationBasisPayrollCategoryType.HourlyGroupPayrollCategory;
         container.PayrollCategory.CalculationBasisPayrollCategory.PayrollCategoryId = hours.Id;
         container.ExemptList = new[] { Tuple.Create(5, 1), Tuple.Create(7, 2) };
+        var employee = file.Stored<IEmployeePayrollDetails>();
+        (employee.EmployeeId, container.AddLinkedEmployees, container.RemoveLinkedEmployees) = (9, new List<int> { 9 }, new List<int>());
 
         Assert.True(service.ProcessContainer(container, out _));
 
         var loaded = service.GetContainerObjectById(container.PayrollCategory.Id);
         Assert.Equal(new[] { (5, 1), (7, 2) }, loaded.PayrollCategory.ExemptPayrollCategories.Select(e => (e.PayrollCategoryId, (int)e.PayrollCategoryTypeEnum)));
         Assert.Equal((hours, null), (loaded.HourlyGroupPayrollCategory, loaded.WagesPayrollCategory));
+        Assert.Equal(new[] { 9 }, loaded.SelectedEmployees);
     }
 
     [Fact]
@@ -217,7 +246,7 @@ public class PayrollTests
         Assert.Equal("InvokeStartNewPayRunProcess", call.Key);
         Assert.False(composite.ObjectContainer.HasActivePayrun);
         Assert.Empty(composite.ObjectContainer.ValidationResults);
-        Assert.Equal("null", composite.SerializedData["ReferenceDataContainer"]);
+        Assert.Equal("{}", composite.SerializedData["ReferenceDataContainer"]);
     }
 
     [Fact]
@@ -285,9 +314,9 @@ public class PayrollTests
     {
         var file = TestCompanyFile.Open();
         ((IIntCompanyPreferences)file.Service<ICompanyPreferencesService>().GetPreferences()).UseTimesheets = true;
-        var timesheet = Timesheet(file, null, 8m, 3m);
-        var slip = Timesheet(file, 4, 2m, null);
-        Timesheet(file, null, 4m, 4m);
+        var timesheet = Timesheet(file, 42, new DateTime(2025, 3, 3), null, 8m, 3m);
+        var slip = Timesheet(file, 42, new DateTime(2025, 3, 4), 4, 2m);
+        Timesheet(file, 42, new DateTime(2025, 3, 5), null, 4m, 4m);
         var service = file.Service<IProcessPayrollContainerService>();
         var filter = GenericEntity.Create<IProcessPayrollFilter>();
         filter.Options = ProcessPayrollEmployeeOptions.IndividualEmployee;
@@ -327,10 +356,9 @@ public class PayrollTests
             var week = file.Stored<IPayrollTimesheetSummary>();
             (week.EmployeeId, week.StartDate, week.EndDate) = (employee.Id, new DateTime(2025, 3, 3), new DateTime(2025, 3, 9));
         }
-        var adas = Timesheet(file, null, 8m, 3m);
-        var bobs = Timesheet(file, null, 7.5m, null);
-        var bobsSlip = Timesheet(file, 4, 2m, null);
-        (adas.EmployeeId, bobs.EmployeeId, bobsSlip.EmployeeId) = (ada.Id, bob.Id, bob.Id);
+        var adas = Timesheet(file, ada.Id, new DateTime(2025, 3, 3), null, 8m, 3m);
+        var bobs = Timesheet(file, bob.Id, new DateTime(2025, 3, 3), null, 7.5m);
+        var bobsSlip = Timesheet(file, bob.Id, new DateTime(2025, 3, 4), 4, 2m);
         var service = file.Service<IProcessPayrollContainerService>();
         var filter = GenericEntity.Create<IProcessPayrollFilter>();
         (filter.IsFirstLoad, filter.Options) = (true, ProcessPayrollEmployeeOptions.MultipleEmployees);
@@ -527,17 +555,107 @@ public class PayrollTests
     }
 
     [Fact]
-    public void NzEmployeePaymentEventsAreRecorded()
+    public void NzEmployeePaymentEventsAreRecordedAndReturnedWithTheirAddOnIds()
     {
         var file = TestCompanyFile.Open(ProductCode.Sage50UK, ComplianceRegion.Sage50UK);
         var service = file.Service<INZEmployeePaymentEventContainerService>();
         var container = service.GetNewContainer();
-        var payment = GenericEntity.Create<INZEmployeePaymentEvent>();
-        container.NZEmployeePaymentsEvents = new[] { payment };
+        var (first, second) = (GenericEntity.Create<INZEmployeePaymentEvent>(), GenericEntity.Create<INZEmployeePaymentEvent>());
+        (first.ExternalId, second.ExternalId) = (71, 72);
+        container.NZEmployeePaymentsEvents = new[] { first, second };
 
-        service.InsertNZEmployeePaymentEvents(container).ToList();
+        var results = service.InsertNZEmployeePaymentEvents(container).ToList();
 
-        Assert.Equal(new[] { payment }, file.Entities(typeof(INZEmployeePaymentEvent)));
+        Assert.Equal(new[] { first, second }, file.Entities(typeof(INZEmployeePaymentEvent)));
+        Assert.Equal(new[] { (71, first.Id), (72, second.Id) }, results.Select(r => (r.ExternalId, r.BusinessEventId)));
+        Assert.NotEqual(first.Id, second.Id);
+    }
+
+    [Fact]
+    public void ProcessEmployeePaymentsListsTheUnsentPayEvents()
+    {
+        var file = TestCompanyFile.Open();
+        var (first, second) = (file.Stored<IEmployeePayEvent>(), file.Stored<IEmployeePayEvent>());
+        (first.PayrunId, second.PayrunId) = (Guid.NewGuid(), Guid.NewGuid());
+
+        var unsent = file.Service<IProcessEmployeePaymentsContainerService>().GetUnsentPayEvents();
+
+        Assert.Equal(new[] { first, second }, unsent);
+    }
+
+    [Fact]
+    public void PayEmployeeReversalIsANewPaymentOfNegatedAllocationsAndLeavesTheStoredOne()
+    {
+        var file = TestCompanyFile.Open();
+        var earlier = file.Stored<IEmployeePaymentEvent>();
+        earlier.EventId = "PAY0005";
+        var employee = file.Stored<ICard>(file.Service<ICardService>().GetNewEmployee());
+        var payment = file.Stored<IEmployeePaymentEvent>();
+        (payment.CardId, payment.EventId, payment.Memo) = (employee.Id, "PAY0010", "Week 10");
+        var bank = file.Service<ICardService>().GetNewEmployeePayAllocation();
+        (bank.AllocationType, bank.AllocationAmount) = (AllocationType.FixedAmount, 812.4m);
+        payment.EmployeePaymentEventAllocations[1] = bank;
+
+        var reversal = file.Service<IPayEmployeeContainerService>().GetReversalCompositeObjectById(null, payment.Id).ObjectContainer.EmployeePaymentEvent;
+
+        Assert.NotSame(payment, reversal);
+        Assert.Equal((true, 0, employee.Id, (string)null, "Week 10"), (reversal.IsNew, reversal.Id, reversal.CardId, reversal.EventId, reversal.Memo));
+        Assert.Equal((AllocationType.FixedAmount, -812.4m), (reversal.EmployeePaymentEventAllocations[1].AllocationType, reversal.EmployeePaymentEventAllocations[1].AllocationAmount));
+        Assert.Equal(("PAY0010", 812.4m, "PAY0005"), (payment.EventId, bank.AllocationAmount, earlier.EventId));
+        Assert.Equal(new[] { earlier, payment }, file.Entities(typeof(IEmployeePaymentEvent)));
+    }
+
+    [Fact]
+    public void ProcessPayrollLeavesAMonthlyPaidEmployeeOutOfAWeeklyPayRun()
+    {
+        var file = TestCompanyFile.Open();
+        var (weekly, monthly) = (file.Stored<IEmployee>(), file.Stored<IEmployee>());
+        foreach (var (employee, frequency) in new[] { (weekly, FrequencyOfPay.Weekly), (monthly, FrequencyOfPay.Monthly) })
+        {
+            var details = file.Stored<IEmployeePayrollDetails>();
+            (details.EmployeeId, details.PayFrequency) = (employee.Id, frequency);
+        }
+        var service = file.Service<IProcessPayrollContainerService>();
+        var filter = GenericEntity.Create<IProcessPayrollFilter>();
+        (filter.Options, filter.PaymentFrequency) = (ProcessPayrollEmployeeOptions.MultipleEmployees, EmployeePaymentFrequency.Weekly);
+        var container = service.GetContainerObjectByFilter(null, filter).ObjectContainer;
+        (container.ProcessPayrollFilter, container.IsSavePayRunTemplates) = (filter, true);
+
+        Assert.True(service.ProcessContainer(container, out _, out var payRun, out var result));
+
+        var call = GenericService.CallsFor(file).Single(c => c.Key == "AddEmployeeTemplates");
+        Assert.Equal(new[] { weekly.Id }, ((List<EmployeePayRunData>)call.Value[1]).Select(p => p.EmployeeId));
+        Assert.Equal((payRun.Id, ValidationCodes.None), (call.Value[0], result.ValidationCodes));
+    }
+
+    [Fact]
+    public void ProcessPayrollOverAFortnightPaysEachTimesheetLineOnce()
+    {
+        var file = TestCompanyFile.Open();
+        ((IIntCompanyPreferences)file.Service<ICompanyPreferencesService>().GetPreferences()).UseTimesheets = true;
+        var first = Timesheet(file, 42, new DateTime(2025, 3, 4), null, 8m);
+        var second = Timesheet(file, 42, new DateTime(2025, 3, 11), null, 7m);
+        Timesheet(file, 42, new DateTime(2025, 3, 18), null, 6m);
+        Timesheet(file, 43, new DateTime(2025, 3, 5), null, 5m);
+        var service = file.Service<IProcessPayrollContainerService>();
+        var filter = GenericEntity.Create<IProcessPayrollFilter>();
+        filter.Options = ProcessPayrollEmployeeOptions.IndividualEmployee;
+        var container = service.GetContainerObjectByFilter(null, filter).ObjectContainer;
+        (container.PayrollRun.EmployeeId, container.PayrollRun.PayPeriodStart, container.PayrollRun.PayPeriodEnd) = (42, new DateTime(2025, 3, 3), new DateTime(2025, 3, 16));
+        var weeks = new[] { new DateTime(2025, 3, 3), new DateTime(2025, 3, 10) }.Select(monday =>
+        {
+            var week = file.New<IPayrollTimesheetSummary>();
+            (week.EmployeeId, week.Date, week.StartDate, week.EndDate) = (42, monday, monday, monday.AddDays(6));
+            return week;
+        }).ToList();
+        container.PayrollTimesheetSummaryList = weeks;
+        container.PayrollTimesheetCheckList = weeks.ToDictionary(week => week, week => true);
+        container.IsSavePayRunTemplates = true;
+
+        Assert.True(service.ProcessContainer(container, out _, out _, out _));
+
+        var paid = Assert.Single((List<EmployeePayRunData>)GenericService.CallsFor(file).Single(c => c.Key == "AddEmployeeTemplates").Value[1]);
+        Assert.Equal(new[] { ((int?)first.Id, 8m), (second.Id, 7m) }, paid.HourlyPayData.Select(h => (h.TimeSheetId, h.Hours)));
     }
 
     [Fact]
@@ -627,11 +745,18 @@ public class PayrollTests
         return summary;
     }
 
-    private static ITimesheetSummary Timesheet(CompanyFile file, int? activity, decimal hour, decimal? hoursPaid)
+    /// <summary>An employee's timesheet entry of a day, or with an activity the activity slip that a timesheet row of it makes.</summary>
+    private static IEntity Timesheet(CompanyFile file, int employeeId, DateTime date, int? activity, decimal hours, decimal hoursPaid = 0m)
     {
-        var timesheet = file.Stored<ITimesheetSummary>();
-        (timesheet.Activity, timesheet.Hour, timesheet.HoursPaid) = (activity, hour, hoursPaid);
-        return timesheet;
+        if (activity != null)
+        {
+            var slip = file.Stored<IActivitySlip>();
+            (slip.ProviderCardId, slip.Date, slip.ActivityId, slip.UnitCount) = (employeeId, date, activity.Value, hours);
+            return slip;
+        }
+        var entry = file.Stored<ITimesheetEntry>();
+        (entry.EmployeeId, entry.Date, entry.Hours, entry.HoursPaid) = (employeeId, date, hours, hoursPaid);
+        return entry;
     }
 
     private static IElectronicReportingSpecificationDataTemplate PaymentSummaryTemplate(CompanyFile file)

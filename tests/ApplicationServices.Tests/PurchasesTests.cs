@@ -233,7 +233,7 @@ public class PurchasesTests
         var purchases = new Purchases();
         var service = purchases.Service<IPurchaseEventContainerService>();
 
-        Assert.Null(service.GetPayBillOnlineData("doc-1"));
+        Assert.Null(service.GetPayBillOnlineData("doc-1").Url);
 
         var call = Assert.Single(RunNewStack.CallsFor(purchases.File));
         Assert.Equal(("InvokeGetPayBillOnlineData", "doc-1"), (call.Key, ((IPayBillOnlineDataContainer)call.Value[1]).DocumentId));

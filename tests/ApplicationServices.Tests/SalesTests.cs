@@ -63,6 +63,7 @@ public class SalesTests
     public void InvoiceControlsContainerAllowsEverythingWhenTheMerchantHasNoControls()
     {
         var file = TestCompanyFile.Open(ProductCode.Sage50UK, ComplianceRegion.Sage50UK);
+        RunNewStack.Holds(file, "InvokeGetInvoiceControls", null);
 
         var container = file.Service<IInvoiceControlsContainerService>().GetInvoiceControlsContainer();
 

@@ -1,0 +1,194 @@
+// Stand-in for the business layer's payroll services (VALNEVIK.Huxley.BusinessLayer.Services), where a payroll job's result reads their answer;
+// their other members are the generic service's. The rules, in their plainest form, from the company file's store and the arguments:
+// the employees of a pay frequency are those whose payroll details are paid at it (a group run takes any); an employee's timesheet summary
+// lists the employee's timesheet entries and activity slips dated within the dates given (of the customer, where one is given), each with its
+// hours and the hours paid (a slip records none); a payment summary session is the one of the payroll year and specification asked, or none,
+// and it is a first run while no employee's payment summary is of it; the NZ employee payment events come back stored, each with the id it
+// had in the add-on; the unsent pay events are the stored ones (sending them is the new stack's, which records nothing here); a company
+// property the product knows (STPPhase2Setting) is the stored one of its name; there are payment events or pay history registers where any is
+// stored; and linking employees to a payroll category adds or removes the line of that category in their standard pay, which lists them.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using VALNEVIK.Huxley.API.Entities;
+using VALNEVIK.Huxley.API.Entities.PayrollAU;
+using VALNEVIK.Huxley.API.Entities.TimeBilling;
+using VALNEVIK.Huxley.API.Enums;
+using VALNEVIK.Huxley.API.ValueObjects;
+using VALNEVIK.Huxley.BusinessLayer.Framework.Core;
+using VALNEVIK.Huxley.Presentation.API.PresentationEntities;
+
+namespace VALNEVIK.Huxley.BusinessLayer.Services
+{
+    /// <summary>The employees of a pay frequency: those the generic service finds whose payroll details pay them at it (Group: any).</summary>
+    public class PresentationPayrollService : GenericService
+    {
+        protected override object Invoke(MethodInfo method, object[] args)
+        {
+            var result = base.Invoke(method, args);
+            if (method.Name != "GetEmployeeIdsByPaymentFrequency" || args[0].ToString() == "Group")
+            {
+                return result;
+            }
+            var paidSo = CompanyFile.Entities(typeof(IEmployeePayrollDetails)).Cast<IEmployeePayrollDetails>()
+                .Where(d => d.PayFrequency.ToString() == args[0].ToString()).Select(d => d.EmployeeId).ToList();
+            return ((IEnumerable<int>)result).Where(paidSo.Contains).ToList();
+        }
+    }
+
+    /// <summary>An employee's timesheet summary: the employee's timesheet entries and activity slips within the dates (of the customer given).</summary>
+    public class PresentationTimesheetService : GenericService
+    {
+        protected override object Invoke(MethodInfo method, object[] args)
+        {
+            if (method.Name != "GetTimesheetSummary")
+            {
+                return base.Invoke(method, args);
+            }
+            var (employeeId, customerId, start, end) = ((int)args[0], (int?)args[1], ((DateTime)args[2]).Date, ((DateTime)args[3]).Date);
+            Func<DateTime, int?, bool> within = (date, customer) => date.Date >= start && date.Date <= end && (customerId == null || customer == customerId);
+            var entries = CompanyFile.Entities(typeof(ITimesheetEntry)).Cast<ITimesheetEntry>().Where(e => e.EmployeeId == employeeId && within(e.Date, e.CustomerId))
+                .Select(e => Summary(e.Id, employeeId, null, e.CustomerId, e.JobId, e.Hours, e.HoursPaid));
+            var slips = CompanyFile.Entities(typeof(IActivitySlip)).Cast<IActivitySlip>().Where(s => s.ProviderCardId == employeeId && within(s.Date, s.CustomerId))
+                .Select(s => Summary(s.Id, employeeId, s.ActivityId, s.CustomerId, s.JobId, s.UnitCount, null));
+            return entries.Concat(slips).ToList();
+        }
+
+        private static ITimesheetSummary Summary(int id, int employeeId, int? activity, int? customer, int? job, decimal hour, decimal? hoursPaid)
+        {
+            var summary = GenericEntity.Create<ITimesheetSummary>();
+            (summary.Id, summary.EmployeeId, summary.Activity, summary.Customer, summary.Job, summary.Hour, summary.HoursPaid) = (id, employeeId, activity, customer, job, hour, hoursPaid);
+            return summary;
+        }
+    }
+
+    /// <summary>The payment summary session of a payroll year and specification, or none (the assistant then makes one).</summary>
+    public class PaymentSummarySessionService : GenericService
+    {
+        protected override object Invoke(MethodInfo method, object[] args)
+        {
+            return method.Name != "GetPaymentSummarySession" ? base.Invoke(method, args) : CompanyFile.Entities(typeof(IPaymentSummarySession)).Cast<IPaymentSummarySession>()
+                .FirstOrDefault(s => s.PayrollYear == (int)args[0] && s.ElectronicReportingSpecificationId == (int)args[1]);
+        }
+    }
+
+    /// <summary>Whether a payment summary session has employees' payment summaries (the assistant's first run has none).</summary>
+    public class EmployeePaymentSummaryService : GenericService
+    {
+        protected override object Invoke(MethodInfo method, object[] args)
+        {
+            return method.Name != "AreEmployeePaymentSummariesForSession" ? base.Invoke(method, args) : CompanyFile.Entities(typeof(IEmployeePaymentSummary)).Cast<IEmployeePaymentSummary>()
+                .Any(s => s.PaymentSummarySessionId == (int)args[0]);
+        }
+    }
+
+    /// <summary>Stores the NZ add-on's employee payment events, each given back with the id it had in the add-on.</summary>
+    public class NZEmployeePaymentEventService : GenericService
+    {
+        protected override object Invoke(MethodInfo method, object[] args)
+        {
+            return method.Name != "InsertNZEmployeePaymentEvents" ? base.Invoke(method, args) : ((IEnumerable<INZEmployeePaymentEvent>)args[0])
+                .Select(e => Tuple.Create(e.ExternalId, (INZEmployeePaymentEvent)CompanyFile.Insert(e))).ToList();
+        }
+    }
+
+    /// <summary>The pay events not yet sent: every stored one, as sending them is the new stack's and nothing here records it.</summary>
+    public class PayRunService : GenericService
+    {
+        protected override object Invoke(MethodInfo method, object[] args)
+        {
+            return method.Name != "GetUnsentPayEvents" ? base.Invoke(method, args) : CompanyFile.Entities(typeof(IEmployeePayEvent)).Cast<IEmployeePayEvent>().ToList();
+        }
+    }
+
+    /// <summary>A company property the product knows (the STP settings) is the stored one of its name, or none.</summary>
+    public class CompanyPropertyService : GenericService
+    {
+        protected override object Invoke(MethodInfo method, object[] args)
+        {
+            return method.Name != "GetProperty" || !(args[0] is KnownCompanyProperty) ? base.Invoke(method, args) : CompanyFile.Entities(typeof(ICompanyProperty)).Cast<ICompanyProperty>()
+                .FirstOrDefault(p => p.Name == args[0].ToString());
+        }
+    }
+
+    /// <summary>Whether any employee payment event is stored.</summary>
+    public class EmployeePaymentEventService : GenericService
+    {
+        protected override object Invoke(MethodInfo method, object[] args)
+        {
+            return method.Name != "HasEvents" ? base.Invoke(method, args) : CompanyFile.Entities(typeof(IEmployeePaymentEvent)).Any();
+        }
+    }
+
+    /// <summary>Whether any employee's pay history register is stored.</summary>
+    public class EmployeePayrollCategoryRegistersService : GenericService
+    {
+        protected override object Invoke(MethodInfo method, object[] args)
+        {
+            return method.Name != "HasRegisters" ? base.Invoke(method, args) : CompanyFile.Entities(typeof(IEmployeePayrollCategoryRegisters)).Any();
+        }
+    }
+
+    /// <summary>
+    /// Links employees to a payroll category: UpdateEmployeesWithPayrollDetailLine adds the line of the category (its user defined kind where the
+    /// category is) to the standard pay of each employee added, and removes it from each removed; GetEmployeesWith...DetailLine lists the employees
+    /// whose standard pay has the category's line, of either kind.
+    /// </summary>
+    public class EmployeePayrollDetailsService : GenericService
+    {
+        protected override object Invoke(MethodInfo method, object[] args)
+        {
+            var category = args.OfType<IBasicPayrollCategoryRef>().FirstOrDefault();
+            if (category == null || !(method.Name == "UpdateEmployeesWithPayrollDetailLine" || method.Name.StartsWith("GetEmployeesWith", StringComparison.Ordinal)))
+            {
+                return base.Invoke(method, args);
+            }
+            var details = CompanyFile.Entities(typeof(IEmployeePayrollDetails)).Cast<IEmployeePayrollDetails>().ToList();
+            if (method.Name != "UpdateEmployeesWithPayrollDetailLine")
+            {
+                return details.Where(d => d.StandardPay.Any(l => Links(l, category))).Select(d => d.EmployeeId).ToList();
+            }
+            var (removed, added) = ((IEnumerable<int>)args[1], (IEnumerable<int>)args[2]);
+            foreach (var employee in details)
+            {
+                foreach (var line in employee.StandardPay.Where(l => removed.Contains(employee.EmployeeId) && Links(l, category)).ToList())
+                {
+                    employee.StandardPay.Remove(line);
+                }
+                if (added.Contains(employee.EmployeeId) && !employee.StandardPay.Any(l => Links(l, category)))
+                {
+                    employee.StandardPay.Add(NewLine(category));
+                }
+            }
+            return null;
+        }
+
+        /// <summary>The name of the standard pay line of the category's kind (IEmployeePayrollDetailsUserDefinedDeductionLine).</summary>
+        private static string LineName(IBasicPayrollCategoryRef category, bool userDefined)
+        {
+            return "IEmployeePayrollDetails" + (userDefined ? "UserDefined" : string.Empty) + category.PayrollCategoryType.ToString().Replace("PayrollCategory", string.Empty) + "Line";
+        }
+
+        private static PropertyInfo CategoryId(Type line)
+        {
+            return line.GetProperties().First(p => p.Name.EndsWith("PayrollCategoryId", StringComparison.Ordinal));
+        }
+
+        private static bool Links(IEmployeePayrollDetailsLineBase line, IBasicPayrollCategoryRef category)
+        {
+            return line.GetType().GetInterfaces().Any(i => (i.Name == LineName(category, false) || i.Name == LineName(category, true)) && Equals(CategoryId(i).GetValue(line), category.PayrollCategoryId));
+        }
+
+        /// <summary>A line of the category: the business layer's class of the line where it has one, else the generic entity.</summary>
+        private static IEmployeePayrollDetailsLineBase NewLine(IBasicPayrollCategoryRef category)
+        {
+            Func<bool, Type> named = userDefined => typeof(IEmployeePayrollDetailsLineBase).Assembly.GetType(typeof(IEmployeePayrollDetailsLineBase).Namespace + "." + LineName(category, userDefined));
+            var type = (category.IsUserDefined ? named(true) : null) ?? named(false);
+            var businessClass = type.Assembly.GetTypes().FirstOrDefault(t => t.IsClass && !t.IsAbstract && type.IsAssignableFrom(t) && "I" + t.Name == type.Name);
+            var line = (IEmployeePayrollDetailsLineBase)(businessClass != null ? Activator.CreateInstance(businessClass) : GenericEntity.Create(type));
+            CategoryId(type).SetValue(line, category.PayrollCategoryId);
+            return line;
+        }
+    }
+}
