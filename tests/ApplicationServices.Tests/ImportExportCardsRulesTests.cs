@@ -187,7 +187,7 @@ public class ImportExportCardsRulesTests
     }
 
     [Fact]
-    public void EditingOnlyAContactLogByItsRecordIdRefusesTheRecordThatNamesNoStoredLog()
+    public void EditingOnlyAContactLogByItsRecordIdEditsTheStoredLogAndRefusesTheRecordThatNamesNone()
     {
         var file = TestCompanyFile.Open();
         var card = ImportExportCardsTests.StoredCard(file, "Acme Pty Ltd", null, "CUS001");
@@ -203,5 +203,6 @@ public class ImportExportCardsRulesTests
         Assert.Empty(results[0].ValidationResults);
         Assert.Equal(ValidationCodes.ContactLogImportCantFindMatchingItem, results[1].ValidationResults.Single().Code);
         Assert.Same(log, file.Service<IContactLogService>().GetAllItems().Single());
+        Assert.Equal("Joan", log.ContactName);
     }
 }
