@@ -1472,16 +1472,17 @@ namespace VALNEVIK.Huxley.API.Entities
     public interface ICreatePurchaseEventFromTemplateAction : ICreateFromTemplateAction { }
     public interface ICreatePurchaseOrderFromTemplateAction : ICreateFromTemplateAction { }
     public interface ICreatePurchaseQuoteFromTemplateAction : ICreateFromTemplateAction { }
-    public interface IPromptUserToCreateCashPaymentEventFromTemplateAction : ICreateFromTemplateAction { }
-    public interface IPromptUserToCreateCashReceiptEventFromTemplateAction : ICreateFromTemplateAction { }
-    public interface IPromptUserToCreateGeneralAccountingEventFromTemplateAction : ICreateFromTemplateAction { }
-    public interface IPromptUserToCreateTransferMoneyFromTemplateAction : ICreateFromTemplateAction { }
-    public interface IPromptUserToCreateSaleEventFromTemplateAction : ICreateFromTemplateAction { }
-    public interface IPromptUserToCreateSaleOrderFromTemplateAction : ICreateFromTemplateAction { }
-    public interface IPromptUserToCreateSaleQuoteFromTemplateAction : ICreateFromTemplateAction { }
-    public interface IPromptUserToCreatePurchaseEventFromTemplateAction : ICreateFromTemplateAction { }
-    public interface IPromptUserToCreatePurchaseOrderFromTemplateAction : ICreateFromTemplateAction { }
-    public interface IPromptUserToCreatePurchaseQuoteFromTemplateAction : ICreateFromTemplateAction { }
+    // A "prompt me" action is the create action of its kind that asks the user first (a schedule's action is loaded and deleted as its create action).
+    public interface IPromptUserToCreateCashPaymentEventFromTemplateAction : ICreateCashPaymentEventFromTemplateAction { }
+    public interface IPromptUserToCreateCashReceiptEventFromTemplateAction : ICreateCashReceiptEventFromTemplateAction { }
+    public interface IPromptUserToCreateGeneralAccountingEventFromTemplateAction : ICreateGeneralAccountingEventFromTemplateAction { }
+    public interface IPromptUserToCreateTransferMoneyFromTemplateAction : ICreateTransferMoneyFromTemplateAction { }
+    public interface IPromptUserToCreateSaleEventFromTemplateAction : ICreateSaleEventFromTemplateAction { }
+    public interface IPromptUserToCreateSaleOrderFromTemplateAction : ICreateSaleOrderFromTemplateAction { }
+    public interface IPromptUserToCreateSaleQuoteFromTemplateAction : ICreateSaleQuoteFromTemplateAction { }
+    public interface IPromptUserToCreatePurchaseEventFromTemplateAction : ICreatePurchaseEventFromTemplateAction { }
+    public interface IPromptUserToCreatePurchaseOrderFromTemplateAction : ICreatePurchaseOrderFromTemplateAction { }
+    public interface IPromptUserToCreatePurchaseQuoteFromTemplateAction : ICreatePurchaseQuoteFromTemplateAction { }
 
     public interface ISaleQuote : IAggregateRoot
     {

@@ -23,7 +23,10 @@ namespace VALNEVIK.Huxley.API.Enums
 
     public enum IdentifierSequenceEventType
     {
-        DirectEntrySpendMoney
+        DirectEntrySpendMoney,
+        SaleInvoice,
+        SaleOrder,
+        SaleQuote
     }
 
     public enum ElectronicPaymentTypes

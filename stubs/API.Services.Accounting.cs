@@ -129,7 +129,7 @@ namespace VALNEVIK.Huxley.API.Services.Accounting
     {
         ISaleOrderFinancialLine GetNewLine();
         ISaleOrderFreightLine GetNewFreightLine();
-        ISaleOrder GetSaleOrdersByBackOrderSaleEventId(int saleEventId);
+        ISaleOrder GetSaleOrdersByBackOrderSaleEventId(int backOrderedEventId);
         ISaleOrderItemLine GetNewItemLine();
         ISaleOrderProfessionalLine GetNewProfessionalLine();
         ISaleOrderFinancialLine GetNewMiscellaneousLine();

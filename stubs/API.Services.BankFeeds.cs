@@ -84,8 +84,10 @@ namespace VALNEVIK.Huxley.API.Services.BankFeeds
 
 namespace VALNEVIK.Huxley.API.Services.BankFeeds.Import
 {
+    /// <summary>A bank feed's transactions, handed to the import to store.</summary>
     public interface IBankFeedImportObject
     {
+        IEnumerable<IBankFeedTransactionLine> BankFeedTransactionLines { get; set; }
     }
 
     public interface IBankFeedFileImportObject

@@ -1,6 +1,7 @@
 // Stand-in for the product's service framework (VALNEVIK.Huxley.BusinessLayer.Framework.Core): the registration attribute, the service base,
 // the in-memory company file with its application (CreateService finds the class registered for a contract, else hands out the generic service),
-// and the generic entity and generic service stand-ins over the company file's entity store. No business rules are rebuilt here.
+// and the generic entity and generic service stand-ins over the company file's entity store. No business rules are rebuilt here: the generic
+// service asks the documents' rules (BusinessLayer.Services.Documents.cs: totals, inclusive tax, conversions, templates, numbers) first.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -73,7 +74,7 @@ namespace VALNEVIK.Huxley.BusinessLayer.Framework.Core
             ProductProfile = new ProductProfile(productCode, complianceRegion);
             Application = new Application(this);
             Licence = new Licence(ProductProfile);
-            Connection = new Connection();
+            Connection = new Connection { CompanyFile = this };
             CurrentUser = GenericEntity.Create<IUser>();
             Insert(CurrentUser);
         }
@@ -140,6 +141,12 @@ namespace VALNEVIK.Huxley.BusinessLayer.Framework.Core
         {
             _entities.Remove(entity);
         }
+
+        /// <summary>The store's own list of its entities (a transaction scope puts it back as it was).</summary>
+        internal List<IEntity> Stored
+        {
+            get { return _entities; }
+        }
     }
 
     /// <summary>The company file's culture: the one the program runs in.</summary>
@@ -177,6 +184,9 @@ namespace VALNEVIK.Huxley.BusinessLayer.Framework.Core
     /// <summary>The company file's connection: its store is in memory, not on an SQL Azure database.</summary>
     public class Connection : ISAPIConnection
     {
+        /// <summary>The company file whose store the connection reaches (a transaction scope keeps it as it was).</summary>
+        internal CompanyFile CompanyFile { get; set; }
+
         public bool IsSqlAzureConnection { get { return false; } }
         public string ConnectionString { get { return null; } }
         public bool IsForInProcMode { get { return true; } }
@@ -407,6 +417,21 @@ namespace VALNEVIK.Huxley.BusinessLayer.Framework.Core
             return DefaultOf(method.ReturnType);
         }
 
+        /// <summary>The entity's property bag, by property name (the document rules copy it; a transaction scope puts it back).</summary>
+        internal Dictionary<string, object> Values
+        {
+            get { return _values; }
+            set { _values = value; }
+        }
+
+        /// <summary>A copy of the entity: its own property bag with the same values.</summary>
+        internal GenericEntity Copy()
+        {
+            var copy = (GenericEntity)MemberwiseClone();
+            copy._values = new Dictionary<string, object>(_values);
+            return copy;
+        }
+
         /// <summary>The values of the entity's properties as it was last stored; a property named Tracked&lt;Name&gt; reads Name from them.</summary>
         private Dictionary<string, object> _tracked = new Dictionary<string, object>();
 
@@ -480,7 +505,8 @@ namespace VALNEVIK.Huxley.BusinessLayer.Framework.Core
     }
 
     /// <summary>
-    /// Implements any business service contract by the names of its members, against the company file's store:
+    /// Implements any business service contract by the names of its members, against the company file's store (after the documents' rules,
+    /// Documents.Answers, which answer first where a member is theirs):
     /// GetNew.../Create.../Get...Line() make a new entity (arguments set the properties of the same name; GetNewEmployee sets its Type to Employee), GetItemById, GetAll.../GetItems,
     /// Get&lt;Qualifier&gt;...s (the entities whose Is&lt;Qualifier&gt; flag is set), Get...(keys) (the entity of each key's values),
     /// Get...By&lt;Property&gt;(value), Get...IdBy&lt;Property&gt;(value) (the ids of the service's entities it finds: GetPurchasesIdByEventId(eventId)), Get&lt;X&gt;IdsBy&lt;Property&gt;(values)
@@ -493,7 +519,7 @@ namespace VALNEVIK.Huxley.BusinessLayer.Framework.Core
     /// Insert.../Update.../Save.../Delete.../Set... change the store and give back the entity they stored (Insert...()
     /// with nothing given stores a new entity of its return type; one that returns a list gives back those it stored), Get...() keeps one entity of a type (settings and preferences), a Get... of a value that is
     /// no entity (a row version summary) gives an empty one; a yes/no question by id answers with the entity's flag it names (IsItemExistIsInventoriedItem(id)); SetTax(document, lineIndex, taxCode) taxes the
-    /// document's line at the code (as the local tax services do); any other member given an entity of the type it returns hands that entity back (SetTax(order, line, taxCode, amount) returns the order), else it returns the empty value of its type (an empty list or dictionary) and is
+    /// document's line at the code (as the local tax services do); any other member given an entity of the type it returns hands that entity back, else it returns the empty value of its type (an empty list or dictionary) and is
     /// noted (CallsFor), as an Update... given no entity is. Data sessions passed in are not needed: the store is live.
     /// </summary>
     public class GenericService : DispatchProxy
@@ -543,6 +569,8 @@ namespace VALNEVIK.Huxley.BusinessLayer.Framework.Core
 
             if (name == "get_Application") return _companyFile.Application;
             if (name == "get_CompanyFile") return _companyFile;
+            object ruled;
+            if (VALNEVIK.Huxley.BusinessLayer.Services.Documents.Answers(_companyFile, method, args, out ruled)) return ruled;
 
             if ((name.StartsWith("GetNew", StringComparison.Ordinal) || name.StartsWith("Create", StringComparison.Ordinal) || IsNewLine(name, args)) && returnType.IsInterface && elementType == null)
             {

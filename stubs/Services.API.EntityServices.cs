@@ -405,7 +405,7 @@ namespace VALNEVIK.Huxley.Services.API.EntityServices
         string GetNextMiscEventId();
         ISaleOrder GetSaleOrder(ISaleQuote saleQuote);
         IEnumerable<ISAPISaleLineProjection> GetSaleOrderLines(int saleOrderId);
-        ISaleOrder GetSaleOrdersByBackOrderSaleEventId(int saleEventId);
+        ISaleOrder GetSaleOrdersByBackOrderSaleEventId(int backOrderedEventId);
         IEnumerable<ISaleOrder> InsertItems(List<ISaleOrder> items, ref IEnumerable<IValidationResult> results);
         IEnumerable<ISaleOrder> InsertItemsWithActivitySlipTransactions(List<ISaleOrder> items, IEnumerable<IActivitySlipTransaction> activitySlipTransactions, ref IEnumerable<IValidationResult> results);
         ISaleOrder SetTax(ISaleOrder saleOrder, int lineIndex, ITaxCode taxCode);

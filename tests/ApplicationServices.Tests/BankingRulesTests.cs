@@ -253,7 +253,7 @@ namespace ApplicationServices.Tests
 
             var prompt = Assert.Single(file.Service<IPromptUserToCreateTransferMoneyFromTemplateActionService>().GetAllItems());
             Assert.Equal(new[] { prompt.Id }, schedule.Actions);
-            Assert.Empty(file.Service<ICreateTransferMoneyFromTemplateActionService>().GetAllItems());
+            Assert.Equal(new[] { prompt }, file.Service<ICreateTransferMoneyFromTemplateActionService>().GetAllItems());
             Assert.Throws<ArgumentException>(() => service.ProcessContainer(service.GetNewContainer(), out _));
         }
 

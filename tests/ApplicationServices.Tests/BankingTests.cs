@@ -131,9 +131,15 @@ namespace ApplicationServices.Tests
         }
 
         [Fact]
-        public void BankFeedsInsertTransactionHandsTheFeedToTheImportWithoutALockOnAFileOutsideSqlAzure()
+        public void BankFeedsInsertTransactionStoresTheFeedsTransactionsWithoutALockOnAFileOutsideSqlAzure()
         {
-            Assert.Equal(0, TestCompanyFile.Open().Service<IBankFeedsInsertTransactionContainerService>().InsertBankFeedTransactions(null));
+            var file = TestCompanyFile.Open();
+            var feed = file.New<VALNEVIK.Huxley.API.Services.BankFeeds.Import.IBankFeedImportObject>();
+            feed.BankFeedTransactionLines = new[] { file.New<IBankFeedTransactionLine>(), file.New<IBankFeedTransactionLine>() };
+
+            Assert.Equal(2, file.Service<IBankFeedsInsertTransactionContainerService>().InsertBankFeedTransactions(feed));
+
+            Assert.Equal(feed.BankFeedTransactionLines, file.Entities(typeof(IBankFeedTransactionLine)));
         }
 
         [Fact]
@@ -261,16 +267,49 @@ namespace ApplicationServices.Tests
         }
 
         [Fact]
-        public void CashPaymentTemplateContainerSavesARecurringSpendMoney()
+        public void CashPaymentTemplateContainerSavesARecurringSpendMoneyThatMakesAPaymentWithItsPayeeAndLines()
         {
             var file = TestCompanyFile.Open();
+            var payment = file.New<ICashPaymentEvent>();
+            payment.CardId = 12;
+            payment.Memo = "Office rent";
+            var line = file.Service<ICashPaymentService>().GetNewLine();
+            line.AccountId = 6;
+            line.Amount.Value = 500m;
+            payment.Lines.Add(line);
             var saved = SavedSchedule<ICashPaymentTemplateContainer>(file, file.Service<ICashPaymentTemplateContainerService>(), c =>
             {
-                c.Entity = file.New<ICashPaymentEvent>();
+                c.Entity = payment;
                 c.CreateAction = file.New<ICreateCashPaymentEventFromTemplateAction>();
             });
-
             Assert.Equal(Assert.Single(file.Service<ICashPaymentEventTemplateService>().GetAllItems()).Id, saved.CreateAction.TemplateId);
+
+            var made = file.Service<ISpendMoneyContainerService>().GetCompositeObjectFromByActionId(null, saved.CreateAction.Id, null).ObjectContainer.CashPaymentEvent;
+
+            Assert.Equal((12, "Office rent", true, 500m), (made.CardId.Value, made.Memo, made.IsNew, made.Amount.Value));
+            var madeLine = Assert.Single(made.Lines);
+            Assert.NotSame(line, madeLine);
+            Assert.Equal((6, 500m), (madeLine.AccountId.Value, madeLine.Amount.Value));
+        }
+
+        [Fact]
+        public void APromptMeScheduleReopensWithItsTemplateAndIsDeletedWithIt()
+        {
+            var file = TestCompanyFile.Open();
+            var service = file.Service<ICashReceiptTemplateContainerService>();
+            var container = service.GetNewContainer();
+            container.IsNew = container.IsPeriodicSchedule = true;
+            container.Entity = file.New<ICashReceiptEvent>();
+            Assert.True(service.ProcessContainer(container, out _));
+            var template = Assert.Single(file.Service<ICashReceiptEventTemplateService>().GetAllItems());
+
+            var reopened = service.GetContainerObjectById(container.PeriodicSchedule.Id);
+            file.Service<IRecurringTransactionsListService>().DeleteByScheduleId(container.PeriodicSchedule.Id, ScheduleType.PeriodicSchedule, TemplateType.CashReceiptEventTemplate);
+
+            Assert.Equal((container.PromptUserToCreateAction, template.Id), (reopened.Action, reopened.Action.TemplateId));
+            Assert.Empty(file.Service<ICashReceiptEventTemplateService>().GetAllItems());
+            Assert.Empty(file.Service<IPromptUserToCreateCashReceiptEventFromTemplateActionService>().GetAllItems());
+            Assert.Empty(file.Service<IPeriodicScheduleService>().GetAllItems());
         }
 
         [Fact]
@@ -419,6 +458,7 @@ namespace ApplicationServices.Tests
             Assert.False(container.CashReceipt.IsNew);
             service.SavedSelectedItemIds(new[] { 7 });
             Assert.Equal("", selected.Value);
+            Assert.Equal(new[] { 7 }, service.GetNewContainer().StoredSelectedItemIds);
         }
 
         private static IAccount Account(VALNEVIK.Huxley.BusinessLayer.Framework.Core.CompanyFile file, AccountType type)
@@ -502,6 +542,30 @@ namespace ApplicationServices.Tests
 
             var payment = Assert.Single(file.Service<ICashPaymentService>().GetAllItems());
             Assert.Equal((1, "ATM FEE", new DateTime(2024, 3, 4), 30m), (payment.AccountId.Value, payment.Text01, payment.DateOccurred, payment.Lines.Single().Amount.Value));
+        }
+
+        [Fact]
+        public void BankRegisterRecordsASaleWhosePaymentPaysTheSalesTotal()
+        {
+            var file = TestCompanyFile.Open();
+            var gst = file.Stored<ITaxCode>();
+            gst.CodeType = TaxCodeType.Gst;
+            gst.Rate = 10;
+            var service = file.Service<IBankRegisterContainerService>();
+            var container = service.GetCompositeObject().ObjectContainer;
+            var sale = container.NewSaleHelperObject;
+            sale.LineAccountId = 4;
+            sale.EventAmount = 55m;
+            sale.TaxCodeId = gst.Id;
+            container.HelperObjectToSave = sale;
+            container.EventAccountId = 1;
+
+            Assert.True(service.ProcessContainer(container, out _));
+
+            var saleEvent = Assert.Single(file.Service<ISaleEventService>().GetAllItems());
+            var payment = Assert.Single(file.Service<IReceivePaymentEventService>().GetAllItems());
+            Assert.Equal((50m, 5m), (saleEvent.Amount.Value, saleEvent.EffectiveTaxAmount.Value));
+            Assert.Equal((saleEvent.Id, 55m), (payment.Lines.Single().SaleEventId.Value, payment.Lines.Single().Amount.Value));
         }
 
         [Fact]

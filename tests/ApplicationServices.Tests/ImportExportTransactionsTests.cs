@@ -93,6 +93,33 @@ public class ImportExportTransactionsTests
     }
 
     [Fact]
+    public void RetailManagerImportTakesTheTaxOutOfATakingsLineAndStoresNothingOfAFileItRejects()
+    {
+        var file = TestCompanyFile.Open();
+        var bank = ImportExportTests.StoredAccount(file, "1-1110", "Cheque account");
+        var sales = ImportExportTests.StoredAccount(file, "4-1000", "Sales");
+        foreach (var (code, rate) in new[] { ("N-T", 0d), ("T33", 33d) })
+        {
+            var taxCode = file.Stored<ITaxCode>();
+            (taxCode.Code, taxCode.CodeType, taxCode.Rate) = (code, TaxCodeType.Sales, rate);
+        }
+        var service = file.Service<IRetailManagerImportService>();
+        IEnumerable<IImportResult> Import(params string[] lines)
+        {
+            var data = service.OpenData(new MemoryStream(Encoding.UTF8.GetBytes(string.Join("\r\n", new[] { "Retail Manager Export,Version 3" }.Concat(lines)))));
+            service.GetHeader(data);
+            return service.ImportData(data, false).ToList();
+        }
+
+        ImportExportFile.AssertNoErrors(Import("3,RM000001,2026-07-31,Takings,1-1110,133.00,,,N-T", ",2026-07-31,Takings,4-1000,,133.00,,T33"));
+        var rejected = Import("3,RM000002,2026-08-31,Takings,1-1110,50.00,,,N-T", ",2026-08-31,Takings,4-1000,,50.00,J9,N-T");
+
+        Assert.Contains(rejected.SelectMany(r => r.ValidationResults), v => v.Code == ValidationCodes.UseInvalidJob);
+        var journal = file.Service<IGeneralAccountingService>().GetAllItems().Single();
+        Assert.Equal(new[] { (bank.Id, 133m, false), (sales.Id, 100m, true) }, journal.Lines.Select(l => (l.AccountId.Value, l.Amount.Value, l.IsCredit)));
+    }
+
+    [Fact]
     public void ReceiveFromAccountantImportsTheAccountantsAccountsAndWarnsOfATypeItCannotTake()
     {
         var file = TestCompanyFile.Open();

@@ -153,25 +153,35 @@ public class PurchasesTests
     }
 
     [Fact]
-    public void ApplyToPurchaseContainerSettlesADebitAndLoadsItWithTheDebit()
+    public void ApplyToPurchaseContainerAppliesADebitToTwoBillsLoweringTheirBalancesDueAndLoadsItWithTheDebit()
     {
         var purchases = new Purchases();
-        var debit = purchases.File.Stored<IPurchaseEvent>();
+        var secondBill = purchases.File.New<IPurchaseEvent>();
+        secondBill.CardId = purchases.Supplier.Id;
+        secondBill.Amount.Value = 40m;
+        purchases.File.Stored(secondBill);
+        var debit = purchases.File.New<IPurchaseEvent>();
+        debit.CardId = purchases.Supplier.Id;
+        debit.Amount.Value = -50m;
+        purchases.File.Stored(debit);
         var service = purchases.Service<IApplyToPurchaseContainerService>();
         var container = service.GetNewCompositeObjectById(null, debit.Id).ObjectContainer;
-        container.SettleEvent.PurchaseEventId = debit.Id;
-        container.SettleEvent.CardId = purchases.Supplier.Id;
-        var applied = purchases.Service<ISAPISettlePurchaseReturnEventService>().GetNewPurchaseEventLine();
-        applied.PurchaseEventId = purchases.Bill.Id;
-        applied.Amount.Value = 30m;
-        container.SettleEvent.Lines.Add(applied);
+        Assert.Equal((debit, (int?)purchases.Supplier.Id), (container.LinkedPurchase, container.SettleEvent.CardId));
+        foreach (var (bill, amount) in new[] { (purchases.Bill, 30m), (secondBill, 20m) })
+        {
+            var applied = purchases.Service<ISAPISettlePurchaseReturnEventService>().GetNewPurchaseEventLine();
+            applied.PurchaseEventId = bill.Id;
+            applied.Amount.Value = amount;
+            container.SettleEvent.Lines.Add(applied);
+        }
 
         Assert.True(service.ProcessContainerApplyToPurchase(container, out var results, out var processed));
 
         Assert.Empty(results);
+        Assert.Equal((80m, 20m, 0m), (purchases.Bill.GetBalanceDue(), secondBill.GetBalanceDue(), debit.GetBalanceDue()));
         var loaded = service.GetCompositeObjectById(null, processed.SettleEvent.Id).ObjectContainer;
         Assert.Same(debit, loaded.LinkedPurchase);
-        Assert.Equal(30m, Assert.Single(loaded.SettleEvent.Lines).Amount.Value);
+        Assert.Equal(new[] { 30m, 20m }, loaded.SettleEvent.Lines.Select(l => l.Amount.Value));
     }
 
     [Fact]
@@ -240,11 +250,13 @@ public class PurchasesTests
     }
 
     [Fact]
-    public void PurchaseBillContainerSavesABillAndPutsWhatIsNotYetDeliveredOnBackOrder()
+    public void PurchaseBillContainerSavesABillAndPutsWhatIsNotYetDeliveredOnBackOrderWithItsOwnTax()
     {
         var purchases = new Purchases();
         var bill = purchases.NewBill(out var line);
         var gst = purchases.File.Stored<ITaxCode>();
+        gst.CodeType = TaxCodeType.Gst;
+        gst.Rate = 10;
         var service = purchases.Service<IPurchaseBillContainerService>();
         var container = service.GetNewContainer();
         container.PurchaseEvent = bill;
@@ -261,7 +273,7 @@ public class PurchasesTests
         var order = (IPurchaseOrder)Assert.Single(purchases.File.Entities(typeof(IPurchaseOrder)));
         Assert.Equal(((int?)saved.Id, (int?)purchases.Supplier.Id), (order.BackOrderedEventId, order.CardId));
         var backOrdered = Assert.IsAssignableFrom<IPurchaseOrderItemLine>(Assert.Single(order.Lines));
-        Assert.Equal((line.ItemId, 3m, 33m), (backOrdered.ItemId, backOrdered.UnitCount, backOrdered.Amount.Value));
+        Assert.Equal((line.ItemId, 3m, 30m, 3m), (backOrdered.ItemId, backOrdered.UnitCount, backOrdered.Amount.Value, backOrdered.TaxTransaction.EffectiveTaxAmount.Value));
     }
 
     [Fact]

@@ -113,7 +113,7 @@ public class SalesTests
     }
 
     [Fact]
-    public void SalesNumberingContainerSavesTheSeparateNumberingPreference()
+    public void SalesNumberingContainerSavesTheSeparateNumberingPreferenceAndShowsTheNumberSet()
     {
         var file = TestCompanyFile.Open(ProductCode.Sage50UK, ComplianceRegion.Sage50UK);
         var service = file.Service<ISalesNumberingContainerService>();
@@ -121,12 +121,14 @@ public class SalesTests
         Assert.False(container.UseSeparateNumbering);
 
         container.UseSeparateNumbering = true;
-        container.Sequences = new[] { new SalesSequence { DisplayID = "INV00012" } };
+        container.Sequences = new[] { new SalesSequence { Type = IdentifierSequenceEventType.SaleInvoice, DisplayID = "INV00012" } };
         Assert.True(service.ProcessContainer(container, out var results));
 
         Assert.Empty(results);
         Assert.True(file.Service<ICompanyPreferencesService>().GetPreferences().SeparateSalesIdentifiers);
-        Assert.True(service.GetCompositeObject().ObjectContainer.UseSeparateNumbering);
+        var reopened = service.GetCompositeObject().ObjectContainer;
+        Assert.True(reopened.UseSeparateNumbering);
+        Assert.Equal("INV00012", reopened.Sequences.Single(s => s.Type == IdentifierSequenceEventType.SaleInvoice).DisplayID);
     }
 
     [Fact]
@@ -447,8 +449,8 @@ public class SalesTests
         Assert.Equal(("InvokeSaleEventProcess", (int?)customer.Id), (call.Key, container.SelectedCardId));
         Assert.NotSame(invoice, handed.SaleEvent);
         Assert.Single(handed.SaleEvent.Lines);
-        Assert.Equal(new[] { ("UpdatingOriginatingQuote", handed.SaleEvent), ("MovePaymentsAgainstSale", handed.SaleEvent) },
-            GenericService.CallsFor(file).Where(c => c.Key == "UpdatingOriginatingQuote" || c.Key == "MovePaymentsAgainstSale").Select(c => (c.Key, c.Value.OfType<ISaleEvent>().Single())));
+        Assert.Equal(new[] { handed.SaleEvent }, GenericService.CallsFor(file).Where(c => c.Key == "MovePaymentsAgainstSale").Select(c => c.Value.OfType<ISaleEvent>().Single()));
+        Assert.Empty(file.Entities(typeof(ISaleEvent)));
     }
 
     [Fact]
@@ -617,12 +619,18 @@ public class SalesTests
     }
 
     [Fact]
-    public void SaleContainerConvertsAQuoteToANewInvoiceForTheQuotesCustomerAndHandsTheQuoteOnWithIt()
+    public void SaleContainerConvertsAQuoteToANewInvoiceWithItsLinesAndTotalForTheQuotesCustomerAndHandsTheQuoteOnWithIt()
     {
         var file = TestCompanyFile.Open();
         var customer = file.Stored<ICard>();
         var quote = file.New<ISaleQuote>();
         quote.CardId = customer.Id;
+        var quoteLine = file.New<ISaleQuoteItemLine>();
+        quoteLine.UnitCount = 2m;
+        quoteLine.Amount.Value = 100m;
+        quoteLine.TaxTransaction = file.New<ITaxTransaction>();
+        quoteLine.TaxTransaction.EffectiveTaxAmount.Value = 10m;
+        quote.Lines.Add(quoteLine);
         file.Stored(quote);
         var earlierInvoice = Sale(file, "00000096", 80m, customer.Id);
         var service = file.Service<ISaleContainerService>();
@@ -633,11 +641,12 @@ public class SalesTests
         var invoice = container.SaleEvent;
         Assert.NotSame(earlierInvoice, invoice);
         Assert.Equal((quote, (int?)customer.Id, true), (container.ConvertedSaleQuote, container.SelectedCardId, invoice.IsNew));
-        invoice.Lines.Add(file.New<ISaleEventLine>());
+        var invoiceLine = Assert.IsAssignableFrom<ISaleEventItemLine>(Assert.Single(invoice.Lines));
+        Assert.Equal((2m, 100m, 10m, 110m), (invoiceLine.UnitCount, invoiceLine.Amount.Value, invoiceLine.TaxTransaction.EffectiveTaxAmount.Value, invoice.Amount.Value + invoice.EffectiveTaxAmount.Value));
         Assert.True(service.ProcessContainer(container, out _, out _, out _, out _, out _));
         var handed = Assert.IsType<SaleEventContainer>(Assert.Single(RunNewStack.CallsFor(file)).Value[1]);
         Assert.Same(quote, handed.ConvertedSaleQuote);
-        Assert.Contains(GenericService.CallsFor(file), c => c.Key == "UpdatingOriginatingQuote" && c.Value[1] == handed.SaleEvent);
+        Assert.Equal(new object[] { quote, earlierInvoice }, file.Entities(typeof(ISaleQuote)).Concat(file.Entities(typeof(ISaleEvent))));
     }
 
     [Fact]
