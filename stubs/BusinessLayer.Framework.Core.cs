@@ -1,7 +1,8 @@
 // Stand-in for the product's service framework (VALNEVIK.Huxley.BusinessLayer.Framework.Core): the registration attribute, the service base,
 // the in-memory company file with its application (CreateService finds the class registered for a contract, else hands out the generic service),
 // and the generic entity and generic service stand-ins over the company file's entity store. No business rules are rebuilt here, but for
-// the reversal of a document (GetReversal): a new one of its values and lines, its amounts negated.
+// the reversal of a document (GetReversal): a new one of its values and lines, its amounts negated; the generic service asks the
+// documents' rules (BusinessLayer.Services.Documents.cs: totals, inclusive tax, conversions, templates, numbers) first.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -77,7 +78,7 @@ namespace VALNEVIK.Huxley.BusinessLayer.Framework.Core
             System.Globalization.CultureInfo.CurrentCulture = System.Globalization.CultureInfo.CurrentUICulture = Culture.CultureInfo;
             Application = new Application(this);
             Licence = new Licence(ProductProfile, this);
-            Connection = new Connection();
+            Connection = new Connection { CompanyFile = this };
             CurrentUser = GenericEntity.Create<IUser>();
             Insert(CurrentUser);
         }
@@ -144,6 +145,12 @@ namespace VALNEVIK.Huxley.BusinessLayer.Framework.Core
         {
             _entities.Remove(entity);
         }
+
+        /// <summary>The store's own list of its entities (a transaction scope puts it back as it was).</summary>
+        internal List<IEntity> Stored
+        {
+            get { return _entities; }
+        }
     }
 
     /// <summary>The company file's culture: its country's (en-AU, en-NZ), else the one the program runs in.</summary>
@@ -191,6 +198,9 @@ namespace VALNEVIK.Huxley.BusinessLayer.Framework.Core
     /// <summary>The company file's connection: its store is in memory, not on an SQL Azure database.</summary>
     public class Connection : ISAPIConnection
     {
+        /// <summary>The company file whose store the connection reaches (a transaction scope keeps it as it was).</summary>
+        internal CompanyFile CompanyFile { get; set; }
+
         public bool IsSqlAzureConnection { get { return false; } }
         public string ConnectionString { get { return null; } }
         public bool IsForInProcMode { get { return true; } }
@@ -472,6 +482,21 @@ namespace VALNEVIK.Huxley.BusinessLayer.Framework.Core
             return value;
         }
 
+        /// <summary>The entity's property bag, by property name (the document rules copy it; a transaction scope puts it back).</summary>
+        internal Dictionary<string, object> Values
+        {
+            get { return _values; }
+            set { _values = value; }
+        }
+
+        /// <summary>A copy of the entity: its own property bag with the same values.</summary>
+        internal GenericEntity Copy()
+        {
+            var copy = (GenericEntity)MemberwiseClone();
+            copy._values = new Dictionary<string, object>(_values);
+            return copy;
+        }
+
         /// <summary>The values of the entity's properties as it was last stored; a property named Tracked&lt;Name&gt; reads Name from them.</summary>
         private Dictionary<string, object> _tracked = new Dictionary<string, object>();
 
@@ -545,7 +570,8 @@ namespace VALNEVIK.Huxley.BusinessLayer.Framework.Core
     }
 
     /// <summary>
-    /// Implements any business service contract by the names of its members, against the company file's store:
+    /// Implements any business service contract by the names of its members, against the company file's store (after the documents' rules,
+    /// Documents.Answers, which answer first where a member is theirs):
     /// GetNew.../Create.../Get...Line() make a new entity (arguments set the properties of the same name; GetNewEmployee sets its Type to Employee), GetItemById, GetAll.../GetItems,
     /// Get&lt;Qualifier&gt;...s (the entities whose Is&lt;Qualifier&gt; flag is set), Get...(keys) (the entity of each key's values),
     /// Get...By&lt;Property&gt;(value), Get...IdBy&lt;Property&gt;(value) (the ids of the service's entities it finds: GetPurchasesIdByEventId(eventId)), Get&lt;X&gt;IdsBy&lt;Property&gt;(values)
@@ -608,6 +634,8 @@ namespace VALNEVIK.Huxley.BusinessLayer.Framework.Core
 
             if (name == "get_Application") return _companyFile.Application;
             if (name == "get_CompanyFile") return _companyFile;
+            object ruled;
+            if (VALNEVIK.Huxley.BusinessLayer.Services.Documents.Answers(_companyFile, method, args, out ruled)) return ruled;
 
             if ((name.StartsWith("GetNew", StringComparison.Ordinal) || name.StartsWith("Create", StringComparison.Ordinal) || IsNewLine(name, args)) && returnType.IsInterface && elementType == null)
             {
