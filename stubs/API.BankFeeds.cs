@@ -144,7 +144,11 @@ namespace VALNEVIK.Huxley.API.BankFeeds
         int BusinessEventId { get; }
     }
 
+    /// <summary>Which unreconciled journal lines a bank feed transaction may be matched to: of an account, within dates.</summary>
     public interface IBankFeedsFindTransactionFilter
     {
+        int? AccountId { get; set; }
+        DateTime? DateFrom { get; set; }
+        DateTime? DateTo { get; set; }
     }
 }

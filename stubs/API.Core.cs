@@ -406,6 +406,14 @@ namespace VALNEVIK.Huxley.API.Core
     /// <summary>A debit or credit of a journal transaction, as the transaction journal screen lists it.</summary>
     public interface IFindTransactionDebitCredit : IEntity
     {
+        int JournalTransactionId { get; set; }
+        int? AccountId { get; set; }
+        DateTime? DateOccurred { get; set; }
+        VALNEVIK.Huxley.API.SourceJournalType SourceJournalType { get; set; }
+        string EventId { get; set; }
+        string Memo { get; set; }
+        decimal Debit { get; set; }
+        decimal Credit { get; set; }
     }
 
     public interface IRowVersion

@@ -8,5 +8,8 @@ namespace VALNEVIK.Huxley.API.Entities.Events
     {
         string EventId { get; set; }
         TransactionSourceOption? RefundSource { get; set; }
+        int? CardId { get; set; }
+        global::System.DateTime DateOccurred { get; set; }
+        bool ChequeAlreadyPrinted { get; set; }
     }
 }

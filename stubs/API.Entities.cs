@@ -868,6 +868,14 @@ namespace VALNEVIK.Huxley.API.Entities
         PaymentMethodEmployee PaymentMethod { get; set; }
         IDictionary<int, IPayAllocation> EmployeePaymentEventAllocations { get; }
         bool? IsElectronicallyProcessed { get; set; }
+        IList<IEmployeePaymentEventLine> Lines { get; }
+    }
+
+    /// <summary>What a pay paid under one payroll category.</summary>
+    public interface IEmployeePaymentEventLine : IBusinessObject
+    {
+        int PayrollCategoryId { get; set; }
+        IMutableAmount Amount { get; }
     }
 
     public interface IPayLiabilityEvent : IBaseTransferEvent
@@ -902,6 +910,8 @@ namespace VALNEVIK.Huxley.API.Entities
         string EventIdentifier { get; set; }
         DateTime? DateOccurred { get; set; }
         IList<IJournalLine> JournalLines { get; }
+        string Memo { get; set; }
+        SourceJournalType SourceJournalType { get; set; }
     }
 
     [ImportExport(ImportExportAttributeName.Item_Number, "ItemNumber", IsMandatory = true)]
@@ -1404,6 +1414,8 @@ namespace VALNEVIK.Huxley.API.Entities
     public interface ISchedule : IAggregateRoot
     {
         List<int> Actions { get; }
+        string Name { get; set; }
+        DateTime? NextDue { get; set; }
     }
 
     public interface IPeriodicSchedule : ISchedule

@@ -123,6 +123,7 @@ namespace VALNEVIK.Huxley.BusinessLayer.Framework.Core
                 entity.Id = ++_lastId;
                 _entities.Add(entity);
             }
+            GiveLinesIds(entity);
             var businessObject = entity as IBusinessObject;
             if (businessObject != null)
             {
@@ -139,6 +140,17 @@ namespace VALNEVIK.Huxley.BusinessLayer.Framework.Core
         public void Delete(IEntity entity)
         {
             _entities.Remove(entity);
+        }
+
+        /// <summary>The lines an entity keeps (business objects that are no aggregate roots) get their ids when it is stored, as entities do.</summary>
+        private void GiveLinesIds(IEntity entity)
+        {
+            var lists = entity.GetType().GetInterfaces().SelectMany(t => t.GetProperties())
+                .Where(p => p.GetIndexParameters().Length == 0 && GenericEntity.ElementType(p.PropertyType) != null);
+            foreach (var line in lists.SelectMany(p => ((IEnumerable)p.GetValue(entity) ?? new object[0]).OfType<IBusinessObject>()).Where(l => !(l is IAggregateRoot) && l.Id == 0))
+            {
+                line.Id = ++_lastId;
+            }
         }
     }
 

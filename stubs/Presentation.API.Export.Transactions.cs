@@ -252,7 +252,7 @@ namespace VALNEVIK.Huxley.Presentation.API.Export
         }
     }
 
-    /// <summary>Bills (their purchase status B), a row per line but the freight line, written as a sale's lines are.</summary>
+    /// <summary>Bills (their purchase status B), a row per line but the freight line, written as a sale's lines are; an item line's amount is its total (what the item purchase import writes).</summary>
     [RegisterProfiledType(typeof(IPurchasePresentationExportService))]
     public class PurchasePresentationExportService : TransactionPresentationExportService<IPurchaseDetail, IPurchaseEvent>, IPurchasePresentationExportService
     {
@@ -274,7 +274,7 @@ namespace VALNEVIK.Huxley.Presentation.API.Export
                 view.PromisedDate = entity.PromisedDate ?? entity.ShippingDate;
                 view.Description = line.Description;
                 view.AccountId = AccountIdentifier(line.AccountId);
-                view.Amount = Value(line.Amount);
+                view.Amount = BusinessLayer.Services.Figures.LineAmount(line);
                 view.JobId = JobIdentifier(line.JobId);
                 view.TaxCodeId = TaxCode(line.TaxTransaction);
                 view.EffectiveTaxAmount = TaxAmount(line.TaxTransaction);

@@ -330,7 +330,7 @@ namespace VALNEVIK.Huxley.Presentation.API.Export
 
     /// <summary>
     /// The journal transactions, a row per line: its account by number without the dash (the export to CeeData puts it back), its job by
-    /// number. GetItems(start, end, journalType) gives those of the days from start to end (the transactions kept have no journal type).
+    /// number, the transaction's memo. GetItems(start, end, journalType) gives those of the days from start to end, of the journal type named (any, for a name of none: ALL).
     /// </summary>
     [RegisterProfiledType(typeof(ITransactionJournalPresentationExportService))]
     public class TransactionJournalPresentationExportService : PresentationExportService<ITransactionJournalDetail, IJournalTransaction>, ITransactionJournalPresentationExportService
@@ -369,7 +369,10 @@ namespace VALNEVIK.Huxley.Presentation.API.Export
                 return GetAllItems();
             }
             var (start, end) = (((System.DateTime)criterias[0]).Date, ((System.DateTime)criterias[1]).Date);
-            return GetAllItems().Where(view => view.DateOccurred.Date >= start && view.DateOccurred.Date <= end).ToList();
+            var type = default(VALNEVIK.Huxley.API.SourceJournalType);
+            var typed = criterias.Length > 2 && System.Enum.TryParse(criterias[2] as string, out type);
+            return Stored<IJournalTransaction>().Where(t => !typed || t.SourceJournalType == type).SelectMany(Views)
+                .Where(view => view.DateOccurred.Date >= start && view.DateOccurred.Date <= end).ToList();
         }
     }
 

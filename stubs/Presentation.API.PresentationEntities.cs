@@ -25,8 +25,14 @@ namespace VALNEVIK.Huxley.Presentation.API.PresentationEntities
     {
     }
 
+    /// <summary>An unreconciled journal line a bank feed transaction may be matched to.</summary>
     public interface IBankFeedsFindTransactionJournalLineSummary : IEntity
     {
+        int JournalTransactionId { get; set; }
+        int? AccountId { get; set; }
+        DateTime? DateOccurred { get; set; }
+        decimal Amount { get; set; }
+        bool IsCredit { get; set; }
     }
 
     /// <summary>An unreconciled journal line of the account being reconciled, with the transaction it belongs to and its row version.</summary>
@@ -228,8 +234,13 @@ namespace VALNEVIK.Huxley.Presentation.API.PresentationEntities
     {
     }
 
+    /// <summary>A movement of an item's stock: the transaction (its id), when, how many units and their value (negative out of stock).</summary>
     public interface IItemRegisterSummary : IEntity
     {
+        int ItemId { get; set; }
+        DateTime DateOccurred { get; set; }
+        decimal Quantity { get; set; }
+        decimal Amount { get; set; }
     }
 
     public interface IReportableTransactionsSummary : IEntity
@@ -341,9 +352,9 @@ namespace VALNEVIK.Huxley.Presentation.API.PresentationEntities
 
     public interface IPrintPurchasesSummary : IEntity
     {
-        PrintSource Type { get; }
-        DateTime DateOccurred { get; }
-        string PurchaseNumber { get; }
+        PrintSource Type { get; set; }
+        DateTime DateOccurred { get; set; }
+        string PurchaseNumber { get; set; }
     }
 
     public interface IPrintPurchasesEmailSummary : IPrintPurchasesSummary

@@ -1,6 +1,6 @@
 // Stand-in for the presentation layer's purchase registers (VALNEVIK.Huxley.Presentation.API, its purchases service): the orders, quotes, bills and
-// supplier debits stored in the company file, listed as the registers show them. A bill's balance due is its amount and tax less what is paid; a debit
-// is a bill with a balance below zero. That is the presentation layer's query logic, rebuilt only as far as the purchase jobs show it; the
+// supplier debits stored in the company file, listed as the registers show them. A bill's balance due is its amount and tax less what is paid, an
+// order's its lines' amounts and tax less what is paid towards it (BusinessLayer.Services.Figures.cs); a debit is a bill with a balance below zero. That is the presentation layer's query logic, rebuilt only as far as the purchase jobs show it; the
 // discount and event summaries are not rebuilt and are empty.
 using System;
 using System.Collections.Generic;
@@ -34,7 +34,7 @@ namespace VALNEVIK.Huxley.Presentation.API
 
         public IEnumerable<IPurchaseRegisterSummary> GetPurchaseOrderSummary(int? cardId, DateTime? from, DateTime? to)
         {
-            return Summaries<IPurchaseOrder>(PurchaseRegisterType.PurchaseOrder, o => o.CardId, o => o.DateOccurred, o => 0m, cardId, from, to);
+            return Summaries<IPurchaseOrder>(PurchaseRegisterType.PurchaseOrder, o => o.CardId, o => o.DateOccurred, o => BusinessLayer.Services.Figures.BalanceDue((CompanyFile)CompanyFile, o), cardId, from, to);
         }
 
         public IEnumerable<IPurchaseRegisterSummary> GetPurchaseQuoteSummary(int? cardId, DateTime? from, DateTime? to)

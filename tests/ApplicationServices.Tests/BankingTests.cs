@@ -123,14 +123,6 @@ namespace ApplicationServices.Tests
         }
 
         [Fact]
-        public void BankFeedsFindTransactionListsTheUnreconciledJournalLines()
-        {
-            var composite = TestCompanyFile.Open().Service<IBankFeedsFindTransactionContainerService>().GetUnreconciledJournalTransactions(null, null);
-
-            Assert.NotNull(composite.ObjectContainer.UnreconciledJournalLinesList);
-        }
-
-        [Fact]
         public void BankFeedsInsertTransactionHandsTheFeedToTheImportWithoutALockOnAFileOutsideSqlAzure()
         {
             Assert.Equal(0, TestCompanyFile.Open().Service<IBankFeedsInsertTransactionContainerService>().InsertBankFeedTransactions(null));
@@ -540,18 +532,69 @@ namespace ApplicationServices.Tests
             Assert.Equal(31, RunNewStack.CallsFor(file)[1].Value[1]);
         }
 
+        /// <summary>A journal transaction of the day stored with lines of the amounts given on the account (debits, and credits where negative).</summary>
+        private static IJournalTransaction Journal(CompanyFile file, DateTime date, int accountId, params decimal[] amounts)
+        {
+            var transaction = file.New<IJournalTransaction>();
+            transaction.DateOccurred = date;
+            foreach (var amount in amounts)
+            {
+                var line = file.New<IJournalLine>();
+                (line.AccountId, line.IsCredit, line.Amount.Value) = (accountId, amount < 0, Math.Abs(amount));
+                transaction.JournalLines.Add(line);
+            }
+            return file.Stored(transaction);
+        }
+
         [Fact]
         public void TransactionJournalListsTheAccountsTransactionsFoundWithTheFilters()
         {
             var file = TestCompanyFile.Open();
+            var rent = Journal(file, new DateTime(2024, 3, 5), 1, -1200m);
+            (rent.SourceJournalType, rent.Memo, rent.EventIdentifier) = (SourceJournalType.CP, "March rent", "CP0007");
+            var other = Journal(file, new DateTime(2024, 3, 6), 1, -80m);
+            (other.SourceJournalType, other.Memo) = (SourceJournalType.CP, "Stationery");
+            Journal(file, new DateTime(2024, 4, 5), 1, -1200m).Memo = "April rent";
+            Journal(file, new DateTime(2024, 3, 5), 2, 1200m).Memo = "Rent";
             var service = file.Service<ITransactionJournalContainerService>();
 
-            var composite = service.GetTransactionsByAccount(null, 1, new DateTime(2024, 3, 1), new DateTime(2024, 3, 31), SourceJournalType.CP, null, null, null, null, "rent", default(Period13Options));
+            var composite = service.GetTransactionsByAccount(null, 1, new DateTime(2024, 3, 1), new DateTime(2024, 3, 31), SourceJournalType.CP, null, null, 1000m, null, "rent", default(Period13Options));
 
-            Assert.Empty(composite.ObjectContainer.JournalTransactionList);
-            var find = Assert.Single(GenericService.CallsFor(file), c => c.Key == "FindTransactionsByAccount");
-            Assert.Equal(new object[] { 1, new DateTime(2024, 3, 1), new DateTime(2024, 3, 31), SourceJournalType.CP }, find.Value.Take(4));
-            Assert.Equal("rent", find.Value[8]);
+            var found = Assert.Single(composite.ObjectContainer.JournalTransactionList);
+            Assert.Equal((rent.JournalLines[0].Id, rent.Id, "CP0007", 0m, 1200m), (found.Id, found.JournalTransactionId, found.EventId, found.Debit, found.Credit));
+        }
+
+        [Fact]
+        public void ReconcileAccountsListsTheAccountsLinesNotYetReconciledUpToTheStatementDate()
+        {
+            var file = TestCompanyFile.Open();
+            var bank = file.Stored<IAccount>();
+            var deposit = Journal(file, new DateTime(2024, 3, 4), bank.Id, 500m, -45.50m, 20m);
+            deposit.JournalLines[2].Cleared = true;
+            Journal(file, new DateTime(2024, 4, 2), bank.Id, 75m);
+            Journal(file, new DateTime(2024, 3, 4), bank.Id + 1, 500m);
+            var filter = new ReconcileAccountsFilterDTO(bank.Id) { StatementDate = new DateTime(2024, 3, 31) };
+
+            var container = file.Service<IReconcileAccountsContainerService>().GetReconcileAccountsContainerObject(null, filter).ObjectContainer;
+
+            Assert.Equal(new[] { (deposit.JournalLines[0].Id, deposit.Id), (deposit.JournalLines[1].Id, deposit.Id) },
+                container.ReconcileAccountSummaryList.Select(l => (l.JournalLineId, l.JournalParent.JournalTransactionId)));
+        }
+
+        [Fact]
+        public void BankFeedsFindTransactionListsTheUnreconciledLinesOfTheAccountWithinTheDates()
+        {
+            var file = TestCompanyFile.Open();
+            var payment = Journal(file, new DateTime(2024, 3, 4), 1, -45.50m);
+            Journal(file, new DateTime(2024, 2, 4), 1, -45.50m);
+            Journal(file, new DateTime(2024, 3, 4), 2, -45.50m);
+            var filter = file.New<IBankFeedsFindTransactionFilter>();
+            (filter.AccountId, filter.DateFrom, filter.DateTo) = (1, new DateTime(2024, 3, 1), new DateTime(2024, 3, 31));
+
+            var composite = file.Service<IBankFeedsFindTransactionContainerService>().GetUnreconciledJournalTransactions(null, filter);
+
+            var line = Assert.Single(composite.ObjectContainer.UnreconciledJournalLinesList);
+            Assert.Equal((payment.Id, 45.50m, true), (line.JournalTransactionId, line.Amount, line.IsCredit));
         }
     }
 }

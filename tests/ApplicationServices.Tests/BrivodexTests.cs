@@ -113,12 +113,18 @@ public class BrivodexTests
         var preferences = (IIntCompanyPreferences)file.Service<ICompanyPreferencesService>().GetPreferences();
         preferences.DefaultSaleInvoiceEmailSubject = "Invoice {{invoice_number}}";
         preferences.DefaultSaleInvoiceEmailBody = "Please find it attached.";
-        var sale = SalesTests.Sale(file, "00000042", 100m, null);
-        var invoice = new PrintInvoicesEmailSummary { Type = PrintSource.SaleInvoice, DateOccurred = new DateTime(2026, 3, 9) };
-        var order = new PrintInvoicesEmailSummary { Type = PrintSource.SaleOrder, DateOccurred = new DateTime(2026, 3, 1) };
-        file.Insert(invoice);
-        file.Insert(order);
-        invoice.Id = sale.Id;
+        var invoice = SalesTests.Sale(file, "00000042", 100m, null);
+        invoice.DateOccurred = new DateTime(2026, 3, 9);
+        invoice.DocumentActionIntended = DocumentAction.PrintAndEmail;
+        invoice.Lines.Add(file.New<ISaleEventItemLine>());
+        var order = file.New<ISaleOrder>();
+        order.DateOccurred = new DateTime(2026, 3, 1);
+        order.DocumentActionIntended = DocumentAction.Email;
+        order.Lines.Add(file.New<ISaleOrderItemLine>());
+        file.Stored(order);
+        var professional = SalesTests.Sale(file, "00000043", 50m, null);
+        professional.DocumentActionIntended = DocumentAction.PrintAndEmail;
+        professional.Lines.Add(file.New<ISaleEventProfessionalLine>());
         var service = file.Service<IPrintInvoicesContainerService>();
 
         service.GetPrintInvoicesBothContainer(null, new InvoiceSummaryFilterDTO { PropertyValue = 2 }, new InvoiceSummaryFilterDTO { SaleType = SaleType.ItemOnly });
@@ -127,9 +133,9 @@ public class BrivodexTests
         var container = service.GetPrintInvoicesBothContainer(null, print, emailed).ObjectContainer;
 
         Assert.Equal((2, SaleType.ProfessionalOnly, 1, SaleType.ItemOnly), (container.CurrentSalesTypesDetailed, print.SaleType, container.CurrentSalesTypes, emailed.SaleType));
-        Assert.Equal(new IPrintInvoicesSummary[] { order, invoice }, container.PrintInvoicesSummaryList);
-        Assert.Equal(new IPrintInvoicesEmailSummary[] { order, invoice }, container.EmailSummaryForInvoicesList);
-        Assert.Equal("Invoice 00000042", invoice.EmailSubject);
+        Assert.Equal(new[] { (professional.Id, PrintSource.SaleInvoice) }, container.PrintInvoicesSummaryList.Select(s => (s.Id, s.Type)));
+        Assert.Equal(new[] { (order.Id, PrintSource.SaleOrder), (invoice.Id, PrintSource.SaleInvoice) }, container.EmailSummaryForInvoicesList.Select(s => (s.Id, s.Type)));
+        Assert.Equal("Invoice 00000042", ((PrintInvoicesEmailSummary)container.EmailSummaryForInvoicesList[1]).EmailSubject);
     }
 
     [Fact]
@@ -139,16 +145,18 @@ public class BrivodexTests
         var customer = file.Stored<ICard>();
         customer.Type = CardType.Customer;
         customer.Name2 = "Jo";
-        var payment = new PrintReceiptsEmailSummary { ReceiptType = PrintingReceiptType.ReceivePayment, ReceiptNumber = "CR000009", ReceiptDate = new DateTime(2026, 3, 5), CardId = customer.Id };
-        var cashReceipt = new PrintReceiptsEmailSummary { ReceiptType = PrintingReceiptType.CashReceipt, ReceiptNumber = "CR000002", ReceiptDate = new DateTime(2026, 3, 1) };
-        file.Insert(payment);
-        file.Insert(cashReceipt);
+        var payment = file.New<IReceivePaymentEvent>();
+        (payment.EventId, payment.DateOccurred, payment.CardId) = ("CR000009", new DateTime(2026, 3, 5), customer.Id);
+        file.Stored(payment);
+        var cashReceipt = file.New<ICashReceiptEvent>();
+        (cashReceipt.EventId, cashReceipt.DateOccurred) = ("CR000002", new DateTime(2026, 3, 1));
+        file.Stored(cashReceipt);
         var service = file.Service<IPrintReceiptContainerService>();
 
         var container = service.GetPrintReceiptContainer(null, null, null).ObjectContainer;
-        Assert.Equal(new IPrintReceiptsSummary[] { cashReceipt, payment }, container.PrintSummaryList);
-        Assert.Equal(new IPrintReceiptsEmailSummary[] { cashReceipt, payment }, container.EmailSummaryList);
-        Assert.Equal("Hi Jo, Your receipt is ready", payment.EmailBody);
+        Assert.Equal(new[] { (cashReceipt.Id, PrintingReceiptType.CashReceipt), (payment.Id, PrintingReceiptType.ReceivePayment) }, container.PrintSummaryList.Select(r => (r.Id, r.ReceiptType)));
+        Assert.Equal(new[] { cashReceipt.Id, payment.Id }, container.EmailSummaryList.Select(r => r.Id));
+        Assert.Equal("Hi Jo, Your receipt is ready", ((PrintReceiptsEmailSummary)container.EmailSummaryList[1]).EmailBody);
 
         container.CurrentDocumentAction = DocumentAction.PrintDocument;
         Assert.True(service.ProcessContainer(container, out _));

@@ -7,6 +7,7 @@ using System.Text;
 using VALNEVIK.Huxley.API;
 using VALNEVIK.Huxley.API.Core.Validation;
 using VALNEVIK.Huxley.API.Entities;
+using VALNEVIK.Huxley.API.Entities.Lines;
 using VALNEVIK.Huxley.API.Entities.TimeBilling;
 using VALNEVIK.Huxley.API.Services.CompanyFile.ImportExport;
 using VALNEVIK.Huxley.API.Services.CompanyFile.ImportExport.Entities;
@@ -413,6 +414,35 @@ public class ImportExportTests
         Assert.Equal(new[] { ((int?)widget.Id, 10m, 25.00m), (bolt.Id, 4m, 2.00m) }, adjustments[0].Lines.Select(l => (l.ItemId, l.UnitCount.Value, l.TotalAmount.Value)));
         Assert.Equal((0.5m, (int?)account.Id), (adjustments[0].Lines[1].UnitAmount.Value, adjustments[0].Lines[1].AccountId));
         Assert.Equal(5.00m, adjustments[1].Lines.Single().TotalAmount);
+    }
+
+    [Fact]
+    public void InventoryAdjustmentImportWritesDownWhatIsOnHandButNoMore()
+    {
+        var file = TestCompanyFile.Open();
+        var (widget, _, _) = AdjustmentSetup(file);
+        Adjusted(file, widget.Id, new DateTime(2026, 7, 1), 8m, 20.00m);
+
+        var writeDown = file.Service<IInventoryAdjustmentImportService>().Import(file, ImportExportFile.Tab("EventId\tDateOccurred\tItemId\tQuantity\tUnitAmount\tAmount\tAccountId", "IA2\t2026-07-05\tWIDGET\t-3\t2.50\t-7.50\t51000"),
+            DuplicateCheckMode.Individual, IdentifyBy.AllMatch);
+        var tooMany = file.Service<IInventoryAdjustmentImportService>().Import(file, ImportExportFile.Tab("EventId\tDateOccurred\tItemId\tQuantity\tUnitAmount\tAmount\tAccountId", "IA3\t2026-07-06\tWIDGET\t-6\t2.50\t-15.00\t51000"),
+            DuplicateCheckMode.Individual, IdentifyBy.AllMatch);
+
+        ImportExportFile.AssertNoErrors(writeDown);
+        Assert.Contains(tooMany.SelectMany(r => r.ValidationResults), v => v.Code == ValidationCodes.NegativeQuantityOnHand);
+        Assert.Equal(new[] { null, "IA2" }, file.Service<IInventoryAdjustmentEventService>().GetAllItems().Select(a => a.EventId));
+        Assert.Contains(tooMany.SelectMany(r => r.ValidationResults), v => v.Code == ValidationCodes.NegativeQuantityOnHand);
+    }
+
+    /// <summary>An inventory adjustment of the item's stock stored on the day: the units and their value.</summary>
+    internal static IInventoryAdjustmentEvent Adjusted(CompanyFile file, int itemId, DateTime date, decimal units, decimal amount)
+    {
+        var adjustment = file.New<IInventoryAdjustmentEvent>();
+        adjustment.DateOccurred = date;
+        var line = file.New<IInventoryAdjustmentEventLine>();
+        (line.ItemId, line.UnitCount, line.TotalAmount) = (itemId, units, amount);
+        adjustment.Lines.Add(line);
+        return file.Stored(adjustment);
     }
 
     [Fact]

@@ -102,14 +102,20 @@ public class ListsSetupTests
     public void ActivityLogContainerListsTheSlipsByDate()
     {
         var file = TestCompanyFile.Open();
-        var later = file.Stored<IActivityLogSummary>();
-        later.ActivitySlipDate = new DateTime(2025, 3, 2);
-        var earlier = file.Stored<IActivityLogSummary>();
-        earlier.ActivitySlipDate = new DateTime(2025, 3, 1);
+        IActivitySlip Slip(int provider, DateTime date)
+        {
+            var slip = file.Stored<IActivitySlip>();
+            (slip.ProviderCardId, slip.Date) = (provider, date);
+            return slip;
+        }
+        var later = Slip(1, new DateTime(2025, 3, 2));
+        var earlier = Slip(1, new DateTime(2025, 3, 1));
+        Slip(2, new DateTime(2025, 3, 1));
+        Slip(1, new DateTime(2025, 4, 1));
 
         var container = file.Service<IActivityLogContainerService>().GetActivityLogContainer(1, new DateTime(2025, 3, 1), new DateTime(2025, 3, 31)).ObjectContainer;
 
-        Assert.Equal(new[] { earlier, later }, container.ActivityLogSummary);
+        Assert.Equal(new[] { (earlier.Id, earlier.Date), (later.Id, later.Date) }, container.ActivityLogSummary.Select(s => (s.Id, s.ActivitySlipDate)));
     }
 
     [Fact]
@@ -129,11 +135,13 @@ public class ListsSetupTests
     public void AutoBuildItemContainerListsTheItemsToBuild()
     {
         var file = TestCompanyFile.Open();
-        var item = file.Stored<IAutoBuildItemSummary>();
+        var built = file.Stored<IItem>();
+        built.InventoriedItem.ItemAutoBuild.ItemAutoBuildLine.Add(file.New<IBuildItemEvent>());
+        var bought = file.Stored<IItem>();
         var service = file.Service<IAutoBuildItemContainerService>();
 
-        Assert.Equal(new[] { item }, service.GetAutoBuildItemCompositeObject(null).ObjectContainer.AutoBuildItemList);
-        Assert.Equal(new[] { item }, service.GetAutoBuildItemCompositeObject(null, new List<int> { 7 }).ObjectContainer.AutoBuildItemList);
+        Assert.Equal(new[] { built.Id }, service.GetAutoBuildItemCompositeObject(null).ObjectContainer.AutoBuildItemList.Select(i => i.Id));
+        Assert.Empty(service.GetAutoBuildItemCompositeObject(null, new List<int> { bought.Id }).ObjectContainer.AutoBuildItemList);
     }
 
     [Fact]
@@ -258,6 +266,10 @@ public class ListsSetupTests
         sales.IsProfitAndLoss = true;
         var budget = file.Stored<IAccountBudget>();
         budget.IsProfitAndLoss = true;
+        budget.Key = new AccountBudgetKey(sales.Id, 2026, 6);
+        var later = file.Stored<IAccountBudget>();
+        later.IsProfitAndLoss = true;
+        later.Key = new AccountBudgetKey(sales.Id, 2026, 7);
         var service = file.Service<IAccountBudgetContainerService>();
 
         var balanceSheet = service.GetBalanceSheetContainer(null, 2025, 7, 2026, 6).ObjectContainer;
@@ -284,12 +296,22 @@ public class ListsSetupTests
     [Fact]
     public void ItemRegisterContainerReadsTheRegisterAndLastValuesOfTheItem()
     {
-        var service = TestCompanyFile.Open().Service<IItemRegisterContainerService>();
+        var file = TestCompanyFile.Open();
+        var item = file.Stored<IItem>();
+        ImportExportTests.Adjusted(file, item.Id, new DateTime(2024, 12, 1), 8m, 80m);
+        var sale = file.New<ISaleEvent>();
+        sale.DateOccurred = new DateTime(2025, 3, 1);
+        sale.Lines.Add(file.New<VALNEVIK.Huxley.API.Entities.Lines.ISaleEventItemLine>());
+        ((VALNEVIK.Huxley.API.Entities.Lines.ISaleEventItemLine)sale.Lines[0]).ItemId = item.Id;
+        ((VALNEVIK.Huxley.API.Entities.Lines.ISaleEventItemLine)sale.Lines[0]).UnitCount = 3m;
+        file.Stored(sale);
+        ImportExportTests.Adjusted(file, item.Id, new DateTime(2026, 1, 5), 10m, 100m);
+        var service = file.Service<IItemRegisterContainerService>();
 
-        var container = service.GetItemRegisterList(null, DateTime.Today, new DateTime(2025, 1, 1), new DateTime(2025, 12, 31), 4).ObjectContainer;
+        var container = service.GetItemRegisterList(null, DateTime.Today, new DateTime(2025, 1, 1), new DateTime(2025, 12, 31), item.Id).ObjectContainer;
 
-        Assert.Empty(container.ItemRegisterList);
-        Assert.Equal((0m, 0d), (container.LastCurrentValue, container.LastOnHandQuantity));
+        Assert.Equal(new[] { (sale.Id, -3m, -30m) }, container.ItemRegisterList.Select(r => (r.Id, r.Quantity, r.Amount)));
+        Assert.Equal((50m, 5d), (container.LastCurrentValue, container.LastOnHandQuantity));
     }
 
     [Fact]

@@ -423,12 +423,12 @@ public class PayrollTests
     public void CardListContainerListsTheCards()
     {
         var file = TestCompanyFile.Open();
-        var card = file.Stored<ICardSummary>();
+        var card = file.Stored<ICard>();
         var service = file.Service<ICardListContainerService>();
 
         var container = service.GetCompositeObject().ObjectContainer;
 
-        Assert.Equal(new[] { card }, container.Cards);
+        Assert.Equal(new[] { card.Id }, container.Cards.Select(c => c.Id));
         Assert.Equal(new Dictionary<string, int> { { "a", 0 }, { "b", 0 } }, service.GetCount(new List<string> { "a", "b" }));
     }
 

@@ -387,15 +387,15 @@ public class SalesTests
     public void ESASalesListsTheCustomersAndSavesThePreferencesAndDefaultAccounts()
     {
         var file = TestCompanyFile.Open(ProductCode.Huxley, ComplianceRegion.Esa);
-        var customer = file.Stored<ICardSummary>();
+        var customer = file.Stored<ICard>();
         customer.Type = CardType.Customer;
-        var supplier = file.Stored<ICardSummary>();
+        var supplier = file.Stored<ICard>();
         supplier.Type = CardType.Supplier;
         var service = file.Service<IESASalesContainerService>();
 
         var sales = service.GetEsaSalesContainerObject(null).ObjectContainer;
         var purchases = service.GetEsaPurchaseContainerObject(null).ObjectContainer;
-        Assert.Equal((customer, supplier), (Assert.Single(sales.Customers), Assert.Single(purchases.Suppliers)));
+        Assert.Equal((customer.Id, supplier.Id), (Assert.Single(sales.Customers).Id, Assert.Single(purchases.Suppliers).Id));
 
         var setting = file.New<IDefaultAccountSetting>();
         setting.SettingType = DefaultAccountSettingType.TradeDebtorsControlAccount;
