@@ -1,7 +1,8 @@
 // Stand-in for the presentation layer's purchase registers (VALNEVIK.Huxley.Presentation.API, its purchases service): the orders, quotes, bills and
 // supplier debits stored in the company file, listed as the registers show them. A bill's balance due is its amount and tax less what is paid, an
-// order's its lines' amounts and tax less what is paid towards it (BusinessLayer.Services.Figures.cs); a debit is a bill with a balance below zero. That is the presentation layer's query logic, rebuilt only as far as the purchase jobs show it; the
-// discount and event summaries are not rebuilt and are empty.
+// order's its lines' amounts and tax less what is paid towards it (BusinessLayer.Services.Figures.cs); a debit is a bill with a balance below zero.
+// That is the presentation layer's query logic, rebuilt only as far as the purchase jobs show it; the discount and event summaries are not rebuilt
+// and are empty.
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -325,9 +325,15 @@ namespace ApplicationServices.Tests
         [Fact]
         public void RecurringTransactionsContainerListsTheSchedules()
         {
-            var composite = TestCompanyFile.Open().Service<IRecurringTransactionsContainerService>().GetCompositeObject();
+            var file = TestCompanyFile.Open();
+            var rent = file.Stored<IPeriodicSchedule>();
+            rent.Name = "Rent";
+            var insurance = file.Stored<ISubPeriodicSchedule>();
+            insurance.Name = "Insurance";
 
-            Assert.NotNull(composite.ObjectContainer.ScheduleList);
+            var composite = file.Service<IRecurringTransactionsContainerService>().GetCompositeObject();
+
+            Assert.Equal(new[] { (insurance.Id, "Insurance"), (rent.Id, "Rent") }, composite.ObjectContainer.ScheduleList.Select(s => (s.Id, s.Name)));
         }
 
         private static IJournalLine Posted(VALNEVIK.Huxley.BusinessLayer.Framework.Core.CompanyFile file, int eventId)

@@ -327,6 +327,39 @@ public class CloudTests
     }
 
     [Fact]
+    public void BASLinkFileReportsTheSalesOfTheMonthUnderTheirTaxCode()
+    {
+        var file = TestCompanyFile.Open(ProductCode.Premier);
+        file.AccountingProperties.LastFiscalMonth = 6;
+        file.Company.ABN = "53 004 085 616";
+        var gst = file.Stored(New<ITaxCode>(t => { t.Code = "GST"; t.Description = "Goods and services tax"; t.CodeType = TaxCodeType.GSTVAT; t.Rate = 10; }));
+        var sales = file.Service<IIntSaleEventService>();
+        foreach (var (day, amount) in new[] { (new DateTime(2026, 3, 2), 100m), (new DateTime(2026, 3, 31), 200m), (new DateTime(2026, 4, 1), 400m) })
+        {
+            var sale = sales.GetNewItem();
+            sale.DateOccurred = day;
+            var line = file.New<ISaleEventLine>();
+            line.Amount.Value = amount;
+            sale.Lines.Add(line);
+            sales.SetTax(sale, 0, gst);
+            (sale.Amount.Value, sale.EffectiveTaxAmount.Value) = (amount, line.TaxTransaction.EffectiveTaxAmount.Value);
+            sales.InsertItem(sale);
+        }
+        var options = New<IBASLinkOptions>(o =>
+        {
+            (o.ReportingMonth, o.ReportingYear, o.GSTReportingFreq, o.GSTAccountingBasis) = (3, 2026, BASGSTReportinFreq.Monthly, BASAccountingBasis.Accrual);
+            (o.PAYGWithholdingFreq, o.PAYGInstallmentRepFreq) = (BASPAYGWithholdingFreq.Never, BASPAYGInstallmentRepFreq.Never);
+        });
+
+        var stream = new MemoryStream();
+        file.Service<IBASLinkService>().CreateBASLinkFile(options, -1, null, stream);
+
+        // G1, March's sales of 330 with their tax: a sale value of 300 and 30 of tax collected at 10%.
+        var lines = Encoding.UTF8.GetString(stream.ToArray()).Split("\r\n", StringSplitOptions.RemoveEmptyEntries);
+        Assert.Equal("D0\tGST\tGoods and services tax\tGoods & Services Tax\t\t\t10.0000\t300.00\t0.00\t30.00\t0.00", Assert.Single(lines.Where(l => l.StartsWith("D0"))));
+    }
+
+    [Fact]
     public void CustomEmailContentFillsTheInvoiceEmailFromTheSaleAndItsCustomer()
     {
         var file = TestCompanyFile.Open();

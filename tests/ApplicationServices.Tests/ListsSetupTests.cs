@@ -345,13 +345,47 @@ public class ListsSetupTests
     }
 
     [Fact]
+    public void ToDoListShowsTheOpenSalesByDueDateAndTheRecurringSalesApart()
+    {
+        var file = TestCompanyFile.Open();
+        ISaleEvent Sale(decimal owed, int termsDays)
+        {
+            var sale = file.New<ISaleEvent>();
+            (sale.DateOccurred, sale.Amount.Value, sale.CreditTerms.NumberOfDaysForBalanceDue) = (new DateTime(2025, 6, 1), owed, termsDays);
+            return file.Stored(sale);
+        }
+        var open = Sale(110m, 30);
+        Sale(0m, 30);
+        var action = file.Stored<ICreateSaleEventFromTemplateAction>();
+        var recurringSale = file.Stored<IPeriodicSchedule>();
+        recurringSale.Actions.Add(action.Id);
+        var recurringJournal = file.Stored<IPeriodicSchedule>();
+        recurringJournal.Actions.Add(file.Stored<ICreateGeneralAccountingEventFromTemplateAction>().Id);
+
+        var container = file.Service<IToDoListContainerService>().GetCompositeObject().ObjectContainer;
+
+        Assert.Equal(new[] { (open.Id, (DateTime?)new DateTime(2025, 7, 1)) }, container.OpenSales.Select(s => (s.Id, s.DueDate)));
+        Assert.Equal(new[] { (recurringSale.Id, action.Id) }, container.RecurringSales.Select(s => (s.Id, s.ActionId)));
+        Assert.Equal(new[] { recurringJournal.Id }, container.RecurringTransactions.Select(s => s.Id));
+    }
+
+    [Fact]
     public void AgedTransactionsAnalysisContainerAgesACustomersBalance()
     {
-        var service = TestCompanyFile.Open().Service<IAgedTransactionsAnalysisContainerService>();
+        var file = TestCompanyFile.Open();
+        foreach (var (day, owed, card) in new[] { (new DateTime(2025, 4, 20), 40m, 3), (new DateTime(2025, 2, 25), 100m, 3), (new DateTime(2025, 1, 2), 70m, 4) })
+        {
+            var sale = file.New<ISaleEvent>();
+            (sale.DateOccurred, sale.Amount.Value, sale.CardId, sale.CreditTerms.NumberOfDaysForBalanceDue) = (day, owed, card, 14);
+            file.Stored(sale);
+        }
+        var service = file.Service<IAgedTransactionsAnalysisContainerService>();
 
-        var container = service.GetCardAgedTransactionsAnalysis(null, 3, CardType.Customer, DateTime.Today, true).ObjectContainer;
+        var byTerms = service.GetCardAgedTransactionsAnalysis(null, 3, CardType.Customer, new DateTime(2025, 4, 30), true).ObjectContainer.AgedAnalysis;
+        var byDate = service.GetCardAgedTransactionsAnalysis(null, 3, CardType.Customer, new DateTime(2025, 4, 30), false).ObjectContainer.AgedAnalysis;
 
-        Assert.NotNull(container.AgedAnalysis);
+        Assert.Equal((40m, 0m, 100m, 0m, 140m), (byTerms.Current, byTerms.Overdue1To30, byTerms.Overdue31To60, byTerms.Overdue61To90, byTerms.Total));
+        Assert.Equal((40m, 0m, 100m), (byDate.Overdue1To30, byDate.Overdue31To60, byDate.Overdue61To90));
     }
 
     [Fact]

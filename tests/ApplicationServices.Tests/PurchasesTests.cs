@@ -4,6 +4,7 @@ using System.Linq;
 using VALNEVIK.Huxley.API.ApplicationServices.Container;
 using VALNEVIK.Huxley.API.Entities;
 using VALNEVIK.Huxley.API.Entities.Lines;
+using VALNEVIK.Huxley.API.Enums;
 using VALNEVIK.Huxley.API.Services.Accounting;
 using VALNEVIK.Huxley.API.Services.Core;
 using VALNEVIK.Huxley.API.Services.EventTemplates;
@@ -319,6 +320,54 @@ public class PurchasesTests
         Assert.Equal(new[] { (order.Id, PurchaseRegisterType.PurchaseOrder), (purchases.Bill.Id, PurchaseRegisterType.PurchaseEvent) },
             container.PurchaseRegisters.Select(r => (r.Id, r.PurchaseType)));
         Assert.Equal((debit.Id, -40m), (Assert.Single(container.PurchaseReturnsSummary).Id, container.PurchaseReturnsSummary.Single().BalanceDue));
+    }
+
+    [Fact]
+    public void PurchaseRegisterShowsAnOrdersTotalLessItsDepositAsItsBalanceDue()
+    {
+        var purchases = new Purchases();
+        var order = purchases.File.New<IPurchaseOrder>();
+        (order.EventId, order.CardId, order.DateOccurred) = ("PO-7001", purchases.Supplier.Id, new DateTime(2026, 3, 4));
+        foreach (var (amount, tax) in new[] { (100m, 10m), (118m, 11.80m) })
+        {
+            var line = purchases.File.New<IPurchaseOrderItemLine>();
+            line.Amount.Value = amount;
+            line.TaxTransaction = purchases.File.New<ITaxTransaction>();
+            line.TaxTransaction.EffectiveTaxAmount.Value = tax;
+            order.Lines.Add(line);
+        }
+        purchases.File.Stored(order);
+        var deposit = purchases.File.New<IPayBillEvent>();
+        var toOrder = purchases.File.New<IPayBillToPurchaseOrderLine>();
+        (toOrder.PurchaseOrderId, toOrder.Amount.Value) = (order.Id, 50m);
+        deposit.Lines.Add(toOrder);
+        purchases.File.Stored(deposit);
+
+        var container = purchases.Service<IPurchaseRegisterContainerService>().GetAllPurchaseRegisterSummary(null, purchases.Supplier.Id, null, null).ObjectContainer;
+
+        Assert.Equal(189.80m, container.PurchaseRegisters.Single(r => r.Id == order.Id).BalanceDue);
+    }
+
+    [Fact]
+    public void PrintPurchasesListsThePurchasesToPrintAndThoseToEmail()
+    {
+        var purchases = new Purchases();
+        IPurchaseOrder Order(string number, int day, DocumentAction action)
+        {
+            var order = purchases.File.New<IPurchaseOrder>();
+            (order.EventId, order.DateOccurred, order.DocumentActionIntended) = (number, new DateTime(2026, 3, day), action);
+            return purchases.File.Stored(order);
+        }
+        var later = Order("PO0002", 9, DocumentAction.Print);
+        var earlier = Order("PO0001", 2, DocumentAction.Print);
+        var emailed = Order("PO0003", 3, DocumentAction.Email);
+        var filter = new PurchaseSummaryFilterDTO { PurchaseType = PurchaseType.All };
+
+        var container = purchases.Service<IPrintPurchasesContainerService>().GetPrintPurchasesContainer(null, filter, new PurchaseSummaryFilterDTO { PurchaseType = PurchaseType.All }).ObjectContainer;
+
+        Assert.Equal(new[] { (earlier.Id, PrintSource.PurchaseOrder, "PO0001"), (later.Id, PrintSource.PurchaseOrder, "PO0002") },
+            container.PrintSummaryForPurchaseOrders.Select(p => (p.Id, p.Type, p.PurchaseNumber)));
+        Assert.Equal(new[] { emailed.Id }, container.EmailSummaryForPurchaseOrders.Select(p => p.Id));
     }
 
     [Fact]

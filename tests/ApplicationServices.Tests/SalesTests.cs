@@ -235,12 +235,27 @@ public class SalesTests
     public void BalancesCustomerContainerGathersTheCustomersOrdersInvoicesAndReturns()
     {
         var file = TestCompanyFile.Open(ProductCode.InfoHub, ComplianceRegion.Australia);
+        var owing = Sale(file, "00000001", 110m, null);
+        var credit = Sale(file, "00000002", -20m, null);
+        owing.DateOccurred = credit.DateOccurred = new DateTime(2026, 3, 2);
+        var debtors = file.Stored<IAccount>();
+        (debtors.AccountType, debtors.OpeningBalance.Value) = (AccountType.Asset, 100m);
+        var setting = file.Stored<IDefaultAccountSetting>();
+        (setting.SettingType, setting.AccountId) = (DefaultAccountSettingType.CustomerCardAccount, debtors.Id);
+        var posted = file.New<IJournalTransaction>();
+        foreach (var (amount, isCredit) in new[] { (110m, false), (20m, true) })
+        {
+            var line = file.New<IJournalLine>();
+            (line.AccountId, line.Amount.Value, line.IsCredit) = (debtors.Id, amount, isCredit);
+            posted.JournalLines.Add(line);
+        }
+        file.Stored(posted);
         var service = file.Service<IBalancesCustomerContainerService>();
 
         var container = service.GetBalancesCustomerContainer(null).ObjectContainer;
 
-        Assert.Empty(container.Orders.Concat(container.OpenInvoices).Concat(container.Returns));
-        Assert.Equal((0m, 0m), (container.CustomerTotalBalance, container.LinkedAccountBalance));
+        Assert.Equal((owing.Id, credit.Id), (Assert.Single(container.OpenInvoices).Id, Assert.Single(container.Returns).Id));
+        Assert.Equal((90m, 190m), (container.CustomerTotalBalance, container.LinkedAccountBalance));
         Assert.True(service.ProcessContainer(container, out _));
     }
 
