@@ -103,14 +103,20 @@ public class ListsSetupTests
     public void ActivityLogContainerListsTheSlipsByDate()
     {
         var file = TestCompanyFile.Open();
-        var later = file.Stored<IActivityLogSummary>();
-        later.ActivitySlipDate = new DateTime(2025, 3, 2);
-        var earlier = file.Stored<IActivityLogSummary>();
-        earlier.ActivitySlipDate = new DateTime(2025, 3, 1);
+        IActivitySlip Slip(int provider, DateTime date)
+        {
+            var slip = file.Stored<IActivitySlip>();
+            (slip.ProviderCardId, slip.Date) = (provider, date);
+            return slip;
+        }
+        var later = Slip(1, new DateTime(2025, 3, 2));
+        var earlier = Slip(1, new DateTime(2025, 3, 1));
+        Slip(2, new DateTime(2025, 3, 1));
+        Slip(1, new DateTime(2025, 4, 1));
 
         var container = file.Service<IActivityLogContainerService>().GetActivityLogContainer(1, new DateTime(2025, 3, 1), new DateTime(2025, 3, 31)).ObjectContainer;
 
-        Assert.Equal(new[] { earlier, later }, container.ActivityLogSummary);
+        Assert.Equal(new[] { (earlier.Id, earlier.Date), (later.Id, later.Date) }, container.ActivityLogSummary.Select(s => (s.Id, s.ActivitySlipDate)));
     }
 
     [Fact]
@@ -130,11 +136,13 @@ public class ListsSetupTests
     public void AutoBuildItemContainerListsTheItemsToBuild()
     {
         var file = TestCompanyFile.Open();
-        var item = file.Stored<IAutoBuildItemSummary>();
+        var built = file.Stored<IItem>();
+        built.InventoriedItem.ItemAutoBuild.ItemAutoBuildLine.Add(file.New<IBuildItemEvent>());
+        var bought = file.Stored<IItem>();
         var service = file.Service<IAutoBuildItemContainerService>();
 
-        Assert.Equal(new[] { item }, service.GetAutoBuildItemCompositeObject(null).ObjectContainer.AutoBuildItemList);
-        Assert.Equal(new[] { item }, service.GetAutoBuildItemCompositeObject(null, new List<int> { 7 }).ObjectContainer.AutoBuildItemList);
+        Assert.Equal(new[] { built.Id }, service.GetAutoBuildItemCompositeObject(null).ObjectContainer.AutoBuildItemList.Select(i => i.Id));
+        Assert.Empty(service.GetAutoBuildItemCompositeObject(null, new List<int> { bought.Id }).ObjectContainer.AutoBuildItemList);
     }
 
     [Fact]
@@ -259,6 +267,10 @@ public class ListsSetupTests
         sales.IsProfitAndLoss = true;
         var budget = file.Stored<IAccountBudget>();
         budget.IsProfitAndLoss = true;
+        budget.Key = new AccountBudgetKey(sales.Id, 2026, 6);
+        var later = file.Stored<IAccountBudget>();
+        later.IsProfitAndLoss = true;
+        later.Key = new AccountBudgetKey(sales.Id, 2026, 7);
         var service = file.Service<IAccountBudgetContainerService>();
 
         var balanceSheet = service.GetBalanceSheetContainer(null, 2025, 7, 2026, 6).ObjectContainer;
@@ -285,12 +297,22 @@ public class ListsSetupTests
     [Fact]
     public void ItemRegisterContainerReadsTheRegisterAndLastValuesOfTheItem()
     {
-        var service = TestCompanyFile.Open().Service<IItemRegisterContainerService>();
+        var file = TestCompanyFile.Open();
+        var item = file.Stored<IItem>();
+        ImportExportTests.Adjusted(file, item.Id, new DateTime(2024, 12, 1), 8m, 80m);
+        var sale = file.New<ISaleEvent>();
+        sale.DateOccurred = new DateTime(2025, 3, 1);
+        sale.Lines.Add(file.New<VALNEVIK.Huxley.API.Entities.Lines.ISaleEventItemLine>());
+        ((VALNEVIK.Huxley.API.Entities.Lines.ISaleEventItemLine)sale.Lines[0]).ItemId = item.Id;
+        ((VALNEVIK.Huxley.API.Entities.Lines.ISaleEventItemLine)sale.Lines[0]).UnitCount = 3m;
+        file.Stored(sale);
+        ImportExportTests.Adjusted(file, item.Id, new DateTime(2026, 1, 5), 10m, 100m);
+        var service = file.Service<IItemRegisterContainerService>();
 
-        var container = service.GetItemRegisterList(null, DateTime.Today, new DateTime(2025, 1, 1), new DateTime(2025, 12, 31), 4).ObjectContainer;
+        var container = service.GetItemRegisterList(null, DateTime.Today, new DateTime(2025, 1, 1), new DateTime(2025, 12, 31), item.Id).ObjectContainer;
 
-        Assert.Empty(container.ItemRegisterList);
-        Assert.Equal((0m, 0d), (container.LastCurrentValue, container.LastOnHandQuantity));
+        Assert.Equal(new[] { (sale.Id, -3m, -30m) }, container.ItemRegisterList.Select(r => (r.Id, r.Quantity, r.Amount)));
+        Assert.Equal((50m, 5d), (container.LastCurrentValue, container.LastOnHandQuantity));
     }
 
     [Fact]
@@ -324,13 +346,47 @@ public class ListsSetupTests
     }
 
     [Fact]
+    public void ToDoListShowsTheOpenSalesByDueDateAndTheRecurringSalesApart()
+    {
+        var file = TestCompanyFile.Open();
+        ISaleEvent Sale(decimal owed, int termsDays)
+        {
+            var sale = file.New<ISaleEvent>();
+            (sale.DateOccurred, sale.Amount.Value, sale.CreditTerms.NumberOfDaysForBalanceDue) = (new DateTime(2025, 6, 1), owed, termsDays);
+            return file.Stored(sale);
+        }
+        var open = Sale(110m, 30);
+        Sale(0m, 30);
+        var action = file.Stored<ICreateSaleEventFromTemplateAction>();
+        var recurringSale = file.Stored<IPeriodicSchedule>();
+        recurringSale.Actions.Add(action.Id);
+        var recurringJournal = file.Stored<IPeriodicSchedule>();
+        recurringJournal.Actions.Add(file.Stored<ICreateGeneralAccountingEventFromTemplateAction>().Id);
+
+        var container = file.Service<IToDoListContainerService>().GetCompositeObject().ObjectContainer;
+
+        Assert.Equal(new[] { (open.Id, (DateTime?)new DateTime(2025, 7, 1)) }, container.OpenSales.Select(s => (s.Id, s.DueDate)));
+        Assert.Equal(new[] { (recurringSale.Id, action.Id) }, container.RecurringSales.Select(s => (s.Id, s.ActionId)));
+        Assert.Equal(new[] { recurringJournal.Id }, container.RecurringTransactions.Select(s => s.Id));
+    }
+
+    [Fact]
     public void AgedTransactionsAnalysisContainerAgesACustomersBalance()
     {
-        var service = TestCompanyFile.Open().Service<IAgedTransactionsAnalysisContainerService>();
+        var file = TestCompanyFile.Open();
+        foreach (var (day, owed, card) in new[] { (new DateTime(2025, 4, 20), 40m, 3), (new DateTime(2025, 2, 25), 100m, 3), (new DateTime(2025, 1, 2), 70m, 4) })
+        {
+            var sale = file.New<ISaleEvent>();
+            (sale.DateOccurred, sale.Amount.Value, sale.CardId, sale.CreditTerms.NumberOfDaysForBalanceDue) = (day, owed, card, 14);
+            file.Stored(sale);
+        }
+        var service = file.Service<IAgedTransactionsAnalysisContainerService>();
 
-        var container = service.GetCardAgedTransactionsAnalysis(null, 3, CardType.Customer, DateTime.Today, true).ObjectContainer;
+        var byTerms = service.GetCardAgedTransactionsAnalysis(null, 3, CardType.Customer, new DateTime(2025, 4, 30), true).ObjectContainer.AgedAnalysis;
+        var byDate = service.GetCardAgedTransactionsAnalysis(null, 3, CardType.Customer, new DateTime(2025, 4, 30), false).ObjectContainer.AgedAnalysis;
 
-        Assert.NotNull(container.AgedAnalysis);
+        Assert.Equal((40m, 0m, 100m, 0m, 140m), (byTerms.Current, byTerms.Overdue1To30, byTerms.Overdue31To60, byTerms.Overdue61To90, byTerms.Total));
+        Assert.Equal((40m, 0m, 100m), (byDate.Overdue1To30, byDate.Overdue31To60, byDate.Overdue61To90));
     }
 
     [Fact]
