@@ -13,6 +13,7 @@ using Xunit;
 
 namespace ApplicationServices.Tests;
 
+[Collection("Card imports")]
 public class ImportExportCardsRulesTests
 {
     private static void AssertRejected(IImportResult result, ValidationCodes code, string propertyOrRule, params string[] row)

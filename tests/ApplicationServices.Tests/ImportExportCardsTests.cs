@@ -13,6 +13,8 @@ using Xunit;
 
 namespace ApplicationServices.Tests;
 
+// The card validation helpers fill their identifier rules in a static list on first use, with no lock: card imports run one at a time.
+[Collection("Card imports")]
 public class ImportExportCardsTests
 {
     [Fact]
