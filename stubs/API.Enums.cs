@@ -326,7 +326,7 @@ namespace VALNEVIK.Huxley.API.Enums
         Order = CheckoutEmail,
         CashReceipt = Receipt,
         PaySupplierReceipt = Receipt,
-        PrintInvoice = 64,
+        PrintInvoice = Statement,
         Sale = NewInvoiceEmail,
         SaleQuote = QuoteEmail
     }

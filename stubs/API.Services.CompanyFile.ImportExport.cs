@@ -133,16 +133,18 @@ namespace VALNEVIK.Huxley.API.Services.CompanyFile.ImportExport
         InvoiceNumber = 0x400,
         BackOrderNumber = 0x800,
         OrderNumber = 0x1000,
-        UID = 0x2000,
-        Number = 0x4000,
         ActivityOrItemNumber = 0x8000,
-        ContributionCode = 0x10000,
         RecordId = 0x20000,
         CardId = 0x40000,
         CardIdThenNameThenRecordId = 0x80000,
         NameAndRecordId = Name,
         DataFileId = 0x200000,
         UserCompanyId = 0x400000,
+
+        // A card's card ID and record ID, as each import names them (the sales imports' UID and Number, the card ID of their ContributionCode).
+        UID = CardId,
+        Number = RecordId,
+        ContributionCode = CardId,
 
         // The third block of identifier rules of the card validation helpers, as each version names it (the supplier helper's Name).
         LinkedES = NameAndRecordId,

@@ -58,6 +58,24 @@ public class ImportExportCardsTests
     }
 
     [Fact]
+    public void SupplierCardImportByCardIdUpdatesTheStoredSupplier()
+    {
+        var file = TestCompanyFile.Open();
+        var cards = file.Service<ICardService>();
+        var stored = cards.GetNewSupplier();
+        (stored.Type, stored.Name, stored.CompanyName, stored.Identifier) = (CardType.Supplier, "Paper Supplies", "Paper Supplies", "SUP001");
+        cards.InsertItem(stored);
+
+        var results = file.Service<ICardSupplierImportServices>().Import(file, ImportExportFile.Tab(
+            "Name\tName2\tCardId\tAddress1Line1\tAddress1City",
+            "Paper Supplies\t\tSUP001\t9 Mill Rd\tGeelong"), DuplicateCheckMode.Update, IdentifyBy.UID);
+
+        ImportExportFile.AssertNoErrors(results);
+        var supplier = (ISupplier)Assert.Single(cards.GetAllItems());
+        Assert.Equal((stored.Id, "9 Mill Rd", "Geelong"), (supplier.Id, supplier.Addresses[1].Street, supplier.Addresses[1].City));
+    }
+
+    [Fact]
     public void EmployeeCardImportStoresTheEmployeeWithItsPaymentMethod()
     {
         var file = TestCompanyFile.Open();

@@ -342,9 +342,9 @@ public class ImportExportTransactionsTests
 
         var results = file.Service<ISalesProImportService>().Import(file, ImportExportFile.Tab(
             "{}",
-            "Name\tInvoicesNo\tDateInvoices\tDetailDate\tDescription\tAccountNO\tAmount\tSalesStatus",
-            "Acme Pty Ltd\t00000103\t2026-07-20\t2026-07-02\tSite visit\t4-3000\t300.00\tI",
-            "Acme Pty Ltd\t00000103\t2026-07-20\t2026-07-09\tReport\t4-3000\t450.00\tI"), DuplicateCheckMode.Overwrite, IdentifyBy.Number);
+            "Name\tRecordID\tInvoicesNo\tDateInvoices\tDetailDate\tDescription\tAccountNO\tAmount\tSalesStatus",
+            $"Acme Pty Ltd\t{customer.Id}\t00000103\t2026-07-20\t2026-07-02\tSite visit\t4-3000\t300.00\tI",
+            $"Acme Pty Ltd\t{customer.Id}\t00000103\t2026-07-20\t2026-07-09\tReport\t4-3000\t450.00\tI"), DuplicateCheckMode.Overwrite, IdentifyBy.Number);
 
         ImportExportFile.AssertNoErrors(results);
         var sale = file.Service<ISaleEventService>().GetAllItems().Single();
@@ -421,6 +421,7 @@ public class ImportExportTransactionsTests
     {
         var file = TestCompanyFile.Open();
         var supplier = StoredSupplier(file, "Paper Co");
+        supplier.Identifier = "SUP-7";
         var purchases = ImportExportTests.StoredAccount(file, "5-1000", "Purchases");
         var items = file.Service<IItemService>();
         var paper = items.GetNewItem();
@@ -432,8 +433,8 @@ public class ImportExportTransactionsTests
 
         var results = file.Service<IPurchaseItemImportService>().Import(file, ImportExportFile.Tab(
             "{}",
-            "Name\tPoNumber\tDateInvoices\tItemNumber\tQuantity\tReceived\tPrice\tItemDiscount\tTotal\tPurchaseStatus",
-            "Paper Co\t00000202\t2026-07-11\tP-1\t10\t10\t4.50\t0\t45.00\tB"), DuplicateCheckMode.ValuePair, IdentifyBy.Uid);
+            "Name\tCardID\tPoNumber\tDateInvoices\tItemNumber\tQuantity\tReceived\tPrice\tItemDiscount\tTotal\tPurchaseStatus",
+            "Paper Co\tSUP-7\t00000202\t2026-07-11\tP-1\t10\t10\t4.50\t0\t45.00\tB"), DuplicateCheckMode.ValuePair, IdentifyBy.Uid);
 
         ImportExportFile.AssertNoErrors(results);
         var bill = file.Service<IPurchaseEventService>().GetAllItems().Single();
@@ -699,6 +700,26 @@ public class ImportExportTransactionsTests
         }, new[] { lines[2], lines[3], lines[4], lines[6], lines[7] }.Select(l => l.Split('\t')).Select(f => (f[columns.IndexOf("AccountId")],
             f[columns.IndexOf("EventId")], f[columns.IndexOf("DateOccurred")], f[columns.IndexOf("LastName")], f[columns.IndexOf("Memo")],
             f[columns.IndexOf("AllocationAccountId")], f[columns.IndexOf("Amount")])));
+    }
+
+    [Fact]
+    public void SpendMoneyExportNamesTheCurrencyOfAPaymentInAnotherCurrency()
+    {
+        var file = TestCompanyFile.Open();
+        var bank = StoredBankAccount(file, "1-1110", "Cheque account");
+        var nzd = file.Stored<ICurrency>();
+        nzd.Code = "NZD";
+        var payment = file.New<ICashPaymentEvent>();
+        (payment.EventId, payment.AccountId, payment.ForeignCurrencyId) = ("503", bank.Id, nzd.Id);
+        var line = file.New<ICashPaymentEventLine>();
+        line.AccountId = ImportExportTests.StoredAccount(file, "6-2100", "Postage").Id;
+        line.Amount.Value = 40m;
+        payment.Lines.Add(line);
+        file.Stored(payment);
+
+        var lines = file.Service<ICashPaymentExportService>().Export().Replace("\r", "").Split('\n');
+
+        Assert.Equal("NZD", lines[2].Split('\t')[lines[1].Split('\t').ToList().IndexOf("CurrencyId")]);
     }
 
     [Fact]

@@ -335,6 +335,23 @@ public class SalesTests
     }
 
     [Fact]
+    public void PrintStatementEmailsEachCustomerTheCompanysStatementEmail()
+    {
+        var file = TestCompanyFile.Open(ProductCode.AccountRight, ComplianceRegion.Australia);
+        var preferences = (IIntCompanyPreferences)file.Service<ICompanyPreferencesService>().GetPreferences();
+        preferences.DefaultStatementEmailSubject = "Your statement, {{customer_first_name}}";
+        preferences.DefaultStatementEmailBody = "Dear {{customer_full_name}} of {{customer_business_name}}, your statement is attached.";
+        var customer = file.Stored<ICard>();
+        (customer.Name, customer.Name2, customer.CompanyName) = ("Lee", "Jo", "Clearwater Pty Ltd");
+        Sale(file, "00000031", 120m, customer.Id);
+
+        var container = file.Service<IPrintStatementContainerService>().GetPrintEmailStatement(null, StatementFilter(file, 0, false), StatementFilter(file, 0, false)).ObjectContainer;
+
+        var email = (VALNEVIK.Huxley.PresentationDomain.PresentationEntities.PrintStatementsEmailSummary)Assert.Single(container.EmailStatementList);
+        Assert.Equal(("Your statement, Jo", "Dear Jo Lee of Clearwater Pty Ltd, your statement is attached."), (email.EmailSubject, email.EmailBody));
+    }
+
+    [Fact]
     public void ReceivePaymentSavesTheFinanceChargeDiscountsSurchargeAndMerchantFeeWithThePayment()
     {
         var file = TestCompanyFile.Open();

@@ -216,6 +216,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Export.Entities
             {
                 var svc = this.CompanyFile.Application.CreateService<ICurrencyService>(CompanyFile);
                 var itm = svc.GetItemById(Convert.ToInt32(currencyId));
+                if (itm != null) return itm.Code;
             }
             return string.Empty;
         }
