@@ -703,6 +703,8 @@ namespace VALNEVIK.Huxley.API.Entities
         IList<VALNEVIK.Huxley.API.Entities.Lines.ICashReceiptEventLineBase> Lines { get; }
         int? CustomerPaymentId { get; set; }
         int? LinkedRefundId { get; set; }
+        bool ReceiptAlreadyPrinted { get; set; }
+        bool ReceiptAlreadyEmailed { get; set; }
     }
 
     public interface ISupplierPaymentDetails
@@ -842,6 +844,8 @@ namespace VALNEVIK.Huxley.API.Entities
         string ForeignCurrencyCode { get; set; }
         decimal? CurrencyExchangeRate { get; set; }
         TransactionSourceOption? PaymentSource { get; set; }
+        bool ReceiptAlreadyPrinted { get; set; }
+        bool ReceiptAlreadyEmailed { get; set; }
     }
 
     public interface IReceivePaymentEventLine : IBusinessObject

@@ -681,7 +681,8 @@ namespace VALNEVIK.Huxley.BusinessLayer.Framework.Core
                 }
                 if (entityArgs.Count + entityListArgs.Count == 0)
                 {
-                    // an update of records by their ids (UpdateDocumentAction(session, ids, action)) is the business layer's own work
+                    // an update of records by their ids (UpdateDocumentAction(session, ids, action)) is the business layer's own work; printing and emailing is recorded
+                    VALNEVIK.Huxley.Services.API.EntityServices.DocumentActions.Update(_companyFile, name, args);
                     CallsFor(_companyFile).Add(new KeyValuePair<string, object[]>(name, args));
                 }
                 if (elementType != null && typeof(IEntity).IsAssignableFrom(elementType))

@@ -1,8 +1,12 @@
 // Stand-in for the business layer's payroll services (VALNEVIK.Huxley.BusinessLayer.Services), where a payroll job's result reads their answer;
 // their other members are the generic service's. The rules, in their plainest form, from the company file's store and the arguments:
-// the employees of a pay frequency are those whose payroll details are paid at it (a group run takes any); an employee's timesheet summary
-// lists the employee's timesheet entries and activity slips dated within the dates given (of the customer, where one is given), each with its
-// hours and the hours paid (a slip records none); a payment summary session is the one of the payroll year and specification asked, or none,
+// the employees of a pay frequency are those whose payroll details are paid at it (a group run takes any), and with the filters applied also
+// those of the employment basis and status asked (each numbered one above the enum's member, 0: any), of the employment classifications and
+// with one of the custom list values of each list asked (none asked: any; cards keep no identifiers here, so that filter finds every employee);
+// an employee's timesheet summary lists the employee's timesheet entries and activity slips dated within the dates given (of the customer,
+// where one is given), each with its hours and the hours paid (a slip records none), the previous one those of the week before the day given;
+// the timesheets of a pay run are, for each employee listed, a row for each week (from the day weeks start on) in which the employee has
+// entries or slips dated within the pay period, dated the week's first day and spanning the week; a payment summary session is the one of the payroll year and specification asked, or none,
 // and it is a first run while no employee's payment summary is of it; the NZ employee payment events come back stored, each with the id it
 // had in the add-on; the unsent pay events are the stored ones (sending them is the new stack's, which records nothing here); a company
 // property the product knows (STPPhase2Setting) is the stored one of its name; there are payment events or pay history registers where any is
@@ -21,32 +25,74 @@ using VALNEVIK.Huxley.Presentation.API.PresentationEntities;
 
 namespace VALNEVIK.Huxley.BusinessLayer.Services
 {
-    /// <summary>The employees of a pay frequency: those the generic service finds whose payroll details pay them at it (Group: any).</summary>
+    /// <summary>
+    /// The employees of a pay frequency: those the generic service finds whose payroll details pay them at it (Group: any), with the filters
+    /// applied also of the basis, status, classifications and custom list values asked; and the weeks of the employees' timesheets in a pay period.
+    /// </summary>
     public class PresentationPayrollService : GenericService
     {
         protected override object Invoke(MethodInfo method, object[] args)
         {
+            if (method.Name == "GetTimesheetForPayroll")
+            {
+                return TimesheetWeeks((IList<int>)args[0], ((DateTime)args[1]).Date, ((DateTime)args[2]).Date, (DayOfWeek)args[3]);
+            }
             var result = base.Invoke(method, args);
-            if (method.Name != "GetEmployeeIdsByPaymentFrequency" || args[0].ToString() == "Group")
+            if (method.Name != "GetEmployeeIdsByPaymentFrequency")
             {
                 return result;
             }
-            var paidSo = CompanyFile.Entities(typeof(IEmployeePayrollDetails)).Cast<IEmployeePayrollDetails>()
-                .Where(d => d.PayFrequency.ToString() == args[0].ToString()).Select(d => d.EmployeeId).ToList();
-            return ((IEnumerable<int>)result).Where(paidSo.Contains).ToList();
+            var details = CompanyFile.Entities(typeof(IEmployeePayrollDetails)).Cast<IEmployeePayrollDetails>().ToList();
+            var cards = CompanyFile.Entities(typeof(ICard)).Cast<ICard>().ToList();
+            return ((IEnumerable<int>)result).Where(id =>
+            {
+                var paid = details.FirstOrDefault(d => d.EmployeeId == id);
+                return (args[0].ToString() == "Group" || (paid != null && paid.PayFrequency.ToString() == args[0].ToString())) &&
+                       (!(bool)args[8] || Filtered(paid, cards.FirstOrDefault(c => c.Id == id), args));
+            }).ToList();
+        }
+
+        /// <summary>Whether the employee is of the basis, status and classifications asked and has one of the values asked of each custom list.</summary>
+        private static bool Filtered(IEmployeePayrollDetails paid, ICard card, object[] args)
+        {
+            Func<int, int?, bool> numbered = (asked, value) => asked == 0 || value == asked - 1;
+            Func<object, IEnumerable<int>, bool> anyOf = (asked, values) => asked == null || !((IList<int>)asked).Any() || ((IList<int>)asked).Any(values.Contains);
+            return numbered((int)args[1], (int?)paid?.EmploymentBasis) && numbered((int)args[2], (int?)paid?.Status) &&
+                   anyOf(args[3], paid?.EmploymentClassificationId == null ? new int[0] : new[] { paid.EmploymentClassificationId.Value }) &&
+                   new[] { args[4], args[5], args[6] }.All(list => anyOf(list, card == null ? new List<int>() : card.CustomListValues));
+        }
+
+        /// <summary>For each employee listed, a row for each week (from the day weeks start on) in which they have entries or slips dated within the pay period.</summary>
+        private List<IPayrollTimesheetSummary> TimesheetWeeks(IList<int> employeeIds, DateTime start, DateTime end, DayOfWeek weekStarts)
+        {
+            var dated = CompanyFile.Entities(typeof(ITimesheetEntry)).Cast<ITimesheetEntry>().Select(e => Tuple.Create(e.EmployeeId, e.Date.Date))
+                .Concat(CompanyFile.Entities(typeof(IActivitySlip)).Cast<IActivitySlip>().Select(s => Tuple.Create(s.ProviderCardId, s.Date.Date))).ToList();
+            return employeeIds.SelectMany(id => dated.Where(d => d.Item1 == id && d.Item2 >= start && d.Item2 <= end)
+                .Select(d => d.Item2.AddDays(-(((int)d.Item2.DayOfWeek - (int)weekStarts + 7) % 7))).Distinct().OrderBy(week => week)
+                .Select(week =>
+                {
+                    var row = GenericEntity.Create<IPayrollTimesheetSummary>();
+                    (row.EmployeeId, row.Date, row.StartDate, row.EndDate) = (id, week, week, week.AddDays(6));
+                    return row;
+                })).ToList();
         }
     }
 
-    /// <summary>An employee's timesheet summary: the employee's timesheet entries and activity slips within the dates (of the customer given).</summary>
+    /// <summary>An employee's timesheet summary: the employee's timesheet entries and activity slips within the dates (of the customer given); the previous one: of the week before.</summary>
     public class PresentationTimesheetService : GenericService
     {
         protected override object Invoke(MethodInfo method, object[] args)
         {
-            if (method.Name != "GetTimesheetSummary")
+            if (method.Name == "GetPreviousTimesheetSummary")
             {
-                return base.Invoke(method, args);
+                var startDate = ((DateTime)args[1]).Date;
+                return Summaries((int)args[0], null, startDate.AddDays(-7), startDate.AddDays(-1));
             }
-            var (employeeId, customerId, start, end) = ((int)args[0], (int?)args[1], ((DateTime)args[2]).Date, ((DateTime)args[3]).Date);
+            return method.Name != "GetTimesheetSummary" ? base.Invoke(method, args) : Summaries((int)args[0], (int?)args[1], ((DateTime)args[2]).Date, ((DateTime)args[3]).Date);
+        }
+
+        private List<ITimesheetSummary> Summaries(int employeeId, int? customerId, DateTime start, DateTime end)
+        {
             Func<DateTime, int?, bool> within = (date, customer) => date.Date >= start && date.Date <= end && (customerId == null || customer == customerId);
             var entries = CompanyFile.Entities(typeof(ITimesheetEntry)).Cast<ITimesheetEntry>().Where(e => e.EmployeeId == employeeId && within(e.Date, e.CustomerId))
                 .Select(e => Summary(e.Id, employeeId, null, e.CustomerId, e.JobId, e.Hours, e.HoursPaid));

@@ -10,7 +10,8 @@
 // - print and email: a document is to be printed (emailed) when the action intended for it prints (emails) it; the purchase type All lists every
 //   purchase of the list, Print and Email only those also intended to be printed or emailed; a sale is of the type of its lines (item, professional,
 //   time billing, else service); statements go to the customers with open sales (of invoices) or with any sales (of activities); receipts are the
-//   cash receipts and customer payments; advices are the stored payments (bill payments, refunds, spend money of the screen named) found by card,
+//   cash receipts and customer payments, to print those not yet printed, to email those not yet emailed (printing and emailing records it on the
+//   stored documents: Services.API.EntityServices.cs), so each list follows the stored state; advices are the stored payments (bill payments, refunds, spend money of the screen named) found by card,
 //   cheque numbers, the card's custom list values, dates and whether printed (cards keep no identifiers here: that filter finds every card);
 // - time billing: an activity slip is in progress while it has units left to bill (its units and adjustment less those billed), else completed;
 // - inventory: on hand and value are the item's stock movements (to the day given), which the item register lists; set item prices lists the sold
@@ -226,12 +227,12 @@ namespace VALNEVIK.Huxley.Presentation.API
 
         public IEnumerable<IPrintReceiptsSummary> GetPrintReceipts(IReceiptSummaryFilter filter)
         {
-            return Receipts();
+            return Receipts(true);
         }
 
         public IEnumerable<IPrintReceiptsEmailSummary> GetEmailReceipts(IReceiptSummaryFilter filter)
         {
-            return Receipts();
+            return Receipts(false);
         }
 
         public IEnumerable<IPrintStatementsSummary> GetPrintStatementSummaryForInvoices(IStatementSummaryFilter filter)
@@ -333,10 +334,13 @@ namespace VALNEVIK.Huxley.Presentation.API
                    names.Any(n => n.EndsWith("TimeBillingLine", StringComparison.Ordinal)) ? SaleType.TimeBillingOnly : SaleType.ServiceOnly;
         }
 
-        private List<PrintReceiptsEmailSummary> Receipts()
+        /// <summary>The receipts not yet printed (to print), or not yet emailed.</summary>
+        private List<PrintReceiptsEmailSummary> Receipts(bool toPrint)
         {
-            return Stored<ICashReceiptEvent>().Select(r => new PrintReceiptsEmailSummary { Id = r.Id, CardId = r.CardId, ReceiptType = PrintingReceiptType.CashReceipt, ReceiptNumber = r.EventId, ReceiptDate = r.DateOccurred })
-                .Concat(Stored<IReceivePaymentEvent>().Select(p => new PrintReceiptsEmailSummary { Id = p.Id, CardId = p.CardId, ReceiptType = PrintingReceiptType.ReceivePayment, ReceiptNumber = p.EventId, ReceiptDate = p.DateOccurred }))
+            return Stored<ICashReceiptEvent>().Where(r => !(toPrint ? r.ReceiptAlreadyPrinted : r.ReceiptAlreadyEmailed))
+                .Select(r => new PrintReceiptsEmailSummary { Id = r.Id, CardId = r.CardId, ReceiptType = PrintingReceiptType.CashReceipt, ReceiptNumber = r.EventId, ReceiptDate = r.DateOccurred })
+                .Concat(Stored<IReceivePaymentEvent>().Where(p => !(toPrint ? p.ReceiptAlreadyPrinted : p.ReceiptAlreadyEmailed))
+                .Select(p => new PrintReceiptsEmailSummary { Id = p.Id, CardId = p.CardId, ReceiptType = PrintingReceiptType.ReceivePayment, ReceiptNumber = p.EventId, ReceiptDate = p.DateOccurred }))
                 .ToList();
         }
 

@@ -316,7 +316,7 @@ namespace VALNEVIK.Huxley.Presentation.API.PresentationEntities
     }
 
     /// <summary>What is left to pay of a bill or order, and the discount that may still be taken on it.</summary>
-    public interface IPurchaseDiscountSummary : IEntity
+    public interface IPurchaseDiscountSummary : IBaseBusinessEventSummary
     {
         PurchaseRegisterType PurchaseType { get; set; }
         DateTime DateOccurred { get; set; }

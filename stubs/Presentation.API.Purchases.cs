@@ -1,8 +1,10 @@
 // Stand-in for the presentation layer's purchase registers (VALNEVIK.Huxley.Presentation.API, its purchases service): the orders, quotes, bills and
 // supplier debits stored in the company file, listed as the registers show them. A bill's balance due is its amount and tax less what is paid, an
 // order's its lines' amounts and tax less what is paid towards it (BusinessLayer.Services.Figures.cs); a debit is a bill with a balance below zero.
-// That is the presentation layer's query logic, rebuilt only as far as the purchase jobs show it; the discount and event summaries are not rebuilt
-// and are empty.
+// The discount summaries (what pay bill offers and a supplier debit is applied to) are the card's bills and orders with a balance due (open)
+// or none left (closed), debits left out, each with its id, type, date and balance due (and a bill's in its currency; an order's is not
+// rebuilt); the event summaries for purchases are the open ones, and the closed ones where asked; by ids, the bills (orders) of those ids.
+// That is the presentation layer's query logic, rebuilt only as far as the purchase jobs show it.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -65,7 +67,7 @@ namespace VALNEVIK.Huxley.Presentation.API
 
         public IEnumerable<IBaseBusinessEventSummary> GetEventSummariesForPurchases(int cardId, bool includeClosedLines)
         {
-            return new List<IBaseBusinessEventSummary>();
+            return GetPurchaseOpenDiscount(cardId).Concat(includeClosedLines ? GetPurchaseClosedDiscount(cardId) : new List<IPurchaseDiscountSummary>()).ToList();
         }
 
         public decimal GetOutStandingAmount(int cardId)
@@ -80,32 +82,51 @@ namespace VALNEVIK.Huxley.Presentation.API
 
         public IEnumerable<IPurchaseDiscountSummary> GetPurchaseOpenDiscount(int cardId)
         {
-            return new List<IPurchaseDiscountSummary>();
+            return Discounts().Where(d => d.Item1 == cardId && d.Item2.BalanceDue > 0m).Select(d => d.Item2).ToList();
         }
 
         public IEnumerable<IPurchaseDiscountSummary> GetPurchaseClosedDiscount(int cardId)
         {
-            return new List<IPurchaseDiscountSummary>();
+            return Discounts().Where(d => d.Item1 == cardId && d.Item2.BalanceDue == 0m).Select(d => d.Item2).ToList();
         }
 
         public IEnumerable<IPurchaseDiscountSummary> GetPurchaseOpenDiscountEvents(int cardId)
         {
-            return new List<IPurchaseDiscountSummary>();
+            return GetPurchaseOpenDiscount(cardId).Where(d => d.PurchaseType == PurchaseRegisterType.PurchaseEvent).ToList();
         }
 
         public IPurchaseDiscountSummary GetPurchaseEventDiscountById(int id)
         {
-            return null;
+            return GetPurchaseEventDiscountByIds(new List<int?> { id }).FirstOrDefault();
         }
 
         public IEnumerable<IPurchaseDiscountSummary> GetPurchaseEventDiscountByIds(List<int?> ids)
         {
-            return new List<IPurchaseDiscountSummary>();
+            return Discounts().Select(d => d.Item2).Where(d => d.PurchaseType == PurchaseRegisterType.PurchaseEvent && ids.Contains(d.Id)).ToList();
         }
 
         public IEnumerable<IPurchaseDiscountSummary> GetPurchaseOrderDiscountByIds(List<int?> ids)
         {
-            return new List<IPurchaseDiscountSummary>();
+            return Discounts().Select(d => d.Item2).Where(d => d.PurchaseType == PurchaseRegisterType.PurchaseOrder && ids.Contains(d.Id)).ToList();
+        }
+
+        /// <summary>The stored bills (debits left out) and orders, each with its card and its discount summary: id, type, date and balance due.</summary>
+        private List<Tuple<int?, IPurchaseDiscountSummary>> Discounts()
+        {
+            var file = (CompanyFile)CompanyFile;
+            return file.Entities(typeof(IPurchaseEvent)).Cast<IPurchaseEvent>().Where(b => BusinessLayer.Services.Figures.BalanceDue(b) >= 0m)
+                .Select(b => Tuple.Create(b.CardId, Discount(b, PurchaseRegisterType.PurchaseEvent, b.DateOccurred, BusinessLayer.Services.Figures.BalanceDue(b),
+                    b.AmountForeign.GetValueOrDefault() + b.EffectiveTaxAmountForeign - b.PaidToDateForeign)))
+                .Concat(file.Entities(typeof(IPurchaseOrder)).Cast<IPurchaseOrder>()
+                    .Select(o => Tuple.Create(o.CardId, Discount(o, PurchaseRegisterType.PurchaseOrder, o.DateOccurred, BusinessLayer.Services.Figures.BalanceDue(file, o), 0m))))
+                .ToList();
+        }
+
+        private static IPurchaseDiscountSummary Discount(IEntity purchase, PurchaseRegisterType type, DateTime date, decimal balanceDue, decimal balanceDueForeign)
+        {
+            var summary = GenericEntity.Create<IPurchaseDiscountSummary>();
+            (summary.Id, summary.PurchaseType, summary.DateOccurred, summary.BalanceDue, summary.BalanceDueForeign) = (purchase.Id, type, date, balanceDue, balanceDueForeign);
+            return summary;
         }
 
         private IEnumerable<IPurchaseRegisterSummary> Bills(int? cardId, DateTime? from, DateTime? to)

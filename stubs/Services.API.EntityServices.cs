@@ -1,4 +1,7 @@
-// Stand-in for the service layer's entity services (VALNEVIK.Huxley.Services.API.EntityServices).
+// Stand-in for the service layer's entity services (VALNEVIK.Huxley.Services.API.EntityServices): their contracts, and one rule the generic
+// service applies to them (DocumentActions): printing or emailing documents from the print and email screens (UpdateDocumentAction(ids, action),
+// UpdateReceiptAlreadyPrinted(ids, numbers)) records it on each stored document of the ids: a print takes the print out of the action intended for
+// it (to be printed: none left; printed and emailed: to be emailed), an email the email; a receipt is marked printed (emailed); a cheque printed.
 using System.Collections.Generic;
 using VALNEVIK.Huxley.API.Core;
 using VALNEVIK.Huxley.DataAccessLayer.Data;
@@ -25,9 +28,48 @@ using VALNEVIK.Huxley.API.Core.Validation;
 using VALNEVIK.Huxley.API.Entities.TimeBilling;
 using VALNEVIK.Huxley.API.Services.TimeBilling;
 using VALNEVIK.Huxley.DataAccessLayer.Data;
+using System.Linq;
+using VALNEVIK.Huxley.BusinessLayer.Framework.Core;
 
 namespace VALNEVIK.Huxley.Services.API.EntityServices
 {
+    /// <summary>Records that the stored documents of the ids were printed or emailed (this file's header says how).</summary>
+    public static class DocumentActions
+    {
+        public static void Update(CompanyFile companyFile, string name, object[] args)
+        {
+            if (name != "UpdateDocumentAction" && name != "UpdateReceiptAlreadyPrinted")
+            {
+                return;
+            }
+            var ids = args.OfType<IEnumerable<int>>().First().ToList();
+            var done = name == "UpdateReceiptAlreadyPrinted" ? DocumentAction.Print : args.OfType<DocumentAction>().First();
+            var printed = done == DocumentAction.Print || done == DocumentAction.PrintForm || done == DocumentAction.PrintDocument;
+            var emailed = done == DocumentAction.Email || done == DocumentAction.EmailDocument || done == DocumentAction.PrintAdvice;
+            foreach (var document in companyFile.Entities(typeof(IEntity)).Where(e => ids.Contains(e.Id)))
+            {
+                var intended = Property(document, "DocumentActionIntended");
+                var left = intended == null ? DocumentAction.None : (DocumentAction)intended.GetValue(document);
+                if (intended != null && (printed || emailed) && (left == DocumentAction.PrintAndEmail || left == (printed ? DocumentAction.Print : DocumentAction.Email)))
+                {
+                    intended.SetValue(document, left != DocumentAction.PrintAndEmail ? DocumentAction.None : printed ? DocumentAction.Email : DocumentAction.Print);
+                }
+                foreach (var flag in new[] { Tuple.Create("ReceiptAlreadyPrinted", printed), Tuple.Create("ReceiptAlreadyEmailed", emailed), Tuple.Create("ChequeAlreadyPrinted", done == DocumentAction.PrintCheque) })
+                {
+                    if (flag.Item2 && Property(document, flag.Item1) != null)
+                    {
+                        Property(document, flag.Item1).SetValue(document, true);
+                    }
+                }
+            }
+        }
+
+        private static System.Reflection.PropertyInfo Property(IEntity document, string name)
+        {
+            return document.GetType().GetInterfaces().Select(t => t.GetProperty(name)).FirstOrDefault(p => p != null);
+        }
+    }
+
     public interface ISAPICategoryService : IIntBusinessObjectService<ICategory> { }
 
     public interface ISAPITransferMoneyEventService : ITransferMoneyEventService, IIntBusinessObjectService<ITransferMoneyEvent>

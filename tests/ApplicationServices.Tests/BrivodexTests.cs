@@ -162,6 +162,8 @@ public class BrivodexTests
         Assert.True(service.ProcessContainer(container, out _));
         var calls = GenericService.CallsFor(file).Where(c => c.Key.StartsWith("Update")).Select(c => (c.Key, string.Join(",", ((System.Collections.IEnumerable)c.Value[c.Key == "UpdateDocumentAction" ? 1 : 0]).Cast<object>()))).ToList();
         Assert.Equal(new[] { ("UpdateDocumentAction", cashReceipt.Id.ToString()), ("UpdateReceiptAlreadyPrinted", cashReceipt.Id.ToString()), ("UpdateDocumentAction", payment.Id.ToString()), ("UpdateReceiptAlreadyPrinted", payment.Id.ToString()) }, calls);
+        var reopened = service.GetPrintReceiptContainer(null, null, null).ObjectContainer;
+        Assert.Equal((0, 2), (reopened.PrintSummaryList.Count, reopened.EmailSummaryList.Count));
     }
 
     internal static CompanyFile PopeyeFile(PopeyeServer popeye)
@@ -195,5 +197,24 @@ public class BrivodexTests
         public bool? OipMerchantDefault => true;
         public CustomerPaymentSurchargingRegistrationStatus? SurchargeDefault => null;
         public T2pApplicationStatusType T2pApplicationStatus => default;
+    }
+
+    [Fact]
+    public void PrintInvoicesTakesAPrintedInvoiceOffThePrintListAndLeavesItToEmail()
+    {
+        var file = TestCompanyFile.Open();
+        var invoice = SalesTests.Sale(file, "00000042", 100m, null);
+        invoice.DocumentActionIntended = DocumentAction.PrintAndEmail;
+        var service = file.Service<IPrintInvoicesContainerService>();
+        Func<IPrintInvoicesContainer> open = () => service.GetPrintInvoicesBothContainer(null, new InvoiceSummaryFilterDTO { IsSaleTypeBlank = true }, new InvoiceSummaryFilterDTO { IsSaleTypeBlank = true }).ObjectContainer;
+        var container = open();
+        Assert.Equal(new[] { invoice.Id }, container.PrintInvoicesSummaryList.Select(s => s.Id));
+        container.PrintingDocumentAction = DocumentAction.Print;
+
+        Assert.True(service.ProcessContainer(container, out _));
+
+        var reopened = open();
+        Assert.Empty(reopened.PrintInvoicesSummaryList);
+        Assert.Equal(new[] { invoice.Id }, reopened.EmailSummaryForInvoicesList.Select(s => s.Id));
     }
 }

@@ -353,15 +353,13 @@ public class PayrollTests
         {
             var details = file.Stored<IEmployeePayrollDetails>();
             (details.EmployeeId, details.PayFrequency, details.PayBasis) = (employee.Id, FrequencyOfPay.Weekly, EmployeePayBasis.Hourly);
-            var week = file.Stored<IPayrollTimesheetSummary>();
-            (week.EmployeeId, week.StartDate, week.EndDate) = (employee.Id, new DateTime(2025, 3, 3), new DateTime(2025, 3, 9));
         }
         var adas = Timesheet(file, ada.Id, new DateTime(2025, 3, 3), null, 8m, 3m);
         var bobs = Timesheet(file, bob.Id, new DateTime(2025, 3, 3), null, 7.5m);
         var bobsSlip = Timesheet(file, bob.Id, new DateTime(2025, 3, 4), 4, 2m);
         var service = file.Service<IProcessPayrollContainerService>();
         var filter = GenericEntity.Create<IProcessPayrollFilter>();
-        (filter.IsFirstLoad, filter.Options) = (true, ProcessPayrollEmployeeOptions.MultipleEmployees);
+        (filter.Options, filter.PayPeriodStart, filter.PayPeriodEnd) = (ProcessPayrollEmployeeOptions.MultipleEmployees, new DateTime(2025, 3, 3), new DateTime(2025, 3, 9));
         var container = service.GetContainerObjectByFilter(null, filter).ObjectContainer;
         Assert.Equal(2, container.AllEmployeePayrollDetails.Count);
         (container.ProcessPayrollFilter, container.IsSavePayRunTemplates) = (filter, true);
@@ -736,6 +734,85 @@ public class PayrollTests
         Assert.Empty(service.Validate(fund, "Description"));
         Assert.Empty(service.ValidateAggregate(fund, null));
         Assert.Empty(service.GetValidationRules(typeof(ISuperannuationFund)));
+    }
+
+    [Fact]
+    public void ProcessPayrollPaysTheHoursEnteredOnTheTimesheetScreenOfItsWeekAndFrequency()
+    {
+        var file = TestCompanyFile.Open();
+        var preferences = (IIntCompanyPreferences)file.Service<ICompanyPreferencesService>().GetPreferences();
+        (preferences.UseTimesheets, preferences.UseTimesheetsWeekStarts) = (true, DayOfWeek.Monday);
+        var (weekly, monthly, monday) = (file.Stored<IEmployee>(), file.Stored<IEmployee>(), new DateTime(2025, 3, 3));
+        foreach (var (employee, frequency) in new[] { (weekly, FrequencyOfPay.Weekly), (monthly, FrequencyOfPay.Monthly) })
+        {
+            var details = file.Stored<IEmployeePayrollDetails>();
+            (details.EmployeeId, details.PayFrequency) = (employee.Id, frequency);
+        }
+        var timesheets = file.Service<ITimesheetEntryContainerService>();
+        foreach (var (employee, week) in new[] { (weekly.Id, monday), (weekly.Id, monday.AddDays(7)), (monthly.Id, monday) })
+        {
+            var sheet = timesheets.GetTimesheetContainer(null, employee, week, week.AddDays(6)).ObjectContainer;
+            (sheet.SelectedEmployeeId, sheet.StartDate) = (employee, week);
+            sheet.TimesheetRows = new[] { new TimesheetContainerRow { IsActivityNull = true, IsDirty = true, PayrollCategoryId = 5, Day1 = 7m, Day2 = 6.5m } };
+            timesheets.ProcessContainer(sheet, out bool _, out bool _);
+        }
+        var service = file.Service<IProcessPayrollContainerService>();
+        var filter = GenericEntity.Create<IProcessPayrollFilter>();
+        (filter.Options, filter.PaymentFrequency, filter.PayPeriodStart, filter.PayPeriodEnd) = (ProcessPayrollEmployeeOptions.MultipleEmployees, EmployeePaymentFrequency.Weekly, monday, monday.AddDays(6));
+        var container = service.GetContainerObjectByFilter(null, filter).ObjectContainer;
+        var row = Assert.Single(container.PayrollTimesheetSummaryList);
+        Assert.Equal((weekly.Id, monday, monday.AddDays(6)), (row.EmployeeId, row.StartDate, row.EndDate));
+        (container.ProcessPayrollFilter, container.IsSavePayRunTemplates) = (filter, true);
+        (container.PayrollRun.PayPeriodStart, container.PayrollRun.PayPeriodEnd) = (monday, monday.AddDays(6));
+        container.PayrollTimesheetCheckList = new Dictionary<IPayrollTimesheetSummary, bool> { { row, true } };
+
+        Assert.True(service.ProcessContainer(container, out _, out _, out _));
+
+        var paid = Assert.Single((List<EmployeePayRunData>)GenericService.CallsFor(file).Single(c => c.Key == "AddEmployeeTemplates").Value[1]);
+        Assert.Equal(weekly.Id, paid.EmployeeId);
+        Assert.Equal(new[] { 7m, 6.5m }, paid.HourlyPayData.Select(h => h.Hours));
+    }
+
+    [Fact]
+    public void TimesheetEntryCopiesTheEmployeesEntriesAndSlipsOfTheWeekBefore()
+    {
+        var file = TestCompanyFile.Open();
+        var (monday, activity) = (new DateTime(2025, 3, 10), file.Stored<IActivity>());
+        var entry = Timesheet(file, 42, monday.AddDays(-7), null, 7m);
+        var slip = Timesheet(file, 42, monday.AddDays(-1), activity.Id, 2m);
+        Timesheet(file, 42, monday, null, 5m);
+        Timesheet(file, 43, monday.AddDays(-5), null, 6m);
+
+        var previous = file.Service<ITimesheetEntryContainerService>().GetPreviousTimesheetSummary(42, monday);
+
+        Assert.Equal(new[] { (entry.Id, (int?)null, (decimal?)7m), (slip.Id, activity.Id, 2m) }, previous.TimesheetList.Select(t => (t.Id, t.Activity, t.Hour)));
+        Assert.Same(activity, Assert.Single(previous.LineActivities));
+    }
+
+    [Fact]
+    public void ProcessPayrollForCasualsLeavesOutAFullTimeEmployeeAndSaysSoWhenTheFiltersLeaveNone()
+    {
+        var file = TestCompanyFile.Open();
+        var (casual, fullTime) = (file.Stored<IEmployee>(), file.Stored<IEmployee>());
+        foreach (var (employee, status) in new[] { (casual, EmploymentStatus.Casual), (fullTime, EmploymentStatus.FullTime) })
+        {
+            var details = file.Stored<IEmployeePayrollDetails>();
+            (details.EmployeeId, details.PayFrequency, details.Status) = (employee.Id, FrequencyOfPay.Weekly, status);
+        }
+        var service = file.Service<IProcessPayrollContainerService>();
+        var filter = GenericEntity.Create<IProcessPayrollFilter>();
+        (filter.Options, filter.PaymentFrequency) = (ProcessPayrollEmployeeOptions.MultipleEmployees, EmployeePaymentFrequency.Weekly);
+        var container = service.GetContainerObjectByFilter(null, filter).ObjectContainer;
+        (container.ProcessPayrollFilter, container.IsSavePayRunTemplates) = (filter, true);
+        container.PayrollRun.Filter.Status = (int)EmploymentStatus.Casual + 1;
+
+        Assert.True(service.ProcessContainer(container, out _, out _, out _));
+        container.PayrollRun.Filter.Status = (int)EmploymentStatus.PartTime + 1;
+        Assert.True(service.ProcessContainer(container, out _, out _, out var result));
+
+        var call = GenericService.CallsFor(file).Single(c => c.Key == "AddEmployeeTemplates");
+        Assert.Equal(new[] { casual.Id }, ((List<EmployeePayRunData>)call.Value[1]).Select(p => p.EmployeeId));
+        Assert.Equal(ValidationCodes.PAYROLL_CHANGE_FILTERS_TO_BE_ABLE_TO_SEE_EMPLOYEE_PAYMENT_SUMMARY, result.ValidationCodes);
     }
 
     internal static T Summary<T>(CompanyFile file, string description) where T : class

@@ -194,6 +194,7 @@ public class PurchasesRulesTests
 
         Assert.False(service.AutoApplyToPurchaseDebit(0, DateTime.Today));
         Assert.True(service.AutoApplyToPurchaseDebit(purchases.Supplier.Id, DateTime.Today));
+        purchases.Bill.PaidToDate.Value = 110m;
         var debit = purchases.File.Stored<IPurchaseEvent>();
         debit.CardId = purchases.Supplier.Id;
         debit.Amount.Value = -40m;

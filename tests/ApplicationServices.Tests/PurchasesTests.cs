@@ -454,4 +454,41 @@ public class PurchasesTests
         Assert.True(loaded.HasBackOrderLink);
         Assert.Equal(2, loaded.OrderAndQuoteSummaries.Count(s => s.PurchaseType == PurchaseRegisterType.PurchaseOrder));
     }
+
+    [Fact]
+    public void PayBillOffersTheSuppliersOpenBillsAndThePaidOnesWhenAsked()
+    {
+        var purchases = new Purchases();
+        var second = purchases.File.Stored(purchases.NewBill(out _));
+        var paid = purchases.File.Stored(purchases.NewBill(out _));
+        paid.PaidToDate.Value = 22m;
+        var debit = purchases.File.New<IPurchaseEvent>();
+        (debit.CardId, debit.Amount.Value) = (purchases.Supplier.Id, -40m);
+        purchases.File.Stored(debit);
+        var service = purchases.Service<IPayBillContainerService>();
+
+        service.InjectPayBillLine(false, purchases.Supplier.Id, out var open, out var lines, out var orderLines);
+        service.InitBaseBusinessEventSummary(true, purchases.Supplier.Id, false, purchases.Bank.Id, out var all, out _, out _, out _);
+
+        Assert.Equal(new[] { (purchases.Bill.Id, PurchaseRegisterType.PurchaseEvent, 110m), (second.Id, PurchaseRegisterType.PurchaseEvent, 22m) }, open.Select(d => (d.Id, d.PurchaseType, d.BalanceDue)));
+        Assert.Equal((2, 0), (lines.Count(), orderLines.Count()));
+        Assert.Equal(new[] { purchases.Bill.Id, second.Id, paid.Id }, all.Select(e => e.Id));
+    }
+
+    [Fact]
+    public void PayBillAutoAppliesASuppliersDebitToItsOpenBill()
+    {
+        var purchases = new Purchases();
+        (purchases.Bill.Amount.Value, purchases.Bill.EffectiveTaxAmount.Value) = (120m, 12m);
+        var debit = purchases.File.New<IPurchaseEvent>();
+        (debit.CardId, debit.Amount.Value, debit.EffectiveTaxAmount.Value) = (purchases.Supplier.Id, -50m, -5m);
+        purchases.File.Stored(debit);
+
+        Assert.True(purchases.Service<IPayBillContainerService>().AutoApplyToPurchaseDebit(purchases.Supplier.Id, new DateTime(2026, 3, 20)));
+
+        var settlement = (ISettlePurchaseReturnEvent)Assert.Single(purchases.File.Entities(typeof(ISettlePurchaseReturnEvent)));
+        var line = (ISettlePurchaseReturnToPurchaseEventLine)Assert.Single(settlement.Lines);
+        Assert.Equal((purchases.Bill.Id, 55m), (line.PurchaseEventId, line.Amount.Value));
+        Assert.Equal((77m, 0m), (purchases.Bill.GetBalanceDue(), debit.GetBalanceDue()));
+    }
 }
