@@ -55,12 +55,21 @@ namespace VALNEVIK.Huxley.API.BankFeeds
     {
     }
 
+    /// <summary>A statement file imported into an account's bank feed (the import history lists them).</summary>
     public interface IBankFeedImportInformation : IEntity
     {
+        int AccountId { get; set; }
+        string FileName { get; set; }
     }
 
+    /// <summary>A line of an account's bank feed; one imported from a file names the import it came with.</summary>
     public interface IBankFeedTransactionLine : IEntity
     {
+        int? AccountId { get; set; }
+        int? BankFeedEventId { get; set; }
+        DateTime Date { get; set; }
+        decimal Amount { get; set; }
+        string Description { get; set; }
     }
 
     public interface IBankFeedMatchTransactions

@@ -67,5 +67,6 @@ namespace VALNEVIK.Huxley.API.Entities
         bool IsCredit { get; set; }
         IMutableAmount Amount { get; }
         decimal? AmountForeign { get; set; }
+        ITaxTransaction TaxTransaction { get; set; }
     }
 }

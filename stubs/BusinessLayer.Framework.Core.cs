@@ -1,7 +1,7 @@
 // Stand-in for the product's service framework (VALNEVIK.Huxley.BusinessLayer.Framework.Core): the registration attribute, the service base,
 // the in-memory company file with its application (CreateService finds the class registered for a contract, else hands out the generic service),
 // and the generic entity and generic service stand-ins over the company file's entity store. No business rules are rebuilt here, but for
-// the reversal of a document (GetReversal): a new one of its values and lines, its amounts negated; the generic service asks the
+// the reversal of a document (GetReversal): a new one of its values and lines, its amounts and quantities negated (the price of a unit kept); the generic service asks the
 // documents' rules (BusinessLayer.Services.Documents.cs: totals, inclusive tax, conversions, templates, numbers) first.
 using System;
 using System.Collections;
@@ -445,13 +445,15 @@ namespace VALNEVIK.Huxley.BusinessLayer.Framework.Core
 
         /// <summary>
         /// A new entity that reverses this one (GetReversal(event)): its values, card and lines, each line and part copied, each amount (an
-        /// IMutableAmount's value, a decimal named ...Amount) negated, marked a reversal where it has the flag; a stored entity it holds stays shared.
+        /// IMutableAmount's value, a decimal named ...Amount) and each quantity (a line's UnitCount) negated, the price of a unit (Unit...Amount...)
+        /// kept, so that units times price still make the amount; marked a reversal where it has the flag; a stored entity it holds stays shared.
         /// </summary>
         internal GenericEntity Reversal()
         {
             var copy = (GenericEntity)MemberwiseClone();
             var amount = this is IMutableAmount ? "Value" : null;
-            copy._values = _values.Where(v => v.Key != "Id").ToDictionary(v => v.Key, v => v.Value is decimal && (v.Key == amount || v.Key.EndsWith("Amount", StringComparison.Ordinal)) ? -(decimal)v.Value : Reversed(v.Value));
+            copy._values = _values.Where(v => v.Key != "Id").ToDictionary(v => v.Key, v => IsUnitPrice(v.Key) ? Copied(v.Value)
+                : v.Value is decimal && (v.Key == amount || v.Key.EndsWith("Amount", StringComparison.Ordinal) || v.Key.EndsWith("UnitCount", StringComparison.Ordinal)) ? -(decimal)v.Value : Reversed(v.Value));
             copy._tracked = new Dictionary<string, object>();
             if (this is IBusinessObject)
             {
@@ -462,6 +464,19 @@ namespace VALNEVIK.Huxley.BusinessLayer.Framework.Core
                 copy._values["IsReversal"] = true;
             }
             return copy;
+        }
+
+        /// <summary>The price or cost of one unit (UnitAmount, UnitAmountInclusive): a reversal keeps it.</summary>
+        private static bool IsUnitPrice(string name)
+        {
+            return name.StartsWith("Unit", StringComparison.Ordinal) && name.Contains("Amount", StringComparison.Ordinal);
+        }
+
+        /// <summary>A part kept as it is in a copy of its own (a unit price's amount); any other value as it is.</summary>
+        private static object Copied(object value)
+        {
+            var part = value as GenericEntity;
+            return part == null || part is IAggregateRoot ? value : part.Copy();
         }
 
         private static object Reversed(object value)

@@ -11,13 +11,16 @@
 // - UpdateSourceOrder(document), UpdatingOriginatingQuote(session, document): the order the document came from is closed, the quote it came from
 //   kept as it is; the document itself is left to whoever saves it;
 // - CreateTemplateFromEvent(event): a template that keeps the event's values and lines; CreateEventFromTemplate(template): a new event with them;
+// - IsDuplicateChequeExists(payment): whether another stored payment of its kind (bill payment, spend money) has its cheque number, of its account
+//   where it names one;
 // - GetNextEventId(...): the number after the highest stored one of the service's kind (of the account handed in, where one is), its prefix and
 //   width kept; 00000001 for the first.
 // The services of this file: the tax service (CreateTaxTransaction: the tax of an amount at a code, its share where the amount includes the tax),
 // the identifier sequences (a number set is kept; the sales numbering reads the number each kind of sale takes next), the settlements of supplier
 // debits and customer credits (a new settlement raises each bill's, invoice's or order's paid to date by what it applies and lowers the debit's or
-// credit's by the total), the bank feed import (stores the transactions it is handed and answers how many) and the store of selected items (keeps
-// each key's ids).
+// credit's by the total), the bank feed import (stores the transactions it is handed and answers how many; a statement file imported into an
+// account is kept as an import of the account and file name, with its statement lines as the account's feed lines, listed in the account's import
+// history, found by the import's id and deleted with it) and the store of selected items (keeps each key's ids).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -68,6 +71,11 @@ namespace VALNEVIK.Huxley.BusinessLayer.Services
                 result = args[0];
                 return true;
             }
+            if (name == "IsDuplicateChequeExists" && entities.Count == 1)
+            {
+                result = IsDuplicateCheque(companyFile, parameters[0].ParameterType, entities[0]);
+                return true;
+            }
             if ((name == "UpdateSourceOrder" || name == "UpdatingOriginatingQuote") && entities.Count == 1)
             {
                 var source = SourceOf(entities[0]);
@@ -111,6 +119,15 @@ namespace VALNEVIK.Huxley.BusinessLayer.Services
                 return true;
             }
             return false;
+        }
+
+        /// <summary>Whether a stored payment of the kind, other than the one given, has its cheque number (EventId), of its account where it names one.</summary>
+        private static bool IsDuplicateCheque(CompanyFile companyFile, Type kind, IEntity payment)
+        {
+            var number = Property(payment, "EventId").GetValue(payment) as string;
+            var account = Property(payment, "AccountId").GetValue(payment);
+            return !string.IsNullOrEmpty(number) && companyFile.Entities(kind).Any(p => p != payment && Equals(Property(p, "EventId").GetValue(p), number) &&
+                                                                                      (account == null || Equals(Property(p, "AccountId").GetValue(p), account)));
         }
 
         /// <summary>The number after the highest of the documents' numbers, its prefix and width kept; 00000001 where none has one.</summary>
@@ -366,11 +383,33 @@ namespace VALNEVIK.Huxley.BusinessLayer.Services
         }
     }
 
-    /// <summary>The bank feed import: the transactions of the feed handed in are stored; it answers how many.</summary>
+    /// <summary>
+    /// The bank feed import: the transactions of the feed handed in are stored; it answers how many. A statement file imported into an account
+    /// (Import(accountId, fileName, file, dateFormat)) is stored as an import of the account and file name, its statement lines as the account's
+    /// feed lines of that import; the import history lists an account's imports, an import's lines are found by its id, and deleting an import
+    /// deletes it with its lines.
+    /// </summary>
     public class BankFeedImportService : GenericService
     {
         protected override object Invoke(MethodInfo method, object[] args)
         {
+            if (method.Name == "Import" && args.Length == 4 && args[2] is IBankFeedFileImportObject)
+            {
+                return ImportFile((int)args[0], (string)args[1], (IBankFeedFileImportObject)args[2]);
+            }
+            switch (method.Name)
+            {
+                case "GetBankFeedImportInformation":
+                    return CompanyFile.Entities(typeof(IBankFeedImportInformation)).Cast<IBankFeedImportInformation>().Where(i => i.AccountId == (int)args[0]).ToList();
+                case "GetBankFeedImportTransactions":
+                    return LinesOf((int)args[0]);
+                case "DeleteImportInformationAndTransactions":
+                    foreach (var imported in LinesOf((int)args[0]).Cast<IEntity>().Concat(CompanyFile.Entities(typeof(IBankFeedImportInformation)).Where(i => i.Id == (int)args[0])).ToList())
+                    {
+                        CompanyFile.Delete(imported);
+                    }
+                    return null;
+            }
             var feed = method.Name == "Import" && args.Length == 1 ? args[0] as IBankFeedImportObject : null;
             if (feed == null)
             {
@@ -379,6 +418,29 @@ namespace VALNEVIK.Huxley.BusinessLayer.Services
             var transactions = (feed.BankFeedTransactionLines ?? Enumerable.Empty<IBankFeedTransactionLine>()).ToList();
             transactions.ForEach(t => CompanyFile.Insert(t));
             return transactions.Count;
+        }
+
+        /// <summary>Stores the file's import and its statement lines as the account's feed lines of it (money out less than nothing); answers how many lines.</summary>
+        private int ImportFile(int accountId, string fileName, IBankFeedFileImportObject file)
+        {
+            var import = GenericEntity.Create<IBankFeedImportInformation>();
+            (import.AccountId, import.FileName) = (accountId, fileName);
+            CompanyFile.Insert(import);
+            var lines = (file.BankStatementLines ?? Enumerable.Empty<VALNEVIK.Huxley.API.Services.Banking.IBankStatementLine>()).ToList();
+            foreach (var statementLine in lines)
+            {
+                var line = GenericEntity.Create<IBankFeedTransactionLine>();
+                (line.AccountId, line.BankFeedEventId, line.Date, line.Description) = (accountId, import.Id, statementLine.Date, statementLine.Description);
+                line.Amount = statementLine.IsCredit ? statementLine.Amount : -statementLine.Amount;
+                CompanyFile.Insert(line);
+            }
+            return lines.Count;
+        }
+
+        /// <summary>The feed lines imported with the import of the id.</summary>
+        private List<IBankFeedTransactionLine> LinesOf(int importId)
+        {
+            return CompanyFile.Entities(typeof(IBankFeedTransactionLine)).Cast<IBankFeedTransactionLine>().Where(l => l.BankFeedEventId == importId).ToList();
         }
     }
 

@@ -135,13 +135,20 @@ namespace ApplicationServices.Tests
         }
 
         [Fact]
-        public void BankFeedsImportCountsTheLinesOfAStatementFile()
+        public void BankFeedsImportStoresTheLinesOfAStatementFileListsTheImportAndDeletesIt()
         {
-            var service = TestCompanyFile.Open(ProductCode.ACCOUNTRIGHT, ComplianceRegion.AU).Service<IBankFeedsImportTransactionService>();
+            var file = TestCompanyFile.Open(ProductCode.ACCOUNTRIGHT, ComplianceRegion.AU);
+            var service = file.Service<IBankFeedsImportTransactionService>();
 
-            var imported = service.ImportTransactions(7, "march.qif", Encoding.ASCII.GetBytes("!Type:Bank\nD15/03/2024\nT-45.50\n^\nD16/03/2024\nTten\n^\n"));
+            var imported = service.ImportTransactions(7, "march.qif", Encoding.ASCII.GetBytes("!Type:Bank\nD15/03/2024\nT-45.50\n^\nD16/03/2024\nTten\n^\nD18/03/2024\nT120.00\n^\n"));
 
-            Assert.Equal(2, imported.TotalTransactions);
+            Assert.Equal((3, 2), (imported.TotalTransactions, imported.ImportedTransactions));
+            var import = Assert.Single(service.GetImportFileHistoryForAccount(7).BankFeedImportInformationLines);
+            Assert.Equal("march.qif", import.FileName);
+            Assert.Equal(new[] { -45.50m, 120m }, service.GetImportedTransactionsFromFile(import.Id).BankFeedTransactionLines.Select(l => l.Amount));
+            service.DeleteImport(import.Id);
+            Assert.Empty(service.GetImportFileHistoryForAccount(7).BankFeedImportInformationLines);
+            Assert.Empty(file.Entities(typeof(IBankFeedTransactionLine)));
             var error = Assert.Throws<HuxleyServiceException>(() => service.ImportTransactions(7, "empty.qif", Encoding.ASCII.GetBytes("!Type:Bank\n")));
             Assert.Equal(ExceptionCodes.BankFeedNoTransactionsToImportFromFile, error.Code);
         }
@@ -504,22 +511,22 @@ namespace ApplicationServices.Tests
         }
 
         [Fact]
-        public void ReconcileAccountsLoadsTheAccountAndReconcilesTheTickedLinesToTheStatementDate()
+        public void ReconcileAccountsClearsTheTickedLinesSoTheNextLoadListsThemNoMoreAndCountsThemReconciled()
         {
             var file = TestCompanyFile.Open();
             var bank = file.Stored<IAccount>();
+            var deposits = Journal(file, new DateTime(2024, 3, 4), bank.Id, 1000m, 450m, 89.90m, -75m);
+            deposits.JournalLines[0].Cleared = true;
             var service = file.Service<IReconcileAccountsContainerService>();
-            Assert.Same(bank, service.GetCompositeObjectById(null, bank.Id).ObjectContainer.Account);
-            var line = file.New<IReconcileTransactionJournalLineSummary>();
-            line.JournalLineId = 71;
-            line.JournalParent.JournalTransactionId = 70;
+            var filter = new ReconcileAccountsFilterDTO(bank.Id) { StatementDate = new DateTime(2024, 3, 31) };
+            var before = service.GetReconcileAccountsContainerObject(null, filter).ObjectContainer;
 
-            Assert.True(service.Reconcile(new[] { line }, new DateTime(2024, 3, 31), out var results, false));
+            Assert.True(service.Reconcile(before.ReconcileAccountSummaryList.Take(2), filter.StatementDate, out _, false));
 
-            var call = Assert.Single(GenericService.CallsFor(file), c => c.Key == "Reconcile");
-            var reconciled = Assert.Single((IEnumerable<IJournalTransactionLineSummary>)call.Value[0]);
-            Assert.Equal((70, 71, new DateTime(2024, 3, 31)), (reconciled.JournalTransactionId, reconciled.JournalLineId, (DateTime)call.Value[1]));
-            Assert.False(service.Reconcile(new[] { line }, null));
+            var after = service.GetReconcileAccountsContainerObject(null, filter).ObjectContainer;
+            Assert.Equal((1000m, 1539.90m), (before.ReconcileTotal, after.ReconcileTotal));
+            Assert.Equal(deposits.JournalLines[3].Id, Assert.Single(after.ReconcileAccountSummaryList).JournalLineId);
+            Assert.False(service.Reconcile(after.ReconcileAccountSummaryList, null));
         }
 
         [Fact]

@@ -27,9 +27,9 @@ internal static class ImportExportFile
 {
     /// <summary>
     /// Imports tab-delimited text (header row first) through the service as the import helper does, record group by record group, each
-    /// column mapped to the property its label offers (columns no property offers are left out).
+    /// column mapped to the property its label offers (columns no property offers are left out); one that only checks stores nothing.
     /// </summary>
-    public static List<IImportResult> Import(this IIntImportService service, CompanyFile file, string text, DuplicateCheckMode mode, IdentifyBy identifyBy, ImportExportFormat format = ImportExportFormat.Tab)
+    public static List<IImportResult> Import(this IIntImportService service, CompanyFile file, string text, DuplicateCheckMode mode, IdentifyBy identifyBy, ImportExportFormat format = ImportExportFormat.Tab, bool checkOnly = false)
     {
         service.Cache = new OnlineDataCache(file);
         using (var data = new ImportData(new MemoryStream(Encoding.UTF8.GetBytes(text)), format, ImportExportFirstLine.Header, service.RecordFormat))
@@ -39,7 +39,7 @@ internal static class ImportExportFile
                 .Select((label, column) => new PropertyMapping { ColumnNumber = column, Property = properties.FirstOrDefault(p => p.Label == label)?.Label })
                 .Where(m => m.Property != null)
                 .ToList();
-            var settings = new ImportSettings { DuplicateCheckMode = mode, IdentifyBy = identifyBy, FileVersion = data.FileVersion };
+            var settings = new ImportSettings { DuplicateCheckMode = mode, IdentifyBy = identifyBy, FileVersion = data.FileVersion, SuppressChanges = checkOnly };
             var results = new List<IImportResult>();
             while (!data.EndOfData)
             {

@@ -122,7 +122,8 @@ public class ImportExportTransactionsTests
 
         Assert.Contains(rejected.SelectMany(r => r.ValidationResults), v => v.Code == ValidationCodes.UseInvalidJob);
         var journal = file.Service<IGeneralAccountingService>().GetAllItems().Single();
-        Assert.Equal(new[] { (bank.Id, 133m, false), (sales.Id, 100m, true) }, journal.Lines.Select(l => (l.AccountId.Value, l.Amount.Value, l.IsCredit)));
+        Assert.Equal(new[] { (bank.Id, 133m, 0m, false), (sales.Id, 100m, 33m, true) }, journal.Lines.Select(l => (l.AccountId.Value, l.Amount.Value, l.TaxTransaction.EffectiveTaxAmount.Value, l.IsCredit)));
+        Assert.Equal(0m, journal.Lines.Sum(l => (l.Amount.Value + l.TaxTransaction.EffectiveTaxAmount.Value) * (l.IsCredit ? -1 : 1)));
     }
 
     [Fact]
@@ -562,7 +563,7 @@ public class ImportExportTransactionsTests
     }
 
     [Fact]
-    public void PayBillsImportStoresAPaymentOfTheBillItNames()
+    public void PayBillsImportStoresAPaymentOfTheBillItNamesAndRefusesItsChequeNumberAgain()
     {
         var file = TestCompanyFile.Open();
         var supplier = StoredSupplier(file, "Paper Co");
@@ -580,14 +581,17 @@ public class ImportExportTransactionsTests
         bill.Amount.Value = 160m;
         bill = bills.InsertItem(bill);
 
-        var results = file.Service<IPayBillImportService>().Import(file, ImportExportFile.Tab(
+        var text = ImportExportFile.Tab(
             "{}",
             "LastName\tAccountId\tEventId\tDateOccurred\tMemo\tPurchaseNumber\tAmount",
-            "Paper Co\t1-1110\t1001\t2026-07-20\tPaying paper\t00000201\t160.00"), DuplicateCheckMode.Reject, IdentifyBy.LastName);
+            "Paper Co\t1-1110\tPAY-71\t2026-07-20\tPaying paper\t00000201\t160.00");
+        var results = file.Service<IPayBillImportService>().Import(file, text, DuplicateCheckMode.Reject, IdentifyBy.LastName);
+        var again = file.Service<IPayBillImportService>().Import(file, text, DuplicateCheckMode.Reject, IdentifyBy.LastName);
 
         ImportExportFile.AssertNoErrors(results);
+        Assert.Contains(again.SelectMany(r => r.ValidationResults), v => v.Code == ValidationCodes.ImportEntityPayBillPurchaseEventIdNotUnique);
         var payment = file.Service<IPayBillEventService>().GetAllItems().Single();
-        Assert.Equal(("1001", supplier.Id, bank.Id, new DateTime(2026, 7, 20), "Paying paper"), (payment.EventId, payment.CardId.Value, payment.AccountId.Value, payment.DateOccurred, payment.Memo));
+        Assert.Equal(("PAY-71", supplier.Id, bank.Id, new DateTime(2026, 7, 20), "Paying paper"), (payment.EventId, payment.CardId.Value, payment.AccountId.Value, payment.DateOccurred, payment.Memo));
         var line = payment.Lines.Single();
         Assert.Equal((bill.Id, payables.Id, 160m), (line.PurchaseEventId.Value, line.AccountId.Value, line.Amount.Value));
     }
@@ -915,5 +919,25 @@ public class ImportExportTransactionsTests
         job.Identifier = number;
         job.Name = "Job " + number;
         return jobs.InsertItem(job);
+    }
+
+    [Fact]
+    public void GeneralJournalImportTaxesTheLinesSoTheEntryBalancesAndAnImportThatOnlyChecksStoresNothing()
+    {
+        var file = TestCompanyFile.Open();
+        var office = ImportExportTests.StoredAccount(file, "6-1200", "Office supplies");
+        var bank = StoredBankAccount(file, "1-1110", "Cheque account");
+        StoredTaxCode(file, "GST", 10);
+        var service = file.Service<IGeneralJournalImportService>();
+        var text = ImportExportFile.Tab("{}", "EventId\tDateOccurred\tMemo\tAccountId\tAmount\tIsCredit\tTaxCodeId\tEffectiveTaxAmount",
+            "GJ-0320\t2026-07-01\tPrinter paper\t6-1200\t240.00\tN\tGST\t-24.00", "GJ-0320\t2026-07-01\tPrinter paper\t1-1110\t264.00\tY\t\t0.00");
+
+        ImportExportFile.AssertNoErrors(service.Import(file, text, DuplicateCheckMode.AllowDuplicate, IdentifyBy.AccountName, checkOnly: true));
+        Assert.Empty(file.Service<IGeneralAccountingService>().GetAllItems());
+        ImportExportFile.AssertNoErrors(service.Import(file, text, DuplicateCheckMode.AllowDuplicate, IdentifyBy.AccountName));
+
+        var entry = file.Service<IGeneralAccountingService>().GetAllItems().Single();
+        Assert.Equal(new[] { (office.Id, 240m, 24m, false), (bank.Id, 264m, 0m, true) },
+            entry.Lines.Select(l => (l.AccountId.Value, l.Amount.Value, l.TaxTransaction.EffectiveTaxAmount.Value, l.IsCredit)));
     }
 }

@@ -6,6 +6,7 @@ using VALNEVIK.Huxley.API.ApplicationServices.OnlinePayments;
 using VALNEVIK.Huxley.API.Configuration;
 using VALNEVIK.Huxley.API.Core;
 using VALNEVIK.Huxley.API.Entities;
+using VALNEVIK.Huxley.API.Entities.Lines;
 using VALNEVIK.Huxley.API.Entities.PayrollAU;
 using VALNEVIK.Huxley.API.Entities.ProfitSplit;
 using VALNEVIK.Huxley.API.Entities.TimeBilling;
@@ -662,5 +663,30 @@ public class ListsSetupTests
         var slip = file.Stored<IActivitySlip>();
         (slip.CardId, slip.ActivityId, slip.Date) = (cardId, activityId, date);
         return slip;
+    }
+
+    [Fact]
+    public void AdjustInventoryReversalTakesTheAdjustedUnitsBack()
+    {
+        var file = TestCompanyFile.Open();
+        ImportExportTests.Adjusted(file, 4, new DateTime(2026, 7, 1), 10m, 100m);
+        ImportExportTests.Adjusted(file, 9, new DateTime(2026, 7, 1), 4m, 40m);
+        var adjustment = file.New<IInventoryAdjustmentEvent>();
+        adjustment.DateOccurred = new DateTime(2026, 7, 2);
+        foreach (var (item, units) in new[] { (4, -3m), (9, 2m) })
+        {
+            var line = file.New<IInventoryAdjustmentEventLine>();
+            (line.ItemId, line.UnitCount, line.UnitAmount, line.TotalAmount) = (item, units, 10m, units * 10m);
+            adjustment.Lines.Add(line);
+        }
+        file.Stored(adjustment);
+        var service = file.Service<IAdjustInventoryContainerService>();
+
+        var reversal = service.GetReversalCompositeObjectById(null, adjustment.Id).ObjectContainer;
+        Assert.True(service.ProcessContainer(reversal, out _));
+
+        Assert.Equal(new[] { (3m, 10m, 30m), (-2m, 10m, -20m) }, reversal.InventoryAdjustmentEvent.Lines.Select(l => (l.UnitCount.Value, l.UnitAmount.Value, l.TotalAmount.Value)));
+        var onHand = service.GetCompositeObjectById(null, reversal.InventoryAdjustmentEvent.Id).ObjectContainer.OnHandQuantityDictionary;
+        Assert.Equal((10d, 4d), (onHand[4], onHand[9]));
     }
 }

@@ -10,6 +10,8 @@ using VALNEVIK.Huxley.API.Entities.Lines;
 using VALNEVIK.Huxley.API.Entities.TimeBilling;
 using VALNEVIK.Huxley.API.Entities.SendEmail;
 using VALNEVIK.Huxley.API.Enums;
+using VALNEVIK.Huxley.API.Services.CompanyFile.ImportExport;
+using VALNEVIK.Huxley.API.Services.CompanyFile.ImportExport.Entities;
 using VALNEVIK.Huxley.API.Services.Core;
 using VALNEVIK.Huxley.API.Services.Entities;
 using VALNEVIK.Huxley.API.Services.EventTemplates;
@@ -837,5 +839,31 @@ public class SalesTests
         summary.JobId = jobId;
         summary.CustomerId = customerId;
         return new TimeBillingInvoiceActivitySlipsContainer { ActivitySlip = summary, BillInDollar = 55m, TemporaryUnit = 1.5m, CalculatedAdjustmentCount = adjustment, CalculatedAdjustmentAmount = adjustment == 0m ? 0m : 50m };
+    }
+
+    [Fact]
+    public void ReceivePaymentPaysTheInvoiceAndTheOrdersDepositSoAPaymentImportedOnTheInvoiceAgainIsWarned()
+    {
+        var file = TestCompanyFile.Open();
+        var customer = ImportExportTransactionsTests.StoredCustomer(file, "Acme Pty Ltd");
+        var bank = ImportExportTransactionsTests.StoredBankAccount(file, "1-1110", "Cheque account");
+        var invoice = Sale(file, "INV8101", 220m, customer.Id);
+        var order = file.Stored<ISaleOrder>();
+        var service = file.Service<IReceivePaymentContainerService>();
+        var container = service.GetNewContainer();
+        (container.ReceivePayment.CardId, container.ReceivePayment.AccountId) = (customer.Id, bank.Id);
+        var invoiceLine = file.New<IReceivePaymentToSaleEventLine>();
+        (invoiceLine.SaleEventId, invoiceLine.Amount.Value) = (invoice.Id, 220m);
+        var deposit = file.New<IReceivePaymentToSaleOrderLine>();
+        (deposit.SaleOrderId, deposit.Amount.Value) = (order.Id, 30m);
+        container.ReceivePayment.Lines.Add(invoiceLine);
+        container.ReceivePayment.Lines.Add(deposit);
+
+        Assert.True(service.ProcessContainerRecPayment(container, out IReceivePaymentContainerResultWithValidation _));
+
+        Assert.Equal((0m, 30m), (invoice.GetBalanceDue(), order.PaidToDate.Value));
+        var again = file.Service<IReceivePaymentImportService>().Import(file, ImportExportFile.Tab(
+            "{}", "LastName\tEventId\tAccountId\tInvoiceNo\tAmount", "Acme Pty Ltd\tCR2\t11110\tINV8101\t10.00"), DuplicateCheckMode.AllowDuplicates, IdentifyBy.LastNameFirstName);
+        Assert.Contains(again.SelectMany(r => r.ValidationResults), v => v.Code == VALNEVIK.Huxley.API.ValidationCodes.WarningAmountAppliedExceedsBalanceDue);
     }
 }

@@ -337,7 +337,8 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Import.Entities.Gener
 
                 //Set the valid Code.
                 var taxCode = GetTaxCodeByCode(lineValue);
-                value = taxCode.Id.ToString();
+                if (i == e.RecordIndex)
+                    value = taxCode.Id.ToString();
                 _journalService.SetCellValue("TaxCodeId", i, taxCode.Id.ToString());
             }
 
