@@ -38,6 +38,7 @@ namespace VALNEVIK.Huxley.API.Entities
         DateTime DateOccurred { get; set; }
         string Memo { get; set; }
         PurchaseOrderStatus Status { get; set; }
+        DateTime? PromisedDate { get; set; }
         bool IsForeignPurchase { get; }
         IList<IPurchaseOrderLineBase> Lines { get; }
         IDictionary<string, PropertyObject> Properties { get; }

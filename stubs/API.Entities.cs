@@ -1973,9 +1973,17 @@ namespace VALNEVIK.Huxley.API.Entities
         decimal? EffectiveTaxAmount { get; set; }
     }
 
+    /// <summary>An item's build list: the components that go into one of it.</summary>
     public interface IItemAutoBuild
     {
-        IList<IBusinessObject> ItemAutoBuildLine { get; }
+        IList<IItemAutoBuildLine> ItemAutoBuildLine { get; }
+    }
+
+    /// <summary>A component of an item's build list: the item and how many of it go into one build.</summary>
+    public interface IItemAutoBuildLine : IBusinessObject
+    {
+        int ItemId { get; set; }
+        decimal Quantity { get; set; }
     }
 
     /// <summary>An item's stock at one location.</summary>

@@ -1,12 +1,18 @@
-// Stand-in for the presentation layer's list queries (VALNEVIK.Huxley.Presentation.API): its banking and to do list, print and email, time billing,
-// inventory, card file and lookup services. Each is the generic service, but for the queries below, which project the company file's stored entities
-// by what their names and parameters say: a row is a stored entity's summary (its id, and its properties of the same names), found by the filters
-// handed in; the figures (balances due, due dates, stock, account balances) are the business layer's (BusinessLayer.Services.Figures.cs). The rules:
-// - banking: an account's unreconciled lines are its stored journal lines not cleared, of transactions dated up to the statement date (within the
-//   dates of a bank feed's filter); the transaction journal finds the lines by account, dates, journal type, event numbers, amounts and memo;
+// Stand-in for the presentation layer's list queries (VALNEVIK.Huxley.Presentation.API): its lists, banking and to do list, print and email, time
+// billing, inventory, accounts, card file and lookup services. Each is the generic service, but for the queries below, which project the company
+// file's stored entities by what their names and parameters say: a row is a stored entity's summary (its id, and its properties of the same names),
+// found by the filters handed in; the figures (balances due, due dates, stock, account balances) are the business layer's
+// (BusinessLayer.Services.Figures.cs). The rules:
+// - lists: the categories, tax codes, jobs, comments, payment methods, referral sources, shipping methods and activities are the stored ones of their
+//   kind; the accounts (of the type asked, all for All; of the balance sheet: asset to equity; of profit and loss: income on) each with its current
+//   balance, and an account is on the credit side when it is a liability, equity or income account; a customer's jobs are those of its card;
+// - banking: an account's bank register is the transactions with lines on it within the dates; a template's schedules are those with an action that
+//   creates from it; an account's unreconciled lines are its stored journal lines not cleared, of transactions dated up to the statement date (within
+//   the dates of a bank feed's filter); the transaction journal finds the lines by account, dates, journal type, event numbers, amounts and memo;
 // - recurring transactions: a schedule is of sales or of purchases as the transactions its actions create (or prompt for) are;
 // - to do list: the open sales and bills are those with a balance due, at their due dates; the expiring discounts are the open bills whose early
-//   payment discount has not ended yet, at the day it ends;
+//   payment discount has not ended yet, at the day it ends; the open sale and purchase orders at their promised dates; the stock alerts are the
+//   inventoried items with less on hand than their restocking level; the contact alerts are the contact logs whose recontact date has come;
 // - print and email: a document is to be printed (emailed) when the action intended for it prints (emails) it; the purchase type All lists every
 //   purchase of the list, Print and Email only those also intended to be printed or emailed; a sale is of the type of its lines (item, professional,
 //   time billing, else service); statements go to the customers with open sales (of invoices) or with any sales (of activities); receipts are the
@@ -14,11 +20,16 @@
 //   cheque numbers, the card's custom list values, dates and whether printed (cards keep no identifiers here: that filter finds every card);
 // - time billing: an activity slip is in progress while it has units left to bill (its units and adjustment less those billed), else completed;
 // - inventory: on hand and value are the item's stock movements (to the day given), which the item register lists; set item prices lists the sold
-//   items at their selling price; auto-build lists the items that have a build list;
+//   items at their selling price; auto-build lists the items that have a build list, and the components to build are the build list lines of the
+//   items handed in, each at its item's average cost, from its default sell location; the count sheet is the inventoried items; the item list finds
+//   items by name or description, supplier item number and primary supplier's name (each a part, in any case; the item type names no kinds to filter
+//   by); on order (committed) is the units of the item's lines on open purchase (sale) orders; an item has sales (purchases) where a stored sale
+//   (bill) has an item line of it;
 // - card file: the aged analysis is the customer's sales (the supplier's bills) dated up to the day with a balance due, by the days past their due
 //   date (past their date, without transaction terms); the card summaries are the stored cards;
-// - lookups: those of a set type are the stored lookups named after it (the card lookups of contacts, the employees' of employee cards); the
-//   customers' total balance is their sales' balance due.
+// - lookups: the card lookups (all, by id, the suppliers', the employees', those of contacts and employee cards) are the stored cards; the contact
+//   log, payment method and employment classification lookups are the stored ones of their kind; those of another set type are the stored lookups
+//   named after it; the customers' total balance is their sales' balance due.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -29,6 +40,8 @@ using VALNEVIK.Huxley.API.BankFeeds;
 using VALNEVIK.Huxley.API.Core;
 using VALNEVIK.Huxley.API.Entities;
 using VALNEVIK.Huxley.API.Entities.Events;
+using VALNEVIK.Huxley.API.Entities.Lines;
+using VALNEVIK.Huxley.API.Entities.PayrollAU;
 using VALNEVIK.Huxley.API.Entities.TimeBilling;
 using VALNEVIK.Huxley.API.Enums;
 using VALNEVIK.Huxley.API.Presentation.PresentationEntities;
@@ -74,6 +87,24 @@ namespace VALNEVIK.Huxley.Presentation.API
             }
             summary.Id = source.Id;
             return summary;
+        }
+
+        /// <summary>The stored entities of a kind, each as a row of the list: its summary.</summary>
+        protected List<TRow> Rows<TEntity, TRow>() where TEntity : IEntity where TRow : IEntity
+        {
+            return Stored<TEntity>().Select(e => Summary<TRow>(e)).ToList();
+        }
+
+        /// <summary>Whether a text holds the part asked for, in any case (any text, where none is asked for).</summary>
+        protected static bool Has(string text, string part)
+        {
+            return string.IsNullOrEmpty(part) || (text ?? string.Empty).IndexOf(part, StringComparison.OrdinalIgnoreCase) >= 0;
+        }
+
+        /// <summary>A card's name as the lists show it: an individual's last and first names, else the company's name.</summary>
+        protected static string CardName(ICard card)
+        {
+            return card.IsIndividual ? card.Name + ", " + card.Name2 : card.CompanyName;
         }
 
         /// <summary>Whether a number (an event's, a cheque's) is from one number to another (either may be open).</summary>
@@ -166,6 +197,139 @@ namespace VALNEVIK.Huxley.Presentation.API
         public IEnumerable<IOpenPurchaseList> GetExpiringDiscounts()
         {
             return OpenBills(b => Figures.DiscountEnds(b.DateOccurred, b.CreditTerms)).Where(b => b.DueDate >= Today).ToList();
+        }
+
+        public IEnumerable<ISaleOrderList> GetSaleOrders()
+        {
+            return Stored<ISaleOrder>().Where(o => o.Status == SaleOrderStatus.Open).Select(Summary<ISaleOrderList>).ToList();
+        }
+
+        public IEnumerable<IPurchaseOrderList> GetPurchaseOrders()
+        {
+            return Stored<IPurchaseOrder>().Where(o => o.Status == PurchaseOrderStatus.Open).Select(Summary<IPurchaseOrderList>).ToList();
+        }
+
+        public IEnumerable<IStockAlertList> GetStockAlert()
+        {
+            return Stored<IItem>().Where(i => i.IsInventoried && Figures.OnHand(Figures.Movements(CompanyFile, i.Id)) < i.InventoriedItem.MinimumLevelForReinventoryAlert).Select(i =>
+            {
+                var row = Summary<IStockAlertList>(i);
+                row.Name = i.ItemName;
+                return row;
+            }).ToList();
+        }
+
+        public IEnumerable<IContactAlertList> GetContactAlert()
+        {
+            return Stored<IContactLog>().Where(l => l.NextContactDate.HasValue && l.NextContactDate.Value.Date <= Today).Select(l =>
+            {
+                var row = Summary<IContactAlertList>(l);
+                row.RecontactDate = l.NextContactDate;
+                return row;
+            }).ToList();
+        }
+
+        public IEnumerable<ICategorySummary> GetCategorySummary()
+        {
+            return Rows<ICategory, ICategorySummary>();
+        }
+
+        public IEnumerable<ITaxCodeSummary> GetTaxCodeSummary()
+        {
+            return Rows<ITaxCode, ITaxCodeSummary>();
+        }
+
+        public IEnumerable<IJobSummary> GetJobSummary()
+        {
+            return Rows<IJob, IJobSummary>();
+        }
+
+        public IEnumerable<ICommentSummary> GetCommentSummary()
+        {
+            return Rows<IComment, ICommentSummary>();
+        }
+
+        public IEnumerable<IPaymentMethodSummary> GetPaymentMethodSummary()
+        {
+            return Rows<IPaymentMethod, IPaymentMethodSummary>();
+        }
+
+        public IEnumerable<IReferralSourceSummary> GetReferralSourceSummary()
+        {
+            return Rows<IReferralSource, IReferralSourceSummary>();
+        }
+
+        public IEnumerable<IShippingMethodSummary> GetShippingMethodSummary()
+        {
+            return Rows<IShippingMethod, IShippingMethodSummary>();
+        }
+
+        public IEnumerable<ICardJobSummary> GetCardJobs(int cardId)
+        {
+            return Stored<IJob>().Where(j => j.CustomerCardId == cardId).Select(Summary<ICardJobSummary>).ToList();
+        }
+
+        public IEnumerable<IAccountSummary> GetAccountSummary()
+        {
+            var creditSide = new[] { AccountType.Liability, AccountType.Equity, AccountType.Income, AccountType.OtherIncome };
+            return Stored<IAccount>().Select(a =>
+            {
+                var row = Summary<IAccountSummary>(a);
+                row.IsCredit = creditSide.Contains(a.AccountType);
+                return row;
+            }).ToList();
+        }
+
+        public IEnumerable<IBankRegisterSummary> GetBankRegisterSummary(int accountId, DateTime fromDate, DateTime toDate)
+        {
+            return Figures.JournalLines(CompanyFile, accountId, fromDate, toDate).Select(l => l.Item1).Distinct().Select(t =>
+            {
+                var row = Summary<IBankRegisterSummary>(t);
+                row.AccountId = accountId;
+                return row;
+            }).ToList();
+        }
+
+        public IEnumerable<IScheduleSummary> GetSchedulesByEventTemplateId(int templateId)
+        {
+            return SchedulesOf(templateId);
+        }
+
+        public IEnumerable<IScheduleSummary> GetSchedulesByPurchaseOrderTemplateId(int templateId)
+        {
+            return SchedulesOf(templateId);
+        }
+
+        public IEnumerable<IScheduleSummary> GetSchedulesByPurchaseQuoteTemplateId(int templateId)
+        {
+            return SchedulesOf(templateId);
+        }
+
+        public IEnumerable<IScheduleSummary> GetSchedulesBySaleOrderTemplateId(int templateId)
+        {
+            return SchedulesOf(templateId);
+        }
+
+        public IEnumerable<IScheduleSummary> GetSchedulesBySaleQuoteTemplateId(int templateId)
+        {
+            return SchedulesOf(templateId);
+        }
+
+        public IEnumerable<IScheduleSummary> GetSchedulesByTransferMoneyTemplateId(int templateId)
+        {
+            return SchedulesOf(templateId);
+        }
+
+        /// <summary>The stored schedules with an action that creates a transaction from the template (of whatever kind: ids are the file's own).</summary>
+        private List<IScheduleSummary> SchedulesOf(int templateId)
+        {
+            var actions = Stored<ICreateFromTemplateAction>().Where(a => a.TemplateId == templateId).Select(a => a.Id).ToList();
+            return Stored<ISchedule>().Where(s => s.Actions.Any(actions.Contains)).Select(s =>
+            {
+                var row = Summary<IScheduleSummary>(s);
+                row.TemplateId = templateId;
+                return row;
+            }).ToList();
         }
 
         private IEnumerable<Tuple<IJournalTransaction, IJournalLine>> Unreconciled(int? accountId, DateTime? from, DateTime? to)
@@ -384,6 +548,11 @@ namespace VALNEVIK.Huxley.Presentation.API
 
     public class PresentationTimeBillingService : PresentationQueryService
     {
+        public IEnumerable<IActivitySummary> GetActivitySummary()
+        {
+            return Rows<IActivity, IActivitySummary>();
+        }
+
         public IEnumerable<IActivityLogSummary> GetActivityLogSummary(int providerCardId, DateTime fromDate, DateTime toDate)
         {
             return Stored<IActivitySlip>().Where(s => s.ProviderCardId == providerCardId && Figures.Within(s.Date, fromDate, toDate)).Select(s =>
@@ -474,6 +643,83 @@ namespace VALNEVIK.Huxley.Presentation.API
         {
             return GetAutoBuildItemSummary().Where(s => itemIdList.Contains(s.Id)).ToList();
         }
+
+        public IEnumerable<IAutoBuildItemComponent> GetAutoBuildItemComponent(IList<IAutoBuildItemSummary> autoBuildItems)
+        {
+            var items = Stored<IItem>().ToList();
+            return items.Where(i => autoBuildItems.Any(s => s.Id == i.Id)).SelectMany(i => i.InventoriedItem.ItemAutoBuild.ItemAutoBuildLine).Select(l =>
+            {
+                var movements = Figures.Movements(CompanyFile, l.ItemId);
+                var onHand = (decimal)Figures.OnHand(movements);
+                var component = GenericEntity.Create<IAutoBuildItemComponent>();
+                (component.ItemId, component.ComponentQty, component.UnitCost) = (l.ItemId, l.Quantity, onHand == 0m ? 0m : Figures.Value(movements) / onHand);
+                component.LocationId = items.Where(i => i.Id == l.ItemId).Select(i => i.InventoriedItem.DefaultSellLocationId).FirstOrDefault();
+                return component;
+            }).ToList();
+        }
+
+        public IEnumerable<ICountInventorySummary> GetCountInventorySummary()
+        {
+            return Stored<IItem>().Where(i => i.IsInventoried).Select(Summary<ICountInventorySummary>).ToList();
+        }
+
+        public IEnumerable<IItemSummary> GetItemList(ItemType itemType, string itemDescription, string primarySupplier, string supplierItemNo)
+        {
+            var cards = Stored<ICard>().ToList();
+            return Stored<IItem>().Where(i => (Has(i.ItemName, itemDescription) || Has(i.ItemDescription, itemDescription)) && Has(i.PurchasedItem.SupplierItemNumber, supplierItemNo) &&
+                                              (string.IsNullOrEmpty(primarySupplier) || cards.Any(c => c.Id == i.PurchasedItem.SupplierId && Has(CardName(c), primarySupplier))))
+                .Select(Summary<IItemSummary>).ToList();
+        }
+
+        public decimal GetOnOrderQuantity(int itemId)
+        {
+            return Stored<IPurchaseOrder>().Where(o => o.Status == PurchaseOrderStatus.Open).SelectMany(o => o.Lines.OfType<IPurchaseOrderItemLine>()).Where(l => l.ItemId == itemId).Sum(l => l.UnitCount);
+        }
+
+        public decimal GetCommittedQuantity(int itemId)
+        {
+            return Stored<ISaleOrder>().Where(o => o.Status == SaleOrderStatus.Open).SelectMany(o => o.Lines.OfType<ISaleOrderItemLine>()).Where(l => l.ItemId == itemId).Sum(l => l.UnitCount);
+        }
+
+        public bool HasSaleTransactionsByItem(int itemId)
+        {
+            return Stored<ISaleEvent>().Any(s => s.Lines.OfType<ISaleEventItemLine>().Any(l => l.ItemId == itemId));
+        }
+
+        public bool HasPurchaseTransactionsByItem(int itemId)
+        {
+            return Stored<IPurchaseEvent>().Any(b => b.Lines.OfType<IPurchaseEventItemLine>().Any(l => l.ItemId == itemId));
+        }
+    }
+
+    public class PresentationAccountsService : PresentationQueryService
+    {
+        public IEnumerable<IAccountsSummary> GetAccountsSummary(AccountType accountType)
+        {
+            return Accounts(a => accountType == AccountType.All || a.AccountType == accountType);
+        }
+
+        public IEnumerable<IAccountsSummary> GetBalanceSheetAccountsSummary()
+        {
+            return Accounts(a => !a.IsProfitAndLossAccount);
+        }
+
+        public IEnumerable<IAccountsSummary> GetProfitAndLossAccountsSummary()
+        {
+            return Accounts(a => a.IsProfitAndLossAccount);
+        }
+
+        /// <summary>The stored accounts found, each with its side of the reports (profit and loss from income on) and its current balance.</summary>
+        private List<IAccountsSummary> Accounts(Func<IAccount, bool> found)
+        {
+            return Stored<IAccount>().Where(found).Select(a =>
+            {
+                var row = Summary<IAccountsSummary>(a);
+                (row.IsProfitAndLoss, row.IsBalanceSheet) = (a.IsProfitAndLossAccount, !a.IsProfitAndLossAccount);
+                (row.AccountRecordId, row.CurrentBalance) = (a.Id, Figures.AccountBalance(CompanyFile, a.Id));
+                return row;
+            }).ToList();
+        }
     }
 
     public class PresentationCardFileService : PresentationQueryService
@@ -542,9 +788,54 @@ namespace VALNEVIK.Huxley.Presentation.API
 
         public IEnumerable<ILookupKey> GetAllLookups(SetType setType, LookupRangeFilter rangeFilter)
         {
-            var contract = "I" + (setType == SetType.Contact || setType == SetType.EmployeeCard ? "Card" : setType.ToString()) + "Lookup";
-            return Stored<ILookupKey>().Where(l => l.GetType().GetInterfaces().Any(t => t.Name == contract) &&
-                                                   (setType != SetType.EmployeeCard || ((ICardLookup)l).Type == CardType.Employee)).ToList();
+            switch (setType)
+            {
+                case SetType.Contact:
+                    return Cards(c => true);
+                case SetType.EmployeeCard:
+                    return GetAllEmployeeLookups().ToList();
+                case SetType.ContactLog:
+                    return Rows<IContactLog, IContactLogLookup>();
+                case SetType.PaymentMethod:
+                    return GetAllPaymentMethodLookups().ToList();
+            }
+            var contract = "I" + setType + "Lookup";
+            return Stored<ILookupKey>().Where(l => l.GetType().GetInterfaces().Any(t => t.Name == contract)).ToList();
+        }
+
+        public IEnumerable<ICardLookup> GetAllCardLookups()
+        {
+            return Cards(c => true);
+        }
+
+        public ICardLookup GetCardLookupById(int id)
+        {
+            return Cards(c => c.Id == id).FirstOrDefault();
+        }
+
+        public IEnumerable<ICardLookup> GetAllSupplierLookups()
+        {
+            return Cards(c => c.Type == CardType.Supplier);
+        }
+
+        public IEnumerable<ICardLookup> GetAllEmployeeLookups()
+        {
+            return Cards(c => c.Type == CardType.Employee);
+        }
+
+        public IEnumerable<IPaymentMethodLookup> GetAllPaymentMethodLookups()
+        {
+            return Rows<IPaymentMethod, IPaymentMethodLookup>();
+        }
+
+        public IEnumerable<IEmploymentClassificationLookup> GetAllEmploymentClassificationLookups()
+        {
+            return Rows<IEmploymentClassification, IEmploymentClassificationLookup>();
+        }
+
+        private List<ICardLookup> Cards(Func<ICard, bool> found)
+        {
+            return Stored<ICard>().Where(found).Select(Summary<ICardLookup>).ToList();
         }
     }
 }

@@ -21,8 +21,20 @@ namespace VALNEVIK.Huxley.Presentation.API.PresentationEntities
         string CompanyName { get; set; }
     }
 
+    /// <summary>A category of the category list.</summary>
     public interface ICategorySummary : IEntity
     {
+        string Identifier { get; set; }
+        string Name { get; set; }
+    }
+
+    /// <summary>A contact log of the contact log list: the card contacted, when, whom, and when to contact again.</summary>
+    public interface IContactLogLookup : ILookupKey
+    {
+        int CardId { get; set; }
+        DateTime ContactDate { get; set; }
+        string ContactName { get; set; }
+        DateTime? NextContactDate { get; set; }
     }
 
     /// <summary>An unreconciled journal line a bank feed transaction may be matched to.</summary>

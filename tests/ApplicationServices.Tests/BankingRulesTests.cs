@@ -113,7 +113,7 @@ namespace ApplicationServices.Tests
         public void ClearingForReconciliationClearsExactMatchesAndOffersAmountOnlyMatches()
         {
             var file = TestCompanyFile.Open();
-            var bank = file.Stored<IAccountSummary>();
+            var bank = file.Stored<IAccount>();
             var service = file.Service<IStatementImportService>();
             var rent = Transaction(file, bank.Id, "000123", new DateTime(2024, 3, 10), 90m, true);
             var sale = Transaction(file, bank.Id, "SALE1", new DateTime(2024, 3, 12), 50m, false);
@@ -223,13 +223,15 @@ namespace ApplicationServices.Tests
             action.TemplateId = template.Id;
             var schedule = file.Stored<ISubPeriodicSchedule>();
             schedule.Actions.Add(action.Id);
-            file.Stored<IScheduleSummary>().TemplateId = template.Id;
+            var other = file.Stored<ICreateTransferMoneyFromTemplateAction>();
+            other.TemplateId = template.Id;
+            file.Stored<IPeriodicSchedule>().Actions.Add(other.Id);
             var service = file.Service<IRecurringTransactionsListService>();
 
             service.DeleteByScheduleId(schedule.Id, ScheduleType.SubPeriodicSchedule, TemplateType.TransferMoneyEventTemplate);
 
             Assert.Equal(new[] { template }, file.Service<ITransferMoneyTemplateService>().GetAllItems());
-            Assert.Empty(file.Service<ICreateTransferMoneyFromTemplateActionService>().GetAllItems());
+            Assert.Equal(new[] { other }, file.Service<ICreateTransferMoneyFromTemplateActionService>().GetAllItems());
             Assert.Throws<NotSupportedException>(() => service.DeleteByScheduleId(schedule.Id, (ScheduleType)9, TemplateType.TransferMoneyEventTemplate));
         }
 

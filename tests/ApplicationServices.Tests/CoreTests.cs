@@ -64,14 +64,17 @@ public class CoreTests
     }
 
     [Fact]
-    public void CategoryListContainerListsTheCategorySummaries()
+    public void CategoryListContainerListsTheStoredCategories()
     {
         var file = TestCompanyFile.Open();
-        var summary = file.Stored<ICategorySummary>();
+        var north = file.Stored<ICategory>();
+        (north.Identifier, north.Name) = ("N", "North");
+        var south = file.Stored<ICategory>();
+        (south.Identifier, south.Name) = ("S", "South");
 
         var container = file.Service<ICategoryListContainerService>().GetCompositeObject().ObjectContainer;
 
-        Assert.Equal(new[] { summary }, container.Categories);
+        Assert.Equal(new[] { (north.Id, "N", "North"), (south.Id, "S", "South") }, container.Categories.Select(c => (c.Id, c.Identifier, c.Name)));
     }
 
     [Fact]

@@ -571,4 +571,18 @@ public class ImportExportTests
         set(job);
         return job;
     }
+
+    [Fact]
+    public void ItemImportLinksTheItemToTheStoredSupplierItNames()
+    {
+        var file = TestCompanyFile.Open();
+        var supplier = file.Stored<ICard>();
+        (supplier.Type, supplier.CompanyName) = (CardType.Supplier, "Acme Parts");
+
+        var results = file.Service<IItemImportService>().Import(file, ImportExportFile.Tab("ItemNumber\tItemName\tIsPurchased\tSupplierId", "BOLT\tBolt\tY\tAcme Parts"),
+            DuplicateCheckMode.RejectWithCode, IdentifyBy.Identifier);
+
+        ImportExportFile.AssertNoErrors(results);
+        Assert.Equal(supplier.Id, file.Service<IItemService>().GetItemByNumber("BOLT").PurchasedItem.SupplierId);
+    }
 }

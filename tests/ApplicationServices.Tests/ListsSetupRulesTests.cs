@@ -121,10 +121,11 @@ public class ListsSetupRulesTests
         {
             file.Stored<ILocationLookup>();
         }
-        var component = file.Stored<IAutoBuildItemComponent>();
-        (component.ItemId, component.LocationId, component.ComponentQty) = (file.Stored<IItem>().Id, componentLocation, 1m);
+        var component = file.Stored<IItem>();
+        component.InventoriedItem.DefaultSellLocationId = componentLocation;
+        var built = ListsSetupTests.BuildList(file, component.Id, 1m);
 
-        var container = file.Service<IBuildItemsContainerService>().GetAutoBuildItemCompositeObject(null, new List<IAutoBuildItemSummary>()).ObjectContainer;
+        var container = file.Service<IBuildItemsContainerService>().GetAutoBuildItemCompositeObject(null, ListsSetupTests.ToBuild(file, built)).ObjectContainer;
 
         Assert.Equal(lineLocation, Assert.Single(container.BuildItem.Lines).LocationId);
     }

@@ -6,6 +6,7 @@ using VALNEVIK.Huxley.API.ApplicationServices.OnlinePayments;
 using VALNEVIK.Huxley.API.Configuration;
 using VALNEVIK.Huxley.API.Core;
 using VALNEVIK.Huxley.API.Entities;
+using VALNEVIK.Huxley.API.Entities.Lines;
 using VALNEVIK.Huxley.API.Entities.PayrollAU;
 using VALNEVIK.Huxley.API.Entities.ProfitSplit;
 using VALNEVIK.Huxley.API.Entities.TimeBilling;
@@ -43,15 +44,18 @@ public class ListsSetupTests
     }
 
     [Fact]
-    public void TaxCodeListContainerListsTheTaxCodeSummaries()
+    public void TaxCodeListContainerListsTheTaxCodesSaved()
     {
         var file = TestCompanyFile.Open();
-        var gst = file.Stored<ITaxCodeSummary>();
-        var fre = file.Stored<ITaxCodeSummary>();
+        var service = file.Service<ITaxCodeContainerService>();
+        var gst = service.GetNewContainer();
+        service.ProcessContainer(gst);
+        var fre = service.GetNewContainer();
+        service.ProcessContainer(fre);
 
         var container = file.Service<ITaxCodeListContainerService>().GetCompositeObject().ObjectContainer;
 
-        Assert.Equal(new[] { gst, fre }, container.TaxCodeList);
+        Assert.Equal(new[] { gst.TaxCode.Id, fre.TaxCode.Id }, container.TaxCodeList.Select(c => c.Id));
     }
 
     [Fact]
@@ -81,22 +85,29 @@ public class ListsSetupTests
     }
 
     [Fact]
-    public void ContactLogListContainerIsBuiltWithoutARecord()
+    public void ContactLogListContainerListsTheStoredContactLogs()
     {
-        var composite = TestCompanyFile.Open().Service<IContactLogListContainerService>().GetCompositeObject();
+        var file = TestCompanyFile.Open();
+        var call = file.Stored<IContactLog>();
+        (call.CardId, call.ContactName) = (4, "Ada");
+        var visit = file.Stored<IContactLog>();
+        (visit.CardId, visit.ContactName) = (5, "Grace");
 
-        Assert.NotNull(composite.ObjectContainer);
+        var composite = file.Service<IContactLogListContainerService>().GetCompositeObject();
+
+        Assert.Equal(new[] { (call.Id, 4, "Ada"), (visit.Id, 5, "Grace") }, composite.LookupData[SetType.ContactLog].Cast<IContactLogLookup>().Select(l => (l.Id, l.CardId, l.ContactName)));
     }
 
     [Fact]
-    public void ActivityListContainerListsTheActivities()
+    public void ActivityListContainerListsTheStoredActivities()
     {
         var file = TestCompanyFile.Open();
-        var activity = file.Stored<IActivitySummary>();
+        var consulting = file.Stored<IActivity>();
+        var travel = file.Stored<IActivity>();
 
         var container = file.Service<IActivityListContainerService>().GetCompositeObject().ObjectContainer;
 
-        Assert.Equal(new[] { activity }, container.Activities);
+        Assert.Equal(new[] { consulting.Id, travel.Id }, container.Activities.Select(a => a.Id));
     }
 
     [Fact]
@@ -120,15 +131,16 @@ public class ListsSetupTests
     }
 
     [Fact]
-    public void CountInventoryContainerHoldsTheCountSheetAndProcessesIt()
+    public void CountInventoryContainerCountsTheInventoriedItemsAndProcessesTheSheet()
     {
         var file = TestCompanyFile.Open();
-        var line = file.Stored<ICountInventorySummary>();
+        var items = Enumerable.Range(0, 3).Select(i => file.Stored<IItem>()).ToList();
+        (items[0].IsInventoried, items[2].IsInventoried) = (true, true);
         var service = file.Service<ICountInventoryContainerService>();
 
         var container = service.GetCompositeObject().ObjectContainer;
 
-        Assert.Equal(new[] { line }, container.CountInventorySummary);
+        Assert.Equal(new[] { items[0].Id, items[2].Id }, container.CountInventorySummary.Select(l => l.Id));
         Assert.True(service.ProcessContainer(container, out _));
     }
 
@@ -136,8 +148,7 @@ public class ListsSetupTests
     public void AutoBuildItemContainerListsTheItemsToBuild()
     {
         var file = TestCompanyFile.Open();
-        var built = file.Stored<IItem>();
-        built.InventoriedItem.ItemAutoBuild.ItemAutoBuildLine.Add(file.New<IBuildItemEvent>());
+        var built = BuildList(file, 99, 1m);
         var bought = file.Stored<IItem>();
         var service = file.Service<IAutoBuildItemContainerService>();
 
@@ -261,10 +272,10 @@ public class ListsSetupTests
     public void AccountBudgetContainerReadsTheBalanceSheetAndProfitAndLossBudgets()
     {
         var file = TestCompanyFile.Open();
-        var bank = file.Stored<IAccountsSummary>();
-        bank.IsBalanceSheet = true;
-        var sales = file.Stored<IAccountsSummary>();
-        sales.IsProfitAndLoss = true;
+        var bank = file.Stored<IAccount>();
+        bank.AccountType = AccountType.Asset;
+        var sales = file.Stored<IAccount>();
+        sales.AccountType = AccountType.Income;
         var budget = file.Stored<IAccountBudget>();
         budget.IsProfitAndLoss = true;
         budget.Key = new AccountBudgetKey(sales.Id, 2026, 6);
@@ -276,22 +287,24 @@ public class ListsSetupTests
         var balanceSheet = service.GetBalanceSheetContainer(null, 2025, 7, 2026, 6).ObjectContainer;
         var profitAndLoss = service.GetProfitAndLossContainer(null, 2025, 7, 2026, 6).ObjectContainer;
 
-        Assert.Equal(new[] { bank }, balanceSheet.Accounts);
+        Assert.Equal(new[] { bank.Id }, balanceSheet.Accounts.Select(a => a.Id));
         Assert.Empty(balanceSheet.AccountBudgets);
-        Assert.Equal(new[] { sales }, profitAndLoss.Accounts);
+        Assert.Equal(new[] { sales.Id }, profitAndLoss.Accounts.Select(a => a.Id));
         Assert.Equal(new[] { budget }, profitAndLoss.AccountBudgets);
     }
 
     [Fact]
-    public void AccountListContainerListsTheAccounts()
+    public void AccountListContainerListsTheAccountsWithTheirBalances()
     {
         var file = TestCompanyFile.Open();
-        var bank = file.Stored<IAccountsSummary>();
-        var sales = file.Stored<IAccountsSummary>();
+        var bank = file.Stored<IAccount>();
+        (bank.Identifier, bank.AccountType, bank.OpeningBalance.Value) = ("1-1180", AccountType.Asset, 250m);
+        var fees = file.Stored<IAccount>();
+        (fees.Identifier, fees.AccountType) = ("6-2150", AccountType.Expense);
 
         var container = file.Service<IAccountListContainerService>().GetCompositeObject().ObjectContainer;
 
-        Assert.Equal(new[] { bank, sales }, container.Accounts);
+        Assert.Equal(new[] { (bank.Id, true, 250m), (fees.Id, false, 0m) }, container.Accounts.Select(a => (a.AccountRecordId, a.IsBalanceSheet, a.CurrentBalance.Value)));
     }
 
     [Fact]
@@ -332,17 +345,25 @@ public class ListsSetupTests
     public void ToDoListContainerGathersTheRecordsDueInDateOrder()
     {
         var file = TestCompanyFile.Open();
-        var laterOrder = file.Stored<ISaleOrderList>();
+        var laterOrder = file.Stored<ISaleOrder>();
         laterOrder.PromisedDate = new DateTime(2025, 6, 2);
-        var earlierOrder = file.Stored<ISaleOrderList>();
+        var earlierOrder = file.Stored<ISaleOrder>();
         earlierOrder.PromisedDate = new DateTime(2025, 6, 1);
-        var alert = file.Stored<IContactAlertList>();
+        file.Stored<ISaleOrder>().Status = SaleOrderStatus.Closed;
+        file.Stored<IPurchaseOrder>().PromisedDate = new DateTime(2025, 6, 3);
+        var dueLog = file.Stored<IContactLog>();
+        dueLog.NextContactDate = DateTime.Today;
+        file.Stored<IContactLog>().NextContactDate = DateTime.Today.AddDays(1);
+        var low = file.Stored<IItem>();
+        (low.IsInventoried, low.ItemName, low.InventoriedItem.MinimumLevelForReinventoryAlert) = (true, "Widget", 5d);
+        ImportExportTests.Adjusted(file, low.Id, new DateTime(2025, 1, 1), 4m, 40m);
 
         var container = file.Service<IToDoListContainerService>().GetCompositeObject().ObjectContainer;
 
-        Assert.Equal(new[] { earlierOrder, laterOrder }, container.SaleOrders);
-        Assert.Equal(new[] { alert }, container.ContactAlerts);
-        Assert.Empty(container.PurchaseOrders);
+        Assert.Equal(new[] { earlierOrder.Id, laterOrder.Id }, container.SaleOrders.Select(o => o.Id));
+        Assert.Equal(new DateTime(2025, 6, 3), Assert.Single(container.PurchaseOrders).PromisedDate);
+        Assert.Equal((dueLog.Id, (DateTime?)DateTime.Today), container.ContactAlerts.Select(a => (a.Id, a.RecontactDate)).Single());
+        Assert.Equal("Widget", Assert.Single(container.StockAlerts).Name);
     }
 
     [Fact]
@@ -455,8 +476,6 @@ public class ListsSetupTests
         retained.AccountType = AccountType.Equity;
         var balance = file.Stored<IAccountBalance>();
         (balance.AccountId, balance.CurrentBalance.Value) = (retained.Id, 5000m);
-        var summary = file.Stored<IAccountsSummary>();
-        (summary.AccountRecordId, summary.CurrentBalance) = (retained.Id, 5000m);
         var split = file.New<IProfitSplit>();
         (split.FiscalYear, split.LastFiscalMonth, split.CompanyType) = (2026, 6, ProfitSplitCompanyType.Default);
         split.ProfitSplitAllocations.Add(GenericEntity.Create<IProfitSplitAllocation>());
@@ -495,11 +514,13 @@ public class ListsSetupTests
         var file = TestCompanyFile.Open(ProductCode.Accounting, ComplianceRegion.Global);
         var flour = file.Stored<IItem>();
         flour.InventoriedAcctId = 12;
-        var component = file.Stored<IAutoBuildItemComponent>();
-        (component.ItemId, component.ComponentQty, component.UnitCost) = (flour.Id, 3m, 2.505m);
+        ImportExportTests.Adjusted(file, flour.Id, new DateTime(2025, 1, 1), 2m, 5.01m);
+        var bread = BuildList(file, flour.Id, 3m);
+        BuildList(file, flour.Id, 9m);
         var service = file.Service<IBuildItemsContainerService>();
 
-        var container = service.GetAutoBuildItemCompositeObject(null, new List<IAutoBuildItemSummary> { file.New<IAutoBuildItemSummary>() }).ObjectContainer;
+        Assert.Empty(service.GetAutoBuildItemCompositeObject(null, new List<IAutoBuildItemSummary>()).ObjectContainer.BuildItem.Lines);
+        var container = service.GetAutoBuildItemCompositeObject(null, ToBuild(file, bread)).ObjectContainer;
 
         var line = Assert.Single(container.BuildItem.Lines);
         Assert.Equal((1, flour.Id, 3m, 7.52m, 2.506667m, 12), (line.LocationId, line.ItemId, line.UnitCount, line.Amount, line.UnitAmount, line.AccountId));
@@ -650,11 +671,69 @@ public class ListsSetupTests
         Assert.Empty(results);
     }
 
+    [Fact]
+    public void ItemContainerShowsTheUnitsOnOpenPurchaseOrdersAndCommittedToOpenSaleOrders()
+    {
+        var file = TestCompanyFile.Open();
+        file.Service<IAccountingPropertiesService>().GetAccountingProperties().StartOfFinancialYear = new DateTime(2025, 7, 1);
+        var item = file.Stored<IItem>();
+        IPurchaseOrderItemLine Bought(decimal units, PurchaseOrderStatus status)
+        {
+            var order = file.Stored<IPurchaseOrder>();
+            order.Status = status;
+            order.Lines.Add(file.New<IPurchaseOrderItemLine>());
+            var line = (IPurchaseOrderItemLine)order.Lines[0];
+            (line.ItemId, line.UnitCount) = (item.Id, units);
+            return line;
+        }
+        Bought(5m, PurchaseOrderStatus.Open);
+        Bought(7m, PurchaseOrderStatus.Closed);
+        var sold = file.New<ISaleOrderItemLine>();
+        (sold.ItemId, sold.UnitCount) = (item.Id, 2m);
+        file.Stored<ISaleOrder>().Lines.Add(sold);
+
+        var container = file.Service<IItemContainerService>().GetContainerObjectById(item.Id);
+
+        Assert.Equal((5m, 2m), (container.OnOrderQuantity, container.OnCommittedQuantity));
+    }
+
+    [Fact]
+    public void CardContainerListsTheCustomersJobs()
+    {
+        var file = TestCompanyFile.Open();
+        file.Service<IAccountingPropertiesService>().GetAccountingProperties().StartOfFinancialYear = new DateTime(2025, 7, 1);
+        var service = file.Service<ICardContainerService>();
+        service.ProcessContainer(service.GetCompositeObjectNewContainerByType(null, CardType.Customer).ObjectContainer, out int cardId);
+        var job = file.Stored<IJob>();
+        job.CustomerCardId = cardId;
+        file.Stored<IJob>().CustomerCardId = cardId + 1;
+
+        var container = service.GetContainerObjectByType(null, CardType.Customer, cardId).ObjectContainer;
+
+        Assert.Equal(new[] { job.Id }, container.CardJobs.Select(j => j.Id));
+    }
+
     internal static IJobReimburseSummary Expense(CompanyFile file, Type eventType, int eventId, int lineId)
     {
         var expense = file.Stored<IJobReimburseSummary>();
         (expense.DomainType, expense.EventId, expense.LineId) = (eventType, eventId, lineId);
         return expense;
+    }
+
+    /// <summary>A stored item whose build list takes the quantity of the component.</summary>
+    internal static IItem BuildList(CompanyFile file, int componentId, decimal quantity)
+    {
+        var built = file.Stored<IItem>();
+        var line = GenericEntity.Create<IItemAutoBuildLine>();
+        (line.ItemId, line.Quantity) = (componentId, quantity);
+        built.InventoriedItem.ItemAutoBuild.ItemAutoBuildLine.Add(line);
+        return built;
+    }
+
+    /// <summary>The items to build, as the auto-build screen hands them on.</summary>
+    internal static List<IAutoBuildItemSummary> ToBuild(CompanyFile file, IItem item)
+    {
+        return file.Service<IAutoBuildItemContainerService>().GetAutoBuildItemCompositeObject(null, new List<int> { item.Id }).ObjectContainer.AutoBuildItemList.ToList();
     }
 
     private static IActivitySlip Slip(CompanyFile file, int cardId, int activityId, DateTime date)

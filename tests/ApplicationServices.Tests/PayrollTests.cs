@@ -51,43 +51,56 @@ public class PayrollTests
     }
 
     [Fact]
-    public void ItemListContainerListsTheItems()
+    public void ItemListContainerListsTheItemsOfTheDescriptionAndSupplierAskedFor()
     {
         var file = TestCompanyFile.Open();
-        var item = file.Stored<IItemSummary>();
+        var supplier = file.Stored<ICard>();
+        supplier.CompanyName = "Acme Parts";
+        IItem Item(string name, int? supplierId, string supplierItemNumber)
+        {
+            var item = file.Stored<IItem>();
+            (item.ItemName, item.PurchasedItem.SupplierId, item.PurchasedItem.SupplierItemNumber) = (name, supplierId, supplierItemNumber);
+            return item;
+        }
+        var widget = Item("Blue widget", supplier.Id, "W-11");
+        Item("Blue widget", null, "W-11");
+        Item("Gadget", supplier.Id, "W-11");
+        Item("Red widget", supplier.Id, "W-12");
+        var service = file.Service<IItemListContainerService>();
 
-        var composite = file.Service<IItemListContainerService>().GetItemListContainer(default(ItemType), "Widget", null, null);
+        var composite = service.GetItemListContainer(default(ItemType), "widget", "acme", "W-11");
 
-        Assert.Equal(new[] { item }, composite.ObjectContainer.ItemList);
+        Assert.Equal(new[] { widget.Id }, composite.ObjectContainer.ItemList.Select(i => i.Id));
+        Assert.Equal(4, service.GetItemListContainer(default(ItemType), null, null, null).ObjectContainer.ItemList.Count());
     }
 
     [Fact]
-    public void JobListContainerListsTheJobs()
+    public void JobListContainerListsTheStoredJobs()
     {
         var file = TestCompanyFile.Open();
-        var job = file.Stored<IJobSummary>();
+        var jobs = new[] { file.Stored<IJob>(), file.Stored<IJob>() };
 
         var container = file.Service<IJobListContainerService>().GetCompositeObject().ObjectContainer;
 
-        Assert.Equal(new[] { job }, container.Jobs);
+        Assert.Equal(jobs.Select(j => j.Id), container.Jobs.Select(j => j.Id));
     }
 
     [Fact]
     public void SalesAndPurchasesInfoContainerListsEachListInDescriptionOrder()
     {
         var file = TestCompanyFile.Open();
-        var courier = Summary<IShippingMethodSummary>(file, "Courier");
-        var air = Summary<IShippingMethodSummary>(file, "Air");
-        var cash = Summary<IPaymentMethodSummary>(file, "Cash");
-        var thanks = Summary<ICommentSummary>(file, "Thanks");
-        var radio = Summary<IReferralSourceSummary>(file, "Radio");
+        var courier = Described<IShippingMethod>(file, "Courier");
+        var air = Described<IShippingMethod>(file, "Air");
+        var cash = Described<IPaymentMethod>(file, "Cash");
+        var thanks = Described<IComment>(file, "Thanks");
+        var radio = Described<IReferralSource>(file, "Radio");
 
         var container = file.Service<ISalesAndPurchasesInfoContainerService>().GetCompositeObject().ObjectContainer;
 
-        Assert.Equal(new[] { air, courier }, container.ShippingMethods);
-        Assert.Equal(new[] { cash }, container.PaymentMethods);
-        Assert.Equal(new[] { thanks }, container.Comments);
-        Assert.Equal(new[] { radio }, container.ReferralSources);
+        Assert.Equal(new[] { (air.Id, "Air"), (courier.Id, "Courier") }, container.ShippingMethods.Select(m => (m.Id, m.Description)));
+        Assert.Equal((cash.Id, "Cash"), container.PaymentMethods.Select(m => (m.Id, m.Description)).Single());
+        Assert.Equal((thanks.Id, "Thanks"), container.Comments.Select(c => (c.Id, c.Description)).Single());
+        Assert.Equal((radio.Id, "Radio"), container.ReferralSources.Select(r => (r.Id, r.Description)).Single());
     }
 
     [Fact]
@@ -738,7 +751,7 @@ public class PayrollTests
         Assert.Empty(service.GetValidationRules(typeof(ISuperannuationFund)));
     }
 
-    internal static T Summary<T>(CompanyFile file, string description) where T : class
+    internal static T Described<T>(CompanyFile file, string description) where T : class, IEntity
     {
         var summary = file.Stored<T>();
         typeof(T).GetProperty("Description").SetValue(summary, description);

@@ -454,4 +454,17 @@ public class PurchasesTests
         Assert.True(loaded.HasBackOrderLink);
         Assert.Equal(2, loaded.OrderAndQuoteSummaries.Count(s => s.PurchaseType == PurchaseRegisterType.PurchaseOrder));
     }
+
+    [Fact]
+    public void BalancesSupplierContainerOffersTheStoredSupplierCards()
+    {
+        var purchases = new Purchases();
+        var ink = purchases.File.Stored<ICard>();
+        (ink.Type, ink.CompanyName) = (CardType.Supplier, "Ink Co");
+        purchases.File.Stored<ICard>().Type = CardType.Customer;
+
+        var container = purchases.Service<IBalancesSupplierContainerService>().GetBalancesSupplierContainer(null).ObjectContainer;
+
+        Assert.Equal(new[] { (purchases.Supplier.Id, "Paper Supplies"), (ink.Id, "Ink Co") }, container.SupplierLookups.Select(s => (s.Id, s.CompanyName)));
+    }
 }

@@ -146,9 +146,9 @@ public class SalesRulesTests
         SalesTests.Default(file, DefaultAccountSettingType.UndepositedFundsAccount);
         var methods = new[] { PaymentType.CreditCard, PaymentType.Cash, PaymentType.CreditCard }.Select(type =>
         {
-            var lookup = file.Stored<IPaymentMethodLookup>();
-            lookup.Type = type;
-            return lookup.Id;
+            var method = file.Stored<IPaymentMethod>();
+            method.Type = type;
+            return method.Id;
         }).ToArray();
         Func<int, int> id = i => i < 0 ? 404 : methods[i];
         var reset = new SaleOrderResetParameters { CardId = file.Stored<ICard>().Id, LastPaymentMethodId = id(last), DefaultPaymentMethodId = id(sessionDefault) };

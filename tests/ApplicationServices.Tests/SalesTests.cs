@@ -589,7 +589,7 @@ public class SalesTests
         var file = TestCompanyFile.Open();
         Default(file, DefaultAccountSettingType.DefaultBankAccount);
         Default(file, DefaultAccountSettingType.UndepositedFundsAccount);
-        var cash = file.Stored<IPaymentMethodLookup>();
+        var cash = file.Stored<IPaymentMethod>();
         cash.Type = PaymentType.Cash;
         var customer = file.Stored<ICard>();
         var quote = file.New<ISaleQuote>();
