@@ -192,4 +192,25 @@ public class ImportExportRulesTests
         Assert.Throws<HuxleyApplicationException>(() => export.ExportData("TAB", new[] { new PropertyMapping { ColumnNumber = 0, Property = "Colour" } }, null));
         Assert.Throws<HuxleyApplicationException>(() => export.ExportData("XLS", identifier, null));
     }
+
+    [Fact]
+    public void AnAccountWithTransactionsInItsBankRegisterStaysADetailAccount()
+    {
+        var file = TestCompanyFile.Open();
+        var bank = ImportExportTests.StoredAccount(file, "1-1180", "Bank");
+        var transfer = file.Stored<IJournalTransaction>();
+        transfer.DateOccurred = new DateTime(2025, 3, 1);
+        foreach (var isCredit in new[] { false, true })
+        {
+            var line = file.New<IJournalLine>();
+            (line.AccountId, line.IsCredit, line.Amount.Value) = (bank.Id, isCredit, 50m);
+            transfer.JournalLines.Add(line);
+        }
+
+        var result = file.Service<IAccountImportService>().Import(file, ImportExportFile.Tab("AccountNumber\tAccountName\tIsHeader", "11180\tBank\tH"),
+            DuplicateCheckMode.Update, IdentifyBy.Identifier).Single();
+
+        Assert.Contains(ValidationCodes.ImportRecordAccountHeaderBankRegisterUseNotPermitted, result.ValidationResults.Select(v => v.Code));
+        Assert.False(bank.IsHeader);
+    }
 }

@@ -480,11 +480,14 @@ public class PayrollTests
         var settings = file.Service<IPayrollSettingsService>().GetPayrollSettings();
         var account = file.Stored<IDefaultAccountSetting>();
         var card = file.Stored<ICard>();
+        card.Type = CardType.Employee;
+        file.Stored<ICard>().Type = CardType.Customer;
         var service = file.Service<IESAPayrollContainerService>();
 
         var container = service.GetCompositeObject().ObjectContainer;
         container.PayrollSettings.CurrentYear = 2026;
 
+        Assert.Equal(new[] { card.Id }, container.AllEmployeeLookups.Select(l => l.Id));
         Assert.True(container.HavePayrollSetting);
         Assert.Equal((settings, account), (container.PayrollSettings, container.DefaultAccountSetting.Single()));
         Assert.True(service.ProcessContainer(container, out _));
