@@ -10,7 +10,9 @@
 // and it is a first run while no employee's payment summary is of it; the NZ employee payment events come back stored, each with the id it
 // had in the add-on; the unsent pay events are the stored ones (sending them is the new stack's, which records nothing here); a company
 // property the product knows (STPPhase2Setting) is the stored one of its name; there are payment events or pay history registers where any is
-// stored; and linking employees to a payroll category adds or removes the line of that category in their standard pay, which lists them.
+// stored; linking employees to a payroll category adds or removes the line of that category in their standard pay, which lists them; the
+// employment classification, superannuation fund and superannuation category lists are the stored ones, and a pay run's employee payment
+// templates are the stored templates of that pay run.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -27,10 +29,36 @@ namespace VALNEVIK.Huxley.BusinessLayer.Services
 {
     /// <summary>
     /// The employees of a pay frequency: those the generic service finds whose payroll details pay them at it (Group: any), with the filters
-    /// applied also of the basis, status, classifications and custom list values asked; and the weeks of the employees' timesheets in a pay period.
+    /// applied also of the basis, status, classifications and custom list values asked; and the weeks of the employees' timesheets in a pay period;
+    /// the lists of employment classifications, superannuation funds and superannuation categories (the stored ones), the employee payment templates of a pay run.
     /// </summary>
-    public class PresentationPayrollService : GenericService
+    public class PresentationPayrollService : VALNEVIK.Huxley.Presentation.API.PresentationQueryService
     {
+        public IEnumerable<IEmploymentClassificationSummary> GetEmploymentClassificationSummary()
+        {
+            return Rows<IEmploymentClassification, IEmploymentClassificationSummary>();
+        }
+
+        public IEnumerable<ISuperannuationFundSummary> GetSuperannuationFundSummary()
+        {
+            return Rows<ISuperannuationFund, ISuperannuationFundSummary>();
+        }
+
+        public IEnumerable<VALNEVIK.Huxley.API.Presentation.PresentationEntities.ISuperannuationPayrollCategorySummary> GetSuperannuationPayrollCategorySummary()
+        {
+            return Rows<ISuperannuationPayrollCategory, VALNEVIK.Huxley.API.Presentation.PresentationEntities.ISuperannuationPayrollCategorySummary>();
+        }
+
+        public IEnumerable<IEmployeePaymentTemplateSummary> GetEmployeePaymentTemplatesByPayRun(int payRunId)
+        {
+            return Stored<IEmployeePaymentTemplate>().Where(t => t.PayRunId == payRunId).Select(t =>
+            {
+                var row = Summary<IEmployeePaymentTemplateSummary>(t);
+                row.EmployeePaymentTemplateId = t.Id;
+                return row;
+            }).ToList();
+        }
+
         protected override object Invoke(MethodInfo method, object[] args)
         {
             if (method.Name == "GetTimesheetForPayroll")

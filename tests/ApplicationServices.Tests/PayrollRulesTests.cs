@@ -141,8 +141,8 @@ public class PayrollRulesTests
         payRun.Filter.EmploymentClassifications[0].EmploymentClassificationId = 5;
         file.Service<IPayrollSettingsService>().GetPayrollSettings().ActivePayRunId = payRun.Id;
         var template = file.Stored<IEmployeePaymentTemplate>();
-        var summary = file.Stored<IEmployeePaymentTemplateSummary>();
-        (summary.EmployeePaymentTemplateId, summary.PayRunId) = (template.Id, payRun.Id);
+        template.PayRunId = payRun.Id;
+        file.Stored<IEmployeePaymentTemplate>().PayRunId = payRun.Id + 1;
         var filter = GenericEntity.Create<IProcessPayrollFilter>();
         filter.IsFirstLoad = true;
 
@@ -154,7 +154,7 @@ public class PayrollRulesTests
         Assert.Equal(new[] { 5 }, filter.EmploymentClassificationFilter);
         Assert.Equal(new[] { cardList.Id }, filter.CustomList3Filter);
         Assert.Empty(filter.CustomList1Filter);
-        Assert.Equal(new[] { summary }, container.EmployeePaymentTemplateSummary);
+        Assert.Equal(new[] { (template.Id, payRun.Id) }, container.EmployeePaymentTemplateSummary.Select(t => (t.EmployeePaymentTemplateId, t.PayRunId)));
         Assert.Same(template, container.AllValidatedTemplates[template.Id]);
     }
 

@@ -491,4 +491,17 @@ public class PurchasesTests
         Assert.Equal((purchases.Bill.Id, 55m), (line.PurchaseEventId, line.Amount.Value));
         Assert.Equal((77m, 0m), (purchases.Bill.GetBalanceDue(), debit.GetBalanceDue()));
     }
+
+    [Fact]
+    public void BalancesSupplierContainerOffersTheStoredSupplierCards()
+    {
+        var purchases = new Purchases();
+        var ink = purchases.File.Stored<ICard>();
+        (ink.Type, ink.CompanyName) = (CardType.Supplier, "Ink Co");
+        purchases.File.Stored<ICard>().Type = CardType.Customer;
+
+        var container = purchases.Service<IBalancesSupplierContainerService>().GetBalancesSupplierContainer(null).ObjectContainer;
+
+        Assert.Equal(new[] { (purchases.Supplier.Id, "Paper Supplies"), (ink.Id, "Ink Co") }, container.SupplierLookups.Select(s => (s.Id, s.CompanyName)));
+    }
 }
