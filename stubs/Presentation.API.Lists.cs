@@ -26,6 +26,7 @@
 //   items by name or description, supplier item number and primary supplier's name (each a part, in any case; the item type names no kinds to filter
 //   by); on order (committed) is the units of the item's lines on open purchase (sale) orders; an item has sales (purchases) where a stored sale
 //   (bill) has an item line of it;
+// - reportable payments: the bills and purchase orders of the suppliers who report taxable payments;
 // - card file: the aged analysis is the customer's sales (the supplier's bills) dated up to the day with a balance due, by the days past their due
 //   date (past their date, without transaction terms); the card summaries are the stored cards;
 // - lookups: the card lookups (all, by id, the suppliers', the employees', those of contacts and employee cards) are the stored cards; the contact
@@ -723,6 +724,16 @@ namespace VALNEVIK.Huxley.Presentation.API
                 (row.AccountRecordId, row.CurrentBalance) = (a.Id, Figures.AccountBalance(CompanyFile, a.Id));
                 return row;
             }).ToList();
+        }
+    }
+
+    public class PresentationReportablePaymentsService : PresentationQueryService
+    {
+        public IEnumerable<IReportableTransactionsSummary> GetReportableTransactions(VALNEVIK.Huxley.API.Compliance.IReviewReportableTransactionsFilter filter)
+        {
+            var reporting = Stored<ISupplier>().Where(s => s.BuyingDetails.TaxablePaymentsReporting).Select(s => s.Id).ToList();
+            return Stored<IPurchaseEvent>().Select(b => Tuple.Create((IEntity)b, b.CardId)).Concat(Stored<IPurchaseOrder>().Select(o => Tuple.Create((IEntity)o, o.CardId)))
+                .Where(p => p.Item2.HasValue && reporting.Contains(p.Item2.Value)).Select(p => Summary<IReportableTransactionsSummary>(p.Item1)).ToList();
         }
     }
 

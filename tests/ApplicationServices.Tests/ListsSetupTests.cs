@@ -332,10 +332,19 @@ public class ListsSetupTests
     public void ReviewReportableTransactionsContainerListsTheReportableTransactions()
     {
         var file = TestCompanyFile.Open();
-        var transaction = file.Stored<IReportableTransactionsSummary>();
+        var (reporting, other) = (file.Stored<ISupplier>(), file.Stored<ISupplier>());
+        reporting.BuyingDetails.TaxablePaymentsReporting = true;
+        IPurchaseEvent Bill(ISupplier supplier)
+        {
+            var bill = file.New<IPurchaseEvent>();
+            bill.CardId = supplier.Id;
+            return file.Stored(bill);
+        }
+        var reported = Bill(reporting);
+        Bill(other);
         var service = file.Service<IReviewReportableTransactionsContainerService>();
         var container = service.GetReportableTransactionsContainer(null, null).ObjectContainer;
-        Assert.Equal(new[] { transaction }, container.ReportableTransactionsList);
+        Assert.Equal(new[] { reported.Id }, container.ReportableTransactionsList.Select(t => t.Id));
 
         container.ChangedTransactionList = new List<VALNEVIK.Huxley.API.Compliance.IReportablePaymentDTO>();
         Assert.True(service.ProcessContainer(container, out _));
