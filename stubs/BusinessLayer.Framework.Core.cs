@@ -3,6 +3,7 @@
 // and the generic entity and generic service stand-ins over the company file's entity store. No business rules are rebuilt here, but for
 // the reversal of a document (GetReversal): a new one of its values and lines, its amounts negated; the generic service asks the
 // documents' rules (BusinessLayer.Services.Documents.cs: totals, inclusive tax, conversions, templates, numbers) first.
+// A new entity (GetNew..., Create..., a new line) has the business layer's defaults: it is active (visible) and its text is empty where none is given.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -584,7 +585,7 @@ namespace VALNEVIK.Huxley.BusinessLayer.Framework.Core
     /// <summary>
     /// Implements any business service contract by the names of its members, against the company file's store (after the documents' rules,
     /// Documents.Answers, which answer first where a member is theirs):
-    /// GetNew.../Create.../Get...Line() make a new entity (arguments set the properties of the same name; GetNewEmployee sets its Type to Employee), GetItemById, GetAll.../GetItems,
+    /// GetNew.../Create.../Get...Line() make a new entity (arguments set the properties of the same name; GetNewEmployee sets its Type to Employee; it is visible, its text empty where none is given), GetItemById, GetAll.../GetItems,
     /// Get&lt;Qualifier&gt;...s (the entities whose Is&lt;Qualifier&gt; flag is set), Get...(keys) (the entity of each key's values),
     /// Get...By&lt;Property&gt;(value), Get...IdBy&lt;Property&gt;(value) (the ids of the service's entities it finds: GetPurchasesIdByEventId(eventId)), Get&lt;X&gt;IdsBy&lt;Property&gt;(values)
     /// (of a service of no entity: the ids of the stored I&lt;X&gt; ones found so, GetEmployeeIdsByPaymentFrequency(...)), a list getter handed the id of what its entities belong to
@@ -667,6 +668,7 @@ namespace VALNEVIK.Huxley.BusinessLayer.Framework.Core
                 {
                     kind.SetValue(entity, Enum.Parse(kind.PropertyType, name.Substring(6)));
                 }
+                NewDefaults(entity, properties);
                 return entity;
             }
             if (name.StartsWith("Insert", StringComparison.Ordinal) && args.Length == 0 && typeof(IEntity).IsAssignableFrom(returnType))
@@ -823,6 +825,23 @@ namespace VALNEVIK.Huxley.BusinessLayer.Framework.Core
             }
             CallsFor(_companyFile).Add(new KeyValuePair<string, object[]>(name, args));
             return GenericEntity.DefaultOf(returnType);
+        }
+
+        /// <summary>
+        /// The business layer's defaults of a new entity: it is active (visible, where it has the flag) and its text is empty where none was given
+        /// (a text that a wider contract hides under a value of another type, IUserPropertyInt's Value, is left to it).
+        /// </summary>
+        private static void NewDefaults(object entity, List<PropertyInfo> properties)
+        {
+            var texts = properties.Where(p => p.PropertyType == typeof(string) && p.GetIndexParameters().Length == 0 && properties.All(o => o.Name != p.Name || o.PropertyType == typeof(string)));
+            foreach (var property in texts.Where(p => p.GetValue(entity) == null))
+            {
+                property.SetValue(entity, string.Empty);
+            }
+            foreach (var property in properties.Where(p => p.Name == "IsVisible" && p.PropertyType == typeof(bool)))
+            {
+                property.SetValue(entity, true);
+            }
         }
 
         /// <summary>The property of the contract (or the contracts it extends) of the name given, in any case.</summary>

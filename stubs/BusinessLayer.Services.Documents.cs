@@ -12,7 +12,7 @@
 //   kept as it is; the document itself is left to whoever saves it;
 // - CreateTemplateFromEvent(event): a template that keeps the event's values and lines; CreateEventFromTemplate(template): a new event with them;
 // - GetNextEventId(...): the number after the highest stored one of the service's kind (of the account handed in, where one is), its prefix and
-//   width kept; 00000001 for the first.
+//   width kept; 00000001 for the first; a kind that keeps its number as Identifier (an activity slip) is numbered by it.
 // The services of this file: the tax service (CreateTaxTransaction: the tax of an amount at a code, its share where the amount includes the tax),
 // the identifier sequences (a number set is kept; the sales numbering reads the number each kind of sale takes next), the settlements of supplier
 // debits and customer credits (a new settlement raises each bill's, invoice's or order's paid to date by what it applies and lowers the debit's or
@@ -116,9 +116,15 @@ namespace VALNEVIK.Huxley.BusinessLayer.Services
         /// <summary>The number after the highest of the documents' numbers, its prefix and width kept; 00000001 where none has one.</summary>
         internal static string NextNumber(IEnumerable<IEntity> documents)
         {
-            var highest = documents.Select(d => Property(d, "EventId") == null ? null : Property(d, "EventId").GetValue(d) as string)
-                .Where(n => !string.IsNullOrEmpty(n)).OrderBy(n => EventIdentifier.From(n).SequenceNumber).LastOrDefault();
+            var highest = documents.Select(Number).Where(n => !string.IsNullOrEmpty(n)).OrderBy(n => EventIdentifier.From(n).SequenceNumber).LastOrDefault();
             return Following(highest ?? "00000000");
+        }
+
+        /// <summary>A document's number: its EventId, or its Identifier where its kind keeps the number so (an activity slip).</summary>
+        private static string Number(IEntity document)
+        {
+            var number = Property(document, "EventId") ?? Property(document, "Identifier");
+            return number == null ? null : number.GetValue(document) as string;
         }
 
         /// <summary>The number after the one given (INV00012 after INV00011).</summary>
@@ -298,6 +304,13 @@ namespace VALNEVIK.Huxley.BusinessLayer.Services
                         ? Documents.Following(last) : Documents.NextNumber(CompanyFile.Entities(s.Value)))).ToList();
             }
             return base.Invoke(method, args);
+        }
+
+        /// <summary>The number a sequence gives next (the one after the number kept, 00000001 where none is), leaving it where it is.</summary>
+        internal static string Next(CompanyFile companyFile, IdentifierSequenceEventType type)
+        {
+            string last;
+            return Documents.Following(Kept.GetOrCreateValue(companyFile).TryGetValue(type, out last) && !string.IsNullOrEmpty(last) ? last : "00000000");
         }
     }
 

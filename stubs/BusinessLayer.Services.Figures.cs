@@ -1,13 +1,13 @@
 // Stand-in for the business layer's services (VALNEVIK.Huxley.BusinessLayer.Services), its figures: what the presentation layer's lists, balances
 // and reports, the inventory pool and the account budgets answer, computed from the company file's store in their plainest form:
 // - a sale's or bill's balance due is its amount and tax less what is paid; a purchase order's is its lines' amounts and their tax (already in the
-//   amounts where the order shows them tax inclusive) less the bill payment and settled debit lines paid towards it;
+//   amounts where the order shows them tax inclusive, by the value of its IsTaxInclusiveOnScreen) less the bill payment and settled debit lines paid towards it;
 // - a document falls due on its own due date (a sale's, where set), else its date plus its credit terms' days to pay; its early payment discount
 //   (where its terms give one) ends its date plus the terms' discount days;
 // - an account's activity is the stored journal lines on it, each counted on the account's side (a debit adds to an asset, cost of sales or
 //   expense account, a credit to the others); its balance is its opening balance and all its activity;
-// - an item's stock moves by its inventory adjustments, builds and bill item lines (their units and amounts come in) and its sale item lines
-//   (their units go out at the average cost of what came in); the inventory pool's figures "for purchases and adjustments" count those two only;
+// - an item's stock moves by its inventory adjustments, builds, bill item lines and items received (their units and amounts come in) and its sale item lines
+//   (their units go out at the average cost of what came in); the inventory pool's figures "for purchases and adjustments" count those two only (items received among the purchases);
 // - the account budgets of a date range are those of its months.
 using System;
 using System.Collections;
@@ -36,7 +36,8 @@ namespace VALNEVIK.Huxley.BusinessLayer.Services
 
         public static decimal BalanceDue(CompanyFile file, IPurchaseOrder order)
         {
-            var inclusive = order.Properties.ContainsKey(EventPropertyKeys.IsTaxInclusiveOnScreen);
+            PropertyObject shown;
+            var inclusive = order.Properties.TryGetValue(EventPropertyKeys.IsTaxInclusiveOnScreen, out shown) && shown != null && shown.ToBool();
             var total = order.Lines.Sum(l => l.Amount.Value + (inclusive || l.TaxTransaction == null ? 0m : l.TaxTransaction.EffectiveTaxAmount.Value));
             var paid = Stored<IPayBillEvent>(file).SelectMany(p => p.Lines).OfType<IPayBillToPurchaseOrderLine>().Where(l => l.PurchaseOrderId == order.Id).Sum(l => l.Amount.Value) +
                        Stored<ISettlePurchaseReturnEvent>(file).SelectMany(s => s.Lines).OfType<ISettlePurchaseReturnToPurchaseOrderLine>().Where(l => l.PurchaseOrderId == order.Id).Sum(l => l.Amount.Value);
@@ -98,6 +99,7 @@ namespace VALNEVIK.Huxley.BusinessLayer.Services
             var movements = Stored<IInventoryAdjustmentEvent>(file).SelectMany(e => e.Lines.Select(l => new StockMovement(StockMovementKind.Adjustment, e.Id, e.DateOccurred, l.ItemId, l.LocationId, l.UnitCount ?? 0m, l.TotalAmount ?? 0m)))
                 .Concat(Stored<IBuildItemEvent>(file).SelectMany(e => e.Lines.Select(l => new StockMovement(StockMovementKind.Build, e.Id, e.DateOccurred, l.ItemId, l.LocationId, l.UnitCount ?? 0m, l.Amount ?? 0m))))
                 .Concat(Stored<IPurchaseEvent>(file).SelectMany(e => e.Lines.OfType<IPurchaseEventItemLine>().Select(l => new StockMovement(StockMovementKind.Purchase, e.Id, e.DateOccurred, l.ItemId, l.LocationId, l.UnitCount, LineAmount(l)))))
+                .Concat(Stored<IReceiveItemEvent>(file).SelectMany(e => e.Lines.Select(l => new StockMovement(StockMovementKind.Purchase, e.Id, e.DateOccurred, l.ItemId, l.LocationId, l.UnitCount, l.Amount.Value))))
                 .Concat(Stored<ISaleEvent>(file).SelectMany(e => e.Lines.OfType<ISaleEventItemLine>().Select(l => new StockMovement(StockMovementKind.Sale, e.Id, e.DateOccurred, l.ItemId, l.LocationId, -l.UnitCount, null))));
             return movements.Where(m => m.ItemId == itemId && (locationId == null || m.LocationId == null || m.LocationId == locationId) && Within(m.Date, null, upTo)).OrderBy(m => m.Date).ToList();
         }

@@ -1,6 +1,7 @@
 // Stand-in for the presentation layer's reports (VALNEVIK.Huxley.Presentation.API.Reporting): the reports the BAS link job runs, summed from the
 // company file's store over the period asked for (the accounting basis and 13th period aside): the GST report sums the stored sales' and bills'
-// lines by the tax codes of their tax (each code a consolidated one includes) and rates: their value without the tax, and the tax collected or paid;
+// lines by the tax codes of their tax (each code a consolidated one includes) and rates: their value without the tax (taken out where the document's
+// IsTaxInclusiveOnScreen is true), and the tax collected or paid;
 // account activity sums the journal lines on the account (BusinessLayer.Services.Figures.cs); payroll category activity is the stored pays' lines
 // of the category.
 using System;
@@ -117,7 +118,8 @@ namespace VALNEVIK.Huxley.Presentation.API.Reporting
         private static void Add(IDictionary<string, PropertyObject> properties, IEnumerable<Tuple<object, ITaxTransaction>> lines,
             Dictionary<int, Dictionary<double, decimal>> values, Dictionary<int, Dictionary<double, decimal>> taxes)
         {
-            var inclusive = properties.ContainsKey(EventPropertyKeys.IsTaxInclusiveOnScreen);
+            PropertyObject shown;
+            var inclusive = properties.TryGetValue(EventPropertyKeys.IsTaxInclusiveOnScreen, out shown) && shown != null && shown.ToBool();
             foreach (var line in lines.Where(l => l.Item2 != null))
             {
                 var tax = line.Item2;

@@ -52,6 +52,20 @@ namespace ApplicationServices.Tests
                 Supplier.PaymentDetails.BankDetails.BankNumber = "063-001";
                 cards.InsertItem(Supplier);
 
+                CashPayment = NewPayment();
+                CashPayment.Lines.Add(BillLine(owed));
+            }
+
+            public ICashPaymentEvent NewPayment()
+            {
+                var payment = CompanyFile.Service<ICashPaymentService>().GetNewItem();
+                payment.AccountId = Account.Id;
+                return payment;
+            }
+
+            /// <summary>A line paying a new bill payment of the supplier (paid from the account) that owes what is given.</summary>
+            public ICashPaymentEventElectronicPaymentFromPayBillLine BillLine(decimal owed)
+            {
                 var bills = CompanyFile.Service<IPayBillEventService>();
                 var bill = bills.GetNewItem();
                 bill.AccountId = Account.Id;
@@ -67,13 +81,9 @@ namespace ApplicationServices.Tests
                 credit.Amount.Value = owed;
                 journal.JournalLines.Add(credit);
                 journals.InsertItem(journal);
-
-                var payments = CompanyFile.Service<ICashPaymentService>();
-                CashPayment = payments.GetNewItem();
-                CashPayment.AccountId = Account.Id;
-                var line = payments.GetNewElectronicPaymentFromPayBillLine();
+                var line = CompanyFile.Service<ICashPaymentService>().GetNewElectronicPaymentFromPayBillLine();
                 line.PayBillEventId = bill.Id;
-                CashPayment.Lines.Add(line);
+                return line;
             }
 
             public IPaymentsService Service
@@ -213,6 +223,32 @@ namespace ApplicationServices.Tests
 
             Assert.Contains(results, r => r.Code == ValidationCodes.ZeroPaymentAmountPayments && r.Severity == Severity.Warning);
             Assert.Contains(results, r => r.Code == ValidationCodes.PaymentOutsideTransmissionDate && r.Severity == Severity.Error);
+        }
+
+        [Fact]
+        public void PrepareElectronicPaymentsRefusesBillsAlreadyInABankFileAndOffersTheNextNumber()
+        {
+            var payment = new Payment(ComplianceRegion.Australia, "12345678", "98765432");
+            payment.CashPayment.Lines.Add(payment.BillLine(80m));
+            var service = payment.CompanyFile.Service<IPrepareElectronicPaymentsContainerService>();
+            PrepareElectronicPaymentsContainer Container(ICashPaymentEvent cashPayment)
+            {
+                return new PrepareElectronicPaymentsContainer { CashPayment = cashPayment, ComplianceRegion = ComplianceRegion.Australia, DateOccurred = DateTime.Today };
+            }
+            Assert.Equal("00000001", service.GetNewContainer().CashPaymentNextEventId);
+            Assert.True(service.ProcessContainerCustom(Container(payment.CashPayment), out _, out _));
+            var again = payment.NewPayment();
+            foreach (ICashPaymentEventElectronicPaymentFromPayBillLine paid in payment.CashPayment.Lines)
+            {
+                var line = payment.CompanyFile.Service<ICashPaymentService>().GetNewElectronicPaymentFromPayBillLine();
+                line.PayBillEventId = paid.PayBillEventId;
+                again.Lines.Add(line);
+            }
+
+            Assert.False(service.ProcessContainerCustom(Container(again), out var results, out _));
+
+            Assert.Equal(2, results.Count(r => r.Code == ValidationCodes.OriginalEventHasAlreadyBeenProcessed));
+            Assert.Equal(("00000001", "00000002"), (payment.CashPayment.EventId, service.GetNewContainer().CashPaymentNextEventId));
         }
     }
 }

@@ -124,11 +124,9 @@ public class CoreTests
     }
 
     [Fact]
-    public void PreferencesContainerTurningOnMultiCurrencyCreatesTheGainLossAccount()
+    public void PreferencesContainerTurningOnMultiCurrencyInANewFileCreatesTheGainLossAccountAndTheCurrencyList()
     {
         var file = TestCompanyFile.Open();
-        var gainLoss = file.Stored<IDefaultAccountSetting>();
-        gainLoss.SettingType = DefaultAccountSettingType.ExchangeRateVarianceAccountId;
         var service = file.Service<IPreferencesContainerService>();
         var container = service.GetCompositeObject().ObjectContainer;
 
@@ -136,7 +134,10 @@ public class CoreTests
         Assert.True(container.CompanyPreferences.UseMultiCurrency);
         service.ProcessContainer(container);
 
-        Assert.True(file.Service<IAccountService>().ItemExists(gainLoss.AccountId.Value));
+        var gainLoss = file.Service<IDefaultAccountSettingsService>().GetDefaultAccount(DefaultAccountSettingType.ExchangeRateVarianceAccountId);
+        var account = file.Service<IAccountService>().GetItemById(gainLoss.AccountId.Value);
+        Assert.Equal(("4-9999", "Currency Gain/Loss", AccountType.Income), (account.Identifier, account.AccountName, account.AccountType));
+        Assert.Equal(new[] { "AUD" }, file.Service<ICurrencyService>().GetAllItems().Select(c => c.Code));
     }
 
     [Fact]
@@ -224,7 +225,7 @@ public class CoreTests
         service.Insert(customer);
         var supplier = service.GetNewSupplier("Jo Smith", true);
 
-        Assert.Equal(("Acme Pty Ltd", null, 500m, 9), (customer.CompanyName, customer.Name, customer.SellingDetails.CreditLimit.Value, customer.SellingDetails.IncomeAccountId));
+        Assert.Equal(("Acme Pty Ltd", "", 500m, 9), (customer.CompanyName, customer.Name, customer.SellingDetails.CreditLimit.Value, customer.SellingDetails.IncomeAccountId));
         Assert.Equal(("Jo Smith", true, 250m), (supplier.Name, supplier.IsIndividual, supplier.BuyingDetails.CreditLimit.Value));
         Assert.True(file.Service<ICardService>().ItemExists(customer.Id));
     }

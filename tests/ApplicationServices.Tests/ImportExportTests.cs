@@ -235,7 +235,7 @@ public class ImportExportTests
         var sales = accounts.GetAccountByIdentifier("4-1000");
         Assert.Equal(("Current Assets", true), (header.AccountName, header.IsHeader));
         Assert.Equal((SubAccountType.Bank, 1500m, (int?)gst.Id), (bank.SubType, bank.OpeningBalance.Value, bank.TaxCodeId));
-        Assert.Equal((SubAccountType.Income, CashFlowClassification.OperatingActivities), (sales.SubType, sales.ClassificationForStatementOfCashFlow));
+        Assert.Equal((SubAccountType.Income, CashFlowClassification.OperatingActivities, true), (sales.SubType, sales.ClassificationForStatementOfCashFlow, sales.IsVisible));
     }
 
     [Fact]
@@ -448,7 +448,7 @@ public class ImportExportTests
 
         ImportExportFile.AssertNoErrors(writeDown);
         Assert.Contains(tooMany.SelectMany(r => r.ValidationResults), v => v.Code == ValidationCodes.NegativeQuantityOnHand);
-        Assert.Equal(new[] { null, "IA2" }, file.Service<IInventoryAdjustmentEventService>().GetAllItems().Select(a => a.EventId));
+        Assert.Equal(new[] { "", "IA2" }, file.Service<IInventoryAdjustmentEventService>().GetAllItems().Select(a => a.EventId));
         Assert.Contains(tooMany.SelectMany(r => r.ValidationResults), v => v.Code == ValidationCodes.NegativeQuantityOnHand);
     }
 

@@ -412,8 +412,8 @@ public class ImportExportTransactionsTests
         var bill = file.Service<IPurchaseEventService>().GetAllItems().Single();
         Assert.Equal(("00000201", supplier.Id, new DateTime(2026, 7, 10)), (bill.EventId, bill.CardId.Value, bill.DateOccurred));
         Assert.Equal(new[] { ("Paper", 100m, gst.Id, 10m), ("Toner", 60m, gst.Id, 6m) },
-            bill.Lines.Where(l => l.Description != null).Select(l => (l.Description, l.Amount.Value, l.TaxTransaction.TaxCodeId, l.TaxTransaction.EffectiveTaxAmount.Value)));
-        Assert.All(bill.Lines.Where(l => l.Description != null), l => Assert.Equal(stationery.Id, l.AccountId));
+            bill.Lines.Where(l => !string.IsNullOrEmpty(l.Description)).Select(l => (l.Description, l.Amount.Value, l.TaxTransaction.TaxCodeId, l.TaxTransaction.EffectiveTaxAmount.Value)));
+        Assert.All(bill.Lines.Where(l => !string.IsNullOrEmpty(l.Description)), l => Assert.Equal(stationery.Id, l.AccountId));
     }
 
     [Fact]
@@ -915,5 +915,18 @@ public class ImportExportTransactionsTests
         job.Identifier = number;
         job.Name = "Job " + number;
         return jobs.InsertItem(job);
+    }
+
+    [Fact]
+    public void RetailManagerImportStoresTheSuppliersOfItsSupplierRows()
+    {
+        var file = TestCompanyFile.Open();
+        var service = file.Service<IRetailManagerImportService>();
+        var data = service.OpenData(new MemoryStream(Encoding.UTF8.GetBytes(string.Join("\r\n", "Retail Manager Export,Version 3", "1,Paper Co,,1 High St", "1,Toner Ltd,,2 Low St"))));
+        service.GetHeader(data);
+
+        ImportExportFile.AssertNoErrors(service.ImportData(data, false).ToList());
+
+        Assert.Equal(new[] { ("Paper Co", true), ("Toner Ltd", true) }, file.Service<ICardService>().GetAllSuppliers().Select(s => (s.CompanyName, s.IsVisible)));
     }
 }

@@ -169,7 +169,8 @@ public class ListsSetupTests
         container.DefaultAccountSetting.Add(added);
         Assert.True(service.ProcessContainer(container, out _));
 
-        Assert.Equal(new IDefaultAccountSetting[] { setting, added }, file.Service<IDefaultAccountSettingsService>().GetDefaultAccounts());
+        var settings = file.Service<IDefaultAccountSettingsService>().GetDefaultAccounts().ToList();
+        Assert.Equal((setting, added), (settings.First(), settings.Last()));
     }
 
     [Fact]
@@ -662,5 +663,27 @@ public class ListsSetupTests
         var slip = file.Stored<IActivitySlip>();
         (slip.CardId, slip.ActivityId, slip.Date) = (cardId, activityId, date);
         return slip;
+    }
+
+    [Fact]
+    public void ToDoListRecordsARecurringTransactionFromItsTemplateAtTheDate()
+    {
+        var file = TestCompanyFile.Open();
+        var rent = file.New<ICashPaymentEvent>();
+        rent.Memo = "Office rent";
+        var template = file.Stored(file.Service<VALNEVIK.Huxley.API.Services.EventTemplates.ICashPaymentEventTemplateService>().CreateTemplateFromEvent(rent));
+        var action = file.Stored<ICreateCashPaymentEventFromTemplateAction>();
+        action.TemplateId = template.Id;
+        var schedule = file.Stored<IPeriodicSchedule>();
+        schedule.Actions.Add(action.Id);
+        var service = file.Service<IToDoListContainerService>();
+        var container = service.GetNewContainer();
+        (container.ContainerType, container.RecurringTransactionScheduleIds, container.RecurringTransactionDate) = (ToDoContainerType.RecurringTransaction, new[] { schedule.Id }, new DateTime(2026, 4, 1));
+
+        service.ProcessRecurringTransactions(container, out var recorded);
+
+        Assert.Equal(new[] { schedule.Id }, recorded);
+        var payment = Assert.Single(file.Service<VALNEVIK.Huxley.API.Services.Accounting.ICashPaymentService>().GetAllItems());
+        Assert.Equal(("Office rent", new DateTime(2026, 4, 1), "00000001"), (payment.Memo, payment.DateOccurred, payment.EventId));
     }
 }

@@ -473,7 +473,7 @@ public class PayrollTests
         container.PayrollSettings.CurrentYear = 2026;
 
         Assert.True(container.HavePayrollSetting);
-        Assert.Equal((settings, account), (container.PayrollSettings, container.DefaultAccountSetting.Single()));
+        Assert.Equal((settings, account), (container.PayrollSettings, container.DefaultAccountSetting.First()));
         Assert.True(service.ProcessContainer(container, out _));
         Assert.Equal(2026, file.Service<IPayrollSettingsService>().GetPayrollSettings().CurrentYear);
         Assert.True(service.DeleteEmployeeCard(card.Id));

@@ -335,11 +335,12 @@ public class PurchasesTests
     }
 
     [Fact]
-    public void PurchaseRegisterShowsAnOrdersTotalLessItsDepositAsItsBalanceDue()
+    public void PurchaseRegisterShowsATaxExclusiveOrdersTotalLessItsDepositAsItsBalanceDue()
     {
         var purchases = new Purchases();
         var order = purchases.File.New<IPurchaseOrder>();
         (order.EventId, order.CardId, order.DateOccurred) = ("PO-7001", purchases.Supplier.Id, new DateTime(2026, 3, 4));
+        order.Properties[EventPropertyKeys.IsTaxInclusiveOnScreen] = new PropertyObject(false);
         foreach (var (amount, tax) in new[] { (100m, 10m), (118m, 11.80m) })
         {
             var line = purchases.File.New<IPurchaseOrderItemLine>();
@@ -453,5 +454,23 @@ public class PurchasesTests
         Assert.Same(purchases.Supplier, loaded.SelectedSupplier);
         Assert.True(loaded.HasBackOrderLink);
         Assert.Equal(2, loaded.OrderAndQuoteSummaries.Count(s => s.PurchaseType == PurchaseRegisterType.PurchaseOrder));
+    }
+
+    [Fact]
+    public void ItemRegisterCountsTheItemsReceivedOnAnOrderOnHand()
+    {
+        var purchases = new Purchases();
+        var drill = purchases.File.Stored<IItem>();
+        var received = purchases.File.New<IReceiveItemEvent>();
+        received.DateOccurred = new DateTime(2026, 3, 6);
+        var line = purchases.File.New<IReceiveItemEventLine>();
+        (line.ItemId, line.UnitCount, line.Amount.Value) = (drill.Id, 4m, 360m);
+        received.Lines.Add(line);
+        purchases.File.Stored(received);
+
+        var container = purchases.Service<IItemRegisterContainerService>().GetItemRegisterList(null, DateTime.Today, new DateTime(2026, 3, 1), new DateTime(2026, 3, 31), drill.Id).ObjectContainer;
+
+        Assert.Equal((4d, 360m), (container.LastOnHandQuantity, container.LastCurrentValue));
+        Assert.Equal(new[] { (received.Id, 4m, 360m) }, container.ItemRegisterList.Select(r => (r.Id, r.Quantity, r.Amount)));
     }
 }

@@ -198,20 +198,16 @@ public class SalesRulesTests
     }
 
     [Fact]
-    public void PurchaseOrderNeedsTheDefaultBankingAccountsAndAKnownWayToStart()
+    public void PurchaseOrderStartsOnANewFilesLinkedAccountsAndNeedsAKnownWayToStart()
     {
         var file = TestCompanyFile.Open();
         var service = (PurchaseOrderContainerService)file.Service<IPurchaseOrderContainerService>();
         var reset = new PurchaseOrderResetParameters { PurchaseOrderLoadAction = PurchaseOrderLoadAction.GetNew };
 
-        var banking = Assert.Throws<HuxleyDataException>(() => service.GetCompositeObjectNewContainer(null, reset));
-        file.Stored<IDefaultAccountSetting>().SettingType = DefaultAccountSettingType.BankingAccount;
-        var electronic = Assert.Throws<HuxleyDataException>(() => service.GetCompositeObjectNewContainer(null, reset));
+        Assert.True(service.GetCompositeObjectNewContainer(null, reset).ObjectContainer.PurchaseOrder.IsNew);
         reset.PurchaseOrderLoadAction = (PurchaseOrderLoadAction)99;
         var unknown = Assert.Throws<HuxleyApplicationException>(() => service.GetCompositeObjectNewContainer(null, reset));
 
-        Assert.Equal((ExceptionCodes.SystemPreferenceNotInitialised, "Default Banking Account missing"), (banking.Code, banking.Message));
-        Assert.Equal((ExceptionCodes.SystemPreferenceNotInitialised, "Default Electroninc Banking Account missing"), (electronic.Code, electronic.Message));
         Assert.Equal(ExceptionCodes.CannotFullFillRequestOfPurchaseOrder, unknown.Code);
     }
 

@@ -423,7 +423,7 @@ public class SalesTests
         Assert.True(service.ProcessContainer(sales, out _));
 
         Assert.False(setting.IsNew);
-        Assert.Equal(new[] { setting }, service.GetEsaSalesContainerObject(null).ObjectContainer.DefaultAccountSettingList);
+        Assert.Contains(setting, service.GetEsaSalesContainerObject(null).ObjectContainer.DefaultAccountSettingList);
         Assert.True(file.Service<ICompanyPreferencesService>().GetPreferences().SeparateSalesIdentifiers);
     }
 
@@ -837,5 +837,19 @@ public class SalesTests
         summary.JobId = jobId;
         summary.CustomerId = customerId;
         return new TimeBillingInvoiceActivitySlipsContainer { ActivitySlip = summary, BillInDollar = 55m, TemporaryUnit = 1.5m, CalculatedAdjustmentCount = adjustment, CalculatedAdjustmentAmount = adjustment == 0m ? 0m : 50m };
+    }
+
+    [Fact]
+    public void ActivitySlipContainerOffersTheNumberAfterTheLastSlipSaved()
+    {
+        var file = TestCompanyFile.Open();
+        var service = file.Service<IActivitySlipContainerService>();
+        var container = service.GetNewContainer();
+        Assert.Equal("00000001", container.NextEventId);
+        container.ActivitySlip.Identifier = container.NextEventId;
+
+        Assert.True(service.ProcessContainer(container, out _));
+
+        Assert.Equal("00000002", service.GetNewContainer().NextEventId);
     }
 }

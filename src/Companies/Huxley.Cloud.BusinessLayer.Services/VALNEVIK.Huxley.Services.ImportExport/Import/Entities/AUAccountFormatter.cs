@@ -241,7 +241,7 @@ namespace VALNEVIK.Huxley.Services.ImportExport.Import.Entities
         {
             var currentEarningAccountSetting = companyFile.DefaultAccountSettingsService.GetDefaultAccounts()
                 .FirstOrDefault(x => x.SettingType == DefaultAccountSettingType.CurrentEarningsAccount);
-            if (currentEarningAccountSetting != null)
+            if (currentEarningAccountSetting != null && currentEarningAccountSetting.AccountId != null)
             {
                 var currentEarningAccount = companyFile.Application.CreateService<IAccountService>(companyFile).GetItemById((int)currentEarningAccountSetting.AccountId);
                 return account.Identifier == currentEarningAccount.Identifier;

@@ -702,7 +702,7 @@ namespace VALNEVIK.Huxley.Services.ImportExport.Import.Entities
         {
             var defAcc = companyFile.DefaultAccountSettingsService.GetDefaultAccounts().FirstOrDefault(x => x.SettingType == DefaultAccountSettingType.ProfitAndLoss_CurrentEarnings);
 
-            if (defAcc != null)
+            if (defAcc != null && defAcc.AccountId != null)
             {
                 var currentEarningsAccount = Cache.GetItemList<IAccount>().Where(a => a.Id == defAcc.AccountId.Value).FirstOrDefault();
                 return account.Identifier == currentEarningsAccount.Identifier;
