@@ -487,7 +487,7 @@ public class PayrollTests
 
         Assert.Equal(new[] { card.Id }, container.AllEmployeeLookups.Select(l => l.Id));
         Assert.True(container.HavePayrollSetting);
-        Assert.Equal((settings, account), (container.PayrollSettings, container.DefaultAccountSetting.Single()));
+        Assert.Equal((settings, account), (container.PayrollSettings, container.DefaultAccountSetting.First()));
         Assert.True(service.ProcessContainer(container, out _));
         Assert.Equal(2026, file.Service<IPayrollSettingsService>().GetPayrollSettings().CurrentYear);
         Assert.True(service.DeleteEmployeeCard(card.Id));

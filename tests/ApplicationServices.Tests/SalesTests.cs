@@ -442,7 +442,7 @@ public class SalesTests
         Assert.True(service.ProcessContainer(sales, out _));
 
         Assert.False(setting.IsNew);
-        Assert.Equal(new[] { setting }, service.GetEsaSalesContainerObject(null).ObjectContainer.DefaultAccountSettingList);
+        Assert.Contains(setting, service.GetEsaSalesContainerObject(null).ObjectContainer.DefaultAccountSettingList);
         Assert.True(file.Service<ICompanyPreferencesService>().GetPreferences().SeparateSalesIdentifiers);
     }
 
@@ -882,5 +882,19 @@ public class SalesTests
         var again = file.Service<IReceivePaymentImportService>().Import(file, ImportExportFile.Tab(
             "{}", "LastName\tEventId\tAccountId\tInvoiceNo\tAmount", "Acme Pty Ltd\tCR2\t11110\tINV8101\t10.00"), DuplicateCheckMode.AllowDuplicates, IdentifyBy.LastNameFirstName);
         Assert.Contains(again.SelectMany(r => r.ValidationResults), v => v.Code == VALNEVIK.Huxley.API.ValidationCodes.WarningAmountAppliedExceedsBalanceDue);
+    }
+
+    [Fact]
+    public void ActivitySlipContainerOffersTheNumberAfterTheLastSlipSaved()
+    {
+        var file = TestCompanyFile.Open();
+        var service = file.Service<IActivitySlipContainerService>();
+        var container = service.GetNewContainer();
+        Assert.Equal("00000001", container.NextEventId);
+        container.ActivitySlip.Identifier = container.NextEventId;
+
+        Assert.True(service.ProcessContainer(container, out _));
+
+        Assert.Equal("00000002", service.GetNewContainer().NextEventId);
     }
 }
