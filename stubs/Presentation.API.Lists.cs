@@ -24,14 +24,14 @@
 //   items at their selling price; auto-build lists the items that have a build list, and the components to build are the build list lines of the
 //   items handed in, each at its item's average cost, from its default sell location; the count sheet is the inventoried items; the item list finds
 //   items by name or description, supplier item number and primary supplier's name (each a part, in any case; the item type names no kinds to filter
-//   by); on order (committed) is the units of the item's lines on open purchase (sale) orders; an item has sales (purchases) where a stored sale
-//   (bill) has an item line of it;
+//   by); an item's locations are the stored locations; on order (committed) is the units of the item's lines on open purchase (sale) orders; an item
+//   has sales (purchases) where a stored sale (bill) has an item line of it;
 // - reportable payments: the bills and purchase orders of the suppliers who report taxable payments;
 // - card file: the aged analysis is the customer's sales (the supplier's bills) dated up to the day with a balance due, by the days past their due
 //   date (past their date, without transaction terms); the card summaries are the stored cards;
 // - lookups: the card lookups (all, by id, the suppliers', the employees', those of contacts and employee cards) are the stored cards; the contact
-//   log, payment method and employment classification lookups are the stored ones of their kind; those of another set type are the stored lookups
-//   named after it; the customers' total balance is their sales' balance due.
+//   log, payment method, employment classification, account (the detail accounts of the sub types asked) and currency lookups are the stored ones of
+//   their kind; those of another set type are the stored lookups named after it; the customers' total balance is their sales' balance due.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -594,6 +594,16 @@ namespace VALNEVIK.Huxley.Presentation.API
 
     public class PresentationInventoryService : PresentationQueryService
     {
+        public IEnumerable<IItemLocationSummary> GetItemLocationSummary(int itemId)
+        {
+            return Stored<ILocation>().Select(l =>
+            {
+                var row = Summary<IItemLocationSummary>(l);
+                row.LocationId = l.Id;
+                return row;
+            }).ToList();
+        }
+
         public double GetOnHandQuantity(int itemId)
         {
             return Figures.OnHand(Figures.Movements(CompanyFile, itemId));
@@ -813,6 +823,10 @@ namespace VALNEVIK.Huxley.Presentation.API
                     return Rows<IContactLog, IContactLogLookup>();
                 case SetType.PaymentMethod:
                     return GetAllPaymentMethodLookups().ToList();
+                case SetType.Account:
+                    return Accounts(a => true);
+                case SetType.Currency:
+                    return Rows<ICurrency, ICurrencyLookup>();
             }
             var contract = "I" + setType + "Lookup";
             return Stored<ILookupKey>().Where(l => l.GetType().GetInterfaces().Any(t => t.Name == contract)).ToList();
@@ -846,6 +860,24 @@ namespace VALNEVIK.Huxley.Presentation.API
         public IEnumerable<IEmploymentClassificationLookup> GetAllEmploymentClassificationLookups()
         {
             return Rows<IEmploymentClassification, IEmploymentClassificationLookup>();
+        }
+
+        public IList<IAccountLookup> GetDetailAccountLookupsBySubAccountTypes(IEnumerable<SubAccountType> subAccountTypes)
+        {
+            return Accounts(a => !a.IsHeader && subAccountTypes.Contains(a.SubType));
+        }
+
+        /// <summary>The stored accounts found, as lookups: their id, number, name, type, sub type and whether a header.</summary>
+        private List<IAccountLookup> Accounts(Func<IAccount, bool> found)
+        {
+            return Stored<IAccount>().Where(found).Select(a =>
+            {
+                var row = Summary<IAccountLookup>(a);
+                (row.IsHeader, row.SubAccountType) = (a.IsHeader, a.SubType);
+                var values = ((GenericEntity)(object)row).Values;
+                (values["Identifier"], values["AccountName"], values["AccountType"]) = (a.Identifier, a.AccountName, (int)a.AccountType);
+                return row;
+            }).ToList();
         }
 
         private List<ICardLookup> Cards(Func<ICard, bool> found)

@@ -702,9 +702,12 @@ public class ListsSetupTests
         (sold.ItemId, sold.UnitCount) = (item.Id, 2m);
         file.Stored<ISaleOrder>().Lines.Add(sold);
 
+        var (store, warehouse) = (file.Stored<ILocation>(), file.Stored<ILocation>());
+
         var container = file.Service<IItemContainerService>().GetContainerObjectById(item.Id);
 
         Assert.Equal((5m, 2m), (container.OnOrderQuantity, container.OnCommittedQuantity));
+        Assert.Equal(new[] { store.Id, warehouse.Id }, container.ItemLocationSummary.Select(l => l.LocationId));
     }
 
     [Fact]

@@ -823,12 +823,10 @@ public class SalesTests
     internal static int Default(CompanyFile file, DefaultAccountSettingType type)
     {
         var account = file.Stored<IAccount>();
+        account.SubType = SubAccountType.Bank;
         var setting = file.Stored<IDefaultAccountSetting>();
         setting.SettingType = type;
         setting.AccountId = account.Id;
-        var lookup = file.Stored<IAccountLookup>();
-        lookup.Id = account.Id;
-        lookup.SubAccountType = SubAccountType.Bank;
         return account.Id;
     }
 
