@@ -30,7 +30,7 @@
 // - card file: the aged analysis is the customer's sales (the supplier's bills) dated up to the day with a balance due, by the days past their due
 //   date (past their date, without transaction terms); the card summaries are the stored cards;
 // - lookups: the card lookups (all, by id, the suppliers', the employees', those of contacts and employee cards) are the stored cards; the contact
-//   log, payment method, employment classification, account (the detail accounts of the sub types asked) and currency lookups are the stored ones of
+//   log, payment method, employment classification, location, account (the detail accounts of the sub types asked) and currency lookups are the stored ones of
 //   their kind; those of another set type are the stored lookups named after it; the customers' total balance is their sales' balance due.
 using System;
 using System.Collections;
@@ -827,6 +827,8 @@ namespace VALNEVIK.Huxley.Presentation.API
                     return Accounts(a => true);
                 case SetType.Currency:
                     return Rows<ICurrency, ICurrencyLookup>();
+                case SetType.Location:
+                    return GetAllLocationLookups().Cast<ILookupKey>().ToList();
             }
             var contract = "I" + setType + "Lookup";
             return Stored<ILookupKey>().Where(l => l.GetType().GetInterfaces().Any(t => t.Name == contract)).ToList();
@@ -860,6 +862,16 @@ namespace VALNEVIK.Huxley.Presentation.API
         public IEnumerable<IEmploymentClassificationLookup> GetAllEmploymentClassificationLookups()
         {
             return Rows<IEmploymentClassification, IEmploymentClassificationLookup>();
+        }
+
+        public IList<ILocationLookup> GetAllLocationLookups()
+        {
+            return Rows<ILocation, ILocationLookup>();
+        }
+
+        public ILocationLookup GetLocationLookupById(int locationId)
+        {
+            return GetAllLocationLookups().FirstOrDefault(l => l.Id == locationId);
         }
 
         public IList<IAccountLookup> GetDetailAccountLookupsBySubAccountTypes(IEnumerable<SubAccountType> subAccountTypes)

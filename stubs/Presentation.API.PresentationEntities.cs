@@ -536,7 +536,7 @@ namespace VALNEVIK.Huxley.Presentation.API.PresentationEntities
     {
     }
 
-    public interface ILocationLookup : IEntity
+    public interface ILocationLookup : ILookupKey
     {
     }
 

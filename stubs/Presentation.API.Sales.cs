@@ -1,7 +1,8 @@
 // Stand-in for the presentation layer's sale registers (VALNEVIK.Huxley.Presentation.API, its sales service): the orders, quotes, invoices and
 // customer returns stored in the company file, listed as the registers show them, and the back order and build-or-buy rows a sale's stock check
-// fills in. An invoice's balance due is its amount and tax less what is paid; a return is an invoice with a balance below zero. That is the
-// presentation layer's query logic, rebuilt only as far as the sale jobs show it; its other queries are the generic service's.
+// fills in, and the discount row of a stored invoice or order by its id. An invoice's balance due is its amount and tax less what is paid; a return
+// is an invoice with a balance below zero. That is the presentation layer's query logic, rebuilt only as far as the sale jobs show it; its other
+// queries are the generic service's.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -68,12 +69,24 @@ namespace VALNEVIK.Huxley.Presentation.API
 
         public ISaleDiscountSummary GetSaleEventDiscountById(int saleEventId)
         {
-            return _generic.GetSaleEventDiscountById(saleEventId);
+            return Discount<ISaleEvent>(saleEventId);
         }
 
         public ISaleDiscountSummary GetSaleOrderDiscountById(int saleOrderId)
         {
-            return _generic.GetSaleOrderDiscountById(saleOrderId);
+            return Discount<ISaleOrder>(saleOrderId);
+        }
+
+        /// <summary>The discount row of the stored sale (order) of the id, where one is stored.</summary>
+        private ISaleDiscountSummary Discount<T>(int id) where T : IEntity
+        {
+            if (!((CompanyFile)CompanyFile).Entities(typeof(T)).Any(e => e.Id == id))
+            {
+                return null;
+            }
+            var row = GenericEntity.Create<ISaleDiscountSummary>();
+            row.Id = id;
+            return row;
         }
 
         public ICardSaleSummary GetCardSaleSummary(int cardId, DateTime? from, DateTime? to, InvoiceStatus invoiceStatus)

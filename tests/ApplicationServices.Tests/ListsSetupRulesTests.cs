@@ -119,7 +119,7 @@ public class ListsSetupRulesTests
         var file = TestCompanyFile.Open(ProductCode.Accounting, ComplianceRegion.Global);
         for (var i = 0; i < locations; i++)
         {
-            file.Stored<ILocationLookup>();
+            file.Stored<ILocation>();
         }
         var component = file.Stored<IItem>();
         component.InventoriedItem.DefaultSellLocationId = componentLocation;

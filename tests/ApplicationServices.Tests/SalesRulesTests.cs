@@ -289,24 +289,21 @@ public class SalesRulesTests
     public void ReceivePaymentLoadsTheDiscountsOfTheInvoicesAndOrdersItPays()
     {
         var file = TestCompanyFile.Open();
+        var (invoice, order) = (file.Stored<ISaleEvent>(), file.Stored<ISaleOrder>());
         var payment = file.New<IReceivePaymentEvent>();
         var invoiceLine = file.New<IReceivePaymentToSaleEventLine>();
-        invoiceLine.SaleEventId = 31;
+        invoiceLine.SaleEventId = invoice.Id;
         var orderLine = file.New<IReceivePaymentToSaleOrderLine>();
-        orderLine.SaleOrderId = 32;
+        orderLine.SaleOrderId = order.Id;
         payment.Lines.Add(invoiceLine);
         payment.Lines.Add(orderLine);
         payment.Lines.Add(file.New<IReceivePaymentToSaleEventLine>());
         file.Stored(payment);
-        var invoiceDiscount = file.Stored<ISaleDiscountSummary>();
-        invoiceDiscount.Id = 31;
-        var orderDiscount = file.Stored<ISaleDiscountSummary>();
-        orderDiscount.Id = 32;
 
         var container = file.Service<IReceivePaymentContainerService>().GetContainerObjectById(payment.Id);
 
-        Assert.Equal(new Dictionary<int, ISaleDiscountSummary> { { 31, invoiceDiscount } }, container.SaleEventDiscountSummaries);
-        Assert.Equal(new Dictionary<int, ISaleDiscountSummary> { { 32, orderDiscount } }, container.SaleOrderDiscountSummaries);
+        Assert.Equal(new[] { (invoice.Id, invoice.Id) }, container.SaleEventDiscountSummaries.Select(d => (d.Key, d.Value.Id)));
+        Assert.Equal(new[] { (order.Id, order.Id) }, container.SaleOrderDiscountSummaries.Select(d => (d.Key, d.Value.Id)));
     }
 
     [Fact]
