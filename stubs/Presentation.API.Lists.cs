@@ -8,7 +8,8 @@
 //   balance, and an account is on the credit side when it is a liability, equity or income account; a customer's jobs are those of its card;
 // - banking: an account's bank register is the transactions with lines on it within the dates; a template's schedules are those with an action that
 //   creates from it; an account's unreconciled lines are its stored journal lines not cleared, of transactions dated up to the statement date (within
-//   the dates of a bank feed's filter); the transaction journal finds the lines by account, dates, journal type, event numbers, amounts and memo;
+//   the dates of a bank feed's filter); a business event is reconciled when a line of its journal transaction is cleared; the transaction journal
+//   finds the lines by account, dates, journal type, event numbers, amounts and memo;
 // - recurring transactions: a schedule is of sales or of purchases as the transactions its actions create (or prompt for) are;
 // - to do list: the open sales and bills are those with a balance due, at their due dates; the expiring discounts are the open bills whose early
 //   payment discount has not ended yet, at the day it ends; the open sale and purchase orders at their promised dates; the stock alerts are the
@@ -17,8 +18,9 @@
 //   purchase of the list, Print and Email only those also intended to be printed or emailed; a sale is of the type of its lines (item, professional,
 //   time billing, else service); statements go to the customers with open sales (of invoices) or with any sales (of activities); receipts are the
 //   cash receipts and customer payments, to print those not yet printed, to email those not yet emailed (printing and emailing records it on the
-//   stored documents: Services.API.EntityServices.cs), so each list follows the stored state; advices are the stored payments (bill payments, refunds, spend money of the screen named) found by card,
-//   cheque numbers, the card's custom list values, dates and whether printed (cards keep no identifiers here: that filter finds every card);
+//   stored documents: Services.API.EntityServices.cs), so each list follows the stored state; advices are the stored payments (bill payments,
+//   refunds, spend money of the screen named) found by card, cheque numbers, the card's custom list values, dates and whether printed (cards keep no
+//   identifiers here: that filter finds every card);
 // - time billing: an activity slip is in progress while it has units left to bill (its units and adjustment less those billed), else completed;
 // - inventory: on hand and value are the item's stock movements (to the day given), which the item register lists; set item prices lists the sold
 //   items at their selling price; auto-build lists the items that have a build list, and the components to build are the build list lines of the
@@ -28,10 +30,11 @@
 //   has sales (purchases) where a stored sale (bill) has an item line of it;
 // - reportable payments: the bills and purchase orders of the suppliers who report taxable payments;
 // - card file: the aged analysis is the customer's sales (the supplier's bills) dated up to the day with a balance due, by the days past their due
-//   date (past their date, without transaction terms); the card summaries are the stored cards;
+//   date (past their date, without transaction terms); the card summaries are the stored cards; a customer's selling details are its card's;
 // - lookups: the card lookups (all, by id, the suppliers', the employees', those of contacts and employee cards) are the stored cards; the contact
-//   log, payment method, employment classification, location, account (the detail accounts of the sub types asked) and currency lookups are the stored ones of
-//   their kind; those of another set type are the stored lookups named after it; the customers' total balance is their sales' balance due.
+//   log, payment method, employment classification, location, item, account (the detail accounts of the sub types asked, or linked to a bank feed)
+//   and currency lookups are the stored ones of their kind; those of another set type are the stored lookups named after it; the customers' total
+//   balance is their sales' balance due.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -159,6 +162,12 @@ namespace VALNEVIK.Huxley.Presentation.API
                     row.Credit = l.Item2.IsCredit ? l.Item2.Amount.Value : 0m;
                     return row;
                 }).ToList();
+        }
+
+        public BusinessEventApprovedReconciledStatus GetBusinessEventApprovedReconciledStatus(int businessEventId)
+        {
+            return Stored<IJournalTransaction>().Any(t => t.EventId == businessEventId && t.JournalLines.Any(l => l.Cleared))
+                ? BusinessEventApprovedReconciledStatus.Reconciled : BusinessEventApprovedReconciledStatus.None;
         }
 
         public IEnumerable<IScheduleList> GetRecurringTransactions()
@@ -749,6 +758,18 @@ namespace VALNEVIK.Huxley.Presentation.API
 
     public class PresentationCardFileService : PresentationQueryService
     {
+        public ICustomerSellingDetailsSummary GetCustomerSellingDetailsSummary(int cardId)
+        {
+            var customer = Stored<ICustomer>().FirstOrDefault(c => c.Id == cardId);
+            if (customer == null)
+            {
+                return null;
+            }
+            var row = Summary<ICustomerSellingDetailsSummary>(customer);
+            row.BillingRate = customer.SellingDetails.BillingRate;
+            return row;
+        }
+
         public IAgedAnalysis GetAgedReceivableAnalysis(int cardId, DateTime asOfDate, bool isUseTransactionTerms)
         {
             return Aged(Stored<ISaleEvent>().Where(s => s.CardId == cardId && s.DateOccurred.Date <= asOfDate.Date)
@@ -862,6 +883,22 @@ namespace VALNEVIK.Huxley.Presentation.API
         public IEnumerable<IEmploymentClassificationLookup> GetAllEmploymentClassificationLookups()
         {
             return Rows<IEmploymentClassification, IEmploymentClassificationLookup>();
+        }
+
+        public ICurrencyLookup GetCurrencyLookupById(int id)
+        {
+            return Rows<ICurrency, ICurrencyLookup>().FirstOrDefault(c => c.Id == id);
+        }
+
+        public IItemLookup GetItemLookupById(int itemId)
+        {
+            return Rows<IItem, IItemLookup>().FirstOrDefault(i => i.Id == itemId);
+        }
+
+        public IEnumerable<IAccountLookup> GetDetailAccountLookupsForAssociatedBankFeeds()
+        {
+            var linked = Stored<IBankFeedAccount>().Select(f => f.AccountId).ToList();
+            return Accounts(a => !a.IsHeader && linked.Contains(a.Id));
         }
 
         public IList<ILocationLookup> GetAllLocationLookups()

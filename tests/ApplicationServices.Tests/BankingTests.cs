@@ -517,15 +517,21 @@ namespace ApplicationServices.Tests
             var bank = file.Stored<IAccount>();
             var deposits = Journal(file, new DateTime(2024, 3, 4), bank.Id, 1000m, 450m, 89.90m, -75m);
             deposits.JournalLines[0].Cleared = true;
+            var (receipt, refund) = (file.Stored<ICashReceiptEvent>(), file.Stored<ICashReceiptEvent>());
+            Journal(file, new DateTime(2024, 3, 5), bank.Id, 30m).EventId = receipt.Id;
+            var refunded = Journal(file, new DateTime(2024, 3, 5), bank.Id, 60m);
+            refunded.EventId = refund.Id;
             var service = file.Service<IReconcileAccountsContainerService>();
             var filter = new ReconcileAccountsFilterDTO(bank.Id) { StatementDate = new DateTime(2024, 3, 31) };
             var before = service.GetReconcileAccountsContainerObject(null, filter).ObjectContainer;
 
-            Assert.True(service.Reconcile(before.ReconcileAccountSummaryList.Take(2), filter.StatementDate, out _, false));
+            Assert.True(service.Reconcile(before.ReconcileAccountSummaryList.Where((l, i) => i < 2 || i == 3), filter.StatementDate, out _, false));
 
             var after = service.GetReconcileAccountsContainerObject(null, filter).ObjectContainer;
-            Assert.Equal((1000m, 1539.90m), (before.ReconcileTotal, after.ReconcileTotal));
-            Assert.Equal(deposits.JournalLines[3].Id, Assert.Single(after.ReconcileAccountSummaryList).JournalLineId);
+            Assert.Equal((1000m, 1569.90m), (before.ReconcileTotal, after.ReconcileTotal));
+            Assert.Equal(new[] { deposits.JournalLines[3].Id, refunded.JournalLines[0].Id }, after.ReconcileAccountSummaryList.Select(l => l.JournalLineId));
+            var receiveMoney = file.Service<IReceiveMoneyContainerService>();
+            Assert.Equal((true, false), (receiveMoney.GetContainerObjectById(receipt.Id).IsJournalTransactionWithReconciledLine, receiveMoney.GetContainerObjectById(refund.Id).IsJournalTransactionWithReconciledLine));
             Assert.False(service.Reconcile(after.ReconcileAccountSummaryList, null));
         }
 
