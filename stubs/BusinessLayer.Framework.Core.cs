@@ -1,9 +1,10 @@
 // Stand-in for the product's service framework (VALNEVIK.Huxley.BusinessLayer.Framework.Core): the registration attribute, the service base,
 // the in-memory company file with its application (CreateService finds the class registered for a contract, else hands out the generic service),
 // and the generic entity and generic service stand-ins over the company file's entity store. No business rules are rebuilt here, but for
-// the reversal of a document (GetReversal): a new one of its values and lines, its amounts and quantities negated (the price of a unit kept); the generic service asks the
-// documents' rules (BusinessLayer.Services.Documents.cs: totals, inclusive tax, conversions, templates, numbers) first.
-// A new entity (GetNew..., Create..., a new line) has the business layer's defaults: it is active (visible) and its text is empty where none is given.
+// the reversal of a document (GetReversal): a new one of its values and lines, its amounts and quantities negated (the price of a unit kept);
+// the generic service asks the documents' rules (BusinessLayer.Services.Documents.cs: totals, inclusive tax, conversions, templates, numbers)
+// first. A new entity (GetNew..., Create..., a new line) has the business layer's defaults: it is active (visible) and its text is empty where
+// none is given.
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -1,13 +1,16 @@
 // Stand-in for the business layer's services (VALNEVIK.Huxley.BusinessLayer.Services), its figures: what the presentation layer's lists, balances
 // and reports, the inventory pool and the account budgets answer, computed from the company file's store in their plainest form:
 // - a sale's or bill's balance due is its amount and tax less what is paid; a purchase order's is its lines' amounts and their tax (already in the
-//   amounts where the order shows them tax inclusive, by the value of its IsTaxInclusiveOnScreen) less the bill payment and settled debit lines paid towards it;
+//   amounts where the order shows them tax inclusive, by the value of its IsTaxInclusiveOnScreen) less the bill payment and settled debit lines
+//   paid towards it;
 // - a document falls due on its own due date (a sale's, where set), else its date plus its credit terms' days to pay; its early payment discount
 //   (where its terms give one) ends its date plus the terms' discount days;
 // - an account's activity is the stored journal lines on it, each counted on the account's side (a debit adds to an asset, cost of sales or
-//   expense account, a credit to the others); its balance is its opening balance and all its activity;
-// - an item's stock moves by its inventory adjustments, builds, bill item lines and items received (their units and amounts come in) and its sale item lines
-//   (their units go out at the average cost of what came in); the inventory pool's figures "for purchases and adjustments" count those two only (items received among the purchases);
+//   expense account, a credit to the others); its balance is its opening balance and all its activity; its reconciled total the activity of its
+//   cleared lines;
+// - an item's stock moves by its inventory adjustments, builds, bill item lines and items received (their units and amounts come in) and its sale
+//   item lines (their units go out at the average cost of what came in); the inventory pool's figures "for purchases and adjustments" count those
+//   two only (items received among the purchases);
 // - the account budgets of a date range are those of its months.
 using System;
 using System.Collections;
@@ -76,12 +79,17 @@ namespace VALNEVIK.Huxley.BusinessLayer.Services
                 .SelectMany(t => t.JournalLines.Where(l => accountId == null || l.AccountId == accountId).Select(l => Tuple.Create(t, l))).ToList();
         }
 
-        public static decimal AccountActivity(CompanyFile file, int accountId, DateTime? from = null, DateTime? to = null)
+        public static decimal AccountActivity(CompanyFile file, int accountId, DateTime? from = null, DateTime? to = null, bool clearedOnly = false)
         {
-            var account = Stored<IAccount>(file).FirstOrDefault(a => a.Id == accountId);
-            var creditSide = account != null && (account.AccountType == AccountType.Liability || account.AccountType == AccountType.Equity ||
-                                                 account.AccountType == AccountType.Income || account.AccountType == AccountType.OtherIncome);
-            return JournalLines(file, accountId, from, to).Sum(l => l.Item2.IsCredit == creditSide ? l.Item2.Amount.Value : -l.Item2.Amount.Value);
+            var creditSide = CreditSide(Stored<IAccount>(file).FirstOrDefault(a => a.Id == accountId));
+            return JournalLines(file, accountId, from, to).Where(l => !clearedOnly || l.Item2.Cleared).Sum(l => l.Item2.IsCredit == creditSide ? l.Item2.Amount.Value : -l.Item2.Amount.Value);
+        }
+
+        /// <summary>Whether the account keeps its balance on the credit side: a liability, equity or income account.</summary>
+        public static bool CreditSide(IAccount account)
+        {
+            return account != null && (account.AccountType == AccountType.Liability || account.AccountType == AccountType.Equity ||
+                                       account.AccountType == AccountType.Income || account.AccountType == AccountType.OtherIncome);
         }
 
         public static decimal AccountBalance(CompanyFile file, int accountId)

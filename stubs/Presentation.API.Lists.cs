@@ -282,11 +282,10 @@ namespace VALNEVIK.Huxley.Presentation.API
 
         public IEnumerable<IAccountSummary> GetAccountSummary()
         {
-            var creditSide = new[] { AccountType.Liability, AccountType.Equity, AccountType.Income, AccountType.OtherIncome };
             return Stored<IAccount>().Select(a =>
             {
                 var row = Summary<IAccountSummary>(a);
-                row.IsCredit = creditSide.Contains(a.AccountType);
+                row.IsCredit = Figures.CreditSide(a);
                 return row;
             }).ToList();
         }
