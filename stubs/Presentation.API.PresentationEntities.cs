@@ -28,13 +28,11 @@ namespace VALNEVIK.Huxley.Presentation.API.PresentationEntities
         string Name { get; set; }
     }
 
-    /// <summary>A contact log of the contact log list: the card contacted, when, whom, and when to contact again.</summary>
+    /// <summary>A contact log of the contact log list: the card contacted and whom.</summary>
     public interface IContactLogLookup : ILookupKey
     {
         int CardId { get; set; }
-        DateTime ContactDate { get; set; }
         string ContactName { get; set; }
-        DateTime? NextContactDate { get; set; }
     }
 
     /// <summary>An unreconciled journal line a bank feed transaction may be matched to.</summary>
