@@ -1,5 +1,6 @@
 // Stand-in for the business layer's entity classes (VALNEVIK.Huxley.BusinessLayer.Entities): where this code names one, it is the generic
 // entity under that name (the company file's entities of that contract are instances of it), its members read through the contract.
+// Its rule: an account's type follows its sub type where only the sub type is given.
 using VALNEVIK.Huxley.API.Core;
 using System.Collections.Generic;
 using System.Linq;
@@ -20,7 +21,8 @@ namespace VALNEVIK.Huxley.BusinessLayer.Entities
 
     /// <summary>
     /// The business layer's account: its parent and chart level under the names the business layer gives them, and whether it is a
-    /// profit and loss account (income to other expense, as its type says). One made with new (an empty account) keeps its own values;
+    /// profit and loss account (income to other expense, as its type says); its type follows its sub type where only the sub type is given (the
+    /// first commit sets only the sub type of a new account). One made with new (an empty account) keeps its own values;
     /// the company file's accounts read and write through the contract.
     /// </summary>
     public class Account : GenericEntity, IAccount
@@ -58,7 +60,30 @@ namespace VALNEVIK.Huxley.BusinessLayer.Entities
             {
                 return ((IAccount)this).AccountType >= AccountType.Income;
             }
+            if (method.Name == "get_AccountType" && (AccountType)base.Invoke(method, args) == AccountType.All)
+            {
+                return TypeOf(((IAccount)this).SubType);
+            }
             return base.Invoke(method, args);
+        }
+
+        /// <summary>The type of an account given only its sub type: Bank to OtherAsset an asset, CreditCard to OtherLiability a liability, the others their own.</summary>
+        private static AccountType TypeOf(SubAccountType subType)
+        {
+            switch (subType)
+            {
+                case SubAccountType.Bank: case SubAccountType.AccountsReceivable: case SubAccountType.OtherCurrentAsset: case SubAccountType.FixedAsset: case SubAccountType.OtherAsset:
+                    return AccountType.Asset;
+                case SubAccountType.CreditCard: case SubAccountType.AccountsPayable: case SubAccountType.OtherCurrentLiability: case SubAccountType.LongTermLiability: case SubAccountType.OtherLiability:
+                    return AccountType.Liability;
+                case SubAccountType.Equity: return AccountType.Equity;
+                case SubAccountType.Income: return AccountType.Income;
+                case SubAccountType.CostOfSales: return AccountType.CostOfSales;
+                case SubAccountType.Expense: return AccountType.Expense;
+                case SubAccountType.OtherIncome: return AccountType.OtherIncome;
+                case SubAccountType.OtherExpense: return AccountType.OtherExpense;
+                default: return AccountType.All;
+            }
         }
 
         public int? ParentPtr

@@ -1,8 +1,8 @@
 // Stand-in for the business layer's services (VALNEVIK.Huxley.BusinessLayer.Services), its figures: what the presentation layer's lists, balances
 // and reports, the inventory pool and the account budgets answer, computed from the company file's store in their plainest form:
-// - a sale's or bill's balance due is its amount and tax less what is paid; a purchase order's is its lines' amounts and their tax (already in the
-//   amounts where the order shows them tax inclusive, by the value of its IsTaxInclusiveOnScreen) less the bill payment and settled debit lines
-//   paid towards it;
+// - a sale's or bill's balance due is its amount and tax less what is paid; a purchase order's is its lines' amounts and their tax (SetTax leaves
+//   a line's amount before tax, whatever the order's IsTaxInclusiveOnScreen says) less the bill payment and settled debit lines paid towards it;
+//   what was paid towards a sale order is its customer payment lines (all in local currency);
 // - a document falls due on its own due date (a sale's, where set), else its date plus its credit terms' days to pay; its early payment discount
 //   (where its terms give one) ends its date plus the terms' discount days;
 // - an account's activity is the stored journal lines on it, each counted on the account's side (a debit adds to an asset, cost of sales or
@@ -39,12 +39,20 @@ namespace VALNEVIK.Huxley.BusinessLayer.Services
 
         public static decimal BalanceDue(CompanyFile file, IPurchaseOrder order)
         {
-            PropertyObject shown;
-            var inclusive = order.Properties.TryGetValue(EventPropertyKeys.IsTaxInclusiveOnScreen, out shown) && shown != null && shown.ToBool();
-            var total = order.Lines.Sum(l => l.Amount.Value + (inclusive || l.TaxTransaction == null ? 0m : l.TaxTransaction.EffectiveTaxAmount.Value));
-            var paid = Stored<IPayBillEvent>(file).SelectMany(p => p.Lines).OfType<IPayBillToPurchaseOrderLine>().Where(l => l.PurchaseOrderId == order.Id).Sum(l => l.Amount.Value) +
-                       Stored<ISettlePurchaseReturnEvent>(file).SelectMany(s => s.Lines).OfType<ISettlePurchaseReturnToPurchaseOrderLine>().Where(l => l.PurchaseOrderId == order.Id).Sum(l => l.Amount.Value);
-            return total - paid;
+            return order.Lines.Sum(l => l.Amount.Value + (l.TaxTransaction == null ? 0m : l.TaxTransaction.EffectiveTaxAmount.Value)) - PaidTowards(file, order);
+        }
+
+        /// <summary>What the stored bill payments and settled debits paid towards the order, in local currency.</summary>
+        public static decimal PaidTowards(CompanyFile file, IPurchaseOrder order)
+        {
+            return Stored<IPayBillEvent>(file).SelectMany(p => p.Lines).OfType<IPayBillToPurchaseOrderLine>().Where(l => l.PurchaseOrderId == order.Id).Sum(l => l.Amount.Value) +
+                   Stored<ISettlePurchaseReturnEvent>(file).SelectMany(s => s.Lines).OfType<ISettlePurchaseReturnToPurchaseOrderLine>().Where(l => l.PurchaseOrderId == order.Id).Sum(l => l.Amount.Value);
+        }
+
+        /// <summary>What the stored customer payments paid towards the sale order, in local currency.</summary>
+        public static decimal PaidTowards(CompanyFile file, ISaleOrder order)
+        {
+            return Stored<IReceivePaymentEvent>(file).SelectMany(p => p.Lines).OfType<IReceivePaymentToSaleOrderLine>().Where(l => l.SaleOrderId == order.Id).Sum(l => l.Amount.Value);
         }
 
         /// <summary>A line's total: an item line's TotalAmount (what the item imports write), else its Amount.</summary>

@@ -23,8 +23,9 @@
 //   identifiers here: that filter finds every card);
 // - time billing: an activity slip is in progress while it has units left to bill (its units and adjustment less those billed), else completed;
 // - inventory: on hand and value are the item's stock movements (to the day given), which the item register lists; set item prices lists the sold
-//   items at their selling price; auto-build lists the items that have a build list, and the components to build are the build list lines of the
-//   items handed in, each at its item's average cost, from its default sell location; the count sheet is the inventoried items; the item list finds
+//   items at their selling price; auto-build lists the items that have a build list, and the lines of a build are the build list lines of the
+//   items handed in, going out (negative quantities) each at its item's average cost, and the item built coming in (one unit at the cost of its
+//   components), each from its item's default sell location; the count sheet is the inventoried items; the item list finds
 //   items by name or description, supplier item number and primary supplier's name (each a part, in any case; the item type names no kinds to filter
 //   by); an item's locations are the stored locations; on order (committed) is the units of the item's lines on open purchase (sale) orders; an item
 //   has sales (purchases) where a stored sale (bill) has an item line of it;
@@ -670,15 +671,25 @@ namespace VALNEVIK.Huxley.Presentation.API
         public IEnumerable<IAutoBuildItemComponent> GetAutoBuildItemComponent(IList<IAutoBuildItemSummary> autoBuildItems)
         {
             var items = Stored<IItem>().ToList();
-            return items.Where(i => autoBuildItems.Any(s => s.Id == i.Id)).SelectMany(i => i.InventoriedItem.ItemAutoBuild.ItemAutoBuildLine).Select(l =>
+            return items.Where(i => autoBuildItems.Any(s => s.Id == i.Id)).SelectMany(i =>
             {
-                var movements = Figures.Movements(CompanyFile, l.ItemId);
-                var onHand = (decimal)Figures.OnHand(movements);
-                var component = GenericEntity.Create<IAutoBuildItemComponent>();
-                (component.ItemId, component.ComponentQty, component.UnitCost) = (l.ItemId, l.Quantity, onHand == 0m ? 0m : Figures.Value(movements) / onHand);
-                component.LocationId = items.Where(i => i.Id == l.ItemId).Select(i => i.InventoriedItem.DefaultSellLocationId).FirstOrDefault();
-                return component;
+                var components = i.InventoriedItem.ItemAutoBuild.ItemAutoBuildLine.Select(l =>
+                {
+                    var movements = Figures.Movements(CompanyFile, l.ItemId);
+                    var onHand = (decimal)Figures.OnHand(movements);
+                    return Component(items, l.ItemId, -l.Quantity, onHand == 0m ? 0m : Figures.Value(movements) / onHand);
+                }).ToList();
+                return components.Append(Component(items, i.Id, 1m, -components.Sum(c => Math.Round(c.UnitCost * c.ComponentQty.Value, 2))));
             }).ToList();
+        }
+
+        /// <summary>A line of a build: the item (at its default location), how many come in (out, where negative) and the cost of one.</summary>
+        private static IAutoBuildItemComponent Component(List<IItem> items, int itemId, decimal quantity, decimal unitCost)
+        {
+            var component = GenericEntity.Create<IAutoBuildItemComponent>();
+            (component.ItemId, component.ComponentQty, component.UnitCost) = (itemId, quantity, unitCost);
+            component.LocationId = items.Where(i => i.Id == itemId).Select(i => i.InventoriedItem.DefaultSellLocationId).FirstOrDefault();
+            return component;
         }
 
         public IEnumerable<ICountInventorySummary> GetCountInventorySummary()

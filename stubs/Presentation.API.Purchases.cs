@@ -1,6 +1,8 @@
 // Stand-in for the presentation layer's purchase registers (VALNEVIK.Huxley.Presentation.API, its purchases service): the orders, quotes, bills and
 // supplier debits stored in the company file, listed as the registers show them. A bill's balance due is its amount and tax less what is paid, an
 // order's its lines' amounts and tax less what is paid towards it (BusinessLayer.Services.Figures.cs); a debit is a bill with a balance below zero.
+// Orders are listed and offered while open (one a bill was made from is closed). The total paid towards an order is the bill payment and settled
+// debit lines of it, in local currency, with no migrated gain or loss; the discount those took is 0 (no payment line keeps a discount).
 // The discount summaries (what pay bill offers and a supplier debit is applied to) are the card's bills and orders with a balance due (open)
 // or none left (closed), debits left out, each with its id, type, date and balance due (and a bill's in its currency; an order's is not
 // rebuilt); the event summaries for purchases are the open ones, and the closed ones where asked; by ids, the bills (orders) of those ids.
@@ -37,7 +39,8 @@ namespace VALNEVIK.Huxley.Presentation.API
 
         public IEnumerable<IPurchaseRegisterSummary> GetPurchaseOrderSummary(int? cardId, DateTime? from, DateTime? to)
         {
-            return Summaries<IPurchaseOrder>(PurchaseRegisterType.PurchaseOrder, o => o.CardId, o => o.DateOccurred, o => BusinessLayer.Services.Figures.BalanceDue((CompanyFile)CompanyFile, o), cardId, from, to);
+            return Summaries<IPurchaseOrder>(PurchaseRegisterType.PurchaseOrder, o => o.CardId, o => o.DateOccurred, o => BusinessLayer.Services.Figures.BalanceDue((CompanyFile)CompanyFile, o), cardId, from, to,
+                o => o.Status == PurchaseOrderStatus.Open);
         }
 
         public IEnumerable<IPurchaseRegisterSummary> GetPurchaseQuoteSummary(int? cardId, DateTime? from, DateTime? to)
@@ -57,7 +60,10 @@ namespace VALNEVIK.Huxley.Presentation.API
 
         public IOrderPaymentTotal GetTotalPaymentTowardsOrderInLocalWithOptionalMigratedGainLoss(int orderId)
         {
-            return GenericEntity.Create<IOrderPaymentTotal>();
+            var total = GenericEntity.Create<IOrderPaymentTotal>();
+            var order = ((CompanyFile)CompanyFile).Entities(typeof(IPurchaseOrder)).Cast<IPurchaseOrder>().FirstOrDefault(o => o.Id == orderId);
+            ((GenericEntity)(object)total).Values["Amount"] = order == null ? 0m : BusinessLayer.Services.Figures.PaidTowards((CompanyFile)CompanyFile, order);
+            return total;
         }
 
         public decimal GetDiscountOrderTotal(int orderId)
@@ -117,7 +123,7 @@ namespace VALNEVIK.Huxley.Presentation.API
             return file.Entities(typeof(IPurchaseEvent)).Cast<IPurchaseEvent>().Where(b => BusinessLayer.Services.Figures.BalanceDue(b) >= 0m)
                 .Select(b => Tuple.Create(b.CardId, Discount(b, PurchaseRegisterType.PurchaseEvent, b.DateOccurred, BusinessLayer.Services.Figures.BalanceDue(b),
                     b.AmountForeign.GetValueOrDefault() + b.EffectiveTaxAmountForeign - b.PaidToDateForeign)))
-                .Concat(file.Entities(typeof(IPurchaseOrder)).Cast<IPurchaseOrder>()
+                .Concat(file.Entities(typeof(IPurchaseOrder)).Cast<IPurchaseOrder>().Where(o => o.Status == PurchaseOrderStatus.Open)
                     .Select(o => Tuple.Create(o.CardId, Discount(o, PurchaseRegisterType.PurchaseOrder, o.DateOccurred, BusinessLayer.Services.Figures.BalanceDue(file, o), 0m))))
                 .ToList();
         }
@@ -136,10 +142,10 @@ namespace VALNEVIK.Huxley.Presentation.API
         }
 
         private List<IPurchaseRegisterSummary> Summaries<T>(PurchaseRegisterType type, Func<T, int?> card, Func<T, DateTime> date, Func<T, decimal> balanceDue,
-            int? cardId, DateTime? from, DateTime? to) where T : IEntity
+            int? cardId, DateTime? from, DateTime? to, Func<T, bool> open = null) where T : IEntity
         {
             return ((CompanyFile)CompanyFile).Entities(typeof(T)).Cast<T>()
-                .Where(e => (cardId == null || card(e) == cardId) && (from == null || date(e) >= from) && (to == null || date(e) <= to))
+                .Where(e => (cardId == null || card(e) == cardId) && (from == null || date(e) >= from) && (to == null || date(e) <= to) && (open == null || open(e)))
                 .Select(e =>
                 {
                     var summary = GenericEntity.Create<IPurchaseRegisterSummary>();

@@ -1,7 +1,8 @@
 // Stand-in for the presentation layer's reports (VALNEVIK.Huxley.Presentation.API.Reporting): the reports the BAS link job runs, summed from the
 // company file's store over the period asked for (the accounting basis and 13th period aside): the GST report sums the stored sales' and bills'
-// lines by the tax codes of their tax (each code a consolidated one includes) and rates: their value without the tax (taken out where the document's
-// IsTaxInclusiveOnScreen is true), and the tax collected or paid;
+// lines by the tax codes of their tax (each code a consolidated one includes) and rates: their value without the tax (a line's amount, which SetTax
+// leaves before tax; an imported item line's total holds the tax where the document's IsTaxInclusiveOnScreen is true, and it is taken out), and the
+// tax collected or paid;
 // account activity sums the journal lines on the account (BusinessLayer.Services.Figures.cs); payroll category activity is the stored pays' lines
 // of the category.
 using System;
@@ -114,7 +115,7 @@ namespace VALNEVIK.Huxley.Presentation.API.Reporting
         public IDictionary<double, decimal> GetTaxCollectedGroupedByTaxRate(int taxCodeId) { return ByRate(_taxCollected, taxCodeId); }
         public IDictionary<double, decimal> GetTaxPaidGroupedByTaxRate(int taxCodeId) { return ByRate(_taxPaid, taxCodeId); }
 
-        /// <summary>Each taxed line's value (its amount, less its tax where the document shows amounts tax inclusive) and tax, under each code of its tax.</summary>
+        /// <summary>Each taxed line's value (its amount before tax; an item line's total less its tax where the document shows amounts tax inclusive) and tax, under each code of its tax.</summary>
         private static void Add(IDictionary<string, PropertyObject> properties, IEnumerable<Tuple<object, ITaxTransaction>> lines,
             Dictionary<int, Dictionary<double, decimal>> values, Dictionary<int, Dictionary<double, decimal>> taxes)
         {
@@ -123,7 +124,8 @@ namespace VALNEVIK.Huxley.Presentation.API.Reporting
             foreach (var line in lines.Where(l => l.Item2 != null))
             {
                 var tax = line.Item2;
-                var value = Figures.LineAmount(line.Item1) - (inclusive ? tax.EffectiveTaxAmount.Value : 0m);
+                var total = ((line.Item1 as VALNEVIK.Huxley.API.Entities.Lines.ISaleEventItemLine)?.TotalAmount ?? (line.Item1 as VALNEVIK.Huxley.API.Entities.Lines.IPurchaseEventItemLine)?.TotalAmount)?.Value ?? 0m;
+                var value = Figures.LineAmount(line.Item1) - (inclusive && total != 0m ? tax.EffectiveTaxAmount.Value : 0m);
                 var components = tax.Component.Count > 0
                     ? tax.Component.Select(c => Tuple.Create(c.TaxCodeId, (double)c.Rate, c.Amount.Value))
                     : new[] { Tuple.Create(tax.TaxCodeId, 0d, tax.EffectiveTaxAmount.Value) };

@@ -1,7 +1,8 @@
 // Stand-in for the presentation layer's sale registers (VALNEVIK.Huxley.Presentation.API, its sales service): the orders, quotes, invoices and
 // customer returns stored in the company file, listed as the registers show them, and the back order and build-or-buy rows a sale's stock check
 // fills in, and the discount row of a stored invoice or order by its id. An invoice's balance due is its amount and tax less what is paid; a return
-// is an invoice with a balance below zero. That is the presentation layer's query logic, rebuilt only as far as the sale jobs show it; its other
+// is an invoice with a balance below zero. Orders are listed while open (one an invoice was made from is closed). The total paid towards an order is
+// its customer payment lines, in local currency, with no migrated gain or loss; the discount those took is 0 (no payment line keeps a discount). That is the presentation layer's query logic, rebuilt only as far as the sale jobs show it; its other
 // queries are the generic service's.
 using System;
 using System.Collections.Generic;
@@ -33,12 +34,12 @@ namespace VALNEVIK.Huxley.Presentation.API
 
         public IEnumerable<ISaleRegisterSummary> GetSaleOrderSummary(int? customerId, DateTime fromDate, DateTime toDate)
         {
-            return Summaries<ISaleOrder>(o => o.CardId, o => o.DateOccurred, o => o.EventId, customerId, fromDate, toDate).Select(s => s.Item1).ToList();
+            return Summaries<ISaleOrder>(o => o.CardId, o => o.DateOccurred, o => o.EventId, customerId, fromDate, toDate, open: o => o.Status == SaleOrderStatus.Open).Select(s => s.Item1).ToList();
         }
 
         public IEnumerable<ISaleRegisterSummary> GetSaleOrderAndQuoteSummary(int? cardId, DateTime? from, DateTime? to)
         {
-            return Summaries<ISaleOrder>(o => o.CardId, o => o.DateOccurred, o => o.EventId, cardId, from, to)
+            return Summaries<ISaleOrder>(o => o.CardId, o => o.DateOccurred, o => o.EventId, cardId, from, to, open: o => o.Status == SaleOrderStatus.Open)
                 .Concat(Summaries<ISaleQuote>(q => q.CardId, q => q.DateOccurred, q => q.EventId, cardId, from, to))
                 .Select(s => s.Item1).ToList();
         }
@@ -96,12 +97,15 @@ namespace VALNEVIK.Huxley.Presentation.API
 
         public decimal GetDiscountOrderTotal(int saleOrderId)
         {
-            return _generic.GetDiscountOrderTotal(saleOrderId);
+            return 0m;
         }
 
         public IOrderPaymentTotal GetTotalPaymentTowardsOrderInLocalWithOptionalMigratedGainLoss(int saleOrderId)
         {
-            return _generic.GetTotalPaymentTowardsOrderInLocalWithOptionalMigratedGainLoss(saleOrderId);
+            var total = GenericEntity.Create<IOrderPaymentTotal>();
+            var order = ((CompanyFile)CompanyFile).Entities(typeof(ISaleOrder)).Cast<ISaleOrder>().FirstOrDefault(o => o.Id == saleOrderId);
+            ((GenericEntity)(object)total).Values["Amount"] = order == null ? 0m : BusinessLayer.Services.Figures.PaidTowards((CompanyFile)CompanyFile, order);
+            return total;
         }
 
         private IEnumerable<Tuple<ISaleRegisterSummary, decimal>> Invoices(int? cardId, DateTime? from, DateTime? to)
@@ -111,12 +115,12 @@ namespace VALNEVIK.Huxley.Presentation.API
         }
 
         private List<Tuple<ISaleRegisterSummary, decimal>> Summaries<T>(Func<T, int?> card, Func<T, DateTime> date, Func<T, string> eventId,
-            int? cardId, DateTime? from, DateTime? to, Func<T, decimal> balanceDue = null) where T : IEntity
+            int? cardId, DateTime? from, DateTime? to, Func<T, decimal> balanceDue = null, Func<T, bool> open = null) where T : IEntity
         {
             var companyFile = (CompanyFile)CompanyFile;
             var cards = companyFile.Entities(typeof(ICard)).Cast<ICard>().ToList();
             return companyFile.Entities(typeof(T)).Cast<T>()
-                .Where(e => (cardId == null || card(e) == cardId) && (from == null || date(e) >= from) && (to == null || date(e) <= to))
+                .Where(e => (cardId == null || card(e) == cardId) && (from == null || date(e) >= from) && (to == null || date(e) <= to) && (open == null || open(e)))
                 .Select(e =>
                 {
                     var summary = GenericEntity.Create<ISaleRegisterSummary>();

@@ -11,7 +11,9 @@ using VALNEVIK.Huxley.API.Configuration;
 using VALNEVIK.Huxley.API.Core;
 using VALNEVIK.Huxley.API.Core.Validation;
 using VALNEVIK.Huxley.API.Entities;
+using VALNEVIK.Huxley.API.Entities.Lines;
 using VALNEVIK.Huxley.API.Enums;
+using VALNEVIK.Huxley.API.Services.Accounting;
 using VALNEVIK.Huxley.API.Services.Core;
 using VALNEVIK.Huxley.API.Services.Entities;
 using VALNEVIK.Huxley.ApplicationServices.BASLink;
@@ -199,6 +201,32 @@ public class CloudRulesTests
             o.PAYGWithholdingFreq = withholding;
             o.PAYGInstallmentRepFreq = instalments;
         });
+    }
+
+    [Fact]
+    public void BASLinkTakesTheTaxOutOfATaxInclusiveTotalButNotOutOfAnAmountAlreadyBeforeTax()
+    {
+        var file = BasCompany();
+        var gst = file.Stored(New<ITaxCode>(t => { t.Code = "GST"; t.Description = "Goods and services tax"; t.CodeType = TaxCodeType.GSTVAT; t.Rate = 10; }));
+        var sales = file.Service<IIntSaleEventService>();
+        var sale = sales.GetNewItem();
+        sale.DateOccurred = new DateTime(2026, 3, 9);
+        sale.Properties[EventPropertyKeys.IsTaxInclusiveOnScreen] = new PropertyObject(true);
+        sale.Lines.Add(file.New<ISaleEventLine>());
+        sales.SetTax(sale, 0, gst, 110m);
+        var imported = file.New<ISaleEventItemLine>();
+        imported.Amount.Value = imported.TotalAmount.Value = 220m;
+        sale.Lines.Add(imported);
+        sales.SetTax(sale, 1, gst);
+        sales.InsertItem(sale);
+        var options = Options(3, BASGSTReportinFreq.Monthly);
+        options.GSTAccountingBasis = BASAccountingBasis.Accrual;
+
+        var stream = new MemoryStream();
+        file.Service<IBASLinkService>().CreateBASLinkFile(options, -1, null, stream);
+
+        // 100 before tax and 220 with its tax of 20: a sale value of 300 and 30 of tax collected.
+        Assert.Contains("\t10.0000\t300.00\t0.00\t30.00\t0.00", System.Text.Encoding.UTF8.GetString(stream.ToArray()));
     }
 
     private static CompanyFile BasCompany(string abn = "53004085616")

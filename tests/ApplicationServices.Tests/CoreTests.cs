@@ -215,6 +215,20 @@ public class CoreTests
     }
 
     [Fact]
+    public void EasyAddedIncomeAccountIsOfTheIncomeTypeOnTheProfitAndLossList()
+    {
+        var file = TestCompanyFile.Open();
+        var service = file.Service<IEasyAddAccountService>();
+        service.InsertNewAccount("1-1190", "Cash on Hand");
+
+        var fees = service.InsertNewAccount("4-3100", "Training Fees");
+
+        Assert.Equal(AccountType.Income, file.Service<IAccountService>().GetItemById(fees.Id).AccountType);
+        var profitAndLoss = file.Service<IAccountBudgetContainerService>().GetProfitAndLossContainer(null, 2025, 7, 2026, 6).ObjectContainer;
+        Assert.Equal(new[] { fees.Id }, profitAndLoss.Accounts.Select(a => a.Id));
+    }
+
+    [Fact]
     public void EasyAddCardMakesCustomersAndSuppliersWithTheCompanyDefaults()
     {
         var file = TestCompanyFile.Open();

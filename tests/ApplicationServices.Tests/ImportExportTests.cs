@@ -239,6 +239,23 @@ public class ImportExportTests
     }
 
     [Fact]
+    public void AccountImportRefusesAnOpeningBalanceForTheCurrentEarningsAccountLinkedUnderAnotherName()
+    {
+        var file = TestCompanyFile.Open();
+        var earnings = StoredAccount(file, "3-9000", "Current Year Earnings");
+        earnings.SubType = SubAccountType.Equity;
+        var link = file.Stored<IDefaultAccountSetting>();
+        (link.SettingType, link.AccountId) = (DefaultAccountSettingType.CurrentEarningsAccount, earnings.Id);
+
+        var result = file.Service<IAccountImportService>().Import(file, ImportExportFile.Tab(
+            "AccountNumber\tAccountName\tAccountType\tOpeningBalance",
+            "39000\tCurrent Year Earnings\tEquity\t7250.00"), DuplicateCheckMode.Update, IdentifyBy.Identifier).Single();
+
+        Assert.Contains(result.ValidationResults, v => v.Code == ValidationCodes.ImportRecordAccountOpeningBalanceForCurrentEarningsAccountNotPermitted);
+        Assert.Equal(0m, earnings.OpeningBalance.Value);
+    }
+
+    [Fact]
     public void AccountExportWritesTheStoredAccountsInTheLayoutTheImportReads()
     {
         var file = TestCompanyFile.Open();

@@ -127,7 +127,7 @@ public class ListsSetupRulesTests
 
         var container = file.Service<IBuildItemsContainerService>().GetAutoBuildItemCompositeObject(null, ListsSetupTests.ToBuild(file, built)).ObjectContainer;
 
-        Assert.Equal(lineLocation, Assert.Single(container.BuildItem.Lines).LocationId);
+        Assert.Equal(lineLocation, container.BuildItem.Lines.First(l => l.ItemId == component.Id).LocationId);
     }
 
     [Fact]

@@ -519,25 +519,28 @@ public class ListsSetupTests
     }
 
     [Fact]
-    public void BuildItemsContainerTurnsTheComponentsIntoLinesOfTheBuild()
+    public void BuildItemsContainerTakesTheComponentsOutAndBringsTheBuiltItemInAtTheirCost()
     {
         var file = TestCompanyFile.Open(ProductCode.Accounting, ComplianceRegion.Global);
         var flour = file.Stored<IItem>();
         flour.InventoriedAcctId = 12;
-        ImportExportTests.Adjusted(file, flour.Id, new DateTime(2025, 1, 1), 2m, 5.01m);
+        ImportExportTests.Adjusted(file, flour.Id, new DateTime(2025, 1, 1), 4m, 10.02m);
         var bread = BuildList(file, flour.Id, 3m);
+        bread.InventoriedAcctId = 13;
         BuildList(file, flour.Id, 9m);
         var service = file.Service<IBuildItemsContainerService>();
 
         Assert.Empty(service.GetAutoBuildItemCompositeObject(null, new List<IAutoBuildItemSummary>()).ObjectContainer.BuildItem.Lines);
         var container = service.GetAutoBuildItemCompositeObject(null, ToBuild(file, bread)).ObjectContainer;
 
-        var line = Assert.Single(container.BuildItem.Lines);
-        Assert.Equal((1, flour.Id, 3m, 7.52m, 2.506667m, 12), (line.LocationId, line.ItemId, line.UnitCount, line.Amount, line.UnitAmount, line.AccountId));
-        Assert.Equal(12, Assert.Single(container.BuildItemLineContainers).InventoryAccountId);
+        Assert.Equal(new[] { (1, flour.Id, -3m, -7.52m, 2.506667m, 12), (1, bread.Id, 1m, 7.52m, 7.52m, 13) },
+            container.BuildItem.Lines.Select(l => (l.LocationId.Value, l.ItemId.Value, l.UnitCount.Value, l.Amount.Value, l.UnitAmount.Value, l.AccountId.Value)));
+        Assert.Equal(new int?[] { 12, 13 }, container.BuildItemLineContainers.Select(c => c.InventoryAccountId));
 
         service.ProcessContainer(container);
         Assert.Same(container.BuildItem, service.GetBuildItemCompositeObjectById(null, container.BuildItem.Id).ObjectContainer.BuildItem);
+        var register = file.Service<IItemRegisterContainerService>();
+        Assert.Equal(new[] { 1d, 1d }, new[] { flour, bread }.Select(i => register.GetItemRegisterList(null, DateTime.Today, new DateTime(2025, 1, 1), DateTime.Today, i.Id).ObjectContainer.LastOnHandQuantity));
     }
 
     [Fact]

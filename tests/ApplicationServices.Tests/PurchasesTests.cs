@@ -523,4 +523,56 @@ public class PurchasesTests
         Assert.Equal((4d, 360m), (container.LastOnHandQuantity, container.LastCurrentValue));
         Assert.Equal(new[] { (received.Id, 4m, 360m) }, container.ItemRegisterList.Select(r => (r.Id, r.Quantity, r.Amount)));
     }
+
+    [Fact]
+    public void PurchaseOrderMadeFromItemsToBuyIsDueWithItsTax()
+    {
+        var purchases = new Purchases();
+        var gst = purchases.File.Stored<ITaxCode>();
+        (gst.CodeType, gst.Rate) = (TaxCodeType.Gst, 10);
+        var paper = purchases.File.Stored<IItem>();
+        (paper.PurchasedItem.SupplierId, paper.PurchasedItem.LastPurchasedPrice, paper.PurchasedItem.BuyTaxCodeId) = (purchases.Supplier.Id, 132m, gst.Id);
+        var shortfall = purchases.File.New<IBuildOrBuySummary>();
+        (shortfall.ItemId, shortfall.Quantity) = (paper.Id, 4m);
+        var reset = new PurchaseOrderResetParameters { PurchaseOrderLoadAction = PurchaseOrderLoadAction.NewFromItem, ItemSummary = new[] { shortfall } };
+
+        var container = purchases.Service<IPurchaseContainerService>().GetCompositeObjectNewPurchaseOrderContainer(null, reset).ObjectContainer;
+        Assert.True(purchases.Service<IPurchaseOrderContainerService>().ProcessContainer(container, out _));
+
+        var register = purchases.Service<IPurchaseRegisterContainerService>().GetAllPurchaseRegisterSummary(null, purchases.Supplier.Id, null, null).ObjectContainer;
+        Assert.Equal(528m, register.PurchaseRegisters.Single(r => r.Id == container.PurchaseOrder.Id).BalanceDue);
+    }
+
+    [Fact]
+    public void BillMadeFromAForeignCurrencyOrderTakesItsDepositAndTheOrderLeavesTheRegisterAndPayBill()
+    {
+        var purchases = new Purchases();
+        var order = purchases.File.New<IPurchaseOrder>();
+        (order.EventId, order.CardId, order.DateOccurred, order.ForeignCurrencyId) = ("PO-8120", purchases.Supplier.Id, new DateTime(2026, 3, 4), purchases.File.Stored<ICurrency>().Id);
+        var line = purchases.File.New<IPurchaseOrderItemLine>();
+        (line.ItemId, line.UnitCount, line.Amount.Value) = (purchases.File.Stored<IItem>().Id, 4m, 400m);
+        order.Lines.Add(line);
+        purchases.File.Stored(order);
+        var deposit = purchases.File.New<IPayBillEvent>();
+        var toOrder = purchases.File.New<IPayBillToPurchaseOrderLine>();
+        (toOrder.PurchaseOrderId, toOrder.Amount.Value) = (order.Id, 50m);
+        deposit.Lines.Add(toOrder);
+        purchases.File.Stored(deposit);
+        var payBill = purchases.Service<IPayBillContainerService>();
+        payBill.InjectPayBillLine(false, purchases.Supplier.Id, out _, out _, out var offeredOrders);
+        Assert.Single(offeredOrders);
+        var service = purchases.Service<IPurchaseContainerService>();
+        var reset = new PurchaseEventResetParameters { CardId = purchases.Supplier.Id, PurchaseBillLoadAction = PurchaseBillLoadAction.PurchaseOrder, ReferenceId = order.Id };
+
+        var container = service.GetCompositeObjectNewPurchaseBillContainer(null, reset).ObjectContainer;
+        Assert.Equal(50m, container.TotalPaymentTowardsOrderInLocal);
+        service.ProcessContainer(container, out _, out _, out _, out _, out _);
+
+        Assert.Equal(PurchaseOrderStatus.Closed, order.Status);
+        var register = purchases.Service<IPurchaseRegisterContainerService>().GetAllPurchaseRegisterSummary(null, purchases.Supplier.Id, null, null).ObjectContainer;
+        Assert.DoesNotContain(register.PurchaseRegisters, r => r.PurchaseType == PurchaseRegisterType.PurchaseOrder);
+        payBill.InjectPayBillLine(false, purchases.Supplier.Id, out var open, out _, out offeredOrders);
+        Assert.Empty(offeredOrders);
+        Assert.DoesNotContain(open, d => d.PurchaseType == PurchaseRegisterType.PurchaseOrder);
+    }
 }

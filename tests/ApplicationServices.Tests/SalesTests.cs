@@ -895,4 +895,31 @@ public class SalesTests
 
         Assert.Equal("00000002", service.GetNewContainer().NextEventId);
     }
+
+    [Fact]
+    public void InvoiceMadeFromAForeignCurrencyOrderTakesItsDepositAndClosedOrdersLeaveTheRegister()
+    {
+        var file = TestCompanyFile.Open();
+        var customer = file.Stored<ICard>();
+        var converted = file.Stored<ISaleOrder>();
+        (converted.CardId, converted.Status) = (customer.Id, SaleOrderStatus.Closed);
+        var order = file.New<ISaleOrder>();
+        (order.EventId, order.CardId, order.ForeignCurrencyId) = ("00000077", customer.Id, file.Stored<ICurrency>().Id);
+        var line = file.New<ISaleOrderItemLine>();
+        (line.UnitCount, line.Amount.Value) = (2m, 300m);
+        order.Lines.Add(line);
+        file.Stored(order);
+        var deposit = file.New<IReceivePaymentEvent>();
+        var toOrder = file.New<IReceivePaymentToSaleOrderLine>();
+        (toOrder.SaleOrderId, toOrder.Amount.Value) = (order.Id, 80m);
+        deposit.Lines.Add(toOrder);
+        file.Stored(deposit);
+
+        var registers = file.Service<ISalesRegisterContainerService>().GetAllSaleRegisterSummary(null, customer.Id, null, null).ObjectContainer.SaleRegisters;
+        var reset = new SaleEventResetParameters { LoadingAction = SaleEventContainerLoadingAction.ConvertFromSalesOrder, SaleId = order.Id };
+        var container = (ISaleEventContainer)file.Service<ISaleContainerService>().GetCompositeObjectNewSaleEventContainer(null, reset).ObjectContainer;
+
+        Assert.Equal(new[] { order.Id }, registers.Select(r => r.Id));
+        Assert.Equal((order, 80m, 0m), (container.ConvertedSaleOrder, container.TotalPaymentTowardsOrderInLocal, container.DiscountLinesTotal));
+    }
 }
