@@ -896,6 +896,7 @@ namespace VALNEVIK.Huxley.API.Entities
     public interface IPayLiabilityEventLine
     {
         int PayrollCategoryId { get; set; }
+        IEnumerable<IEmployeePaymentEvent> EmployeePayments { get; set; }
     }
 
     public interface IPayLiabilityEventDeductionLine : IPayLiabilityEventLine { }

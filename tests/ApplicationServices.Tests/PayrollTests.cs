@@ -416,6 +416,38 @@ public class PayrollTests
     }
 
     [Fact]
+    public void PayLiabilitiesListThePaysWithDeductionsOrTaxNotYetPaidAndAPayLiabilityThePaysItPaid()
+    {
+        var file = TestCompanyFile.Open();
+        var (wages, union, payg) = (file.Stored<IWagesPayrollCategory>(), file.Stored<IDeductionPayrollCategory>(), file.Stored<ITaxPayrollCategory>());
+        IEmployeePaymentEvent Pay(params IPayrollCategoryBase[] categories)
+        {
+            var pay = file.Stored<IEmployeePaymentEvent>();
+            foreach (var category in categories)
+            {
+                var line = file.New<IEmployeePaymentEventLine>();
+                line.PayrollCategoryId = category.Id;
+                pay.Lines.Add(line);
+            }
+            return pay;
+        }
+        var (first, second, third) = (Pay(wages, union, payg), Pay(wages, union, payg), Pay(wages, payg));
+        Pay(wages);
+        var service = file.Service<IPayLiabilitiesContainerService>();
+        var container = service.GetNewContainer();
+        Assert.Equal(new[] { first.Id, second.Id, third.Id }, container.PayLiabilitySummaryList.Select(r => r.Id));
+        container.RowList = new[]
+        {
+            new PayLiabilitiesContainerRow { LiabilityType = PayLiabilityType.Deduction, PayrollCategoryId = union.Id, ListOfEmployeePaymentsId = new List<int> { first.Id, second.Id } },
+            new PayLiabilitiesContainerRow { LiabilityType = PayLiabilityType.Tax, PayrollCategoryId = payg.Id, ListOfEmployeePaymentsId = new List<int> { first.Id } }
+        };
+        Assert.True(service.ProcessContainer(container, out _, out var paidId));
+
+        Assert.Equal(new[] { second.Id, third.Id }, service.GetNewContainer().PayLiabilitySummaryList.Select(r => r.Id));
+        Assert.Equal(new[] { first.Id, second.Id }, service.GetContainerObjectById(paidId.Value).PayLiabilitySummaryList.Select(r => r.Id));
+    }
+
+    [Fact]
     public void PayEmployeeContainerLoadsThePaymentWithItsEmployeeAndPayRun()
     {
         var file = TestCompanyFile.Open();
