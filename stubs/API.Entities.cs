@@ -900,6 +900,7 @@ namespace VALNEVIK.Huxley.API.Entities
     public interface IPayLiabilityEventLine
     {
         int PayrollCategoryId { get; set; }
+        IEnumerable<IEmployeePaymentEvent> EmployeePayments { get; set; }
     }
 
     public interface IPayLiabilityEventDeductionLine : IPayLiabilityEventLine { }
