@@ -294,7 +294,7 @@ namespace VALNEVIK.Huxley.API.Entities.Lines
         int? ItemId { get; set; }
         int? LocationId { get; set; }
         decimal UnitCount { get; set; }
-        IMutableAmount UnitAmount { get; }
+        IMutableAmount UnitAmount { get; set; }
         decimal? UnitAmountForeign { get; set; }
         decimal? UnitAmountInclusive { get; set; }
         decimal PercentDiscount { get; set; }

@@ -375,8 +375,8 @@ namespace VALNEVIK.Huxley.BusinessLayer.Framework.Core
     }
 
     /// <summary>
-    /// A property bag that implements any entity contract: properties keep what is set, collections and parts (an item's sold item:
-    /// business objects that are no aggregate roots) start empty; a property named
+    /// A property bag that implements any entity contract: properties keep what is set (an amount set, as its own amount of that value),
+    /// collections and parts (an item's sold item: business objects that are no aggregate roots) start empty; a property named
     /// Tracked&lt;Name&gt; reads the value Name had when the entity was last stored (before that, the empty value of its type); Clone() copies it.
     /// </summary>
     public class GenericEntity : DispatchProxy
@@ -417,7 +417,8 @@ namespace VALNEVIK.Huxley.BusinessLayer.Framework.Core
         {
             if (method.Name.StartsWith("set_", StringComparison.Ordinal) && args.Length == 1)
             {
-                _values[method.Name.Substring(4)] = args[0];
+                // an amount handed in is kept as the entity's own amount of that value (a line copied from another keeps its unit price, not shares it)
+                _values[method.Name.Substring(4)] = args[0] is IMutableAmount && args[0] is GenericEntity ? ((GenericEntity)args[0]).Copy() : args[0];
                 return null;
             }
             if (method.Name.StartsWith("get_", StringComparison.Ordinal) && args.Length == 0)

@@ -14,7 +14,12 @@
 // - IsDuplicateChequeExists(payment): whether another stored payment of its kind (bill payment, spend money) has its cheque number, of its account
 //   where it names one;
 // - GetNextEventId(...): the number after the highest stored one of the service's kind (of the account handed in, where one is), its prefix and
-//   width kept; 00000001 for the first; a kind that keeps its number as Identifier (an activity slip) is numbered by it.
+//   width kept; 00000001 for the first; a kind that keeps its number as Identifier (an activity slip) is numbered by it;
+// - PreviewEvent(event): the journal transaction the event would post, in a list, stored nowhere (the event totalled as storing it would):
+//   a cash receipt debits its account with the total and credits each line's account with its amount before tax and each tax code's collected
+//   account with its tax; a cash payment, a bill and a bill payment credit their account (a bill's is the payables account it is linked to, a bill
+//   payment's the account it pays from) with the total and debit each line's account (a bill payment's: the payables account of the bill) with its
+//   amount before tax and each tax code's paid account with its tax.
 // The services of this file: the tax service (CreateTaxTransaction: the tax of an amount at a code, its share where the amount includes the tax),
 // the identifier sequences (a number set is kept; the sales numbering reads the number each kind of sale takes next), the settlements of supplier
 // debits and customer credits (a new settlement raises each bill's, invoice's or order's paid to date by what it applies and lowers the debit's or
@@ -34,6 +39,7 @@ using VALNEVIK.Huxley.API.Enums;
 using VALNEVIK.Huxley.API.Services.BankFeeds.Import;
 using VALNEVIK.Huxley.BusinessLayer.Framework.Core;
 using VALNEVIK.Huxley.Utilities.Sequences;
+using SourceJournalType = VALNEVIK.Huxley.API.SourceJournalType;
 
 namespace VALNEVIK.Huxley.BusinessLayer.Services
 {
@@ -112,6 +118,12 @@ namespace VALNEVIK.Huxley.BusinessLayer.Services
                 Total((IEntity)result);
                 return true;
             }
+            if (name == "PreviewEvent" && entities.Count == 1)
+            {
+                Total(entities[0]);
+                result = new List<IJournalTransaction> { Journal(companyFile, entities[0]) };
+                return true;
+            }
             var kind = name == "GetNextEventId" ? ServiceEntityType(method) : null;
             if (kind != null)
             {
@@ -177,6 +189,46 @@ namespace VALNEVIK.Huxley.BusinessLayer.Services
             {
                 ((IMutableAmount)amount.GetValue(document)).Value = net + tax;
             }
+        }
+
+        /// <summary>
+        /// The journal transaction an event would post (this file's header says how); it is not stored. The event's account takes the total on
+        /// one side, its lines' accounts their amounts before tax and each tax code's account its tax on the other.
+        /// </summary>
+        private static IJournalTransaction Journal(CompanyFile companyFile, IEntity document)
+        {
+            var received = document is ICashReceiptEvent;
+            var journal = GenericEntity.Create<IJournalTransaction>();
+            journal.EventIdentifier = Property(document, "EventId").GetValue(document) as string;
+            journal.DateOccurred = Property(document, "DateOccurred").GetValue(document) as DateTime?;
+            journal.Memo = Property(document, "Memo").GetValue(document) as string;
+            journal.SourceJournalType = received ? SourceJournalType.CR : document is IPurchaseEvent ? SourceJournalType.PJ : SourceJournalType.CP;
+            var taxes = new List<Tuple<int?, decimal>>();
+            foreach (var line in ((IEnumerable)Property(document, "Lines").GetValue(document)).Cast<object>())
+            {
+                var job = Property(line, "JobId");
+                Post(journal, Property(line, "AccountId").GetValue(line) as int?, job == null ? null : job.GetValue(line) as int?, ((IMutableAmount)Property(line, "Amount").GetValue(line)).Value, received);
+                var tax = Property(line, "TaxTransaction") == null ? null : (ITaxTransaction)Property(line, "TaxTransaction").GetValue(line);
+                foreach (var component in tax == null ? Enumerable.Empty<ITaxTransactionComponent>() : tax.Component)
+                {
+                    var code = companyFile.Entities(typeof(ITaxCode)).Cast<ITaxCode>().FirstOrDefault(c => c.Id == component.TaxCodeId);
+                    taxes.Add(Tuple.Create(code == null ? null : received ? code.CollectedAccountId : code.PaidAccountId, component.Amount.Value));
+                }
+            }
+            foreach (var tax in taxes.GroupBy(t => t.Item1).Where(t => t.Sum(a => a.Item2) != 0))
+            {
+                Post(journal, tax.Key, null, tax.Sum(t => t.Item2), received);
+            }
+            Post(journal, Property(document, "AccountId").GetValue(document) as int?, null, journal.JournalLines.Sum(l => l.Amount.Value), !received, 0);
+            return journal;
+        }
+
+        /// <summary>Adds a journal line of the account, job and amount, a credit or a debit (at the end, or at the place given).</summary>
+        private static void Post(IJournalTransaction journal, int? accountId, int? jobId, decimal amount, bool credit, int? at = null)
+        {
+            var line = GenericEntity.Create<IJournalLine>();
+            (line.AccountId, line.JobId, line.IsCredit, line.Amount.Value) = (accountId, jobId, credit, amount);
+            journal.JournalLines.Insert(at ?? journal.JournalLines.Count, line);
         }
 
         /// <summary>The document the given one was made from, if it was made from one.</summary>

@@ -85,6 +85,24 @@ public class BrivodexTests
     }
 
     [Fact]
+    public void ReceivePaymentHelperPreviewsTheJournalOfTheReceiptWithItsTaxAndStoresNothing()
+    {
+        var file = TestCompanyFile.Open();
+        var (bank, income, gstCollected) = (file.Stored<IAccount>(), file.Stored<IAccount>(), file.Stored<IAccount>());
+        var gst = file.Stored<ITaxCode>();
+        (gst.CodeType, gst.Rate, gst.CollectedAccountId) = (TaxCodeType.Gst, 10, gstCollected.Id);
+        var service = file.Service<IReceivePaymentHelperService>();
+        var helper = service.GetNewItem();
+        (helper.EventAccountId, helper.LineAccountId, helper.EventAmount, helper.TaxCodeId) = (bank.Id, income.Id, 132m, gst.Id);
+
+        var journal = Assert.Single(service.PreviewJournal(helper));
+
+        Assert.Equal(new[] { (bank.Id, false, 132m), (income.Id, true, 120m), (gstCollected.Id, true, 12m) },
+            journal.JournalLines.Select(l => (l.AccountId.Value, l.IsCredit, l.Amount.Value)));
+        Assert.Empty(file.Entities(typeof(ICashReceiptEvent)));
+    }
+
+    [Fact]
     public void JobDetailLoadsTheJobWithItsCustomerAndParentAndSavesItsChanges()
     {
         var file = TestCompanyFile.Open();

@@ -278,6 +278,31 @@ public class PurchasesTests
     }
 
     [Fact]
+    public void ABillsTaxExclusiveBackOrderKeepsItsUnitPriceSoTheBillMadeFromItComesToUnitsTimesPrice()
+    {
+        var purchases = new Purchases();
+        var bill = purchases.NewBill(out var line);
+        var gst = purchases.File.Stored<ITaxCode>();
+        (gst.CodeType, gst.Rate) = (TaxCodeType.Gst, 10);
+        var service = purchases.Service<IPurchaseContainerService>();
+        var container = service.GetCompositeObjectNewPurchaseBillContainer(null, new PurchaseEventResetParameters { CardId = purchases.Supplier.Id }).ObjectContainer;
+        container.PurchaseEvent = bill;
+        container.PurchaseEventItemLines = new List<PurchaseEventItemLineContainer>
+        {
+            new PurchaseEventItemLineContainer { ItemLine = line, UnitCount = 2m, UnitBackOrder = 3m, UnitAmount = 10m, TaxCode = gst, IsTaxExclusive = true }
+        };
+        service.ProcessContainer(container, out _, out _, out _, out _, out _);
+        var backOrder = (IPurchaseOrder)Assert.Single(purchases.File.Entities(typeof(IPurchaseOrder)));
+        line.UnitAmount.Value = 12m;
+
+        var fromBackOrder = service.GetCompositeObjectNewPurchaseBillContainer(null,
+            new PurchaseEventResetParameters { PurchaseBillLoadAction = PurchaseBillLoadAction.PurchaseOrder, ReferenceId = backOrder.Id }).ObjectContainer.PurchaseEvent;
+
+        var billed = Assert.IsAssignableFrom<IPurchaseEventItemLine>(Assert.Single(fromBackOrder.Lines));
+        Assert.Equal((3m, 10m, 30m, 33m), (billed.UnitCount, billed.UnitAmount.Value, billed.Amount.Value, fromBackOrder.Amount.Value + fromBackOrder.EffectiveTaxAmount.Value));
+    }
+
+    [Fact]
     public void ReceiveItemsContainerRecordsTheInventoriedItemsReceivedOnTheOrder()
     {
         var purchases = new Purchases();
