@@ -78,6 +78,16 @@ public class PurchasesTests
             return setting;
         }
 
+        /// <summary>A stored bill payment that pays the amount towards the order.</summary>
+        public IPayBillEvent Deposit(IPurchaseOrder order, decimal amount)
+        {
+            var deposit = File.New<IPayBillEvent>();
+            var toOrder = File.New<IPayBillToPurchaseOrderLine>();
+            (toOrder.PurchaseOrderId, toOrder.Amount.Value) = (order.Id, amount);
+            deposit.Lines.Add(toOrder);
+            return File.Stored(deposit);
+        }
+
         public T Service<T>()
         {
             return File.Service<T>();
@@ -375,11 +385,7 @@ public class PurchasesTests
             order.Lines.Add(line);
         }
         purchases.File.Stored(order);
-        var deposit = purchases.File.New<IPayBillEvent>();
-        var toOrder = purchases.File.New<IPayBillToPurchaseOrderLine>();
-        (toOrder.PurchaseOrderId, toOrder.Amount.Value) = (order.Id, 50m);
-        deposit.Lines.Add(toOrder);
-        purchases.File.Stored(deposit);
+        purchases.Deposit(order, 50m);
 
         var container = purchases.Service<IPurchaseRegisterContainerService>().GetAllPurchaseRegisterSummary(null, purchases.Supplier.Id, null, null).ObjectContainer;
 
@@ -578,11 +584,7 @@ public class PurchasesTests
         (line.ItemId, line.UnitCount, line.Amount.Value) = (purchases.File.Stored<IItem>().Id, 4m, 400m);
         order.Lines.Add(line);
         purchases.File.Stored(order);
-        var deposit = purchases.File.New<IPayBillEvent>();
-        var toOrder = purchases.File.New<IPayBillToPurchaseOrderLine>();
-        (toOrder.PurchaseOrderId, toOrder.Amount.Value) = (order.Id, 50m);
-        deposit.Lines.Add(toOrder);
-        purchases.File.Stored(deposit);
+        purchases.Deposit(order, 50m);
         var payBill = purchases.Service<IPayBillContainerService>();
         payBill.InjectPayBillLine(false, purchases.Supplier.Id, out _, out _, out var offeredOrders);
         Assert.Single(offeredOrders);
