@@ -13,7 +13,7 @@
 // stored; linking employees to a payroll category adds or removes the line of that category in their standard pay, which lists them; the
 // employment classification, superannuation fund and superannuation category lists are the stored ones, and a pay run's employee payment
 // templates are the stored templates of that pay run; the pay liabilities owing are the stored employee payments with a line of a deduction,
-// expense or tax category that no stored pay liability has paid under that category (a pay liability's line keeps the payments it was made
+// expense, tax or superannuation category that no stored pay liability has paid under that category (a pay liability's line keeps the payments it was made
 // for), and those of a pay liability the payments its lines paid.
 using System;
 using System.Collections.Generic;
@@ -33,7 +33,7 @@ namespace VALNEVIK.Huxley.BusinessLayer.Services
     /// The employees of a pay frequency: those the generic service finds whose payroll details pay them at it (Group: any), with the filters
     /// applied also of the basis, status, classifications and custom list values asked; and the weeks of the employees' timesheets in a pay period;
     /// the lists of employment classifications, superannuation funds and superannuation categories (the stored ones), the employee payment templates of a pay run;
-    /// the pay liabilities owing (the stored pays with a deduction, expense or tax line not yet paid under its category) and the pays a pay liability paid.
+    /// the pay liabilities owing (the stored pays with a deduction, expense, tax or superannuation line not yet paid under its category) and the pays a pay liability paid.
     /// </summary>
     public class PresentationPayrollService : VALNEVIK.Huxley.Presentation.API.PresentationQueryService
     {
@@ -65,7 +65,7 @@ namespace VALNEVIK.Huxley.BusinessLayer.Services
         public IEnumerable<IPayLiabilitySummary> GetPayLiabilitySummary()
         {
             var paid = Stored<IPayLiabilityEvent>().SelectMany(e => e.Lines).ToList();
-            var owed = Stored<IPayrollCategoryBase>().Where(c => c is IDeductionPayrollCategory || c is IExpensePayrollCategory || c is ITaxPayrollCategory).Select(c => c.Id).ToList();
+            var owed = Stored<IPayrollCategoryBase>().Where(c => c is IDeductionPayrollCategory || c is IExpensePayrollCategory || c is ITaxPayrollCategory || c is ISuperannuationPayrollCategory).Select(c => c.Id).ToList();
             return Stored<IEmployeePaymentEvent>().Where(p => p.Lines.Any(l => owed.Contains(l.PayrollCategoryId) &&
                 !paid.Any(line => line.PayrollCategoryId == l.PayrollCategoryId && line.EmployeePayments.Any(e => e.Id == p.Id)))).Select(p => Summary<IPayLiabilitySummary>(p)).ToList();
         }

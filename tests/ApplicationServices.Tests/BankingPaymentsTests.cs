@@ -83,6 +83,7 @@ namespace ApplicationServices.Tests
                 journals.InsertItem(journal);
                 var line = CompanyFile.Service<ICashPaymentService>().GetNewElectronicPaymentFromPayBillLine();
                 line.PayBillEventId = bill.Id;
+                line.Amount.Value = owed;
                 return line;
             }
 
@@ -226,10 +227,10 @@ namespace ApplicationServices.Tests
         }
 
         [Fact]
-        public void PrepareElectronicPaymentsRefusesBillsAlreadyInABankFileAndOffersTheNextNumber()
+        public void PrepareElectronicPaymentsRefusesBillsAlreadyInABankFileUntilItsPaymentIsReversedAndOffersTheNextNumber()
         {
-            var payment = new Payment(ComplianceRegion.Australia, "12345678", "98765432");
-            payment.CashPayment.Lines.Add(payment.BillLine(80m));
+            var payment = new Payment(ComplianceRegion.Australia, "12345678", "98765432", 275.50m);
+            payment.CashPayment.Lines.Add(payment.BillLine(48.25m));
             var service = payment.CompanyFile.Service<IPrepareElectronicPaymentsContainerService>();
             PrepareElectronicPaymentsContainer Container(ICashPaymentEvent cashPayment)
             {
@@ -242,6 +243,7 @@ namespace ApplicationServices.Tests
             {
                 var line = payment.CompanyFile.Service<ICashPaymentService>().GetNewElectronicPaymentFromPayBillLine();
                 line.PayBillEventId = paid.PayBillEventId;
+                line.Amount.Value = paid.Amount.Value;
                 again.Lines.Add(line);
             }
 
@@ -249,6 +251,12 @@ namespace ApplicationServices.Tests
 
             Assert.Equal(2, results.Count(r => r.Code == ValidationCodes.OriginalEventHasAlreadyBeenProcessed));
             Assert.Equal(("00000001", "00000002"), (payment.CashPayment.EventId, service.GetNewContainer().CashPaymentNextEventId));
+            var reversal = service.GetReversalCompositeObjectById(null, payment.CashPayment.Id).ObjectContainer;
+            reversal.IsReversalMode = true;
+            Assert.True(service.ProcessContainer(reversal, out _));
+            var bills = again.Lines.Cast<ICashPaymentEventElectronicPaymentFromPayBillLine>().Select(l => payment.CompanyFile.Service<IPayBillEventService>().GetItemById(l.PayBillEventId));
+            Assert.Equal(new bool?[] { false, false }, bills.Select(b => b.IsElectronicallyProcessed));
+            Assert.True(service.ProcessContainerCustom(Container(again), out _, out _));
         }
     }
 }

@@ -416,10 +416,11 @@ public class PayrollTests
     }
 
     [Fact]
-    public void PayLiabilitiesListThePaysWithDeductionsOrTaxNotYetPaidAndAPayLiabilityThePaysItPaid()
+    public void PayLiabilitiesListThePaysWithDeductionsTaxOrSuperannuationNotYetPaidAndAPayLiabilityThePaysItPaid()
     {
         var file = TestCompanyFile.Open();
         var (wages, union, payg) = (file.Stored<IWagesPayrollCategory>(), file.Stored<IDeductionPayrollCategory>(), file.Stored<ITaxPayrollCategory>());
+        var guarantee = file.Stored<ISuperannuationExpensePayrollCategory>();
         IEmployeePaymentEvent Pay(params IPayrollCategoryBase[] categories)
         {
             var pay = file.Stored<IEmployeePaymentEvent>();
@@ -431,20 +432,21 @@ public class PayrollTests
             }
             return pay;
         }
-        var (first, second, third) = (Pay(wages, union, payg), Pay(wages, union, payg), Pay(wages, payg));
+        var (first, second, third, fourth) = (Pay(wages, union, payg), Pay(wages, union, payg), Pay(wages, payg), Pay(guarantee));
         Pay(wages);
         var service = file.Service<IPayLiabilitiesContainerService>();
         var container = service.GetNewContainer();
-        Assert.Equal(new[] { first.Id, second.Id, third.Id }, container.PayLiabilitySummaryList.Select(r => r.Id));
+        Assert.Equal(new[] { first.Id, second.Id, third.Id, fourth.Id }, container.PayLiabilitySummaryList.Select(r => r.Id));
         container.RowList = new[]
         {
             new PayLiabilitiesContainerRow { LiabilityType = PayLiabilityType.Deduction, PayrollCategoryId = union.Id, ListOfEmployeePaymentsId = new List<int> { first.Id, second.Id } },
-            new PayLiabilitiesContainerRow { LiabilityType = PayLiabilityType.Tax, PayrollCategoryId = payg.Id, ListOfEmployeePaymentsId = new List<int> { first.Id } }
+            new PayLiabilitiesContainerRow { LiabilityType = PayLiabilityType.Tax, PayrollCategoryId = payg.Id, ListOfEmployeePaymentsId = new List<int> { first.Id } },
+            new PayLiabilitiesContainerRow { LiabilityType = PayLiabilityType.Superannuation, SuperannuationType = SuperannuationType.Expense, PayrollCategoryId = guarantee.Id, CardId = 7, ListOfEmployeePaymentsId = new List<int> { fourth.Id } }
         };
         Assert.True(service.ProcessContainer(container, out _, out var paidId));
 
         Assert.Equal(new[] { second.Id, third.Id }, service.GetNewContainer().PayLiabilitySummaryList.Select(r => r.Id));
-        Assert.Equal(new[] { first.Id, second.Id }, service.GetContainerObjectById(paidId.Value).PayLiabilitySummaryList.Select(r => r.Id));
+        Assert.Equal(new[] { first.Id, second.Id, fourth.Id }, service.GetContainerObjectById(paidId.Value).PayLiabilitySummaryList.Select(r => r.Id));
     }
 
     [Fact]
