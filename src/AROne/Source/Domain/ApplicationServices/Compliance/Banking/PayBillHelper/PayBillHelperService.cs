@@ -67,7 +67,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.Banking.Helpers
 
         private void ProcessPayBill(IPayBillHelperObject paybill)
         {
-            var cashPaymentEvent = CompanyFile.Application.CreateService<ICashPaymentService>(CompanyFile).InsertItem(CreateInternalEvent(paybill));
+            var cashPaymentEvent = CreateInternalEvent(paybill);
             CreateInternalEventLine(paybill, cashPaymentEvent);
             GetCashPaymentService().InsertItem(cashPaymentEvent);
         }
