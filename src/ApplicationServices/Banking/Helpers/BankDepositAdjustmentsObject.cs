@@ -346,7 +346,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.Banking.Helpers
 		}
 
 		[MapPropertyFrom("AdjustmentTaxTransaction")]
-		[HelperPropertyMapping("ICashReceiptEvent.TaxCodeId")]
+		[HelperPropertyMapping("ICashReceiptEventLine.TaxCodeId")]
 		public ITaxTransaction AdjustmentTaxTransaction
 		{
 			get { return _adjustmentTaxTransaction; }
