@@ -67,7 +67,8 @@ namespace VALNEVIK.Huxley.ApplicationServices.Container
 
 			var validationResults = ValidateBusinessObjects(session, context, container);
 
-			if (!ignoreWarnings && validationResults.Any(x => x.Severity == Severity.Warning))
+			if (validationResults.Any(x => x.Severity == Severity.Error)
+				|| (!ignoreWarnings && validationResults.Any(x => x.Severity == Severity.Warning)))
 				return validationResults;
 
 			var settle = container.SettleSaleReturnEvent;
