@@ -583,7 +583,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.Container
                               ?? this.CreateService<IPayrollSettingsService>().GetPayrollSettings()?.CurrentYear 
                               ?? DateUtility.GetPayrollYear(DateTime.Now);
 
-            var entitlementAccruals = ComputeEntitlementAccrualFromOpeningBalanceAndAdjustCarryOver(container.CurrentPayrollYearEntitlementsWithAccrualsSummary, container.EmployeePayrollDetails.EntitlementAccruals, payrollYear);
+            var entitlementAccruals = ComputeEntitlementAccrualFromOpeningBalanceAndAdjustCarryOver(container.CurrentPayrollYearEntitlementsWithAccrualsSummary, container.EmployeePayrollDetails.EntitlementAccruals, payrollYear).ToList();
             employeeDetails.EntitlementAccruals.Clear();
             employeeDetails.EntitlementAccruals.AddRange(entitlementAccruals);
 
