@@ -112,7 +112,6 @@ namespace VALNEVIK.Huxley.ApplicationServices.Container
 
             container.Template = container.IsNew ? CreateTemplateFromEvent(container.Entity) : GetTemplateService().GetItemById(container.TemplateId);
             // Validate all the business objects
-            if (!ignoreWarnings)
             {
                 IEnumerable<IValidationResult> validationResults = ValidateBusinessObjects(session, context, container);
 
