@@ -833,6 +833,8 @@ namespace VALNEVIK.Huxley.ApplicationServices.Container
                 template = templateService.GetItemById(session, (int)saleEvent.SourceTemplateId);
                 templateService.CopyEventToTemplate(saleEvent, template);
                 var results = this.ValidateObject(template, session, context).ToList();
+                if (CreateValidationStrategy(ignoreWarnings).Failed(results))
+                    return results;
                 if (!ignoreWarnings)
                 {
                     if (results.Any(x => x.Severity == Severity.Warning))
@@ -1015,7 +1017,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.Container
                                 GetTaxById, session, ((TaxTransaction)saleItemLine.ItemLine.TaxTransaction).TaxCodeId);
 
                             var saleService = GetSaleEventService();
-                            var lineIndex = saleItemLines.IndexOf(saleItemLine);
+                            var lineIndex = saleEvent.Lines.IndexOf(saleItemLine.ItemLine);
                             var amount = decimal.Round(
                                 saleItemLine.ItemLine.UnitAmount.Value * saleItemLine.UnitBackOrder *
                                 (1 - saleItemLine.ItemLine.PercentDiscount/100), 2, MidpointRounding.AwayFromZero);
