@@ -51,9 +51,12 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Import.Entities
             itemLine.ItemId = GetPropertyValueFromBuffer("ItemNumber", recordIndex, "").ToInteger();
 
             IItem item = GetItemById(itemLine.ItemId);
-            itemLine.AccountId = item.IncomeAccountId;
+            if (item != null)
+            {
+                itemLine.AccountId = item.IncomeAccountId;
+            }
 
-            if (item.IsInventoried)
+            if (item != null && item.IsInventoried)
             {
                 int? locationId = GetPropertyValueFromBuffer("LocationId", recordIndex, "").ToInteger();
                 if (!locationId.HasValue)
@@ -87,9 +90,12 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Import.Entities
             itemLine.ItemId = GetPropertyValueFromBuffer("ItemNumber", recordIndex, "").ToInteger();
 
             IItem item = GetItemById(itemLine.ItemId);
-            itemLine.AccountId = item.IncomeAccountId;
+            if (item != null)
+            {
+                itemLine.AccountId = item.IncomeAccountId;
+            }
 
-            if (item.IsInventoried)
+            if (item != null && item.IsInventoried)
             {
                 int? locationId = GetPropertyValueFromBuffer("LocationId", recordIndex, "").ToInteger();
                 if (!locationId.HasValue)
@@ -123,7 +129,10 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Import.Entities
             itemLine.ItemId = GetPropertyValueFromBuffer("ItemNumber", recordIndex, "").ToInteger();
 
             IItem item = GetItemById(itemLine.ItemId);
-            itemLine.AccountId = item.IncomeAccountId;
+            if (item != null)
+            {
+                itemLine.AccountId = item.IncomeAccountId;
+            }
 
             itemLine.UnitCount = GetPropertyValueFromBuffer("Quantity", recordIndex, "").ToDecimal(0);
             itemLine.UnitAmount.Value = GetPropertyValueFromBuffer("Price", recordIndex, "").ToDecimal(0);
