@@ -45,7 +45,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Export.Entities
 			string description = string.Empty;
 			string notHourly = string.Empty;
             string notChargable = string.Empty;
-			int  rateIndex = 0;
+			int  rateIndex = -1;
 			foreach (PropertyMapping mapping in mappings)
 			{
 				string value = record.Fields[mapping.ColumnNumber];
@@ -139,7 +139,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Export.Entities
 			}
 
 			//If activity is non hourly or non chargeable clear the Use Rate column
-			if (!string.IsNullOrEmpty(notHourly) || !string.IsNullOrEmpty(notChargable))
+			if (rateIndex >= 0 && (!string.IsNullOrEmpty(notHourly) || !string.IsNullOrEmpty(notChargable)))
 				record.Fields[rateIndex] = string.Empty;
         }
 
