@@ -153,7 +153,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Import.Entities
                             }
                             break;
                         case "ExchangeRate":
-                            entity.CurrencyExchangeRate = fieldValue.ToDecimal() ?? 0.0M;
+                            entity.CurrencyExchangeRate = fieldValue.ToDecimal() ?? entity.CurrencyExchangeRate;
                             break;
                         case "CategoryId":
                             if (!string.IsNullOrEmpty(fieldValue) && !entity.CategoryId.HasValue)
