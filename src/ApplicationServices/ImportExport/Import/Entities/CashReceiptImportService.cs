@@ -102,7 +102,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Import.Entities
 
         protected override ICashReceiptEvent GetItem(API.Services.CompanyFile.ImportExport.ImportSettings settings)
         {
-            var idNumber = GetValidRecordValue<string>(PROPERTY_ID_NUMBER, x => !string.IsNullOrEmpty(x) && x.Length <= 8, "");
+            var idNumber = GetValidRecordValue<string>(PROPERTY_ID_NUMBER, x => !string.IsNullOrEmpty(x) && x.Length <= 13, "");
             if (!string.IsNullOrEmpty(idNumber))
             {
                 return GetReceiptByIdNumber(idNumber);
