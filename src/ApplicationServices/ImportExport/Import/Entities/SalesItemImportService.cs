@@ -285,7 +285,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Import.Entities
                     }
                     else
                     {
-                        throw new InvalidOperationException("Item is not sold or base selling price is not set!");
+                        value = "0";
                     }
 
                     e.Result.Code = ValidationCodes.ImportSaleLineUnitPriceInvalid;
