@@ -206,9 +206,9 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Import.Entities
                 {
                     if (cardidRaw == "*None")
                     {
-                        list.AddRange(cardService.GetAllSuppliers().Cast<IIntCard>());
+                        list.AddRange(cardService.GetAllCustomers().Cast<IIntCard>());
                         list.AddRange(cardService.GetAllEmployees().Cast<IIntCard>());
-                        list.RemoveItems(c => c.Identifier != cardidRaw);
+                        list.RemoveItems(c => c.Identifier != cardidRaw || !cardTypes.Contains(c.Type));
                     }
                     else
                     {
