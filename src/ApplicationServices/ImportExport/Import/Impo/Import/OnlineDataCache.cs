@@ -61,7 +61,9 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Import
                 return value;
             }
 
-            return Enumerable.Empty<T>();
+            var empty = new List<T>();
+            _listCache.Add(typeof(T), empty);
+            return empty;
         }
 
         public IDictionary<int, T> GetItemMap<T>() where T : class, IEntity
