@@ -145,16 +145,20 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Import
                                    record
                                };
                     case ImportExportRecordFormat.MultipleRecordBlock:
-                        if (record.Fields.All(string.IsNullOrWhiteSpace) && records.Any())
+                        if (record.Fields.All(string.IsNullOrWhiteSpace))
                         {
-                            return records;
+                            if (records.Any())
+                            {
+                                return records;
+                            }
+                            break;
                         }
                         records.Add(record);
                         break;
                 }
             }
 
-            return records.Any() ? records : null;
+            return records;
         }
 
         #region IDisposable Pattern
