@@ -100,7 +100,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.Container
                 if (item == null)
                 {
                     item = GetItemsService().GetItemById(line.ItemId.Value);
-                    itemList.Add(item);
+                    if (item != null) itemList.Add(item);
                 }
                 if (item != null) line.AccountId = item.InventoriedAcctId;
                 lines.Add(line);
