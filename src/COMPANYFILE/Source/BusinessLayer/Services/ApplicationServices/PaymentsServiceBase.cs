@@ -727,7 +727,6 @@ namespace VALNEVIK.Huxley.ApplicationServices.Banking.Payments
 				{ "User-Name", sessionToken.Payload["email"].ToString() }
 			};
 
-			using (ValnevikIdAuthClient)
 			{
 				var tokenResponse = ValnevikIdAuthClient.GetTokenAsync(new Auth0.AuthenticationApi.Models.ClientCredentialsTokenRequest
 				{
