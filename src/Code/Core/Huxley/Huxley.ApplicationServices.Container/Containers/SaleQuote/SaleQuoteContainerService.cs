@@ -188,6 +188,10 @@ namespace VALNEVIK.Huxley.ApplicationServices.Container
                 var service = GetSaleQuoteTemplateService();
                 service.CopyEventToTemplate(container.SaleQuote, container.TemplateOfEditTemplateSource);
                 results = ValidateObject(container.TemplateOfEditTemplateSource, session, context).ToList();
+                if (results.Any(v => v.Severity == Severity.Error || (!ignoreWarnings && v.Severity == Severity.Warn)))
+                {
+                    return results;
+                }
                 var recurringSaleQuote = service.UpdateItem(container.TemplateOfEditTemplateSource);
                 savedSaleId = recurringSaleQuote.Id;
                 savedCardId = recurringSaleQuote.CardId.GetValueOrDefault();
