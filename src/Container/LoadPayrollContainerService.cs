@@ -65,7 +65,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.Container
 
       if (electronicReportingSpecificationDataTemplate.ContactDetails != null)
       {
-        container.Abn = electronicReportingSpecificationDataTemplate.ContactDetails.AbnOrWpn.Replace(" ", string.Empty);
+        container.Abn = electronicReportingSpecificationDataTemplate.ContactDetails.AbnOrWpn?.Replace(" ", string.Empty);
       }
     }
   }
