@@ -340,6 +340,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.Container
 
         public bool ProcessContainerCustom(IPrepareElectronicPaymentsContainer container, out IEnumerable<IValidationResult> results, out byte[] bankFileBuffer)
         {
+            _bankFileBuffer = null;
             var returnResult = ProcessContainer(container, out results);
             bankFileBuffer = _bankFileBuffer;
             return returnResult;
@@ -347,6 +348,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.Container
 
         public void ProcessContainerCustom(IPrepareElectronicPaymentsContainer container, out byte[] bankFileBuffer)
         {
+            _bankFileBuffer = null;
             ProcessContainer(container);
             bankFileBuffer = _bankFileBuffer;
         }
