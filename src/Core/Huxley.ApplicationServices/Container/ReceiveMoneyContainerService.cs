@@ -440,7 +440,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.Container
 
             container.PaymentDetails = GetCashReceiptEventService().GetNewPaymentDetails();
             container.IsFinanciallyEditable = GetCashReceiptEventService().IsFinanciallyEditable(container.CashReceiptEvent);
-            container.IsJournalTransactionWithReconciledLine = GetPresentationService().JournalTransactionHasReconciledLineItemByBusinessEventId(container.CashReceiptEvent.Id);
+            container.IsJournalTransactionWithReconciledLine = container.CashReceiptEvent != null && GetPresentationService().JournalTransactionHasReconciledLineItemByBusinessEventId(container.CashReceiptEvent.Id);
             container.ResetPaymentMethods(GetPaymentMethodService().GetAllPaymentMethods());
 
             if (container.CashReceiptEvent != null && container.CashReceiptEvent.AccountId.HasValue)
