@@ -325,7 +325,6 @@ namespace VALNEVIK.Huxley.API.Enums
         SaleOrder = CheckoutEmail,
         Order = CheckoutEmail,
         CashReceipt = Receipt,
-        PaySupplierReceipt = Receipt,
         PrintInvoice = Statement,
         Sale = NewInvoiceEmail,
         SaleQuote = QuoteEmail

@@ -169,7 +169,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.Container
                         emailType = EmailType.CashReceipt;
                         break;
                     case PrintingReceiptType.ReceivePayment:
-                        emailType = EmailType.PaySupplierReceipt;
+                        emailType = EmailType.CashReceipt;
                         break;
                 }
                 ICustomEmailContentService service = CompanyFile.Application.CreateService<ICustomEmailContentService>(CompanyFile);
