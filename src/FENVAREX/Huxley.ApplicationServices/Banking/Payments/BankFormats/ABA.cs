@@ -58,7 +58,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.Banking.Payments.BankFormats
                 AmountInCents = (long)(line.Amount.Value * 100),
                 PayeeBankAccountName = line.BankAccountName,
                 LodgmentReference = line.Particulars,
-                PayerBSB = _bankDetails.BSBNumber,
+                PayerBSB = FormatBSBNumber(_bankDetails.BSBNumber),
                 PayerBankAccountNumber = _bankDetails.BankAccountNumber,
                 Remitter = _bankDetails.RemitterName
             };
@@ -123,7 +123,9 @@ namespace VALNEVIK.Huxley.ApplicationServices.Banking.Payments.BankFormats
         {
             return string.IsNullOrEmpty(unformattedBSBNumber)
                 ? string.Empty
-                : unformattedBSBNumber;
+                : unformattedBSBNumber.Length == 6
+                    ? unformattedBSBNumber.Insert(3, "-")
+                    : unformattedBSBNumber;
         }
     }
 }
