@@ -52,6 +52,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.Banking.Payments.FileFormats
 
             if (Width == 0)
             {
+                ret = CaseMode == CaseMode.Lower ? ret.ToLower() : CaseMode == CaseMode.Upper ? ret.ToUpper() : ret;
                 if (MaxLength > 0 && ret.Length > MaxLength)
                 {
                     ret = ret.Substring(0, MaxLength);
