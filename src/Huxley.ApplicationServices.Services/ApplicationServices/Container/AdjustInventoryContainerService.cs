@@ -112,6 +112,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.Container
                 foreach (var itemId in inventoryCountItemIds)
                 {
                     var line = GetInventoryAdjustmentEventService().GetNewLine();
+                    line.ItemId = itemId;
                     container.InventoryAdjustmentEventLineList.Add(line);
 
                     GetItemOptionalValues(container, itemId);
