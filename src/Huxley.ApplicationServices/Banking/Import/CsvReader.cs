@@ -49,8 +49,10 @@ namespace VALNEVIK.Huxley.ApplicationServices.Banking.Import
         private List<IBankStatementLine> ReadLines()
         {
             var lines = new List<IBankStatementLine>();
-            Dictionary<string, int> columns = null;
-            foreach (var row in ReadRows(new StreamReader(_data).ReadToEnd()).Where(r => r.Any(c => c.Length > 0)))
+            var rows = ReadRows(new StreamReader(_data).ReadToEnd()).Where(r => r.Any(c => c.Length > 0)).ToList();
+            var header = rows.FindIndex(r => ColumnsByHeader(r) != null);
+            Dictionary<string, int> columns = header < 0 ? null : ColumnsByHeader(rows[header]);
+            foreach (var row in rows.Skip(header + 1))
             {
                 if (columns == null)
                 {
@@ -134,7 +136,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.Banking.Import
                 return null;
             }
             var columns = new Dictionary<string, int> { { "date", date }, { "amount", amount } };
-            var payee = row.FindIndex(c => c.Length > 0 && !IsDate(c) && !IsAmount(c));
+            var payee = row.FindIndex(amount + 1, c => c.Length > 0 && !IsDate(c) && !IsAmount(c));
             if (payee >= 0)
             {
                 columns["payee"] = payee;
