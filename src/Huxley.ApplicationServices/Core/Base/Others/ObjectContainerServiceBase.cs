@@ -260,7 +260,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.Core
                     {
                         LookupType = SetType.GstTaxCode,
                         Abort = _ => false,
-                        GetObjects = a => a.Application.CreateService<ISAPIAccountService>(a).GetAllItems(false)
+                        GetObjects = a => a.Application.CreateService<ISAPITaxCodeService>(a).GetAllItems(false)
                     }
                 },
                 {
