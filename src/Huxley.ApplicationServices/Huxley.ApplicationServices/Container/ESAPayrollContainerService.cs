@@ -134,13 +134,13 @@ namespace VALNEVIK.Huxley.ApplicationServices.Container
             IEnumerable<IValidationResult> validationResult = Enumerable.Empty<IValidationResult>();
 
             IEnumerable<IValidationResult> companyPreferenceResult = SaveChangesCompanyPreference(container, ignoreWarnings);
-            if (companyPreferenceResult.Any())
+            if (companyPreferenceResult.Any(x => x.Severity == Severity.Error) || (!ignoreWarnings && companyPreferenceResult.Any()))
             {
                 return companyPreferenceResult;
             }
 
             IEnumerable<IValidationResult> defaultAccountPreferenceResult = SaveChangesDefaultAccounts(container);
-            if (defaultAccountPreferenceResult.Any())
+            if (defaultAccountPreferenceResult.Any(x => x.Severity == Severity.Error) || (!ignoreWarnings && defaultAccountPreferenceResult.Any()))
             {
                 return defaultAccountPreferenceResult;
             }
