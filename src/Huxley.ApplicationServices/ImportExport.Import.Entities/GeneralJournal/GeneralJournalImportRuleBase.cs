@@ -305,9 +305,9 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Import.Entities.Gener
 
                 //Check amount fields for what tax amounts we want to validate against.
                 var validationRules = new List<Tuple<TaxCodeHelper.TaxCodeCategory?, bool?, ValidationCodes?>>();
-                var hasNonGST = HasAmount("NonGSTAmount", e.RecordIndex, EMPTY);
-                var hasImportDuty = HasAmount("ImportDutyAmount", e.RecordIndex, EMPTY);
-                var hasLCT = HasAmount("LCTAmount", e.RecordIndex, EMPTY);
+                var hasNonGST = HasAmount("NonGSTAmount", i, EMPTY);
+                var hasImportDuty = HasAmount("ImportDutyAmount", i, EMPTY);
+                var hasLCT = HasAmount("LCTAmount", i, EMPTY);
                 validationRules.Add(new Tuple<TaxCodeHelper.TaxCodeCategory?, bool?, ValidationCodes?>(TaxCodeHelper.TaxCodeCategory.Gst, hasNonGST, ValidationCodes.InvalidNonGSTTaxCodeId));
                 validationRules.Add(new Tuple<TaxCodeHelper.TaxCodeCategory?, bool?, ValidationCodes?>(TaxCodeHelper.TaxCodeCategory.ImportDuty, hasImportDuty, ValidationCodes.InvalidImportDutyCodeId));
                 validationRules.Add(new Tuple<TaxCodeHelper.TaxCodeCategory?, bool?, ValidationCodes?>(TaxCodeHelper.TaxCodeCategory.Lct, hasLCT, ValidationCodes.InvalidLCTCodeId));
