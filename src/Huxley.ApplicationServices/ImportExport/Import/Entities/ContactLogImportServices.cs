@@ -178,7 +178,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Import.Entities
 		private bool ValidationCard( ref string value, ImportRuleArgs e)
 		{
 			_helper.ValidateEntity();
-			return _helper.Card == null;
+			return _helper.Card != null;
 		}
 
 		private bool RemoveContact( ref string value, ImportRuleArgs e)
