@@ -206,7 +206,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Import.Entities.Gener
                 if (tax != null)
                 {
                     if ((basReportType == "P" && tax.CodeType == TaxCodeType.Purchases) ||
-                        tax.CodeType == TaxCodeType.Sales ||
+                        (basReportType == "P" && tax.CodeType == TaxCodeType.Sales) ||
                         (basReportType == "S" && tax.CodeType == TaxCodeType.InputTaxed))
                     {
                         e.Result.Code = ValidationCodes.InputTaxedOrInput70NotApplicableJournalBasSales;
