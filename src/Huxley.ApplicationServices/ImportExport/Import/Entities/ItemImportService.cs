@@ -1353,7 +1353,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Import.Entities
 				if (e.Rule != null && e.Rule.Parameters != null)
 				{
 					var typeRule = e.Rule.Parameters.SingleOrDefault(p => (p.Name ?? string.Empty).ToLower() == "type");
-					if (Enum.IsDefined(typeof(CustomListType), typeRule.Value))
+					if (typeRule.Value != null && Enum.IsDefined(typeof(CustomListType), typeRule.Value))
 					{
 						customListType = (CustomListType)Enum.Parse(typeof(CustomListType), typeRule.Value);
 					}
