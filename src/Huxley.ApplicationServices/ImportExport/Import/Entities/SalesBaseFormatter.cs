@@ -303,7 +303,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Import.Entities
                 case "AddressLine4":
                     if (!headerProcessed)
                     {
-                        entity.SetPropertyValue("Address", value);
+                        entity.SetPropertyValue("Address", string.Join("\r\n", new[] { "AddressLine1", "AddressLine2", "AddressLine3", "AddressLine4" }.Select(x => GetPropertyValueFromBuffer(x, 0, "")).Where(x => !string.IsNullOrEmpty(x)).Distinct()));
                     }
                     return true;
                 case "SalesStatus":
@@ -315,7 +315,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Import.Entities
                     }
                     return true;
                 case "DateInvoices":
-                    if (!headerProcessed && (!_IsPayment.HasValue || (_IsPayment.HasValue && !_IsPayment.Value)))
+                    if (!headerProcessed)
                     {
                         entity.SetPropertyValue("DateOccurred", value.ToDateTime() ?? DateUtility.TodayForServices());
                     }
