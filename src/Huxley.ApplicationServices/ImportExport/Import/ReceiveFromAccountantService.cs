@@ -50,6 +50,8 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Import
             var masterImportService = ((ICompanyFile)CompanyFile).Application.CreateService<IMasterImportService>(CompanyFile);
             masterImportService.SetCache(Cache);
             var results = new List<IImportResult>();
+            IEnumerable<string> currentRow = new string[0];
+            _validationResults = new List<IValidationResult>();
 
             try
             {
@@ -57,6 +59,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Import
                 foreach (IEnumerable<string> row in rows.Where(a => a.Any(@field => !string.IsNullOrWhiteSpace(@field))))
                 {
                     var errors = new List<IValidationResult>();
+                    currentRow = row;
                     foreach (var e in masterImportService.Import(settings, Headers, new[] { CreateRecord(row) }).FirstOrDefault().ValidationResults)
                     {
                         if (e.Code == ValidationCodes.UnrecognisedColumn)
@@ -108,7 +111,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Import
             }
             catch (HuxleyImportException importEx)
             {
-                _validationResults = importEx.ValidationResults as List<IValidationResult>;
+                _validationResults = importEx.ValidationResults.ToList();
             }
             catch (HuxleyValidationException e)
             {
@@ -124,6 +127,11 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Import
                 _validationResults.Add(valResults);
             }
 
+            if (_validationResults.Any())
+            {
+                results.Add(new ImportResult(_validationResults.ToList(), new Record(currentRow)));
+            }
+
             return results;
         }
 
@@ -134,6 +142,10 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Import
         IList<string> CreateRecord(IEnumerable<string> row)
         {
             var payload = row.ToList();
+            while (payload.Count < 4)
+            {
+                payload.Add(string.Empty);
+            }
             isAcctTypeValid = true;
 
             if (payload.All(string.IsNullOrWhiteSpace))
