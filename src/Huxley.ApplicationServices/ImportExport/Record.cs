@@ -31,6 +31,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport
                     if (thisrow.Any()) yield return thisrow;
 
                     thisrow = new List<IRecord>();
+                    continue;
                 }
 
                 thisrow.Add(new Record(row));
