@@ -294,16 +294,13 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Validation
                 }
 
                 var param2 = e.Rule.Parameters.FirstOrDefault(p => p.Name.ToLower() == "numericcharsbeforedecimal");
-                if (int.TryParse(param2.Value, out maxNumericBeforeDecimal))
+                if (!int.TryParse(param2.Value, out maxNumericBeforeDecimal))
                 {
+                    maxNumericBeforeDecimal = -1;
                     if (maxNumericChars > 0 && maxNumericAfterDecimal >= 0)
                     {
                         maxNumericBeforeDecimal = maxNumericChars - maxNumericAfterDecimal;
                     }
-                }
-                else
-                {
-                    maxNumericBeforeDecimal = -1;
                 }
             }
 
@@ -313,7 +310,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Validation
             {
                 var parts = parsedValue.Split(new string[] { CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator }, StringSplitOptions.None);
                 
-                var numBefore = parts.Length > 0 ? (parts[0].TrimStart('0').Length) : 0;
+                var numBefore = parts.Length > 0 ? (parts[0].TrimStart(CultureInfo.CurrentCulture.NumberFormat.NegativeSign.ToCharArray()).TrimStart('0').Length) : 0;
                 var numAfter = parts.Length == 2 ? parts[1].TrimEnd('0').Length : 0;
 
                 if (maxNumericBeforeDecimal >= 0 && numBefore > maxNumericBeforeDecimal)
