@@ -104,10 +104,10 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Export.Entities
             {
                 foreach ( var account in accountDetails )
                 {
-                    if ( ( account.IsHeader != "H" ) && ( pareroAccountId.HasValue ) )
+                    if ( account.IsHeader != "H" )
                     {
                         var parerosAccount = _companyFile.Application.CreateService<IAccountService>( _companyFile ).GetAccountByIdentifier( account.AccountNumber );
-                        if ( ( parerosAccount != null ) && ( pareroAccountId.Value != parerosAccount.Id ) && ( !parcurAccountIdList.Contains( parerosAccount.Id ) ) )
+                        if ( ( parerosAccount != null ) && ( pareroAccountId != parerosAccount.Id ) && ( !parcurAccountIdList.Contains( parerosAccount.Id ) ) )
                         {
                             fileText = string.Format( "{0}AC{1}{2}{1}{3}\r\n", fileText, DELIMITER, account.AccountNumber, account.AccountName );
                         }
