@@ -882,8 +882,8 @@ namespace VALNEVIK.Huxley.ApplicationServices.CustomEmailContent
         private CustomEmailContent Substitution(CustomEmailContent emailContent, string key, string replaceString)
         {
             var emailVariable = EmailVariablesDic[key];
-            emailContent.Subject = emailContent.Subject.Replace(emailVariable.Code, replaceString);
-            emailContent.Body = emailContent.Body.Replace(emailVariable.Code, replaceString);
+            emailContent.Subject = (emailContent.Subject ?? string.Empty).Replace(emailVariable.Code, replaceString);
+            emailContent.Body = (emailContent.Body ?? string.Empty).Replace(emailVariable.Code, replaceString);
             return emailContent;
         }
 
