@@ -585,7 +585,7 @@ namespace VALNEVIK.Huxley.Services.ImportExport.Import.Entities
                 value = cachedValue;
             }
 
-            return false;
+            return true;
         }
 
         private bool IsValidPaidAccount(ref string value, ImportRuleArgs e)
