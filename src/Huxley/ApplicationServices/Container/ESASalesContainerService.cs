@@ -286,22 +286,22 @@ namespace VALNEVIK.Huxley.ApplicationServices.Container
 		{
 			var emptyResults = Enumerable.Empty<VALNEVIK.Huxley.API.Core.Validation.IValidationResult>();
 			var errorResults = SaveChangesCompanyPreference(container, ignoreWarnings);
-			if (errorResults.Any())
+			if (errorResults.Any(x => x.Severity == VALNEVIK.Huxley.API.Core.Validation.Severity.Error) || (!ignoreWarnings && errorResults.Any()))
 			{
 				return errorResults;
 			}
 			errorResults = SaveChangesUserPreference(container, ignoreWarnings);
-			if (errorResults.Any())
+			if (errorResults.Any(x => x.Severity == VALNEVIK.Huxley.API.Core.Validation.Severity.Error) || (!ignoreWarnings && errorResults.Any()))
 			{
 				return errorResults;
 			}
 			errorResults = SaveChangesCompanySettings(container, ignoreWarnings);
-			if (errorResults.Any())
+			if (errorResults.Any(x => x.Severity == VALNEVIK.Huxley.API.Core.Validation.Severity.Error) || (!ignoreWarnings && errorResults.Any()))
 			{
 				return errorResults;
 			}
 			errorResults = SaveChangesDefaultAccounts(container);
-			if (errorResults.Any())
+			if (errorResults.Any(x => x.Severity == VALNEVIK.Huxley.API.Core.Validation.Severity.Error) || (!ignoreWarnings && errorResults.Any()))
 			{
 				return errorResults;
 			}
