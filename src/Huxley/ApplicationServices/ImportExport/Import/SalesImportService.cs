@@ -2341,7 +2341,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Import
 					if (_currentCard != null)
 					{
 						_currentFreightTaxCode = _taxCodeHelper.GetTaxCodeById(_currentCard.SellingDetails.TaxCodeId.GetValueOrDefault());
-						value = _currentFreightTaxCode.Id.ToString();
+						value = _currentFreightTaxCode != null ? _currentFreightTaxCode.Id.ToString() : "";
 					}
 					e.SetWarningCode(ValidationCodes.ImportShipTaxCodeCannotBeEmpty);
 					return false;
