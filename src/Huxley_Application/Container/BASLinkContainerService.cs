@@ -79,7 +79,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.Container
         }
         private void SetupD0GSTReport(BASLinkContainer container, IBASLinkOptions options)
         {
-            if (CheckActivityD0(options))
+            if (CheckActivityD0(options) && container.GSTFromDate.HasValue)
             {
                 var isCashBasis = options.GSTAccountingBasis == BASAccountingBasis.Cash;
                 container.D0GSTReport = GetReportRunnerService().GetGSTReport(container.GSTFromDate.Value, container.ReportDate.Value,
