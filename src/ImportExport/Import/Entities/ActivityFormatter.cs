@@ -221,7 +221,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Import.Entities
 
             inactiveActivity = inactiveActivity.ToUpper();
 
-            if (inactiveActivity.Equals("N"))
+            if (string.IsNullOrEmpty(inactiveActivity) || inactiveActivity.Equals("N"))
             {
                 entity.IsVisible = true;
             }
