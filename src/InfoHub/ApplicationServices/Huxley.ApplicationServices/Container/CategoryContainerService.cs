@@ -88,6 +88,10 @@ namespace VALNEVIK.Huxley.ApplicationServices.Container
 			}
 			ICategory updatedEntity;
 			validationResult = UpdateServiceObject<Services.API.EntityServices.ISAPICategoryService, ICategory>(container.Category, out updatedEntity);
+			if (validationResult.Any(x => x.Severity == Severity.Error))
+			{
+				return validationResult;
+			}
 			session.SubmitChanges();
 			return validationResult;
 		}
