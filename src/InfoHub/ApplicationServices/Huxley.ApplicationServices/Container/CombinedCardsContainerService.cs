@@ -64,10 +64,11 @@ namespace VALNEVIK.Huxley.ApplicationServices.Container
 		/// <returns>The result of the save operation</returns>
 		protected override IEnumerable<IValidationResult> PerformProcessing(IDataContext session, IValidationContext context, ICombinedCardsContainer container, bool ignoreWarnings)
 		{
-			IEnumerable<IValidationResult> validationResult = Enumerable.Empty<IValidationResult>();
+			var validationResult = new List<IValidationResult>();
 			var cardPair = container.CardPair;
 			if (cardPair == null) return validationResult;
 			ValidateCardPair(container, validationResult, session, context);
+			if (!ignoreWarnings && validationResult.Any(x => x.Severity == Severity.Warning)) return validationResult;
 			GetCombinedCardsService().CombineCards(session, cardPair);
 			return validationResult;
 		}
@@ -84,6 +85,12 @@ namespace VALNEVIK.Huxley.ApplicationServices.Container
 		{
 			var cardPairResults = ValidateObject(container.CardPair, session, context) ?? Enumerable.Empty<IValidationResult>();
 			var allResults = validationResults.Concat(cardPairResults).ToList();
+			var resultList = validationResults as List<IValidationResult>;
+			if (resultList != null)
+			{
+				resultList.Clear();
+				resultList.AddRange(allResults);
+			}
 			// Check for validation errors, which must be corrected before we can proceed
 			if (allResults.Count(x => x.Severity == Severity.Error) > 0)
 			{
