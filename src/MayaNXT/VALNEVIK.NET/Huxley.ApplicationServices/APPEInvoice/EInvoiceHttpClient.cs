@@ -14,9 +14,9 @@ namespace VALNEVIK.Huxley.ApplicationServices.Container
 {
 	public class EInvoiceHttpClient : IEInvoiceHttpClient
 	{
-		private static readonly HttpClient HttpClient;
-		private static readonly HttpClientHandler Handler;
-		private static IEnumerable<string> TrustedThumbprints;
+		private readonly HttpClient HttpClient;
+		private readonly HttpClientHandler Handler;
+		private IEnumerable<string> TrustedThumbprints;
 		private static readonly ILogger Logger = LogManager.GetCurrentClassLogger();
 		private static readonly Func<Exception, CancellationToken, bool> ShouldRetryHandler = (e, ct) =>
 		{
@@ -35,7 +35,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.Container
 			return shouldRetry;
 		};
 
-		static EInvoiceHttpClient()
+		private EInvoiceHttpClient()
 		{
 			Handler = new HttpClientHandler
 			{
@@ -60,7 +60,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.Container
 			HttpClient.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
 		}
 
-		public EInvoiceHttpClient(X509Certificate2 clientCertificate)
+		public EInvoiceHttpClient(X509Certificate2 clientCertificate) : this()
 		{
 			if (clientCertificate != null && !Handler.ClientCertificates.Contains(clientCertificate))
 			{
