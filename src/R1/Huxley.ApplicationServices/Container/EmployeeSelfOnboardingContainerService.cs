@@ -421,6 +421,12 @@ namespace VALNEVIK.Huxley.ApplicationServices.Container {
         /// Send employee invitation with eFlare Onboarding API v2 (simplified POST body)
         /// </summary>
         public IEmployeeFlareOnboardingContainerResult SendInvitationV2(IEmployeeSelfOnboardingContainer container) {
+            // validation
+            var validationErrors = GetValidationResults(container).Where(v => v.Severity == Severity.Error);
+            if (validationErrors.Any()) {
+                throw new HuxleyValidationException(validationErrors);
+            }
+
             // Employee save logic
             var (isSaveEmployeeSuccess, employeeId, employeeUid, saveEmployeeResult) = SaveEmployee(container);
             if (!isSaveEmployeeSuccess) {
