@@ -66,7 +66,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Import.Entities
 
                                 entity.DateOccurred = strValue.ToDateTime() ?? DateUtility.TodayForServices();
                             }
-                            else
+                            else if (!first)
                             {
                                 entity.DateOccurred = DateUtility.TodayForServices();
                             }
