@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using VALNEVIK.Huxley.API.Core;
 using VALNEVIK.Huxley.API.Services.Core;
@@ -118,7 +119,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.Multicurrency
         /// <returns></returns>
         private static bool SanitiseRateFromStringToDecimal(string num, out decimal sanitisedNumber)
         {
-            if (!decimal.TryParse(num, out sanitisedNumber))
+            if (!decimal.TryParse(num, NumberStyles.Number, CultureInfo.InvariantCulture, out sanitisedNumber))
             {
                 // if we couldnt parse it at all we will just retrun a false               
                 return false;
