@@ -184,6 +184,11 @@ namespace VALNEVIK.Huxley.ApplicationServices.Container
         var template = GetTransferEventTemplate(container.ActionId, out action);
         GetTransferMoneyTemplateService().CopyEventToTemplate(container.TransferMoneyEvent, template);
         validationErrors = UpdateTemplateObjects(session, context, transferMoneyEvent, ref template, ignoreWarnings).ToArray();
+
+        if (validationErrors.Any(x => x.Severity == Severity.Error))
+        {
+          return validationErrors;
+        }
       }
 
       session.SubmitChanges();
@@ -251,6 +256,11 @@ namespace VALNEVIK.Huxley.ApplicationServices.Container
       var transferMoneyTemplateService = CreateService<ITransferMoneyTemplateService>();
       transferMoneyTemplateService.CopyEventToTemplate(transferMoneyEvent, template);
       var validationErrors = ValidateObject(template, session, context).ToList();
+
+      if (validationErrors.Any(x => x.Severity == Severity.Error))
+      {
+        return validationErrors;
+      }
 
       if (!ignoreWarnings)
       {
