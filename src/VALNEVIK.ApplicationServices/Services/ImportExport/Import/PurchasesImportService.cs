@@ -1413,7 +1413,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Import
         {
             if (taxCode == null || taxCode.CodeType != TaxCodeType.Composite || taxCode.Children == null || taxCode.Children.Count == 0)
             {
-                return new[] { taxCode };
+                return taxCode == null ? new ITaxCode[0] : new[] { taxCode };
             }
 
             return taxCode.Children.Select(GetTaxCodeById);
@@ -2016,7 +2016,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Import
                     if (hasFreightLct && !HasImportDutyTaxComponent(childTaxCodes))
                     {
                         value = "";
-                        SetTaxAmountFields(e.RecordIndex, "");
+                        SetFreightTaxAmountFields("");
                         e.SetWarningCode(ValidationCodes.Import_TaxCodeMustBeImportDuty);
                         return false;
                     }
@@ -2057,7 +2057,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Import
 
                 if (hasFreightNonGst)
                 {
-                    if (HasGstTaxComponent(GetChildTaxCodes(defaultTaxCode)))
+                    if (defaultTaxCode == null || HasGstTaxComponent(GetChildTaxCodes(defaultTaxCode)))
                     {
                         e.SetErrorCode(ValidationCodes.Import_TaxCodeMustBeNonGst);
                     }
