@@ -102,9 +102,12 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Import.Entities
             itemLine.ItemId = GetPropertyValueFromBuffer("ItemNumber", recordIndex).ToInteger();
             var item = GetItemById(itemLine.ItemId);
 
-            itemLine.AccountId = item.IsInventoried ? item.InventoriedAcctId : item.BuyAcctId;
+            if (item != null)
+            {
+                itemLine.AccountId = item.IsInventoried ? item.InventoriedAcctId : item.BuyAcctId;
+            }
 
-            if (item.IsInventoried)
+            if (item != null && item.IsInventoried)
             {
                 var locationId = GetPropertyValueFromBuffer("LocationID", recordIndex).ToInteger(); 
                 itemLine.LocationId = locationId ?? DefaultLocationId;
@@ -179,12 +182,12 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Import.Entities
                 receiveLine.UnitCount = GetPropertyValueFromBuffer("Received", recordIndex).ToDecimal(0);
                 receiveItem.Lines.Add(receiveLine);
             }
-            else
+            else if (item != null)
             {
                 itemLine.AccountId = item.IsInventoried ? item.InventoriedAcctId : item.BuyAcctId;
             }
 
-            if (item.IsInventoried)
+            if (item != null && item.IsInventoried)
             {
                 var locationId = GetPropertyValueFromBuffer("LocationID", recordIndex).ToInteger(); 
                 itemLine.LocationId = locationId ?? DefaultLocationId;
@@ -245,7 +248,10 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Import.Entities
             itesmLine.ItemId = GetPropertyValueFromBuffer("ItemNumber", recordIndex).ToInteger();
             var item = GetItemById(itesmLine.ItemId);
 
-            itesmLine.AccountId = item.IsInventoried ? item.InventoriedAcctId : item.BuyAcctId;
+            if (item != null)
+            {
+                itesmLine.AccountId = item.IsInventoried ? item.InventoriedAcctId : item.BuyAcctId;
+            }
             itesmLine.UnitCount = GetPropertyValueFromBuffer("Quantity", recordIndex).ToDecimal(0);
             itesmLine.PercentDiscount = GetPropertyValueFromBuffer("ItemDiscount", recordIndex).ToDecimal(0);
 
