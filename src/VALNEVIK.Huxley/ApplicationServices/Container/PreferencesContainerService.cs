@@ -176,7 +176,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.Container
 			var accountService = GetDefaultAccountSettingsService();
 			var currencyGainLossSetting = accountService.GetDefaultAccounts().ToList().FirstOrDefault(a => a.SettingType == DefaultAccountSettingType.ExchangeRateVarianceAccountId);
 
-			if (currencyGainLossSetting != null && currencyGainLossSetting.AccountId != null)
+			if (currencyGainLossSetting == null || currencyGainLossSetting.AccountId != null)
 				return;
 
 			var account = GetAccountService().InsertCurrencyGainLossAccount();
