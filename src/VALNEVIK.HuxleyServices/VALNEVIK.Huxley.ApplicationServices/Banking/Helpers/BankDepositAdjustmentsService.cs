@@ -120,8 +120,8 @@ namespace VALNEVIK.Huxley.ApplicationServices.Banking.Helpers
             }
             else
             {
-                bankDepositAdjustments.ValidateFeesSection = bankDepositAdjustments.FeeAmount.Value > 0;
-                bankDepositAdjustments.ValidateAdjustmentSection = bankDepositAdjustments.AdjustmentAmount.Value > 0;
+                bankDepositAdjustments.ValidateFeesSection = bankDepositAdjustments.FeeAmount.Value != 0;
+                bankDepositAdjustments.ValidateAdjustmentSection = bankDepositAdjustments.AdjustmentAmount.Value != 0;
                 results = Validate(bankDepositAdjustments);
             }
 
