@@ -240,7 +240,7 @@ public class PurchasesTests
         var service = purchases.Service<ILinkExistingBillContainerService>();
         var document = purchases.File.New<ILinkedDocument>();
 
-        Assert.False(service.LinkDocument(document));
+        Assert.True(service.LinkDocument(document));
         service.GetPurchaseEvents(null, null);
 
         var calls = RunNewStack.CallsFor(purchases.File);

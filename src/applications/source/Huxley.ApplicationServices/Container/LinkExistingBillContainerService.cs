@@ -60,7 +60,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.Container {
     		},
         true);
 
-  		return r.ValidationResults.Any();
+  		return !r.ValidationResults.Any();
     }
 
     private static GetPurchaseEventsResponse GetPurchaseEventsInNewStack(ICompanyFile companyFile, VALNEVIK.Huxley.API.ApplicationServices.Container.IGetPurchaseEventsFilter filter) {
