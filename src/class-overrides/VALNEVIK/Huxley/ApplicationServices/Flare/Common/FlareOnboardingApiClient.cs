@@ -167,7 +167,10 @@ namespace VALNEVIK.Huxley.ApplicationServices.Flare.Common
         {
             if (timeout.HasValue)
             {
-                task.Wait(timeout.Value);
+                if (!task.Wait(timeout.Value))
+                {
+                    throw new TimeoutException(logMessage + " call timed out.");
+                }
             }
             else
             {
