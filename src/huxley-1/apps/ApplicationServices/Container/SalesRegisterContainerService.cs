@@ -120,6 +120,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.Container
             container.SaleRegisters = PresentationSalesService.GetSaleOrderAndQuoteSummary(cardId, from, to)
                 .Union(PresentationSalesService.GetSaleInvoiceSummary(cardId, from, to, InvoiceStatus.All))
                 .ToList();
+            FillSalesRegistersStateSummary(container);
             return compositeObject;
         }
     }
