@@ -221,9 +221,12 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Import.Entities
                 itemLine.ItemId =
                     GetPropertyValueFromBuffer("ActivityId", recordIndex, string.Empty).Remove(0, 2).ToInteger();
                 var item = GetItemById(itemLine.ItemId);
-                itemLine.AccountId = item.IncomeAccountId;
+                if (item != null)
+                {
+                    itemLine.AccountId = item.IncomeAccountId;
+                }
 
-                if (item.IsInventoried)
+                if (item != null && item.IsInventoried)
                 {
                     var locationId = GetPropertyValueFromBuffer("LocationId", recordIndex, string.Empty).ToInteger();
                     if (!locationId.HasValue)
