@@ -103,7 +103,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.Container
 
         protected override IEnumerable<IValidationResult> PerformProcessing(IDataContext session, IValidationContext context, IReviewReportableTransactionsContainer container, bool ignoreWarnings)
         {
-            this.SaveChangedList(container.ChangedTransactionList.ToList());
+            this.SaveChangedList(container.ChangedTransactionList == null ? null : container.ChangedTransactionList.ToList());
 
             return Enumerable.Empty<IValidationResult>();
         }
