@@ -361,7 +361,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Import.Entities
 					return true;
 				case "ABNNumber":
 					if (!string.IsNullOrEmpty(value) && (value.Replace(" ", string.Empty).Length == 11))
-						value = value.Insert(2, " ").Insert(6, " ").Insert(10, " ");
+						value = value.Replace(" ", string.Empty).Insert(2, " ").Insert(6, " ").Insert(10, " ");
 					SetStringValue(value, x => details.SetPropertyValue("ABN.Number", x, true));
 					return true;
 				case "ABNBranch":
@@ -561,7 +561,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Import.Entities
 				for (int counter = 0; counter < PropertyValueTag.Length; counter++)
 				{
 					var uomTag = srvTag.GetTagByName(PropertyValueTag[counter].ToString());
-					if (!_entity.Tags.Contains(uomTag.Id))
+					if (uomTag != null && !_entity.Tags.Contains(uomTag.Id))
 						_entity.Tags.Add(uomTag.Id);
 				}
 			}
