@@ -500,10 +500,10 @@ namespace VALNEVIK.Huxley.ApplicationServices.Container
             var defaultAccount = presentationLookupService.GetDetailAccountLookupsBySubAccountTypes(new[] {SubAccountType.Bank, SubAccountType.AccountsReceivable});
 
             var defaultBankAccountSetting = defaultAccountService.GetDefaultAccount(DefaultAccountSettingType.DefaultBankAccount);
-            container.BankAccount = defaultAccount.First(x => x.Id == defaultBankAccountSetting.AccountId.GetValueOrDefault());
+            container.BankAccount = defaultAccount.FirstOrDefault(x => defaultBankAccountSetting != null && x.Id == defaultBankAccountSetting.AccountId.GetValueOrDefault());
             
             var defaultUndepositeAccountSetting = defaultAccountService.GetDefaultAccount(DefaultAccountSettingType.UndepositedFundsAccount);
-            container.UndepositedFundsAccount = defaultAccount.First(x => x.Id == defaultUndepositeAccountSetting.AccountId.GetValueOrDefault());
+            container.UndepositedFundsAccount = defaultAccount.FirstOrDefault(x => defaultUndepositeAccountSetting != null && x.Id == defaultUndepositeAccountSetting.AccountId.GetValueOrDefault());
 
             return composite;
         }
