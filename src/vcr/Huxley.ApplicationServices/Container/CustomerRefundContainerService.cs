@@ -101,7 +101,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.Container
 				var insertedPayments = new List<ICashPaymentEvent>();
 				foreach (var payment in payments)
 				{
-					if (payment.Memo.Equals(MerchantFeesDescription))
+					if (MerchantFeesDescription.Equals(payment.Memo))
 					{
 						payment.EventId = eventId + "F";
 						payment.Memo = MerchantFeesDescription + " on " + eventId;
