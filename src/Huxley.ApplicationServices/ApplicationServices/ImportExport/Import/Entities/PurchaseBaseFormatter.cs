@@ -491,7 +491,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Import.Entities
                 entity.DateOccurred = GetPropertyValueFromBuffer("DateInvoices", recordIndex, "").ToDateTime() ?? DateUtility.TodayForServices();
                 entity.AccountId = _companyFile.GetDefaultAccountId(DefaultAccountSettingType.BoughtInventoryService);
                 entity.EventId = GetPropertyValueFromBuffer("PoNumber", recordIndex, "").Trim();
-                entity.Address = GetPropertyValueFromBuffer("AddrLine1", 0, "") ?? "";
+                entity.Address = string.Join("\r\n", new[] { "AddrLine1", "AddrLine2", "AddrLine3", "AddrLine4" }.Select(x => GetPropertyValueFromBuffer(x, 0, "")).Where(x => !string.IsNullOrEmpty(x)).Distinct());
 
                 var amountPaid = GetPropertyValueFromBuffer("AmountPaid", 0, "0").ToDecimal(0);
                 if (amountPaid > 0)
@@ -611,7 +611,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Import.Entities
                 var cardService = _companyFile.Application.CreateService<ICardService>(_companyFile);
                 entity.DateOccurred = GetPropertyValueFromBuffer("DateInvoices", recordIndex, "").ToDateTime() ?? DateUtility.TodayForServices();
                 entity.EventId = GetPropertyValueFromBuffer("PoNumber", recordIndex, "").Trim();
-                entity.Address = GetPropertyValueFromBuffer("AddrLine1", 0, "") ?? "";
+                entity.Address = string.Join("\r\n", new[] { "AddrLine1", "AddrLine2", "AddrLine3", "AddrLine4" }.Select(x => GetPropertyValueFromBuffer(x, 0, "")).Where(x => !string.IsNullOrEmpty(x)).Distinct());
 
                 var amountPaid = GetPropertyValueFromBuffer("AmountPaid", 0, "0").ToDecimal(0);
                 if (amountPaid > 0)
@@ -732,7 +732,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Import.Entities
             {
                 entity.DateOccurred = GetPropertyValueFromBuffer("DateInvoices", recordIndex, "").ToDateTime() ?? DateUtility.TodayForServices();
                 entity.EventId = GetPropertyValueFromBuffer("PoNumber", recordIndex, "").Trim();
-                entity.Address = GetPropertyValueFromBuffer("AddrLine1", 0, "") ?? "";
+                entity.Address = string.Join("\r\n", new[] { "AddrLine1", "AddrLine2", "AddrLine3", "AddrLine4" }.Select(x => GetPropertyValueFromBuffer(x, 0, "")).Where(x => !string.IsNullOrEmpty(x)).Distinct());
 
                 //Populate Freight
                 if (ShouldCreateFreightLine())
