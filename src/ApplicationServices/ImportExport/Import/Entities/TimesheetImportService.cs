@@ -608,9 +608,9 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Import.Entities
                 {
                     if (cardidRaw == "*None")
                     {
-                        cardIDS.AddRange(cardService.GetAllSuppliers().Cast<IIntCard>());
+                        cardIDS.AddRange(cardService.GetAllCustomers().Cast<IIntCard>());
                         cardIDS.AddRange(cardService.GetAllEmployees().Cast<IIntCard>());
-                        cardIDS.RemoveItems(c => c.Identifier != cardidRaw);
+                        cardIDS.RemoveItems(c => c.Identifier != cardidRaw || !cardTypes.Contains(c.Type));
                     }
                     else
                     {
