@@ -377,10 +377,12 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Import.Entities
                     var soldItem = _currentDetails[e.RecordIndex].Item.SoldItem;
                     if (soldItem == null || !soldItem.BaseSellingPrice.HasValue)
                     {
-                        throw new InvalidOperationException("Item is not sold or base selling price is not set!");
+                        value = "0";
                     }
-
-                    value = RoundCurrency(soldItem.BaseSellingPrice.Value);
+                    else
+                    {
+                        value = RoundCurrency(soldItem.BaseSellingPrice.Value);
+                    }
                     e.Result.Code = ValidationCodes.TimeBillingItemUnitAmountIsInvalid;
                 }
                 else if (_currentDetails[e.RecordIndex].IsActivity)
