@@ -38,12 +38,15 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Import.Entities
         {
             get
             {
-                if (IDENTIFIER_RULES == null || IDENTIFIER_RULES.Count == 0)
+                lock (_lock)
                 {
-                    InitializeIdentifierRules();
-                }
+                    if (IDENTIFIER_RULES == null || IDENTIFIER_RULES.Count == 0)
+                    {
+                        InitializeIdentifierRules();
+                    }
 
-                return IDENTIFIER_RULES;
+                    return IDENTIFIER_RULES;
+                }
             }
         }
 

@@ -34,10 +34,13 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Import.Entities
 		{
 			get
 			{
-				if (IDENTIFIER_RULES == null || IDENTIFIER_RULES.Count == 0)
-					InitializeIdentifierRules();
+				lock (_lock)
+				{
+					if (IDENTIFIER_RULES == null || IDENTIFIER_RULES.Count == 0)
+						InitializeIdentifierRules();
 
-				return IDENTIFIER_RULES;
+					return IDENTIFIER_RULES;
+				}
 			}
 		}
 	

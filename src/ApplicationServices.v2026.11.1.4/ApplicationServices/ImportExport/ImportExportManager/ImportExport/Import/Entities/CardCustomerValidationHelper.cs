@@ -125,9 +125,12 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Import.Entities
         {
             get
             {
-                if (IDENTIFIER_RULES == null || IDENTIFIER_RULES.Count == 0)
-                    InitializeIdentifierRules();
-                return IDENTIFIER_RULES;
+                lock (_lock)
+                {
+                    if (IDENTIFIER_RULES == null || IDENTIFIER_RULES.Count == 0)
+                        InitializeIdentifierRules();
+                    return IDENTIFIER_RULES;
+                }
             }
         }
 

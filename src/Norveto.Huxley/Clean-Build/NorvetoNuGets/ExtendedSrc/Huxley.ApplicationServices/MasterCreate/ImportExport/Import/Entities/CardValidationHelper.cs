@@ -1063,9 +1063,9 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Import.Entities
 
             private static int GetStatusMatchingScore(IdStatus rule, IdStatus check)
             {
-                if (_SCORES == null || _SCORES.Count == 0)
+                lock (_lock)
                 {
-                    lock (_lock)
+                    if (_SCORES == null || _SCORES.Count == 0)
                     {
                         _SCORES = new Dictionary<IdStatus, Dictionary<IdStatus, int>>();
                         foreach (IdStatus rv in Enum.GetValues(typeof(IdStatus)))
