@@ -1265,7 +1265,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.Container
 
             var bankAccountLookup = this.PresentationLookupService.GetDetailAccountLookupsBySubAccountTypes(new[] { SubAccountType.Bank, SubAccountType.CreditCard });
             var defaultPayingAccount = accountSetting.First(accountSetting1 => accountSetting1.SettingType == DefaultAccountSettingType.PayBillPayingAccount);
-            container.BankAccount = bankAccountLookup.First(x => x.Id == defaultPayingAccount.AccountId);
+            container.BankAccount = bankAccountLookup.FirstOrDefault(x => x.Id == defaultPayingAccount.AccountId);
 
             var defaultElectronicAccount = accountSetting.FirstOrDefault(accountSetting1 => accountSetting1.SettingType == DefaultAccountSettingType.DefaultElectronicPaymentBankAccount);
             if (defaultElectronicAccount != null && defaultElectronicAccount.AccountId.HasValue && defaultElectronicAccount.AccountId.Value != 0)
