@@ -114,6 +114,9 @@ namespace ApplicationServices.Tests
             Assert.All(records, r => Assert.Equal(120, r.Length));
             Assert.StartsWith("1063-001  98765432" + "50" + "0000015025" + "Paper Supplies", records[1]);
             Assert.StartsWith("7999-999" + new string(' ', 12) + "0000015025" + "0000015025", records[2]);
+            payment.Supplier.PaymentDetails.BankDetails.BankNumber = "063001";
+            payment.Account.BankingDetails.BankDetails.BankNumber = "062000";
+            Assert.Equal(records, Records(payment.Service.RecreateBankFile(payment.CashPayment, DateTime.Today, DateTime.Now, format)));
         }
 
         [Fact]
@@ -247,8 +250,9 @@ namespace ApplicationServices.Tests
                 again.Lines.Add(line);
             }
 
-            Assert.False(service.ProcessContainerCustom(Container(again), out var results, out _));
+            Assert.False(service.ProcessContainerCustom(Container(again), out var results, out var refusedFile));
 
+            Assert.Null(refusedFile);
             Assert.Equal(2, results.Count(r => r.Code == ValidationCodes.OriginalEventHasAlreadyBeenProcessed));
             Assert.Equal(("00000001", "00000002"), (payment.CashPayment.EventId, service.GetNewContainer().CashPaymentNextEventId));
             var reversal = service.GetReversalCompositeObjectById(null, payment.CashPayment.Id).ObjectContainer;

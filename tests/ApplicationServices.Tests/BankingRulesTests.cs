@@ -90,7 +90,7 @@ namespace ApplicationServices.Tests
         [Fact]
         public void CsvStatementsAreReadByTheirHeaderOrByTheirContent()
         {
-            var westpac = Import("Everyday Account,032000 123456,Closing balance 2154.50\n\nBank Account,Date,Narrative,Debit Amount,Credit Amount,Balance,Serial\n" +
+            var westpac = Import("Everyday Account,032000 123456,Closing balance 2154.50\nOpening balance,01/03/2024,1000.00\n\nBank Account,Date,Narrative,Debit Amount,Credit Amount,Balance,Serial\n" +
                                  "032000123456,15/03/2024,\"POWER CO, SYDNEY\",45.50,,954.50,1023\n032000123456,16/03/2024,SALARY,,\"1,200.00\",2154.50,\n032000123456,yesterday,ATM,20.00,,,\n");
             var commBank = Import("\"15/03/2024\",\"-45.50\",\"POWER CO\",\"+954.50\"\n\"16/03/2024\",\"(10.00)\",\"FEE\",\"+944.50\"\n");
 

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -146,6 +147,8 @@ public class CloudRulesTests
             ValidationCodes.EmployeeSelfOnboardingMobilePhoneFormatInvalid
         }, codes);
         var error = Assert.Throws<HuxleyValidationException>(() => service.ReviewAndSendInvitation(invitation));
+        Assert.Equal(codes, error.ValidationResults.Select(r => r.Code));
+        error = Assert.Throws<HuxleyValidationException>(() => service.SendInvitationV2(invitation));
         Assert.Equal(codes, error.ValidationResults.Select(r => r.Code));
         Assert.Equal(ValidationCodes.EmployeeSelfOnboardingEmailAddressNull, Assert.Single(service.Validate(Invitation(7, null))).Code);
     }
@@ -330,6 +333,16 @@ public class CloudRulesTests
         Assert.Null(offline);
         Assert.Equal(new Dictionary<string, decimal> { { "USD", 0.65432199m }, { "XAU", 1m }, { "JPY", 1m }, { "VND", 999999.99999999m } }, rates);
         Assert.Null(helper.GetRates("/latest?access_key={0}&base={1}", "wrong-key"));
+        var culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+        try
+        {
+            Assert.Equal(0.65432199m, helper.GetRates("/latest?access_key={0}&base={1}", "key-1").Rates["USD"]);
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
+        }
     }
 
     [Fact]

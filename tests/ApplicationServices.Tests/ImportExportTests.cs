@@ -360,12 +360,14 @@ public class ImportExportTests
 
         var results = file.Service<IActivityImportService>().Import(file, ImportExportFile.Tab(
             "Identifier\tName\tUnitType\tChargeable\tRateToUse\tRate\tIncomeAccountId\tSoldTaxCodeId\tUnitDescription\tIsVisible",
-            "CONSULT\tConsulting\t\t\tA\t120.00\t4-1000\tGST\t\tN"), DuplicateCheckMode.Update, IdentifyBy.DataId);
+            "CONSULT\tConsulting\t\t\tA\t120.00\t4-1000\tGST\t\tN",
+            "ADMIN\tAdministration\t\t\tA\t60.00\t4-1000\tGST\t\t"), DuplicateCheckMode.Update, IdentifyBy.DataId);
 
         ImportExportFile.AssertNoErrors(results);
         var activity = file.Service<IActivityService>().GetActivityByIdentifier("CONSULT");
         Assert.Equal(("Consulting", ActivityUnit.Hourly, true, ActivityRateSource.Activity, 120m), (activity.Name, activity.ActivityUnitType, activity.Chargeable, activity.ActivityRateType, activity.Rate));
         Assert.Equal((income.Id, gst.Id, "Hour", true), (activity.IncomeAccountId, activity.SoldTaxCodeId, activity.UnitDescription, activity.IsVisible));
+        Assert.True(file.Service<IActivityService>().GetActivityByIdentifier("ADMIN").IsVisible);
     }
 
     [Fact]

@@ -45,6 +45,17 @@ public class ImportExportTransactionsTests
         Assert.Equal(("GJ000001", "Accrue rent", new DateTime(2026, 7, 1)), (entry.EventId, entry.Memo, entry.DateOccurred));
         Assert.Equal(new[] { (rent.Id, 1000m, false, (int?)job.Id, "July rent"), (accrued.Id, 1000m, true, null, "Rent payable") },
             entry.Lines.Select(l => (l.AccountId.Value, l.Amount.Value, l.IsCredit, l.JobId, l.Description)));
+
+        ImportExportFile.AssertNoErrors(file.Service<IGeneralJournalImportService>().Import(file, ImportExportFile.Tab(
+            "{}",
+            "EventId\tDateOccurred\tMemo\tAccountId\tAmount\tIsCredit",
+            "GJ000002\t2026-08-01\tAccrue rent\t6-1100\t1000.00\tN",
+            "GJ000002\t2026-08-01\tAccrue rent\t2-1100\t1000.00\tY",
+            "", "",
+            "GJ000003\t2026-09-01\tAccrue rent\t6-1100\t1000.00\tN",
+            "GJ000003\t2026-09-01\tAccrue rent\t2-1100\t1000.00\tY",
+            ""), DuplicateCheckMode.AllowDuplicate, IdentifyBy.AccountName));
+        Assert.Equal(new[] { "GJ000001", "GJ000002", "GJ000003" }, file.Service<IGeneralAccountingService>().GetAllItems().Select(e => e.EventId));
     }
 
     [Fact]
@@ -158,7 +169,7 @@ public class ImportExportTransactionsTests
             "{}",
             "EventId\tDateOccurred\tMemo\tAccountId\tAmount\tIsCredit",
             "TJ1\t2026-08-03\t\t1-1110\t250.00\tN",
-            "TJ1\t2026-08-03\t\t4-1000\t250.00\tY"), DuplicateCheckMode.ImportFileOnly, IdentifyBy.Huxley);
+            "TJ1\t\t\t4-1000\t250.00\tY"), DuplicateCheckMode.ImportFileOnly, IdentifyBy.Huxley);
 
         ImportExportFile.AssertNoErrors(results);
         var journal = file.Service<IGeneralAccountingService>().GetAllItems().Single();
@@ -272,6 +283,9 @@ public class ImportExportTransactionsTests
             "TR~260703" + lines[1].Id + "~03/07/26~4-1000~CR00012~-99.95~~~",
             ""
         }, text.Split("\r\n"));
+        linked.AccountId = null;
+        text = file.Service<IExportToCeeDataService>().ExportToCeeData(new DateTime(2026, 7, 1), new DateTime(2026, 7, 31), "ALL");
+        Assert.Equal(new[] { "AC~11110~Cheque account", "AC~31000~Owner's capital", "AC~41000~Sales" }, text.Split("\r\n").Where(l => l.StartsWith("AC~")));
     }
 
     private static IJournalLine PostedLine(CompanyFile file, IAccount account, decimal amount, bool isCredit)

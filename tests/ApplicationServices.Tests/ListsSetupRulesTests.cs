@@ -297,6 +297,19 @@ public class ListsSetupRulesTests
         Assert.Equal(container.Card.Id, container.EmployeePayrollDetails.EmployeeId);
     }
 
+    [Fact]
+    public void AnEmployeesEntitlementAccrualsAreKeptWhenTheScreenSummarisesNoEntitlement()
+    {
+        var service = CardFile().Service<ICardContainerService>();
+        var container = service.GetCompositeObjectNewContainerByType(null, CardType.Employee).ObjectContainer;
+        container.EmployeePayrollDetails.EntitlementAccruals.Add(new EmployeePayrollDetailsEntitlementAccrual { EntitlementPayrollCategoryId = 5, PayrollYear = 2025, CarryOver = 4 });
+
+        service.ProcessContainer(container, out int _);
+
+        var accrual = Assert.Single(container.EmployeePayrollDetails.EntitlementAccruals);
+        Assert.Equal((5, 2025, 4m), (accrual.EntitlementPayrollCategoryId, accrual.PayrollYear, accrual.CarryOver));
+    }
+
     [Theory]
     [InlineData(CardType.Customer, new[] { SetType.CustomList, SetType.Account, SetType.TaxCode, SetType.PriceLevel })]
     [InlineData(CardType.Supplier, new[] { SetType.CustomList, SetType.Account, SetType.TaxCode })]
