@@ -274,24 +274,24 @@ namespace VALNEVIK.Huxley.ApplicationServices.Container
         }
         private ISaleHelperObject CreateISaleHelperObject(ISaleHelperObject saleHelperObj, IBankRegisterContainer container)
         {
-            ISaleHelperObject saleLHlprObj = SaleHelperService.GetNewItem();
+            ISaleHelperObject saleHlprObj = SaleHelperService.GetNewItem();
 
-            saleLHlprObj.CardId = saleHelperObj.CardId;
-            saleLHlprObj.LineDescription = container.SalesLineDescription;
-            saleLHlprObj.CategoryId = saleHelperObj.CategoryId;
-            saleLHlprObj.DateOccurred = saleHelperObj.DateOccurred.Date;
-            saleLHlprObj.EventId = saleHelperObj.EventId;
-            saleLHlprObj.PaymentEventId = null;
-            saleLHlprObj.PaymentMemo = GetPaymentMemo(container.CardName, SourceJournalType.SJ, saleHelperObj.EventId, container.LastEventIdRead);
-            saleLHlprObj.PaymentMemo = saleLHlprObj.PaymentMemo.Replace(UIJournalSourceType.CR, string.Empty);
-            saleLHlprObj.JobId = saleHelperObj.JobId;
-            saleLHlprObj.Memo = saleHelperObj.Memo;
-            saleLHlprObj.LineAccountId = saleHelperObj.LineAccountId;
-            saleLHlprObj.EventAccountId = container.EventAccountId;
-            saleLHlprObj.TaxCodeId = saleHelperObj.TaxCodeId;
-            saleLHlprObj.EventAmount = saleHelperObj.EventAmount;
+            saleHlprObj.CardId = saleHelperObj.CardId;
+            saleHlprObj.LineDescription = container.SalesLineDescription;
+            saleHlprObj.CategoryId = saleHelperObj.CategoryId;
+            saleHlprObj.DateOccurred = saleHelperObj.DateOccurred.Date;
+            saleHlprObj.EventId = saleHelperObj.EventId;
+            saleHlprObj.PaymentEventId = null;
+            saleHlprObj.PaymentMemo = GetPaymentMemo(container.CardName, SourceJournalType.SJ, saleHelperObj.EventId, container.LastEventIdRead);
+            saleHlprObj.PaymentMemo = saleHlprObj.PaymentMemo.Replace(UIJournalSourceType.CR, string.Empty);
+            saleHlprObj.JobId = saleHelperObj.JobId;
+            saleHlprObj.Memo = saleHelperObj.Memo;
+            saleHlprObj.LineAccountId = saleHelperObj.LineAccountId;
+            saleHlprObj.EventAccountId = container.EventAccountId;
+            saleHlprObj.TaxCodeId = saleHelperObj.TaxCodeId;
+            saleHlprObj.EventAmount = saleHelperObj.EventAmount;
 
-            return saleLHlprObj;
+            return saleHlprObj;
         }
         private IPurchaseHelperObject CreateIPurchaseHelperObject(IPurchaseHelperObject purchaseHelperObj, IBankRegisterContainer container)
         {

@@ -25,7 +25,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.Container {
         ObjectContainerBusinessServiceBase<SetItemPricesListContainer, ISetItemPricesListContainer>,
         ISetItemPricesListContainerService
     {
-        private ISAPIItemService _ISAPAIitemService;
+        private ISAPIItemService _sapiItemService;
         private IItemService _itemService;
         private IPresentationInventoryService _presentationService;
 
@@ -36,7 +36,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.Container {
         
         private ISAPIItemService GetISAPIItemService()
         {
-            return _ISAPAIitemService ?? (_ISAPAIitemService = CreateService<ISAPIItemService>());
+            return _sapiItemService ?? (_sapiItemService = CreateService<ISAPIItemService>());
         }
 
         private IItemService GetItemService()

@@ -232,7 +232,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Import.Entities
             entity = base.ProcessLine(service, taxService, entity, line, recordIndex);
             
             // get line by index, since it could be a new line
-            var itesmLine = entity.Lines[lineIndex] as IPurchaseQuoteItemLine; 
+            var itemLine = entity.Lines[lineIndex] as IPurchaseQuoteItemLine; 
 
             // set document action based on record 0 data
             if (recordIndex == 0)
@@ -240,20 +240,20 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Import.Entities
                 entity.DocumentActionIntended = GetDocumentAction(GetPropertyValueFromBuffer("DeliveryStatus").ToString(), entity.CardId);
             }
 
-            if (itesmLine == null)
+            if (itemLine == null)
             {
                 throw new InvalidOperationException("line is null or not an item line");
             }
 
-            itesmLine.ItemId = GetPropertyValueFromBuffer("ItemNumber", recordIndex).ToInteger();
-            var item = GetItemById(itesmLine.ItemId);
+            itemLine.ItemId = GetPropertyValueFromBuffer("ItemNumber", recordIndex).ToInteger();
+            var item = GetItemById(itemLine.ItemId);
 
             if (item != null)
             {
-                itesmLine.AccountId = item.IsInventoried ? item.InventoriedAcctId : item.BuyAcctId;
+                itemLine.AccountId = item.IsInventoried ? item.InventoriedAcctId : item.BuyAcctId;
             }
-            itesmLine.UnitCount = GetPropertyValueFromBuffer("Quantity", recordIndex).ToDecimal(0);
-            itesmLine.PercentDiscount = GetPropertyValueFromBuffer("ItemDiscount", recordIndex).ToDecimal(0);
+            itemLine.UnitCount = GetPropertyValueFromBuffer("Quantity", recordIndex).ToDecimal(0);
+            itemLine.PercentDiscount = GetPropertyValueFromBuffer("ItemDiscount", recordIndex).ToDecimal(0);
 
             if (entity.IsForeignPurchase)
             {
@@ -261,15 +261,15 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Import.Entities
                 var amountForeign = GetPropertyValueFromBuffer("Price", recordIndex).ToDecimal(0);
                 var totalForeign = GetPropertyValueFromBuffer("Total", recordIndex).ToDecimal(0);
 
-                itesmLine.UnitAmountForeign = amountForeign;
-                itesmLine.UnitAmount.Value = (amountForeign / entity.CurrencyExchangeRate.GetValueOrDefault(1)).RoundUnitAmount();
-                itesmLine.AmountForeign = totalForeign;
-                itesmLine.Amount.Value = (totalForeign / entity.CurrencyExchangeRate.GetValueOrDefault(1)).RoundLocalCurrency();            
+                itemLine.UnitAmountForeign = amountForeign;
+                itemLine.UnitAmount.Value = (amountForeign / entity.CurrencyExchangeRate.GetValueOrDefault(1)).RoundUnitAmount();
+                itemLine.AmountForeign = totalForeign;
+                itemLine.Amount.Value = (totalForeign / entity.CurrencyExchangeRate.GetValueOrDefault(1)).RoundLocalCurrency();            
             }
             else
             {
-                itesmLine.UnitAmount.Value = GetPropertyValueFromBuffer("Price", recordIndex).ToDecimal(0);
-                itesmLine.Amount.Value = GetPropertyValueFromBuffer("Total", recordIndex).ToDecimal(0);
+                itemLine.UnitAmount.Value = GetPropertyValueFromBuffer("Price", recordIndex).ToDecimal(0);
+                itemLine.Amount.Value = GetPropertyValueFromBuffer("Total", recordIndex).ToDecimal(0);
             }            
             return entity;
         }

@@ -84,30 +84,30 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Export.Entities
             count += 2;
 
             var defaultAccountsService = _companyFile.DefaultAccountSettingsService;
-            int? pareroAccountId = defaultAccountsService.GetDefaultAccount( DefaultAccountSettingType.ParerosCapital ).AccountId;
+            int? parerosCapitalAccountId = defaultAccountsService.GetDefaultAccount( DefaultAccountSettingType.ParerosCapital ).AccountId;
 
 
             
-            var fiscalyearTimeperiod = CompanyFile.Application.CreateService<IProfitSplitContainerService>( CompanyFile ).GetProfitSplitForCurrentFiscalYear();
+            var profitSplit = CompanyFile.Application.CreateService<IProfitSplitContainerService>( CompanyFile ).GetProfitSplitForCurrentFiscalYear();
             
 
-            var parcurAccountIdList = new List<int?>();
+            var currentEarningsAccountIds = new List<int?>();
             
-            if ( null != fiscalyearTimeperiod && fiscalyearTimeperiod.CompanyType != ProfitSplitCompanyType.None )
+            if ( null != profitSplit && profitSplit.CompanyType != ProfitSplitCompanyType.None )
             {
-                parcurAccountIdList = fiscalyearTimeperiod.ProfitSplitAllocations.Select( a => a.CurrentEarningsAccountRecordId ).ToList();
+                currentEarningsAccountIds = profitSplit.ProfitSplitAllocations.Select( a => a.CurrentEarningsAccountRecordId ).ToList();
             }
           
-            var accountDetailTask = _companyFile.Application.CreateService<IAccountPresentationExportService>( _companyFile );
-            var accountDetails = accountDetailTask.GetAllItems();
+            var accountExportService = _companyFile.Application.CreateService<IAccountPresentationExportService>( _companyFile );
+            var accountDetails = accountExportService.GetAllItems();
             if ( accountDetails != null )
             {
                 foreach ( var account in accountDetails )
                 {
                     if ( account.IsHeader != "H" )
                     {
-                        var parerosAccount = _companyFile.Application.CreateService<IAccountService>( _companyFile ).GetAccountByIdentifier( account.AccountNumber );
-                        if ( ( parerosAccount != null ) && ( pareroAccountId != parerosAccount.Id ) && ( !parcurAccountIdList.Contains( parerosAccount.Id ) ) )
+                        var storedAccount = _companyFile.Application.CreateService<IAccountService>( _companyFile ).GetAccountByIdentifier( account.AccountNumber );
+                        if ( ( storedAccount != null ) && ( parerosCapitalAccountId != storedAccount.Id ) && ( !currentEarningsAccountIds.Contains( storedAccount.Id ) ) )
                         {
                             fileText = string.Format( "{0}AC{1}{2}{1}{3}\r\n", fileText, DELIMITER, account.AccountNumber, account.AccountName );
                         }
@@ -118,8 +118,8 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Export.Entities
             }
 
             count = 10;
-            var journalTask = _companyFile.Application.CreateService<ITransactionJournalPresentationExportService>( _companyFile );
-            var journalDetails = journalTask.GetItems( startDate, endDate, jrnlType );
+            var journalExportService = _companyFile.Application.CreateService<ITransactionJournalPresentationExportService>( _companyFile );
+            var journalDetails = journalExportService.GetItems( startDate, endDate, jrnlType );
 
             if ( journalDetails != null )
             {

@@ -23,7 +23,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Import.Entities
         public override IGeneralAccountingEvent SetEntity(IGeneralAccountingEvent entity, IEnumerable<IRecord> data,
             IEnumerable<PropertyMapping> mappings, DuplicateCheckMode mode, ICompanyFile companyFile)
         {
-            var first = false;
+            var headerProcessed = false;
 
             var lineformatter = new TransactionJournalLineFormatter(Cache);
 
@@ -49,7 +49,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Import.Entities
                     switch (mapping.Property)
                     {
                         case "EventId":
-                            if (!first && !string.IsNullOrEmpty(strValue))
+                            if (!headerProcessed && !string.IsNullOrEmpty(strValue))
                             {
                                 entity.EventId = strValue;
                             }
@@ -66,7 +66,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Import.Entities
 
                                 entity.DateOccurred = strValue.ToDateTime() ?? DateUtility.TodayForServices();
                             }
-                            else if (!first)
+                            else if (!headerProcessed)
                             {
                                 entity.DateOccurred = DateUtility.TodayForServices();
                             }
@@ -161,7 +161,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Import.Entities
                             }
                             break;
                         default:
-                            if (!first)
+                            if (!headerProcessed)
                             {
                                 SetProperty(entity, mapping.Property, strValue);
                             }
@@ -177,12 +177,12 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Import.Entities
                     entity.Lines.Add(line);
                 }
 
-                if (!first)
+                if (!headerProcessed)
                 {
                     entity.ForeignCurrencyCode = foreignCurrencyCode;
                     entity.CurrencyExchangeRate = currencyExchangeRate;
                 }
-                first = true;
+                headerProcessed = true;
             }
 
             if (requiredJob && (_companyFile.Application.CreateService<ICompanyPreferencesService>(_companyFile).GetPreferences() as IIntCompanyPreferences).WarnTransactionNoJobAssigned)

@@ -52,7 +52,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Import.Entities
         public override ICashPaymentEvent SetEntity(ICashPaymentEvent entity, IEnumerable<IRecord> data, IEnumerable<PropertyMapping> mappings, DuplicateCheckMode mode, IdentifyBy identifyBy)
         {
             //SPEND PAYMENT DETAILS /////////////////////
-            var isFirstLine = false;
+            var headerProcessed = false;
 
             CashPaymentLineFormatter lineFormatter = new CashPaymentLineFormatter(Cache);
             ICashPaymentService writeService = _companyFile.Application.CreateService<ICashPaymentService>(_companyFile); 
@@ -79,7 +79,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Import.Entities
                 bool dateOccuredIs13Period = false;
 
                 //currency support
-                if (!isFirstLine) {
+                if (!headerProcessed) {
                     if (mappingsList.Any(a => a.Property.Equals("CurrencyCode")))
                     {
                         var mapping = mappingsList.Single(a => a.Property.Equals("CurrencyCode"));
@@ -111,7 +111,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Import.Entities
                             acctNo = val;
                             break;
                         case "Inclusive":
-                            if (string.IsNullOrEmpty(val) == false && isFirstLine == false)
+                            if (string.IsNullOrEmpty(val) == false && headerProcessed == false)
                             {
                                 if (!entity.Properties.ContainsKey(EventPropertyKeys.IsTaxInclusiveOnScreen))
                                     entity.Properties.Add(EventPropertyKeys.IsTaxInclusiveOnScreen, new PropertyObject(true));
@@ -143,7 +143,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Import.Entities
                             allocAcctNo = val;
                             break;
                         case "Amount":
-                            if (isFirstLine)
+                            if (headerProcessed)
                             {
                                 var valuemain = val.ToDecimal(0);
                                 
@@ -158,12 +158,12 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Import.Entities
                             lineFormatter.SetProperty(line, propertyMapping.Property, val);
                             break;
                         case "TaxCodeId":
-                            if (isFirstLine) taxCodeNo = val;
+                            if (headerProcessed) taxCodeNo = val;
                             break;
                         case "NonGSTAmount":
                         case "ImportDutyAmount":
                         case "EffectiveTaxAmount":
-                            if (!string.IsNullOrEmpty(val) && isFirstLine)
+                            if (!string.IsNullOrEmpty(val) && headerProcessed)
                                 effectiveTaxAmount += val.ToDecimal().GetValueOrDefault();
                             break;
                         case "Description":
@@ -174,7 +174,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Import.Entities
                             entity.ChequeAlreadyPrinted = true;
                             break;
                         case "CategoryId":
-                            if (isFirstLine || string.IsNullOrEmpty(val)) continue;
+                            if (headerProcessed || string.IsNullOrEmpty(val)) continue;
                             entity.CategoryId = val.ToInteger();
                             break;
                         case "CardId":
@@ -186,7 +186,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Import.Entities
                             payeeNo = val.ToInteger();
                             break;
                         case "DeliveryIntention":
-                            if (isFirstLine || string.IsNullOrEmpty(val)) continue;
+                            if (headerProcessed || string.IsNullOrEmpty(val)) continue;
                             switch (val)
                             {
                                 case "P": entity.DocumentActionIntended = DocumentAction.Print; break;
@@ -196,7 +196,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Import.Entities
                             }
                             break;
                         case "EventId":
-                            if (isFirstLine) continue;
+                            if (headerProcessed) continue;
 
                             if (!string.IsNullOrEmpty(val))
                             {
@@ -249,7 +249,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Import.Entities
                             // Do nothing this is done above via foreign currency
                             break;
                         default:
-                            if (!isFirstLine)
+                            if (!headerProcessed)
                             {
                                 SetProperty(entity, propertyMapping.Property, val);
                             }
@@ -257,7 +257,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Import.Entities
                     }
 
                 }
-                if (isFirstLine)
+                if (headerProcessed)
                 {
 
                     line.AccountId = allocAcctNo.ToInteger();
@@ -308,7 +308,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Import.Entities
                     entity.Address = entity.Address.Length > 255 ? entity.Address.Remove(255) : entity.Address;
                     ((ISAPICashPaymentEvent)(object)entity).DateOccurredIs13Period = dateOccuredIs13Period;   
                 } 
-            isFirstLine = true;
+            headerProcessed = true;
             }
             entity.Memo = (string.IsNullOrEmpty(memo)) ? "Imported Spend Money" : memo;
             memo = "";
