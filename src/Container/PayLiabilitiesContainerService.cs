@@ -34,7 +34,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.Container
     {
         private int? _updatedPayLiabilitiesId;
         private ISAPIPayLiabilityEventService _payLiabilityEventService;
-        private IPresentationPayrollService _prentationPayrollService;
+        private IPresentationPayrollService _presentationPayrollService;
         private ISAPIEmployeePaymentEventService _employeePaymentEventService;
         private ISAPICardService _cardService;
         private ISAPIAccountService _accountService;
@@ -138,7 +138,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.Container
 
         private IPresentationPayrollService GetPrentationPayrollService()
         {
-            return _prentationPayrollService ?? (_prentationPayrollService = CreateService<IPresentationPayrollService>());
+            return _presentationPayrollService ?? (_presentationPayrollService = CreateService<IPresentationPayrollService>());
         }
 
         private ISAPIEmployeePaymentEventService GetEmployeePaymentEventService()

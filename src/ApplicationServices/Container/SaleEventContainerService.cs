@@ -127,9 +127,9 @@ namespace VALNEVIK.Huxley.ApplicationServices.Container
                 return null;
 
             var saleEventService = GetSaleEventService();
-            var customEmailContenService = GetCustomEmailContentService();
+            var customEmailContentService = GetCustomEmailContentService();
             container.SaleEvent = saleEventService.GetItemById(id);
-            container.CustomEmailContent = customEmailContenService.GetCustomEmailContent(EmailType.Sale, id);
+            container.CustomEmailContent = customEmailContentService.GetCustomEmailContent(EmailType.Sale, id);
             if (container.SaleEvent == null)
                 return compositeObject;
 
@@ -643,7 +643,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.Container
             if (saveObject == null) return Enumerable.Empty<IValidationResult>();
 
             var savedSaleId = 0;
-            var saledUId = Guid.Empty;
+            var savedSaleUId = Guid.Empty;
             var cardId = 0;
             var eventId = "";
             IEnumerable<IValidationResult> results;
@@ -708,7 +708,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.Container
                 {
                     container.SaleEvent = saveObject;
                     savedSaleId = saveObject.Id;
-                    saledUId = saveObject.UID ?? Guid.Empty;
+                    savedSaleUId = saveObject.UID ?? Guid.Empty;
                     cardId = saveObject.CardId ?? 0;
                     eventId = saveObject.EventId;
                 }
@@ -720,7 +720,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.Container
 
             session.SubmitChanges();
             _savedSaleId = savedSaleId;
-            _savedSaleUId = saledUId;
+            _savedSaleUId = savedSaleUId;
             _savedCardId = cardId;
             _savedEventId = eventId;
             return results;

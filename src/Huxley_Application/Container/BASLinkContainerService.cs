@@ -64,7 +64,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.Container
         private void SetupSettings(BASLinkContainer container)
         {
             container.AccountingProperties = CompanyFile.AccountingProperties;
-            container.CompanySettings = GetcompanySettingsService().GetSettings() as IIntCompanySettings;
+            container.CompanySettings = GetCompanySettingsService().GetSettings() as IIntCompanySettings;
             container.Preferences = GetPreferencesService().GetPreferences() as IIntCompanyPreferences;
             container.Company = this.CompanyFile.Company;
         }
@@ -135,7 +135,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.Container
         {
             return _accountService ?? (_accountService = CreateService<ISAPIAccountService>());
         }
-        private ISAPICompanySettingsService GetcompanySettingsService()
+        private ISAPICompanySettingsService GetCompanySettingsService()
         {
             return _companySettingsService ?? (_companySettingsService = CreateService<ISAPICompanySettingsService>());
         }

@@ -911,16 +911,16 @@ namespace VALNEVIK.Huxley.ApplicationServices.Container
         {
             using (var validationSession = CompanyFile.GetSummaryDataSession(false))
             {
-                var employeePaymentTemplatesValiationResults = new Dictionary<IEmployeePaymentTemplate, IEnumerable<IValidationResult>>();
+                var employeePaymentTemplatesValidationResults = new Dictionary<IEmployeePaymentTemplate, IEnumerable<IValidationResult>>();
 
                 foreach (var employeePaymentTemplate in employeePaymentTemplates)
                 {
                     var res = ((ISAPIAggregateValidatingService) EmployeePaymentTemplateService)
                         .ValidateAggregate(validationSession, employeePaymentTemplate);
-                    employeePaymentTemplatesValiationResults.Add(employeePaymentTemplate, res);
+                    employeePaymentTemplatesValidationResults.Add(employeePaymentTemplate, res);
                 }
 
-                return employeePaymentTemplatesValiationResults;
+                return employeePaymentTemplatesValidationResults;
             }
         }
 

@@ -33,7 +33,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.Container
     {
         private IPresentationTimeBillingService _presentationTimeBillingService;
         private ISAPIActivitySlipService _activitySlipService;
-        private ISAPIActivitySlipTransactionService _activitySlipTransactionSevice;
+        private ISAPIActivitySlipTransactionService _activitySlipTransactionService;
         private IActivitySlipTransaction _activityTransaction;
 
         public TimeBillingInvoiceContainerService(ICompanyFile cf) : base(cf)
@@ -66,11 +66,11 @@ namespace VALNEVIK.Huxley.ApplicationServices.Container
         {
             get
             {
-                if (_activitySlipTransactionSevice == null)
+                if (_activitySlipTransactionService == null)
                 {
-                    _activitySlipTransactionSevice = CreateService<ISAPIActivitySlipTransactionService>();
+                    _activitySlipTransactionService = CreateService<ISAPIActivitySlipTransactionService>();
                 }
-                return _activitySlipTransactionSevice;
+                return _activitySlipTransactionService;
             }
         }
         protected override void SetupCompositeObject(CompositeObjectBase<TimeBillingInvoiceContainer> composite)
@@ -132,17 +132,17 @@ namespace VALNEVIK.Huxley.ApplicationServices.Container
 
             var results = Enumerable.Empty<IValidationResult>();//To pass on the validation results back to client
 
-            var activitySlipToinvoice = container.ActivitySlipsToInvoice;
+            var activitySlipsToInvoice = container.ActivitySlipsToInvoice;
             IEnumerable<ITimeBillingInvoiceActivitySlipsContainer> orderedActivitySlipToInvoice;
             if (container.CheckJob)
             {
-                orderedActivitySlipToInvoice = from x in activitySlipToinvoice
+                orderedActivitySlipToInvoice = from x in activitySlipsToInvoice
                                                orderby x.ActivitySlip.JobId
                                                select x;
             }
             else
             {
-                orderedActivitySlipToInvoice = activitySlipToinvoice;
+                orderedActivitySlipToInvoice = activitySlipsToInvoice;
             }
 
             var activityTransaction = ActivitySlipTransactionService.GetNewItem();

@@ -440,13 +440,13 @@ namespace VALNEVIK.Huxley.ApplicationServices.Container
 		class AccountContainerProfitSplit
 		{
 			private readonly IPresentationAccountsService _accountsService;
-			private readonly IProfitSplitContainerService _profitSplitContainertService;
+			private readonly IProfitSplitContainerService _profitSplitContainerService;
 			public AccountContainerProfitSplit(
 				IPresentationAccountsService accountsService,
-				IProfitSplitContainerService profitSplitContainertService)
+				IProfitSplitContainerService profitSplitContainerService)
 			{
 				_accountsService = accountsService;
-				_profitSplitContainertService = profitSplitContainertService;
+				_profitSplitContainerService = profitSplitContainerService;
 			}
 
 			public void ApplyProfitSplitLogic(AccountContainer container, int accountId)
@@ -527,8 +527,8 @@ namespace VALNEVIK.Huxley.ApplicationServices.Container
 			/// <param name="accountId">AccountId to get status for</param>
 			private void SetProfitSplitFlagIntoContainer(IAccountContainer container, int accountId)
 			{
-				var profitSplits = _profitSplitContainertService.GetAllProfitSplits();
-				var accountingProperties = _profitSplitContainertService.CompanyFile.AccountingProperties;
+				var profitSplits = _profitSplitContainerService.GetAllProfitSplits();
+				var accountingProperties = _profitSplitContainerService.CompanyFile.AccountingProperties;
 				var profitSplit = profitSplits.FirstOrDefault(ps => ps.FiscalYear == accountingProperties.CurrentFiscalYear
 					&& ps.LastFiscalMonth == accountingProperties.LastFiscalMonth);
 

@@ -124,8 +124,8 @@ namespace VALNEVIK.Huxley.ApplicationServices.Container
                 return null;
             }
 
-            var linkePurchase = GetPurchaseEventService().GetItemById(linkPurchaseId);
-            container.SettleEvent = GetSettlePurchaseReturnEventService().GetNewItem(linkePurchase);
+            var linkedPurchase = GetPurchaseEventService().GetItemById(linkPurchaseId);
+            container.SettleEvent = GetSettlePurchaseReturnEventService().GetNewItem(linkedPurchase);
             container.FinanceChargeLine = GetSettlePurchaseReturnEventService().GetNewPurchaseEventLine();
             container.NextEventId = GetSettlePurchaseReturnEventService().GetNextEventId();
             SetupContainer(container);

@@ -55,7 +55,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.Container
         }
 
 
-        private ISuperannuationFundService GetSuperAnuationService()
+        private ISuperannuationFundService GetSuperannuationService()
         {
             if (_superannuationFundService == null)
             {

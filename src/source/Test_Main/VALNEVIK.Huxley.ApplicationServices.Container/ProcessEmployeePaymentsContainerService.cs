@@ -69,10 +69,10 @@ namespace VALNEVIK.Huxley.ApplicationServices.Container
             // if the payment date falls in a later payroll year than the current one, close the years in between
             // so the pay activity posts to the correct payroll year.
             var lockedPayrollYear = PayrollSettingsService.GetPayrollSettings().CurrentYear;
-            var tranactionPayrollYear = DateUtility.GetPayrollYear(container.PayRun.PaymentDate);
-            if (tranactionPayrollYear > lockedPayrollYear)
+            var transactionPayrollYear = DateUtility.GetPayrollYear(container.PayRun.PaymentDate);
+            if (transactionPayrollYear > lockedPayrollYear)
             {
-                ClosePayrollYears(lockedPayrollYear, tranactionPayrollYear);
+                ClosePayrollYears(lockedPayrollYear, transactionPayrollYear);
             }
 
             var parameters = new ExecutePayRunContainer

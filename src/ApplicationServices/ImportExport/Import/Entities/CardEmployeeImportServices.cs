@@ -576,8 +576,8 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Import.Entities
             {
                 if (e.ExistingEntity != null && this.Mode == DuplicateCheckMode.Update)
                 {
-                    string terminartionDate = GetRecordValue(PROPERTY_TERMINATION_DATE, "");
-                    if (string.IsNullOrEmpty(terminartionDate))
+                    string terminationDate = GetRecordValue(PROPERTY_TERMINATION_DATE, "");
+                    if (string.IsNullOrEmpty(terminationDate))
                     {
                         value = "";
                         e.Result.Code = ValidationCodes.ErrorInvalidTerminatedBy; //Invalid/not calc (blank) as Terminated By
@@ -622,8 +622,8 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Import.Entities
 
             if (e.ExistingEntity != null && this.Mode == DuplicateCheckMode.Update)
             {
-                string terminartionDate = GetRecordValue(PROPERTY_TERMINATION_DATE, "");
-                if (string.IsNullOrEmpty(terminartionDate))
+                string terminationDate = GetRecordValue(PROPERTY_TERMINATION_DATE, "");
+                if (string.IsNullOrEmpty(terminationDate))
                 {
                     value = "";
                     e.Result.Code = ValidationCodes.ErrorTerminationWithoutTerminationDate; //Invalid/not calc (blank) as termination method.
@@ -640,8 +640,8 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Import.Entities
             {
                 if (e.ExistingEntity != null && this.Mode == DuplicateCheckMode.Update)
                 {
-                    string terminartionDate = GetRecordValue(PROPERTY_TERMINATION_DATE, "");
-                    if (string.IsNullOrEmpty(terminartionDate))
+                    string terminationDate = GetRecordValue(PROPERTY_TERMINATION_DATE, "");
+                    if (string.IsNullOrEmpty(terminationDate))
                     {
                         value = "";
                         e.Result.Code = ValidationCodes.ErrorTerminationWithoutTerminationDate;

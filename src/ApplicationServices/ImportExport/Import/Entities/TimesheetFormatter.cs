@@ -44,7 +44,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Import.Entities
             ICompanyFile companyFile)
         {
             var jobService = _companyFile.Application.CreateService<IJobService>(_companyFile);
-            var waersPayrollCategoryService = _companyFile.Application.CreateService<IWagesPayrollCategoryService>(_companyFile);
+            var wagesPayrollCategoryService = _companyFile.Application.CreateService<IWagesPayrollCategoryService>(_companyFile);
 
             var record = data.FirstOrDefault();
 
@@ -140,7 +140,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Import.Entities
 
             if (!string.IsNullOrEmpty(strPayrollCategory))
             {
-                var payrollCategoryMatch = waersPayrollCategoryService.GetAllItems().FirstOrDefault(x => x.Description == strPayrollCategory);
+                var payrollCategoryMatch = wagesPayrollCategoryService.GetAllItems().FirstOrDefault(x => x.Description == strPayrollCategory);
                 if (payrollCategoryMatch != null)
                 {
                     entity.HourlyWagesPayrollCategoryId = payrollCategoryMatch.Id;

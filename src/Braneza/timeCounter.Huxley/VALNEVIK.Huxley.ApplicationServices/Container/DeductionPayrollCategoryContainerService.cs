@@ -65,7 +65,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.Container
 			base.SetupContainerObjectById(container, id);
 
 			container.DeductionPayrollCategory = GetDeductionPayrollCategoryService().GetItemById(id);
-			SetWagesAndLimitGrooupPayrollCategory(container);
+			SetWagesAndLimitGroupPayrollCategory(container);
 		}
 
 		public override void SetupContainerObjectNewContainer(DeductionPayrollCategoryContainer container)
@@ -75,10 +75,10 @@ namespace VALNEVIK.Huxley.ApplicationServices.Container
 			IIntDeductionPayrollCategoryService service = GetDeductionPayrollCategoryService();
 			container.DeductionPayrollCategory = service.GetNewItem();
 
-			SetWagesAndLimitGrooupPayrollCategory(container);
+			SetWagesAndLimitGroupPayrollCategory(container);
 		}
 
-		private void SetWagesAndLimitGrooupPayrollCategory(DeductionPayrollCategoryContainer container)
+		private void SetWagesAndLimitGroupPayrollCategory(DeductionPayrollCategoryContainer container)
 		{
 			if (container.DeductionPayrollCategory == null)
 			{

@@ -24,7 +24,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.Container
     {
         #region | Declarations |
 
-        private PurchaseQuoteContainerService _purchaseQuoteContainerServce;
+        private PurchaseQuoteContainerService _purchaseQuoteContainerService;
         private PurchaseOrderContainerService _purchaseOrderContainerService;
         private PurchaseBillContainerService _purchaseBillContainerService;
         private IInTrayContainerService _inTrayContainerService;
@@ -45,7 +45,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.Container
 
         private PurchaseQuoteContainerService PurchaseQuoteContainerService
         {
-            get { return _purchaseQuoteContainerServce ?? (_purchaseQuoteContainerServce = CreateService<IPurchaseQuoteContainerService>() as PurchaseQuoteContainerService); }
+            get { return _purchaseQuoteContainerService ?? (_purchaseQuoteContainerService = CreateService<IPurchaseQuoteContainerService>() as PurchaseQuoteContainerService); }
         }
 
         private PurchaseOrderContainerService PurchaseOrderContainerServce

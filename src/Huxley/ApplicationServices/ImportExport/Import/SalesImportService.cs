@@ -281,7 +281,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Import
 
         private IEnumerable<IPaymentMethod> _allPaymentMethods;
 
-        private IEnumerable<IReferralSource> _allRefferalSources;
+        private IEnumerable<IReferralSource> _allReferralSources;
 
         private IEnumerable<IShippingMethod> _allShippingMethods;
 
@@ -922,7 +922,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Import
             _employeeByCardIdCache.Clear();
             _allPaymentMethods = null;
             _categoryCache.Clear();
-            _allRefferalSources = null;
+            _allReferralSources = null;
             _jobCache.Clear();
             _allShippingMethods = null;
             _itemCache.Clear();
@@ -2587,12 +2587,12 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Import
             {
                 return null;
             }
-            if (_allRefferalSources == null)
+            if (_allReferralSources == null)
             {
-                _allRefferalSources =
+                _allReferralSources =
                     CompanyFile.Application.CreateService<IReferralSourceService>(CompanyFile).GetAllItems();
             }
-            return _allRefferalSources.FirstOrDefault(x => x.Description == description);
+            return _allReferralSources.FirstOrDefault(x => x.Description == description);
         }
 
         protected IJob GetJobByIdentifier(string identifier)

@@ -26,7 +26,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.Container
 
         #region Private Helpers
 
-        private IPresentationPayrollService GetPresentaionPayrollService()
+        private IPresentationPayrollService GetPresentationPayrollService()
         {
             return CreateService< IPresentationPayrollService >();
         }
@@ -38,7 +38,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.Container
         protected override void SetupCompositeObject( CompositeObjectBase< SuperannuationFundListContainer > composite )
         {
             base.SetupCompositeObject( composite );
-            var presentationService = GetPresentaionPayrollService();
+            var presentationService = GetPresentationPayrollService();
             var container = composite.ObjectContainer;
             container.SuperannuationFunds = presentationService.GetSuperannuationFundSummary();
         }

@@ -444,7 +444,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.Container
                     {
                         //update the slip
                         var slip = ActivitySlipService.GetItemById(session, dayId.Value);
-                        var entity = UpdateExisitingSlip(session, slip, item, day.Value, container);
+                        var entity = UpdateExistingSlip(session, slip, item, day.Value, container);
                         activitySlipsToUpdate.Add(entity);
                     }
                 }
@@ -525,7 +525,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.Container
                     {
                         //update the timesheet
                         var slip = TimesheetEntryService.GetItemById(session, dayId.Value);
-                        timesheetsToUpdate.Add(UpdateExisitingTimesheetEntry(slip, item, day.Value));
+                        timesheetsToUpdate.Add(UpdateExistingTimesheetEntry(slip, item, day.Value));
                     }
                 }
             }
@@ -629,7 +629,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.Container
             return timesheetEntry;
         }
 
-        private ITimesheetEntry UpdateExisitingTimesheetEntry(ITimesheetEntry timesheetEntry, TimesheetContainerRow row, decimal hour)
+        private ITimesheetEntry UpdateExistingTimesheetEntry(ITimesheetEntry timesheetEntry, TimesheetContainerRow row, decimal hour)
         {
             timesheetEntry.HourlyWagesPayrollCategoryId = row.PayrollCategoryId;
             timesheetEntry.CustomerId = row.CustomerId;
@@ -640,7 +640,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.Container
             return timesheetEntry;
         }
 
-        private IActivitySlip UpdateExisitingSlip(IDataSession session, IActivitySlip slip, TimesheetContainerRow row, decimal hour, ITimesheetEntryContainer container)
+        private IActivitySlip UpdateExistingSlip(IDataSession session, IActivitySlip slip, TimesheetContainerRow row, decimal hour, ITimesheetEntryContainer container)
         {
             slip.HourlySalaryPayrollCategoryId = row.PayrollCategoryId;
             slip.ActivityId = row.Activity == null ? 0 : row.Activity.Id;

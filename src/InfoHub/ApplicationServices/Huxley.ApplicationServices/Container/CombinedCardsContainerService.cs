@@ -22,7 +22,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.Container
 	{
 		#region Implementation of ICombinedCardsContainerService
 
-		private Services.API.Combine.ISAPICombineCardsService _combinedCardsSrvice;
+		private Services.API.Combine.ISAPICombineCardsService _combinedCardsService;
 
 		public CombinedCardsContainerService(Huxley.API.Core.ICompanyFile cf) : base(cf)
 		{
@@ -101,8 +101,8 @@ namespace VALNEVIK.Huxley.ApplicationServices.Container
 
 		private Services.API.Combine.ISAPICombineCardsService GetCombinedCardsService()
 		{
-			return _combinedCardsSrvice ??
-				   (_combinedCardsSrvice = (Services.API.Combine.ISAPICombineCardsService) CreateService<ICombineCardsService>());
+			return _combinedCardsService ??
+				   (_combinedCardsService = (Services.API.Combine.ISAPICombineCardsService) CreateService<ICombineCardsService>());
 		}
 	}
 	

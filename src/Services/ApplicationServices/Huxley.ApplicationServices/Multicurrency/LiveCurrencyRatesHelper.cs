@@ -98,14 +98,14 @@ namespace VALNEVIK.Huxley.ApplicationServices.Multicurrency
 
             foreach (var key in rates.Keys.ToList())
             {
-                var sucess = SanitiseRateFromStringToDecimal(rates[key], out var number);
+                var success = SanitiseRateFromStringToDecimal(rates[key], out var number);
 
-                if (!sucess)
+                if (!success)
                 {
                     Logger?.Warning("An invalid number was found in the live rates api reponse " + key + ": " + rates[key]);
                 }
 
-                sanitisedData.Add(key, (sucess) ? number : 1M);
+                sanitisedData.Add(key, (success) ? number : 1M);
             }
 
             return sanitisedData;

@@ -129,13 +129,13 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Import
             _validationOrderManager = new ImportValidationManager<IPurchaseOrder>(cf);
             _multiCurrencyImportValidator = new MultiCurrencyTransactionImportValidator(this, IsForeignCurrencyTransaction);
             AddCommonFieldsValidations();
-            AddSpecifcFieldRules();
+            AddSpecificFieldRules();
         }
 
         /// <summary>
         /// Add specific rules for each entity type
         /// </summary>
-        private void AddSpecifcFieldRules()
+        private void AddSpecificFieldRules()
         {
             AddImportBillRules();
             AddImportQuoteRules();

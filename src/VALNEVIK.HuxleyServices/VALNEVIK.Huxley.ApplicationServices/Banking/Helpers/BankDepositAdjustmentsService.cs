@@ -597,7 +597,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.Banking.Helpers
             if (h.ValidateFeesSection)
             {
                 var cashPayment = SetupCashPaymentEvent(h);
-                var cashPaymentlLine = SetupCashPaymentEventLine(h, cashPayment);
+                var cashPaymentLine = SetupCashPaymentEventLine(h, cashPayment);
 
                 foreach (var propertyName in _cashPaymentEventMap.Where(p => p[0] == helperPropertyName).Select(p => p[1]))
                 {
@@ -607,7 +607,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.Banking.Helpers
 
                 foreach (var propertyName in _cashPaymentEventLineMap.Where(p => p[0] == helperPropertyName).Select(p => p[1]))
                 {
-                    results.AddRange(Validate(cashPaymentlLine, propertyName));
+                    results.AddRange(Validate(cashPaymentLine, propertyName));
                 }
             }
 
@@ -656,7 +656,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.Banking.Helpers
             if (h.ValidateFeesSection)
             {
                 var cashPayment = SetupCashPaymentEvent(h);
-                var cashPaymentlLine = SetupCashPaymentEventLine(h, cashPayment);
+                var cashPaymentLine = SetupCashPaymentEventLine(h, cashPayment);
 
                 var currentResults = Validate(cashPayment);
                 foreach (var result in currentResults)

@@ -58,27 +58,27 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Import
         {
         }
 
-        private IIntCompanyPreferences _compayPreferences;
+        private IIntCompanyPreferences _companyPreferences;
         protected internal IIntCompanyPreferences CompanyPreferences
         {
             get
             {
-                if (_compayPreferences != null)
+                if (_companyPreferences != null)
                 {
-                    return _compayPreferences;
+                    return _companyPreferences;
                 }
 
                 if (Cache != null)
                 {
-                    _compayPreferences = Cache.GetCompanyPreferences();
+                    _companyPreferences = Cache.GetCompanyPreferences();
                 }
                 else
                 {
                     var comService = CompanyFile.Application.CreateService<ICompanyPreferencesService>(CompanyFile);
-                    _compayPreferences = comService.GetPreferences() as IIntCompanyPreferences;
+                    _companyPreferences = comService.GetPreferences() as IIntCompanyPreferences;
                 }
 
-                return _compayPreferences;
+                return _companyPreferences;
             }
         }
 
@@ -133,7 +133,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Import
 
         protected void ResetCompanyPreferencesAndSettings()
         {
-            _compayPreferences = null;
+            _companyPreferences = null;
             _companySettings = null;
         }
 

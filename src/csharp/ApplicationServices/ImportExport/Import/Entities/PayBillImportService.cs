@@ -221,7 +221,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Import.Entities
             _currentSupplier = null;
             _currentPaymentAccount = null;
             _cardValidated = false;
-            _acccountIdValidated = false;
+            _accountIdValidated = false;
             _currentBill = null;
             _currentBills.Clear();
             _billValidated.Clear();
@@ -277,11 +277,11 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Import.Entities
         private bool ImportVerifyPaymentAccount(ref string value, ImportRuleArgs e)
         {
             /* This method must be executed once for one record even though it has more than one properties in mapping. */
-            if (_acccountIdValidated)
+            if (_accountIdValidated)
             {
                 return true;
             }
-            _acccountIdValidated = true;
+            _accountIdValidated = true;
             _currentPaymentAccount = null;
 
             if (string.IsNullOrEmpty(value))
@@ -1120,7 +1120,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Import.Entities
 
         private List<int> _currentBills = new List<int>();
         private List<int> _billValidated = new List<int>();
-        private bool _acccountIdValidated;
+        private bool _accountIdValidated;
         private IAccount _currentPaymentAccount;
         private IPurchaseEvent _currentBill;
         private bool _cardValidated;

@@ -1149,9 +1149,9 @@ namespace VALNEVIK.Huxley.Services.ImportExport.Import.Entities
         private static readonly SubAccountType[] SUBTYPE_OTHEREXPENSE
             = new[] { SubAccountType.AmortisationExpense, SubAccountType.DeprRecoupExpense, SubAccountType.DepreciationExpense, SubAccountType.OtherExpense };
 
-        private bool IsSubAccountTypeMatchesAccountType(AccountType acccountType, SubAccountType subType)
+        private bool IsSubAccountTypeMatchesAccountType(AccountType accountType, SubAccountType subType)
         {
-            switch (acccountType)
+            switch (accountType)
             {
                 case AccountType.Assets:
                     return SUBTYPE_ASSET.Contains(subType);
