@@ -148,7 +148,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.BASLink
 
         private static bool CheckActivityD0(IBASLinkOptions options)
         {
-            return options.GSTReportingFreq == BASGSTReportinFreq.Monthly || (options.GSTReportingFreq == BASGSTReportinFreq.Regular && options.ReportingMonth % 3 == 0) || ((options.GSTReportingFreq == BASGSTReportinFreq.Yearly) && options.ReportingMonth == 6);
+            return options.GSTReportingFreq == BASGSTReportinFreq.Monthly || (options.GSTReportingFreq == BASGSTReportinFreq.Regular && options.ReportingMonth % 3 == 0) || ((options.GSTReportingFreq == BASGSTReportinFreq.Yearly) && options.ReportingMonth == MONTH_JUNE);
         }
 
         private static bool CheckActivityD1D2(IBASLinkOptions options)
@@ -226,7 +226,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.BASLink
             bool gstForm = (options.GSTReportingFreq == BASGSTReportinFreq.Regular &&
                             options.ReportingMonth % 3 != 0) ||
                            (options.GSTReportingFreq == BASGSTReportinFreq.Never) ||
-                           (options.GSTReportingFreq == BASGSTReportinFreq.Yearly && options.ReportingMonth != 6);
+                           (options.GSTReportingFreq == BASGSTReportinFreq.Yearly && options.ReportingMonth != MONTH_JUNE);
             bool withholdingsForm = (options.PAYGWithholdingFreq == BASPAYGWithholdingFreq.Quarterly &&
                                      options.ReportingMonth % 3 != 0) || (options.PAYGWithholdingFreq == BASPAYGWithholdingFreq.Never);
             bool paygInstallmentForm = (options.PAYGInstallmentRepFreq == BASPAYGInstallmentRepFreq.Quarterly && !(IsEndOfFYQuarterCompanyFile(options.ReportingMonth))) ||
@@ -248,7 +248,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.BASLink
 
             if ((options.GSTReportingFreq == BASGSTReportinFreq.Regular) && (options.GSTOption != BASGSTOption.RoundingAmounts))
             {
-                if (options.ReportingMonth == 6)
+                if (options.ReportingMonth == MONTH_JUNE)
                 {
                     if (options.GSTOption == BASGSTOption.DefaultOption)
                     {
@@ -261,7 +261,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.BASLink
                     }
                 }
             }
-            else if (options.GSTReportingFreq == BASGSTReportinFreq.Yearly && options.ReportingMonth == 6)
+            else if (options.GSTReportingFreq == BASGSTReportinFreq.Yearly && options.ReportingMonth == MONTH_JUNE)
             {
                 if (options.PAYGWithholdingFreq == BASPAYGWithholdingFreq.Quarterly ||
                     options.PAYGWithholdingFreq == BASPAYGWithholdingFreq.Monthly ||
@@ -675,10 +675,10 @@ namespace VALNEVIK.Huxley.ApplicationServices.BASLink
             }
             else
             {
-                if ((options.ReportingMonth == 6 && options.GSTReportingFreq == BASGSTReportinFreq.Yearly
+                if ((options.ReportingMonth == MONTH_JUNE && options.GSTReportingFreq == BASGSTReportinFreq.Yearly
                      &&
                      options.PAYGInstallmentRepFreq != BASPAYGInstallmentRepFreq.Quarterly && options.PAYGWithholdingFreq == BASPAYGWithholdingFreq.Never && !options.HasFBTObligations) ||
-                    (options.ReportingMonth == 6 && lastMonthOfFiscalYear % 3 != 0 && options.GSTReportingFreq == BASGSTReportinFreq.Yearly &&
+                    (options.ReportingMonth == MONTH_JUNE && lastMonthOfFiscalYear % 3 != 0 && options.GSTReportingFreq == BASGSTReportinFreq.Yearly &&
                      options.PAYGInstallmentRepFreq == BASPAYGInstallmentRepFreq.Quarterly && options.PAYGWithholdingFreq == BASPAYGWithholdingFreq.Never && !options.HasFBTObligations) ||
                     (options.ReportingMonth == lastMonthOfFiscalYear && options.GSTReportingFreq == BASGSTReportinFreq.Never &&
                      options.PAYGInstallmentRepFreq != BASPAYGInstallmentRepFreq.Quarterly && options.PAYGWithholdingFreq == BASPAYGWithholdingFreq.Never && !options.HasFBTObligations) ||

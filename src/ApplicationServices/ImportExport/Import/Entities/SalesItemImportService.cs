@@ -276,7 +276,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Import.Entities
             if (!string.IsNullOrEmpty(value))
             {
                 var price = value.ToDecimal(-1);
-                if (price < 0 || price > 9999999999999m)
+                if (price < 0 || price > MAX_DECIMAL_13_2)
                 {
                     var itemSold = _currentItems[e.RecordIndex]?.SoldItem;
                     if (itemSold?.BaseSellingPrice != null)
@@ -336,7 +336,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Import.Entities
             var discount = GetRecordValue(PROPERTY_DETAILS_DISCOUNT, e.RecordIndex, "").ToDecimal(decimal.Zero);
             if (!string.IsNullOrEmpty(value))
             {
-                if (total == null || total > 9999999999999m)
+                if (total == null || total > MAX_DECIMAL_13_2)
                 {
                     e.SetErrorCode(ValidationCodes.SaleItemLineTotalInvalid);
                     e.Result.AppendParameter("total invalid number or exceed size");

@@ -67,7 +67,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Import.Entities
                             continue;
                         }
 
-                        payrollDetails.CostPerHour = (decimal)value.ToDecimal((decimal)0.0);
+                        payrollDetails.CostPerHour = value.ToDecimal(0);
                         break;
                     case "StatementText":
                         if (string.IsNullOrEmpty(value))
@@ -83,7 +83,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Import.Entities
                             continue;
                         }
 
-                        payrollDetails.BillingRate = (decimal)value.ToDecimal((decimal)0.0);
+                        payrollDetails.BillingRate = value.ToDecimal(0);
                         break;
                     case "EmployeePaymentMethod":
                         if (string.IsNullOrEmpty(value))
@@ -213,7 +213,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Import.Entities
                             continue;
                         }
 
-                        hourlyRate = (decimal)value.ToDecimal((decimal)0.0);
+                        hourlyRate = value.ToDecimal(0);
                         break;
                     case "PayFrequency":
                         if (string.IsNullOrEmpty(value) || payrollDetails == null)
@@ -249,7 +249,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Import.Entities
                             continue;
                         }
 
-                        payrollDetails.WeeklyPayPeriodHours = (decimal)value.ToDecimal((decimal)0.0);
+                        payrollDetails.WeeklyPayPeriodHours = value.ToDecimal(0);
                         break;
                     case "WagesExpenseAccountId":
                         if (string.IsNullOrEmpty(value) || payrollDetails == null)
@@ -297,7 +297,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Import.Entities
                             continue;
                         }
 
-                        payrollDetails.WithholdingVariationRate = (decimal)value.ToDecimal((decimal)0.0);
+                        payrollDetails.WithholdingVariationRate = value.ToDecimal(0);
                         break;
                     case "TotalRebates":
                         if (string.IsNullOrEmpty(value) || payrollDetails == null)
@@ -305,7 +305,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Import.Entities
                             continue;
                         }
 
-                        payrollDetails.TotalRebates = (decimal)value.ToDecimal((decimal)0.0);
+                        payrollDetails.TotalRebates = value.ToDecimal(0);
                         break;
                     case "ExtraTax":
                         if (string.IsNullOrEmpty(value) || payrollDetails == null)
@@ -313,7 +313,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Import.Entities
                             continue;
                         }
 
-                        payrollDetails.ExtraTax = (decimal)value.ToDecimal((decimal)0.0);
+                        payrollDetails.ExtraTax = value.ToDecimal(0);
                         break;
                     case "CategoryId":
                         if (string.IsNullOrEmpty(value) || payrollDetails == null)

@@ -74,7 +74,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Export.Entities
             {
                 try
                 {
-                    ExportToCeeDataProgress( this, new ExportToCeeDataEventArgs( ( count * 100 ) / 3 ) );
+                    ExportToCeeDataProgress( this, new ExportToCeeDataEventArgs( ( count * 100 ) / TOTAL_STEPS ) );
                 }
                 catch
                 {
@@ -113,7 +113,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Export.Entities
                         }
                     }
 
-                    OnExportToCeeDataProgress( new ExportToCeeDataEventArgs( ( count * 100 ) / 3 ) );
+                    OnExportToCeeDataProgress( new ExportToCeeDataEventArgs( ( count * 100 ) / TOTAL_STEPS ) );
                 }
             }
 
@@ -166,7 +166,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Export.Entities
                                 + (journal.Memo==null ? string.Empty :
                                    journal.Memo.Length > 60 ? journal.Memo.Substring( 0, 60 ) : journal.Memo ) +  DELIMITER + "\r\n";
 
-                    OnExportToCeeDataProgress( new ExportToCeeDataEventArgs( ( count * 100 ) / 3 ) );
+                    OnExportToCeeDataProgress( new ExportToCeeDataEventArgs( ( count * 100 ) / TOTAL_STEPS ) );
                 }
             }
 
