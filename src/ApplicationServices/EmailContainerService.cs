@@ -22,8 +22,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.Container
 		{
 			var containerCopy = (IEmailContainer)ObjectCloner.CloneObject(container);
 
-			var result = RunNewStack.Execute<EmailContainerResult>("InvokeSendEmail", CompanyFile, containerCopy, false);
-			return result;
+			return RunNewStack.Execute<EmailContainerResult>("InvokeSendEmail", CompanyFile, containerCopy, false);
 		}
 	}
 }

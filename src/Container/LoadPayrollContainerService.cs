@@ -37,8 +37,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.Container
     private PayrollSetupStatus LoadPayrollSetupStatus()
     {
       var checkPayrollLoaded = CreateService<ICheckPayrollLoadedContainerService>();
-      var result = checkPayrollLoaded.CheckPayrollLoaded();
-      return result;
+      return checkPayrollLoaded.CheckPayrollLoaded();
     }
 
     private void SetupCompanyDetailsFromElectronicReportingSpecification(LoadPayrollContainer container)

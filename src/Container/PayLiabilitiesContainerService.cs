@@ -308,8 +308,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.Container
 
         public int IsLinesToEventDeleted(IList<int> listOfEmployeePaymentsId)
         {
-            var deletedEvents = listOfEmployeePaymentsId.Count(pleId => !GetEmployeePaymentEventService().ItemExists(pleId));
-            return deletedEvents;
+            return listOfEmployeePaymentsId.Count(pleId => !GetEmployeePaymentEventService().ItemExists(pleId));
         }
     }
 }

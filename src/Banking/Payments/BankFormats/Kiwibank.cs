@@ -82,8 +82,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.Banking.Payments.BankFormats
         /// <returns>List of IValidationError</returns>
         public override List<IValidationResult> ValidateHeader()
         {
-            var result = _headerValidator.Validate(GetHeader());
-            return result;
+            return _headerValidator.Validate(GetHeader());
         }
 
         /// <summary>
@@ -146,8 +145,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.Banking.Payments.BankFormats
             //Build to a regex that is the invalid characters
             var regex = string.Format("[^{0}]", validCharactersRegex);
             
-            var validCharacters = Regex.Replace(unStrippedText, regex, string.Empty);
-            return validCharacters;
+            return Regex.Replace(unStrippedText, regex, string.Empty);
         }
 
         private static string GetRegexWithWhiteSpaceIncluded(string validCharactersRegex)
@@ -161,8 +159,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.Banking.Payments.BankFormats
 
         public override List<IValidationResult> ValidateLine(IBankPaymentLine bankLine)
         {
-            var result = _lineValidator.Validate(GetLine(bankLine));
-            return result;
+            return _lineValidator.Validate(GetLine(bankLine));
         }
 
         /// <summary>

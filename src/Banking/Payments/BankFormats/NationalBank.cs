@@ -83,8 +83,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.Banking.Payments.BankFormats
 
         public override List<IValidationResult> ValidateLine(IBankPaymentLine bankLine)
         {
-            var result = _lineValidator.Validate(GetLine(bankLine));
-            return result;
+            return _lineValidator.Validate(GetLine(bankLine));
         }
 
         /// <summary>

@@ -48,8 +48,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.Banking.Payments.BankFormats
         /// <returns>List of IValidationError</returns>
         public override List<IValidationResult> ValidateHeader()
         {
-            var result = _headerValidator.Validate(GetHeader());
-            return result;
+            return _headerValidator.Validate(GetHeader());
         }
 
         /// <summary>
@@ -109,8 +108,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.Banking.Payments.BankFormats
         /// <returns>List of IValidationError</returns>
         public override List<IValidationResult> ValidateLine(IBankPaymentLine bankLine)
         {
-            var result = _lineValidator.Validate(GetLine(bankLine));
-            return result;
+            return _lineValidator.Validate(GetLine(bankLine));
         }
         #endregion
 

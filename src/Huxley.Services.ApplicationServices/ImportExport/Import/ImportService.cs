@@ -256,8 +256,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Import
 
         protected virtual IEnumerable<IValidationResult> PerformInsertObjectValidation(T entity)
         {
-            var result = ValidateBusinessObject(ImportAction.Insert, entity).Where(x => x.Severity == Severity.Error || !SuppressValidationWarning(x));
-            return result;
+            return ValidateBusinessObject(ImportAction.Insert, entity).Where(x => x.Severity == Severity.Error || !SuppressValidationWarning(x));
         }
 
         /// <summary>
@@ -321,8 +320,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Import
 
         protected virtual IEnumerable<IValidationResult> PerformUpdateObjectValidation(T entity)
         {
-            var result = ValidateBusinessObject(ImportAction.Update, entity).Where(x => x.Severity == Severity.Error || !SuppressValidationWarning(x));
-            return result;
+            return ValidateBusinessObject(ImportAction.Update, entity).Where(x => x.Severity == Severity.Error || !SuppressValidationWarning(x));
         }
 
         /// <summary>

@@ -168,8 +168,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport
 
 		public static bool IsDecimal(this string s, NumberStyles numberStyles)
 		{
-			var ret = decimal.TryParse(s, numberStyles, null, out decimal _);
-			return ret;
+			return decimal.TryParse(s, numberStyles, null, out decimal _);
 		}
 
 		public static decimal? ToDecimal(this string s)

@@ -208,8 +208,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.Container
 
 		private int? GetCurrencyGainLossAccountId()
 		{
-			var accountId = GetDefaultAccountSettingsService().GetDefaultAccount(DefaultAccountSettingType.ExchangeRateVarianceAccountId).AccountId;
-			return accountId;
+			return GetDefaultAccountSettingsService().GetDefaultAccount(DefaultAccountSettingType.ExchangeRateVarianceAccountId).AccountId;
 		}
 
 		public IEnumerable<IValidationResult> CanMulticurrencyBeTurnedOff(IPreferencesContainer container, int? currencyGainLossAccountId)

@@ -451,8 +451,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.Container
 
         private IPayRunDocument RunLoadPayRunDocumentInNewStack(ICompanyFile companyFile)
         {
-            var container2 = RunNewStack.Execute<IPayRunDocument>("InvokeLoadPayRunDocument", companyFile, true);
-            return container2;
+            return RunNewStack.Execute<IPayRunDocument>("InvokeLoadPayRunDocument", companyFile, true);
         }
 
         private void RunAddPayrollCategoriesInNewStack(ICompanyFile companyFile, int employeeId, int[] payrollCategories)
@@ -467,26 +466,22 @@ namespace VALNEVIK.Huxley.ApplicationServices.Container
 
         private StartPayRunContainerResult RunInNewStack(ICompanyFile companyFile, IStartPayRunContainer parameters, bool ignoreWarnings)
         {
-            var container = RunNewStack.Execute<StartPayRunContainerResult>("InvokeStartNewPayRunProcess", companyFile, parameters, ignoreWarnings);
-            return container;
+            return RunNewStack.Execute<StartPayRunContainerResult>("InvokeStartNewPayRunProcess", companyFile, parameters, ignoreWarnings);
         }
 
         private StartPayRunContainerResult RunEnhancePayrunCalculateProcessInNewStack(ICompanyFile companyFile, IStartPayRunContainer parameters, bool ignoreWarnings)
         {
-            var container = RunNewStack.Execute<StartPayRunContainerResult>("InvokeEnhancePayrunCalculateProcess", companyFile, parameters, ignoreWarnings);
-            return container;
+            return RunNewStack.Execute<StartPayRunContainerResult>("InvokeEnhancePayrunCalculateProcess", companyFile, parameters, ignoreWarnings);
         }
 
         private CheckPayrollLoadedResult RunPayrollInitiateInNewStack(ICompanyFile companyFile, IStartPayRunContainer container, bool ignoreWarnings)
         {
-            var result = RunNewStack.Execute<CheckPayrollLoadedResult>("InvokeCheckPayrollLoadedProcess", companyFile, container, ignoreWarnings);
-            return result;
+            return RunNewStack.Execute<CheckPayrollLoadedResult>("InvokeCheckPayrollLoadedProcess", companyFile, container, ignoreWarnings);
         }
 
         private IList<IPayrollTimesheetSummaryProjection> LoadTimeSheetsInNewStack(ICompanyFile companyFile, IStartPayRunContainer container, bool ignoreWarnings)
         {
-            var result = RunNewStack.Execute<IList<IPayrollTimesheetSummaryProjection>>("InvokeLoadTimeSheetsInNewStack", companyFile, container, ignoreWarnings);
-            return result;
+            return RunNewStack.Execute<IList<IPayrollTimesheetSummaryProjection>>("InvokeLoadTimeSheetsInNewStack", companyFile, container, ignoreWarnings);
         }
 
         public class DeclareStpPayRunContainerResult

@@ -46,8 +46,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Import.Entities
 
 		protected override IEntityFormatter<IContactLog> GetFormatter()
 		{
-			var formatter = new ContactLogFormatter(CompanyFile, Cache);
-			return formatter;
+			return new ContactLogFormatter(CompanyFile, Cache);
 		}
 
 		public override DuplicateCheckMode GetAcceptableMode( IdentifyBy identifyBy)

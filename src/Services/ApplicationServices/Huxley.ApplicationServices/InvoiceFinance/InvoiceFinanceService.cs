@@ -48,8 +48,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.InvoiceFinance
         {
             var idamToken = RetrieveIdamToken(userToken, userId);
 
-            var invoiceFinanceEligibilityResponse = InvoiceFinanceHttpRestClient.GetJson<InvoiceFinanceEligibilityResponse>(string.Format(uri, CompanyFile.Licence.DataFileGuid), headers => headers.Add("Authorization", $"Bearer {idamToken}"));
-            return invoiceFinanceEligibilityResponse;
+            return InvoiceFinanceHttpRestClient.GetJson<InvoiceFinanceEligibilityResponse>(string.Format(uri, CompanyFile.Licence.DataFileGuid), headers => headers.Add("Authorization", $"Bearer {idamToken}"));
         }
 
         private IHttpRestClient CreateRestClient()
