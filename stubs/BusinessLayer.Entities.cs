@@ -21,8 +21,8 @@ namespace VALNEVIK.Huxley.BusinessLayer.Entities
 
     /// <summary>
     /// The business layer's account: its parent and chart level under the names the business layer gives them, and whether it is a
-    /// profit and loss account (income to other expense, as its type says); its type follows its sub type where only the sub type is given (the
-    /// first commit sets only the sub type of a new account). One made with new (an empty account) keeps its own values;
+    /// profit and loss account (income to other expense, as its type says); its type follows its sub type where only the sub type is given (this
+    /// layer sets only the sub type of a new account). One made with new (an empty account) keeps its own values;
     /// the company file's accounts read and write through the contract.
     /// </summary>
     public class Account : GenericEntity, IAccount

@@ -1,4 +1,4 @@
-// Stand-in for the business layer's payroll services (VALNEVIK.Huxley.BusinessLayer.Services), where a payroll job's result reads their answer;
+// Stand-in for the business layer's payroll services (VALNEVIK.Huxley.BusinessLayer.Services), where a payroll service's result reads their answer;
 // their other members are the generic service's. The rules, in their plainest form, from the company file's store and the arguments:
 // the employees of a pay frequency are those whose payroll details are paid at it (a group run takes any), and with the filters applied also
 // those of the employment basis and status asked (each numbered one above the enum's member, 0: any), of the employment classifications and

@@ -1,7 +1,7 @@
 // Stand-in for the presentation layer's export services (VALNEVIK.Huxley.Presentation.API.Export): each lists the stored entities of
 // its kind in its export view (Presentation.API.PresentationEntities.Export). A view property takes the entity's property of the same
 // name and type; where the view shows a field otherwise (a job's parent by its number, its customer by name) the service of that kind
-// fills it: that is the presentation layer's export logic, rebuilt here only as far as the export jobs show it.
+// fills it: that is the presentation layer's export logic, rebuilt here only as far as the exports show it.
 using System.Collections.Generic;
 using System.Linq;
 using VALNEVIK.Huxley.API.Core;

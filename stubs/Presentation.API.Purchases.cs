@@ -6,7 +6,7 @@
 // The discount summaries (what pay bill offers and a supplier debit is applied to) are the card's bills and orders with a balance due (open)
 // or none left (closed), debits left out, each with its id, type, date and balance due (and a bill's in its currency; an order's is not
 // rebuilt); the event summaries for purchases are the open ones, and the closed ones where asked; by ids, the bills (orders) of those ids.
-// That is the presentation layer's query logic, rebuilt only as far as the purchase jobs show it.
+// That is the presentation layer's query logic, rebuilt only as far as the purchase services show it.
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,4 +1,4 @@
-// Stand-in for the presentation layer's reports (VALNEVIK.Huxley.Presentation.API.Reporting): the reports the BAS link job runs, summed from the
+// Stand-in for the presentation layer's reports (VALNEVIK.Huxley.Presentation.API.Reporting): the reports the BAS link service runs, summed from the
 // company file's store over the period asked for (the accounting basis and 13th period aside): the GST report sums the stored sales' and bills'
 // lines by the tax codes of their tax (each code a consolidated one includes) and rates: their value without the tax (a line's amount, which SetTax
 // leaves before tax; an imported item line's total holds the tax where the document's IsTaxInclusiveOnScreen is true, and it is taken out), and the

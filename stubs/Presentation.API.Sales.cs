@@ -2,7 +2,7 @@
 // customer returns stored in the company file, listed as the registers show them, and the back order and build-or-buy rows a sale's stock check
 // fills in, and the discount row of a stored invoice or order by its id. An invoice's balance due is its amount and tax less what is paid; a return
 // is an invoice with a balance below zero. Orders are listed while open (one an invoice was made from is closed). The total paid towards an order is
-// its customer payment lines, in local currency, with no migrated gain or loss; the discount those took is 0 (no payment line keeps a discount). That is the presentation layer's query logic, rebuilt only as far as the sale jobs show it; its other
+// its customer payment lines, in local currency, with no migrated gain or loss; the discount those took is 0 (no payment line keeps a discount). That is the presentation layer's query logic, rebuilt only as far as the sale services show it; its other
 // queries are the generic service's.
 using System;
 using System.Collections.Generic;

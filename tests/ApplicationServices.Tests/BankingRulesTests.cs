@@ -26,7 +26,7 @@ using Xunit;
 
 namespace ApplicationServices.Tests
 {
-    /// <summary>The checks and branches the banking jobs rest on: statement formats and readers, reconciling matches.</summary>
+    /// <summary>The checks and branches the banking services rest on: statement formats and readers, reconciling matches.</summary>
     public class BankingRulesTests
     {
         private static IStatementImportFinalResult Import(string text, ComplianceRegion region = ComplianceRegion.Australia)

@@ -26,7 +26,7 @@ using Xunit;
 
 namespace ApplicationServices.Tests
 {
-    /// <summary>The banking jobs: money in and out, deposits, reconciling, bank feeds, statements, journals and recurring transactions.</summary>
+    /// <summary>The banking services: money in and out, deposits, reconciling, bank feeds, statements, journals and recurring transactions.</summary>
     public class BankingTests
     {
         [Fact]

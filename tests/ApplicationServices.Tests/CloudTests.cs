@@ -35,7 +35,7 @@ using Xunit;
 
 namespace ApplicationServices.Tests;
 
-/// <summary>The online services, each job run against the replacement of the server it talks to.</summary>
+/// <summary>The online services, each service run against the replacement of the server it talks to.</summary>
 [Collection("Online services")]
 public class CloudTests
 {

@@ -12,7 +12,7 @@ using Xunit;
 
 namespace ApplicationServices.Tests;
 
-/// <summary>The checks and branches of the core jobs: refused containers, number formats, records left alone.</summary>
+/// <summary>The checks and branches of the core services: refused containers, number formats, records left alone.</summary>
 public class CoreRulesTests
 {
     [Fact]

@@ -27,7 +27,7 @@ using Xunit;
 
 namespace ApplicationServices.Tests;
 
-/// <summary>One test a job of the accounts, items, inventory, tax codes, lists and setup area.</summary>
+/// <summary>One test a service of the accounts, items, inventory, tax codes, lists and setup screens.</summary>
 public class ListsSetupTests
 {
     [Fact]

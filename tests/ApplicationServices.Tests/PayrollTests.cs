@@ -25,7 +25,7 @@ using Xunit;
 
 namespace ApplicationServices.Tests;
 
-/// <summary>One test a payroll job, through Application.CreateService on an AccountRight (Australia) company file.</summary>
+/// <summary>One test a payroll service, through Application.CreateService on an AccountRight (Australia) company file.</summary>
 public class PayrollTests
 {
     [Fact]

@@ -21,7 +21,7 @@ using Xunit;
 
 namespace ApplicationServices.Tests;
 
-/// <summary>The purchase jobs, each through Application.CreateService on a company file with a supplier, accounts and a bill.</summary>
+/// <summary>The purchase services, each through Application.CreateService on a company file with a supplier, accounts and a bill.</summary>
 public class PurchasesTests
 {
     /// <summary>A company file with a bank account, an expense account, a supplier and a bill of 110 owed to it.</summary>
