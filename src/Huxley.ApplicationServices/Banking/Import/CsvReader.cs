@@ -56,11 +56,6 @@ namespace VALNEVIK.Huxley.ApplicationServices.Banking.Import
             {
                 if (columns == null)
                 {
-                    columns = ColumnsByHeader(row);
-                    if (columns != null)
-                    {
-                        continue;
-                    }
                     columns = ColumnsByContent(row);
                     if (columns == null)
                     {
