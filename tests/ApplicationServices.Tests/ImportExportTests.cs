@@ -226,7 +226,8 @@ public class ImportExportTests
             "AccountNumber\tAccountName\tIsHeader\tAccountType\tOpeningBalance\tTaxCodeId\tClassificationForStatementOfCashFlow",
             "11000\tCurrent Assets\tH\t\t\t\t",
             "11110\tCheque Account\t\tBank\t1500.00\tGST\t",
-            "41000\tSales\t\tIncome\t\tGST\tO"), DuplicateCheckMode.Update, IdentifyBy.Identifier);
+            "41000\tSales\t\tIncome\t\tGST\tO",
+            "12100\tDeposits paid\t\tOtherAsset\t\t\t"), DuplicateCheckMode.Update, IdentifyBy.Identifier);
 
         ImportExportFile.AssertNoErrors(results);
         var accounts = file.Service<IAccountService>();
@@ -236,6 +237,8 @@ public class ImportExportTests
         Assert.Equal(("Current Assets", true), (header.AccountName, header.IsHeader));
         Assert.Equal((SubAccountType.Bank, 1500m, (int?)gst.Id), (bank.SubType, bank.OpeningBalance.Value, bank.TaxCodeId));
         Assert.Equal((SubAccountType.Income, CashFlowClassification.OperatingActivities, true), (sales.SubType, sales.ClassificationForStatementOfCashFlow, sales.IsVisible));
+        // An account that isn't revenue or expense, imported without a classification, is excluded from the statement of cash flows.
+        Assert.Equal(CashFlowClassification.Excluded, accounts.GetAccountByIdentifier("1-2100").ClassificationForStatementOfCashFlow);
     }
 
     [Fact]

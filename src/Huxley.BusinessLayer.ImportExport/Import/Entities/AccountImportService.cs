@@ -995,12 +995,12 @@ namespace VALNEVIK.Huxley.Services.ImportExport.Import.Entities
                     }
                     else if (entity.SubType == SubAccountType.Expense || entity.SubType == SubAccountType.OtherExpense)
                     {
-                        entity.ClassificationForStatementOfCashFlow = CashFlowClassification.Excluded;
+                        entity.ClassificationForStatementOfCashFlow = CashFlowClassification.Outflow;
                         e.Result.Code = ValidationCodes.ImportRecordAccountClassificationIndicatorExpenseAccount;
                     }
                     else
                     {
-                        entity.ClassificationForStatementOfCashFlow = CashFlowClassification.Outflow;
+                        entity.ClassificationForStatementOfCashFlow = CashFlowClassification.Excluded;
                         e.Result.Code = ValidationCodes.ImportRecordAccountClassificationIndicatorMissingExcluded;
                     }
 
