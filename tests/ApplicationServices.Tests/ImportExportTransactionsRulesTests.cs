@@ -237,8 +237,9 @@ public class ImportExportTransactionsRulesTests
     }
 
     [Theory]
-    [InlineData("Smith\tJohn\tOvertime", ValidationCodes.TimesheetPayrollCategoryNotFoundForEmployee)]
-    [InlineData("Jones\tJohn\tBase Hourly", ValidationCodes.TimesheetEmployeeCardIdGreaterThanMax)]
+    [InlineData("Smith\tJohn\tOvertime\t", ValidationCodes.TimesheetPayrollCategoryNotFoundForEmployee)]
+    [InlineData("Jones\tJohn\tBase Hourly\t", ValidationCodes.TimesheetEmployeeCardIdGreaterThanMax)]
+    [InlineData("Smith\tJohn\tBase Hourly\t999", ValidationCodes.TimesheetCustomerRecordIdNotFound)]
     public void ATimesheetEntryForAnUnknownEmployeeOrAPayrollCategoryNotInTheirStandardPayIsNotStored(string row, ValidationCodes expected)
     {
         var file = TestCompanyFile.Open();
@@ -249,7 +250,7 @@ public class ImportExportTransactionsRulesTests
         file.Stored(overtime);
 
         var results = file.Service<ITimesheetImportService>().Import(file, ImportExportFile.Tab(
-            "{}", "LastName\tFirstName\tPayrollCategory\tDate\tUnits", row + "\t2026-07-08\t7.5"), DuplicateCheckMode.CardIdentifier, IdentifyBy.Name);
+            "{}", "LastName\tFirstName\tPayrollCategory\tCustomerRecordId\tDate\tUnits", row + "\t2026-07-08\t7.5"), DuplicateCheckMode.CardIdentifier, IdentifyBy.Name);
 
         Assert.Equal(new[] { expected }, Codes(results));
         Assert.Empty(file.Service<ITimesheetEntryService>().GetAllItems());

@@ -105,9 +105,9 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Import.Entities
             ImportValidationManager.AddImportRule(ValidationTimesheetEmployeeDetails, Severity.StopImport, PROPERTY_EMPLOYEE_RECORDID);
 
             ImportValidationManager.AddImportRule(ValidationTimesheetCustomer, Severity.SkipRecord, PROPERTY_CUSTOMER_NAME);
-            ImportValidationManager.AddImportRule(ValidationTimesheetCustomer, Severity.SkipRecord, PROPERTY_CUSTOMER_NAME);
-            ImportValidationManager.AddImportRule(ValidationTimesheetCustomer, Severity.SkipRecord, PROPERTY_CUSTOMER_NAME);
-            ImportValidationManager.AddImportRule(ValidationTimesheetCustomer, Severity.SkipRecord, PROPERTY_CUSTOMER_NAME);
+            ImportValidationManager.AddImportRule(ValidationTimesheetCustomer, Severity.SkipRecord, PROPERTY_CUSTOMER_NAME2);
+            ImportValidationManager.AddImportRule(ValidationTimesheetCustomer, Severity.SkipRecord, PROPERTY_CUSTOMER_CARDID);
+            ImportValidationManager.AddImportRule(ValidationTimesheetCustomer, Severity.SkipRecord, PROPERTY_CUSTOMER_RECORDID);
             ImportValidationManager.AddImportRule(ValidationTimesheetCustomer, Severity.SkipRecord, PROPERTY_CUSTOMER_NAME);
 
             ImportValidationManager.AddImportRule(ValidationTimesheetDate, Severity.StopImport, PROPERTY_DATE);
