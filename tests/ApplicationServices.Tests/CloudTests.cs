@@ -390,12 +390,16 @@ public class CloudTests
         var options = New<IBASLinkOptions>(o =>
         {
             (o.ReportingMonth, o.ReportingYear, o.GSTReportingFreq, o.GSTAccountingBasis) = (3, 2026, BASGSTReportinFreq.Monthly, BASAccountingBasis.Accrual);
-            (o.PAYGWithholdingFreq, o.PAYGInstallmentRepFreq) = (BASPAYGWithholdingFreq.Never, BASPAYGInstallmentRepFreq.Never);
+            (o.PAYGWithholdingFreq, o.PAYGInstallmentRepFreq) = (BASPAYGWithholdingFreq.Never, BASPAYGInstallmentRepFreq.Quarterly);
         });
+        file.Stored(New<IAccount>(a => (a.Identifier, a.AccountName, a.AccountType, a.IsPostable) = ("1-1200", "Deposits", AccountType.Asset, true)));
+        file.Stored(New<IAccount>(a => (a.Identifier, a.AccountName, a.AccountType, a.IsPostable) = ("6-1000", "Rent", AccountType.Expense, true)));
 
         var stream = new MemoryStream();
         file.Service<IBASLinkService>().CreateBASLinkFile(options, -1, null, stream);
 
+        // D3, at the quarter's end: the accounts in tax return line order, expenses before assets.
+        Assert.Equal(new[] { "D3\t6-1000\tRent\t0.00", "D3\t1-1200\tDeposits\t0.00" }, Encoding.UTF8.GetString(stream.ToArray()).Split("\r\n").Where(l => l.StartsWith("D3")));
         // G1, March's sales of 330 with their tax: a sale value of 300 and 30 of tax collected at 10%.
         var lines = Encoding.UTF8.GetString(stream.ToArray()).Split("\r\n", StringSplitOptions.RemoveEmptyEntries);
         Assert.Equal("D0\tGST\tGoods and services tax\tGoods & Services Tax\t\t\t10.0000\t300.00\t0.00\t30.00\t0.00", Assert.Single(lines.Where(l => l.StartsWith("D0"))));

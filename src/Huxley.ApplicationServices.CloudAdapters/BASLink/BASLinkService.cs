@@ -1024,22 +1024,22 @@ namespace VALNEVIK.Huxley.ApplicationServices.BASLink
                     accountOrderNumber = 20;
                     break;
                 case AccountType.Asset:
-                    accountOrderNumber = 30;
-                    break;
-                case AccountType.Liability:
-                    accountOrderNumber = 40;
-                    break;
-                case AccountType.Equity:
-                    accountOrderNumber = 50;
-                    break;
-                case AccountType.Expense:
                     accountOrderNumber = 60;
                     break;
-                case AccountType.OtherIncome:
+                case AccountType.Liability:
                     accountOrderNumber = 70;
                     break;
-                case AccountType.OtherExpense:
+                case AccountType.Equity:
                     accountOrderNumber = 80;
+                    break;
+                case AccountType.Expense:
+                    accountOrderNumber = 30;
+                    break;
+                case AccountType.OtherIncome:
+                    accountOrderNumber = 40;
+                    break;
+                case AccountType.OtherExpense:
+                    accountOrderNumber = 50;
                     break;
                 default:
                     accountOrderNumber = (int)account.AccountType + 100;
