@@ -20,6 +20,7 @@ namespace VALNEVIK.Huxley.Services.API.Entities
         bool DeleteInvoiceQuote { get; set; }
         bool UseCreditLimitWarning { get; set; }
         PreferencesIfCreditLimitExceededOnSaleAction LimitCreditType { get; set; }
+        string CreditLimitWarningPassword { get; set; }
         bool UseInventoryPrice { get; set; }
     }
 

@@ -151,11 +151,14 @@ public class CoreTests
 
         var container = service.GetSalePreferences();
         container.LinkQuoteToInvoice = true;
+        container.CreditLimitWarningPassword = "limit";
         service.SetSalePreferences(container);
 
         var stored = (ISAPICompanyPreferences)file.Service<ICompanyPreferencesService>().GetPreferences();
         Assert.True(stored.LinkQuoteToInvoice && !stored.AutoLogForSales);
+        Assert.Equal("limit", stored.CreditLimitWarningPassword);
         Assert.True(service.GetSalePreferences().LinkQuoteToInvoice);
+        Assert.Equal("limit", service.GetSalePreferences().CreditLimitWarningPassword);
     }
 
     [Fact]

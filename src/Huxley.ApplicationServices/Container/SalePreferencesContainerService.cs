@@ -52,6 +52,7 @@ public class SalePreferencesContainerService : ApplicationServiceBase, ISalePref
             DeleteInvoiceQuote = companyPreferences.DeleteInvoiceQuote,
             UseCreditLimitWarning = companyPreferences.UseCreditLimitWarning,
             LimitCreditType = companyPreferences.LimitCreditType,
+            CreditLimitWarningPassword = companyPreferences.CreditLimitWarningPassword,
             SeparateSalesIdentifiers = companyPreferences.SeparateSalesIdentifiers,
         };
     }
@@ -66,6 +67,7 @@ public class SalePreferencesContainerService : ApplicationServiceBase, ISalePref
         companyPreferences.DeleteInvoiceQuote = salesPreferences.DeleteInvoiceQuote;
         companyPreferences.UseCreditLimitWarning = salesPreferences.UseCreditLimitWarning;
         companyPreferences.LimitCreditType = salesPreferences.LimitCreditType;
+        companyPreferences.CreditLimitWarningPassword = salesPreferences.CreditLimitWarningPassword;
         companyPreferences.SeparateSalesIdentifiers = salesPreferences.SeparateSalesIdentifiers;
     }
 }
