@@ -126,7 +126,9 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Export.Entities
             if (!string.IsNullOrEmpty(currencyId))
             {
                 var currencyService = CompanyFile.Application.CreateService<ICurrencyService>(CompanyFile);
-                currencyService.GetItemById(Convert.ToInt32(currencyId));
+                var currency = currencyService.GetItemById(Convert.ToInt32(currencyId));
+                if (currency != null)
+                    return currency.Code;
             }
             return string.Empty;
         }
