@@ -10,6 +10,7 @@ using VALNEVIK.Huxley.API.Core.Validation;
 using VALNEVIK.Huxley.API.Entities;
 using VALNEVIK.Huxley.API.Entities.Lines;
 using VALNEVIK.Huxley.API.Entities.TimeBilling;
+using VALNEVIK.Huxley.API.Services.Accounting;
 using VALNEVIK.Huxley.API.Services.CompanyFile.ImportExport;
 using VALNEVIK.Huxley.API.Services.CompanyFile.ImportExport.Entities;
 using VALNEVIK.Huxley.API.Services.Entities;
@@ -538,6 +539,26 @@ public class ImportExportTests
         var result = Assert.Single(results);
         Assert.Equal((ImportResultType.HasErrors, ValidationCodes.TaxCodeInvalid), (result.Type, result.ValidationResults.Single().Code));
         Assert.Equal(new[] { "0", "VAT" }, result.RecordLines.Single());
+    }
+
+    [Fact]
+    public void RetailImportManagerStoresEachJournalInTurnAndReportsARowItCannotRead()
+    {
+        var file = TestCompanyFile.Open();
+        file.Service<ITaxCodeService>().InsertItem(NewTaxCode(file.Service<ITaxCodeService>(), "FRE", TaxCodeType.ExemptOut));
+        StoredAccount(file, "1-1110", "Cheque account");
+        StoredAccount(file, "4-1000", "Sales");
+        var journal = new Func<string, string[][]>(id => new[]
+        {
+            new[] { "3", id, "03/08/2026", "Takings", "1-1110", "", "100.00", "", "FRE" },
+            new[] { "", "03/08/2026", "Takings", "4-1000", "100.00", "", "", "FRE" },
+        });
+
+        file.Service<IRetailImportManagerContainerService>().ImportData(journal("GJ1").Concat(journal("GJ2")).ToArray(), false, ImportFileVersion.AtLeast12_1).ToList();
+
+        Assert.Equal(new[] { "GJ1", "GJ2" }, file.Service<IGeneralAccountingService>().GetAllItems().Select(j => j.EventId));
+        var unread = Assert.Single(file.Service<IRetailImportManagerContainerService>().ImportData(new[] { journal("GJ3")[0], null }, false, ImportFileVersion.AtLeast12_1));
+        Assert.Equal((ImportResultType.HasErrors, ValidationCodes.HuxleyImportOutOfBoundException), (unread.Type, unread.ValidationResults.Single().Code));
     }
 
     private static (IItem, IItem, IAccount) AdjustmentSetup(CompanyFile file)

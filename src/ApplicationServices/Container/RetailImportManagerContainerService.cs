@@ -60,9 +60,10 @@ namespace VALNEVIK.Huxley.ApplicationServices.Container
                 {
                     var validationResults = new List<IValidationResult>();
                     var preValidation = new List<IValidationResult>();
+                    IRecord record = null;
                     try
                     {
-                        var record = records.Dequeue();
+                        record = records.Dequeue();
                         if (record == null || record.Fields.All(string.IsNullOrWhiteSpace) || record.Fields.Any(a => a.Contains("[Exported]")))
                         {
                             continue;
@@ -228,11 +229,12 @@ namespace VALNEVIK.Huxley.ApplicationServices.Container
                                         generalJournalSrv.Cache = Cache;
                                         while (records.Count > 0)
                                         {
-                                            record = records.Dequeue();
+                                            record = records.Peek();
                                             if (record.Fields.Count <= 0 || record.Fields[0] != "")
                                             {
                                                 break;
                                             }
+                                            records.Dequeue();
                                             record.Fields.Insert(0, "3");
                                             controlGroup.Add(record);
                                         }
@@ -276,16 +278,19 @@ namespace VALNEVIK.Huxley.ApplicationServices.Container
                     catch (HuxleyImportException hiex)
                     {
                         preValidation = (List<IValidationResult>)(object)hiex.ValidationResults;
+                        results.Add(new ImportResult(preValidation, record));
                     }
                     catch (HuxleyValidationException hvex)
                     {
                         preValidation.AddRange(hvex.ValidationResults);
+                        results.Add(new ImportResult(preValidation, record));
                     }
                     catch (Exception ex)
                     {
                         //this is a hack to prevent bad csv/excel file causing storms to hit the raygun servers
                         var result = new ValidationResult(ValidationCodes.HuxleyImportOutOfBoundException) { Parameters = new object[] { ex.Message, ExceptionCodes.Unknown, ex.StackTrace,ex.InnerException }, Severity = Severity.Error };
                         preValidation.Add(result);
+                        results.Add(new ImportResult(preValidation, record));
                     }
                 }
 
