@@ -263,18 +263,23 @@ public class CloudTests
         Assert.Equal((HttpStatusCode.Created, purplePay.Url + "/company/" + payment.File.CloudDataFileGuid + "/batch/1"), (response.StatusCode, response.BatchUrl));
         Assert.Equal(("Paper Supplies", 15025m, "063-001"), ((string)line["PayeeName"], (decimal)line["Amount"], (string)line["Bsb"]));
         Assert.Equal(15025m, (decimal)batch["Amount"]);
+        var payroll = new OnlinePayment(purplePay, ComplianceRegion.AustralianPayroll);
+        payroll.AddEmployeePay(80m);
+        Assert.Equal(HttpStatusCode.Created, payroll.Process().StatusCode);
+        Assert.Equal(new[] { ("Paper Supplies", 15025m), ("Ada Lovelace", 8000m) }, purplePay.Batches.Last()["Lines"].Select(l => ((string)l["PayeeName"], (decimal)l["Amount"])));
     }
 
     /// <summary>A bill of 150.25 owed to a supplier with bank details, paid online from a bank account with a session token of the IDAM sign-in.</summary>
     internal sealed class OnlinePayment
     {
-        private readonly CompanyFile _file = SignedIn();
+        private readonly CompanyFile _file;
         private readonly ICashPaymentEvent _payment;
 
         public CompanyFile File => _file;
 
-        public OnlinePayment(PurplePayServer server, decimal owed = 150.25m)
+        public OnlinePayment(PurplePayServer server, ComplianceRegion region = ComplianceRegion.Australia, decimal owed = 150.25m)
         {
+            _file = SignedIn(region: region);
             Settings(_file).PurplePayApi = server.Url;
             var account = _file.Stored<IAccount>(GenericEntity.Create<ISAPIAccount>());
             account.BankingDetails.CompanyTradingName = "Acme Pty Ltd";
@@ -299,6 +304,24 @@ public class CloudTests
             paymentLine.PayBillEventId = bill.Id;
             paymentLine.Amount.Value = owed;
             _payment.Lines.Add(paymentLine);
+        }
+
+        /// <summary>Adds the electronic pay of employees, recorded with no card, paid in full to one bank account.</summary>
+        public void AddEmployeePay(decimal amount)
+        {
+            var pay = _file.Stored(New<IEmployeePaymentEvent>(p => { p.AccountId = _payment.AccountId; p.PaymentMethod = PaymentMethodEmployee.ElectronicPayment; }));
+            var bank = _file.Service<ICardService>().GetNewEmployeePayAllocation();
+            (bank.AllocationType, bank.AllocationAmount) = (AllocationType.Percentage, 100m);
+            (bank.BankingDetails.AccountName, bank.BankingDetails.AccountNumber, bank.BankingDetails.BankNumber) = ("Ada Lovelace", "11112222", "062-000");
+            pay.EmployeePaymentEventAllocations[1] = bank;
+            var journal = _file.New<IJournalTransaction>();
+            journal.EventId = pay.Id;
+            journal.JournalLines.Add(New<IJournalLine>(l => { l.AccountId = _payment.AccountId; l.IsCredit = true; l.Amount.Value = amount; }));
+            _file.Stored(journal);
+            var line = _file.Service<ICashPaymentService>().GetNewElectronicPaymentFromEmployeePaymentLine();
+            (line.EmployeePaymentEventId, line.Amount.Value) = (pay.Id, amount);
+            _payment.Lines.Add(line);
+            _payment.Amount.Value += amount;
         }
 
         public PurplePayResponse Process()

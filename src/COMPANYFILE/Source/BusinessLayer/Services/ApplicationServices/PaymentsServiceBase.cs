@@ -770,17 +770,17 @@ namespace VALNEVIK.Huxley.ApplicationServices.Banking.Payments
 
 				var payeeCardId = singleOriginalEvent.CardId;
 
-				if (!payeeCardId.HasValue)
+				if (!payeeCardId.HasValue && !(CompanyFile.ProductProfile.ComplianceRegion == ComplianceRegion.AustralianPayroll && singleOriginalEvent is IEmployeePaymentEvent))
 					return Enumerable.Empty<PayeeBankAccountLine>();
 
-				var payeeCard = CardService.GetItemById(workUnit, payeeCardId.Value);
-				var payeeName = GetCardName(payeeCard);
+				var payeeCard = payeeCardId.HasValue ? CardService.GetItemById(workUnit, payeeCardId.Value) : null;
+				var payeeName = payeeCard == null ? null : GetCardName(payeeCard);
 
 				return GenerateBankPaymentLinesfromPaymentLine(payeeCard, singleOriginalEvent, paymentAmount)
 						.Select(x => new PayeeBankAccountLine
 						(
-							payeeCardId.Value,
-							payeeName,
+							payeeCardId.GetValueOrDefault(),
+							payeeName ?? x.BankAccountName,
 							x.Type.ToString(),
 							singleOriginalEvent.DateOccurred.ToString("yyy-MM-dd"),
 							x.Amount.Value * 100,
@@ -791,7 +791,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.Banking.Payments
 							x.Particulars,
 							x.Code,
 							x.Memo,
-							payeeCard.SupplierAbn
+							payeeCard?.SupplierAbn
 						));
 			}
 
