@@ -167,13 +167,13 @@ public class ImportExportTransactionsTests
 
         var results = file.Service<ITransactionJournalImportService>().Import(file, ImportExportFile.Tab(
             "{}",
-            "EventId\tDateOccurred\tMemo\tAccountId\tAmount\tIsCredit",
-            "TJ1\t2026-08-03\t\t1-1110\t250.00\tN",
-            "TJ1\t\t\t4-1000\t250.00\tY"), DuplicateCheckMode.ImportFileOnly, IdentifyBy.Huxley);
+            "EventId\tDateOccurred\tRate\tMemo\tAccountId\tAmount\tIsCredit",
+            "TJ1\t2026-08-03\t\t\t1-1110\t250.00\tN",
+            "TJ1\t\t\t\t4-1000\t250.00\tY"), DuplicateCheckMode.ImportFileOnly, IdentifyBy.Huxley);
 
         ImportExportFile.AssertNoErrors(results);
         var journal = file.Service<IGeneralAccountingService>().GetAllItems().Single();
-        Assert.Equal(("TJ1", "Imported Journal Entry", new DateTime(2026, 8, 3)), (journal.EventId, journal.Memo, journal.DateOccurred));
+        Assert.Equal(("TJ1", "Imported Journal Entry", new DateTime(2026, 8, 3), 1m), (journal.EventId, journal.Memo, journal.DateOccurred, journal.CurrencyExchangeRate));
         Assert.Equal(new[] { (bank.Id, 250m, false), (sales.Id, 250m, true) }, journal.Lines.Select(l => (l.AccountId.Value, l.Amount.Value, l.IsCredit)));
     }
 

@@ -103,7 +103,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Import.Entities
                             }
                             else
                             {
-                                strValue = "1.000000";
+                                currencyExchangeRate = decimal.One;
                             }
                             break;
                         case "CategoryId":
