@@ -237,9 +237,10 @@ public class ImportExportTransactionsRulesTests
     }
 
     [Theory]
-    [InlineData("Smith\tJohn\tOvertime\t", ValidationCodes.TimesheetPayrollCategoryNotFoundForEmployee)]
-    [InlineData("Jones\tJohn\tBase Hourly\t", ValidationCodes.TimesheetEmployeeCardIdGreaterThanMax)]
-    [InlineData("Smith\tJohn\tBase Hourly\t999", ValidationCodes.TimesheetCustomerRecordIdNotFound)]
+    [InlineData("Smith\tJohn\tOvertime\t\t", ValidationCodes.TimesheetPayrollCategoryNotFoundForEmployee)]
+    [InlineData("Jones\tJohn\tBase Hourly\t\t", ValidationCodes.TimesheetEmployeeCardIdGreaterThanMax)]
+    [InlineData("Smith\tJohn\tBase Hourly\t999\t", ValidationCodes.TimesheetCustomerRecordIdNotFound)]
+    [InlineData("Smith\tJohn\tBase Hourly\t\tCUS999", ValidationCodes.TimesheetCustomerCardNotFound)]
     public void ATimesheetEntryForAnUnknownEmployeeOrAPayrollCategoryNotInTheirStandardPayIsNotStored(string row, ValidationCodes expected)
     {
         var file = TestCompanyFile.Open();
@@ -250,7 +251,7 @@ public class ImportExportTransactionsRulesTests
         file.Stored(overtime);
 
         var results = file.Service<ITimesheetImportService>().Import(file, ImportExportFile.Tab(
-            "{}", "LastName\tFirstName\tPayrollCategory\tCustomerRecordId\tDate\tUnits", row + "\t2026-07-08\t7.5"), DuplicateCheckMode.CardIdentifier, IdentifyBy.Name);
+            "{}", "LastName\tFirstName\tPayrollCategory\tCustomerRecordId\tCustomerCardId\tDate\tUnits", row + "\t2026-07-08\t7.5"), DuplicateCheckMode.CardIdentifier, IdentifyBy.Name);
 
         Assert.Equal(new[] { expected }, Codes(results));
         Assert.Empty(file.Service<ITimesheetEntryService>().GetAllItems());

@@ -147,6 +147,17 @@ namespace VALNEVIK.Huxley.ApplicationServices.ImportExport.Import.Entities
                     }
                 }
 
+                if (!string.IsNullOrEmpty(cardidRaw))
+                {
+                    var cards = GetCards(new[] { CardType.Customer }, lastnameRaw, firstnameRaw, cardidRaw, null);
+                    if (cards.Count != 1)
+                    {
+                        BCustomerValidated = true;
+                        e.Result.Code = ValidationCodes.TimesheetCustomerCardNotFound;
+                        return false;
+                    }
+                }
+
                 if (!string.IsNullOrEmpty(recordidRaw))
                 {
                     var cards = GetCards(new[] { CardType.Customer }, "", "", null, recordidRaw.ToInteger());
