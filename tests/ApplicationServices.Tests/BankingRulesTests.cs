@@ -403,6 +403,13 @@ namespace ApplicationServices.Tests
             Assert.Equal((1, "Jo's Cafe for SJINV7", saleEvent.Id), (customerPayment.AccountId.Value, customerPayment.Memo, customerPayment.Lines.Single().SaleEventId.Value));
             Assert.Equal(new[] { "Jo's Cafe", "DEFAULT" }, file.Service<IPayBillEventService>().GetAllItems().Select(p => p.Memo));
             Assert.Throws<HuxleyValidationException>(() => file.Service<ISaleHelperService>().Process(file.Service<ISaleHelperService>().GetNewItem(), out _));
+            sale.EventAmount = -55m;
+            container.HelperObjectToSave = sale;
+            Assert.Throws<HuxleyValidationException>(() => service.ProcessContainer(container, out _));
+            purchase.EventAmount = -20m;
+            container.HelperObjectToSave = purchase;
+            Assert.Throws<HuxleyValidationException>(() => service.ProcessContainer(container, out _));
+            Assert.Equal((1, 2), (file.Service<ISaleEventService>().GetAllItems().Count(), file.Service<IPayBillEventService>().GetAllItems().Count()));
         }
     }
 }

@@ -236,7 +236,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.Banking.Helpers
 
         public bool ValidationAmountRequired(object businessObject, BusinessRuleArgs e)
         {
-            if (((ISaleHelperObject)businessObject).EventAmount != 0m)
+            if (((ISaleHelperObject)businessObject).EventAmount > 0m)
             {
                 return true;
             }

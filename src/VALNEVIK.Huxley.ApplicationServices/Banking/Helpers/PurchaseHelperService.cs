@@ -447,7 +447,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.Banking.Helpers
         public bool ValidationAmountRequired(object businessObject, BusinessRuleArgs e)
         {
             IPurchaseHelperObject helper = (IPurchaseHelperObject)businessObject;
-            if (helper.EventAmount == 0m)
+            if (helper.EventAmount <= 0m)
             {
                 e.Result.Code = ValidationCodes.SingleEventAmountPositiveRange;
                 e.Result.Parameters = new object[]
