@@ -122,7 +122,7 @@ namespace VALNEVIK.Huxley.ApplicationServices.Container
             var presentationService = CompanyFile.Application.CreateService<ICustomEmailContentService>(CompanyFile);
             foreach (var presentationEmailSummary in emailStatementList.OfType<PrintStatementsEmailSummary>())
             {
-                var content = presentationService.GetCustomEmailContent(EmailType.PrintInvoice, presentationEmailSummary.Id, presentationEmailSummary);
+                var content = presentationService.GetCustomEmailContent(EmailType.Statement, presentationEmailSummary.Id, presentationEmailSummary);
                 presentationEmailSummary.EmailSubject = content.Subject;
                 presentationEmailSummary.EmailBody = content.Body;
             }

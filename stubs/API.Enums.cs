@@ -325,7 +325,6 @@ namespace VALNEVIK.Huxley.API.Enums
         SaleOrder = CheckoutEmail,
         Order = CheckoutEmail,
         CashReceipt = Receipt,
-        PrintInvoice = Statement,
         Sale = NewInvoiceEmail,
         SaleQuote = QuoteEmail
     }
